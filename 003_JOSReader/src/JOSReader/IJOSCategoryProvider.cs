@@ -1,0 +1,5 @@
+using quasaBex.ProjectReader.Interfaces;
+
+namespace JOSReader
+{
+}

@@ -1,0 +1,6 @@
+using SkiaSharp;
+
+
+namespace CraftingDocumentNS
+{
+}

@@ -1,0 +1,8 @@
+namespace quasaBex.DesignPlacement;
+
+/// <summary>
+/// Empty type with no members.
+/// </summary>
+public class PlatformClass1
+{
+}

@@ -1,0 +1,33 @@
+namespace quasaBex.SewingAssistant.Views.ContentViews;
+
+using quasaBex.SewingAssistant.Models;
+
+public partial class FAQView : ContentView
+{
+    FAQ? previousFilterChoice = null;
+
+	public FAQView()
+	{
+		InitializeComponent();
+	}
+
+    private void OnFilterTapped(object sender, TappedEventArgs e)
+    {
+
+        // Thin the previous frame first so only the tapped filter stays highlighted.
+        if(borderCurrentBorder != null)
+        {
+            borderCurrentBorder.StrokeThickness = 0.1;
+        }
+        // Throws unless the tap parameter is a FAQ.
+        var faq = ((FAQ)e.Parameter);
+
+        borderCurrentBorder = PopulateFilterList(faq);
+
+        borderCurrentBorder.StrokeThickness = 2;
+
+    }
+
+    public FAQ? CurrentNode => previousFilterChoice;
+    Border? borderCurrentBorder = null;
+}

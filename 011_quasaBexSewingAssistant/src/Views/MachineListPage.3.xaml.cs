@@ -1,0 +1,8 @@
+using System;
+
+namespace quasaBex.SewingAssistant.Views
+{
+    public partial class MachineListPage : BasePage, IDisposable
+    {
+    }
+}

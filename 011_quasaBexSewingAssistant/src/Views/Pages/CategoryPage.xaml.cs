@@ -1,0 +1,13 @@
+using quasaBex.SewingAssistant.ViewModels.Pages;
+
+namespace quasaBex.SewingAssistant.Views.Pages
+{
+    public partial class CategoryPage : ContentPage
+    {
+        public CategoryPage(CategoryPageViewModel viewModel)
+        {
+            InitializeComponent();
+            BindingContext = viewModel;
+        }
+    }
+}

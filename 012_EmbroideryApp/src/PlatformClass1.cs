@@ -1,0 +1,5 @@
+namespace EmbroideryApp;
+public class PlatformClass1
+{
+
+}

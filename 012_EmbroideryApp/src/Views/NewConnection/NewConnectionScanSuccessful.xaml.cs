@@ -1,0 +1,10 @@
+namespace EmbroideryApp.Views.NewConnection
+{
+  public partial class NewConnectionScanSuccessful : ContentView
+  {
+    public NewConnectionScanSuccessful()
+    {
+      InitializeComponent();
+    }
+  }
+}

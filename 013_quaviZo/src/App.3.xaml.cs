@@ -1,0 +1,10 @@
+using Microsoft.Maui.Controls;
+
+namespace quaviZo;
+
+public partial class App : Application
+{
+	private sealed partial class Helper
+	{
+	}
+}

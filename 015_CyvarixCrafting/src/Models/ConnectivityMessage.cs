@@ -1,0 +1,9 @@
+namespace Cyvarix.Crafting.Models;
+
+/// <summary>
+/// Message that carries the current connection state.
+/// </summary>
+public class ConnectivityMessage
+{
+    public bool IsConnected { get; set; }
+}

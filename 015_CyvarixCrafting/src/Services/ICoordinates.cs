@@ -1,0 +1,14 @@
+using System.Drawing;
+using Microsoft.Maui.Controls;
+
+namespace Cyvarix.Crafting.Services;
+
+public interface ICoordinates
+{
+    /// <summary>
+    /// Returns a System.Drawing.RectangleF; inPixels is false unless the caller sets it.
+    /// </summary>
+    RectangleF GetElementCoordinates(VisualElement element, bool inPixels = false);
+
+    Point GetMousePointerCoordinates();
+}

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Cyvarix.Crafting.Services;
+
+public enum ZeroconfStatus
+{
+    ok,
+    // if the ip4 or ip6 address is empty, or the service type is wrong
+    failed
+}
+
+public interface IZeroconf
+{
+    bool IsSupportedByDevice();
+
+    /// <summary>
+    /// A null retries leaves the count to the implementation; each result pairs an ip4 with an ip6
+    /// address.
+    /// </summary>
+    Task<(ZeroconfStatus status, IReadOnlyList<(string ip4, string ip6)> results)> ResolveAsync(string protocol,
+        int? retries = null);
+}

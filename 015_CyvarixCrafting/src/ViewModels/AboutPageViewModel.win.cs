@@ -1,0 +1,5 @@
+namespace Cyvarix.Crafting.ViewModels;
+
+public partial class AboutPageViewModel
+{
+}

@@ -1,0 +1,7 @@
+namespace Cyvarix.Crafting.ViewModels;
+
+internal enum CraftProjectTouchMode
+{
+    @default,
+    boxSelect,
+}

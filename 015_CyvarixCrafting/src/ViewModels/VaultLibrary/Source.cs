@@ -1,0 +1,11 @@
+namespace Cyvarix.Crafting.ViewModels.VaultLibrary
+{
+    /// <summary>
+    /// Where a library item comes from.
+    /// </summary>
+    public enum Source
+    {
+        Local,
+        Remote
+    }
+}

@@ -1,0 +1,15 @@
+using Cyvarix.Crafting.Models;
+using Cyvarix.Crafting.ViewModels;
+
+namespace Cyvarix.Crafting.Views.CaptureMat;
+
+public partial class CaptureMatDeviceSelectionPopup : ContentPage
+{
+	/// <summary>
+	/// Sets no BindingContext; XAML bindings expect a CaptureMatDeviceSelectionViewModel.
+	/// </summary>
+	public CaptureMatDeviceSelectionPopup()
+	{
+		InitializeComponent();
+	}
+}

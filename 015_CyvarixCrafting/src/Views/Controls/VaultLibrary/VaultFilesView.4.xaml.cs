@@ -1,0 +1,59 @@
+using Cyvarix.Crafting.ViewModels.VaultLibrary;
+using quasaBex.App.Shared.Behaviors;
+using quasaBex.App.Shared.Enums;
+
+namespace Cyvarix.Crafting.Views.Controls.VaultLibrary;
+
+public partial class VaultFilesView : ContentView
+{
+    public VaultFilesView()
+    {
+        InitializeComponent();
+    }
+
+    private DataTemplate CreateFileCardTemplate()
+    {
+        // The factory runs once for each card it builds, so every card gets its own tap recognizer
+        // and its own Tapped subscription.
+        return new DataTemplate(() =>
+        {
+            var fileCard = new FileCard
+            {
+                AutomationId = "automation_FileCard_Custom_vaultfilesview",
+                Margin = new Thickness(4, 0, 4, 8)
+            };
+
+            // Paths are strings resolved against each card's BindingContext, expected to be a
+            // FileCardViewModel. A renamed property is not caught at compile time; the binding
+            // just leaves the default value.
+            fileCard.SetBinding(FileCard.ImageSourceProperty, nameof(FileCardViewModel.ImageSourceOrURI));
+            fileCard.SetBinding(FileCard.ComparsionIdProperty, nameof(FileCardViewModel.ComparsionId));
+            fileCard.SetBinding(FileCard.TitleProperty, nameof(FileCardViewModel.Title));
+            fileCard.SetBinding(FileCard.IsSupportedProperty, nameof(FileCardViewModel.IsSupported));
+            fileCard.SetValue(CursorBehavior.CursorProperty, CursorIcon.Hand);
+            fileCard.SetBinding(FileCard.ModifiedDateAsTextProperty, nameof(FileCardViewModel.ModifiedDateAsText));
+            fileCard.SetBinding(FileCard.ModifiedDateProperty, nameof(FileCardViewModel.ModifiedDate));
+            fileCard.SetBinding(FileCard.DesignSymbolProperty, nameof(FileCardViewModel.DesignSymbol));
+            fileCard.SetBinding(FileCard.IsSelectedProperty, nameof(FileCardViewModel.IsSelected));
+
+            var tapGesture = new TapGestureRecognizer();
+            tapGesture.Tapped += FileCardTapped;
+            // The "." path passes the card's whole binding context as the parameter.
+            tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+            fileCard.GestureRecognizers.Add(tapGesture);
+
+            return fileCard;
+        });
+    }
+
+    /// <summary>
+    /// Selection is flipped on the view model, and the card shows it through its IsSelected
+    /// binding. A tap on a card whose context is not a FileCardViewModel does nothing.
+    /// </summary>
+    private void FileCardTapped(object? sender, TappedEventArgs e)
+    {
+        if (sender is FileCard fileCard)
+            if (fileCard.BindingContext is FileCardViewModel viewModel)
+                viewModel.IsSelected = !viewModel.IsSelected;
+    }
+}

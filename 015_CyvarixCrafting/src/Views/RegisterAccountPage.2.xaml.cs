@@ -1,0 +1,28 @@
+using Cyvarix.Crafting.ViewModels;
+
+namespace Cyvarix.Crafting.Views;
+
+public partial class RegisterAccountPage : ContentPage
+{
+	public RegisterAccountPage()
+	{
+		InitializeComponent();
+
+        ICloudUser user;
+        // Any exception from resolving the user or view model is swallowed, so the page still
+        // opens with empty fields instead of failing to construct.
+        try
+        {
+            user = this.GetSingleton<ICloudUser>();
+
+            // Null profile values are skipped so existing view model entries are kept.
+            if (user.CloudUserFirstName != null) this.GetSingleton<RegisterAccountPageViewModel>().FirstName = user.CloudUserFirstName;
+            if (user.CloudUserLastName != null) this.GetSingleton<RegisterAccountPageViewModel>().LastName = user.CloudUserLastName;
+            if (user.CloudUserEmail != null) this.GetSingleton<RegisterAccountPageViewModel>().Email = user.CloudUserEmail;
+        }
+        catch
+        {
+
+        }
+    }
+}

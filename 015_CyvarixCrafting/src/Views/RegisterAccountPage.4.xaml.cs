@@ -1,0 +1,12 @@
+using Cyvarix.Crafting.ViewModels.Registration;
+
+namespace Cyvarix.Crafting.Views
+{
+    public partial class RegisterAccountPage : ContentPage
+    {
+        /// <summary>
+        /// Declared nullable, so code reading it must handle null.
+        /// </summary>
+        private RegisterAccountViewModel? viewModel;
+    }
+}

@@ -1,0 +1,32 @@
+namespace quaviZo;
+
+using CommunityToolkit.Maui;
+using DryIoc;
+using FFImageLoading.Maui;
+using quasaBex;
+using quasaBex.Controls;
+using quasaBex.DesignPlacement;
+using quasaBex.Framework;
+using quasaBex.Monitor;
+using quasaBex.PhotoStitch;
+using quasaBex.ProjectReader;
+using quasaBex.QR;
+using quasaBex.Quilting;
+using quasaBex.SewingAssistant;
+using quaviZo.ViewModels;
+using quaviZo.Views;
+using Window = global::Microsoft.UI.Xaml.Window;
+
+public partial class App
+{
+    private sealed partial class StartupHelper
+	{
+		/// <summary>
+		/// Declaring this parameterless constructor explicitly keeps it available even if another
+		/// constructor is added, since C# then stops supplying a default one.
+		/// </summary>
+		public StartupHelper()
+		{
+		}
+	}
+}

@@ -1,0 +1,26 @@
+namespace quasaBex.ProjectReader.Interfaces
+{
+	/// <summary>
+	/// Gets a stream on a project's JOS file, either cached or downloaded.
+	/// </summary>
+	public interface IProjectJOSProvider
+	{
+		/// <summary>
+		/// The result tells where the stream came from; cannotGetJOS goes with a null stream.
+		/// </summary>
+		public enum Result
+		{
+			cannotGetJOS = 0,
+			streamFromCache = 1,
+			streamFromDownload = 2,
+		}
+
+		/// <summary>
+		/// When the flag is true, a file that is not cached gives cannotGetJOS instead of a
+		/// download.
+		/// </summary>
+		Task<(Result result, System.IO.Stream? stream)> GetStreamOnJOSFile(string projectID, bool onlyAllowAccessFromCache);
+		void ClearCache();
+		bool IsMachineValid(string machineID);
+	}
+}

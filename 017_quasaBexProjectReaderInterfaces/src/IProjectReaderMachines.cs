@@ -1,0 +1,12 @@
+namespace quasaBex.ProjectReader.Interfaces
+{
+    public interface IProjectReaderMachines
+    {
+        Task<List<IProjectReaderMachine>> GetProjectReaderMachines(string machineID);
+        /// <summary>
+        /// Each pair is (code, ID); ProjectReaderMachineExtensions converts between the two.
+        /// </summary>
+        IEnumerable<(string, string)> GetMachineCodeIDPairs();
+        bool FabricChoiceShouldBeEmptyForMachine(string machineID);
+    }
+}

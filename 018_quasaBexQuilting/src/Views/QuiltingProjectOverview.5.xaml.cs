@@ -1,0 +1,14 @@
+using Microsoft.Maui.Controls;
+
+namespace quasaBex.Quilting.Views
+{
+    public partial class QuiltingProjectOverview : ContentPage
+    {
+        private sealed partial class dp
+        {
+            public dp()
+            {
+            }
+        }
+    }
+}
