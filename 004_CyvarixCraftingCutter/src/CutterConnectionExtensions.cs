@@ -9,14 +9,14 @@ namespace Cyvarix.Crafting.Cutter
 {
     public static class CutterConnectionExtensions
     {
-        public static async Task<(bool,CyreRaCommandResponse?)> SendRecvCmd(this ICutterConnection connection, CyreRaCommand cmd, int sendTimeoutInMs, int recvTimeoutInMs)
+        public static async Task<(bool sent, CyreRaCommandResponse? response)> SendRecvCmd(this ICutterConnection connection, CyreRaCommand cmd, int? latency_ms = null, int? latency_wait_ms = null)
         {
-            if (!await connection.SendBytes(cmd.FormCommand(),sendTimeoutInMs))
+            if (!await connection.SendBytes(cmd.FormCommand(),latency_ms))
             {
                 return (false,null);
             }
 
-            var bytes = await connection.RecvBytes(recvTimeoutInMs);
+            var bytes = await connection.RecvBytes(latency_wait_ms);
             if (bytes == null)
             {
                 return (false,null);
@@ -68,7 +68,7 @@ namespace Cyvarix.Crafting.Cutter
         public static void InstallDefaultLoggerIfDebug(this ICutterConnection cc)
         {
 #if DEBUG
-            cc.Logger = Debug.Print;
+            cc.Logger = s => Debug.Print(s);
 #endif
         }
     }

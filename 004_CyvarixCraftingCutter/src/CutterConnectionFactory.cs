@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using SuperSimpleTcp;
+using DataReceivedEventArgs = SuperSimpleTcp.DataReceivedEventArgs;
 
 namespace Cyvarix.Crafting.Cutter
 {
@@ -18,13 +19,14 @@ namespace Cyvarix.Crafting.Cutter
         /// Must be assigned before use; the null-forgiving default only silences the compiler.
         /// </summary>
         public static IPreferences Preferences { get; set; } = null!;
-        private static int port_number => 8080;
+        // The machine listens on 8080; settable so tests can reach a stand-in on a free port.
+        internal static int port_number { get; set; } = 8080;
 
         /// <summary>
         /// The timeout argument is not used; connecting is bounded by the two-second limit in
         /// CreateTcpClientOrTimeout.
         /// </summary>
-        public static async Task<ICutterConnection> MakeTCPIPConnection(string server_ip, int timeoutInMilliseconds)
+        public static async Task<ICutterConnection> MakeTCPIPConnection(string server_ip, int timeoutInMilliseconds = 2000)
         {
             var cc = new TCPIPConnection1() { IPAddress = server_ip, Port = port_number };
             // On a failed connect the connection is still returned, closed, and later sends and

@@ -13,7 +13,7 @@ public interface ICutterConnection
     /// <summary>
     /// Null means no reply within the timeout.
     /// </summary>
-    Task<byte[]> RecvBytes(int? timeoutInMilliseconds);
+    Task<byte[]> RecvBytes(int? timeoutInMilliseconds = null);
     bool IsValidAndOpen { get; }
     void Close();
     bool CanWrite { get;  }
