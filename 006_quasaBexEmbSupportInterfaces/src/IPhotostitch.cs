@@ -26,7 +26,8 @@ namespace quasaBex.EmbSupport.Interfaces
     public enum PhotostitchThread {
         RARay40_2296_Black=0,
         RARay40_2265_Charcoal=1,
-        RARay40_2508_Rosewood=2
+        RARay40_2508_Rosewood=2,
+        VpThreadArcticWhite=3
 }
 
     public enum PhotostitchEmbroideryFormat
@@ -34,6 +35,7 @@ namespace quasaBex.EmbSupport.Interfaces
         none,
         vp3,
         vp4,
+        VpFormatVp4 = vp4,
     }
 
     public enum PhotostitchQuickTraceType {

@@ -10,6 +10,9 @@ namespace quasaBex.ProjectReader.Interfaces
 			noStatusReceived = 0,
 			connectedWithFabricProjectMatch,
 			connectedWithFabricProjectMismatch,
+			RightProject = connectedWithFabricProjectMatch,
+			OtherProject = connectedWithFabricProjectMismatch,
+			LearningAndConnected = connectedWithFabricProjectMatch,
 		}
 		/// <summary>
 		/// Flags, so both changes can be reported together in one result.
@@ -20,6 +23,10 @@ namespace quasaBex.ProjectReader.Interfaces
 			none = 0,
 			lastStatusChanged = 0x01,
 			lastGoodStatusChanged = 0x02,
+			None = none,
+			MachineStatusChanged = lastStatusChanged,
+			GoodMachineStatusChanged = lastGoodStatusChanged,
+			MovedToNextStep = lastGoodStatusChanged,
 		}
 
 		void ClearSyncParameters();
@@ -40,8 +47,8 @@ namespace quasaBex.ProjectReader.Interfaces
 		/// none means neither did.
 		/// </summary>
 		Task<UpdateMachineStatusFlags> UpdateMachineStatus((string fabricId, bool onlyIfFabricChanged) fabricId, bool forceUpdate);
-		(MachineStatus status, int? fabricId, int onlyIfFabricChanged)? LastMachineStatus { get; }
-		(MachineStatus status, int? fabricId, int onlyIfFabricChanged)? LastGoodMachineStatus { get; }
+		(MachineStatus MachineStatus, int? Step, int Counter)? LastMachineStatus { get; }
+		(MachineStatus MachineStatus, int? Step, int Counter)? LastGoodMachineStatus { get; }
 		
 		Task<bool> LoadSewable(string sewableIdentifier);
 	}

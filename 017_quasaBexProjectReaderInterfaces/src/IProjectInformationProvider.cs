@@ -15,7 +15,7 @@ namespace quasaBex.ProjectReader.Interfaces
         void SetCurrentProjectID(string projectID, System.IO.Stream stream, bool keepStreamOpen = false);
         IAbstract? GetAbstract(string? fabricOrNull);
         IEnumerable<string> ListOfAllowedFabrics { get; }
-        (IEnumerable<string>, byte[]?)? ListMaterials { get; }
+        (IEnumerable<string> list_mat, byte[]? img_bytes)? ListMaterials { get; }
         /// <summary>
         /// Returns at most count steps starting at startIndex; a null fabric means no fabric
         /// filter.

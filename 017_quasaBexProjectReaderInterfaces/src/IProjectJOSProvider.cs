@@ -13,13 +13,16 @@ namespace quasaBex.ProjectReader.Interfaces
 			cannotGetJOS = 0,
 			streamFromCache = 1,
 			streamFromDownload = 2,
+			FAILED = cannotGetJOS,
+			ALREADY_CACHED = streamFromCache,
+			FROM_CLOUD = streamFromDownload,
 		}
 
 		/// <summary>
 		/// When the flag is true, a file that is not cached gives cannotGetJOS instead of a
 		/// download.
 		/// </summary>
-		Task<(Result result, System.IO.Stream? stream)> GetStreamOnJOSFile(string projectID, bool onlyAllowAccessFromCache);
+		Task<(Result result, System.IO.Stream? josStream)> GetStreamOnJOSFile(string projectID, bool onlyAllowAccessFromCache);
 		void ClearCache();
 		bool IsMachineValid(string machineID);
 	}

@@ -6,7 +6,7 @@ namespace quasaBex.ProjectReader.Interfaces
         /// <summary>
         /// Each pair is (code, ID); ProjectReaderMachineExtensions converts between the two.
         /// </summary>
-        IEnumerable<(string, string)> GetMachineCodeIDPairs();
+        IEnumerable<(string code, string id)> GetMachineCodeIDPairs();
         bool FabricChoiceShouldBeEmptyForMachine(string machineID);
     }
 }

@@ -10,6 +10,12 @@ namespace quasaBex.ProjectReader.Interfaces
 			spx = 0,
 			sh7,
 			vp3,
+			Video = spx,
+			Image = sh7,
+			PopupHelp = vp3,
+			Embroidery = spx,
+			Stitch = sh7,
+			Motif = vp3,
 		}
 		/// <summary>
 		/// How the machine should load the sewable; numbering is explicit, so values keep fixed
@@ -20,6 +26,9 @@ namespace quasaBex.ProjectReader.Interfaces
 			embroideryEdit_clearAndLoad = 0,
 			currentEditor_insert = 1,
 			sewMode_load = 2,
+			Overwrite = embroideryEdit_clearAndLoad,
+			Additive = currentEditor_insert,
+			MoveAfter = sewMode_load,
 		}
 
 		string  Id { get; } 

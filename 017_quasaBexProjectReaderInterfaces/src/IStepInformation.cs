@@ -18,7 +18,7 @@ namespace quasaBex.ProjectReader.Interfaces
 		/// Each entry is (lazy byte loader, name, media type, resource subtype); the bytes load
 		/// only when the delegate is invoked.
 		/// </summary>
-		public ICollection<(Func<Task<byte[]>>, string, StepResourcePresentableType, StepResourceSubType)> Resources { get; } 
+		public ICollection<(Func<Task<byte[]>> bytesMaker, string content, StepResourcePresentableType presentableType, StepResourceSubType subType)> Resources { get; } 
 
 		// if set, the step is assigned to a specific sewable
 		(string id, string typeString)? Sewable { get; } 

@@ -18,6 +18,10 @@ namespace quasaBex.ProjectReader.Interfaces
 		pr_embroideries_02,
 		pr_vault_category_title,
 		pr_vault_no_projects_found_02,
+		List_Of_Materials,
+		Stitches_,
+		Embroideries,
+		NoProjects,
 	}
 
     public interface IStringLocalization

@@ -9,6 +9,9 @@ namespace quasaBex.ProjectReader.Interfaces
         {
             noInternet,
             success,
+            FailNoInternet = noInternet,
+            Failed = noInternet,
+            Success = success,
         }
         /// <summary>
         /// Same values as IProjectJOSProvider.Result, but a separate type, so converting between
@@ -19,6 +22,9 @@ namespace quasaBex.ProjectReader.Interfaces
             cannotGetJOS = 0,
             streamFromCache = 1,
             streamFromDownload = 2,
+            Fail = cannotGetJOS,
+            Success_Cached = streamFromCache,
+            Success_Downloaded = streamFromDownload,
         }
 
         void CleanupCachedProjectFiles(IEnumerable<IVaultProjectFile> vaultProjects);
@@ -26,7 +32,7 @@ namespace quasaBex.ProjectReader.Interfaces
         /// Page numbering starts at zero; noInternet is returned when the files could not be
         /// fetched.
         /// </summary>
-        Task<(FetchResult result, IEnumerable<IVaultProjectFile>? vaultProjects)> FetchRecentFiles(List<string> fileTypes, int page = 0);
+        Task<(FetchResult Result, IEnumerable<IVaultProjectFile>? VaultProjectFiles)> FetchRecentFiles(List<string> fileTypes, int page = 0);
         Task<(Result result, System.IO.Stream? stream)> GetStreamOnJOSFile(string fileID, bool onlyAllowAccessFromCache);
     }
 }

@@ -6,6 +6,9 @@ namespace quasaBex.ProjectReader.Interfaces
 	public enum StepResourcePresentableType
 	{
 		video,
-		image
+		image,
+		Image = image,
+		UseMachine_0 = video,
+		HandleMachine_1 = image,
 	}
 }

@@ -9,7 +9,15 @@ namespace quasaBex.ProjectReader.Interfaces
 		icon_file,
 		vimeo_video,
 		vimeo_player,
-		vimeo_player_partial
+		vimeo_player_partial,
+		Source_0 = presentable_file,
+		Embroidery_1 = icon_file,
+		Unknown_2 = vimeo_video,
+		Animation_3 = vimeo_player,
+		Generation_4 = vimeo_player_partial,
+		Page = presentable_file,
+		vimeo = vimeo_player,
+		PageLargerImage = vimeo_player_partial + 1,
 	}
 	
 }

@@ -70,7 +70,10 @@ namespace JOSReader
             /// <summary>
             /// Load directly into SewMode
             /// </summary>
-            sewMode_load
+            sewMode_load,
+            Overwrite = embroideryEdit_clearAndLoad,
+            Additive = currentEditor_insert,
+            MoveAfter = sewMode_load
         }
         /// <summary>
         /// Types of sewable supported by different supported machines.
@@ -88,7 +91,10 @@ namespace JOSReader
             /// <summary>
             /// The .vp3
             /// </summary>
-            vp3
+            vp3,
+            Video = spx,
+            Image = sh7,
+            PopupHelp = vp3
         }
     }
     /// <summary>
@@ -144,7 +150,9 @@ namespace JOSReader
         /// <summary>
         /// Images such as png
         /// </summary>
-        image
+        image,
+        UseMachine_0 = video,
+        HandleMachine_1 = image
     }
     /// <summary>
     /// The kind of a step's resource file
@@ -170,7 +178,12 @@ namespace JOSReader
         /// <summary>
         /// A partial Vimeo player
         /// </summary>
-        vimeo_player_partial
+        vimeo_player_partial,
+        Source_0 = presentable_file,
+        Embroidery_1 = icon_file,
+        Unknown_2 = vimeo_video,
+        Animation_3 = vimeo_player,
+        Generation_4 = vimeo_player_partial
     }
     /// <summary>
     /// Provides the contents of the files contained in a .zip file.

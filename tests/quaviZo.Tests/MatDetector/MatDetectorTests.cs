@@ -1,0 +1,60 @@
+using System.Runtime.InteropServices;
+using OpenCvSharp;
+using Detector = global::MatDetector;
+using Point = OpenCvSharp.Point;
+using Rect = OpenCvSharp.Rect;
+using Size = OpenCvSharp.Size;
+
+namespace quaviZo.Tests.MatDetector;
+
+public class MatDetectorTests
+{
+    // A camera frame of a green cutting mat with an n x n grid of white lines, optionally blurred.
+    static Mat MakeFrame(int n, int blur)
+    {
+        var img = new Mat(720, 720, MatType.CV_8UC3, new Scalar(235, 235, 235));
+        Cv2.Rectangle(img, new Rect(120, 120, 400, 400), new Scalar(60, 110, 40), -1);
+        int g0 = 144, gs = 352;
+        for (int i = 0; i <= n; i++)
+        {
+            int p = g0 + i * gs / n;
+            Cv2.Line(img, new Point(p, g0), new Point(p, g0 + gs), Scalar.White, 1);
+            Cv2.Line(img, new Point(g0, p), new Point(g0 + gs, p), Scalar.White, 1);
+        }
+        if (blur > 0)
+            Cv2.GaussianBlur(img, img, new Size(blur, blur), 0);
+        return img;
+    }
+
+    // The on-screen guide the mat is lined up with: the mat's size in the frame (given transposed).
+    static Microsoft.Maui.Graphics.Rect Guide(Mat frame)
+    {
+        var warped = new Detector().Detect(frame).WarpedMat;
+        return new Microsoft.Maui.Graphics.Rect(0, 0, warped.Height, warped.Width);
+    }
+
+    static Mat DetectInFrame(Mat frame) => new Detector().DetectMatAndDimensions(new MemoryStream(frame.ImEncode(".png")), Guide(frame));
+
+    [Theory]
+    [InlineData(12)]
+    [InlineData(24)]
+    public void GriddedMatIsDetectedWithItsSize(int n)
+    {
+        // The OpenCV native library is shipped for linux-x64 only.
+        if (RuntimeInformation.ProcessArchitecture != Architecture.X64) return;
+        using var frame = MakeFrame(n, 0);
+        Assert.NotNull(DetectInFrame(frame));
+        var detector = new Detector();
+        Assert.Equal(((double)n, (double)n), detector.DimensionDetect(detector.Detect(frame).WarpedMat));
+    }
+
+    [Fact]
+    public void BlurredMatIsRefused()
+    {
+        // The OpenCV native library is shipped for linux-x64 only.
+        if (RuntimeInformation.ProcessArchitecture != Architecture.X64) return;
+        using var frame = MakeFrame(12, 31);
+        Assert.True(Detector.CalculateSharpness(new Detector().Detect(frame).WarpedMat) < 30);
+        Assert.Null(DetectInFrame(frame));
+    }
+}
