@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Core;
 
 namespace quasaBex.App.Shared.Enums
 {
@@ -66,7 +65,12 @@ namespace quasaBex.App.Shared.Enums
         //
         // Summary:
         //     Represents a custom cursor.
-        Custom = 6
+        Custom = 6,
+        //
+        // Summary:
+        //     Names used by the XAML for a link (hand) and the plain pointer (arrow).
+        Link = Hand,
+        Pointer = Arrow
     }
 
     /// <summary>

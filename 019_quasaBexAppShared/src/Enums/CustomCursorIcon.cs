@@ -11,6 +11,7 @@ namespace quasaBex.App.Shared.Enums
     ZoomToRectangle,
     BoxSelect,
     MultiSelect,
-    Hand
+    Hand,
+    LinkSelect
   }
 }

@@ -1,4 +1,4 @@
-namespace Cyvarix.Crafting.Models
+namespace quasaBex.App.Shared.Models
 {
     /// <summary>
     /// Static holder for icon-font glyph codes. Each field is a one-character string that only
@@ -752,5 +752,18 @@ namespace Cyvarix.Crafting.Models
         /// the font actually assigns, since the value cannot be derived from the field's name.
         /// </summary>
         public static readonly string Icon1 = "\uEB92";
+
+        // Names used by App.Shared, Fabric Stash and Crafting callers: size variants of glyphs
+        // above where one exists, otherwise the next free code points.
+        public static readonly string Apply_64 = Check_circle_24;
+        public static readonly string Atention_alert_24 = Warning;
+        public static readonly string Stop_24 = Cancel_32;
+        public static readonly string Camera_64 = Camera;
+        public static readonly string Edit_24 = Edit;
+        public static readonly string Fabric_24 = Fabric_32;
+        public static readonly string Thumbs_up_16 = "\uEB93";
+        public static readonly string Thumbs_down_16 = "\uEB94";
+        public static readonly string Machine_wash_24 = "\uEB95";
+        public static readonly string Machine_24 = "\uEB96";
     }
 }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace EmbroideryApp.Models;
+namespace quasaBex.App.Shared.Models;
 
 public class PurchasedSubscription {
     public string Name { get; set; }

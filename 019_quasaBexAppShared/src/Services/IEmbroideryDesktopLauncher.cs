@@ -15,7 +15,12 @@ namespace quasaBex.App.Shared.Services
             Success,
             FailedSoftwareNotFound,
             FailedCouldntLaunch,
-            NotImplemented
+            NotImplemented,
+            // Names the home page switches on.
+            OkSoftwareLaunched = Success,
+            AppNotInstalled = FailedSoftwareNotFound,
+            FeatureUnsupported = NotImplemented,
+            StoreNoLongerAvailable
         }
 
         /// <summary>

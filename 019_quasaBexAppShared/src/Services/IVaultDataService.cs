@@ -20,7 +20,7 @@ namespace quasaBex.App.Shared.Services
         /// <summary>
         /// The tuple reports success, whether the PDF was missing, and the cached and source paths.
         /// </summary>
-        Task<(bool isSuccessful, bool pdfIsNull, string fullFilePath, string srcPath)> DownloadAndCacheFileCard(VaultFileDetail fileCard);
+        Task<(bool FetchSuccess, bool CachedSuccess, string FilePath, string FileName)> DownloadAndCacheFileCard(VaultFileDetail fileCard);
         Task<VaultSearchResponseData> FetchRecentFiles(List<string> fileTypes, System.Threading.CancellationToken cancellationToken = default, int page = 0);
         Task<VaultSearchResponseData> GetFileCardsById(string albumId, int page = 0);
         Task<VaultSearchResponseData> GetStarredFileCards(List<string> fileTypes, int page = 0);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using quasaBex.App.Shared.Utils;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 

@@ -83,17 +83,17 @@ namespace quasaBex.App.Shared.Services
         {
             // A fresh CancellationToken can never be cancelled, so these searches always run to
             // completion.
-            return await _vault2API.PerformSearch(new CancellationToken(), page, collectionIds: new List<string> { albumId });
+            return await _vault2API.PerformSearch(new CancellationToken(), page, albums: new List<string> { albumId });
         }
 
         public async Task<VaultSearchResponseData> GetUnsortedFileCards(List<string> fileTypes, int page = 0)
         {
-            return await _vault2API.PerformSearch(new CancellationToken(), page, fileTypes: fileTypes, unsorted: true);
+            return await _vault2API.PerformSearch(new CancellationToken(), page, fileTypes: fileTypes, includeFilesWithoutAlbums: true);
         }
 
         public async Task<VaultSearchResponseData> GetStarredFileCards(List<string> fileTypes, int page = 0)
         {
-            return await _vault2API.PerformSearch(cancellationToken: new CancellationToken(), page, starred: true, fileTypes: fileTypes);
+            return await _vault2API.PerformSearch(cancellationToken: new CancellationToken(), page, isStarred: true, fileTypes: fileTypes);
         }
 
         private bool IsCraftingFileType(VaultRecognizedFileTypes type)

@@ -24,7 +24,7 @@ public class WalkthroughPrefernce:IWalkthroughPreference
         set { _preferences.Set("AppTourCoachMarkEnabled", value); }
     }
 
-    public bool ZalvavikMyMachineWalkthroug
+    public bool SewnetMyMachineWalkthroug
     {
         get { return _preferences.Get("ZalvavikMyMachineWalkthroug", true); }
         set { _preferences.Set("ZalvavikMyMachineWalkthroug", value); }
@@ -51,7 +51,7 @@ public class WalkthroughPrefernce:IWalkthroughPreference
         set { _preferences.Set("MyMachineWalkthrough", value); }
     }
     
-    bool IWalkthroughPreference.ZalvavikHomeWalkthrough
+    bool IWalkthroughPreference.SewnetHomeWalkthrough
 	{
         get { return _preferences.Get("ZalvavikHomeWalkthrough", true); }
         set { _preferences.Set("ZalvavikHomeWalkthrough", value); }

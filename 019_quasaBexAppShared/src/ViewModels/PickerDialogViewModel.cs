@@ -1,9 +1,10 @@
 using CommunityToolkit.Mvvm.Input;
-using Cyvarix.Crafting.Views;
+using quasaBex.App.Shared.HelpView.ViewModels;
+using quasaBex.App.Shared.Views;
 using Mopups.PreBaked.Interfaces;
 using Mopups.PreBaked.Services;
 
-namespace Cyvarix.Crafting.ViewModels;
+namespace quasaBex.App.Shared.ViewModels;
 
 public partial class PickerDialogViewModel : ViewModelPopupBase
 {
@@ -18,7 +19,6 @@ public partial class PickerDialogViewModel : ViewModelPopupBase
     #region Properties
 
     public ICollection<PickerItem> Items { get; private set; }
-    public ICollection<PickerItemWithIcon> ItemIcons { get; private set; }
 
     #endregion
 

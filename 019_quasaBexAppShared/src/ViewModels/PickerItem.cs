@@ -1,6 +1,6 @@
 using Microsoft.Maui.Controls;
 
-namespace Cyvarix.Crafting.ViewModels;
+namespace quasaBex.App.Shared.ViewModels;
 
 /// <summary>
 /// A text-only picker entry as a bindable object, so Text can be bound two-way from the popup's

@@ -10,8 +10,6 @@ using System.Runtime.CompilerServices;
 using Command = Microsoft.Maui.Controls.Command;
 using quasaBex.App.Shared.Services;
 
-using PropertyHelper.Maker;
-using PropertyHelper.Swapper;
 using quasaBex.App.Shared.HelpView.Views.Modals;
 using Mopups.PreBaked.Interfaces;
 using Mopups.Interfaces;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Microsoft.Maui.Controls.Shapes;
 using quasaBex.App.Shared.ViewModels.ColorPicker;
 using quasaBex.App.Shared.Models;
-using quasaBex.App.Shared.Views.Elements.CustomElements;
 
 namespace quasaBex.App.Shared.Views.Controls;
 
@@ -15,6 +14,26 @@ public partial class ColorPickerLayout : ContentView
     private Action<ColorPickerResult>? _onColorPicked;
 
     private ColorPickerLayout Root;
+
+    public static readonly BindableProperty ShowCancelButtonProperty =
+        BindableProperty.Create(nameof(ShowCancelButton), typeof(bool), typeof(ColorPickerLayout), true);
+
+    public bool ShowCancelButton
+    {
+        get => (bool)GetValue(ShowCancelButtonProperty);
+        set => SetValue(ShowCancelButtonProperty, value);
+    }
+
+    /// <summary>
+    /// Raised after Apply; the hosting dialog or bottom sheet closes itself.
+    /// </summary>
+    public event EventHandler DismissColorPickerEvent;
+
+    private ColorPickerViewModel ViewModel => BindingContext as ColorPickerViewModel;
+
+    private object CreateColorPatchRowTemplate() => new PatchRowTemplate().LoadDataTemplate();
+
+    private object CreateRecentColorTemplate() => new PatchItemTemplate().LoadDataTemplate();
     private CollectionView CollectionView;
 
     public ColorPickerLayout()
@@ -240,7 +259,7 @@ public partial class ColorPickerLayout : ContentView
 
         // With the cancel button shown, the caller owns the result through the callback; nothing
         // is applied, added to recents or popped here.
-        if (ViewModel.ShowCancelButton)
+        if (ShowCancelButton)
         {
             var result = new ColorPickerResult
             {
@@ -257,38 +276,13 @@ public partial class ColorPickerLayout : ContentView
 
     private void ApplyColorPatch(ColorPatch colorPatch, ColorPickMode mode)
     {
-        switch (mode)
+        // Fully transparent black (all channels zero) marks an empty recent cell and is not
+        // selected. The chosen patch is handed to the caller by Apply.
+        Color color = colorPatch.Color;
+        if (color is not { Red: 0, Green: 0, Blue: 0, Alpha: 0 })
         {
-            case ColorPickMode.AppBackground:
-                App.Instance?.MainPage?.HandleBackgroundColorChanged(colorPatch.Color);
-                break;
-
-            case ColorPickMode.AppPrimarySwap:
-                App.Instance?.MainPage?.HandlePrimarySwapColorChanged(colorPatch.Color);
-                break;
-
-            case ColorPickMode.ProjectBackground:
-                App.Instance?.MainPage?.ProjectView.View.HandleBackgroundColorChanged(colorPatch.Color);                
-                break;
-
-            case ColorPickMode.ProjectPrimarySwap:
-                App.Instance?.MainPage?.ProjectView.View.HandlePrimarySwapColorChanged(colorPatch.Color);                
-                break;
+            ViewModel?.ColorPatchSelected(colorPatch, ViewModel.RecentColors.Contains(colorPatch));
         }
-
-        // Fully transparent black (all channels zero) is kept out of the recent colours.
-        Color color = Color.FromArgb(colorPatch.Color);
-        if (color is not { R: 0, G: 0, B: 0, A: 0 })
-        {
-            App.Instance?.MainPage?.AddColorPatchToRecent(colorPatch);
-        }
-
-        // Popping is queued on the dispatcher so the popup closes after the current event
-        // finishes.
-        Dispatcher.Dispatch(() =>
-        {
-            Mopups.Services.MopupService.Instance.PopAsync();
-        });
     }
 
     /// <summary>
@@ -306,14 +300,12 @@ public partial class ColorPickerLayout : ContentView
     }
 
     /// <summary>
-    /// Handles the clicking of the apply button by popping the current page from the Mopups navigation stack.
+    /// Hands the selected colour to the caller through the view model, then asks the host to close.
     /// </summary>
     public void ApplyButton_Clicked(object sender, EventArgs e)
     {
-        Dispatcher.Dispatch(() =>
-        {
-            Mopups.Services.MopupService.Instance.PopAsync();
-        });
+        ViewModel?.ApplyCommand.Execute(null);
+        DismissColorPickerEvent?.Invoke(this, EventArgs.Empty);
     }
 
     /// <summary>

@@ -18,7 +18,7 @@ public partial class CustomPopup : ContentPage
         alertDesc.Text = description;
         postiveLabel.Text = postiveBtn;
 
-        if (DisplayUtility.ViewportSize == viewportSize.Compact)
+        if (DisplayUtility.ViewportSize == ViewportSize.Compact)
         {
             alertBorder.StrokeShape = new RoundRectangle { CornerRadius = new CornerRadius(40, 40, 0, 0) };
         }

@@ -1,6 +1,6 @@
 using Microsoft.Maui.Controls;
 
-namespace quasaBex.SewingAssistant.Views.Controls;
+namespace quasaBex.App.Shared.Views.Controls;
 
 public partial class FontIcon : Label
 {

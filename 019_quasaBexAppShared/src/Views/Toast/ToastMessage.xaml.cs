@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Messaging;
-using Microsoft.AppCenter.Analytics;
 using quasaBex.App.Shared.Models;
 namespace quasaBex.App.Shared.Views.Toast;
 

@@ -9,7 +9,6 @@ using Microsoft.Maui.Devices;
 
 namespace quasaBex.App.Shared.Views.Toast
 {
-    [XamlFilePath("Views/Toast/ToastmessageContentView.xaml")]
     public partial class ToastmessageContentView : ContentView
     {
 
