@@ -1,4 +1,3 @@
-using CraftingFileFormatVX;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;

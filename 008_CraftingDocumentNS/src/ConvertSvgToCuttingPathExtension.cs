@@ -313,7 +313,7 @@ namespace CraftingDocumentNS
                 // Any rule other than NonZero is treated as EvenOdd, so only an explicit nonzero
                 // rule keeps NonZero.
                 FillRule fillRule = (path.FillRule != SvgFillRule.NonZero) ?
-                    FillRule.EvenOdd : FillRule.NonZero;
+                    FillRule.evenodd : FillRule.nonzero;
                 float fillOpacity = path.FillOpacity;
                 // Any fill that is not a plain colour, such as a gradient or pattern, is replaced
                 // by white.

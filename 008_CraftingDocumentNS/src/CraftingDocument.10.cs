@@ -7,7 +7,7 @@ public struct CanvasDrawParams
 {
     public bool IsAntialiased;
     public CraftingDocumentRGB? MaterialColorToDraw;
-    public (Func<float, float> xConvert, Func<float, float> yConvert)? UnitConversion;
+    public (Func<float, float> dipsMultiplier, Func<float, float> unitsMultiplier)? UnitConversion;
     public float? MinimumStrokeWidthInDips;
     public CraftingUsage? UsageToDraw;
     public float MaterialSizeWidthInMm;

@@ -4,7 +4,6 @@ using System.Xml;
 using System.IO;
 using SkiaSharp;
 using System.Threading.Tasks;
-using CraftingDocumentDisplay;
 using Microsoft.Maui.Graphics;
 using System.Diagnostics.CodeAnalysis;
 
@@ -55,7 +54,7 @@ namespace CraftingDocumentNS
 
         MultiplyProperties MultiplyProperties { get; set; }
 
-        ICraftingDocumentElement RootElement { get; }
+        IRootElement RootElement { get; }
 
         // These raise exception on failure.
         Task<ECCMError> OpenECCM(Stream stream, IECCM eccm);
@@ -78,7 +77,7 @@ namespace CraftingDocumentNS
         void EditPngOrJpg(Stream stream, string objectName);
 
         IEnumerable<ICraftingDocumentElement> Elements { get; }
-        IEnumerable<(ICraftingDocumentElement elem, SKMatrix transform)> ElementsAndTransforms { get; }
+        IEnumerable<(ICraftingDocumentElement element, SKMatrix matrix)> ElementsAndTransforms { get; }
 
         IEnumerable<ICraftingDocumentElement> SelectedObjects { get; }
         IEnumerable<ICraftingDocumentElement> SelectedObjectsAndGroups { get; }
@@ -128,41 +127,41 @@ namespace CraftingDocumentNS
 
         // When single element selected
         string GetSelectedPathName();
-        (bool hasHoles, SelectedPathProperties props) GetSelectedPathProperties();
+        (bool IsMixed, SelectedPathProperties CommonPathProperties) GetSelectedPathProperties();
 
         #region Path Strokes
 
-        (PathPropertyState state, CraftingDocumentRGB? value) GetSelectedPathStrokeColor();
-        (PathPropertyState state, float? value) GetSelectedPathStrokeWidth();
+        (PathPropertyState IsMixed, CraftingDocumentRGB? CommonStrokeColor) GetSelectedPathStrokeColor();
+        (PathPropertyState IsMixed, float? CommonStrokeWidth) GetSelectedPathStrokeWidth();
 
-        (PathPropertyState state, float? value) GetSelectedPathStrokeCutLength();
+        (PathPropertyState IsMixed, float? CommonStrokeCutLength) GetSelectedPathStrokeCutLength();
 
-        (PathPropertyState state, float? value) GetSelectedPathStrokeGapLength();
+        (PathPropertyState IsMixed, float? CommonStrokeGapLength) GetSelectedPathStrokeGapLength();
 
-        (PathPropertyState state, float? value) GetSelectedPathStrokeOpacity();
+        (PathPropertyState IsMixed, float? commonStrokeOpacity) GetSelectedPathStrokeOpacity();
 
         #endregion Path Strokes
 
         #region Path Fills
 
-        (PathPropertyState state, CraftingDocumentRGB? value) GetSelectedPathFillColor();
+        (PathPropertyState IsMixed, CraftingDocumentRGB? CommonFillColor) GetSelectedPathFillColor();
 
         #endregion Path Fills
 
         #region Path Guides
 
-        (PathPropertyState state, CraftingGuideColor? value) GetSelectedPathGuideColor();
+        (PathPropertyState IsMixed, CraftingGuideColor? CommonGuideColor) GetSelectedPathGuideColor();
         #endregion Path Guides
 
         #region Path Prints
 
-        (PathPropertyState state, CraftingDocumentRGB? value) GetSelectedPathPrintMaterialColor();
+        (PathPropertyState IsMixed, CraftingDocumentRGB? CommonMaterialColor) GetSelectedPathPrintMaterialColor();
 
         #endregion Path Prints
 
         #region Path Materials
 
-        (PathPropertyState state, CraftingDocumentRGB? value) GetSelectedPathMaterialColor();
+        (PathPropertyState IsMixed, CraftingDocumentRGB? CommonMaterialColor) GetSelectedPathMaterialColor();
 
         #endregion Path Materials
 
@@ -373,7 +372,7 @@ namespace CraftingDocumentNS
         #endregion Align and Distribute
 
         // Visibility and Locking
-        int FindSelectedElementIndex(IEnumerable<ICraftingDocumentElement> craftingDocumentElements, bool inverse);
+        int FindSelectedElementIndex(IEnumerable<ICraftingDocumentElement> craftingDocumentElements, bool inverse = false);
 
         bool Hide();
 
@@ -412,7 +411,7 @@ namespace CraftingDocumentNS
 
         CraftingMatrix Transform { get; set; }
 
-        string Name { get; }
+        string Name { get; set; }
 
         bool IsSelected { get; set; }
         bool ForMultiply { get; set; }
@@ -458,6 +457,8 @@ namespace CraftingDocumentNS
 
     public interface ICraftingDocumentImageElement
     {
+        string Name { get; }
+
         CraftingUsage ContainedUsage { get; set; }
 
         float Opacity { get; set; }
@@ -478,6 +479,8 @@ namespace CraftingDocumentNS
 
     public interface ICraftingDocumentPathElement
     {
+        string Name { get; }
+
         CraftingPathType PathType { get; set; }
 
         string PenType { get; set; }
@@ -654,7 +657,7 @@ namespace CraftingDocumentNS
     { moveTo, lineTo, cubicBezierTo }
 
     public enum PathPropertyState
-    { unknown, on, mixed }
+    { unknown, on, mixed, off }
 
     public struct SelectedLetteringProperties
     {
@@ -672,8 +675,8 @@ namespace CraftingDocumentNS.ImageAlgorithms
 {
     public enum BorderTracerFillRule
     {
-        nonzero_winding,
-        evenodd
+        NonZero,
+        EvenOdd
     }
 
     public interface IBorderTracer
@@ -683,7 +686,7 @@ namespace CraftingDocumentNS.ImageAlgorithms
         /// </summary>
         /// <returns>List of holes, starting with the outermost rectangle 0,0,width,height e.g. the background.</returns>
         public (
-                string pathData, (int x, int y, int mask)[][] points, BorderTracerFillRule fillRule
+                string pathCommand, (int x, int y, int onOff)[][] polyPoints, BorderTracerFillRule fillRule
         )[] Convert01BitmapToPathEdges(byte[] bitmap, int width, int height, int leastPointsNeedsForHole);
     }
 }

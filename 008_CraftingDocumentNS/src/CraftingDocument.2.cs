@@ -569,7 +569,7 @@ namespace CraftingDocumentNS
                 .Where(x => x is ICraftingElementDrawable)
                 .Select(x => (x, x as ICraftingElementDrawable)).ToArray(),
                 (256, 256),
-                kv => xmlTextWriter.WriteAttributeString(kv.key, kv.value));
+                kv => xmlTextWriter.WriteAttributeString(kv.propName, kv.propValue));
 
             (byte[]? bytes, int w, int h) = thumbResult;
             if (bytes != null)

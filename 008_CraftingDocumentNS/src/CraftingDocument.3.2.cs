@@ -98,7 +98,7 @@ public partial class CraftingDocument : ICraftingDocument
             if (!colour.HasValue)
             {
                 var (ps,mc)= GetPathPrintMaterialColor(movingElements);
-                if(ps== PathPropertyState.MultipleValues)
+                if(ps== PathPropertyState.mixed)
                 {
                     (_, mc) = GetPathMaterialColor(movingElements);
                 }

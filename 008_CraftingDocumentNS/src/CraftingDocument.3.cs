@@ -239,7 +239,7 @@ namespace CraftingDocumentNS
                             // in their original order where the source element stood.
                             foreach (var path in pathElements.Reverse())
                             {
-                                var combinedPathElement = CreatePathElement(element, path.skPath);
+                                var combinedPathElement = CreatePathElement(element, path.path);
 
                                 combinedPathElement.SetPathProperties(combinedElementProperties, rgb);
                                 // The source transform is copied because the split subpaths are

@@ -1,4 +1,3 @@
-using quasaBex;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
@@ -26,7 +25,7 @@ namespace CraftingDocumentNS
         private void CleanupEmptyGroupsWithoutSelection(ICraftingDocument craftingDocument)
         {
             var actualElementCount = craftingDocument.RootElement.Enumerate()
-                .Where(x => x is not RootElement).Count();
+                .Where(x => x is not IRootElement).Count();
             for (int i = 0; i < actualElementCount; i++)
             {
                 var groups = craftingDocument.RootElement.Enumerate()
@@ -128,7 +127,7 @@ namespace CraftingDocumentNS
 
                 if (!ancestorSelected)
                 {
-                    if (element.ElementType() == CraftingElementType.Leaf)
+                    if (element.IsLeafNode())
                     {
                         element.GetLeafNodes();
                         tops.Add(element);
@@ -215,9 +214,9 @@ namespace CraftingDocumentNS
 
         #endregion 
 
-        public ICraftingDocumentElement RootElement => _rootElement;
+        public IRootElement RootElement => _rootElement;
 
-        IEnumerable<ICraftingDocumentElement> Enumerate => this._rootElement.Enumerate().Where(x => x is not RootElement);
+        IEnumerable<ICraftingDocumentElement> Enumerate => this._rootElement.Enumerate().Where(x => x is not IRootElement);
 
         public IEnumerable<(ICraftingDocumentElement element, SKMatrix matrix)> ElementsAndTransforms => EnumerateWithTransforms;
 
@@ -239,7 +238,7 @@ namespace CraftingDocumentNS
                 while (stack.Count > 0)
                 {
                     var element = stack.Pop();
-                    if (element is not RootElement)
+                    if (element is not IRootElement)
                     {
                         yield return (element, ptm[element]);
                     }
@@ -248,7 +247,7 @@ namespace CraftingDocumentNS
                     {
                         // A child's matrix is worked out before the child is popped, so the
                         // parent's entry always exists when it is looked up.
-                        ptm[child] = go(ptm[element], child.Transform);
+                        ptm[child] = ConcatTransform(ptm[element], child.Transform);
                         stack.Push(child);
                     }
                 }
@@ -345,7 +344,7 @@ namespace CraftingDocumentNS
             {
                 if (x is ICraftingElementLeaf leaf)
                 {
-                    if (leaf.Usage == CraftingUsage.draw)
+                    if (leaf.Usage == CraftingUsage.cutting)
                     {
                         return true;
                     }

@@ -23,7 +23,7 @@ namespace CraftingDocumentNS
             // This is a lazy query over Elements. It is evaluated again on every Count(), Where()
             // and foreach below, so removals made by the next loop and by the boundary check show
             // up in later reads.
-            IEnumerable<ICraftingDocumentElement> leafElementsToArrange = Elements.Where(x => ((x is ICraftingElementLeaf && (x as ICraftingElementLeaf).Usage == CraftingUsage.cut) || (x is ICraftingElementLeaf && (x as ICraftingElementLeaf).Usage == CraftingUsage.printing)));
+            IEnumerable<ICraftingDocumentElement> leafElementsToArrange = Elements.Where(x => ((x is ICraftingElementLeaf && (x as ICraftingElementLeaf).Usage == CraftingUsage.cutting) || (x is ICraftingElementLeaf && (x as ICraftingElementLeaf).Usage == CraftingUsage.printing)));
 
             // This loop removes elements from their parent's child list while it enumerates a
             // query built on Elements. It only works while Elements yields a collection that is

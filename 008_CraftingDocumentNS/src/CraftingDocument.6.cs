@@ -5,15 +5,6 @@ using System.Text.RegularExpressions;
 
 namespace CraftingDocumentNS
 {
-    public enum PasteResult
-    {
-        error_opening,
-        error_no_elements,
-        error_decrypting,
-        successOneElement,
-        successGroup
-    }
-
     public partial class CraftingDocument : ICraftingDocument
     {
         public void AddGroup(string addToNamedGroup, string nameOfNewGroup, CraftingMatrix transform)
@@ -172,7 +163,7 @@ namespace CraftingDocumentNS
         /// centre, wraps each in a group that carries its name and transform, and selects the
         /// result.
         /// </summary>
-        private void InsertImpl(IEnumerable<ICraftingDocumentElement> elements, (float, float)? sourceCentre, bool positionElementsAsSource, RootElement newRootElement)
+        private ICraftingDocumentElement InsertImpl(IEnumerable<ICraftingDocumentElement> elements, (float, float)? sourceCentre, bool positionElementsAsSource, RootElement newRootElement)
         {
             // With no centre supplied, the middle of the elements' combined transformed bounds is
             // used, and (0, 0) when there are no bounds.
@@ -184,6 +175,18 @@ namespace CraftingDocumentNS
                 {
                     sourceCentre = (bounds.Value.MidX, bounds.Value.MidY);
                 }
+            }
+
+            // Several elements go in one by one around their common centre, each after the one
+            // before, and all of them end up selected.
+            var several = elements.ToList();
+            if (several.Count > 1)
+            {
+                var inserted = several.Select(e => InsertImpl(new[] { e }, sourceCentre, positionElementsAsSource, newRootElement)).ToList();
+                var leaves = inserted.SelectMany(x => x.Enumerate().Where(y => y.IsLeafNode())).ToHashSet();
+                foreach (var swObj in newRootElement.Enumerate())
+                    swObj.IsSelected = leaves.Contains(swObj);
+                return inserted.Last();
             }
 
             var widthNew = WidthInMm;
@@ -226,7 +229,7 @@ namespace CraftingDocumentNS
                     Name = x.Name,
                     Transform = x.Transform,
                 };
-                x.Transform = CraftingMatrix.Identity;
+                x.Transform = CraftingMatrix.CreateIdentity();
                 x.Name = null;
                 svgGroup.Parent = newRootElement;
                 x.Parent = svgGroup;
@@ -238,8 +241,7 @@ namespace CraftingDocumentNS
             // Clears all selection first, so the inserted element is the only thing selected
             // afterwards.
             SetSelectedElement(null, false);
-            // First pulls a single item through the lazy projections, so only the first element of
-            // the sequence is cloned, wrapped and added.
+            // A single element is left here: it is cloned, wrapped and added.
             var insertedElement = insertedElements.First();
             newRootElement.GetChildList().Add(insertedElement);
 
@@ -266,7 +268,7 @@ namespace CraftingDocumentNS
                 lst.ForEach(x => x.Enumerate().ToList().ForEach(y => y.IsSelected = false));
                 // For a group the selection is set on every descendant as well as on the group,
                 // which matches how leaf-based selection is read elsewhere.
-                if (newly.ElementType() == CraftingElementTypeEnumeration.Group)
+                if (newly.ElementType() == CraftingElementType.group)
                 {
                     newly.Enumerate().ToList().ForEach(x => x.IsSelected = true);
                 }
@@ -289,6 +291,7 @@ namespace CraftingDocumentNS
                     swObj.IsSelected = leafNodesOfInserted.Contains(swObj);
                 }
             }
+            return insertedElement;
         }
 
         /// <summary>
@@ -337,7 +340,7 @@ namespace CraftingDocumentNS
                     Name = x.Name,
                     Transform = x.Transform,
                 };
-                x.Transform = CraftingMatrix.Identity;
+                x.Transform = CraftingMatrix.CreateIdentity();
                 x.Name = null;
                 svgGroup.Parent = newRootElement;
                 x.Parent = svgGroup;
@@ -398,7 +401,7 @@ namespace CraftingDocumentNS
             for (int i = 0; i < craftingDocumentElements.Count(); ++i)
             {
                 var child = craftingDocumentElements.ElementAt(i);
-                if (child.ElementType() == CraftingElementTypeEnumeration.Group)
+                if (child.ElementType() == CraftingElementType.group)
                 {
                     if (child.Children.Any(x => x.IsSelected))
                     {

@@ -1,7 +1,4 @@
-using CraftingRGB;
 using Microsoft.Maui.Graphics;
-using quasaBex.Crafting.Document;
-using quasaBex.Crafting.Utilities;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
@@ -331,7 +328,7 @@ namespace CraftingDocumentNS
 					pathProperties.StrokeWidth = stroke.Item2;
 					pathProperties.Stroke = stroke.Item1;
 				}
-				pathElement.SetPathProperties(pathProperties, color: color);
+				pathElement.SetPathProperties(pathProperties, materialColor: color);
 
 			}
 			InsertImpl(result.NewPaths, null, true, clonedElement);
@@ -480,6 +477,10 @@ namespace CraftingDocumentNS
         /// <summary>
         /// All values are in millimetres. A null boundary counts as fitting.
         /// </summary>
+        /// <summary>
+        /// The layout settings the boundary checks read.
+        /// </summary>
+        private struct u { public bool isNewCommandsRequired, isMatlessMaterial; public float materialSizeWidthInMm, materialSizeHeightInMm; }
         private bool IsWithinMaterialBoundary(SKRect? boundary, ref CraftingDocument.u a) {
             if (boundary.HasValue) {
                 float estimatedTextWidth = 2f;

@@ -4,16 +4,8 @@ using System.Linq;
 using SkiaSharp;
 using System.Collections;
 using CommunityToolkit.Mvvm.Messaging;
-using CraftingPrimitivesNS;
-using CraftingElementNS;
-using CraftingSerializableMeatNS;
-using CraftingCalculationNS;
-using DistributeNS;
 using Svg.Skia;
-using CraftingSerializableElementNS;
 using CraftingDocumentNS;
-using GlyphyzerNS;
-using CraftingElementInterfacesNS;
 
 namespace CraftingDocumentNS
 {
@@ -513,7 +505,7 @@ namespace CraftingDocumentNS
                 // The translations are relative. Results are materialised with ToList before any
                 // element moves, and any exception is swallowed, leaving earlier moves in place.
                 foreach (var (index, calculatedX) in DistributeAlgorithm.Distribute<ICraftingDocumentElement>
-                    (distributedElements, s => s.getCenterX(), s => s.getElementWidth()).ToList())
+                    (distributedElements, s => s.getElementBounds().Value.Left, s => s.getElementBounds().Value.Right).ToList())
                 {
                     distributedElements[index].TranslateElement((float)calculatedX, yDelta: 0);
                 }
@@ -570,7 +562,7 @@ namespace CraftingDocumentNS
                 List<ICraftingDocumentElement> distributedElements = TopMostSelectedElements().ToList();
 
                 foreach (var (index, calculatedY) in DistributeAlgorithm.Distribute<ICraftingDocumentElement>
-                    (distributedElements, s => s.getCenterY(), s => s.getElementHeight()).ToList())
+                    (distributedElements, s => s.getElementBounds().Value.Top, s => s.getElementBounds().Value.Bottom).ToList())
                 {
                     distributedElements[index].TranslateElement(  xDelta: 0,(float)calculatedY);
                 }

@@ -128,7 +128,7 @@ namespace CraftingDocumentNS
 
 			var						pixelsIn		=	bmpSource.Pixels.Where(c => c.Alpha >= 128).Select(c => (c.Red << 16) + (c.Green << 8) + c.Blue);
 
-			var						(pixelsOut, _)	=	CraftingDocumentNS.ImageAlgorithms.Octtree.Process(pixelsIn, targetNumberOfColours, bitsPerDim: 4);
+			var						(pixelsOut, _)	=	CraftingDocumentNS.ImageAlgorithms.Octtree.Process(pixelsIn, targetNumberOfColours, level: 4);
 
 			using ( bmpSource )
 			{

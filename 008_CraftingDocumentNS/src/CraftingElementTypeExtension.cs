@@ -1,5 +1,4 @@
 using CraftingDocumentNS;
-using CraftingDocumentNS.Serialization;
 namespace CraftingDocumentNS 
 {
 

@@ -60,6 +60,11 @@ namespace CraftingDocumentNS
         /// </summary>
         /// <param name="elements"></param>
         /// <returns></returns>
+        /// <summary>
+        /// The bounds of the given leaves of element; see the overload on a sequence.
+        /// </summary>
+        public static SKRect? CalculateTotalTransformedBounds(this ICraftingDocumentElement element, IEnumerable<ICraftingDocumentElement> leaves) => leaves.CalculateTotalTransformedBounds();
+
         public static SKRect? CalculateTotalTransformedBounds(this IEnumerable<ICraftingDocumentElement> elements)
         {
             SKRect Combine(SKRect e, SKRect b)
@@ -189,14 +194,14 @@ namespace CraftingDocumentNS
         /// offset into the element's local frame. The call silently does nothing when the parent
         /// chain is singular, because the offset cannot be expressed locally.
         /// </summary>
-        public static void TranslateElement(this ICraftingDocumentElement element, float x, float y)
+        public static void TranslateElement(this ICraftingDocumentElement element, float xDelta, float yDelta)
         {
             var parentTotalMatrix = element.Parent?.GetTotalMatrix() ?? SKMatrix.CreateIdentity();
             if (!parentTotalMatrix.IsInvertible)
             {
                 return;
             }
-            var m = SKMatrix.CreateTranslation(x, y);
+            var m = SKMatrix.CreateTranslation(xDelta, yDelta);
             var m2 = parentTotalMatrix
                 .PostConcat(m)
                 .PostConcat(parentTotalMatrix.Invert())
@@ -286,7 +291,7 @@ namespace CraftingDocumentNS
             }
         }
 
-        public static ICraftingDocumentElement HitTest(ICraftingDocumentElement rootElement, SKPoint ptDocument, float realWorldMmAsDocumentUnit, Func<ICraftingElementLeaf, bool> elementIncluded = null)
+        public static ICraftingDocumentElement HitTest(this ICraftingDocumentElement rootElement, SKPoint ptDocument, float realWorldMmAsDocumentUnit, Func<ICraftingElementLeaf, bool> elementIncluded = null)
         {
             elementIncluded = elementIncluded ?? (x => true);
             return HitTestImpl(rootElement.Children, ptDocument, realWorldMmAsDocumentUnit, elementIncluded);
@@ -529,7 +534,7 @@ namespace CraftingDocumentNS
             }
         }
 
-        public static ICraftingDocumentElement GetFirstElementInColor(ICraftingDocumentElement rootElement, Func<ICraftingElementLeaf, bool> elementIncluded)
+        public static ICraftingDocumentElement GetFirstElementInColor(this ICraftingDocumentElement rootElement, Func<ICraftingElementLeaf, bool> elementIncluded)
         {
             foreach (var element in rootElement.Enumerate())
             {

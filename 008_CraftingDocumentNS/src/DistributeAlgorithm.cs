@@ -1,4 +1,3 @@
-using CraftingFileFormatVX;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -307,7 +307,7 @@ namespace CraftingDocumentNS
         /// Returns null when the text does not parse or no picture can be rendered. The base64 of
         /// the UTF-8 bytes is kept as the stored data.
         /// </summary>
-        public static EmbeddedSvgElement Create(string svg, int? DPI)
+        public static EmbeddedSvgElement Create(string svg, int? DPI = null)
         {
             var svgStringAsUtf8Bytes = Encoding.UTF8.GetBytes(svg);
 
@@ -445,7 +445,7 @@ namespace CraftingDocumentNS
         /// back to 96. Em, Ex and Percentage use fixed factors, so a percentage is not taken
         /// relative to anything. Any other unit type is passed through with its number unchanged.
         /// </summary>
-        public static SvgUnit ConvertToMm(SvgUnit value, int? DPI)
+        public static SvgUnit ConvertToMm(SvgUnit value, int? DPI = null)
         {
             SvgUnit Converted(float m)
             {

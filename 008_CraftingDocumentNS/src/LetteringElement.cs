@@ -1017,7 +1017,7 @@ namespace CraftingDocumentNS
             // Throws when neither plain nor complete encrypted path data is present.
             if (xnodeD == null && !this.IsProtected)
             {
-                throw new CraftingDocumentOpenSaveException("Bad ccm.path element data.", null);
+                throw new CraftingDocumentOpenSaveException("Bad ccm.path element data.", innerException: null);
             }
 
             var xnodeStroke = node.Attributes.GetNamedItem("stroke");

@@ -13,6 +13,15 @@ namespace CraftingDocumentNS
 		}
 	}
 	
+	/// <summary>
+	/// What PltGenerator.CreatePlt produces: the command text for the cutter.
+	/// </summary>
+	public class PltContents
+	{
+	  public PltContents(string pltCommands) { PltCommands = pltCommands; }
+	  public string PltCommands { get; }
+	}
+
 	public class PltParameters
 	{
 	  public int Velocity;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Linq;
 
-using ShapeIterators;
 namespace CraftingDocumentNS
 {
     /// <summary>

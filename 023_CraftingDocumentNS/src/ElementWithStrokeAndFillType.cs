@@ -154,7 +154,7 @@ namespace CraftingDocumentNS
             if (!canBeParsed)
             {
                 throw new CraftingDocumentOpenSaveException("Unable to parse svg.path.d data.",
-                    null);
+                    innerException: null);
             }
 
             SvgPathData = pathD;

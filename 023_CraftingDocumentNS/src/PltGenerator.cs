@@ -10,35 +10,35 @@ namespace CraftingDocumentNS
 {
     public class PltGenerator
     {
-        public static string CreatePlt(
+        public static PltContents CreatePlt(
             ICraftingDocument craftingDocument,
             CraftingParameters craftingParams,
             PltParameters pltParams)
         {
-            return new PltGenerator
+            return new PltContents(new PltGenerator
             {
                 CraftingDocument = craftingDocument,
                 DocumentHeightHintInPLTUnits = 0,
                 PltMode = EPltMode.cyreRa,
                 CraftingParams = craftingParams,
                 PltParams = pltParams
-            }.CreatePlt();
+            }.CreatePlt());
         }
-        public static string CreatePlt(
+        public static PltContents CreatePlt(
              ICraftingDocument craftingDocument,
              CraftingParameters craftingParams,
              PltParameters pltParams,
              EPltMode pltMode,
              int documentHeightHintInPLTUnits)
         {
-            return new PltGenerator
+            return new PltContents(new PltGenerator
             {
                 CraftingDocument = craftingDocument,
                 DocumentHeightHintInPLTUnits = documentHeightHintInPLTUnits,
                 PltMode = pltMode,
                 CraftingParams = craftingParams,
                 PltParams = pltParams
-            }.CreatePlt();
+            }.CreatePlt());
         }
 
         ICraftingDocument CraftingDocument { get; set; }

@@ -32,7 +32,7 @@ namespace CraftingDocumentNS.ImageAlgorithms
 	      var rect = (new[]{(left,top,1),(right,top,1),(right,bottom,1),(left,bottom,1),(left,top,1)});
 	      var poly = (new[] {rect});
 		  return([
-	        ($"M{left},{top} L{right},{top} L{right},{bottom} L{left},{bottom}z", poly, BorderTracerFillRule.evenodd)
+	        ($"M{left},{top} L{right},{top} L{right},{bottom} L{left},{bottom}z", poly, BorderTracerFillRule.EvenOdd)
 	      ]);
 	    } 
 	    else

@@ -64,7 +64,7 @@ namespace CraftingDocumentNS.ImageAlgorithms
       var pathCount = pathEdges.Count();
       foreach (var p in pathEdges)
       {
-        var ele = ElementFactory.CreateCutPathWithSvgPathData(p.PathData, CraftingDocumentRGB.FromHex(MaterialColorAsHexString));
+        var ele = ElementFactory.CreateCutPathWithSvgPathData(p.d, CraftingDocumentRGB.FromHex(MaterialColorAsHexString));
         // Drops degenerate traces that have no width and no height.
         if(ele.getElementHeight() != 0 || ele.getElementWidth() != 0)
         {
@@ -234,7 +234,7 @@ namespace CraftingDocumentNS.ImageAlgorithms
       var pathEdges = tracer.Convert01BitmapToPathEdges(bytes, finalWidth, finalHeight, ExcludeHolesSwitch ? 1 : int.MaxValue);
       foreach (var p in pathEdges)
       {
-        var ele = ElementFactory.CreateCutPathWithSvgPathData(p.PathData, CraftingDocumentRGB.FromHex(MaterialColorAsHexString));
+        var ele = ElementFactory.CreateCutPathWithSvgPathData(p.d, CraftingDocumentRGB.FromHex(MaterialColorAsHexString));
 
         if (ele is ICraftingDocumentPathElement)
         {
@@ -570,8 +570,8 @@ namespace CraftingDocumentNS.ImageAlgorithms
               paint.TextAlign = SKTextAlign.Center;
               foreach (var p in pathEdges)
               {
-                var pathData = p.PathData;
-                var fr = p.FillRule;
+                var pathData = p.d;
+                var fr = p.fillRule;
                 var path = SKPath.ParseSvgPathData(pathData);
                 path.FillType = (fr == 0 ? SKPathFillType.Winding : SKPathFillType.EvenOdd);
                 canvas.DrawPath(path, paint);
@@ -677,8 +677,8 @@ namespace CraftingDocumentNS.ImageAlgorithms
               };
               foreach (var p in pathEdges)
               {
-                var pathData = p.PathData;
-                var fr = p.FillRule;
+                var pathData = p.d;
+                var fr = p.fillRule;
                 var path = SKPath.ParseSvgPathData(pathData);
                 path.FillType = (fr == 0 ? SKPathFillType.Winding : SKPathFillType.EvenOdd);
                 canvas.DrawPath(path, paint);
@@ -778,8 +778,8 @@ namespace CraftingDocumentNS.ImageAlgorithms
               };
               foreach (var p in pathEdges)
               {
-                var pathData = p.PathData;
-                var fr = p.FillRule;
+                var pathData = p.d;
+                var fr = p.fillRule;
                 var path = SKPath.ParseSvgPathData(pathData);
                 path.FillType = (fr == 0 ? SKPathFillType.Winding : SKPathFillType.EvenOdd);
                 canvas.DrawPath(path, paint);
