@@ -8,7 +8,7 @@ using System.Text.Json;
 namespace MauiHost;
 
 /// <summary>Gives MAUI Essentials their implementations, as a platform head does once at start.</summary>
-public static class HeadlessPlatform
+public static partial class HeadlessPlatform
 {
     /// <summary>Where Preferences, SecureStorage, AppData and Cache are kept (default ~/.quaviZo).</summary>
     public static string DataFolder { get; private set; }
@@ -33,6 +33,7 @@ public static class HeadlessPlatform
         Set(typeof(Clipboard), new HostClipboard());
         Set(typeof(FilePicker), new HostFilePicker());
         Set(typeof(VersionTracking), null); // MAUI's own, made again over these Preferences when next used
+        DependencyService.Register<Microsoft.Maui.Controls.Internals.IFontNamedSizeService, HostFontSizes>();
         UiThread.Install();
     }
 

@@ -67,7 +67,7 @@ public sealed class HeadlessApp : IPlatformApplication, IDisposable
         HeadlessPlatform.AppInfo.ReadFrom(app.GetType().Assembly);
         app.Handler = new HostHandler(new MauiContext(appScope));
 
-        var windowContext = new MauiContext(appScope.CreateScope().ServiceProvider);
+        var windowContext = new MauiContext(new WindowServices(appScope.CreateScope().ServiceProvider));
         var window = app.CreateWindow(new ActivationState(windowContext));
         Window = window as Window;
         window.Handler = new HostHandler(windowContext);

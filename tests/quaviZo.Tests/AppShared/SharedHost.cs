@@ -1,5 +1,4 @@
 using MauiHost;
-using Microsoft.Maui.Controls.Internals;
 using Microsoft.Extensions.DependencyInjection;
 using quasaBex.App.Shared.Services;
 using NavigationType = quasaBex.App.Shared.Services.NavigationType;
@@ -15,20 +14,7 @@ static class SharedHost
     static Task<HeadlessApp> _app;
     public static Task<HeadlessApp> App => _app ??= Start();
 
-    static Task<HeadlessApp> Start()
-    {
-        // Named font sizes (FontSize="Large") need the platform's size service; until the host
-        // registers one, a plain table stands in.
-        if (DependencyService.Get<IFontNamedSizeService>() == null)
-            DependencyService.Register<IFontNamedSizeService, NamedSizes>();
-        return HeadlessApp.StartAsync(CreateApp, Directory.CreateTempSubdirectory("appshared").FullName);
-    }
-
-    class NamedSizes : IFontNamedSizeService
-    {
-        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) =>
-            size switch { NamedSize.Micro => 10, NamedSize.Small => 12, NamedSize.Large => 20, _ => 14 };
-    }
+    static Task<HeadlessApp> Start() => HeadlessApp.StartAsync(CreateApp, Directory.CreateTempSubdirectory("appshared").FullName);
 
     static MauiApp CreateApp()
     {
