@@ -94,6 +94,22 @@ public class PreprocessingParameters
 
     [JsonProperty("thickness", NullValueHandling = NullValueHandling.Ignore)]
     public int? Thickness { get; set; }
+
+    // Monochrome step: how the photo is turned into the black-and-white stitch matrix.
+    [JsonProperty("image_format", NullValueHandling = NullValueHandling.Ignore)]
+    public ImageFormat? ImageFormat { get; set; }
+
+    [JsonProperty("color_threshold", NullValueHandling = NullValueHandling.Ignore)]
+    public int? ColorThreshold { get; set; }
+
+    [JsonProperty("threshold", NullValueHandling = NullValueHandling.Ignore)]
+    public int? Threshold { get; set; }
+
+    [JsonProperty("gradient", NullValueHandling = NullValueHandling.Ignore)]
+    public int? Gradient { get; set; }
+
+    [JsonProperty("edge_detector", NullValueHandling = NullValueHandling.Ignore)]
+    public EdgeDetectEnum? EdgeDetector { get; set; }
 }
 
 public enum Function
@@ -101,5 +117,31 @@ public enum Function
     Blur,
     Erode,
     Invert,
-    Threshold
+    Threshold,
+    Monochrome
+}
+
+public enum ImageFormat
+{
+    Halftone
+}
+
+public enum EdgeDetectEnum
+{
+    B1
+}
+
+/// <summary>
+/// The stitch canvas as the Monochrome step leaves it, with the settings the stitch generation uses.
+/// </summary>
+public class PhotoForPreview
+{
+    public ImageFormat ImageFormat { get; set; }
+    public byte[]? ImageBytes { get; set; }
+    public double ImageWidthMm { get; set; }
+    public double ImageHeightMm { get; set; }
+    public int ColorThreshold { get; set; }
+    public int Threshold { get; set; }
+    public int Gradient { get; set; }
+    public EdgeDetectEnum EdgeDetector { get; set; }
 }

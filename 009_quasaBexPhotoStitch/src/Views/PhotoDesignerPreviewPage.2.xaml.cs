@@ -75,7 +75,7 @@ public partial class PhotoDesignerPreviewPage : ContentPage, ICameraPreviewProce
             // generate one from the snapshot
             IQRBitMatrix matrix = await Task.Run(() =>
             {
-                var bitMatrix = new QRBitMatrix(bmp.Width, bmp.Height);
+                IQRBitMatrix bitMatrix = new QRBitMatrix(bmp.Width, bmp.Height);
                 for (int y = 0; y < bmp.Height; y++)
                 {
                     for (int x = 0; x < bmp.Width; x++)

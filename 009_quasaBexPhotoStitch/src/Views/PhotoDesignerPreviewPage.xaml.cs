@@ -13,6 +13,7 @@ using SkiaSharp;
 using SkiaSharp.Views.Maui;
 using SkiaSharp.Views.Maui.Controls;
 using quasaBex.PhotoStitch.Models;
+using ImageFormat = quasaBex.PhotoStitch.Models.ImageFormat;
 
 namespace quasaBex.PhotoStitch.Views;
 
@@ -119,9 +120,9 @@ public partial class PhotoDesignerPreviewPage : ContentPage, ICameraPreviewProce
 
         try
         {
-            SetCameraControlEnabled(false);
+            SetTakePhotoAvailable(false);
 
-            var f = ImageFormat.PNG;
+            var f = Camera.MAUI.ImageFormat.PNG;
             var photo = cameraView.GetSnapShot(f) as IStreamImageSource;
             if (photo == null) return;
 
@@ -139,7 +140,7 @@ public partial class PhotoDesignerPreviewPage : ContentPage, ICameraPreviewProce
             if (start.Width != start.Height)
             {
                 using var old = start;
-                start = CropToSquare(old);
+                start = MakeSquare(old);
             }
             ViewModel.Photo = SKImage.FromBitmap(start);
             // Imported photos are fitted inside the canvas rather than cropped to fill it, and
@@ -152,7 +153,7 @@ public partial class PhotoDesignerPreviewPage : ContentPage, ICameraPreviewProce
         }
         finally
         {
-            SetCameraControlEnabled(true);
+            SetTakePhotoAvailable(true);
         }
     }
 
@@ -283,9 +284,9 @@ public partial class PhotoDesignerPreviewPage : ContentPage, ICameraPreviewProce
                 tableValue[i] = i < thresholdValue ? (byte)0 : (byte)255;
         }
 
-        // A null alpha table leaves alpha unchanged, and the same table is used for each colour
-        // channel.
-        return SKColorFilter.CreateTable(null, tableValue, tableValue, tableValue);
+        // An identity alpha table leaves alpha unchanged (SkiaSharp 3 takes no null table), and the
+        // same table is used for each colour channel.
+        return SKColorFilter.CreateTable(Enumerable.Range(0, 256).Select(i => (byte)i).ToArray(), tableValue, tableValue, tableValue);
     }
 
     private async Task GenerateStitchesAsync(SKImage snapshot)
@@ -307,13 +308,14 @@ public partial class PhotoDesignerPreviewPage : ContentPage, ICameraPreviewProce
         ViewModel.PhotoForPreviewPage.ImageFormat = preselectedImageFormat.GetValueOrDefault(ImageFormat.Halftone);
         // The snapshot is encoded as BMP, so the canvas pixels are passed on without lossy
         // compression.
-        ViewModel.PhotoForPreviewPage.ImageBytes = SKImageExtensions.Encode(snapshot, SKEncodedImageFormat.Bmp, 100)?.ToArray();
+        ViewModel.PhotoForPreviewPage.ImageBytes = snapshot.Encode(SKEncodedImageFormat.Bmp, 100)?.ToArray();
         ViewModel.PhotoForPreviewPage.ImageWidthMm = widthIntToMM;
         ViewModel.PhotoForPreviewPage.ImageHeightMm = heightIntToMM;
         ViewModel.PhotoForPreviewPage.ColorThreshold = colorThreshold.GetValueOrDefault(128);
         ViewModel.PhotoForPreviewPage.Threshold = threshold.GetValueOrDefault(90);
         ViewModel.PhotoForPreviewPage.Gradient = gradient.GetValueOrDefault(48);
         ViewModel.PhotoForPreviewPage.EdgeDetector = edgeDetector.GetValueOrDefault(EdgeDetectEnum.B1);
+        await ProcessPreviewFrameInternal(snapshot);
     }
 
     #region Touch effects (editor)

@@ -32,13 +32,13 @@ public class ColorBlockViewModel : ObservableObject
     {
         this.ColorBlock = colorBlock;
         var stopCode = this.ColorBlock.ThreadColors?.FirstOrDefault()?.threadColor;
-        if (this.ColorBlock.Type == ColorBlockType.Basting)
+        if (this.ColorBlock.Type == ColorBlockType.basting)
         {
             // Basting blocks always draw as a light dashed line, 6 on and 4 off, regardless of
             // their thread colour.
             this.Color = new SolidColorBrush(Microsoft.Maui.Graphics.Color.FromArgb("F0F0F0"));
             this.DashArray = new DoubleCollection { 6, 4 };
-            this.BastingInfo = i18n.GetString(LanguageKeys.StitchSoftwareBasting);
+            this.BastingInfo = i18n.GetString(LanguageKeys.basting);
         }
         else
         {

@@ -169,7 +169,7 @@ public class MachineStatusPageViewModel : ViewModelBase
         if (currentState.Equals("server-error"))
         {
             this.SvgIconMessageVisible = true;
-            this.Title = this._i18n.GetString2(LanguageKeys.FailedToCommunicateWithServer, "Failed to communicate with server");
+            this.Title = this._i18n.GetString2(LanguageKeys.failed_to_communicate_with_server, "Failed to communicate with server");
             this.IconName = "popup_status_error";
         }
         else if (currentState.Equals("change-thread"))
@@ -179,37 +179,37 @@ public class MachineStatusPageViewModel : ViewModelBase
         else if (currentState.Equals("cut-thread"))
         {
             this.SvgIconMessageVisible = true;
-            this.Title = this._i18n.GetString(LanguageKeys.CuttingThread);
+            this.Title = this._i18n.GetString(LanguageKeys.cut_thread);
             this.IconName = "popup_thread_cut";
         }
         else if (currentState.Equals("turn-hoop"))
         {
             this.SvgIconMessageVisible = true;
-            this.Title = this._i18n.GetString(LanguageKeys.ManuallyTurnHoop);
+            this.Title = this._i18n.GetString(LanguageKeys.turn_hoop);
             this.IconName = "popup_hoop_turn";
         }
         else if (currentState.Equals("flip-hoop"))
         {
             this.SvgIconMessageVisible = true;
-            this.Title = this._i18n.GetString(LanguageKeys.ManuallyFlipHoop);
+            this.Title = this._i18n.GetString(LanguageKeys.flip_hoop);
             this.IconName = "popup_hoop_flip";
         }
         else if (currentState.Equals("turn-hoop-and-change-thread"))
         {
             this.SvgIconMessageVisible = true;
-            this.Title = this._i18n.GetString(LanguageKeys.ManuallyTurnHoopAndChangeThread);
+            this.Title = this._i18n.GetString(LanguageKeys.turn_hoop_and_change_thread);
             this.IconName = "popup_hoop_turn";
         }
         else if (currentState.Equals("flip-hoop-and-change-thread"))
         {
             this.SvgIconMessageVisible = true;
-            this.Title = this._i18n.GetString(LanguageKeys.ManuallyFlipHoopAndChangeThread);
+            this.Title = this._i18n.GetString(LanguageKeys.flip_hoop_and_change_thread);
             this.IconName = "popup_hoop_flip";
         }
         else if (currentState.Equals("embroidery-finished"))
         {
             this.SvgIconMessageVisible = true;
-            this.Title = this._i18n.GetString(LanguageKeys.EmbroideryFinished);
+            this.Title = this._i18n.GetString(LanguageKeys.embroidery_finished);
             this.IconName = "popup_status_finished";
             this.Analytics.TrackEvent("monitor_end", new Dictionary<string, object>
             {
@@ -222,19 +222,19 @@ public class MachineStatusPageViewModel : ViewModelBase
         else if (currentState.Equals("thread-breakage"))
         {
             this.SvgIconMessageVisible = true;
-            this.Title = this._i18n.GetString(LanguageKeys.ThreadBreakage);
+            this.Title = this._i18n.GetString(LanguageKeys.thread_breakage);
             this.IconName = "popup_thread_breakage";
         }
         else if (currentState.Equals("embroidery-stopped-by-user") || currentState.Equals("embroidery-stopped"))
         {
             this.SvgIconMessageVisible = true;
-            this.Title = this._i18n.GetString(LanguageKeys.EmbroideryStopped);
+            this.Title = this._i18n.GetString(LanguageKeys.embroidery_stopped);
             this.IconName = "popup_status_stopped";
         }
         else if (currentState.Equals("bobbin-empty"))
         {
             this.SvgIconMessageVisible = true;
-            this.Title = this._i18n.GetString(LanguageKeys.BobbinEmpty);
+            this.Title = this._i18n.GetString(LanguageKeys.bobbin_empty);
             this.IconName = "popup_bobbin_empty";
         }
     }
@@ -245,11 +245,11 @@ public class MachineStatusPageViewModel : ViewModelBase
         // the monitor view model and its previous colour block set; only a ribbon block produces
         // content.
         ColorBlock colorBlock = this._monitorPageViewModel.PreviousColorBlock.ColorBlock;
-        if (colorBlock != null && colorBlock.Type == ColorBlockType.Ribbon)
+        if (colorBlock != null && colorBlock.Type == ColorBlockType.ribbon)
         {
             Console.WriteLine("Dialog Open (previous state) after ribbon");
-            this.Title = this._i18n.GetString(LanguageKeys.RemoveRemainingRibbon);
-            this.Message = this._i18n.GetString(LanguageKeys.CutRibbonTo) + " " + this._i18n.GetString(LanguageKeys.Length40Cm);
+            this.Title = this._i18n.GetString(LanguageKeys.change_from_ribbon_title);
+            this.Message = this._i18n.GetString(LanguageKeys.remove_ribbon_attachment);
             this.SvgIconMessageVisible = true;
             this.IconName = "popup_remove_ribbon_attachment";
         }
@@ -261,11 +261,11 @@ public class MachineStatusPageViewModel : ViewModelBase
         if (currentColorBlock == null) return;
         ColorBlock previousColorBlock = this._monitorPageViewModel?.PreviousColorBlock?.ColorBlock;
 
-        if (currentColorBlock.Type == ColorBlockType.Thread)
+        if (currentColorBlock.Type == ColorBlockType.thread)
         {
             Console.WriteLine("Dialog Open change thread");
             this.ChangeThreadVisible = true;
-            this.Title = this._i18n.GetString(LanguageKeys.ChangeThread);
+            this.Title = this._i18n.GetString(LanguageKeys.change_thread);
             // Empty thread fields are dropped, so the lines hold only the manufacturer, number and
             // nickname that are present.
             this.Message = string.Join("\n", new[] {
@@ -280,11 +280,11 @@ public class MachineStatusPageViewModel : ViewModelBase
                 this.Color = new SolidColorBrush(Microsoft.Maui.Graphics.Color.FromArgb(stopCode));
             }
         }
-        else if (currentColorBlock.Type == ColorBlockType.CuttingNeedle)
+        else if (currentColorBlock.Type == ColorBlockType.cutting)
         {
             Console.WriteLine("Dialog Open cutting needle");
             this.SvgIconMessageVisible = true;
-            this.Title = this._i18n.GetString(LanguageKeys.ChangeNeedle);
+            this.Title = this._i18n.GetString(LanguageKeys.change_to_cutting_needle);
 
             var needleNumber = currentColorBlock.GetCuttingNeedleNumber();
             // check if specific icon exists
@@ -297,31 +297,31 @@ public class MachineStatusPageViewModel : ViewModelBase
                 this.IconName = $"popup_needle_1";
             }
         }
-        else if (currentColorBlock.Type == ColorBlockType.Felting)
+        else if (currentColorBlock.Type == ColorBlockType.felting)
         {
             Console.WriteLine("Dialog Open felting");
             this.SvgIconMessageVisible = true;
-            this.Title = this._i18n.GetString(LanguageKeys.ChangeFeltingNeedle);
+            this.Title = this._i18n.GetString(LanguageKeys.change_to_felting_needle);
             this.IconName = "popup_needle_felting";
         }
-        else if (currentColorBlock.Type == ColorBlockType.Ribbon)
+        else if (currentColorBlock.Type == ColorBlockType.ribbon)
         {
             // The first ribbon block in a run asks to attach the ribbon; a ribbon that follows
             // another ribbon asks to cut it.
-            if (previousColorBlock == null || previousColorBlock.Type != ColorBlockType.Ribbon)
+            if (previousColorBlock == null || previousColorBlock.Type != ColorBlockType.ribbon)
             {
                 Console.WriteLine("Dialog Open first ribbon");
                 this.SvgIconMessageVisible = true;
-                this.Title = this._i18n.GetString(LanguageKeys.AttachRibbonTo);
-                this.Message = this._i18n.GetString(LanguageKeys.RibbonLength40Cm);
+                this.Title = this._i18n.GetString(LanguageKeys.change_to_ribbon_title);
+                this.Message = this._i18n.GetString(LanguageKeys.change_to_ribbon);
                 this.IconName = "popup_ribbon_attachment";
             }
-            else if (previousColorBlock != null && previousColorBlock.Type == ColorBlockType.Ribbon)
+            else if (previousColorBlock != null && previousColorBlock.Type == ColorBlockType.ribbon)
             {
                 Console.WriteLine("Dialog Open between ribbons");
                 this.SvgIconMessageVisible = true;
-                this.Title = this._i18n.GetString(LanguageKeys.CutRibbon);
-                this.Message = this._i18n.GetString(LanguageKeys.CutRibbonTo) + " " + this._i18n.GetString(LanguageKeys.Length60Cm);
+                this.Title = this._i18n.GetString(LanguageKeys.change_ribbon);
+                this.Message = this._i18n.GetString(LanguageKeys.cut_ribbon_description) + " " + this._i18n.GetString(LanguageKeys.cut_ribbon_description_addendum);
                 this.IconName = "popup_ribbon_cut";
             }
         }

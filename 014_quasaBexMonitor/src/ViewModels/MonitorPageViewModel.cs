@@ -866,9 +866,9 @@ namespace quasaBex.Monitor.ViewModels
                             "embroidery-stopped-by-user" != state &&
                             "bobbin-empty" != state)
                         {
-                            // A dialog for the previous state is shown only when leaving a TieUnit
-                            // block for a non-TieUnit block.
-                            if (PreviousColorBlock.ColorBlock?.Type == ColorBlockType.TieUnit && CurrentColorBlock?.ColorBlock.Type != ColorBlockType.TieUnit)
+                            // A dialog for the previous state is shown only when leaving a ribbon
+                            // block for a non-ribbon block.
+                            if (PreviousColorBlock.ColorBlock?.Type == ColorBlockType.ribbon && CurrentColorBlock?.ColorBlock.Type != ColorBlockType.ribbon)
                             {
                                 await DisplayStatusDialogForPreviousState();
                             }

@@ -3,6 +3,7 @@ using Camera.MAUI;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.Views;
 using quasaBex.DesignPlacement.Services;
+using quasaBex.EmbSupport.Interfaces;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Hosting;
 
@@ -46,11 +47,12 @@ public static class Plugin
 		builder.Services.AddTransient<SelectHoopPopupPageViewModel>();
 	}
 	/// <summary>
-	/// Adds the camera view handlers and a single shared hoop service for the app's lifetime.
+	/// Adds the camera view handlers and a single shared hoop service and hoop finder for the app's lifetime.
 	/// </summary>
 	public static void SetupServices(MauiAppBuilder builder)
 	{
 		builder.UseMauiCameraView();
 		builder.Services.AddSingleton<IHoopService, HoopService>();
+		builder.Services.AddSingleton<IHoopFinder, HoopFinder>();
 	}
 }
