@@ -6,6 +6,8 @@ namespace Mopups.Interfaces
     public interface IPopupNavigation
     {
         IReadOnlyList<PopupPage> PopupStack { get; }
+        /// <summary>Raised after a page has left the stack, however it was closed.</summary>
+        event EventHandler<PopupPage> Popped;
         Task PushAsync(PopupPage page, bool animate = true);
         Task PopAsync(bool animate = true);
         Task PopAllAsync(bool animate = true);
@@ -27,6 +29,8 @@ namespace Mopups.Services
         readonly object _gate = new();
 
         public IReadOnlyList<PopupPage> PopupStack { get { lock (_gate) return _stack.ToList(); } }
+
+        public event EventHandler<PopupPage> Popped;
 
         public async Task PushAsync(PopupPage page, bool animate = true)
         {
@@ -73,6 +77,7 @@ namespace Mopups.Services
             lock (_gate)
                 if (_parented.Remove(page))
                     page.Parent = null;
+            Popped?.Invoke(this, page);
         }
     }
 }

@@ -37,9 +37,17 @@ namespace Mopups.PreBaked.Services
             var page = new TPopupPage();
             page.SetViewModel(modalVM);
             var done = modalVM.BeginShow(page);
-            page.Disappearing += (_, _) => modalVM.Complete(page, default);
-            await MopupService.Instance.PushAsync(page);
-            return await done;
+            EventHandler<PopupPage> popped = (_, p) => { if (p == page) modalVM.Complete(page, default); };
+            MopupService.Instance.Popped += popped;
+            try
+            {
+                await MopupService.Instance.PushAsync(page);
+                return await done;
+            }
+            finally
+            {
+                MopupService.Instance.Popped -= popped;
+            }
         }
     }
 }
@@ -81,15 +89,18 @@ namespace Mopups.PreBaked.AbstractClasses
             }
         }
 
-        /// <summary>Closes the shown popup of type TPopupPage and hands returnableValue to whoever pushed it.</summary>
-        protected async void SafeCloseModal<TPopupPage>(TReturnable returnableValue = default) where TPopupPage : PopupPage
+        /// <summary>Closes the shown popup of type TPopupPage bound to this view model and hands
+        /// returnableValue to whoever pushed it.</summary>
+        protected async void SafeCloseModal<TPopupPage>(TReturnable returnableValue = default)
         {
-            var page = MopupService.Instance.PopupStack.LastOrDefault(p => p is TPopupPage && _shown.ContainsKey(p));
+            var page = MopupService.Instance.PopupStack.LastOrDefault(p => p is TPopupPage && (IsShowing(p) || p.BindingContext == this));
             if (page == null)
                 return;
             Complete(page, returnableValue);
             await MopupService.Instance.RemovePageAsync(page);
         }
+
+        bool IsShowing(PopupPage page) { lock (_shown) return _shown.ContainsKey(page); }
 
         internal Task<TReturnable> BeginShow(PopupPage page)
         {
