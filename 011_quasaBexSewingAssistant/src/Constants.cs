@@ -22,6 +22,7 @@ public static class Constants
 	/// Chooses which image host is used; the other two hosts are kept for switching.
 	/// </summary>
 	public const string S3Url = S3Url_Cloudfront_Prod;
+	public const string ImageUrlCloudFormat = S3Url;
 	public const string SewingAssistantImagesZipFileName = "SewingAssistantImages.zip";
 
 	private const string Dev_Support_Email = "developer@support.example";

@@ -1,7 +1,5 @@
 namespace quasaBex.SewingAssistant;
 
-using Android.Webkit;
-using Android.Widget;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Handlers;
 

@@ -30,10 +30,10 @@ namespace quasaBex.SewingAssistant
 
             #region HomePage
             Routing.RegisterRoute(nameof(Views.HomePage), typeof(Views.HomePage));
-            // On iOS, whenever a viewport size has been determined, the home page and its view
+            // On iOS (where a viewport size is always determined) the home page and its view
             // model are singletons, so one instance and its state last for the app's lifetime.
             // Everywhere else each resolution creates a fresh pair.
-            if (DisplayUtility.ViewportSize != App.Shared.Utility.ViewportSize.None && DeviceInfo.Platform == DevicePlatform.iOS)
+            if (DeviceInfo.Platform == DevicePlatform.iOS)
             {
                 builder.Services.AddSingleton<Views.HomePage>();
                 builder.Services.AddSingleton<ViewModels.HomePageViewModel>();

@@ -18,7 +18,7 @@ namespace quasaBex.SewingAssistant.Converters
         /// of zero would make the float division infinite, so the int cast would give no meaningful
         /// value.
         /// </summary>
-        public static int PixelsToDp(float pixelValue)
+        public static int PixelsToDp(double pixelValue)
         {
             var displayInfo = DeviceDisplay.MainDisplayInfo;
             var dp = (int)(pixelValue / displayInfo.Density);

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using Microsoft.Maui.Controls;
 
-namespace quasaBex.ProjectReader.Converters
+namespace quasaBex.SewingAssistant.Converters
 {
     /// <summary>
     /// Returns true for any nonzero int, negatives included. Non-int values and null give false.

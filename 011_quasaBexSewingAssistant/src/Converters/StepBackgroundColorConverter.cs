@@ -1,3 +1,4 @@
+using quasaBex.App.Shared.Helpers;
 using System.Globalization;
 using quasaBex.SewingAssistant.Models;
 

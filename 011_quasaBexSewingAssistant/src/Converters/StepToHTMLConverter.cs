@@ -10,7 +10,7 @@ namespace quasaBex.SewingAssistant.Converters
 {
     public class StepToHTMLConverter : BaseOneWayValueConverter
     {
-        public static int PixelsToDp(float pixelValue)
+        public static int PixelsToDp(double pixelValue)
         {
             var displayInfo = DeviceDisplay.MainDisplayInfo;
             var dp = (int)(pixelValue / displayInfo.Density);

@@ -17,7 +17,7 @@ public class TechniqueStepToHTMLConverter : BaseOneWayValueConverter
     /// Divides raw pixels by display density and truncates. For example, 1080 px at density 2.75
     /// gives 392.
     /// </summary>
-    public static int PixelsToDp(float pixelValue)
+    public static int PixelsToDp(double pixelValue)
     {
         DisplayInfo mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
         return (int)(pixelValue / mainDisplayInfo.Density);

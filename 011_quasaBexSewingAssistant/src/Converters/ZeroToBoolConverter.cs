@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using Microsoft.Maui.Controls;
 
-namespace quasaBex.ProjectReader.Converters;
+namespace quasaBex.SewingAssistant.Converters;
 
 /// <summary>
 /// Returns true only for an int equal to 0. Any other type, including null, gives false.

@@ -1,4 +1,3 @@
-using quasaBex.ProjectReader.Extensions;
 using quasaBex.SewingAssistant.Services;
 using System;
 using System.Text;

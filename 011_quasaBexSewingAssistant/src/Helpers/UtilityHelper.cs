@@ -1,6 +1,4 @@
-using Microsoft.UI;
 using quasaBex.App.Shared.Helpers;
-using Microsoft.UI.Windowing;
 
 namespace quasaBex.SewingAssistant.Helpers;
 

@@ -1,6 +1,5 @@
 using SQLite;
 using quasaBex.App.Shared.Models;
-using quasaBex.App.Shared.Models.Tutorial;
 using quasaBex.SewingAssistant.Models;
 using Newtonsoft.Json;
 using SQLiteNetExtensions.Attributes;

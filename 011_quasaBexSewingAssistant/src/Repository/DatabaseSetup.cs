@@ -1078,7 +1078,7 @@ namespace quasaBex.SewingAssistant.Repository
             {
                 // insertOrReplace only affects keys that appeared after the snapshot, because rows
                 // already present were sent to the update branch.
-                await _connection.InsertAllAsync(insertList, insertOrReplace: true);
+                await _connection.InsertAllAsync(insertList, "OR REPLACE");
             }
             var keysInAccessoryLocalisations = new HashSet<(string, string)>(accessoryLocalisations.Select(m => (m.AccessoryID, m.LanguageCode)));
             var accessoryLocalisationToRemove = currentAccessoryLocalisations
@@ -1123,7 +1123,7 @@ namespace quasaBex.SewingAssistant.Repository
 
             if (insertList.Any())
             {
-                await _connection.InsertAllAsync(insertList, insertOrReplace: true);
+                await _connection.InsertAllAsync(insertList, "OR REPLACE");
             }
             var keysInAdvancedFeatureLocalisations = new HashSet<(string, string)>(AdvancedFeatureLocalisations.Select(m => (m.AdvancedFeatureID, m.LanguageCode)));
             var advancedFeatureLocalisationToRemove = currentAdvancedFeatureLocalisations
@@ -1169,7 +1169,7 @@ namespace quasaBex.SewingAssistant.Repository
 
             if (insertList.Any())
             {
-                await _connection.InsertAllAsync(insertList, insertOrReplace: true);
+                await _connection.InsertAllAsync(insertList, "OR REPLACE");
             }
             var keysInAdvancedTechniqueLocalisations = new HashSet<(string, string)>(advancedTechniqueLocalisations.Select(m => (m.AdvancedTechniqueID, m.LanguageCode)));
             var advancedTechniqueLocalisationToRemove = currentAdvancedTechniqueLocalisations
@@ -1214,7 +1214,7 @@ namespace quasaBex.SewingAssistant.Repository
 
             if (insertList.Any())
             {
-                await _connection.InsertAllAsync(insertList, insertOrReplace: true);
+                await _connection.InsertAllAsync(insertList, "OR REPLACE");
             }
            var keysInFabricLocalisations = new HashSet<(string, string)>(fabricLocalisations.Select(m => (m.FabricID, m.LanguageCode)));
             var fabricLocalisationToRemove = currentFabricLocalisations
@@ -1260,7 +1260,7 @@ namespace quasaBex.SewingAssistant.Repository
 
             if (insertList.Any())
             {
-                await _connection.InsertAllAsync(insertList, insertOrReplace: true);
+                await _connection.InsertAllAsync(insertList, "OR REPLACE");
             }
             var keysInFAQLocalisations = new HashSet<(string, string)>(FAQLocalisations.Select(m => (m.FAQID, m.LanguageCode)));
             var FAQLocalisationToRemove = currentFAQLocalisations
@@ -1305,7 +1305,7 @@ namespace quasaBex.SewingAssistant.Repository
 
             if (insertList.Any())
             {
-                await _connection.InsertAllAsync(insertList, insertOrReplace: true);
+                await _connection.InsertAllAsync(insertList, "OR REPLACE");
             }
             var keysInLearningLocalisations = new HashSet<(string, string)>(learningLocalisations.Select(m => (m.LearningID, m.LanguageCode)));
             var learningLocalisationToRemove = currentLearningLocalisations
@@ -1350,7 +1350,7 @@ namespace quasaBex.SewingAssistant.Repository
 
             if (insertList.Any())
             {
-                await _connection.InsertAllAsync(insertList, insertOrReplace: true);
+                await _connection.InsertAllAsync(insertList, "OR REPLACE");
             }
             var keysInPartListLocalisations = new HashSet<(string, string)>(partListLocalisations.Select(m => (m.PartListID, m.LanguageCode)));
             var partListLocalisationToRemove = currentPartListLocalisations
@@ -1395,7 +1395,7 @@ namespace quasaBex.SewingAssistant.Repository
 
             if (insertList.Any())
             {
-                await _connection.InsertAllAsync(insertList, insertOrReplace: true);
+                await _connection.InsertAllAsync(insertList, "OR REPLACE");
             }
             var keysInStitchLocalisations = new HashSet<(string, string)>(stitchLocalisations.Select(m => (m.StitchID, m.LanguageCode)));
             var stitchLocalisationToRemove = currentStitchLocalisations
@@ -1440,7 +1440,7 @@ namespace quasaBex.SewingAssistant.Repository
 
             if (insertList.Any())
             {
-                await _connection.InsertAllAsync(insertList, insertOrReplace: true);
+                await _connection.InsertAllAsync(insertList, "OR REPLACE");
             }
             var keysInTechniqueLocalisations = new HashSet<(string, string)>(techniqueLocalisations.Select(m => (m.TechniqueID, m.LanguageCode)));
             var techniqueLocalisationToRemove = currentTechniqueLocalisations

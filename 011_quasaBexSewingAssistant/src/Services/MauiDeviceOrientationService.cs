@@ -11,7 +11,7 @@ public class MauiDeviceOrientationService
 	{
 		// The comparison result is discarded, so this call only reads the current viewport size.
 		ViewportSize oldSize = DisplayUtility.ViewportSize;
-		oldSize.Equals(ViewportSize.Smallest);
+		oldSize.Equals(ViewportSize.Compact);
 	}
 
 	public void ResetOrientation()

@@ -17,7 +17,7 @@ public static class SAII18nExtensions
     /// Either a string in the language the user set on the device e.g. 'Wie ist Ihr Name?' (EN: 'What's your name?') or, in
     /// case the key wasn't found, the key name itself.
     /// </returns>
-    public static string GetString2(this SAII18n i18n, string keyName, string hint, CultureInfo? culture = null)
+    public static string GetString2(this SAII18n i18n, string keyName, string hint = null, CultureInfo? culture = null)
     {
         return i18n.GetString(keyName, culture);
     }    
@@ -33,7 +33,7 @@ public static class SAII18nExtensions
     /// Either a string in the language the user set on the device e.g. 'Wie ist Ihr Name?' (EN: 'What's your name?') or, in
     /// case the key wasn't found, the name of the key.
     /// </returns>
-    public static string GetString2(this SAII18n i18n, LanguageKeys keyName, string hint, CultureInfo? culture = null)
+    public static string GetString2(this SAII18n i18n, LanguageKeys keyName, string hint = null, CultureInfo? culture = null)
     {
         return i18n.GetString(keyName.ToString(), culture);
     }
@@ -89,4 +89,12 @@ public static class SAII18nExtensions
 		// Last resort: the unformatted translation, which may still contain placeholders.
 		return result;
 	}
+
+    /// <summary>
+    /// Returns the translated string of a LanguageKeys constant, or its name when there is none.
+    /// </summary>
+    public static string GetString(this SAII18n i18n, LanguageKeys keyName, CultureInfo? culture = null)
+    {
+        return i18n.GetString(keyName.ToString(), culture);
+    }
 }

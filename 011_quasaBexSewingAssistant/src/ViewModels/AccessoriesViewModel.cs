@@ -57,7 +57,7 @@ public partial class AccessoriesViewModel : ViewModelBase
         if (itemsCount > 0)
         {
             var viewportState = quasaBex.App.Shared.Utility.DisplayUtility.ViewportSize;
-            if (!viewportState.Equals(quasaBex.App.Shared.Utility.ViewportSize.Phone))
+            if (!viewportState.Equals(quasaBex.App.Shared.Utility.ViewportSize.Compact))
             {
                 // Items may already be flagged, so all flags are cleared before the first is
                 // selected; phones get no preselection.
@@ -80,7 +80,7 @@ public partial class AccessoriesViewModel : ViewModelBase
         // Nothing is logged until a machine name has been set.
         if (!string.IsNullOrEmpty(SelectedMachineName))
         {
-            Analytics.TrackEvent(eventName: "sewing_accessories_item_viewed", new Dictionary<string, object>()
+            Analytics.TrackEvent("sewing_accessories_item_viewed", new Dictionary<string, object>()
             {
                 {"accessory_name", selectedStitch},
                 {"machine_name", SelectedMachineName}

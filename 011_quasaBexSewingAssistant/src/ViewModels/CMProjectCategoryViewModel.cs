@@ -213,7 +213,7 @@ public partial class CMProjectCategoryViewModel : ViewModelBase, INavigationPara
         }
         else
         {
-            if (DisplayUtility.ViewportSize != ViewportSize.SM)
+            if (DisplayUtility.ViewportSize != ViewportSize.Compact)
             {
                 CategoryDetailMargin = new Microsoft.Maui.Thickness(0, 10, 0, 0);
             }

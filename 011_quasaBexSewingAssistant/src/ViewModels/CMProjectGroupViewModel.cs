@@ -1,12 +1,11 @@
+using quasaBex.SewingAssistant.Views;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
-using quasaBex.SewingAssistant.PageModels;
 using Microsoft.Maui.Storage;
 using quasaBex.App.Shared.Services;
 using Microsoft.Maui.Controls;
 using quasaBex.App.Shared.Helpers;
 using quasaBex.ProjectReader.Interfaces;
-using quasaBex.SewingAssistant.Core.Pages;
 using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.Extensions;
 using quasaBex.SewingAssistant.Interfaces;

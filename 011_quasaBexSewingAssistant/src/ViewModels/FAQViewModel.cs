@@ -1,3 +1,4 @@
+using quasaBex.SewingAssistant.Views;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -9,7 +10,6 @@ using quasaBex.App.Shared.Utility;
 using quasaBex.SewingAssistant.Interfaces;
 using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.Services;
-using quasaBex.SewingAssistant.Views.CommonPages;
 using quasaBex.SewingAssistant.Walkthrough;
 
 namespace quasaBex.SewingAssistant.ViewModels;
@@ -79,7 +79,7 @@ public partial class FAQViewModel : ViewModelBase
     /// </summary>
     partial void OnCurrentFAQChanged(FAQ oldValue, FAQ newValue)
     {
-        if (DisplayUtility.ViewportSize != ViewportSize.Phone)
+        if (DisplayUtility.ViewportSize != ViewportSize.Compact)
         {
             if (oldValue != null)
             {
@@ -137,7 +137,7 @@ public partial class FAQViewModel : ViewModelBase
         }
         CurrentFAQ = faq;
         
-        if (DisplayUtility.ViewportSize == ViewportSize.Phone)
+        if (DisplayUtility.ViewportSize == ViewportSize.Compact)
         {
             var param = new Dictionary<string, object>()
             {
@@ -185,7 +185,7 @@ public partial class FAQViewModel : ViewModelBase
 
             // On wide layouts the first match is selected so the detail pane always shows
             // something. On phones nothing stays selected.
-            if (DisplayUtility.ViewportSize != ViewportSize.Phone)
+            if (DisplayUtility.ViewportSize != ViewportSize.Compact)
             {
                 CurrentFAQ = FAQs.First();
             }

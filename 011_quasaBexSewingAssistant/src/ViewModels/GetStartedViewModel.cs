@@ -137,7 +137,7 @@ public partial class GetStartedViewModel : ViewModelBase
                 CollectionEnabled = true;
                 // The expanded layout shows the lesson list beside the carousel. LoadLearnings
                 // reloads it and marks the first lesson complete.
-                if (DisplayUtility.ViewportSize != ViewportSize.Default)
+                if (DisplayUtility.ViewportSize != ViewportSize.Compact)
                     await LoadLearnings();
             }
             catch (Exception e)
@@ -197,7 +197,7 @@ public partial class GetStartedViewModel : ViewModelBase
     {
         // On the default viewport a tap opens a separate carousel page. Larger layouts move the
         // in-page carousel instead.
-        if (DisplayUtility.ViewportSize == ViewportSize.Default)
+        if (DisplayUtility.ViewportSize == ViewportSize.Compact)
         {
             await NavigateToDetailPage(learnItem);
         }
@@ -299,7 +299,7 @@ public partial class GetStartedViewModel : ViewModelBase
         {
             navigatingBackFromVideo = true;
             // Not awaited, so the flag above is set before the page push completes.
-            Shell.Current.Navigation.PushAsync(new MediaView(videoUrl, show_Full_Screen: true, show_Close_Btn: true, auto_Play: false));
+            Shell.Current.Navigation.PushAsync(new MediaView(videoUrl, true, true, false));
         }
     }
 

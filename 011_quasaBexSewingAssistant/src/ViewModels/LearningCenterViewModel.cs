@@ -11,7 +11,6 @@ using quasaBex.SewingAssistant.Services;
 using quasaBex.SewingAssistant.Walkthrough;
 using System.Globalization;
 using System.Runtime.CompilerServices;
-using WinRT;
 
 namespace quasaBex.SewingAssistant.ViewModels
 {
@@ -268,7 +267,7 @@ namespace quasaBex.SewingAssistant.ViewModels
         {
             // Techniques are loaded only on viewports other than phone. On a phone this returns 0
             // and leaves the list as it is.
-            if (quasaBex.App.Shared.Utility.DisplayUtility.ViewportSize != quasaBex.App.Shared.Utility.ViewportSize.Phone)
+            if (quasaBex.App.Shared.Utility.DisplayUtility.ViewportSize != quasaBex.App.Shared.Utility.ViewportSize.Compact)
             {
                 string projectReaderMachineId = null;
                 try

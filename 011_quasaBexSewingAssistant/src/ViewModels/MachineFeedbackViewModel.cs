@@ -21,14 +21,14 @@ namespace quasaBex.SewingAssistant.ViewModels
 
         private readonly INavigationService _navigationService;
         private readonly ISettingsService _settingsService;
-        private readonly ISewnetApiServices _sewnetApiServices;
+        private readonly IZalvavikApiServices _sewnetApiServices;
         /// <summary>
         /// A new command instance is built on every read of the property, so bindings do not share
         /// command state such as execution tracking.
         /// </summary>
         public ICommand Submit => new AsyncRelayCommand(SubmitRequest);
         public ICommand Close => new AsyncRelayCommand(CloseSheet);
-        public MachineFeedbackViewModel(IAnalytics analytics, INavigationService navigationService, ISettingsService settingsService, ISewnetApiServices sewnetApiServices) : base(analytics, navigationService)
+        public MachineFeedbackViewModel(IAnalytics analytics, INavigationService navigationService, ISettingsService settingsService, IZalvavikApiServices sewnetApiServices) : base(analytics, navigationService)
         {
             _navigationService = navigationService;
             _settingsService = settingsService;

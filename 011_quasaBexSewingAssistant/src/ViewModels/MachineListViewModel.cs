@@ -85,7 +85,7 @@ namespace quasaBex.SewingAssistant.ViewModels;
             // Very large viewports page 10 machines at a time and all others 15. Smaller viewports
             // also load a second page at once (see LoadDataAsync), so their first screen shows 15
             // + 15 = 30.
-            if (DisplayUtility.ViewportSize == ViewportSize.VeryLarge)
+            if (DisplayUtility.ViewportSize == ViewportSize.Extended)
             {
                 machineCount = 10;
             }
@@ -111,7 +111,7 @@ namespace quasaBex.SewingAssistant.ViewModels;
             await LoadMachinesAsync();
             MainThread.BeginInvokeOnMainThread(() =>
             {
-                if (DisplayUtility.ViewportSize != ViewportSize.VeryLarge)
+                if (DisplayUtility.ViewportSize != ViewportSize.Extended)
                 {
                     LoadMore.Execute(null);
                     IsLoading = false;

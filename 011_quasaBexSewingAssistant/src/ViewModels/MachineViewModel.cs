@@ -4,14 +4,11 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.Handlers;
 using quasaBex.App.Shared;
 using quasaBex.App.Shared.Helpers;
-using quasaBex.App.Shared.Languages;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Services;
 using quasaBex.App.Shared.Utility;
 using quasaBex.ProjectReader.Interfaces;
-using quasaBex.SewingAssistant.Data;
 using quasaBex.SewingAssistant.Interfaces;
-using quasaBex.SewingAssistant.Messages;
 using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.Services;
 using quasaBex.SewingAssistant.Views;
@@ -24,13 +21,10 @@ using Microsoft.Maui.Devices;
 using System;
 using System.Threading.Tasks;
 
-using quasaBex.SewingAssistant.SewingTool;
-using AppTheme = quasaBex.App.Shared.Models.AppTheme;
 using DeviceType = Microsoft.Maui.Devices.DeviceType;
 
 using System.Linq;
 using Microsoft.Maui.ApplicationModel;
-using quasaBex.SewingAssistant.Commands;
 
 namespace quasaBex.SewingAssistant.ViewModels;
 
@@ -142,7 +136,7 @@ public partial class MachineViewModel : ViewModelBase
         // The margin is removed from both dimensions, and a third of the shorter side fits three
         // cards. Example: 1080x2400 px at 2.75 density with a small viewport gives about 392.7 −
         // 48 = 344.7 dp, so each card is about 114.9 dp wide.
-        var marginLR = DisplayUtility.ViewportSize == ViewportSize.Small ? 48 : 128;
+        var marginLR = DisplayUtility.ViewportSize == ViewportSize.Compact ? 48 : 128;
         var width = Microsoft.Maui.Devices.DeviceDisplay.MainDisplayInfo.Width;
         var height = Microsoft.Maui.Devices.DeviceDisplay.MainDisplayInfo.Height;
         var widthDp = DisplayUtility.PixelsToDp((float)width) - marginLR;
@@ -266,7 +260,7 @@ public partial class MachineViewModel : ViewModelBase
     {
         TriggerNewUserViewEvent(SelectedMachine.Name);
         // Only small viewports open the modal page. On larger ones the tap is only tracked.
-        if (DisplayUtility.ViewportSize == ViewportSize.Small)
+        if (DisplayUtility.ViewportSize == ViewportSize.Compact)
         {
             await _navigationService.NavigateAsync("GetStartedModalPage");
         }

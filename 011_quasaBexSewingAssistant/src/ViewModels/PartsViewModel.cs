@@ -55,6 +55,19 @@ namespace quasaBex.SewingAssistant.ViewModels
         public ObservableRangeCollection<TabModel> PartsTabItems { get; set; }
         public ObservableRangeCollection<Part> Parts { get; set; }
 
+        public PartsViewModel(IAnalytics analytics, INavigationService navigationService, IPartListRepository partListRepository, SAII18n sAI18N)
+            : base(analytics, navigationService)
+        {
+            _partListRepository = partListRepository;
+            _sAI18N = sAI18N;
+            // The part list types in tab order; each has its label in GetPartTypeString.
+            _typeLists = new List<string> { "Front", "Rear", "Top", "Left Side", "Right Side", "Needle Area", "Embroidery Unit", "Hoop" };
+            partLists = new List<PartList>();
+            partsDictionary = new Dictionary<string, IEnumerable<Part>>();
+            PartsTabItems = new ObservableRangeCollection<TabModel>();
+            Parts = new ObservableRangeCollection<Part>();
+        }
+
 
         /// <summary>
         /// Loads the part lists of the selected machine

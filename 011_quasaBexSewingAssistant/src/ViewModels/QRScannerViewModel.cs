@@ -19,6 +19,17 @@ public class QRScanningFailedEventArgs : EventArgs
 	}
 }
 
+/// <summary>
+/// The ErrorCode values of QRScanningFailedEventArgs.
+/// </summary>
+public static class QRScanningFailedErrorCode
+{
+	public const int ScanningFailed = 0;
+	public const int MachineNotAddeded = 1;
+	public const int MachineNotFound = 2;
+	public const int MachineAlreadyAdded = 3;
+}
+
 public class QRScannerViewModel : ViewModelBase
 {
 	private readonly IMachineRepository _machineRepository;

@@ -1,3 +1,5 @@
+using quasaBex.App.Shared.Helpers;
+using quasaBex.SewingAssistant.Models;
 using quasaBex.App.Shared.Utility;
 using The49.Maui.BottomSheet;
 
@@ -49,8 +51,8 @@ public partial class StitchesViewModel : ViewModelBase
 
         var viewportSize = DisplayUtility.ViewportSize;
 
-        // The first stitch is selected only once a viewport size is known.
-        if (!viewportSize.Equals(ViewportSize.Unspecified) && itemsCount > 0)
+        // The first stitch is selected when there are stitches (DisplayUtility always knows a viewport size).
+        if (itemsCount > 0)
         {
             SelectedResourceItem = SewingResources[0];
             SewingResources[0].IsSelected = true;

@@ -1,3 +1,4 @@
+using quasaBex.SewingAssistant.Services;
 using System.Windows.Input;
 using CommunityToolkit.Maui.Views;
 using The49.Maui.BottomSheet;

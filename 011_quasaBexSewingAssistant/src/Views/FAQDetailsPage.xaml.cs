@@ -1,5 +1,4 @@
 using quasaBex.SewingAssistant.ViewModels;
-using WinRT;
 
 namespace quasaBex.SewingAssistant.Views;
 

@@ -13,10 +13,8 @@ using quasaBex.App.Shared.Utility;
 using quasaBex.SewingAssistant.Services;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Views.Controls;
-using quasaBex.App.Shared.Convertors;
 using quasaBex.App.Shared.Enums;
 using Microsoft.Maui.Accessibility;
-using quasaBex.App.Shared.Accessibility;
 using quasaBex.SewingAssistant.Views.ContentViews;
 
 namespace quasaBex.SewingAssistant.Views;
@@ -111,13 +109,13 @@ public partial class HomePage : BasePage
 
     private static readonly Dictionary<int, CoachMarkPointerPosition> LandscapeMappings = new()
     {
-        { 3, CoachMarkPointerPosition.Top },
+        { 3, CoachMarkPointerPosition.TopCentered },
         { 4, CoachMarkPointerPosition.BottomRight },
-        { 5, CoachMarkPointerPosition.BottomCenter },
+        { 5, CoachMarkPointerPosition.BottomCentered },
     };
     private static readonly Dictionary<int, CoachMarkPointerPosition> PortraitMappings = new()
     {
-        { 3, CoachMarkPointerPosition.Left },
+        { 3, CoachMarkPointerPosition.LeftCentered },
         { 4, CoachMarkPointerPosition.BottomLeft },
         { 5, CoachMarkPointerPosition.BottomRight },
     };
@@ -212,7 +210,7 @@ public partial class HomePage : BasePage
         switchMachineY = switchMachine.Bounds.Bottom;
         myMachineOffsetY = homePageGrid.Bounds.Y + contentRow.Bounds.Y;
         mainTabY = homePageGrid.Bounds.Y + mainTab.Bounds.Bottom;
-        if (DisplayUtility.ViewportSize == ViewportSize.small)
+        if (DisplayUtility.ViewportSize == ViewportSize.Compact)
         {
             switchMachineX = 0;
             mainTabX = -20;
@@ -317,7 +315,7 @@ public partial class HomePage : BasePage
                 _sewingTechniqueViewModel.Value.SelectedTechnique = null;
                 // Small viewports go to a category list first; larger ones go straight to
                 // techniques.
-                if (DisplayUtility.ViewportSize == ViewportSize.small)
+                if (DisplayUtility.ViewportSize == ViewportSize.Compact)
                 {
                     _isSewingCategoryLoaded = true;
                     contentRow.Children.Clear();
@@ -360,7 +358,7 @@ public partial class HomePage : BasePage
                             _homepageViewModel.IsFabricSelected = true;
                             // The 51-unit top margin leaves room for the fabric bar, which is 51
                             // high and overlays the content row.
-                            if (DisplayUtility.ViewportSize == ViewportSize.small || _learningCenterViewModel.Value.IsProjectReaderMachine)
+                            if (DisplayUtility.ViewportSize == ViewportSize.Compact || _learningCenterViewModel.Value.IsProjectReaderMachine)
                             {
                                 homePageContentViewBorder.Margin = new Thickness(0, 51, 0, 0);
                             }
@@ -385,7 +383,7 @@ public partial class HomePage : BasePage
                     {
                         // On larger viewports the first category is preloaded and selected so its
                         // projects show beside the list. An empty list skips this.
-                        if (DisplayUtility.ViewportSize != ViewportSize.small && _CMProjectCategoryViewModel.Value.LearningDetails.FirstOrDefault() != null)
+                        if (DisplayUtility.ViewportSize != ViewportSize.Compact && _CMProjectCategoryViewModel.Value.LearningDetails.FirstOrDefault() != null)
                         {
                             await _CMProjectGroupViewModel.Value.LoadCMProjects(settingsService.SelectedMachineId, _CMProjectCategoryViewModel.Value.LearningDetails.FirstOrDefault().CategoryID);
                             _CMProjectCategoryViewModel.Value.SelectedProjectCategory = _CMProjectCategoryViewModel.Value.LearningDetails.FirstOrDefault();
@@ -410,7 +408,7 @@ public partial class HomePage : BasePage
                 await Device.InvokeOnMainThreadAsync(async () =>
                 {
                     _CMProjectGroupViewModel.Value.IsAdvanceFeatureTab = true;
-                    if (DisplayUtility.ViewportSize != ViewportSize.small && _advancedFeatureViewModel.Value.ProjectCategories.FirstOrDefault() != null)
+                    if (DisplayUtility.ViewportSize != ViewportSize.Compact && _advancedFeatureViewModel.Value.ProjectCategories.FirstOrDefault() != null)
                     {
                         await _CMProjectGroupViewModel.Value.LoadAdvancedFeature(settingsService.SelectedMachineId, _advancedFeatureViewModel.Value.ProjectCategories.FirstOrDefault().CategoryID);
                         _advancedFeatureViewModel.Value.SelectedProjectCategory = _advancedFeatureViewModel.Value.ProjectCategories.FirstOrDefault();
@@ -452,7 +450,7 @@ public partial class HomePage : BasePage
 
             // Small viewports replace the content with the assistant view; larger ones open it in
             // a side sheet. On larger viewports, advanced techniques do nothing here.
-            if (DisplayUtility.ViewportSize == ViewportSize.small)
+            if (DisplayUtility.ViewportSize == ViewportSize.Compact)
             {
                 _isSewingAssistantLoaded = true;
                 mainTab.IsVisible = false;
@@ -563,7 +561,7 @@ public partial class HomePage : BasePage
                 if (_homepageViewModel.SelectedFabric != null)
                 {
                     _homepageViewModel.IsFabricSelected = true;
-                    if (DisplayUtility.ViewportSize == ViewportSize.small || _learningCenterViewModel.Value.IsProjectReaderMachine)
+                    if (DisplayUtility.ViewportSize == ViewportSize.Compact || _learningCenterViewModel.Value.IsProjectReaderMachine)
                     {
                         homePageContentViewBorder.Margin = new Thickness(0, 51, 0, 0);
                     }
@@ -641,7 +639,7 @@ public partial class HomePage : BasePage
             _homepageViewModel.SelectedFabricImage = _homepageViewModel.FabricIdImageLookup[args.SelectedItem.ID];
             _homepageViewModel.IsFabricSelected = true;
 
-            if (DisplayUtility.ViewportSize == ViewportSize.small || _learningCenterViewModel.Value.IsProjectReaderMachine)
+            if (DisplayUtility.ViewportSize == ViewportSize.Compact || _learningCenterViewModel.Value.IsProjectReaderMachine)
             {
                 homePageContentViewBorder.Margin = new Thickness(0, 51, 0, 0);
             }
@@ -654,7 +652,7 @@ public partial class HomePage : BasePage
             _homepageViewModel.IsFabricSelected = true;
 
             //small - mobile devices
-            if (DisplayUtility.ViewportSize == ViewportSize.small)
+            if (DisplayUtility.ViewportSize == ViewportSize.Compact)
             {
                 _isSewingtechniqueLoaded = true;
                 mainTab.IsVisible = false;
@@ -682,7 +680,7 @@ public partial class HomePage : BasePage
         _homepageViewModel.SewingCoachMarkDismissed += (_, _) =>
         {
             _sewingTechniqueView.Value.UpdateVisibilityOfCoachMark(!_walkthroughPreference.SewingWalkthrough);
-            if (DisplayUtility.ViewportSize == ViewportSize.small)
+            if (DisplayUtility.ViewportSize == ViewportSize.Compact)
             {
                 sewingAssistantViewModel.Value.IsCoachMarkVisible = !_walkthroughPreference.SewingWalkthrough;
             }
@@ -706,7 +704,7 @@ public partial class HomePage : BasePage
 
         sewingAssistantView.Value.FabricSwitchTapped += (sender, e) =>
         {
-            if (DisplayUtility.ViewportSize == ViewportSize.small)
+            if (DisplayUtility.ViewportSize == ViewportSize.Compact)
             {
                 _isSewingAssistantLoaded = false;
             }
@@ -733,7 +731,7 @@ public partial class HomePage : BasePage
             // a fabric set, the fabric picker is reopened.
             if (sewingAssistantViewModel.Value.SelectedFabric != null && e != EventArgs.Empty)
             {
-                if (DisplayUtility.ViewportSize == ViewportSize.small)
+                if (DisplayUtility.ViewportSize == ViewportSize.Compact)
                 {
                     _homepageViewModel.LoadFabricSelectionPopupforMechanicalDevices();
                 }
@@ -745,7 +743,7 @@ public partial class HomePage : BasePage
             }
             else if (sewingAssistantViewModel.Value.SelectedTechnique != null)
             {
-                if (DisplayUtility.ViewportSize == ViewportSize.small)
+                if (DisplayUtility.ViewportSize == ViewportSize.Compact)
                 {
                     contentRow.Children.Clear();
                     contentRow.Children.Add(sewingAssistantView.Value);
@@ -816,7 +814,7 @@ public partial class HomePage : BasePage
 
         sewingAssistantView.Value.TechniqueSwitchTapped += (sender, e) =>
         {
-            if (DisplayUtility.ViewportSize == ViewportSize.small)
+            if (DisplayUtility.ViewportSize == ViewportSize.Compact)
             {
                 _isSewingtechniqueLoaded = true;
                 _isSewingAssistantLoaded = false;
@@ -878,7 +876,7 @@ public partial class HomePage : BasePage
 
         // On larger viewports, the assistant view is placed in its side sheet once. Small
         // viewports add it to the content row when needed.
-        if (DisplayUtility.ViewportSize != ViewportSize.small)
+        if (DisplayUtility.ViewportSize != ViewportSize.Compact)
         {
             sewingAssistantSideSheetGrid.Children.Clear();
             sewingAssistantSideSheetGrid.Children.Add(sewingAssistantView.Value);
@@ -1020,7 +1018,7 @@ public partial class HomePage : BasePage
     {
         // On small viewports the fabric picker is a popup owned by the view model rather than the
         // side sheet.
-        if (DisplayUtility.ViewportSize == ViewportSize.small)
+        if (DisplayUtility.ViewportSize == ViewportSize.Compact)
         {
             _homepageViewModel.LoadFabricSelectionPopupforMechanicalDevices();
             return;
@@ -1073,7 +1071,7 @@ public partial class HomePage : BasePage
         await _semaphore.WaitAsync();
         try
         {
-            if (DisplayUtility.ViewportSize.Equals(ViewportSize.small))
+            if (DisplayUtility.ViewportSize.Equals(ViewportSize.Compact))
             {
                 // The bottom sheet is reused while it exists. Its Dismissed handler clears the
                 // field, so the next completion builds a new sheet and wires fresh handlers.
@@ -1094,7 +1092,7 @@ public partial class HomePage : BasePage
                         if (_homepageViewModel.SelectedFabric != null)
                         {
                             _homepageViewModel.IsFabricSelected = true;
-                            if (DisplayUtility.ViewportSize == ViewportSize.small)
+                            if (DisplayUtility.ViewportSize == ViewportSize.Compact)
                             {
                                 homePageContentViewBorder.Margin = new Thickness(0, 51, 0, 0);
                             }
@@ -1231,7 +1229,7 @@ public partial class HomePage : BasePage
     [Obsolete]
     private async void Machine_Switch_Tapped(object sender, System.EventArgs e)
     {
-        if (DisplayUtility.ViewportSize.Equals(ViewportSize.small))
+        if (DisplayUtility.ViewportSize.Equals(ViewportSize.Compact))
         {
             // The flag blocks a second sheet while one is open. It is cleared only by the sheet's
             // Dismissed handler.
@@ -1692,7 +1690,7 @@ public partial class HomePage : BasePage
 
         if (!_walkthroughPreference.SewingSettingsWalkthrough)
         {
-            if (DisplayUtility.ViewportSize == ViewportSize.small)
+            if (DisplayUtility.ViewportSize == ViewportSize.Compact)
             {
                 sewingAssistantViewModel.Value.IsCoachMarkVisible = !_walkthroughPreference.SewingWalkthrough;
             }
@@ -2103,7 +2101,7 @@ public partial class HomePage : BasePage
             _CMProjectCategoryViewModel.Value.SelectedMachineID = selectedMachineId;
             if (_learningCenterViewModel.Value.IsMultipleCategoryAvailable)
             {
-                await _CMProjectCategoryViewModel.Value.LoadProjects(selectedMachineId);
+                await _CMProjectCategoryViewModel.Value.LoadProjects(selectedMachineId, _homepageViewModel.SelectedFabric?.ID);
             }
 
             if (_isProjectReaderGroupsLoaded)
@@ -2557,7 +2555,7 @@ public partial class HomePage : BasePage
 
     private void ResetMyMachinePointerPosition(int index)
     {
-        if (DisplayUtility.ViewportSize == ViewportSize.small)
+        if (DisplayUtility.ViewportSize == ViewportSize.Compact)
         {
             return;
         }
@@ -2574,7 +2572,7 @@ public partial class HomePage : BasePage
     private void MyMachineCoachmark_IndexChanging(object sender, IndexChangingEventArgs e)
     {
         animateMyMachineCoachmark = true;
-        ResetCoachMarkPosition(e.NewIndex, true);
+        ResetCoachMarkPosition((int)e.NewIndex, true);
     }
 
     /// <summary>

@@ -17,7 +17,7 @@ namespace quasaBex.SewingAssistant.Views
     {
         ContentViews.MyMachineView myMachineView;
         MachineViewModel machineViewModel;
-        readonly LearningPageViewModel _learningPageViewModel;
+        readonly HomePageViewModel _learningPageViewModel;
         SewingAssistantViewModel sewingAssistantViewModel;
         SewingAssistantView sewingAssistantView;
         LearnTabViewModel _learnTabViewModel;
@@ -55,7 +55,7 @@ namespace quasaBex.SewingAssistant.Views
 
         public ObservableCollection<SelectionData> Fabrics { get; set; } = new ObservableCollection<SelectionData>();
 
-        public LearningPage(ContentViews.MyMachineView myMachineView, SewingAssistantView sewingAssistantView, IMachineRepository machineRepository, ISettingsService settingsService, MachineViewModel machineViewModel, LearningPageViewModel homePageViewModel, SewingAssistantViewModel sewingAssistantViewModel, INavigationService navigationService, LearnTabView learnTabView, LearnTabViewModel learnTabViewModel, PartsView partsView, StitchesView stitchesView, AccessoriesView accessoriesView, GetStartedViewModel getStartedViewModel, PartsViewModel partsViewModel, StitchesViewModel stitchesViewModel, AccessoriesViewModel accessoriesViewModel, FAQView fAQView, FAQViewModel fAQViewModel, LearningCenterHome learningCenter, LearningCenterTabView learningCenterTabView, ProjectCategoryView projectCategoryView, ProjectGroupView projectGroupView, LearningCenterViewModel learningCenterViewModel, PDFViewerViewModel pDFViewerViewModel, ProjectCategoryViewModel projectCategoryViewModel, ProjectGroupViewModel projectGroupViewModel, IFabricRepository fabricRepository, ProductPageViewModel productPageViewModel, IStringLocalization stringLocalization, IDataServices dataServices)
+        public LearningPage(ContentViews.MyMachineView myMachineView, SewingAssistantView sewingAssistantView, IMachineRepository machineRepository, ISettingsService settingsService, MachineViewModel machineViewModel, HomePageViewModel homePageViewModel, SewingAssistantViewModel sewingAssistantViewModel, INavigationService navigationService, LearnTabView learnTabView, LearnTabViewModel learnTabViewModel, PartsView partsView, StitchesView stitchesView, AccessoriesView accessoriesView, GetStartedViewModel getStartedViewModel, PartsViewModel partsViewModel, StitchesViewModel stitchesViewModel, AccessoriesViewModel accessoriesViewModel, FAQView fAQView, FAQViewModel fAQViewModel, LearningCenterHome learningCenter, LearningCenterTabView learningCenterTabView, ProjectCategoryView projectCategoryView, ProjectGroupView projectGroupView, LearningCenterViewModel learningCenterViewModel, PDFViewerViewModel pDFViewerViewModel, ProjectCategoryViewModel projectCategoryViewModel, ProjectGroupViewModel projectGroupViewModel, IFabricRepository fabricRepository, ProductPageViewModel productPageViewModel, IStringLocalization stringLocalization, IDataServices dataServices)
         {
             InitializeComponent();
 

@@ -1,5 +1,4 @@
 using quasaBex.App.Shared.Utility;
-using quasaBex.SewingAssistant.BasePageModels;
 using quasaBex.SewingAssistant.ViewModels;
 
 
@@ -25,7 +24,7 @@ public partial class MachineFeedbackModelPage : BasePage
 	{
 		base.OnAppearing();
 
-		if (DisplayUtility.ViewportSize != ViewportSize.Phone)
+		if (DisplayUtility.ViewportSize != ViewportSize.Compact)
 		{
 			isShown = true;
 
@@ -44,7 +43,7 @@ public partial class MachineFeedbackModelPage : BasePage
 	{
 		base.OnDisappearing();
 
-		if (DisplayUtility.ViewportSize != ViewportSize.Phone)
+		if (DisplayUtility.ViewportSize != ViewportSize.Compact)
 		{
 			isShown = false;
 

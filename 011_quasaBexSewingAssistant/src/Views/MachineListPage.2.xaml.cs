@@ -4,7 +4,6 @@ using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Enums;
 using quasaBex.App.Shared.Helpers;
 using quasaBex.App.Shared.Views.Controls;
-using quasaBex.SewingAssistant.Messages;
 using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.Services;
 using quasaBex.SewingAssistant.ViewModels;
@@ -24,9 +23,9 @@ public partial class MachineListPage : BasePage, IDisposable
 			// The pointer sits on top only in portrait on a non-desktop device; otherwise it
 			// points left.
 			if (displayOrientation == DisplayOrientation.Portrait && deviceIdiom != DeviceIdiom.Desktop)
-				coachmark.PointerPos = CoachMarkPointerPosition.Top;
+				coachmark.PointerPos = CoachMarkPointerPosition.TopCentered;
 			else
-				coachmark.PointerPos = CoachMarkPointerPosition.Left;
+				coachmark.PointerPos = CoachMarkPointerPosition.LeftCentered;
 		}
 	}
 

@@ -6,13 +6,10 @@ using Microsoft.Maui.Controls.Shapes;
 using quasaBex.App.Shared.Services;
 using quasaBex.App.Shared.Utility;
 using quasaBex.App.Shared.ViewModels;
-using quasaBex.App.Shared.Views.Popups;
-using quasaBex.SDK;
 using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.Services;
 using quasaBex.SewingAssistant.ViewModels;
 using quasaBex.SewingAssistant.Views.Controls;
-using quasaBex.SewingAssistant.Views.Popups;
 using ZXing.Net.Maui;
 using Border = Microsoft.Maui.Controls.Border;
 using TextChangedEventArgs = Microsoft.Maui.Controls.TextChangedEventArgs;
@@ -23,12 +20,10 @@ using Microsoft.Maui.Controls.Xaml;
 using quasaBex.App.Shared.Models;
 using System.Globalization;
 using System.Linq;
-using quasaBex.SewingAssistant.Extension;
 using Application = Microsoft.Maui.Controls.Application;
 using Color = Microsoft.Maui.Graphics.Color;
 using Colors = Microsoft.Maui.Graphics.Colors;
 using AppTheme = Microsoft.Maui.ApplicationModel.AppTheme;
-using LocalAssets.Sewing.Utility;
 using Microsoft.Maui.Controls;
 using quasaBex.App.Shared.Views.Controls;
 using Microsoft.Maui;
@@ -102,7 +97,7 @@ public partial class MachineListPage : BasePage, IDisposable
         _walkthroughPreference = walkthroughPreference;
         // The phone layout and the tablet/desktop layout each have their own search bar, and all
         // query reads go through this one field.
-        searchBar = (DisplayUtility.ViewportSize == ViewportSize.Phone ? SearchBar : TabSearchBar);
+        searchBar = (DisplayUtility.ViewportSize == ViewportSize.Compact ? SearchBar : TabSearchBar);
         filteredList = new ObservableRangeCollection<Machine>();
         chipFilteredList = new ObservableRangeCollection<Machine>();
         chipFilterListWithQuery = new ObservableRangeCollection<Machine>();
@@ -125,7 +120,7 @@ public partial class MachineListPage : BasePage, IDisposable
     /// </summary>
     private void CalculateCoachmarkPositions(object? sender, EventArgs e)
     {
-        if (DisplayUtility.ViewportSize == ViewportSize.Phone)
+        if (DisplayUtility.ViewportSize == ViewportSize.Compact)
         {
             // On phone only the Y values are set. The X values keep their default of 0, so the
             // coach mark sits at the left edge. For example, introFrame.Y 100 and searchBar.Bottom
@@ -643,7 +638,7 @@ public partial class MachineListPage : BasePage, IDisposable
 
         // On phone the hint starts at X 0. Otherwise it is right-aligned to the grid, for example
         // Right 800 with ContentWidth 300 gives X 500.
-        var positionX = DisplayUtility.ViewportSize == ViewportSize.Phone
+        var positionX = DisplayUtility.ViewportSize == ViewportSize.Compact
             ? 0
             : machineCollectionGrid.Bounds.Right - CoachMark.ContentWidth;
         AnimationUtilities.FadeAndTranslate(coachmark, positionX, addMachineY, true);
@@ -665,7 +660,7 @@ public partial class MachineListPage : BasePage, IDisposable
     {
         // This moves to the new hint's position while the index is changing. The pointer follows
         // in CoachMark_IndexChanged.
-        ResetCoachMarkPositions(e.NewIndex, true);
+        ResetCoachMarkPositions((int)e.NewIndex, true);
     }
 
     private void CoachMark_IndexChanged(object? sender, IndexChangedEventArgs e)

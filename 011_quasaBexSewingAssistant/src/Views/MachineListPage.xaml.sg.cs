@@ -11,6 +11,7 @@ namespace quasaBex.SewingAssistant.Views
 	{
 		private sealed partial class fw
 		{
+		    internal MachineListPage root;
 			/// <summary>
 			/// Builds one card per item in the machine list; each card's BindingContext is a
 			/// Machine, so the plain property paths below resolve against that machine.

@@ -90,7 +90,7 @@ public partial class NewUserGetStartedView : ContentView
 
     void coachmark_IndexChanging(object sender, IndexChangingEventArgs e)
     {
-        ResetCoachMarkPositions(e.NewIndex, true);
+        ResetCoachMarkPositions((int)e.NewIndex, true);
     }
 
     void ResetCoachMarkPositions(int index, bool animated = false)
@@ -151,7 +151,7 @@ public partial class NewUserGetStartedView : ContentView
     {
         // Indicator states are updated only outside the mobile viewport, and only when a
         // LearningDetail is selected.
-        if (DisplayUtility.ViewportSize == ViewportSize.Mobile || e.CurrentSelection.Count == 0 || e.CurrentSelection.First() is not LearningDetail || _getStartedViewModel is null)
+        if (DisplayUtility.ViewportSize == ViewportSize.Compact || e.CurrentSelection.Count == 0 || e.CurrentSelection.First() is not LearningDetail || _getStartedViewModel is null)
             return;
 
         SetIndicatorStates();

@@ -1,8 +1,6 @@
-using quasaBex.App.Shared.Common;
 using quasaBex.App.Shared.Enums;
 using quasaBex.App.Shared.Models;
 using quasaBex.SewingAssistant.Extensions;
-using LanguageKeys = quasaBex.App.Shared.Models.LanguageKeys;
 
 namespace quasaBex.SewingAssistant.Views;
 

@@ -51,14 +51,14 @@ namespace quasaBex.SewingAssistant.Walkthrough
                         Index = 0,
                         Title = _sAI18N.GetString(LanguageKeys.learning_center_item_coachmark1_title),
                         Description =  _sAI18N.GetString(LanguageKeys.learning_center_item_coachmark1_desc),
-                        PointerPosition = DisplayUtility.ViewportSize == ViewportSize.xs ? CoachMarkPointerPosition.topleft : CoachMarkPointerPosition.right
+                        PointerPosition = DisplayUtility.ViewportSize == ViewportSize.Compact ? CoachMarkPointerPosition.TopLeft : CoachMarkPointerPosition.RightCentered
                     },
                     new ()
                     {
                         Index = 1,
                         Title = _sAI18N.GetString(LanguageKeys.learning_center_item_coachmark2_title),
                         Description =  _sAI18N.GetString(LanguageKeys.learning_center_item_coachmark2_desc),
-                        PointerPosition = DisplayUtility.ViewportSize == ViewportSize.xs ? CoachMarkPointerPosition.rightbottom : CoachMarkPointerPosition.right
+                        PointerPosition = DisplayUtility.ViewportSize == ViewportSize.Compact ? CoachMarkPointerPosition.RightBottom : CoachMarkPointerPosition.RightCentered
                     }
                 };
             }
@@ -81,21 +81,21 @@ namespace quasaBex.SewingAssistant.Walkthrough
                         Index = 0,
                         Title = _sAI18N.GetString(LanguageKeys.sewing_coachmark1_title),
                         Description =  _sAI18N.GetString(LanguageKeys.sewing_coachmark1_desc),
-                        PointerPosition = DisplayUtility.ViewportSize == ViewportSize.xs ? CoachMarkPointerPosition.bottomleft : CoachMarkPointerPosition.left
+                        PointerPosition = DisplayUtility.ViewportSize == ViewportSize.Compact ? CoachMarkPointerPosition.BottomLeft : CoachMarkPointerPosition.LeftCentered
                     },
                     new ()
                     {
                         Index = 1,
                         Title = _sAI18N.GetString(LanguageKeys.sewing_coachmark2_title),
                         Description =  _sAI18N.GetString(LanguageKeys.sewing_coachmark2_desc),
-                        PointerPosition = DisplayUtility.ViewportSize == ViewportSize.xs ? CoachMarkPointerPosition.bottomleft : CoachMarkPointerPosition.bottomcenter
+                        PointerPosition = DisplayUtility.ViewportSize == ViewportSize.Compact ? CoachMarkPointerPosition.BottomLeft : CoachMarkPointerPosition.BottomCentered
                     },
                     new ()
                     {
                         Index = 2,
                         Title = _sAI18N.GetString(LanguageKeys.sewing_coachmark3_title),
                         Description =  _sAI18N.GetString(LanguageKeys.sewing_coachmark3_desc),
-                        PointerPosition = DisplayUtility.ViewportSize == ViewportSize.xs ? CoachMarkPointerPosition.topleft : CoachMarkPointerPosition.left
+                        PointerPosition = DisplayUtility.ViewportSize == ViewportSize.Compact ? CoachMarkPointerPosition.TopLeft : CoachMarkPointerPosition.LeftCentered
                     }
                 };
             }
@@ -138,7 +138,7 @@ namespace quasaBex.SewingAssistant.Walkthrough
         {
             Title = _sAI18N.GetString(LanguageKeys.myMachine_coachmark2_title),
             Description = _sAI18N.GetString(LanguageKeys.myMachine_coachmark2_desc_v2),
-            PointerPosition = CoachMarkPointerPosition.topleft,
+            PointerPosition = CoachMarkPointerPosition.TopLeft,
             Index = 1
         };
 
@@ -150,7 +150,7 @@ namespace quasaBex.SewingAssistant.Walkthrough
         {
             Title = _sAI18N.GetString(LanguageKeys.myMachine_coachmark2_title),
             Description = _sAI18N.GetString(LanguageKeys.myMachine_coachmark2_desc_v2),
-            PointerPosition = DisplayUtility.ViewportSize == ViewportSize.xs ? CoachMarkPointerPosition.bottomleft : CoachMarkPointerPosition.topleft,
+            PointerPosition = DisplayUtility.ViewportSize == ViewportSize.Compact ? CoachMarkPointerPosition.BottomLeft : CoachMarkPointerPosition.TopLeft,
             Index = 1
         };
 
@@ -163,14 +163,14 @@ namespace quasaBex.SewingAssistant.Walkthrough
             Title = _sAI18N.GetString(LanguageKeys.myMachine_coachmark1_title_v2),
             Description = _sAI18N.GetString(LanguageKeys.myMachine_coachmark1_desc_v2),
             Index = 0,
-            PointerPosition = DisplayUtility.ViewportSize == ViewportSize.xs ? CoachMarkPointerPosition.bottomleft : CoachMarkPointerPosition.rightbottom
+            PointerPosition = DisplayUtility.ViewportSize == ViewportSize.Compact ? CoachMarkPointerPosition.BottomLeft : CoachMarkPointerPosition.RightBottom
         };
 
         public CoachMarkItem MyMachineWalkthroughDeleteMachine => new()
         {
             Title = _sAI18N.GetString(LanguageKeys.myMachine_coachmark4_title_v2),
             Description = _sAI18N.GetString(LanguageKeys.myMachine_coachmark4_desc_v2),
-            PointerPosition = CoachMarkPointerPosition.rightbottom,
+            PointerPosition = CoachMarkPointerPosition.RightBottom,
             Index = 3
         };
 
@@ -182,8 +182,8 @@ namespace quasaBex.SewingAssistant.Walkthrough
         {
             Title = _sAI18N.GetString(LanguageKeys.myMachine_coachmark6_title_v2),
             Description = _sAI18N.GetString(LanguageKeys.myMachine_coachmark6_desc_v2),
-            PointerPosition = DisplayUtility.ViewportSize == ViewportSize.xs ? CoachMarkPointerPosition.leftbottom : CoachMarkPointerPosition.bottomleft,
-            ImgUrl = DisplayUtility.ViewportSize == ViewportSize.xs ? "" : "wt_5_sahome",
+            PointerPosition = DisplayUtility.ViewportSize == ViewportSize.Compact ? CoachMarkPointerPosition.LeftBottom : CoachMarkPointerPosition.BottomLeft,
+            ImgUrl = DisplayUtility.ViewportSize == ViewportSize.Compact ? "" : "wt_5_sahome",
             Index = 4
         };
 
@@ -195,8 +195,8 @@ namespace quasaBex.SewingAssistant.Walkthrough
         {
             Title = _sAI18N.GetString(LanguageKeys.myMachine_coachmark7_title),
             Description = _sAI18N.GetString(LanguageKeys.myMachine_coachmark7_desc_v2),
-            PointerPosition = DisplayUtility.ViewportSize == ViewportSize.xs ? CoachMarkPointerPosition.leftbottom : CoachMarkPointerPosition.bottomleft,
-            ImgUrl = DisplayUtility.ViewportSize == ViewportSize.xs ? "" : "wt_6_sahome",
+            PointerPosition = DisplayUtility.ViewportSize == ViewportSize.Compact ? CoachMarkPointerPosition.LeftBottom : CoachMarkPointerPosition.BottomLeft,
+            ImgUrl = DisplayUtility.ViewportSize == ViewportSize.Compact ? "" : "wt_6_sahome",
             Index = 5
         };
 
@@ -208,7 +208,7 @@ namespace quasaBex.SewingAssistant.Walkthrough
             Index = 0,
             Title = _sAI18N.GetString(LanguageKeys.sewing_seting_coachmark1_title),
             Description = _sAI18N.GetString(LanguageKeys.sewing_settings_coachmark1_desc),
-            PointerPosition = DisplayUtility.ViewportSize == ViewportSize.xs ? CoachMarkPointerPosition.topleft : CoachMarkPointerPosition.left
+            PointerPosition = DisplayUtility.ViewportSize == ViewportSize.Compact ? CoachMarkPointerPosition.TopLeft : CoachMarkPointerPosition.LeftCentered
         };
 
         /// <summary>
@@ -219,8 +219,8 @@ namespace quasaBex.SewingAssistant.Walkthrough
         {
             Title = _sAI18N.GetString(LanguageKeys.myMachine_coachmark5_title),
             Description = _sAI18N.GetString(LanguageKeys.myMachine_coachmark5_desc),
-            PointerPosition = CoachMarkPointerPosition.leftbottom,
-            ImgUrl = DisplayUtility.ViewportSize == ViewportSize.xs ? "" : "wt_4_sahome",
+            PointerPosition = CoachMarkPointerPosition.LeftBottom,
+            ImgUrl = DisplayUtility.ViewportSize == ViewportSize.Compact ? "" : "wt_4_sahome",
             Index = 6
         };
 
@@ -247,13 +247,13 @@ namespace quasaBex.SewingAssistant.Walkthrough
                     Title = _sAI18N.GetString(LanguageKeys.addmachine_coachmark2_title_v2),
                     Description = _sAI18N.GetString(LanguageKeys.addmachine_coachmark2_desc),
                     Index = 1,
-                    ImgUrl = DisplayUtility.ViewportSize == ViewportSize.xs ? "" : "wt_1_addmachine",
-                    PointerPosition = DisplayUtility.ViewportSize == ViewportSize.xs ? CoachMarkPointerPosition.bottomleft : CoachMarkPointerPosition.right
+                    ImgUrl = DisplayUtility.ViewportSize == ViewportSize.Compact ? "" : "wt_1_addmachine",
+                    PointerPosition = DisplayUtility.ViewportSize == ViewportSize.Compact ? CoachMarkPointerPosition.BottomLeft : CoachMarkPointerPosition.RightCentered
                 },
                 new CoachMarkItem{
                     Title = _sAI18N.GetString(LanguageKeys.addmachine_coachmark3_title),
                     Description = _sAI18N.GetString(LanguageKeys.addmachine_coachmark3_desc_v2),
-                    PointerPosition = DisplayUtility.ViewportSize == ViewportSize.xs ? CoachMarkPointerPosition.leftbottom : CoachMarkPointerPosition.bottomright,
+                    PointerPosition = DisplayUtility.ViewportSize == ViewportSize.Compact ? CoachMarkPointerPosition.LeftBottom : CoachMarkPointerPosition.BottomRight,
                     Index = 2
                 }
             };
@@ -264,14 +264,14 @@ namespace quasaBex.SewingAssistant.Walkthrough
                 {
                     Title = _sAI18N.GetString(LanguageKeys.newuser_coachmark1_title),
                     Description = _sAI18N.GetString(LanguageKeys.newuser_coachmark1_desc),
-                    PointerPosition = CoachMarkPointerPosition.topleft,
+                    PointerPosition = CoachMarkPointerPosition.TopLeft,
                     Index = 0
                 },
                 new CoachMarkItem
                 {
                     Title = _sAI18N.GetString(LanguageKeys.newuser_coachmark2_title),
                     Description = _sAI18N.GetString(LanguageKeys.newuser_coachmark2_desc),
-                    PointerPosition = DisplayUtility.ViewportSize == ViewportSize.xs ? CoachMarkPointerPosition.rightbottom : CoachMarkPointerPosition.right,
+                    PointerPosition = DisplayUtility.ViewportSize == ViewportSize.Compact ? CoachMarkPointerPosition.RightBottom : CoachMarkPointerPosition.RightCentered,
                     Index = 1
                 }
             };
@@ -282,7 +282,7 @@ namespace quasaBex.SewingAssistant.Walkthrough
                 {
                     Title = _sAI18N.GetString(LanguageKeys.tipsandtricks_coachmark1_title),
                     Description = _sAI18N.GetString(LanguageKeys.tipsandtricks_coachmark1_desc),
-                    PointerPosition = CoachMarkPointerPosition.bottomleft,
+                    PointerPosition = CoachMarkPointerPosition.BottomLeft,
                     Index = 0
                 }
             };

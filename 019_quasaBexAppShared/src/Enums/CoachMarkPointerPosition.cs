@@ -19,6 +19,14 @@ namespace quasaBex.App.Shared.Enums
         LeftBottom,
         RightTop,
         RightCentered,
-        RightBottom
+        RightBottom,
+
+        // A side alone points from its middle; Up is Top; None shows no pointer
+        Up,
+        Top,
+        Bottom,
+        Left,
+        Right,
+        None
     }
 }

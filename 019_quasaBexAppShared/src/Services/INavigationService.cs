@@ -52,6 +52,11 @@ namespace quasaBex.App.Shared.Services
         void RemovePreviousPage();
 
         IReadOnlyList<Page> GetNavigationStack();
+
+        /// <summary>
+        /// The modal pages, topmost first.
+        /// </summary>
+        IReadOnlyList<Page> GetModalStack();
         /// <summary>
         /// Same as NavigateAsync, but without the transition animation.
         /// </summary>

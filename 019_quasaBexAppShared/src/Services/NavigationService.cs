@@ -225,6 +225,8 @@ public class NavigationService : INavigationService, INavigationInterceptor
        return  Shell.Current.Navigation.NavigationStack;
     }
 
+    public IReadOnlyList<Page> GetModalStack() => Shell.Current.Navigation.ModalStack.Reverse().ToList();
+
     /// <summary>
     /// Same routing rules as NavigateAsync, but without animation, and receivers are never called
     /// with the parameters.

@@ -37,7 +37,7 @@ public class NavigationTests
             await nav.NavigateAsync(nameof(NavTestPage), new() { ["id"] = 8 });
             second = (NavTestPage)Shell.Current.CurrentPage;
             await nav.PushModalAsync(new ContentPage(), new() { ["modal"] = true });
-            Assert.Single(Shell.Current.Navigation.ModalStack);
+            Assert.Single(nav.GetModalStack());
             await nav.PopModalAsync(new() { ["closed"] = "modal" });
             await nav.GoBackAsync();
         });

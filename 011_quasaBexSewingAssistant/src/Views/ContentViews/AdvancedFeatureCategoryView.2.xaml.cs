@@ -8,8 +8,6 @@ using quasaBex.App.Shared.Enums;
 using quasaBex.App.Shared.Helpers;
 using quasaBex.App.Shared.Models;
 using quasaBex.SewingAssistant.Converters;
-using quasaBex.SewingAssistant.Core.Helpers;
-using quasaBex.SewingAssistant.Core.ViewModels;
 using quasaBex.SewingAssistant.Extensions;
 using quasaBex.SewingAssistant.Views.Controls;
 using quasaBex.SewingAssistant.Views.DataTemplates;
@@ -20,6 +18,11 @@ using quasaBex.SewingAssistant.Views.DataTemplates;
 namespace quasaBex.SewingAssistant.Views.ContentViews;
 public partial class AdvancedFeatureCategoryView : ContentView
 {
+    private CategoryProjectDetailsView categoryProjectDetailsView;
+    private Grid contentRow;
+    private IndicatorView indicatorView;
+    private CollectionView learnItems;
+    private ContentView loadingCollection;
     /// <summary>
     /// Builds the whole view in code. The merged dictionaries and converters are added first
     /// because the lookups below (emptyViewTemplate, Thickness-S, Horizontal-M) read them while the
@@ -231,7 +234,7 @@ public partial class AdvancedFeatureCategoryView : ContentView
         learnItems.SetBinding(SelectableItemsView.SelectedItemProperty, "SelectedProjectCategory");
         learnItems.VerticalScrollBarVisibility = ScrollBarVisibility.Never;
         learnItems.SetValue(ItemsView.EmptyViewTemplateProperty, FindStaticResource("emptyViewTemplate"));
-        learnItems.ItemTemplate = new DataTemplate(new ProjectCategoryItemTemplate { root = this }.LoadDataTemplate);
+        learnItems.ItemTemplate = CreateProjectCategoryTemplate();
         learnItems.ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Vertical) { ItemSpacing = 0 };
         listGrid.Children.Add(learnItems);
         listBorder.Content = listGrid;
@@ -334,7 +337,7 @@ public partial class AdvancedFeatureCategoryView : ContentView
         indicatorView.Margin = DeviceInfo.Platform == DevicePlatform.MacCatalyst
             ? new Thickness(24, 12, 10, 0)
             : new Thickness(24, 0, 10, 0);
-        indicatorView.IndicatorTemplate = new DataTemplate(new IndicatorItemTemplate { root = this }.LoadDataTemplate);
+        indicatorView.IndicatorTemplate = CreateIndicatorItemTemplate();
         indicatorGrid.Children.Add(indicatorView);
 
         var pageNumberCard = new Border

@@ -8,10 +8,6 @@ namespace quasaBex.SewingAssistant.Views.ContentViews;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class AdvancedFeatureCategoryView : ContentView
 {
-    public AdvancedFeatureCategoryView()
-    {
-        this.LoadFromXaml(typeof(AdvancedFeatureCategoryView));
-    }
 
     /// <summary>
     /// The factory runs once per displayed item, so every card gets its own tree, triggers and tap

@@ -5,28 +5,17 @@ using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using quasaBex.App.Shared.Models;
-using quasaBex.App.Shared.Utilities;
-using quasaBex.Homing.Interface.Base;
-using quasaBex.Homing.Interface.Base.Mark;
 using quasaBex.ProjectReader.Interfaces;
-using quasaBex.ProjectReader.Models;
-using quasaBex.ProjectReader.UseCase.FileReader;
 using quasaBex.SewingAssistant.Extensions;
 using quasaBex.SewingAssistant.Services;
 using quasaBex.SewingAssistant.ViewModels;
 using quasaBex.SewingAssistant.Models;
-using quasaBex.ACC.Interface.Control;
 
 namespace quasaBex.SewingAssistant.Views.ContentViews;
-[INotifyPropertyChanged]
 public partial class AdvancedFeatureCategoryView : ContentView
 {
     private const string IndicatorBorderName = "indicatorBorder";
 
-    public AdvancedFeatureCategoryView()
-    {
-        InitializeComponent();
-    }
 
     /// <summary>
     /// Builds one page dot. Each item gets its own grid and name scope, so the visual-state setters
@@ -47,7 +36,7 @@ public partial class AdvancedFeatureCategoryView : ContentView
             HeightRequest = 4d,
             WidthRequest = 4d
         };
-        nameScope.RegisterName(IndicatorBorderName, indicatorBorder);
+        ((INameScope)nameScope).RegisterName(IndicatorBorderName, indicatorBorder);
         // Default grey until one of the three states is applied.
         indicatorBorder.SetDynamicResource(VisualElement.BackgroundColorProperty, "TintGrey-3");
 

@@ -31,7 +31,7 @@ public partial class AdvancedFeatureCategoryView : ContentView
 
                     // Inline mode shows the loading state and hides the details view before the
                     // await, so stale details aren't visible while loading.
-                    if (DisplayUtility.ViewportSize != ViewportSize.Small)
+                    if (DisplayUtility.ViewportSize != ViewportSize.Compact)
                     {
                         _advancedFeatureViewModel.LoadingCollectionEnabled = true;
                         categoryProjectDetailsView.IsVisible = false;
@@ -41,7 +41,7 @@ public partial class AdvancedFeatureCategoryView : ContentView
 
                     // Viewport size is read again after the await rather than reused from before
                     // it.
-                    if (DisplayUtility.ViewportSize == ViewportSize.Small)
+                    if (DisplayUtility.ViewportSize == ViewportSize.Compact)
                     {
                         AdvancedFeatureCategoryTapped?.Invoke(this, EventArgs.Empty);
                     }

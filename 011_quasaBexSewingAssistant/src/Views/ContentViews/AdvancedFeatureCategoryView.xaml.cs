@@ -24,7 +24,7 @@ public partial class AdvancedFeatureCategoryView : ContentView
 
         // Only phones and tablets host the project group view inline and wire its events; on
         // desktop neither event handler is attached.
-        if (DisplayUtility.ViewportSize != ViewportSize.Desktop)
+        if (DisplayUtility.ViewportSize != ViewportSize.Extended)
         {
             contentRow.Children.Clear();
             contentRow.Children.Add(cMProjectGroupView);
@@ -152,9 +152,9 @@ public partial class AdvancedFeatureCategoryView : ContentView
         }
     }
 
-    private void IconButton_Clicked(object sender, TappedEventArgs e)
+    private void IconButton_Clicked(object sender, EventArgs e)
     {
-        if (DisplayUtility.ViewportSize != ViewportSize.Desktop && _advancedFeatureViewModel != null)
+        if (DisplayUtility.ViewportSize != ViewportSize.Extended && _advancedFeatureViewModel != null)
         {
             SetIndicatorStates();
         }

@@ -3,9 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.Controls.Shapes;
 using quasaBex.App.Shared.Helpers;
 using quasaBex.App.Shared.Utility;
-using quasaBex.Services;
-using quasaBex.Services.Interfaces;
-using quasaBex.SewingAssistant.Controls;
 using quasaBex.SewingAssistant.Helpers;
 using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.ViewModels;
@@ -59,13 +56,13 @@ public partial class CMProjectCategoryView : ContentView
                         _CMProjectCategoryViewModel.SelectedProjectCategory = category;
                         // On larger screens the details are hidden and loading is shown before the
                         // await, so earlier projects don't stay visible while loading.
-                        if (DisplayUtility.ViewportSize != ViewportSize.Small)
+                        if (DisplayUtility.ViewportSize != ViewportSize.Compact)
                         {
                             categoryProjectDetailsView.IsVisible = false;
                             _CMProjectCategoryViewModel.LoadingCollectionEnabled = true;
                         }
                         await _CMProjectGroupViewModel.LoadCMProjects(category.MachineID, category.CategoryID);
-                        if (DisplayUtility.ViewportSize == ViewportSize.Small)
+                        if (DisplayUtility.ViewportSize == ViewportSize.Compact)
                         {
                             // Small screens leave navigation to subscribers of this event.
                             CMProjectCategoryTapped?.Invoke(this, EventArgs.Empty);

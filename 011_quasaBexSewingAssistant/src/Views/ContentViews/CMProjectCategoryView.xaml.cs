@@ -34,7 +34,7 @@ public partial class CMProjectCategoryView : ContentView, INotifyPropertyChanged
 
         // Only non-Normal viewports put the group view into contentRow and wire its events, so on
         // Normal viewports selecting a project is not handled here.
-        if (DisplayUtility.ViewportSize != ViewportSize.Normal)
+        if (DisplayUtility.ViewportSize != ViewportSize.Extended)
         {
             contentRow.Children.Clear();
             contentRow.Children.Add(cMProjectGroupView);
@@ -185,7 +185,7 @@ public partial class CMProjectCategoryView : ContentView, INotifyPropertyChanged
     {
         // Indicators are only used in the non-Normal layout, which is where the details view is
         // shown.
-        if (DisplayUtility.ViewportSize != ViewportSize.Normal && this._CMProjectCategoryViewModel != null)
+        if (DisplayUtility.ViewportSize != ViewportSize.Extended && this._CMProjectCategoryViewModel != null)
         {
             this.SetIndicatorStates();
         }

@@ -14,6 +14,8 @@ namespace quasaBex.SewingAssistant.Views.ContentViews
     {
         private sealed partial class hs
         {
+            internal CMProjectCategoryView root;
+            internal object[] parentValues = System.Array.Empty<object>();
             internal object LoadDataTemplate()
             {
                 var rowLayout = new Grid
@@ -94,7 +96,7 @@ namespace quasaBex.SewingAssistant.Views.ContentViews
                 bor.Triggers.Add(unselectedTrigger);
 
                 var tapGesture = new TapGestureRecognizer();
-                tapGesture.Tapped += root.ProjectCategory_Tapped;
+                tapGesture.Tapped += root.OnCategoryTapped;
                 tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
                 bor.GestureRecognizers.Add(tapGesture);
 

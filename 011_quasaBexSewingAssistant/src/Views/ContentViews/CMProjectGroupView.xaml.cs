@@ -4,7 +4,6 @@ using quasaBex.App.Shared.Helpers;
 using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.ViewModels;
 using quasaBex.App.Shared.Utility;
-using quasaBex.SewingAssistant.Views.ContentPages;
 
 namespace quasaBex.SewingAssistant.Views.ContentViews;
 
@@ -84,7 +83,7 @@ public partial class CMProjectGroupView : ContentView
 
             // Default viewport navigates itself; other sizes leave it to the host page via
             // ProjectSelected. project may be null here.
-            if (quasaBex.App.Shared.Utility.DisplayUtility.ViewportSize == ViewportSize.Default)
+            if (quasaBex.App.Shared.Utility.DisplayUtility.ViewportSize == ViewportSize.Compact)
             {
                 await _CMProjectGroupViewModel.GoToProjectDetails(project);
             }

@@ -1,8 +1,6 @@
-using quasaBex.App.Shared.Interfaces;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Utility;
 using quasaBex.SewingAssistant.Extensions;
-using quasaBex.SewingAssistant.ViewModels.ContentViews;
 
 namespace quasaBex.SewingAssistant.Views.ContentViews
 {

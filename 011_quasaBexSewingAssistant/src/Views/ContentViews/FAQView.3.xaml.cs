@@ -6,10 +6,6 @@ public partial class FAQView : ContentView
 {
     FAQ? previousFilterChoice = null;
 
-	public FAQView()
-	{
-		InitializeComponent();
-	}
 
     private void OnFilterTapped(object sender, TappedEventArgs e)
     {

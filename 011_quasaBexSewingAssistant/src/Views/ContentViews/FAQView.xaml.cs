@@ -17,6 +17,20 @@ namespace quasaBex.SewingAssistant.Views.ContentViews;
 
 public partial class FAQView : ContentView
 {
+    private CoachMark coachmarkTipsAndTricks;
+    private CollectionView fAQCollection;
+    private FAQDetailsView faqDetailsView;
+    private Grid faqMainGrid;
+    private Span greetingSpan;
+    private Label intoTitle;
+    private Border introFrame;
+    private Span messageSpan;
+    private Grid noItemGrid;
+    private Label noItemsDesc;
+    private Label noItemsHeader;
+    private SearchBarControl tipsAndTricksSearch_Mobile;
+    private SearchBarControl tipsAndTricksSearch_Tab;
+    private Span userNameSpan;
 
     public FAQView()
     {
@@ -169,7 +183,7 @@ public partial class FAQView : ContentView
         };
         Grid.SetRow(fAQCollection, 1);
         fAQCollection.SetBinding(ItemsView.ItemsSourceProperty, nameof(FAQViewModel.FAQs));
-        fAQCollection.ItemTemplate = new DataTemplate(LoadFAQItemTemplate);
+        fAQCollection.ItemTemplate = new DataTemplate(new FAQItemTemplate { root = this }.LoadDataTemplate);
         faqListGrid.Children.Add(fAQCollection);
 
         faqBorder.Content = faqListGrid;
@@ -279,7 +293,7 @@ public partial class FAQView : ContentView
         target.SetBinding(property, binding);
     }
 
-    private static void SetTranslation(BindableObject target, BindableProperty property, string key)
+    private static void SetTranslation(BindableObject target, BindableProperty property, LanguageKeys key)
     {
         var extension = new SAI18n { Name = key };
         // Sets the translated value once instead of binding it.

@@ -16,6 +16,7 @@ namespace quasaBex.SewingAssistant.Views.ContentViews {
     public partial class FAQView : ContentView {
         private sealed partial class FAQItemTemplate
         {
+            internal FAQView root;
             /// <summary>
             /// Builds one row. Its bindings resolve against the row's item, so "ID", "Name",
             /// "IsSelected" and "IssueNumbers" are read from the item.

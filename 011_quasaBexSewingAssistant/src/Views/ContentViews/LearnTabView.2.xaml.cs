@@ -1,7 +1,5 @@
 using CommunityToolkit.Maui.Views;
 using quasaBex.SewingAssistant.Models;
-using quasaBex.SewingAssistant.ViewModels.Project;
-using quasaBex.SewingAssistant.ViewModels.Seamly;
 using quasaBex.SewingAssistant.Views.Controls;
 using quasaBex.SewingAssistant.Views.DataTemplates;
 
@@ -9,13 +7,6 @@ namespace quasaBex.SewingAssistant.Views.ContentViews;
 
 public partial class LearnTabView : ContentView
 {
-    public LearnTabView()
-    {
-        InitializeComponent();
-
-        BindingContextChanged += ContentViewBindingContextChanged;
-        SizeChanged += LearnTabView_SizeChanged;
-    }
 
     private void LearnTabView_SizeChanged(object? sender, EventArgs e)
     {

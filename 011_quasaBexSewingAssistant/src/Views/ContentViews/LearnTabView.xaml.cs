@@ -71,8 +71,6 @@ public partial class LearnTabView : ContentView
 
     private void learnItems_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        // Selection is ignored until the viewport size is known.
-        if (DisplayUtility.ViewportSize != ViewportSize.undefined)
         {
             if (e.CurrentSelection.Count > 0)
             {

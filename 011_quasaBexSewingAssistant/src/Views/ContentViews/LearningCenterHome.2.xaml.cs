@@ -1,12 +1,9 @@
 using System.Net.Http.Json;
 using quasaBex.App.Shared.Constants;
-using quasaBex.App.Shared.Controls;
 using quasaBex.App.Shared.Helpers;
 using quasaBex.App.Shared.Models;
-using quasaBex.SewingAssistant.Constants;
 using quasaBex.SewingAssistant.Interfaces;
 using quasaBex.SewingAssistant.Models;
-using quasaBex.SewingAssistant.PageModels;
 using quasaBex.SewingAssistant.Resources;
 using quasaBex.SewingAssistant.Services;
 using quasaBex.SewingAssistant.ViewModels;
@@ -18,11 +15,6 @@ public partial class LearningCenterHome : ContentView
     private bool _hasLoaded = false;
     private double _carouselWidth = 815; // To store the width of image in the carousel.
 
-    public LearningCenterHome()
-    {
-        InitializeComponent();
-        this.BindingContext = new LearningCenterViewModel();
-    }
 
     public LearningCenterHome(int technique)
     {

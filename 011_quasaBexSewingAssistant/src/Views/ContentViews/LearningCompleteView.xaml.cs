@@ -1,5 +1,4 @@
 using System;
-using quasaBex.App.Shared.ConstantsNotifier;
 
 namespace quasaBex.SewingAssistant.Views.ContentViews;
 [XamlCompilation(XamlCompilationOptions.Compile)]

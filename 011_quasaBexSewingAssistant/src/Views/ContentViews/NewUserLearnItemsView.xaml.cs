@@ -75,7 +75,7 @@ public partial class NewUserLearnItemsView : ContentView
 
     private void coachmark_IndexChanging(object sender, IndexChangingEventArgs e)
     {
-        ResetCoachMarkPositions(e.NewIndex);
+        ResetCoachMarkPositions((int)e.NewIndex);
     }
 
     /// <summary>

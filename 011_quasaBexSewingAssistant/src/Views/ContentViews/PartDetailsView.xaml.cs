@@ -24,7 +24,7 @@ public partial class PartDetailsView : ContentView
     {
         InitializeComponent();
 
-        if (DisplayUtility.ViewportSize != ViewportSize.Small)
+        if (DisplayUtility.ViewportSize != ViewportSize.Compact)
         {
             WeakReferenceMessenger.Default.Register<string>(this, (recipient, message) =>
             {

@@ -18,18 +18,19 @@ namespace quasaBex.SewingAssistant.Views.ContentViews
         private TabView partsCollectionViewPortrait;
         private CollectionView partsCollectionView;
 
-        public PartsView()
+        /// <summary>
+        /// One part card: step number and name; a tap selects the part through TapPartItemCommand.
+        /// </summary>
+        private object LoadPartItemTemplate()
         {
-            InitializeComponent();
-        }
-
-        private void CollectionView_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-			// Clear Selection in CollectionView because parts are showed in modal BottomSheet and Page is still visible
-			partsCollectionView.SelectedItem = null;
-            // Both lists bind SelectedItem to SelectedPart, so clearing them lets the same part be
-            // picked again.
-            partsCollectionViewPortrait.SelectedItem = null;
+            var card = new NumberedtemCard { Padding = new Thickness(0, 0, 0, 8) };
+            card.SetBinding(NumberedtemCard.CardNumberProperty, new Binding(nameof(Models.Part.StepNumber)));
+            card.SetBinding(NumberedtemCard.CardTitleProperty, new Binding(nameof(Models.Part.Name)));
+            card.SetBinding(NumberedtemCard.IsSelectedProperty, new Binding(nameof(Models.Part.IsSelected)));
+            card.SetBinding(NumberedtemCard.CardTappedCommandProperty, new Binding("BindingContext.TapPartItemCommand", source: partView));
+            card.SetBinding(NumberedtemCard.CommandParameterProperty, new Binding("."));
+            card.Tapped += NumberedtemCard_Tapped;
+            return card;
         }
 
         private void InitializeComponent()

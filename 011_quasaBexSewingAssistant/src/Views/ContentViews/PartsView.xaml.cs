@@ -81,7 +81,7 @@ namespace quasaBex.SewingAssistant.Views.ContentViews
         {
             // Scrolling to the selection happens only on screens larger than XSMALL and only for a
             // single selection.
-            if (DisplayUtility.ViewportSize != ViewportSize.XSMALL && e.CurrentSelection.Count == 1)
+            if (DisplayUtility.ViewportSize != ViewportSize.Compact && e.CurrentSelection.Count == 1)
             {
                 Part item = e.CurrentSelection[0] as Part;
                 // The first step is never scrolled to, so the list stays where it is when it is
@@ -103,7 +103,7 @@ namespace quasaBex.SewingAssistant.Views.ContentViews
 
         private void NumberedtemCard_Tapped(object sender, EventArgs e)
         {
-            if (DisplayUtility.ViewportSize == ViewportSize.XSMALL)
+            if (DisplayUtility.ViewportSize == ViewportSize.Compact)
             {
                 LoadBottomSheet();
             }

@@ -1,25 +1,12 @@
 using quasaBex.App.Shared;
 using quasaBex.App.Shared.Models;
-using quasaBex.App.Shared.Models.Enum;
 using quasaBex.SewingAssistant.Extensions;
 using quasaBex.App.Shared.Extensions;
-using quasaBex.App.Shared.Utilities;
-using quasaBex.App.Shared.View;
 using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.ViewModels;
-using quasaBex.SewingAssistant.Views.Popups;
 using Microsoft.Extensions.DependencyInjection;
-using quasaBex.App.Shared.Utilities.CrossPlatform;
-using quasaBex.App.Shared.ViewModels.Popups;
-using quasaBex.App.Shared.Views.Popups;
 using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Core.Platform;
-using quasaBex.SewingAssistant.Models.ContentManager.Enums;
-using quasaBex.App.Shared.Services.Interface;
-using quasaBex.App.Shared.Data;
-using Microsoft.Extensions.Localization;
-using quasaBex.SewingAssistant.Resources.Localization;
-using quasaBex.App.Shared.Models.ContentManager.Enums;
 using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Enums;
 using quasaBex.App.Shared.Views.Controls;
@@ -35,6 +22,21 @@ namespace quasaBex.SewingAssistant.Views.ContentViews;
 
 public partial class SewingAssistantView : ContentView
 {
+    private Label NoInternetConnectionTablet;
+    private TapGestureRecognizer TechniqueSelection;
+    private Label accesoriesIcon;
+    private Button button;
+    private CoachMark coachmark;
+    private TapGestureRecognizer fabricSelection;
+    private Border fabricSelector;
+    private Label howToDoTitle;
+    private ScrollView sewingAssistantScroll;
+    private Border techniqueSelector;
+    private Image thumbnailTablet;
+    private Label utilitiesTitle;
+    private VerticalStackLayout verticalStack;
+    private Grid webGrid;
+    private WebView webview;
 	/// <summary>
 	/// Builds the whole visual tree in code; named fields are registered in the name scope so
 	/// lookups by name find them.
@@ -263,13 +265,7 @@ public partial class SewingAssistantView : ContentView
 		};
 		settingsCollection.SetBinding(BindableLayout.ItemsSourceProperty, "AccessoriesSettings");
 		settingsCollection.SizeChanged += SettingsCollection_SizeChanged;
-		var settingTemplate = new DataTemplate();
-		var settingTemplateLoader = new AccessoryTemplateLoader
-		{
-			parentValues = new object[] { settingTemplate, settingsCollection, verticalStack, sewingAssistantScroll, rootGrid, this },
-			root = this,
-		};
-		settingTemplate.LoadTemplate = settingTemplateLoader.LoadDataTemplate;
+		var settingTemplate = CreateUtilitiesItemTemplate();
 		BindableLayout.SetItemTemplate(settingsCollection, settingTemplate);
 		verticalStack.Children.Add(settingsCollection);
 
@@ -418,6 +414,6 @@ public partial class SewingAssistantView : ContentView
 	/// <summary>
 	/// Resolves the localized text for key through SAI18n against the given target and property.
 	/// </summary>
-	private object Localize(string key, BindableObject target, BindableProperty property)
+	private object Localize(LanguageKeys key, BindableObject target, BindableProperty property)
 		=> ((IMarkupExtension)new SAI18n { Name = key }).ProvideValue(CreateValueTargetServices(target, property));
 }

@@ -18,10 +18,6 @@ using quasaBex.SewingAssistant.Views.Controls;
 
 public partial class SewingAssistantView : ContentView
 {
-    public SewingAssistantView()
-    {
-        InitializeComponent();
-    }
 
     private DataTemplate CreateUtilitiesItemTemplate()
     {

@@ -133,7 +133,7 @@ public partial class SewingAssistantView : ContentView
         // throw rather than reach this null test.
         if (sender is not null && currentNetworkAccess == NetworkAccess.Internet && sourceUri is not null)
             await Shell.Current.Navigation.PushAsync(new MediaView(sourceUri, true, true, true));
-        else if (currentNetworkAccess != NetworkAccess.Internet && DisplayUtility.ViewportSize is not ViewportSize.Mobile)
+        else if (currentNetworkAccess != NetworkAccess.Internet && DisplayUtility.ViewportSize is not ViewportSize.Compact)
         {
             // The offline notice replaces the play button and thumbnail only on non-mobile
             // viewports; on mobile an offline tap does nothing.
@@ -146,7 +146,7 @@ public partial class SewingAssistantView : ContentView
     private void SettingsCollection_SizeChanged(object sender, EventArgs e)
     {
         // show the coachmark for first use
-        if (!_walkthroughPreference.SewingSettingsWalkthrough && DisplayUtility.ViewportSize is ViewportSize.Mobile)
+        if (!_walkthroughPreference.SewingSettingsWalkthrough && DisplayUtility.ViewportSize is ViewportSize.Compact)
         {
             coachmark.CoachMarkIndex = 0;
             // The vertical target is the title's bottom edge offset by the stack's Y, plus 7; for

@@ -1,20 +1,15 @@
 using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.Services;
+using quasaBex.SewingAssistant.Views.Controls;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 
 namespace quasaBex.SewingAssistant.Views.ContentViews;
 
+#if WINDOWS
 [System.Runtime.InteropServices.WindowsRuntime.GeneratedBindableCustomProperty()]
+#endif
 public partial class SewingTechniqueView : ContentView
 {
-    public SewingTechniqueView()
-	{
-		// The view binds to itself, so XAML bindings resolve against its own members; setting this
-		// before InitializeComponent lets bindings see it on first load.
-		BindingContext = this;
-		InitializeComponent();
-	}
-
     public event EventHandler<TechniqueTappedEventArgs>? TechniqueTapped;
 }

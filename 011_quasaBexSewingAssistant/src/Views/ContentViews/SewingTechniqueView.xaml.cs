@@ -90,7 +90,7 @@ public partial class SewingTechniqueView : ContentView
             {
                 // Small viewports open a separate details page; larger ones show the project
                 // inline.
-                if (DisplayUtility.ViewportSize == ViewportSize.Small)
+                if (DisplayUtility.ViewportSize == ViewportSize.Compact)
                 {
                     await _viewModel.GoToProjectDetails(parameter);
                 }
@@ -133,7 +133,7 @@ public partial class SewingTechniqueView : ContentView
 
         if (technique.IsAdvanced)
         {
-            if (DisplayUtility.ViewportSize == ViewportSize.Small)
+            if (DisplayUtility.ViewportSize == ViewportSize.Compact)
             {
                 await _viewModel.GoToProjectDetails(technique);
             }
@@ -212,7 +212,7 @@ public partial class SewingTechniqueView : ContentView
         {
             return;
         }
-        PositionCoachMark(e.NewIndex);
+        PositionCoachMark((int)e.NewIndex);
     }
 
     private void PositionCoachMark(int index, bool animate = true)
@@ -226,7 +226,7 @@ public partial class SewingTechniqueView : ContentView
         {
             case 0:
                 //SewingMeter
-                if (DisplayUtility.ViewportSize == ViewportSize.Small)
+                if (DisplayUtility.ViewportSize == ViewportSize.Compact)
                 {
                     //Jump to next index of coach mark directly
                     coachmark.CoachMarkIndex = 1;
@@ -285,7 +285,7 @@ public partial class SewingTechniqueView : ContentView
 
         // On small viewports the offsets are only stored here. They are applied the next time the
         // coach mark index changes, not repositioned now.
-        if (DisplayUtility.ViewportSize == ViewportSize.Small)
+        if (DisplayUtility.ViewportSize == ViewportSize.Compact)
         {
             techniquesX = 0;
             techniquesY = sewingCategroy.Bounds.Bottom + 250;
@@ -386,7 +386,7 @@ public partial class SewingTechniqueView : ContentView
     private void IconButton_Clicked(object sender, TappedEventArgs e)
     {
         // Indicators are refreshed only where the project is shown inline.
-        if (DisplayUtility.ViewportSize != ViewportSize.Small && _viewModel != null)
+        if (DisplayUtility.ViewportSize != ViewportSize.Compact && _viewModel != null)
         {
             SetIndicatorStates();
         }

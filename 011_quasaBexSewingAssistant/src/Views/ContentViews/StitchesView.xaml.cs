@@ -35,7 +35,7 @@ public partial class StitchesView : ContentView
         {
 
             ViewportSize viewportSize = DisplayUtility.ViewportSize;
-            if (viewportSize.Equals(ViewportSize.COMPACT))
+            if (viewportSize.Equals(ViewportSize.Compact))
             {
                 detailsBottomSheet = new DetailsBottomSheet();
                 detailsBottomSheet.BindingContext = _stitchesViewModel;

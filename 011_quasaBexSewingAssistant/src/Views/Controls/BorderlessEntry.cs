@@ -11,6 +11,7 @@ namespace quasaBex.SewingAssistant.Views.Controls
 
         private void OnHandlerChanged(object s, EventArgs e)
         {
+#if WINDOWS
             if (Handler is EntryHandler entryHandler)
             {
                 var platformEntry = entryHandler.PlatformView;
@@ -25,6 +26,7 @@ namespace quasaBex.SewingAssistant.Views.Controls
                     platformEntry.Resources["TextControlBorderBrushPointerOver"] = null;
                 }
             }
+#endif
         }
     }
 }

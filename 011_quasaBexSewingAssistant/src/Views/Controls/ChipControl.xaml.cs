@@ -148,7 +148,7 @@ public partial class ChipControl : ContentView
             }
         });
 
-    public static readonly BindableProperty LabelTextProperty = BindableProperty.Create(nameof(LabelText), typeof(string), typeof(CustomEntry), defaultValue: string.Empty, defaultBindingMode: BindingMode.TwoWay, propertyChanged: OnTextChanged);
+    public static readonly BindableProperty LabelTextProperty = BindableProperty.Create(nameof(LabelText), typeof(string), typeof(ChipControl), defaultValue: string.Empty, defaultBindingMode: BindingMode.TwoWay, propertyChanged: OnTextChanged);
 
     public ChipControl()
 	{
@@ -166,7 +166,7 @@ public partial class ChipControl : ContentView
     {
         // Letter-by-letter formatting applies only on non-Large viewports and never on Android.
         // Elsewhere the label shows the bound Text as it is.
-        if (DisplayUtility.ViewportSize != ViewportSize.Large && DeviceInfo.Platform != DevicePlatform.Android)
+        if (DisplayUtility.ViewportSize != ViewportSize.Extended && DeviceInfo.Platform != DevicePlatform.Android)
         {
             ((ChipControl)bindable).BuildFormattedText();
         }
@@ -201,7 +201,7 @@ public partial class ChipControl : ContentView
                 {
                     Text = character.ToString(),
                     FontSize = ChipFontSize,
-                    FontFamily = $"{CustomFont.PoppinsLatinSemiBold}",
+                    FontFamily = "PoppinsLatinSemiBold",
                 });
             }
         }        

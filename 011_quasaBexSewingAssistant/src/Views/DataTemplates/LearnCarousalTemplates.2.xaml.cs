@@ -5,16 +5,11 @@ using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Controls.Xaml.Internals;
 using quasaBex.App.Shared.Extensions;
 using quasaBex.SewingAssistant.ViewModels;
-using quasaBex.SewingAssistant.Views.Layouts;
 
 namespace quasaBex.SewingAssistant.Views.DataTemplates;
 
 public partial class LearnCarousalTemplates : ResourceDictionary
 {
-    public LearnCarousalTemplates()
-	{
-		InitializeComponent();
-	}
 
     private object CreateLearnCarousalStepsView()
     {
@@ -194,75 +189,10 @@ public partial class LearnCarousalTemplates : ResourceDictionary
         public object TargetProperty { get; } = targetProperty;
     }
 
-    private void TapGestureRecognizer_Tapped(object sender, TappedEventArgs e)
-    {
-        // The tap parameter is bound to "Video", yet it is cast here to LearnCarousalItem; each
-        // SelectedTags entry must be an object[] whose first element is an int tag id, or the cast
-        // throws. Null tags give an empty list.
-        var selectedTagIds = (e.Parameter as LearnCarousalItem)!.SelectedTags != null
-            ? ((e.Parameter as LearnCarousalItem)!.SelectedTags as List<object>)!.Select(o => ((object[])o)[0]).Cast<int>().ToList()
-            : [];
 
-        // Optional text values become empty strings so the detail page always receives a non-null
-        // value for each key.
-        var args1 = new Dictionary<string, object>()
-            {
-                {"itemId", (e.Parameter as LearnCarousalItem)!.ItemId },
-                {"Id", (e.Parameter as LearnCarousalItem)!.Id },
-                {"Name", (e.Parameter as LearnCarousalItem)!.Name },
-                {"Area", (e.Parameter as LearnCarousalItem)!.Area ?? "" },
-                {"Video", (e.Parameter as LearnCarousalItem)!.Video == null ? "" : (e.Parameter as LearnCarousalItem)!.Video.ToString() },
-                {"Image", (e.Parameter as LearnCarousalItem)!.ItemImage ?? "" },
-                {"Steps", (e.Parameter as LearnCarousalItem)!.Steps == null ? "" : (e.Parameter as LearnCarousalItem)!.Steps.ToString() },
-                {"VideoLoading", false},
-                {"ItemsPerPage", (e.Parameter as LearnCarousalItem)!.ItemsPerPage },
-                {"SelectedTagIds", selectedTagIds },
-                {"FromPage", "home" }
-        };
-        // Navigation is not awaited, so the tap handler returns at once and any failure is not
-        // observed here.
-        _ = App.Shared.Navigation.NavigateAsync("pages/learnCarousalSingle", args1);
-    }
 
-    private void mediaElement_StateChanged(object? sender, MediaStateChangedEventArgs e)
-    {
-        // Five Parent hops climb from the MediaElement through videoGrid, videoBorder, content and
-        // container to the template root; adding or removing a wrapping layout changes what this
-        // reaches.
-        var videoBorder = (sender as CommunityToolkit.Maui.Views.MediaElement)!.Parent.Parent.Parent.Parent.Parent;
-        // Paused hides the player so the thumbnail and indicator beneath it show; Failed leaves
-        // visibility as it is, and every other state shows the player and the video border
-        // content.
-        if (e.NewState == CommunityToolkit.Maui.Core.MediaElementState.Paused)
-            (sender as CommunityToolkit.Maui.Views.MediaElement)!.IsVisible = false;
-        else if (e.NewState != CommunityToolkit.Maui.Core.MediaElementState.Failed)
-        {
-            (sender as CommunityToolkit.Maui.Views.MediaElement)!.IsVisible = true;
-            (videoBorder as Border)!.Content.IsVisible = true;
-        }
-    }
 
-    private void mediaElement_MediaOpened(object? sender, EventArgs e) => (sender as CommunityToolkit.Maui.Views.MediaElement)!.IsVisible = true;
 
-    private void mediaElement_Loaded(object? sender, EventArgs e)
-    {
-        var item = sender as CommunityToolkit.Maui.Views.MediaElement;
-        // Only sources whose text contains "mp4" are played; any other source, including a non-mp4
-        // link, shows the offline notice instead. A null Source throws on ToString.
-        if (item != null && item.Source.ToString().Contains("mp4"))
-            item?.Play();
-        else if(item != null)
-            (item.Parent.Parent.Parent.FindByName("NoInternetConnection") as Label)!.IsVisible = true;
-    }
-
-    private void mediaElement_Unloaded(object? sender, EventArgs e)
-    {
-        var item = sender as CommunityToolkit.Maui.Views.MediaElement;
-        // Stop mirrors the Play in the loaded handler, so only mp4 sources are stopped when the
-        // element leaves the visual tree.
-        if (item != null && item.Source.ToString().Contains("mp4"))
-            item?.Stop();
-    }
 }
 
 public class StepToHTMLConvertor : IValueConverter

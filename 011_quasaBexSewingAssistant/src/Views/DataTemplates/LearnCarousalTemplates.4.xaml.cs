@@ -191,18 +191,8 @@ public partial class LearnCarousalTemplates : ResourceDictionary
         target.SetBinding(property, ((IMarkupExtension<BindingBase>)extension).ProvideValue(serviceProvider));
     }
 
-    private void TapGestureRecognizer_Tapped(object sender, TappedEventArgs e)
-    {
-    }
 
-    private void Button_Clicked(object sender, EventArgs e)
-    {
 
-    }
-
-    private void Grid_Loaded(object sender, EventArgs e)
-    {
-    }
 
     private void SomethingWentWrongImage_Loaded(object sender, EventArgs e)
     {

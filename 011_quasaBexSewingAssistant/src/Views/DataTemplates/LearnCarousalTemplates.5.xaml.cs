@@ -13,6 +13,8 @@ public partial class LearnCarousalTemplates : ResourceDictionary
 {
     private sealed partial class gv
     {
+        internal LearnCarousalTemplates root;
+        internal object[] parentValues = System.Array.Empty<object>();
         internal object LoadDataTemplate()
         {
             var rootGrid = new Grid();

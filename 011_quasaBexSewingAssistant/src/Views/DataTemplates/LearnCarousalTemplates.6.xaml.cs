@@ -13,10 +13,6 @@ namespace quasaBex.SewingAssistant.Views.DataTemplates;
 
 public partial class LearnCarousalTemplates : ResourceDictionary
 {
-    public LearnCarousalTemplates()
-    {
-        InitializeComponent();
-    }
 
     private Grid LoadStepsTemplateContent()
     {

@@ -1,6 +1,5 @@
 using CommunityToolkit.Maui.Views;
 using quasaBex.App.Shared.ViewModels;
-using quasaBex.Model;
 
 namespace quasaBex.SewingAssistant.Views.DataTemplates;
 

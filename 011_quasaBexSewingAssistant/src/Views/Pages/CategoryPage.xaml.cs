@@ -1,4 +1,5 @@
-using quasaBex.SewingAssistant.ViewModels.Pages;
+
+using quasaBex.SewingAssistant.ViewModels;
 
 namespace quasaBex.SewingAssistant.Views.Pages
 {

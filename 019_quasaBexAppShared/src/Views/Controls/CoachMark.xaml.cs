@@ -287,7 +287,7 @@ public partial class CoachMark : Grid
     /// <summary>
     /// The enum name is read as text. Its prefix picks the side that shows a pointer: Top, Bottom,
     /// Left or Right. Its suffix picks the alignment along that side. A name with none of these
-    /// prefixes hides all four pointers.
+    /// prefixes hides all four pointers. A side name alone (Up for Top) is taken as its Centered form.
     /// </summary>
     private static void OnPointerPositionChanged(BindableObject bindable, object oldValue, object newValue)
     {
@@ -295,7 +295,9 @@ public partial class CoachMark : Grid
 
         if (newValue is CoachMarkPointerPosition position)
         {
-            string positionStr = position.ToString();
+            string positionStr = position == CoachMarkPointerPosition.Up ? "Top" : position.ToString();
+            if (positionStr is "Top" or "Bottom" or "Left" or "Right")
+                positionStr += "Centered";
             switch (positionStr)
             {
                 // A "...Top" suffix only makes sense for the left and right pointers, and

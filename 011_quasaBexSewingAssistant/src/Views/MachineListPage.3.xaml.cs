@@ -1,8 +1,0 @@
-using System;
-
-namespace quasaBex.SewingAssistant.Views
-{
-    public partial class MachineListPage : BasePage, IDisposable
-    {
-    }
-}

@@ -1,0 +1,136 @@
+using quasaBex.SewingAssistant.Interfaces;
+using quasaBex.SewingAssistant.Models;
+using quasaBex.SewingAssistant.Services;
+using quasaBex.SewingAssistant.ViewModels;
+using ZXing.Net.Maui.Controls;
+
+namespace quaviZo.Tests.SewingAssistant;
+
+// One data folder per test; Essentials are process-wide, so these run one at a time.
+[Collection(nameof(SewingAssistantJobsTests))]
+[CollectionDefinition(nameof(SewingAssistantJobsTests), DisableParallelization = true)]
+public class SewingAssistantJobsTests
+{
+    const string Computerized = "68027682", Mechanical = "68027376";
+
+    [Fact]
+    public async Task Database_NewInstallCopiesPackageRows_AndUpgradeMergesThem()
+    {
+        var host = new SewingAssistantHost();
+        var machines = host.Get<IMachineRepository>();
+        Assert.Equal(3, (await machines.GetAll()).Count);
+        Assert.Equal(1, (await host.Get<ITableVersionsRepository>().GetByTableName("Machine")).VersionNumber);
+
+        // A local database older than the package: its machine rows differ and the user selected one.
+        var local = (await machines.GetMachineByID(Mechanical));
+        local.Name = "Renamed";
+        local.Selected = 1;
+        await machines.UpdateMachine(local);
+        await machines.AddMachine(new Machine { ID = "gone", Name = "Gone", Description = "", Image = "" });
+        var version = await host.Get<ITableVersionsRepository>().GetByTableName("Machine");
+        version.VersionNumber = 0;
+        await host.Get<ITableVersionsRepository>().UpdateTableVersion(version);
+
+        await host.Get<IDatabaseSetup>().UpgradeTablesIfNecessary();
+
+        var merged = await machines.GetMachineByID(Mechanical);
+        Assert.Equal("Sample Mechanical 2", merged.Name);
+        Assert.Equal(1, merged.Selected);
+        Assert.Null(await machines.GetMachineByID("gone"));
+    }
+
+    [Fact]
+    public async Task MachineList_FilterAddSelect_AndQrSelection()
+    {
+        var host = new SewingAssistantHost();
+        var vm = host.Get<MachineListViewModel>();
+        await SewingAssistantHost.Until(() => vm.MachineList.Count == 3);
+
+        await vm.FilterMachineCommand.ExecuteAsync("Maker B");
+        Assert.Equal(new[] { "Sample Serger 3" }, vm.MachineData.Select(m => m.Name));
+
+        vm.Select.Execute(vm.MachineList.Single(m => m.ID == Mechanical));
+        await vm.AddMachineCommand.ExecuteAsync(null);
+        Assert.Equal(Mechanical, host.Get<ISettingsService>().SelectedMachineId);
+        Assert.Equal(new[] { Mechanical }, (await host.Get<IMachineRepository>().GetSelectedMachines()).Select(m => m.ID));
+
+        var qr = host.Get<QRScannerViewModel>();
+        await qr.GetMachineAsync($"{{\"id\":\"{Computerized}\"}}", new CameraBarcodeReaderView());
+        Assert.Equal("QRMachineSelectionPage", host.Navigations.Last().Page);
+        Assert.Equal(Computerized, ((Machine)host.Navigations.Last().Parameters["QueriedMachine"]).ID);
+
+        var codes = new List<int>();
+        qr.ScanFailed += (s, e) => { codes.Add(e.ErrorCode); _ = Task.Delay(50).ContinueWith(_ => qr.SetResponse(true)); };
+        await qr.GetMachineAsync("{\"id\":\"unknown\"}", new CameraBarcodeReaderView());
+        Assert.Equal(new[] { QRScanningFailedErrorCode.MachineNotFound }, codes);
+    }
+
+    [Fact]
+    public async Task AssistantHome_FabricThenTechnique_AndMachineResources()
+    {
+        var host = new SewingAssistantHost();
+        host.Get<ISettingsService>().SelectedMachineId = Computerized;
+        var sewing = host.Get<SewingAssistantViewModel>();
+        Assert.Equal(2, await sewing.LoadFabrics(Computerized));
+        sewing.SelectedFabric = sewing.Fabrics.Single(f => f.ID == "WovenMedium");
+        await SewingAssistantHost.Until(() => sewing.Techniques.Count == 2);
+        sewing.SelectedTechnique = sewing.Techniques.Single(t => t.ID == "T1");
+        await SewingAssistantHost.Until(() => sewing.Step != null);
+        Assert.Equal("Sew 1.5 cm from the edge.", sewing.Step);
+        Assert.Equal(new[] { "A", "2.5" }, sewing.AccessoriesSettings.Select(a => a.Value));
+
+        var parts = host.Get<PartsViewModel>();
+        Assert.Equal(2, await parts.LoadDataAsync(Computerized, "SC1"));
+        Assert.Equal("Spool pin", parts.SelectedPart.Name);
+        parts.NextBtnTapped();
+        Assert.Equal("Hand wheel", parts.SelectedPart.Name);
+        parts.PrevBtnTapped();
+        Assert.Equal("Spool pin", parts.SelectedPart.Name);
+
+        Assert.Equal(2, await host.Get<AccessoriesViewModel>().LoadAccessories(Computerized, "SC1"));
+        var stitches = host.Get<StitchesViewModel>();
+        Assert.Equal(2, await stitches.LoadStitches(Computerized, "SC1"));
+        stitches.ShowNextResourceItem();
+        Assert.Equal("Zigzag", stitches.SelectedResourceItem.Name);
+    }
+
+    [Fact]
+    public async Task Faq_SearchAndOpenAnEntry()
+    {
+        var host = new SewingAssistantHost();
+        host.Get<ISettingsService>().SelectedMachineId = Computerized;
+        var faq = host.Get<FAQViewModel>();
+        Assert.Equal(2, await faq.LoadFAQs(Computerized));
+        await faq.PerformSearch("thread");
+        var entry = Assert.Single(faq.FAQs);
+        Assert.Equal("Thread breaks", entry.Name);
+        await faq.TapFAQItemCommand.ExecuteAsync(entry);
+        Assert.Same(entry, faq.CurrentFAQ);
+        Assert.True(entry.IsSelected);
+    }
+
+    [Fact]
+    public async Task Lessons_MarkDoneAndReadProgressBack()
+    {
+        var host = new SewingAssistantHost();
+        var lessons = host.Get<GetStartedViewModel>();
+        host.Get<ISettingsService>().SelectedMachineId = Computerized;
+        Assert.Equal(2, await lessons.LoadLessons(Computerized));
+        lessons.CarouselPosition = 1;
+        await SewingAssistantHost.Until(() => lessons.LearningDetails[1].Completed);
+        var progress = await host.Get<ILearningRepository>().GetLearningDetailsByMachineID(Computerized);
+        Assert.Equal(new[] { false, true }, progress.OrderBy(l => l.StepNumber).Select(l => l.Completed));
+    }
+
+    [Fact]
+    public async Task Settings_StartPageAndSelectedMachineKeptInPreferences()
+    {
+        var host = new SewingAssistantHost(setupDatabase: false);
+        await host.Get<SewingAssistantOnboardingViewModel>().SkipCommand.ExecuteAsync(null);
+        host.Get<ISettingsService>().SelectedMachineId = Computerized;
+
+        var again = new SettingsService(Preferences.Default);
+        Assert.Equal("MachineListPage", again.StartPage);
+        Assert.Equal(Computerized, again.SelectedMachineId);
+    }
+}
