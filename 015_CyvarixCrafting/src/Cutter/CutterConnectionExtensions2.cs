@@ -1,5 +1,5 @@
 using System.Text;
-using NetworkConnection.NetworkUtilities;
+using static NetworkConnection.NetworkUtilities;
 
 namespace Cyvarix.Crafting.Cutter
 {

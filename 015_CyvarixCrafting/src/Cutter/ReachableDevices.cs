@@ -608,15 +608,15 @@ namespace Cyvarix.Crafting.Cutter
 
                     try
                     {
-                        if (pgheadMachine == CyreRaCommandResponseType.CyreRaMachineSize12)
+                        if (pgheadMachine == CyreRaCommandResponseType.pghead_12inch_PGDIYA)
                         {
                             cms = CraftingMachineSize._12inch;
                         }
-                        if (pgheadMachine == CyreRaCommandResponseType.CyreRaMachineSize24)
+                        if (pgheadMachine == CyreRaCommandResponseType.pghead_24inch_PGSFSLQB)
                         {
                             cms = CraftingMachineSize._24inch;
                         }
-                        if (pgheadMachine == CyreRaCommandResponseType.CyreRaMachineSizeC16)
+                        if (pgheadMachine == CyreRaCommandResponseType.pghead_c16inch_PGSKYCL)
                         {
                             cms = CraftingMachineSize._c16inch;
                         }

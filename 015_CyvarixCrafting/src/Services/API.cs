@@ -3,19 +3,14 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json;
-using Cyvarix.Crafting.Device;
 using Cyvarix.Crafting.Models;
 
 using quasaBex.App.Shared.Extensions;
 using quasaBex.App.Shared.Helpers;
 using quasaBex.App.Shared.Models;
-using quasaBex.App.Shared.Models.Response;
-using quasaBex.App.Shared.Models.Response.Subscription;
 using quasaBex.App.Shared.Services;
-using quasaBex.App.Shared.Utility.Exceptions;
-using quasaBex.App.Shared.Resources.Strings;
 using quasaBex.App.Shared.Utility;
-using ZeroConf.SVP;
+using CrashDiagnostics = Microsoft.AppCenter.Crashes;
 using HttpMethod = System.Net.Http.HttpMethod;
 using HttpRequestMessage = System.Net.Http.HttpRequestMessage;
 using HttpRequestException = System.Net.Http.HttpRequestException;
@@ -27,10 +22,7 @@ using HttpClient = System.Net.Http.HttpClient;
 using FormUrlEncodedContent = System.Net.Http.FormUrlEncodedContent;
 using StringContent = System.Net.Http.StringContent;
 using System.Net.Http.Json;
-using quasaBex.App.Shared.Models.Discovery;
-using Cyvarix.Crafting.Communication;
 using Cyvarix.Crafting.Services;
-using quasaBex.App.Shared.Extensions.FileArea;
 
 namespace Cyvarix.Crafting.Services
 {
@@ -191,9 +183,9 @@ namespace Cyvarix.Crafting.Services
 
         /// <summary>
         /// Returns null when the upload succeeds with 200. Any other status returns the body parsed
-        /// as AddFileMachineStatus, which may itself be null for an empty body.
+        /// as AddFileResult, which may itself be null for an empty body.
         /// </summary>
-        public async Task<AddFileMachineStatus?> FileAreaAddFile(string base64Data, int fileSize, string filename, string? folderName = null)
+        public async Task<AddFileResult?> FileAreaAddFile(string base64Data, int fileSize, string filename, string? folderName = null)
         {
             var json = new Dictionary<string, object>();
             var file = new Dictionary<string, object>();
@@ -241,7 +233,7 @@ namespace Cyvarix.Crafting.Services
             Console.WriteLine(messageContent);
             CrashDiagnostics.Crashes.TrackError(new Exception(response.ReasonPhrase));
             
-            return JsonConvert.DeserializeObject<AddFileMachineStatus>(messageContent);
+            return JsonConvert.DeserializeObject<AddFileResult>(messageContent);
         }
 
         private async Task<string> EnsureFolderExists(string folderName)
@@ -541,7 +533,7 @@ namespace Cyvarix.Crafting.Services
 
             await MainThread.InvokeOnMainThreadAsync(async () =>
             {
-                var dialogService = App.Current.Handler.MauiContext.Services.GetService<IPageDialogService>();
+                var dialogService = Application.Current.Handler.MauiContext.Services.GetService<IPageDialogService>();
                 await dialogService.DisplayAlertAsync(
                     "Special version!",
                     "Do not release! Special Login override",

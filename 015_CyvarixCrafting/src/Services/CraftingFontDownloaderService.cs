@@ -1,3 +1,4 @@
+using quasaBex.App.Shared.Utility;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -211,7 +212,7 @@ public class CraftingFontDownloaderService : ICraftingFontDownloaderService
                 yield break;
             }
 
-            var stage = CraftingDownloaderStage.downloadingFinished;
+            var stage = CraftingDownloaderStage.downloadAndInstallSucceeded;
             try
             {
                 var fileInputStream = await httpResponse!.Content.ReadAsStreamAsync();
@@ -223,7 +224,7 @@ public class CraftingFontDownloaderService : ICraftingFontDownloaderService
             {
                 _cleanFontListJsonIfNecessary(fontListJsonExtractedOk);
                 ClearPrefsFontVersion();
-                stage = CraftingDownloaderStage.errorCreatingFile;
+                stage = CraftingDownloaderStage.downloadAndInstallFailed;
             }
 
             yield return stage;

@@ -138,11 +138,7 @@ namespace Cyvarix.Crafting.Services
 
             var pixmap1 = bitmap.PeekPixels();
 
-            var q1 = new SKPngEncoderOptions
-            {
-                FilterFlags = SKPngEncoderFilterFlags.Sub,
-                ZLibLevel = 1
-            };
+            var q1 = new SKPngEncoderOptions(SKPngEncoderFilterFlags.Sub, 1);
             // The PNG is encoded once and the stream factory reopens those same bytes each time,
             // so the image can be read again after the bitmap is disposed.
             var png2 = pixmap1.Encode(q1);

@@ -1,6 +1,7 @@
+using quasaBex.App.Shared.Utility;
 using Cyvarix.Crafting.Cutter;
 using Cyvarix.Crafting.Cutter.Detail;
-using Cyvarix.Crafting.Models.DownloadFirmware;
+using static Cyvarix.Crafting.Models.DownloadFirmware;
 using Cyvarix.Crafting.Views;
 using Microsoft.Maui.Storage;
 using Newtonsoft.Json;
@@ -11,7 +12,6 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using CommunityToolkit.Maui.Alerts;
-using HALMomento;
 
 namespace Cyvarix.Crafting.Services
 {
@@ -319,7 +319,7 @@ namespace Cyvarix.Crafting.Services
             return url;
         }
 
-        async Task<(CraftingMachinesInfoStatus status, Dictionary<CraftingMachinesInfoType, string> machineInfo)>
+        async Task<(CraftingMachinesInfoStatus status, Dictionary<CraftingMachinesInfoType, string> messages)>
             ICraftingMachinesService.CollectMachineInfo(CraftingMachinesItem item)
         {
             Dictionary<CraftingMachinesInfoType, string> machineInfo = null;
@@ -342,7 +342,7 @@ namespace Cyvarix.Crafting.Services
             string machineLanguages = "";
 
             ICutterConnection con;
-            if (item.ConnectionType == CraftingConnectionTypes.MomentoUSB)
+            if (item.ConnectionType == CraftingMachineConnectionType.usb)
             {
                 con = await _usbFactory.CreateConnection();
                 is_usb = "1";

@@ -1,3 +1,4 @@
+using quasaBex.SewingAssistant.Services;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Views.PrepareProject;
 using Newtonsoft.Json;
@@ -36,7 +37,7 @@ namespace Cyvarix.Crafting.Services
         }
         public async Task SaveCustomSettings(string textToSave)
         {
-            File.WriteAllText(Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "CustomSettings.json"), textToSave);
+            File.WriteAllText(Path.Combine(FileSystem.AppDataDirectory, "CustomSettings.json"), textToSave);
 
             await Task.Delay(5);
         }
@@ -47,9 +48,9 @@ namespace Cyvarix.Crafting.Services
         {
             try
             {
-                if(System.IO.File.Exists(System.IO.Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "CustomSettings.json")))
+                if(System.IO.File.Exists(System.IO.Path.Combine(FileSystem.AppDataDirectory, "CustomSettings.json")))
                 {
-                    string JsonFromFile = await System.IO.File.ReadAllTextAsync(System.IO.Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "CustomSettings.json"));
+                    string JsonFromFile = await System.IO.File.ReadAllTextAsync(System.IO.Path.Combine(FileSystem.AppDataDirectory, "CustomSettings.json"));
 
                     // A file holding "null" deserializes to null, which callers must guard
                     // against.

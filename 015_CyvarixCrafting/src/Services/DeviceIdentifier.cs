@@ -1,3 +1,4 @@
+using quasaBex.App.Shared.Services;
 using Cyvarix.Crafting.Services;
 
 namespace Cyvarix.Crafting.Services

@@ -7,8 +7,6 @@ using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.ViewModels.VaultLibrary;
-using Cyvarix.Crafting.Views.Popups;
-using CustomResource;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;

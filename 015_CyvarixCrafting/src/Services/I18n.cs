@@ -1,3 +1,4 @@
+using quasaBex.SewingAssistant.Services;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
 using System;

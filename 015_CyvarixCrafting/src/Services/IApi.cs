@@ -29,7 +29,7 @@ public interface IApi
     /// <summary>
     /// Data goes as base64 text with its size passed separately; folderName may be left null.
     /// </summary>
-    Task<AddFileMachineStatus> FileAreaAddFile(string base64Data, int fileSize, string filename, string folderName = null);
+    Task<AddFileResult> FileAreaAddFile(string base64Data, int fileSize, string filename, string folderName = null);
     Task RegisterAsync(string firstName, string lastName, string email, string password, string confirmPassword);
     Task SetUserCultureAsync(string culture, string domain);
     Task<UpdateCheckResponse> CheckUwpAppUpdate(string currentVersion);

@@ -17,6 +17,6 @@ public interface ILibraryAPI
     /// includePreview is true unless passed; check the GetLibraryDRMResult before using the
     /// returned file.
     /// </summary>
-    Task<(GetLibraryDRMResult, LibraryDRMFile)> GetLibraryDRMFile(string sku, bool includePreview = true);
+    Task<(GetLibraryDRMResult drmResult, LibraryDRMFile drmFile)> GetLibraryDRMFile(string sku, bool includePreview = true);
     string BrowseLibraryUrl{get;}
 }

@@ -8,5 +8,5 @@ public interface IWhatsNewService
     /// <summary>
     /// Returns the version string together with its item as a named tuple.
     /// </summary>
-    Task<(string Version, WhatsNewItem Item)> GetLatestWhatsNewItemAsync();
+    Task<(string VersionString, WhatsNewItem whatsNewItem)> GetLatestWhatsNewItemAsync();
 }

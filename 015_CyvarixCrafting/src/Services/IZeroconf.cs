@@ -15,9 +15,9 @@ public interface IZeroconf
     bool IsSupportedByDevice();
 
     /// <summary>
-    /// A null retries leaves the count to the implementation; each result pairs an ip4 with an ip6
-    /// address.
+    /// A null retries leaves the count to the implementation; each result pairs a host's address
+    /// with its display name.
     /// </summary>
-    Task<(ZeroconfStatus status, IReadOnlyList<(string ip4, string ip6)> results)> ResolveAsync(string protocol,
+    Task<(ZeroconfStatus Status, IReadOnlyList<(string ip, string displayName)> Services)> ResolveAsync(string protocol,
         int? retries = null);
 }

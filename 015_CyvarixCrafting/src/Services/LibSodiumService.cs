@@ -1,12 +1,12 @@
 using System.Runtime.InteropServices;
 
-namespace EmbroideryApp.Services
+namespace Cyvarix.Crafting.Services
 {
     public class LibSodiumService : ILibSodium
     {
         bool ok = false;
 
-        const string LIB = "libsodium.dll";
+        const string LIB = "libsodium";
         const CallingConvention Cdecl = CallingConvention.Cdecl;
 
         [DllImport(LIB, EntryPoint = "sodium_init", CallingConvention = Cdecl)]

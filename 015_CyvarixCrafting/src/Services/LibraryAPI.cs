@@ -1,3 +1,5 @@
+using quasaBex.App.Shared.Utility;
+using quasaBex.App.Shared.Services;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Storage;
 using Newtonsoft.Json;

@@ -1,6 +1,6 @@
-using EmbroideryApp.Models.Library;
+using Cyvarix.Crafting.Models.Library;
 
-namespace EmbroideryApp.Services
+namespace Cyvarix.Crafting.Services
 {
     /// <summary>
     /// Thin wrapper over ILibraryAPI that builds a LibrarySearchRequest per query type; each method

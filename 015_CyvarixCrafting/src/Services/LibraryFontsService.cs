@@ -1,6 +1,6 @@
-using EmbroideryApp.Models.Library;
+using Cyvarix.Crafting.Models.Library;
 
-namespace EmbroideryApp.Services
+namespace Cyvarix.Crafting.Services
 {
     public class LibraryFontsService : ILibraryFontsService
     {

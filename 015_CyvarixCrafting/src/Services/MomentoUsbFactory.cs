@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
-using EmbroideryApp.Cutter;
+using Cyvarix.Crafting.Cutter;
 
-namespace EmbroideryApp.Services
+namespace Cyvarix.Crafting.Services
 {
     // This is a dummy implementation, because the Android platform does not currently support this
     // type of USB connection to a Momento or M450.

@@ -3,11 +3,9 @@ using Cyvarix.Crafting.Utility;
 using Cyvarix.Crafting.Models.Vault;
 using System.Collections.ObjectModel;
 using Cyvarix.Crafting.Models;
+using quasaBex.App.Shared.Models;
 using UglyToad.PdfPig.Content;
-using Cyvarix.Crafting.Exceptions;
 using System.IO;
-using Cyvarix.Crafting.PopupViews;
-using Cyvarix.Crafting.Helpers;
 
 namespace Cyvarix.Crafting.Services
 {

@@ -3,11 +3,11 @@ using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
-namespace EmbroideryApp.Services
+namespace Cyvarix.Crafting.Services
 {
-    public class ZeroConf : IZeroconf
+    public class ZeroCon : IZeroconf
     {
-        public ZeroConf()
+        public ZeroCon()
         {
 
         }
@@ -18,7 +18,7 @@ namespace EmbroideryApp.Services
 
         }
 
-        async Task<(ZeroconfStatus, IReadOnlyList<(string ip, string displayName)> list)> IZeroconf.ResolveAsync(string protocol, int? retries)
+        async Task<(ZeroconfStatus Status, IReadOnlyList<(string ip, string displayName)> Services)> IZeroconf.ResolveAsync(string protocol, int? retries)
         {
             try
             {

@@ -1,4 +1,4 @@
-namespace EmbroideryApp.Utility
+namespace Cyvarix.Crafting.Utility
 {
     public class AppEnums
     {

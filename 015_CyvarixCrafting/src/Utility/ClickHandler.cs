@@ -1,6 +1,6 @@
 using System;
 
-namespace EmbroideryApp.Utility
+namespace Cyvarix.Crafting.Utility
 {
     public class ClickHandler
     {

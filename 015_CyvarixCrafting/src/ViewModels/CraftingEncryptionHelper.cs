@@ -1,10 +1,9 @@
 using CraftingDocumentNS;
-using EmbroideryApp.Services;
-using quasaBex.Crafting.Document;
+using Cyvarix.Crafting.Services;
 using System.Security.Cryptography;
 using System;
 
-namespace EmbroideryApp.ViewModels;
+namespace Cyvarix.Crafting.ViewModels;
 
 /// <summary>
 /// Wraps the libsodium secret box. Each method returns null or default results when libsodium is
@@ -72,13 +71,13 @@ internal class CraftingEncryptionHelper : CraftingDocumentNS.ICraftingEncryption
         return CreateSecretBox(plainText, keyBase64);
     }
 
-    public (string keyId, string keyPasswordBase64) GetEncryptionKey()
+    public (string, string) GetEncryptionKey()
     {
         // The key service is run on the thread pool and waited on, so this synchronous method can
         // return the key.
         var task = Task.Run(async () =>
         {
-            return await _msnCryptKeys.GetOrRetrieveEncryptKey(force: true);
+            return await _msnCryptKeys.GetOrRetrieveEncryptKey(true);
         });
 
         // On a key-service error both parts come back as empty strings.
@@ -94,7 +93,7 @@ internal class CraftingEncryptionHelper : CraftingDocumentNS.ICraftingEncryption
     {
         var task = Task.Run(async () =>
         {
-            var result = await _msnCryptKeys.GetOrRetrieveDecryptKey(keyId, force: true);
+            var result = await _msnCryptKeys.GetOrRetrieveDecryptKey(keyId, true);
             // A null or empty key comes back as an empty string.
             return string.IsNullOrEmpty(result.KeyPasswordBase64)
                 ? string.Empty

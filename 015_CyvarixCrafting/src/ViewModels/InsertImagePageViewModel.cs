@@ -31,12 +31,6 @@ using SkiaSharp.Views.Maui;
 
 namespace Cyvarix.Crafting.ViewModels
 {
-    public enum SelectedInsertImageEnum { Print, Cut, PrintAndCut, CutAndPrint, RemoveBackground, PDFAndCut, CutToPaths }
-
-    public enum SelectedInsertPDFEnum { All, CurrentPage, From, To, Range }
-
-    public enum InsertImageWizardPageStep { InsertImageOptions, InsertImageCutToPaths, InsertImagePrintAndCut, InsertImagePenToPaths, InsertImageRemoveBackground }
-
     public class InsertImagePageViewModel : ViewModelBase
     {
         private int NumberOfPages;

@@ -1,4 +1,4 @@
-namespace EmbroideryApp.ViewModels;
+namespace Cyvarix.Crafting.ViewModels;
 
 
 /// <summary>

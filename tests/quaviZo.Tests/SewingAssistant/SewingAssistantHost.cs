@@ -24,8 +24,8 @@ public sealed class SewingAssistantHost
         // An existing image folder means no image download is needed.
         Directory.CreateDirectory(Constants.SewingAssistantImageFolderPath);
         var builder = MauiApp.CreateBuilder();
-        Plugin.SetupServices(builder);
-        Plugin.SetupPages(builder);
+        quasaBex.SewingAssistant.Plugin.SetupServices(builder);
+        quasaBex.SewingAssistant.Plugin.SetupPages(builder);
         builder.Services.AddSingleton(Preferences.Default);
         builder.Services.AddSingleton<ISettingsService, SettingsService>();
         builder.Services.AddTransient<IDatabaseConnection, DatabaseConnection>();

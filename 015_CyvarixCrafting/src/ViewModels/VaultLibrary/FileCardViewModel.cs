@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using quasaBex.Crafting.Document.Models;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using CraftingDocumentNS;
-using quasaBex.Crafting.Document.DesignItem;
 using SkiaSharp;
 using System;
 

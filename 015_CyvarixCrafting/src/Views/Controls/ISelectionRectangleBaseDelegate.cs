@@ -1,4 +1,3 @@
-using quasaBex.Crafting.Document.DesignItem;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using quasaBex.Crafting.Document.DesignItem;
 using System;
 
 namespace Cyvarix.Crafting.Views.Controls;

@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 
-namespace EmbroideryApp.Views.PrepareProject;
+namespace Cyvarix.Crafting.Views.PrepareProject;
 
 /// <summary>
 /// Only Key, Text, IsSelected and IsActive raise change notifications; the public fields below

@@ -1,6 +1,6 @@
 using Microsoft.Maui.Controls;
 
-namespace EmbroideryApp
+namespace Cyvarix.Crafting
 {
   /// <summary>
   /// Two values only; Metric is the default (zero) value of an uninitialised field.

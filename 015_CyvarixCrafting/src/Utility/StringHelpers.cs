@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace EmbroideryApp.Utility
+namespace Cyvarix.Crafting.Utility
 {
     public static class StringHelpers
     {
@@ -10,7 +10,7 @@ namespace EmbroideryApp.Utility
             high
         }
 
-        public static string FormatNumberAsMmOrInch(double mmValue, MmOrInchPrecision precision, bool isMmNotInches, bool skipUnits)
+        public static string FormatNumberAsMmOrInch(double mmValue, MmOrInchPrecision precision, bool isMmNotInches, bool skipUnits = false)
         {
             string MaybeUnits()
             {

@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+
+namespace Cyvarix.Crafting.Models.WhatsNew;
+
+/// <summary>
+/// The content of WhatsNew/whatsnew_{language}.json: one entry per app version, newest last.
+/// </summary>
+public class WhatsNewModel
+{
+    public List<WhatsNewItem> WhatsNew { get; set; } = new();
+}
+
+public class WhatsNewItem
+{
+    public string AppVersionMajorMinor { get; set; }
+    public string Description { get; set; }
+    public List<FeatureCategory> Features { get; set; } = new();
+}
+
+/// <summary>
+/// The new features of one module ("crafting", "quilting", ...).
+/// </summary>
+public class FeatureCategory
+{
+    public string CategoryId { get; set; }
+}
