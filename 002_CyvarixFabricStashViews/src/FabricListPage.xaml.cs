@@ -1,14 +1,8 @@
 using Cyvarix.FabricStash.ModelsBase;
-using Cyvarix.FabricStash.Views.Popups;
-using Cyvarix.FabricStash.Enum;
 using Cyvarix.FabricStash.Helpers;
 using Cyvarix.FabricStash.Localization;
 using Cyvarix.FabricStash.ViewModels;
 using Microsoft.Maui.Controls.Platform;
-using quasaBex.App.Shared.Controls;
-using quasaBex.App.Shared.Controls.Entry;
-using quasaBex.App.Shared.Controls.MagicEntry;
-using quasaBex.App.Shared.Controls.MagicEntry.Converter;
 using static Cyvarix.FabricStash.ViewModels.FabricViewModel;
 
 namespace Cyvarix.FabricStash.Views;

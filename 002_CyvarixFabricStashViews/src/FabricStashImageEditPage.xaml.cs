@@ -1,9 +1,10 @@
 using SkiaSharp;
-using SkiaSharp.Extended.Svg;
+using Svg.Skia;
 using SkiaSharp.Views.Maui;
 using quasaBex.App.Shared.Models;
 using Cyvarix.FabricStash.Helpers;
 using Cyvarix.FabricStash.ViewModels;
+using quasaBex.Quilting.Models;
 using Microsoft.Maui.Graphics;
 
 namespace Cyvarix.FabricStash.Views;
@@ -478,7 +479,7 @@ public partial class FabricStashImageEditPage : BasePage
 
     private void ScaleDimension_DimensionsChanged(object sender, DimensionChangedArgument e)
     {
-        var dimensionEntry = sender as quasaBex.App.Shared.Views.Controls.DimensionsCard;
+        var dimensionEntry = sender as quasaBex.Quilting.Views.Controls.DimensionsCard;
         if (dimensionEntry != null)
         {
             if (dimensionEntry is not null)
@@ -613,7 +614,8 @@ public partial class FabricStashImageEditPage : BasePage
         if (_typeFace is null)
         {
             using Stream fontStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Cyvarix.FabricStash.Resources.Fonts.PoppinsLatinSemibold.ttf");
-            _typeFace = SKTypeface.FromStream(fontStream, 0);
+            // The font file is not among the sources; without it the default typeface is used.
+            _typeFace = fontStream is null ? SKTypeface.Default : SKTypeface.FromStream(fontStream, 0);
         }
 
         SKPaint _textPaint = new SKPaint
@@ -627,7 +629,7 @@ public partial class FabricStashImageEditPage : BasePage
         using (var paint = _textPaint)
         {
             // Generate the dimension text.
-            OptionItem dimensionUnit = ViewModel.SelectedMeasurementUnit;
+            var dimensionUnit = ViewModel.SelectedMeasurementUnit;
             // Millimetres are rounded up to a whole number, e.g. 152.3 shows as 153; inches show
             // two decimals with an inch mark, e.g. 6.00".
             var dimensionText = dimensionUnit.Id == "Millimeter"

@@ -55,6 +55,10 @@ public class Plugin
         builder.Services.AddSingleton<IProjectIconsInS3>((svc) =>
             new ProjectIconsInS3(svc.GetRequiredService<IProjectReaderMachines>()));
         builder.Services.AddSingleton<IFabricSorter>((svc) => new FabricSorter());
+        // The reader's view model talks to the machine through these; the session token comes from
+        // the app's IGetQuasaBexToken.
+        builder.Services.AddSingleton<IMachineCommunicationAPI, MachineCommunicationsAPIs>();
+        builder.Services.AddSingleton<IPressTouchEvents, PressTouchEvents>();
     }
 
     /// <summary>

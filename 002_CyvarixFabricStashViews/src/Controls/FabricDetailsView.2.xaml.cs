@@ -7,16 +7,6 @@ namespace Cyvarix.FabricStash.Views.Controls;
 /// </summary>
 public partial class FabricDetailsView : Grid
 {
-	#region Class constructors
-
-	/// <summary>
-	/// Instantiate this view.
-	/// </summary>
-	public FabricDetailsView()
-		=> InitializeComponent();
-
-	#endregion
-
 	/// <summary>
 	/// The factory runs once per bound item, so every row gets its own ItemView.
 	/// </summary>

@@ -1,4 +1,5 @@
 using Cyvarix.FabricStash.Localization;
+using Cyvarix.FabricStash.ModelsBase;
 using Cyvarix.FabricStash.ViewModels;
 using System.Diagnostics.CodeAnalysis;
 using quasaBex.App.Shared.Models;
@@ -15,6 +16,7 @@ public partial class FabricDetailsView : Grid
     /// </summary>
     public FabricDetailsView()
     {
+        Resources["CompositionElementDataTemplate"] = LoadDataTemplate();
         InitializeComponent();
     }
     #endregion

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
+using quasaBex.SewingAssistant;
 
 /// <summary>
 /// Builds a full HTML page from a step's text. Only a string input produces markup; anything else

@@ -1,3 +1,4 @@
+using quasaBex.SewingAssistant;
 using quasaBex.ProjectReader.Interfaces;
 
 namespace quasaBex.ProjectReader.Models

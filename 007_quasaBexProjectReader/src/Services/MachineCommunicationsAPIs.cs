@@ -153,6 +153,11 @@ public class MachineCommunicationsAPIs : IMachineCommunicationAPI
 	private int _increasingMachineStatusCounter = 0;
 
 	readonly Interfaces.IGetQuasaBexToken _tokenGetter;
+
+	public MachineCommunicationsAPIs(Interfaces.IGetQuasaBexToken tokenGetter)
+	{
+		_tokenGetter = tokenGetter;
+	}
 	private (HttpClient, string)? _client;
 	private bool EnsureClientHasCorrectAuthorization()
 	{

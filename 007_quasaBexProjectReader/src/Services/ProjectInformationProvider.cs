@@ -68,54 +68,54 @@ namespace quasaBex.ProjectReader.Services
             switch (categoryID)
             {
                 case Constants.CategoryID_StabilizerGuide:
-                    return Cyvarix.Crafting.Models.FontIcons.Stabilizers_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Stabilizers_24;
                 case Constants.CategoryID_Sewing1:
-                    return Cyvarix.Crafting.Models.FontIcons.Stitch_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Stitch_24;
                 case "68017704":
-                    return Cyvarix.Crafting.Models.FontIcons.Stitch_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Stitch_24;
                 case Constants.CategoryID_Quilting:
-                    return Cyvarix.Crafting.Models.FontIcons.Quilt_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Quilt_24;
                 case Constants.CategoryID_Embroidering:
-                    return Cyvarix.Crafting.Models.FontIcons.Embroidery_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Embroidery_24;
                 case Constants.CategoryID_GetStarted:
-                    return Cyvarix.Crafting.Models.FontIcons.Getting_started_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Getting_started_24;
                 case Constants.CategoryID_AdvancedFeatures:
-                    return Cyvarix.Crafting.Models.FontIcons.Features_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Features_24;
                 case Constants.CategoryID_Accessories:
-                    return Cyvarix.Crafting.Models.FontIcons.Accesories_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Accesories_24;
                 case Constants.CategoryID_Needles:
-                    return Cyvarix.Crafting.Models.FontIcons.Needle_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Needle_24;
                 case Constants.CategoryID_Stabilizers:
-                    return Cyvarix.Crafting.Models.FontIcons.Stabilizers_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Stabilizers_24;
 
                 case "68001969":
-                    return Cyvarix.Crafting.Models.FontIcons.Embroidery_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Embroidery_24;
                 case "68002858":
-                    return Cyvarix.Crafting.Models.FontIcons.Stitch_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Stitch_24;
                 case "68017705":
-                    return Cyvarix.Crafting.Models.FontIcons.Stitch_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Stitch_24;
                 case "68002337":
-                    return Cyvarix.Crafting.Models.FontIcons.User_manual_24;
+                    return quasaBex.App.Shared.Models.FontIcons.User_manual_24;
                 case "68002448":
-                    return Cyvarix.Crafting.Models.FontIcons.Getting_started_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Getting_started_24;
                 case "68012596":
-                    return Cyvarix.Crafting.Models.FontIcons.Accesories_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Accesories_24;
                 case "68005928":
-                    return Cyvarix.Crafting.Models.FontIcons.Needle_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Needle_24;
                 case "68008846":
-                    return Cyvarix.Crafting.Models.FontIcons.Quilt_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Quilt_24;
                 case "68017413":
-                    return Cyvarix.Crafting.Models.FontIcons.User_manual_24;
+                    return quasaBex.App.Shared.Models.FontIcons.User_manual_24;
                 case "68013739":
-                    return Cyvarix.Crafting.Models.FontIcons.User_manual_24;
+                    return quasaBex.App.Shared.Models.FontIcons.User_manual_24;
                 case "68013997":
-                    return Cyvarix.Crafting.Models.FontIcons.Accesories_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Accesories_24;
                 case "68016149":
-                    return Cyvarix.Crafting.Models.FontIcons.Getting_started_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Getting_started_24;
                 case "68003931":
-                    return Cyvarix.Crafting.Models.FontIcons.User_manual_24;
+                    return quasaBex.App.Shared.Models.FontIcons.User_manual_24;
                 case "68004098":
-                    return Cyvarix.Crafting.Models.FontIcons.Getting_started_24;
+                    return quasaBex.App.Shared.Models.FontIcons.Getting_started_24;
 
                 default:
                     return null;

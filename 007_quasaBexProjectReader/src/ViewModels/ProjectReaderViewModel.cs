@@ -1,14 +1,10 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Cyvarix.Crafting.Extensions;
-using quasaBex.App.Shared.AppComponents.Controls;
-using quasaBex.App.Shared.AppComponents.Controls.ContentViews;
-using quasaBex.App.Shared.ContentPopup;
 using quasaBex.App.Shared.Helpers;
 using quasaBex.App.Shared.Services;
 using quasaBex.ProjectReader.Interfaces;
 using quasaBex.ProjectReader.Models;
-using quasaBex.ProjectReader.Pages;
 using quasaBex.ProjectReader.Views;
 using quasaBex.ProjectReader.Views.ContentViews;
 using quasaBex.ProjectReader.Views.ContentViews.BottomSheets;
@@ -274,7 +270,7 @@ public partial class ProjectReaderViewModel : ViewModelBase, INavigationParamete
 						return;
 					if ((res.Result & IMachineCommunicationAPI.UpdateMachineStatusFlags.MovedToNextStep) ==
 						IMachineCommunicationAPI.UpdateMachineStatusFlags.MovedToNextStep) {
-						var newStep = mc.LastGoodMachineStatus?.StepIndex;
+						var newStep = mc.LastGoodMachineStatus?.Step;
 						if (newStep != null) {
 							if (strong.CarouselPosition != newStep) {
 								strong.MoveCarouselToPositionFromMachineDebounced(newStep.Value);
@@ -299,7 +295,7 @@ public partial class ProjectReaderViewModel : ViewModelBase, INavigationParamete
 	private void MoveCarouselToPositionFromMachineDebounced(int stepFromMachine) {
 		Debounce(() => {
 			var currentCarouselPosition = CarouselPosition;
-			int? machineStepIndex = _machineComms.LastGoodMachineStatus?.StepIndex;
+			int? machineStepIndex = _machineComms.LastGoodMachineStatus?.Step;
 			if (machineStepIndex == null)
 				return;
 			if (!(machineStepIndex.Equals(currentCarouselPosition))) {
@@ -827,7 +823,7 @@ public partial class ProjectReaderViewModel : ViewModelBase, INavigationParamete
 		Interlocked.Decrement(ref _changeStepByButtonCounter);
 	}
 	void BumpMachineIsSynced() {
-		var machineStatus = _machineComms.LastGoodMachineStatus?.Status;
+		var machineStatus = _machineComms.LastGoodMachineStatus?.MachineStatus;
 		IsMachineSyncedToProject = machineStatus != null && 
 			                       machineStatus.Equals(IMachineCommunicationAPI.MachineStatus.LearningAndConnected);
 	}

@@ -3,7 +3,6 @@
 using CommunityToolkit.Mvvm.Input;
 using quasaBex.Quilting.Helpers;
 using quasaBex.Quilting.Models;
-using quasaBex.Quilting.Services.Ruler;
 
 #endregion
 

@@ -5,12 +5,11 @@ using quasaBex.Quilting.Enums;
 using quasaBex.Quilting.Helpers;
 using quasaBex.Quilting.Models;
 using quasaBex.Quilting.Models.Quilt;
-using quasaBex.Quilting.Points;
-using quasaBex.Quilting.Sampling;
 using quasaBex.Quilting.Services.Popup;
 using quasaBex.Quilting.Views.Popups;
 using quasaBex.Quilting.Views.SubgridViews;
 using Mopups.Interfaces;
+using quasaBex.App.Shared.Models;
 using Application = Microsoft.Maui.Controls.Application;
 
 namespace quasaBex.Quilting.ViewModels;
@@ -147,30 +146,6 @@ public partial class CanvasPageViewModel
 			await AddBlockDetails();
 		}
 		NeedRedesign = true;
-	}
-
-	/// <summary>
-	/// MenuButtonTapped command.
-	/// </summary>
-	[RelayCommand]
-	private async Task MenuButtonTapped(object sender)
-	{
-		// Menu items are initialised only when the list exists and is empty; a null list does
-		// nothing.
-		if (BottomNavigationBarItems is not null && BottomNavigationBarItems.Count == 0)
-		{
-			InitializeMenuItems();
-			ResetQuiltConstructionInputErrorColors();
-			// The Moving state is left before the popup closes.
-			if (ApplicationViewState == ApplicationViewState.Moving)
-				ChangeViewState();
-
-			LiveEditMode = LiveEditMode.Off;
-			// Both fields receive the same empty value.
-			NewSubList = SuggestionPopupContents = (null, []);
-			await Navigation.CreatePopAsync(this);
-			Updated();
-		}
 	}
 
 	/// <summary>

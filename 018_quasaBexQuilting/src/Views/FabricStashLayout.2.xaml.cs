@@ -12,6 +12,6 @@ public partial class FabricStashLayout : PopupPage, IDisposable
 
     public void Dispose()
     {
-        InitializeComponent();
+        BindingContext = null;
     }
 }

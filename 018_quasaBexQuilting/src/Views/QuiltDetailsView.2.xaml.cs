@@ -12,7 +12,7 @@ public partial class QuiltDetailsView
     /// Builds the view for one border fabric entry; each call returns a new card, so every list
     /// item gets its own instance.
     /// </summary>
-    private object LoadDataTemplate()
+    private object LoadBorderFabricTemplate()
     {
         var card = new Controls.QuiltItemCardView();
         card.SetValue(Controls.QuiltItemCardView.AspectProperty, Aspect.AspectFit);

@@ -3,10 +3,9 @@ using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Enums;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.ViewModels;
-using quasaBex.Crafting.Document.Models.Catalogs;
+using quasaBex.Quilting.Enums;
 using quasaBex.Quilting.Localization;
 using quasaBex.Quilting.ViewModels;
-using quasaBex.Quilting.Views.Canvas;
 using quasaBex.Quilting.Views.Controls;
 
 namespace quasaBex.Quilting.Views
@@ -17,6 +16,12 @@ namespace quasaBex.Quilting.Views
         public QuiltDetailsView()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(FabricLayout, new DataTemplate(LoadFabricItemTemplate));
+            BindableLayout.SetItemTemplate(BorderFabricLayout, new DataTemplate(LoadBorderFabricTemplate));
+            BindableLayout.SetItemTemplate(SashingFabricLayout, new DataTemplate(LoadSashingFabricTemplate));
+            BindableLayout.SetItemTemplate(QuiltBlocksCollection, CreateQuiltBlockItemTemplate());
+            BindableLayout.SetItemTemplate(ViewModesView, new DataTemplate(LoadDataTemplate));
+            BindableLayout.SetItemTemplate(UnitsView, new DataTemplate(new cb(this).LoadDataTemplate));
         }
         #endregion
 
@@ -37,7 +42,7 @@ namespace quasaBex.Quilting.Views
         public async void BusyMode()
         {
             // display the screen
-            await PopupManager.PushAsync(new BusyIndicatorView());
+            await PopupManager.PushAsync(new BusyIndicator());
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ public partial class QuiltDetailsView : Grid
             hslMain.GestureRecognizers.Add(tapGesture);
 
             Label iconLabel = new Label();
-            iconLabel.SetValue(CursorBehavior.CustomCursorProperty, CustomCursorIcon.hand_up);
+            iconLabel.SetValue(CursorBehavior.CustomCursorProperty, CustomCursorIcon.Hand);
             iconLabel.SetValue(VisualElement.StyleProperty,
                 ProvideValue(new StaticResourceExtension { Key = "IconDefault" }, nameScope, VisualElement.StyleProperty, iconLabel, hslMain));
             iconLabel.SetBinding(Label.TextProperty, new Binding("UniCode"));
@@ -59,7 +59,7 @@ public partial class QuiltDetailsView : Grid
             hslMain.Children.Add(iconLabel);
 
             Label titleLabel = new Label();
-            titleLabel.SetValue(CursorBehavior.CustomCursorProperty, CustomCursorIcon.hand_up);
+            titleLabel.SetValue(CursorBehavior.CustomCursorProperty, CustomCursorIcon.Hand);
             titleLabel.SetValue(VisualElement.StyleProperty,
                 ProvideValue(new StaticResourceExtension { Key = "LabelDefault" }, nameScope, VisualElement.StyleProperty, titleLabel, hslMain));
             titleLabel.SetBinding(Label.TextProperty, new Binding("Title"));
@@ -105,7 +105,7 @@ public partial class QuiltDetailsView : Grid
                 typeof(BindingExtension).GetProperty("Source"), trigger, label, layout);
             trigger.Binding = new Binding("BindingContext.IsHelpButtonClicked", source: viewModesView);
             trigger.Value = "True";
-            trigger.Setters.Add(new Setter { Property = CursorBehavior.CustomCursorProperty, Value = CustomCursorIcon.arrow });
+            trigger.Setters.Add(new Setter { Property = CursorBehavior.CustomCursorProperty, Value = CustomCursorIcon.Default });
             return trigger;
         }
 

@@ -17,7 +17,7 @@ public partial class QuiltDetailsView : Grid
         var border = new Border();
         border.SetValue(VisualElement.StyleProperty, FindResource("RoundedBorderStyle"));
         border.SetValue(VisualElement.BackgroundColorProperty, Colors.Transparent);
-        border.SetValue(CursorBehavior.CustomCursorProperty, CustomCursorIcon.PointerDown);
+        border.SetValue(CursorBehavior.CustomCursorProperty, CustomCursorIcon.Hand);
 
         var selectedTrigger = new DataTrigger(typeof(Border))
         {
@@ -63,7 +63,7 @@ public partial class QuiltDetailsView : Grid
         border.GestureRecognizers.Add(tapGesture);
 
         var stack = new HorizontalStackLayout();
-        stack.SetValue(Layout.PaddingProperty, new Thickness(1));
+        stack.SetValue(Microsoft.Maui.Controls.Layout.PaddingProperty, new Thickness(1));
 
         var iconLabel = new Label();
         iconLabel.SetValue(VisualElement.StyleProperty, FindResource("IconDefault"));

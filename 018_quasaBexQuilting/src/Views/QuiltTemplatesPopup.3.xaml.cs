@@ -1,6 +1,5 @@
 using System;
 using quasaBex.App.Shared.ViewModels.Popup;
-using quasaBex.Quilting.ViewModels.Popup;
 using Mopups.Pages;
 
 namespace quasaBex.Quilting.Views;

@@ -1,17 +1,11 @@
 #pragma warning disable IL2026
 
-using quasaBex.App.Shared.Scrolling;
 using quasaBex.Quilting.ViewModels.Fabrics;
 
 namespace quasaBex.Quilting.Views;
 
 public partial class QuiltingCanvasPage : ContentPage
 {
-    public QuiltingCanvasPage()
-    {
-        InitializeComponent();
-    }
-
     private Border CreateTopMenuItem()
     {
         var platform = DeviceInfo.Platform;

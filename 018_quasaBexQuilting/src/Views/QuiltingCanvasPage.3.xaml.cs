@@ -85,25 +85,4 @@ public partial class QuiltingCanvasPage : ContentPage
 
         return button;
     }
-
-    /// <summary>
-    /// Page resources are checked before application resources; a key found in neither gives null,
-    /// which makes the style cast null and leaves the theme binding values null.
-    /// </summary>
-    private object FindStaticResource(string key)
-    {
-        if (Resources.TryGetValue(key, out var value))
-            return value;
-        return Application.Current != null && Application.Current.Resources.TryGetValue(key, out value) ? value : null;
-    }
-
-    private static BindingBase CreateThemeBinding(Setter setter, object light, object dark)
-    {
-        var serviceProvider = new XamlServiceProvider();
-        // AppThemeBindingExtension needs a value target naming the setter and its Value property;
-        // without this provider the extension has no target to build the theme binding against.
-        serviceProvider.Add(typeof(IProvideValueTarget), new SimpleValueTargetProvider(new object[] { setter }, typeof(Setter).GetProperty(nameof(Setter.Value)), null, false));
-        var themeBinding = new AppThemeBindingExtension { Light = light, Dark = dark };
-        return ((IMarkupExtension<BindingBase>)themeBinding).ProvideValue(serviceProvider);
-    }
 }

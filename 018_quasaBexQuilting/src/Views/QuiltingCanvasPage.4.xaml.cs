@@ -5,11 +5,6 @@ namespace quasaBex.Quilting.Views;
 
 public partial class QuiltingCanvasPage : ContentPage
 {
-    public QuiltingCanvasPage()
-    {
-        InitializeComponent();
-    }
-
     private DataTemplate CreateLeftMenuItemTemplate()
     {
         return new DataTemplate(() =>

@@ -1,11 +1,8 @@
 using Microsoft.Maui.Controls.Internals;
 using quasaBex.App.Shared.Behaviors;
-using quasaBex.App.Shared.Core.Services.Interfaces;
 using quasaBex.App.Shared.Enums;
-using quasaBex.App.Shared.Helpers.Utilities;
 using quasaBex.App.Shared.Models;
-using quasaBex.App.Shared.Services.Interfaces;
-using quasaBex.Quilting.ViewModels.Canvas;
+using quasaBex.Quilting.ViewModels;
 using quasaBex.Quilting.ViewModels.Fabrics;
 using quasaBex.Quilting.Views.Controls;
 
@@ -14,11 +11,23 @@ namespace quasaBex.Quilting.Views;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class QuiltingCanvasPage : ContentPage
 {
-    private QuiltingCanvasViewModel? viewModel;
+    private CanvasPageViewModel? viewModel;
 
-    public QuiltingCanvasPage()
+    public QuiltingCanvasPage(CanvasPageViewModel viewModel)
 	{
 		InitializeComponent();
+		BindingContext = ViewModel = this.viewModel = viewModel;
+		TouchEventsSanitizer = new quasaBex.App.Shared.Canvas.TouchEventsSanitizer();
+		// Stroke and selection tool sizes in device-independent units; the density is applied below.
+		_strokeColor = Color.FromArgb("#636363");
+		_strokeThickness = 1;
+		_selectionToolSize = 8;
+		_maxZoomLevelDesktop = 1000;
+		InitiallizeCanvasParameters();
+		viewModel.InvalidateCanvas = () => CanvasView.InvalidateSurface();
+		BindableLayout.SetItemTemplate(SideMenu, CreateSideMenuButtonTemplate());
+		BindableLayout.SetItemTemplate(LeftMenu, CreateLeftMenuItemTemplate());
+		TopMenuHost.Content = CreateTopMenuItem();
 	}
 
     /// <summary>
@@ -32,7 +41,7 @@ public partial class QuiltingCanvasPage : ContentPage
             var button = new SideMenuButton();
             if (DeviceInfo.Platform == DevicePlatform.WinUI)
                 button.Margin = new Thickness(1, 1, 0, 0);
-            button.SetValue(CursorBehavior.CustomCursorProperty, CustomCursorIcon.Arrow);
+            button.SetValue(CursorBehavior.CustomCursorProperty, CustomCursorIcon.Default);
             button.AutomationId = "AutomationId_SideMenuButton_Left";
             // The command lives on the page's view model, not on the menu item, so it is bound
             // through QuiltingCanvasGrid; the item itself is passed as the parameter.

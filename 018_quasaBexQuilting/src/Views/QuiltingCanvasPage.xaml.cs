@@ -2,7 +2,6 @@ using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Canvas;
 using quasaBex.App.Shared.Enums;
 using quasaBex.App.Shared.Extensions;
-using quasaBex.Quilting.Data;
 using quasaBex.Quilting.Helpers;
 using quasaBex.Quilting.Models;
 using quasaBex.Quilting.Models.Quilt;
@@ -205,7 +204,7 @@ public partial class QuiltingCanvasPage : ContentPage
             // as canceled.
             if (ViewModel.IsBoxSelectEnabled || ViewModel.IsZoomToRectEnabled)
             {
-                if (releaseInfo.IsLastTouchCanceled)
+                if (releaseInfo.Item3)
                 {
                     OnTouchReleasedOrCancelled();
                 }
@@ -691,7 +690,7 @@ public partial class QuiltingCanvasPage : ContentPage
     private void OnTouchReleasedOrCancelled()
     {
         // Set canvas cursor based on selected mode
-        if (ViewModel.CanvasCursor == CustomCursorIcon.ZoomRect || ViewModel.CanvasCursor == CustomCursorIcon.SelectRect)
+        if (ViewModel.CanvasCursor == CustomCursorIcon.ZoomToRectangle || ViewModel.CanvasCursor == CustomCursorIcon.BoxSelect)
         {
             if (ViewModel.IsPanEnabled)
             {

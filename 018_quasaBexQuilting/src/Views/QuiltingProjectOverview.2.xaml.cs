@@ -2,9 +2,9 @@ using CommunityToolkit.Mvvm.Input;
 using quasaBex.App.Shared.Helpers;
 using quasaBex.Quilting.Helpers;
 using quasaBex.Quilting.Models;
+using quasaBex.Quilting.ViewModels;
 using quasaBex.Quilting.ViewModels.Fabrics;
 using quasaBex.Quilting.ViewModels.Print;
-using quasaBex.ViewModels.Quilting.Print;
 using SkiaSharp;
 using SkiaSharp.Views.Maui;
 
@@ -18,5 +18,8 @@ public partial class QuiltingProjectOverview : ContentPage
         // Assigned after InitializeComponent, so the elements built from XAML exist and inherit
         // this binding context.
         BindingContext = Utils.service.GetService<QuiltingProjectOverviewViewModel>();
+        BindableLayout.SetItemTemplate(LayoutTabs, new DataTemplate(CreateLayoutTabButton));
+        BindableLayout.SetItemTemplate(SubLayoutTabs, LoadDataTemplate());
+        BindableLayout.SetItemTemplate(BlockInstructionsLayout, new DataTemplate(new dp(this).LoadDataTemplate));
     }
 }

@@ -73,6 +73,5 @@ public partial class QuiltingProjectOverview : ContentPage
 	/// The returned binding switches between the light and dark value whenever the app theme
 	/// changes.
 	/// </summary>
-	private static BindingBase ThemeValue(object light, object dark) =>
-		((IMarkupExtension<BindingBase>)new AppThemeBindingExtension { Light = light, Dark = dark }).ProvideValue(null);
+	private static BindingBase ThemeValue(object light, object dark) => CreateThemeBinding(new Setter { Property = VisualElement.BackgroundColorProperty }, light, dark);
 }

@@ -18,15 +18,6 @@ public partial class SendToCraftingOverview : ContentPage
     private CustomDropDown MatDropDown;
     private Button CancelButton;
 
-    public SendToCraftingOverview(QuiltblockDesignViewModel viewModel)
-    {
-        BindingContext = viewModel;
-        InitializeComponent();
-
-
-        MatDropDown.Items.Clear();
-    }
-
     private void SendToCraftingOverviewPage_Unloaded(object sender, EventArgs e)
     {
         // Clearing items and the binding context on unload drops the view model references held by

@@ -30,14 +30,14 @@ public partial class SendToCraftingOverview : ContentPage
             var canvasWidth = e.Info.Width;
             var canvasHeight = e.Info.Height;
 
-            bool isBlock = patch.FabricYardage.Shape.QuiltAreaType == Models.QuiltAreaType.Block;
+            bool isBlock = patch.FabricYardage.Shape.QuiltAreaType == Models.Quilt.QuiltAreaItemType.Block;
 
             float shapeWidth = patch.FabricYardage.Shape.Width;
             // Strips get a height of five times their width so they draw long; a width of 2 gives
             // 2 × 10.
             float shapeHeight = isBlock ? patch.FabricYardage.Shape.Height : shapeWidth * 5;
 
-            if(patch.FabricYardage.Shape.QuiltAreaType == Models.QuiltAreaType.Sashing)
+            if(patch.FabricYardage.Shape.QuiltAreaType == Models.Quilt.QuiltAreaItemType.Sashing)
             {
                 if(patch.FabricYardage.Shape.Width == patch.FabricYardage.Shape.Height)
                 { 
@@ -78,7 +78,7 @@ public partial class SendToCraftingOverview : ContentPage
 
             // Blocks that are neither triangle nor diamond keep their stored points.
             SKPoint[] shapePoints = shape.Shape.Points.ToArray();
-            if (shape.Shape.Type == Helpers.PiecesShape.Triangle)
+            if (shape.Shape.Type == Helpers.PatchShape.Triangle)
             {
                 // Triangles and diamonds are built from the stored Width and Height, not the
                 // stretched strip size.
@@ -87,7 +87,7 @@ public partial class SendToCraftingOverview : ContentPage
                     new SKPoint(0, shape.Shape.Height), 
                     new SKPoint(shape.Shape.Width, shape.Shape.Height)];
             }
-            else if (shape.Shape.Type == Helpers.PiecesShape.Diamond)
+            else if (shape.Shape.Type == Helpers.PatchShape.Diamond)
             {
                 float centerX = shape.Shape.Width / 2;
                 float centerY = shape.Shape.Height / 2;
@@ -127,10 +127,6 @@ public partial class SendToCraftingOverview : ContentPage
         }
     }
 
-    private void SendToCraftingOverviewPage_Unloaded(object sender, EventArgs e)
-    {
-        var itemId = ViewModel.IsNavigated;
-    }
     private static SKColor GetSKColorFromString(string colorValue)
     {
         if (SKColor.TryParse(colorValue, out var color))

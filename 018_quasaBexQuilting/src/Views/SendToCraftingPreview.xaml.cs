@@ -1,7 +1,6 @@
 using quasaBex.Quilting.Helpers;
 using quasaBex.Quilting.ViewModels;
 using quasaBex.Quilting.ViewModels.Fabrics;
-using quasaBex.Quilting.Views.PatchworkAreaDesign;
 using CommunityToolkit.Maui.Views;
 
 namespace quasaBex.Quilting.Views;

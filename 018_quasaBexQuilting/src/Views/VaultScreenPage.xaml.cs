@@ -7,4 +7,7 @@ namespace quasaBex.Quilting.Views;
 /// </summary>
 public partial class VaultScreenPage : ContentPage, IDisposable
 {
+    public VaultScreenPage(quasaBex.Quilting.ViewModels.VaultScreenPageViewModel viewModel) => BindingContext = viewModel;
+
+    public void Dispose() => BindingContext = null;
 }

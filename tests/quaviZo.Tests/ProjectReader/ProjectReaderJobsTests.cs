@@ -1,9 +1,11 @@
 using System.Globalization;
 using System.Reflection;
 using System.Text;
+using MauiHost;
 using quasaBex.ProjectReader.Converters;
 using quasaBex.ProjectReader.Interfaces;
 using quasaBex.ProjectReader.ViewModels;
+using quasaBex.ProjectReader.Views;
 using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.Views.ContentViews;
 
@@ -116,35 +118,39 @@ public class ProjectReaderJobsTests
     public async Task ReaderPage_OpensAtFirstPage_StepsAndChoosesFabric()
     {
         var host = await OpenProject();
-        var vm = host.Get<ProjectReaderViewModel>();
-        await vm.OnNavigatedTo(new Dictionary<string, object>
+        await UiThread.Current.InvokeAsync(async () =>
         {
-            { "SelectedMachine", "68026787" }, { "ProjectTitle", "Tote" }, { "ProjectNumber", Project }, { "ShowMachineSyncButton", false },
+            // The page as the route gets it, with its view model, opened as the sewing assistant opens it.
+            var vm = (ProjectReaderViewModel)host.Get<ProjectReaderPage>().BindingContext;
+            await vm.OnNavigatedTo(new Dictionary<string, object>
+            {
+                { "SelectedMachine", "68026787" }, { "ProjectTitle", "Tote" }, { "ProjectNumber", Project }, { "ShowMachineSyncButton", false },
+            });
+            // Abstract page, materials page, then the steps for no fabric.
+            Assert.Equal(4, vm.LearnCarouselItems.Count);
+            Assert.Equal(("Tote", 0, "01 / 04", false, true), (vm.CarouselHeading, vm.CarouselPosition, vm.CarouselPageNo, vm.PrevLessonEnabled, vm.NextLessonEnabled));
+            Assert.Equal(["WovenMedium", "StretchLight"], vm.Fabrics.Select(f => f.ID));
+            Assert.Equal(["1"], vm.Stitches.Select(a => a.Title));
+            Assert.True(vm.ShowAssetsButton);
+
+            vm.GoToNextLessonCommand.Execute(null);
+            vm.GoToNextLessonCommand.Execute(null);
+            Assert.Equal((2, "03 / 04", true), (vm.CarouselPosition, vm.CarouselPageNo, vm.PrevLessonEnabled));
+            vm.GoToPreviousLessonCommand.Execute(null);
+            Assert.Equal(1, vm.CarouselPosition);
+
+            // The user picks a fabric in the sheet: the pages are read again for it, from the first page.
+            await vm.FabricSwitchChangeCommand.ExecuteAsync(null);
+            var sheet = (CommonSelectorBottomSheet)typeof(ProjectReaderViewModel).GetField("fabricSelectionBottomSheet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vm);
+            sheet.SelectedItem = vm.Fabrics.Single(f => f.ID == "StretchLight");
+            for (var i = 0; i < 100 && vm.LearnCarouselItems.Count != 5; i++)
+                await Task.Delay(50);
+            Assert.Equal(("StretchLight", 5, 0, "01 / 05"), (vm.SelectedFabric.ID, vm.LearnCarouselItems.Count, vm.CarouselPosition, vm.CarouselPageNo));
+            Assert.False(sheet.IsShown);
+
+            await vm.GoBackCommand.ExecuteAsync(null);
+            var (call, parameters) = host.Navigations.Last();
+            Assert.Equal(("GoBackAsync", "StretchLight"), (call, ((SelectionData)parameters["SelectionData"]).ID));
         });
-        // Abstract page, materials page, then the steps for no fabric.
-        Assert.Equal(4, vm.LearnCarouselItems.Count);
-        Assert.Equal(("Tote", 0, "01 / 04", false, true), (vm.CarouselHeading, vm.CarouselPosition, vm.CarouselPageNo, vm.PrevLessonEnabled, vm.NextLessonEnabled));
-        Assert.Equal(["WovenMedium", "StretchLight"], vm.Fabrics.Select(f => f.ID));
-        Assert.Equal(["1"], vm.Stitches.Select(a => a.Title));
-        Assert.True(vm.ShowAssetsButton);
-
-        vm.GoToNextLessonCommand.Execute(null);
-        vm.GoToNextLessonCommand.Execute(null);
-        Assert.Equal((2, "03 / 04", true), (vm.CarouselPosition, vm.CarouselPageNo, vm.PrevLessonEnabled));
-        vm.GoToPreviousLessonCommand.Execute(null);
-        Assert.Equal(1, vm.CarouselPosition);
-
-        // The user picks a fabric in the sheet: the pages are read again for it, from the first page.
-        await vm.FabricSwitchChangeCommand.ExecuteAsync(null);
-        var sheet = (CommonSelectorBottomSheet)typeof(ProjectReaderViewModel).GetField("fabricSelectionBottomSheet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vm);
-        sheet.SelectedItem = vm.Fabrics.Single(f => f.ID == "StretchLight");
-        for (var i = 0; i < 100 && vm.LearnCarouselItems.Count != 5; i++)
-            await Task.Delay(50);
-        Assert.Equal(("StretchLight", 5, 0, "01 / 05"), (vm.SelectedFabric.ID, vm.LearnCarouselItems.Count, vm.CarouselPosition, vm.CarouselPageNo));
-        Assert.False(sheet.IsShown);
-
-        await vm.GoBackCommand.ExecuteAsync(null);
-        var (call, parameters) = host.Navigations.Last();
-        Assert.Equal(("GoBackAsync", "StretchLight"), (call, ((SelectionData)parameters["SelectionData"]).ID));
     }
 }

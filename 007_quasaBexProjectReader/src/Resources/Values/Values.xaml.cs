@@ -1,6 +1,5 @@
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
-using quasaBex.App.Shared.Converters;
 
 namespace quasaBex.ProjectReader.Resources.Values;
 

@@ -25,5 +25,5 @@ public partial class QuiltPieceDetail : ObservableObject
     public double BlockHeight { get; set; }
     public double BlockWidth { get; set; }
     public List<QuiltPatches> Patches { get; set; }
-    public QuiltAreaType QuiltAreaType { get; set; }
+    public QuiltAreaItemType QuiltAreaType { get; set; }
 }

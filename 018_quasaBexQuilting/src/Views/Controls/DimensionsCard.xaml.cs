@@ -306,6 +306,7 @@ public partial class DimensionsCard : Border
             IsOutSideLimit = _isOutSideLimit
         };
 
+        DimensionsChanged?.Invoke(this, _dimensionChangedArgument);
         if (UpdatedCommand?.CanExecute(_dimensionChangedArgument) ?? false)
         {
             UpdatedCommand.Execute(_dimensionChangedArgument);

@@ -5,7 +5,6 @@ using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.ViewModels;
 using quasaBex.App.Shared.Extensions;
 using quasaBex.Quilting.Localization;
-using quasaBex.ZalvavikExceptions;
 using System.Runtime.CompilerServices;
 
 namespace quasaBex.Quilting.Views.Popup;
@@ -16,8 +15,8 @@ public partial class QuiltBlockDesignLayout : Mopups.Pages.PopupPage, IDisposabl
     /// Set after InitializeComponent, so XAML bindings do not resolve against this property unless
     /// BindingContext is assigned elsewhere.
     /// </summary>
-    public QuiltBlockDesignViewModel QuiltBlockDesignVM { get; set; }
-    public QuiltBlockDesignLayout(QuiltBlockDesignViewModel quiltblockdesignvm)
+    public QuiltblockDesignViewModel QuiltBlockDesignVM { get; set; }
+    public QuiltBlockDesignLayout(QuiltblockDesignViewModel quiltblockdesignvm)
     {
         InitializeComponent();
 
@@ -35,10 +34,38 @@ public partial class QuiltBlockDesignLayout : Mopups.Pages.PopupPage, IDisposabl
     public void Close()
     {
         //Close when navigation back or popup cancel button is pressed:
-        if (Navigation.ModalStack.Contains(this))
+        if (Mopups.Services.MopupService.Instance.PopupStack.Contains(this))
         {
             // Not awaited: Close returns before the popup is removed.
             Navigation.RemovePopupPageAsync(this);
         }
     }
+
+    /// <summary>A tapped tile selects its block design.</summary>
+    private void QuiltBlock_Tapped(object sender, TappedEventArgs e)
+    {
+        if ((sender as BindableObject)?.BindingContext is QuiltBlockItem item)
+            QuiltBlockDesignVM.SelectedQuiltItemCommand.Execute(item);
+    }
+
+    public void Dispose() => BindingContext = null;
+
+    private void BlockDesign_PointerEntered(object sender, PointerEventArgs e)
+    {
+        if ((sender as BindableObject)?.BindingContext is QuiltBlockItem { IsItemSelected: false } item)
+            item.IsHovered = true;
+    }
+
+    private void BlockDesign_PointerExited(object sender, PointerEventArgs e)
+    {
+        if ((sender as BindableObject)?.BindingContext is QuiltBlockItem item)
+            item.IsHovered = false;
+    }
+}
+
+static class PopupNavigationExtensions
+{
+    /// <summary>Removes a popup page from the popup stack (as Mopups' INavigation extension does).</summary>
+    public static Task RemovePopupPageAsync(this INavigation navigation, Mopups.Pages.PopupPage page, bool animate = true) =>
+        Mopups.Services.MopupService.Instance.RemovePageAsync(page, animate);
 }

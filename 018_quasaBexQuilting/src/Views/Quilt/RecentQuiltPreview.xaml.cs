@@ -1,5 +1,4 @@
 using Microsoft.Maui.Controls;
-using quasaBex.Quilting.Controls.Previews;
 using quasaBex.Quilting.Models;
 using quasaBex.Quilting.ViewModels;
 using System.Runtime.CompilerServices;
