@@ -3,13 +3,12 @@ using quasaBex.App.Shared.Services;
 
 namespace quaviZo.Tests.AppShared;
 
-[Collection(nameof(SharedHost))]
 public class DialogTests
 {
     [Fact]
     public async Task PageDialogService_shows_the_alert_and_returns_the_answer()
     {
-        var app = await SharedHost.App;
+        var app = await TestHost.App;
         var dialogs = new PageDialogService();
         Task<bool> Ask() => app.InvokeAsync(() => dialogs.DisplayAlertAsync("Delete?", "It cannot be undone.", "Delete", "Keep")).Unwrap();
 

@@ -4,7 +4,6 @@ using NavigationType = quasaBex.App.Shared.Services.NavigationType;
 
 namespace quaviZo.Tests.AppShared;
 
-[Collection(nameof(SharedHost))]
 public class NavigationTests
 {
     class Vm : INavigationParameterReceiver, INavigatedTo, INavigatedFrom
@@ -25,13 +24,14 @@ public class NavigationTests
     [Fact]
     public async Task Pushes_passes_parameters_shows_modal_and_goes_back_with_hooks()
     {
-        var app = await SharedHost.App;
+        var app = await TestHost.App;
         Routing.RegisterRoute(nameof(NavTestPage), typeof(NavTestPage));
         var nav = app.Services.GetRequiredService<INavigationService>();
         NavTestPage first = null, second = null;
 
         await app.InvokeAsync(async () =>
         {
+            await Shell.Current.Navigation.PopToRootAsync(); // from the pages other tests left shown
             await nav.NavigateAsync("/" + nameof(NavTestPage), new() { ["id"] = 7 });
             first = (NavTestPage)Shell.Current.CurrentPage;
             await nav.NavigateAsync(nameof(NavTestPage), new() { ["id"] = 8 });

@@ -4,13 +4,12 @@ using quasaBex.App.Shared.Services;
 
 namespace quaviZo.Tests.AppShared;
 
-[Collection(nameof(SharedHost))]
 public class StorageAndHelpTests
 {
     [Fact]
     public async Task DataStorageService_keeps_values_encrypted_and_reads_them_back()
     {
-        await SharedHost.App;
+        await TestHost.App;
         var storage = new DataStorageService(new AesEncryptionService());
 
         storage.SetData("appshared.token", "s3cret-Ü");
@@ -25,7 +24,7 @@ public class StorageAndHelpTests
     [InlineData("QUJDRA==", "Err")] // base64, but not AES output
     public async Task DataStorageService_gives_its_default_for_a_missing_or_unreadable_value(string stored, string expected)
     {
-        await SharedHost.App;
+        await TestHost.App;
         var key = "appshared.raw." + expected + stored?.Length;
         Preferences.Remove(key);
         if (stored != null)
@@ -39,7 +38,7 @@ public class StorageAndHelpTests
     [InlineData("de")] // no German help: the English file is used
     public async Task QuickHelp_builds_the_page_for_a_help_id_from_the_module_help(string language)
     {
-        await SharedHost.App;
+        await TestHost.App;
         var culture = CultureInfo.CurrentUICulture;
         CultureInfo.CurrentUICulture = new CultureInfo(language);
         try
@@ -60,7 +59,7 @@ public class StorageAndHelpTests
     [Fact]
     public async Task QuickHelp_shows_the_callers_content_for_an_unknown_id()
     {
-        await SharedHost.App;
+        await TestHost.App;
         var html = await new QuickHelpContentService().GetHelpIdContent("helpid_unknown", "<p>offline</p>", ModuleTypes.Crafting);
 
         Assert.EndsWith("<body><h2></h2><p>offline</p></body></html>", html);
@@ -73,7 +72,7 @@ public class StorageAndHelpTests
     [InlineData(31, true)]
     public async Task OfflineService_counts_offline_days_and_warns_before_the_limit(int daysOffline, bool warns)
     {
-        await SharedHost.App;
+        await TestHost.App;
         var preferences = Preferences.Default;
         preferences.Set("LastOnlineTime", DateTime.UtcNow.AddDays(-daysOffline).AddMinutes(-1).Ticks);
         var service = new OfflineService(preferences, new DataStorageService(new AesEncryptionService()));

@@ -5,13 +5,12 @@ using quasaBex.App.Shared.Views.Toast;
 
 namespace quaviZo.Tests.AppShared;
 
-[Collection(nameof(SharedHost))]
 public class ToastAndColorPickerTests
 {
     [Fact]
     public async Task ToastService_shows_the_message_as_a_modal_page_with_the_type_icon()
     {
-        var app = await SharedHost.App;
+        var app = await TestHost.App;
 
         await app.InvokeAsync(() => ToastService.ShowToast("Could not save", ToastType.Error));
 
@@ -24,7 +23,7 @@ public class ToastAndColorPickerTests
     [Fact]
     public async Task ColorPicker_hands_back_the_chosen_colour_and_keeps_it_first_in_the_recents()
     {
-        await SharedHost.App;
+        await TestHost.App;
         var service = new ColorPickerService(Preferences.Default);
         var viewModel = new ColorPickerViewModel(service, new PageDialogService());
         Color picked = null;

@@ -5,7 +5,6 @@ using Microsoft.Maui.Storage;
 
 namespace quaviZo.Tests.Crafting;
 
-[Collection(nameof(CraftingHost))]
 public class CraftingRuleTests
 {
     class Refusing(HttpStatusCode status) : HttpMessageHandler
@@ -24,9 +23,9 @@ public class CraftingRuleTests
     [InlineData(HttpStatusCode.InternalServerError, CryptKeyResult.CryptError.otherServerProblem)]
     public async Task The_DRM_key_server_refuses_and_no_key_is_made_or_kept(HttpStatusCode status, CryptKeyResult.CryptError error)
     {
-        await CraftingHost.App;
+        await TestHost.App;
         var server = new Refusing(status);
-        var keys = new QuasaBexCryptKeyService(CraftingHost.Get<IApi>(), CraftingHost.Get<ApiConfig>(), CraftingHost.Get<ISecureStorage>(), new HttpClient(server));
+        var keys = new QuasaBexCryptKeyService(TestHost.Get<IApi>(), TestHost.Get<ApiConfig>(), TestHost.Get<ISecureStorage>(), new HttpClient(server));
 
         Assert.Equal(error, (await keys.GetOrRetrieveEncryptKey()).Error);
         Assert.Equal(error, (await keys.GetOrRetrieveDecryptKey("k1")).Error);

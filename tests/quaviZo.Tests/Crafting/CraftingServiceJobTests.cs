@@ -13,11 +13,10 @@ using SkiaSharp;
 
 namespace quaviZo.Tests.Crafting;
 
-[Collection(nameof(CraftingHost))]
 public class CraftingServiceJobTests
 {
     /// <summary>The test's own call that makes the user paid for the given features (or unpaid with none).</summary>
-    static Task SetPaid(params string[] features) => CraftingHost.Get<IOfflineService>().UpdateUserSubscriptionsAsync(features.Length == 0 ? null : new User
+    static Task SetPaid(params string[] features) => TestHost.Get<IOfflineService>().UpdateUserSubscriptionsAsync(features.Length == 0 ? null : new User
     {
         PurchasedSubscriptions = [new() { SubscribedDate = DateTime.Now.AddDays(-2), ExpirationDate = DateTime.Now.AddDays(30), Access = features }],
     });
@@ -25,12 +24,12 @@ public class CraftingServiceJobTests
     [Fact]
     public async Task Job2_ccm_saved_through_AppFileService_reads_back_and_joins_the_recent_files()
     {
-        await CraftingHost.App;
+        await TestHost.App;
         var doc = CraftingDocumentNS.CraftingDocument.Create();
         doc.OpenCCM(new MemoryStream("<ccm version='1.0' width='300mm' height='300mm'><path d='M0,0 L10,0 L10,10 Z' fill='#ff0000' material-color='#ff0000'/></ccm>"u8.ToArray()));
         var ccm = doc.SaveCCM();
 
-        var saved = await CraftingHost.Get<IAppFileService>().SaveFile(System.Text.Encoding.UTF8.GetBytes(ccm), "Project A", "ccm", new List<string> { ".ccm" });
+        var saved = await TestHost.Get<IAppFileService>().SaveFile(System.Text.Encoding.UTF8.GetBytes(ccm), "Project A", "ccm", new List<string> { ".ccm" });
         Assert.True(saved.IsSuccessful);
         Assert.EndsWith("Project A.ccm", saved.FilePath);
         var reopened = CraftingDocumentNS.CraftingDocument.Create();
@@ -39,7 +38,7 @@ public class CraftingServiceJobTests
         Assert.Single(reopened.Elements);
 
         // As the canvas autosaves and then saves a project.
-        var recent = CraftingHost.Get<IRecentFilesService>();
+        var recent = TestHost.Get<IRecentFilesService>();
         var id = Guid.NewGuid().ToString();
         File.WriteAllText(recent.SaveAutoSaveFile("Project A", DateTime.Now, id), ccm);
         Assert.True(recent.HasAutoSaveFile(id));
@@ -56,8 +55,8 @@ public class CraftingServiceJobTests
     [Fact]
     public async Task Job3_I18n_gives_the_string_of_the_chosen_language_and_the_key_when_missing()
     {
-        await CraftingHost.App;
-        var i18n = CraftingHost.Get<II18n>();
+        await TestHost.App;
+        var i18n = TestHost.Get<II18n>();
         Assert.Equal("Back", i18n.GetString("common_label_back", new CultureInfo("en")));
         // A language without its own file falls back to the default language.
         Assert.Equal("Back", i18n.GetString("common_label_back", new CultureInfo("sv")));
@@ -67,11 +66,11 @@ public class CraftingServiceJobTests
     [Fact]
     public async Task Job4_fonts_listed_without_subscription_and_the_materials()
     {
-        await CraftingHost.App;
+        await TestHost.App;
         // An installed font pack (as the font downloader leaves it), made from a system font.
         using var typeface = SKTypeface.Default;
         using var data = typeface.OpenStream(out _);
-        var folder = CraftingHost.Get<ICraftingFontDownloaderService>().CraftingFontLocation;
+        var folder = TestHost.Get<ICraftingFontDownloaderService>().CraftingFontLocation;
         var bytes = new byte[data.Length];
         data.Read(bytes, bytes.Length);
         File.WriteAllBytes(Path.Combine(folder, "pack.ttf"), bytes);
@@ -79,7 +78,7 @@ public class CraftingServiceJobTests
         {
             fonts = new[] { new Dictionary<string, string> { ["filename"] = "pack.ttf", ["style"] = "Regular", ["style-name-key"] = "regular", ["feature"] = "crafting-pack", ["family"] = "Pack", ["family-key"] = "pack" } },
         }));
-        var fonts = CraftingHost.Get<ICraftingFontProvider>();
+        var fonts = TestHost.Get<ICraftingFontProvider>();
         fonts.ReenumerateFonts();
         try
         {
@@ -95,16 +94,16 @@ public class CraftingServiceJobTests
             await fonts.UpdateCraftingFontsFeature();
         }
 
-        var materials = CraftingHost.Get<ICraftingMaterialsService>().GetCraftingMaterialSettings();
+        var materials = TestHost.Get<ICraftingMaterialsService>().GetCraftingMaterialSettings();
         Assert.Contains(materials, m => m.NameKey == "copy-paper" && m.FamilyKey == "paper" && m.BladeKey == "cut40");
-        Assert.NotEmpty(CraftingHost.Get<ICraftingMaterialsService>().GetCraftingPenTypeSettings());
+        Assert.NotEmpty(TestHost.Get<ICraftingMaterialsService>().GetCraftingPenTypeSettings());
     }
 
     [Fact]
     public async Task Job5_unpaid_by_default_and_a_paid_only_function_stays_closed()
     {
-        await CraftingHost.App;
-        var subscription = (SubscriptionService)CraftingHost.Get<ISubscriptionService>();
+        await TestHost.App;
+        var subscription = (SubscriptionService)TestHost.Get<ISubscriptionService>();
         Assert.False(await subscription.CheckForChangesAsync()); // no server answer: nothing changes
         Assert.False(await AllowFunction.AllowBySubscriptionOnly("emb-wizard-qrcode"));
         try
@@ -127,9 +126,9 @@ public class CraftingMachineJobTests
     [Fact]
     public async Task Job1_machines_kept_in_preferences_and_info_read_from_the_machine()
     {
-        await CraftingHost.App;
-        var machines = CraftingHost.Get<ICraftingMachinesService>();
-        ICraftingMachinesService ReadBack() => new CraftingMachinesService(CraftingHost.Get<IPreferences>(), CraftingHost.Get<IMomentoUsbFactory>());
+        await TestHost.App;
+        var machines = TestHost.Get<ICraftingMachinesService>();
+        ICraftingMachinesService ReadBack() => new CraftingMachinesService(TestHost.Get<IPreferences>(), TestHost.Get<IMomentoUsbFactory>());
 
         var added = machines.AddOrMergeMachine(new CraftingMachinesItem { MachineName = "Cutter", MacAddress = "aa:bb:cc:dd:ee:ff", LastKnownIPAddress = "127.0.0.1", ConnectionType = CraftingMachineConnectionType.wifi });
         machines.SetDefaultMachine(added);

@@ -1,61 +1,17 @@
 using Cyvarix.FabricStash.ViewModels;
 using Cyvarix.FabricStash.Views;
-using MauiHost;
 using Microsoft.Extensions.DependencyInjection;
-using quasaBex.App.Shared.Services;
 using SkiaSharp;
 using SkiaSharp.Views.Maui.Controls;
 
 namespace quaviZo.Tests.FabricStash;
 
-[CollectionDefinition(nameof(FabricStashTests), DisableParallelization = true)]
-public class FabricStashCollection { }
-
-/// <summary>Starts its own headless app, so it does not run beside the other app-starting tests.</summary>
-[Collection(nameof(FabricStashTests))]
 public class FabricStashTests
 {
-    static Task<HeadlessApp> _app;
-    static Task<HeadlessApp> App => _app ??= HeadlessApp.StartAsync(() =>
-    {
-        var builder = MauiApp.CreateBuilder();
-        builder.UseMauiApp<TestApp>();
-        builder.Services.AddSingleton<NavigationService>();
-        builder.Services.AddSingleton<INavigationService>(c => c.GetRequiredService<NavigationService>());
-        builder.Services.AddSingleton(Preferences.Default);
-        builder.Services.AddSingleton(SecureStorage.Default);
-        builder.Services.AddSingleton<IEncryptionService, AesEncryptionService>();
-        builder.Services.AddSingleton<IDataStorageService, DataStorageService>();
-        quasaBex.App.Shared.Plugin.SetupServices(builder);
-        builder.Services.AddSingleton<IFabricStashService, FabricStashService>();
-        builder.Services.AddTransient<FabricStashImageEditPageViewModel>();
-        builder.Services.AddTransient<FabricStashImageEditPage>();
-        return builder.Build();
-    }, Directory.CreateTempSubdirectory("fabricstash").FullName);
-
-    class TestApp : Application
-    {
-        public TestApp()
-        {
-            // What the app's resources give the editor's dimension card.
-            Resources["EntryNormalStyle"] = new Style(typeof(Entry));
-            Resources["FontIcons"] = "FontIcons";
-            Resources["Base"] = Resources["S"] = Resources["SM"] = 14d;
-            foreach (var key in new[] { "BackgroundGrayColor", "Black", "QuiltDarkPageSecondaryBackground", "QuiltDarkPrimary", "QuiltDarkResource", "ThemeColor", "White",
-                "DropDownButtonIconDark", "DropDownButtonIconLight", "InputFieldBorderLight", "InputFieldDark", "TextDescriptionColorLight" })
-                Resources[key] = Colors.Gray;
-            Resources["RoundedBorderStyle"] = new Style(typeof(Border));
-            Resources["IconDefault"] = Resources["LabelXSRegularStyle"] = new Style(typeof(Label));
-            Resources["IsNullOrEmpty"] = new Cyvarix.FabricStash.Converters.GenericPropertyConverter();
-        }
-
-        protected override Window CreateWindow(IActivationState activationState) => new(new ContentPage());
-    }
-
     [Fact]
     public async Task A_photo_is_scaled_to_its_real_size_and_cropped()
     {
-        var app = await App;
+        var app = await TestHost.App;
         await app.InvokeAsync(async () =>
         {
             // A 400 x 200 photo: red left half, blue right half.

@@ -1,3 +1,4 @@
+using System.Formats.Tar;
 using System.Globalization;
 using System.Reflection;
 using System.Text;
@@ -11,9 +12,6 @@ using quasaBex.SewingAssistant.Views.ContentViews;
 
 namespace quaviZo.Tests.ProjectReader;
 
-// One data folder per test; Essentials are process-wide, so these run one at a time.
-[Collection(nameof(ProjectReaderJobsTests))]
-[CollectionDefinition(nameof(ProjectReaderJobsTests), DisableParallelization = true)]
 public class ProjectReaderJobsTests
 {
     const string Project = "P42";
@@ -42,11 +40,23 @@ public class ProjectReaderJobsTests
 
     static byte[] Bytes(string s) => Encoding.UTF8.GetBytes(s);
 
-    /// <summary>A host with the test project opened from the download cache, as the sewing assistant opens it.</summary>
-    static async Task<ProjectReaderHost> OpenProject()
+    /// <summary>A .jos (tar holding project.xml and its items) in the reader's download cache; written once, as the
+    /// reader keeps the project it shows open.</summary>
+    static void PutInCache(string projectID, string projectXml, params (string Name, byte[] Data)[] items)
     {
-        var host = new ProjectReaderHost();
-        ProjectReaderHost.PutInCache(Project, ProjectXml, ("a.png", Bytes("A")), ("mat.png", Bytes("M")), ("s1.png", Bytes("S1")), ("w1.png", Bytes("W1")), ("w2.svg", Bytes("<svg/>")));
+        var file = Path.Combine(Directory.CreateDirectory(Path.Combine(FileSystem.AppDataDirectory, "project-reader-jos-cache")).FullName, projectID + ".jos");
+        if (File.Exists(file))
+            return;
+        using var tar = new TarWriter(File.Create(file), TarEntryFormat.Pax);
+        foreach (var (name, data) in items.Append(("project.xml", Encoding.UTF8.GetBytes(projectXml))))
+            tar.WriteEntry(new PaxTarEntry(TarEntryType.RegularFile, name) { DataStream = new MemoryStream(data) });
+    }
+
+    /// <summary>A host with the test project opened from the download cache, as the sewing assistant opens it.</summary>
+    static async Task<RecordingHost> OpenProject()
+    {
+        var host = new RecordingHost();
+        PutInCache(Project, ProjectXml, ("a.png", Bytes("A")), ("mat.png", Bytes("M")), ("s1.png", Bytes("S1")), ("w1.png", Bytes("W1")), ("w2.svg", Bytes("<svg/>")));
         var (result, stream) = await host.Get<IProjectJOSProvider>().GetStreamOnJOSFile(Project, true);
         Assert.Equal(IProjectJOSProvider.Result.ALREADY_CACHED, result);
         host.Get<IProjectInformationProvider>().SetCurrentProjectID(Project, stream);
@@ -97,7 +107,7 @@ public class ProjectReaderJobsTests
     [Fact]
     public void CategoriesPerMachine_WithNamesAndIcons()
     {
-        var host = new ProjectReaderHost();
+        var host = new RecordingHost();
         var machines = host.Get<IProjectReaderMachines>();
         var factory = host.Get<ICategoryProviderFactory>();
         var info = host.Get<IProjectInformationProvider>();
@@ -143,13 +153,12 @@ public class ProjectReaderJobsTests
             await vm.FabricSwitchChangeCommand.ExecuteAsync(null);
             var sheet = (CommonSelectorBottomSheet)typeof(ProjectReaderViewModel).GetField("fabricSelectionBottomSheet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vm);
             sheet.SelectedItem = vm.Fabrics.Single(f => f.ID == "StretchLight");
-            for (var i = 0; i < 100 && vm.LearnCarouselItems.Count != 5; i++)
-                await Task.Delay(50);
+            await TestHost.Until(() => vm.LearnCarouselItems.Count == 5);
             Assert.Equal(("StretchLight", 5, 0, "01 / 05"), (vm.SelectedFabric.ID, vm.LearnCarouselItems.Count, vm.CarouselPosition, vm.CarouselPageNo));
             Assert.False(sheet.IsShown);
 
             await vm.GoBackCommand.ExecuteAsync(null);
-            var (call, parameters) = host.Navigations.Last();
+            var (call, _, parameters) = host.Navigations.Last();
             Assert.Equal(("GoBackAsync", "StretchLight"), (call, ((SelectionData)parameters["SelectionData"]).ID));
         });
     }

@@ -13,10 +13,6 @@ using SkiaSharp.Views.Maui.Controls;
 
 namespace quaviZo.Tests.Quilting;
 
-[CollectionDefinition(nameof(QuiltingHost), DisableParallelization = true)]
-public class QuiltingCollection { }
-
-[Collection(nameof(QuiltingHost))]
 public class QuiltingJobTests
 {
     static async Task<string> SaveQuiltAsync(IServiceProvider services, string name, Action<QuiltProjectFile> change = null)
@@ -30,7 +26,7 @@ public class QuiltingJobTests
     [Fact]
     public async Task Home_lists_recent_quilts_opens_one_in_the_canvas_and_deletes_one()
     {
-        var app = await QuiltingHost.App;
+        var app = await TestHost.App;
         await app.InvokeAsync(async () =>
         {
             var pathA = await SaveQuiltAsync(app.Services, "Home A");
@@ -59,7 +55,7 @@ public class QuiltingJobTests
     [Fact]
     public async Task Canvas_builds_and_draws_the_quilt()
     {
-        var app = await QuiltingHost.App;
+        var app = await TestHost.App;
         await app.InvokeAsync(async () =>
         {
             var vm = app.Services.GetRequiredService<CanvasPageViewModel>();
@@ -130,7 +126,7 @@ public class QuiltingJobTests
     [Fact]
     public async Task Project_overview_lists_the_blocks_and_their_pieces()
     {
-        var app = await QuiltingHost.App;
+        var app = await TestHost.App;
         await app.InvokeAsync(async () =>
         {
             var hst = app.Services.GetRequiredService<IQuiltBlockDesignService>().GetBlockDesigns().Single(b => b.QuiltBlock.Id == "hst");
@@ -153,7 +149,7 @@ public class QuiltingJobTests
     [Fact]
     public async Task Pieces_that_fit_the_mat_become_cut_documents_for_the_crafting_project()
     {
-        var app = await QuiltingHost.App;
+        var app = await TestHost.App;
         await app.InvokeAsync(async () =>
         {
             var hst = app.Services.GetRequiredService<IQuiltBlockDesignService>().GetBlockDesigns().Single(b => b.QuiltBlock.Id == "hst");
@@ -185,8 +181,7 @@ public class QuiltingJobTests
 
             await preview.SendToCraftingCommand.ExecuteAsync(null);
             var animation = Assert.IsType<SendToCraftingAnimationPageViewModel>(Shell.Current.CurrentPage.BindingContext);
-            animation.PerformNavigation();
-            await Task.Delay(50);
+            animation.PerformNavigation(); // hands the documents over before it navigates
             var documents = Assert.IsType<List<CraftingDocumentNS.ICraftingDocument>>(navigation.GetParameters()[SendToCraftingAnimationPageViewModel.DocumentsParameter]);
             // The crafting project's page (Cyvarix.Crafting, not part of this host) reads them there when it opens.
             Assert.Equal(preview.CraftingDocuments, documents);

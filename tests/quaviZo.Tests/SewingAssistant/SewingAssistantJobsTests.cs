@@ -1,3 +1,4 @@
+using MauiHost;
 using quasaBex.SewingAssistant.Interfaces;
 using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.Services;
@@ -6,9 +7,6 @@ using ZXing.Net.Maui.Controls;
 
 namespace quaviZo.Tests.SewingAssistant;
 
-// One data folder per test; Essentials are process-wide, so these run one at a time.
-[Collection(nameof(SewingAssistantJobsTests))]
-[CollectionDefinition(nameof(SewingAssistantJobsTests), DisableParallelization = true)]
 public class SewingAssistantJobsTests
 {
     const string Computerized = "68027682", Mechanical = "68027376";
@@ -16,7 +14,7 @@ public class SewingAssistantJobsTests
     [Fact]
     public async Task Database_NewInstallCopiesPackageRows_AndUpgradeMergesThem()
     {
-        var host = new SewingAssistantHost();
+        var host = new RecordingHost();
         var machines = host.Get<IMachineRepository>();
         Assert.Equal(3, (await machines.GetAll()).Count);
         Assert.Equal(1, (await host.Get<ITableVersionsRepository>().GetByTableName("Machine")).VersionNumber);
@@ -42,9 +40,16 @@ public class SewingAssistantJobsTests
     [Fact]
     public async Task MachineList_FilterAddSelect_AndQrSelection()
     {
-        var host = new SewingAssistantHost();
+        var host = new RecordingHost();
+        // No machine added yet (another test may have added one).
+        foreach (var added in await host.Get<IMachineRepository>().GetSelectedMachines())
+        {
+            added.Selected = 0;
+            await host.Get<IMachineRepository>().UpdateMachine(added);
+        }
         var vm = host.Get<MachineListViewModel>();
-        await SewingAssistantHost.Until(() => vm.MachineList.Count == 3);
+        await TestHost.Until(() => !vm.IsLoading);
+        Assert.Equal(3, vm.MachineList.Count);
 
         await vm.FilterMachineCommand.ExecuteAsync("Maker B");
         Assert.Equal(new[] { "Sample Serger 3" }, vm.MachineData.Select(m => m.Name));
@@ -68,14 +73,14 @@ public class SewingAssistantJobsTests
     [Fact]
     public async Task AssistantHome_FabricThenTechnique_AndMachineResources()
     {
-        var host = new SewingAssistantHost();
+        var host = new RecordingHost();
         host.Get<ISettingsService>().SelectedMachineId = Computerized;
         var sewing = host.Get<SewingAssistantViewModel>();
         Assert.Equal(2, await sewing.LoadFabrics(Computerized));
         sewing.SelectedFabric = sewing.Fabrics.Single(f => f.ID == "WovenMedium");
-        await SewingAssistantHost.Until(() => sewing.Techniques.Count == 2);
+        await TestHost.Until(() => sewing.Techniques.Count == 2);
         sewing.SelectedTechnique = sewing.Techniques.Single(t => t.ID == "T1");
-        await SewingAssistantHost.Until(() => sewing.Step != null);
+        await TestHost.Until(() => sewing.Step != null);
         Assert.Equal("Sew 1.5 cm from the edge.", sewing.Step);
         Assert.Equal(new[] { "A", "2.5" }, sewing.AccessoriesSettings.Select(a => a.Value));
 
@@ -97,35 +102,44 @@ public class SewingAssistantJobsTests
     [Fact]
     public async Task Faq_SearchAndOpenAnEntry()
     {
-        var host = new SewingAssistantHost();
+        var host = new RecordingHost();
         host.Get<ISettingsService>().SelectedMachineId = Computerized;
         var faq = host.Get<FAQViewModel>();
-        Assert.Equal(2, await faq.LoadFAQs(Computerized));
-        await faq.PerformSearch("thread");
-        var entry = Assert.Single(faq.FAQs);
-        Assert.Equal("Thread breaks", entry.Name);
-        await faq.TapFAQItemCommand.ExecuteAsync(entry);
-        Assert.Same(entry, faq.CurrentFAQ);
-        Assert.True(entry.IsSelected);
+        // On the UI thread, as the page loads and searches (the load's own search is posted there).
+        await UiThread.Current.InvokeAsync(async () =>
+        {
+            Assert.Equal(2, await faq.LoadFAQs(Computerized));
+            await faq.PerformSearch("thread");
+            var entry = Assert.Single(faq.FAQs);
+            Assert.Equal("Thread breaks", entry.Name);
+            await faq.TapFAQItemCommand.ExecuteAsync(entry);
+            Assert.Same(entry, faq.CurrentFAQ);
+            Assert.True(entry.IsSelected);
+        });
     }
 
     [Fact]
     public async Task Lessons_MarkDoneAndReadProgressBack()
     {
-        var host = new SewingAssistantHost();
+        var host = new RecordingHost();
+        var learning = host.Get<ILearningRepository>();
+        async Task<bool[]> Progress() => (await learning.GetLearningDetailsByMachineID(Computerized)).OrderBy(l => l.StepNumber).Select(l => l.Completed).ToArray();
+        // As on a new install: no machine selected when the page opens, no lesson done.
+        host.Get<ISettingsService>().SelectedMachineId = "";
+        foreach (var lesson in await learning.GetLearningDetailsByMachineID(Computerized))
+            await learning.UpdateCompletionStatus(Computerized, lesson.LearningID, false);
         var lessons = host.Get<GetStartedViewModel>();
         host.Get<ISettingsService>().SelectedMachineId = Computerized;
         Assert.Equal(2, await lessons.LoadLessons(Computerized));
         lessons.CarouselPosition = 1;
-        await SewingAssistantHost.Until(() => lessons.LearningDetails[1].Completed);
-        var progress = await host.Get<ILearningRepository>().GetLearningDetailsByMachineID(Computerized);
-        Assert.Equal(new[] { false, true }, progress.OrderBy(l => l.StepNumber).Select(l => l.Completed));
+        await TestHost.Until(async () => (await Progress())[1]);
+        Assert.Equal(new[] { false, true }, await Progress());
     }
 
     [Fact]
     public async Task Settings_StartPageAndSelectedMachineKeptInPreferences()
     {
-        var host = new SewingAssistantHost(setupDatabase: false);
+        var host = new RecordingHost();
         await host.Get<SewingAssistantOnboardingViewModel>().SkipCommand.ExecuteAsync(null);
         host.Get<ISettingsService>().SelectedMachineId = Computerized;
 

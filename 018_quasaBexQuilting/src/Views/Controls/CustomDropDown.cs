@@ -25,6 +25,9 @@ public class CustomDropDown : Picker
 		};
 	}
 
+	/// <summary>The items added one by one; with ItemsSource bound the items are the source's, and clearing these changes nothing.</summary>
+	public new IList<string> Items => ItemsSource == null ? base.Items : new List<string>();
+
 	public ICommand ItemSelectedCommand { get => (ICommand)GetValue(ItemSelectedCommandProperty); set => SetValue(ItemSelectedCommandProperty, value); }
 	public ICommand HelpCommand { get => (ICommand)GetValue(HelpCommandProperty); set => SetValue(HelpCommandProperty, value); }
 	public bool IsHelpEnable { get => (bool)GetValue(IsHelpEnableProperty); set => SetValue(IsHelpEnableProperty, value); }
