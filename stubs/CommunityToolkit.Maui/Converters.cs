@@ -33,4 +33,31 @@ namespace CommunityToolkit.Maui.Converters
 	{
 		public override object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) => !Equals(value, parameter);
 	}
+	/// <summary>Whether the value is null or an empty string.</summary>
+	public class IsStringNullOrEmptyConverter : BaseConverter
+	{
+		public override object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) => string.IsNullOrEmpty(value as string);
+	}
+
+	public enum TextCaseType { None, Upper, Lower, FirstUpper }
+
+	/// <summary>Changes the case of a text: by <see cref="Type"/>, or by a <see cref="TextCaseType"/> given as the parameter.</summary>
+	public class TextCaseConverter : BaseConverter
+	{
+		public TextCaseType Type { get; set; }
+
+		public override object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+		{
+			if (value is not string text) return value;
+			culture ??= CultureInfo.CurrentCulture;
+			var type = parameter is TextCaseType t ? t : parameter is string s && Enum.TryParse<TextCaseType>(s, true, out var p) ? p : Type;
+			return type switch
+			{
+				TextCaseType.Upper => text.ToUpper(culture),
+				TextCaseType.Lower => text.ToLower(culture),
+				TextCaseType.FirstUpper when text.Length > 0 => char.ToUpper(text[0], culture) + text[1..],
+				_ => text
+			};
+		}
+	}
 }
