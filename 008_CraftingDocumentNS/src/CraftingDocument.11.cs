@@ -606,7 +606,7 @@ namespace CraftingDocumentNS
     }
 
     public enum InsertPosition
-    { start, end, before, after }
+    { start, end, before, after, InsertOnto }
 
     public enum LetteringAlignment
     { left, center, right }
@@ -622,7 +622,7 @@ namespace CraftingDocumentNS
         Tiles,
         Apply,
         Cancel,
-        FillMat
+        FillMat, Panel, Layout, OKToDisable, CancelToDisable, Disable, NoneCancelMultiply, NoneApplyMultiply
     }
 
     public enum MultiplySelectionEnum

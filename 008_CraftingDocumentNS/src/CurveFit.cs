@@ -22,7 +22,7 @@ public enum CraftingPathType
     engrave,
     deboss,
     guide,
-    capturematguide,
+    capturematguide, Image, Text, Curve, Border, Notch, Drag, CutOrScore, fill, Render
 }
 
 public enum CraftingElementType
@@ -34,7 +34,7 @@ public enum CraftingElementType
     path,
     lettering,
     unknown,
-    capturematguide,
+    capturematguide, BackgroundColor, BackgroundImage
 }
 
 public enum CraftingUsage
@@ -50,5 +50,5 @@ public enum CraftingUsage
     /// A design that cannot be cut, but instead is a guide
     /// </summary>
     capturematguide,
-    none,
+    none, smart, Quilt, marking, etch, StichType, Reference, Measurement, fill, FromHToHPocket, Art, Path, Material, NonMaterial
 }

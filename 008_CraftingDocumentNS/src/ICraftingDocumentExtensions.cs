@@ -26,6 +26,24 @@ namespace CraftingDocumentNS
 			return algorithm.ApplyAlgorithm();
 		}
 
+		/// <summary>
+		/// Inserts a straight horizontal or vertical line of lengthInMm as an SVG path named pathName, drawn in
+		/// pathColor; false (nothing inserted) when there is no length.
+		/// </summary>
+		public static bool			InsertLine(this ICraftingDocument doc, string groupName, bool isHorizontalNotVertical, string pathName, string imageName, CraftingPathType pathType,
+			string foregroundColour, string backgroundColour, string lineStyle, string projectId, float lengthInMm, string pathColor)
+		{
+			if (!(lengthInMm > 0))
+				return false;
+			var inv = System.Globalization.CultureInfo.InvariantCulture;
+			var (x2, y2) = isHorizontalNotVertical ? (lengthInMm, 0f) : (0f, lengthInMm);
+			var svg = string.Format(inv, "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{0}mm\" height=\"{1}mm\" viewBox=\"0 0 {0} {1}\"><path d=\"M0 0 L{2} {3}\" stroke=\"{4}\" fill=\"none\"/></svg>",
+				System.Math.Max(x2, 1f), System.Math.Max(y2, 1f), x2, y2, string.IsNullOrEmpty(pathColor) ? "#000000" : pathColor);
+			using var stream = new MemoryStream(Encoding.UTF8.GetBytes(svg));
+			doc.InsertSVG(stream, string.IsNullOrEmpty(pathName) ? "Line" : pathName, null);
+			return true;
+		}
+
 		public static void			OpenCCM(this ICraftingDocument doc, string text)
 		{
 			using ( var stream = new MemoryStream(Encoding.UTF8.GetBytes(text)) )

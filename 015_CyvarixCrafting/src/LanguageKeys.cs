@@ -1272,4 +1272,8 @@ public enum LanguageKeys
     /// member added here would get 1244.
     /// </summary>
     yes_delete_my_account_button,
+    crafting_unnamed_project,
+    subscription_services_web_only_message_v2,
+    subscription_services_ios_only_message_v2,
+    subscription_services_android_only_message_v2,
 }

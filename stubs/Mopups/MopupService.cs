@@ -82,6 +82,16 @@ namespace Mopups.Services
     }
 }
 
+namespace Mopups.Services
+{
+    public static class NavigationExtension
+    {
+        /// <summary>Takes the popup page off the popup stack.</summary>
+        public static Task RemovePopupPageAsync(this INavigation navigation, PopupPage page, bool animate = true) =>
+            MopupService.Instance.RemovePageAsync(page, animate);
+    }
+}
+
 namespace Mopups.Hosting
 {
     using Mopups.Interfaces;

@@ -91,7 +91,7 @@ namespace Mopups.PreBaked.AbstractClasses
 
         /// <summary>Closes the shown popup of type TPopupPage bound to this view model and hands
         /// returnableValue to whoever pushed it.</summary>
-        protected async void SafeCloseModal<TPopupPage>(TReturnable returnableValue = default)
+        public async void SafeCloseModal<TPopupPage>(TReturnable returnableValue = default)
         {
             var page = MopupService.Instance.PopupStack.LastOrDefault(p => p is TPopupPage && (IsShowing(p) || p.BindingContext == this));
             if (page == null)

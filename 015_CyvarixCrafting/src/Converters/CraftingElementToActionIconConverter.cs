@@ -2,6 +2,7 @@ using System.Globalization;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Views;
 using CraftingDocumentNS;
+using quasaBex.App.Shared.Models;
 
 namespace Cyvarix.Crafting.Converters;
 
@@ -17,37 +18,37 @@ public class CraftingElementToActionIconConverter: IValueConverter
         
         if (value is FilmStripCraftingItem item)
         {
-            switch (item.PathSubType)
+            switch ((item.CraftingElement as ICraftingDocumentPathElement)?.PathType)
             {
-                case CraftingPathType.ContourGuide:
+                case CraftingPathType.guide:
                     icon = FontIcons.Action_guide;
                     break;
                 
-                case CraftingPathType.Print:
+                case CraftingPathType.print:
                     icon = FontIcons.Action_print;
                     break;
 
-                case CraftingPathType.Pen:
+                case CraftingPathType.pen:
                     icon = FontIcons.Action_pen;
                     break;
 
-                case CraftingPathType.PerforatedCut:
+                case CraftingPathType.perforated_cut:
                     icon = FontIcons.Action_perforated_cut;
                     break;
 
-                case CraftingPathType.Cut:
+                case CraftingPathType.cut:
                     icon = FontIcons.Action_cut;
                     break;
 
-                case CraftingPathType.Score:
+                case CraftingPathType.score:
                     icon = FontIcons.Action_score;
                     break;
                 
-                case CraftingPathType.Engrave:
+                case CraftingPathType.engrave:
                     icon = FontIcons.Action_engrave;
                     break;
                 
-                case CraftingPathType.Deboss:
+                case CraftingPathType.deboss:
                     icon = FontIcons.Action_deboss;
                     break;
 

@@ -1,6 +1,7 @@
 using System.Globalization;
 using Cyvarix.Crafting.Models;
 using CraftingDocumentNS;
+using quasaBex.App.Shared.Models;
 
 namespace Cyvarix.Crafting.Converters;
 
@@ -16,20 +17,19 @@ public class CraftingElementToIconConverter: IValueConverter
         {
             switch (item)
             {
-                case CraftingElementType.Group:
+                case CraftingElementType.group:
                     return FontIcons.Type_group;
                 
-                case CraftingElementType.PNGBitmap:
-                case CraftingElementType.ImageBitmap:
+                case CraftingElementType.image:
                     return FontIcons.Type_image;
                 
-                case CraftingElementType.Camera:
+                case CraftingElementType.capturematguide:
                     return FontIcons.Type_camera_capture_16;
                 
-                case CraftingElementType.Path:
+                case CraftingElementType.path:
                     return FontIcons.Type_path;
 
-                case CraftingElementType.Lettering:
+                case CraftingElementType.lettering:
                     return FontIcons.Type_lettering;
 
             }

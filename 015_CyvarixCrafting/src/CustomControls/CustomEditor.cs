@@ -4,6 +4,7 @@ using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Utility;
 using Microsoft.Maui.Platform;
 using Mopups.Hosting;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace Cyvarix.Crafting.CustomControls
 {

@@ -153,7 +153,7 @@ internal class IndividualMeasurementControlDelegate : NumericControl.IDelegate
         // Whole millimetres or two decimal inches by default; any precision other than None gives
         // one and three decimals.
         string formatted = metric ? d.ToString("N0") : d.ToString("N2");
-        if (control.Precision != NumericControl.PrecisionEnum.None)
+        if (control.Precision != NumericControl.PrecisionEnum.Whole)
             formatted = metric ? d.ToString("N1") : d.ToString("N3");
 
         // -15.0 mm and -0.591" (about -15 mm) display as "-", matching the check in

@@ -135,7 +135,7 @@ internal class MeasurementControlDelegate : NumericControl.IDelegate
 
         string formatted = metric ? d.ToString("N0") : d.ToString("N2");
         // Any precision other than None formats as N1 metric or N3 inches.
-        if (control.Precision != NumericControl.PrecisionEnum.None)
+        if (control.Precision != NumericControl.PrecisionEnum.Whole)
             formatted = metric ? d.ToString("N1") : d.ToString("N3");
         return formatted + (metric ? " mm" : "\"");
     }

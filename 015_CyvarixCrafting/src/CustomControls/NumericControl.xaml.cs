@@ -1,11 +1,7 @@
 using System.Timers;
 using System.Windows.Input;
-using Cyvarix.Crafting.Enums;
-using Cyvarix.Crafting.Interfaces;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Utility;
-using Cyvarix.Crafting.Utility.MeasurementUnitsConverter;
-using quasaBex.SewingAssistant.Enums;
 using Microsoft.Maui.Devices;
 using Graphics = Microsoft.Maui.Graphics;
 

@@ -1,5 +1,4 @@
 using Cyvarix.Crafting.ViewModels;
-using quasaBex.SewingAssistant.Shared.Enums;
 using Cyvarix.Crafting.Services;
 using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Enums;
@@ -11,6 +10,7 @@ using CommunityToolkit.Maui.Behaviors;
 using CommunityToolkit.Maui.Core.Extensions;
 using Cyvarix.Crafting.ViewModels.Modals;
 using System.Windows.Input;
+using quasaBex.App.Shared.ViewModels;
 
 namespace Cyvarix.Crafting.CustomControls;
 
@@ -174,7 +174,7 @@ public partial class PercentageControl : ContentView
             return;
         }
 
-        IDialogService dialogService = Application.Current!.Handler.MauiContext!.Services.GetService<IDialogService>();
+        IPageDialogService dialogService = Application.Current!.Handler.MauiContext!.Services.GetService<IPageDialogService>();
         Dictionary<string, object> par = new()
         {
             {

@@ -566,7 +566,7 @@ namespace Cyvarix.Crafting.Cutter
         /// queries answer and reports size unknown with no MAC; the full test reads the machine
         /// size and MAC, where a failed MAC query leaves the MAC null.
         /// </summary>
-        public static async Task<(string? macAddress, CraftingMachineSize)?> CheckHostIsCyreRaMachine(string host, bool fullMachineInfoTest)
+        public static async Task<(string? MacAddress, CraftingMachineSize MachineSize)?> CheckHostIsCyreRaMachine(string host, bool fullMachineInfoTest = true)
         {
             string? macAddress = null;
             CraftingMachineSize cms = CraftingMachineSize.unknown;

@@ -23,4 +23,22 @@ public static class TaskExtensions
                 Console.WriteLine($"FireAndForgetSafeAsync: {ex}");
         }
     }
+
+    /// <summary>
+    /// As above; continueOnCapturedContext says whether the exception handler runs back on the calling context.
+    /// </summary>
+    public static async void FireAndForgetSafeAsync(this Task task, bool continueOnCapturedContext, Action<Exception> onException = null)
+    {
+        try
+        {
+            await task.ConfigureAwait(continueOnCapturedContext);
+        }
+        catch (Exception ex)
+        {
+            if (onException != null)
+                onException(ex);
+            else
+                Console.WriteLine($"FireAndForgetSafeAsync: {ex}");
+        }
+    }
 }

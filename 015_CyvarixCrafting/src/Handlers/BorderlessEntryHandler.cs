@@ -1,6 +1,8 @@
 using Microsoft.Maui.Handlers;
+#if WINDOWS
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+#endif
 
 namespace Cyvarix.Crafting.Handlers;
 
@@ -10,6 +12,7 @@ public class BorderlessEntryHandler : EntryHandler
 
     public BorderlessEntryHandler(IPropertyMapper mapper = null) : base(mapper) { }
 
+#if WINDOWS
     /// <summary>
     /// Clears the border and the default style of the native Windows TextBox so the entry draws
     /// without a frame.
@@ -23,4 +26,5 @@ public class BorderlessEntryHandler : EntryHandler
 
         return textBox;
     }
+#endif
 }

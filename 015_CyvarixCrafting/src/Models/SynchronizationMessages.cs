@@ -11,3 +11,9 @@ public class SynchronizationDoneMessage
 {
     public bool IsSynchronizationDone { get; set; }
 }
+
+/// <summary>Sent while a page navigation runs (true) and when it has ended (false).</summary>
+public class NavigationMessage
+{
+    public bool NavigationInProgress { get; set; }
+}

@@ -11,5 +11,6 @@ namespace Cyvarix.Crafting.Services
         downloadNeeded,
         downloadAndInstallSucceeded,
         downloadAndInstallFailed,
+        inProgress,
     }
 }

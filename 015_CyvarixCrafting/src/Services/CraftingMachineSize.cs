@@ -8,5 +8,6 @@ public enum CraftingMachineSize
     unknown,
     _12inch,
     _24inch,
-    _c16inch
+    _c16inch,
+    _c24inch
 }

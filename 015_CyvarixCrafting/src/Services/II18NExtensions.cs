@@ -9,12 +9,17 @@ namespace Cyvarix.Crafting.Services
         /// <summary>
         /// The hint is ignored here; it is used only by GetStringFormat as a fallback format.
         /// </summary>
-        public static string GetString2(this II18n i18n, string keyName, string hint, CultureInfo? culture = null)
+        public static string GetString2(this II18n i18n, string keyName, string hint = null, CultureInfo? culture = null)
         {
             return i18n.GetString(keyName, culture);
         }
 
-        public static string GetString2(this II18n i18n, LanguageKeys keyName, string hint, CultureInfo? culture = null)
+        public static string GetString2(this II18n i18n, LanguageKeys keyName, string hint = null, CultureInfo? culture = null)
+        {
+            return i18n.GetString(keyName.ToString(), culture);
+        }
+
+        public static string GetString(this II18n i18n, LanguageKeys keyName, CultureInfo? culture = null)
         {
             return i18n.GetString(keyName.ToString(), culture);
         }

@@ -58,4 +58,9 @@ public static class StorageExtensions
         if (language != null)
             preferences.Set("languagePreference", language);
     }
+
+    /// <summary>
+    /// Whether the QA server toggle is shown on the login page.
+    /// </summary>
+    public static bool GetIsQAToggleVisible(this IPreferences preferences) => preferences.Get("IsQAToggleVisible", false);
 }

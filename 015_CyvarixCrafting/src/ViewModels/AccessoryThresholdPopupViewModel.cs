@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Cyvarix.Crafting.Data;
 using Cyvarix.Crafting.Extensions;
-using Cyvarix.Crafting.Localization;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Utility;
@@ -16,13 +14,9 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
-using quasaBex.App.Shared.Controls.Modals.Notification;
-using quasaBex.App.Shared.Data;
 using quasaBex.App.Shared.Models;
-using quasaBex.App.Shared.Resources;
 using quasaBex.App.Shared.Services;
 using Newtonsoft.Json;
-using quasaBex.SewingAssistant.Backend.Network;
     
 namespace Cyvarix.Crafting.ViewModels
 {
@@ -311,7 +305,7 @@ namespace Cyvarix.Crafting.ViewModels
             }
         }
 
-        private bool IsLocalizedRegion(Region r)
+        private bool IsLocalizedRegion(ProductRegion r)
         {
             return r.Locale.Equals(_locale, StringComparison.OrdinalIgnoreCase);
         }

@@ -14,7 +14,6 @@ using Cyvarix.Crafting.ViewModels.Modals;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Storage;
 using Cyvarix.Crafting.Services;
-using quasaBex.Crafting.Interfaces;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Devices;
 

@@ -13,7 +13,6 @@ using quasaBex.App.Shared.Models;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Storage;
-using quasaBex.Crafting.Interfaces;
 using Microsoft.Maui.Devices;
 
 namespace Cyvarix.Crafting.ViewModels

@@ -1,12 +1,10 @@
+using Cyvarix.Crafting.Views.CaptureMat;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Utility;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.Views;
 using Cyvarix.Crafting.Views.Modals;
-using Cyvarix.Crafting.Views.Placement;
-using Cyvarix.Crafting.Views.PrepareDevice;
-using Cyvarix.Crafting.Views.PrepareMainPopup;
 using Cyvarix.Crafting.Views.PrepareProject;
 using CraftingDocumentNS;
 using MetadataExtractor;
@@ -340,7 +338,7 @@ namespace Cyvarix.Crafting.ViewModels
                     {
                         var saveCCMString = GenerateCCMFile(resizedStream, craftingProjectMatItem.CraftingMat.WidthInMm, craftingProjectMatItem.CraftingMat.HeightInMm);
                         // The document string is Base64-encoded before upload.
-                        var matImageAsBase64 = Base64Converter.EncodeToBase64(saveCCMString);
+                        var matImageAsBase64 = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(saveCCMString));
                         string uuid;
                         // Apple platforms keep the ID in the data storage service; the others use
                         // secure storage.
@@ -558,7 +556,7 @@ namespace Cyvarix.Crafting.ViewModels
             // The new document's first element is marked selected so the usage change on the next
             // line reaches that image.
             document.Elements.First().IsSelected = true;
-            document.SetSelectedImageElementsType(CraftingDocumentNS.CraftingUsage.MatGuide);
+            document.SetSelectedImageElementsType(CraftingDocumentNS.CraftingUsage.guide);
             var saveCCMString = document.SaveCCM(false);
             return saveCCMString;
 

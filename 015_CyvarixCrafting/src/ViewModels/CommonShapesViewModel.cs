@@ -7,12 +7,10 @@ using Cyvarix.Crafting.ViewModels.Modals;
 using CommunityToolkit.Mvvm.Input;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Views;
-using Cyvarix.Crafting.Views.ModalPopups;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Services;
 using CraftingDocumentNS;
 using CraftingDocumentNS.ImageAlgorithms;
-using quasaBex.Crafting.Document.Common;
 using SkiaSharp;
 
 namespace Cyvarix.Crafting.ViewModels

@@ -3,7 +3,6 @@ using CommunityToolkit.Maui.Core;
 using CraftingDocumentNS;
 using Microsoft.Extensions.DependencyInjection;
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.Services.Cache;
 using Cyvarix.Crafting.Utility;
 using Cyvarix.Crafting.ViewModels.Modals;
 using HelpView = Cyvarix.Crafting.Views.HelpView;
@@ -316,8 +315,8 @@ public class CraftingAddBorderViewModel: ViewModelBase
         foreach (var pathElement in pathElements)
         {
             if (pathElement?.PathType != CraftingPathType.cut &&
-                pathElement?.PathType != CraftingPathType.contour &&
-                pathElement?.PathType != CraftingPathType.contourcut)
+                pathElement?.PathType != CraftingPathType.cut &&
+                pathElement?.PathType != CraftingPathType.cut)
             {
                 return true;
             }
@@ -340,12 +339,20 @@ public class CraftingAddBorderViewModel: ViewModelBase
     {
         List<ICraftingDocumentElement?>? elements = new List<ICraftingDocumentElement?>();
 
-        if (Document?.SelectedObjects?.Any(y => y.ElementType() == CraftingDocumentNS.CraftingElementType.svg) == true)
+        if (Document?.SelectedObjects?.Any(y => y.ElementType() == CraftingDocumentNS.CraftingElementType.embeddedSvg) == true)
         {
             elements.AddRange(Document.SelectedObjects.Where(x =>
                 x is CraftingDocumentNS.EmbeddedSvgElement svgElement &&
                 svgElement.ContainedUsage != CraftingDocumentNS.CraftingUsage.StichType &&
                 svgElement.ContainedUsage != CraftingDocumentNS.CraftingUsage.Reference)!);
+        }
+
+        if (Document?.SelectedObjects?.Any(y => y.ElementType() == CraftingDocumentNS.CraftingElementType.embeddedSvg) == true)
+        {
+            elements.AddRange(Document.SelectedObjects.Where(x =>
+                x is CraftingDocumentNS.ICraftingDocumentImageElement embedded &&
+                embedded.ContainedUsage != CraftingDocumentNS.CraftingUsage.StichType &&
+                embedded.ContainedUsage != CraftingDocumentNS.CraftingUsage.Reference)!);
         }
 
         if (Document?.SelectedObjects?.Any(y => y.ElementType() == CraftingDocumentNS.CraftingElementType.image) == true)
@@ -356,24 +363,16 @@ public class CraftingAddBorderViewModel: ViewModelBase
                 embedded.ContainedUsage != CraftingDocumentNS.CraftingUsage.Reference)!);
         }
 
-        if (Document?.SelectedObjects?.Any(y => y.ElementType() == CraftingDocumentNS.CraftingElementType.embeddedImage) == true)
-        {
-            elements.AddRange(Document.SelectedObjects.Where(x =>
-                x is CraftingDocumentNS.ICraftingDocumentImageElement embedded &&
-                embedded.ContainedUsage != CraftingDocumentNS.CraftingUsage.StichType &&
-                embedded.ContainedUsage != CraftingDocumentNS.CraftingUsage.Reference)!);
-        }
-
         if (Document?.SelectedObjects?.Any(x =>
-                CraftingDocumentNS.CraftingElementType.text.Equals(x.ElementType()) ||
+                CraftingDocumentNS.CraftingElementType.lettering.Equals(x.ElementType()) ||
                 CraftingDocumentNS.CraftingElementType.path.Equals(x.ElementType())
             ) == true)
         {
             // Contour and contourcut paths are left out here, but cut paths are kept.
             elements.AddRange(Document.SelectedObjects.Where(x =>
                 x is CraftingDocumentNS.ICraftingDocumentPathElement path &&
-                path.PathType != CraftingDocumentNS.CraftingPathType.contour &&
-                path.PathType != CraftingDocumentNS.CraftingPathType.contourcut)!);
+                path.PathType != CraftingDocumentNS.CraftingPathType.cut &&
+                path.PathType != CraftingDocumentNS.CraftingPathType.cut)!);
         }
 
         if (elements.Count == 0)
@@ -396,7 +395,7 @@ public class CraftingAddBorderViewModel: ViewModelBase
 
         // Preferences are resolved from the app-wide service provider, not from the injected
         // instance.
-        var modalInfo = HelpButtonPopupViewModel.GenerateVM(App.Current!.Handler.MauiContext!.Services.GetService<IPreferences>()!);
+        var modalInfo = HelpButtonPopupViewModel.GenerateVM(Application.Current!.Handler.MauiContext!.Services.GetService<IPreferences>()!);
         await modalInfo!.GeneratePopup(new Dictionary<string, object?>()
         {
             {HelpButtonDialogViewModel.IdUrlKey, sid3},

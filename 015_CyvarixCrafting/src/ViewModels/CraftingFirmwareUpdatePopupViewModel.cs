@@ -1,8 +1,8 @@
+using quasaBex.App.Shared.Utility;
 using CommunityToolkit.Mvvm.Input;
 using Cyvarix.Crafting.Cutter;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Utility;
-using Cyvarix.Crafting.ViewModels.Mmi;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.Views;
 using Microsoft.Extensions.DependencyInjection;
@@ -11,10 +11,8 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage;
-using Microsoft.UI.Xaml.Media;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Services;
-using quasaBex.Crafting.Document;
 using quasaBex.SewingAssistant;
 using quasaBex.SewingAssistant.Helpers;
 using quasaBex.SewingAssistant.Models;
@@ -473,7 +471,7 @@ namespace Cyvarix.Crafting.ViewModels
                             await response.Content.CopyToAsync(memoryStream);
                             var str = System.Text.Encoding.ASCII.GetString(memoryStream.ToArray());
 
-                            DownloadCheckJsonObject? myDeserializedObjList = JsonConvert.DeserializeObject<DownloadCheckJsonObject>(str);
+                            DownloadCheckJsonObject myDeserializedObjList = JsonConvert.DeserializeObject<DownloadCheckJsonObject>(str);
                             Languages = myDeserializedObjList.languages;
                             LatestSoftwareVersion = myDeserializedObjList.version_numbers?.FirstOrDefault();
                             if (LatestSoftwareVersion == null && IsFirmwareLanguageSelected)

@@ -1,22 +1,16 @@
 using Cyvarix.Crafting;
-using Cyvarix.Crafting.Resources.AnalyticsPackageLogging;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Utility;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.Views.Controls;
 using Cyvarix.Crafting.Views.Modals;
-using Cyvarix.Crafting.Views.Tutorials;
 using CraftingDocumentNS;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using Mopups.PreBaked.Services;
-using quasaBex.App.Shared.Configuration;
 using quasaBex.App.Shared.Services;
 using quasaBex.App.Shared.Utility;
-using quasaBex.Crafting.Document;
-using quasaBex.Crafting.Embroidery;
-using quasaBex.SewingAssistant.Guide;
 using SkiaSharp;
 using SkiaSharp.Views.Maui;
 using SkiaSharp.Views.Maui.Controls;
@@ -30,38 +24,12 @@ namespace Cyvarix.Crafting.ViewModels
 INavigationParameterReceiver, INavigatedFrom, IMultiplyPanelPageViewModel
     {
         #region Private variables
-        private double _selectionWidth;
-        private double _selectionHeight;
-        private bool _canTransformLockProportions;
-        private bool _transformIndividually;
-        private bool _transformIndividuallySwitch;
-        private bool _lastUsedSwitchState;
-        private bool _transformLockObjects;
-        private bool _resettransformLockObjectsSwitch;
-        private double _transformRotation;
-        private int _transformRotationCounter;
-        private bool _canResize;
-        private int _selectedWidthChangedCounter;
-        private int _selectedHeightChangedCounter;
-        public ICollection<Cyvarix.Crafting.Models.ToolbarItems> SelectionToolgroupItemSource { get; set; }
         #endregion
         #region Sibling properties
-        internal CraftingTouchMode CraftingTouchMode { get; set; }
-        private const string MenuBtn_BoxSelect = "BoxSelect";
-        private const string Zoom_Button_Pan = "ZoomButtonPAN";
-        private const string Zoom_To_Rectangle = "ZoomToRectangle";
 
-        internal Cyvarix.Crafting.Views.CraftingMachineCanvasPage _canvasPage;
-        public ICraftingDocument CraftingDocument { get; set; }
-        public ICollection<Cyvarix.Crafting.Models.ToolbarItems> ZoomToolbarItemSource { get; set; }
         #endregion
 
         #region Control related properties
-        private double _selectionWidthPercentage;
-        private double _selectionHeightPercentage;
-        private bool _transformLockProportions;
-        private double _selectionHeightString;
-        private double _selectionWidthString;
         #endregion
 
         #region Maths/helpers
@@ -305,7 +273,7 @@ INavigationParameterReceiver, INavigatedFrom, IMultiplyPanelPageViewModel
                     // shapes.
                     doc.MakeAddPreUndoFunction()();
                     doc.CloneElementsBeforeMutation();
-                    var (_, toolMutatedSelection, _) = doc.ElementsToDrawBoundedInSelectionBox();
+                    var (_, toolMutatedSelection) = doc.ElementsToDrawBoundedInSelectionBox();
 
                     // The rectangle has to hold the freshly cloned elements before the rotation is
                     // set, so the rotation lands on the mutable copies.
@@ -493,7 +461,7 @@ INavigationParameterReceiver, INavigatedFrom, IMultiplyPanelPageViewModel
                     {
                         // The flipped clones replace the rectangle's contents so later transforms
                         // act on them.
-                        var (_, toolMutatedSelection, _) = doc.ElementsToDrawBoundedInSelectionBox();
+                        var (_, toolMutatedSelection) = doc.ElementsToDrawBoundedInSelectionBox();
 
                         withReplaceableSelectedSvgElements.ReplaceSelection(toolMutatedSelection);
                     }
@@ -702,7 +670,7 @@ INavigationParameterReceiver, INavigatedFrom, IMultiplyPanelPageViewModel
                     var doc = CraftingDocument;
                     doc.MakeAddPreUndoFunction()();
                     doc.CloneElementsBeforeMutation();
-                    var (_, toolMutatedSelection, _) = doc.ElementsToDrawBoundedInSelectionBox();
+                    var (_, toolMutatedSelection) = doc.ElementsToDrawBoundedInSelectionBox();
 
                     withReplaceableSelectedSvgElements.ReplaceSelection(toolMutatedSelection);
                     if (TransformIndividually)
@@ -763,7 +731,7 @@ INavigationParameterReceiver, INavigatedFrom, IMultiplyPanelPageViewModel
                     var doc = CraftingDocument;
                     doc.MakeAddPreUndoFunction()();
                     doc.CloneElementsBeforeMutation();
-                    var (_, toolMutatedSelection, _) = doc.ElementsToDrawBoundedInSelectionBox();
+                    var (_, toolMutatedSelection) = doc.ElementsToDrawBoundedInSelectionBox();
 
                     withReplaceableSelectedSvgElements.ReplaceSelection(toolMutatedSelection);
                     if (TransformIndividually)
@@ -899,7 +867,7 @@ INavigationParameterReceiver, INavigatedFrom, IMultiplyPanelPageViewModel
                 {
                     if (selectionRectangle is IWithReplaceableSelectedSvgElements withReplaceableSelectedSvgElements)
                     {
-                        float scale = selectionRectangle.Scale;
+                        float scale = selectionRectangle.ScaleX;
                         var origWidth = selectionRectangle.WidthInDmm();
                         var origHeight = selectionRectangle.HeightInDmm();
                         float width, height;
@@ -923,7 +891,7 @@ INavigationParameterReceiver, INavigatedFrom, IMultiplyPanelPageViewModel
                             var doc = CraftingDocument;
                             doc.MakeAddPreUndoFunction()();
                             doc.CloneElementsBeforeMutation();
-                            var (_, toolMutatedSelection, _) = doc.ElementsToDrawBoundedInSelectionBox();
+                            var (_, toolMutatedSelection) = doc.ElementsToDrawBoundedInSelectionBox();
 
                             withReplaceableSelectedSvgElements.ReplaceSelection(toolMutatedSelection);
 

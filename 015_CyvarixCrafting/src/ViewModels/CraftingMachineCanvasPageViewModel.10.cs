@@ -1,22 +1,9 @@
-using Cyvarix.Crafting.Factories;
-using Cyvarix.Crafting.Helpers;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Models.Configuration;
-using Cyvarix.Crafting.Service.Elements;
-using Cyvarix.Crafting.Service.ExportSupport;
-using Cyvarix.Crafting.Service.FileSupport;
-using Cyvarix.Crafting.Service.FontSupport;
-using Cyvarix.Crafting.Service.Machine;
-using Cyvarix.Crafting.Service.Machine.Embroidery;
-using Cyvarix.Crafting.Service.Services;
-using Cyvarix.Crafting.Service.Toolbox;
 using Cyvarix.Crafting.ViewModels.Extensions;
 using Cyvarix.Crafting.Views;
 using CraftingDocumentNS;
 using MPowerKit.ProgressRing;
 using quasaBex.App.Shared.Services;
-using quasaBex.Crafting.Document.Document;
-using Plugin.Maui.Feature.Helpers;
 using ShimSkiaSharp;
 using System;
 using System.Collections.Generic;
@@ -305,6 +292,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase,
         {
             item.IsActive = isPushedOn;
         }
+        void HideSubMenu() => item = null;
         #endregion Item Selection Toggle Function
 
         #region ItemSource Update Functions
@@ -312,6 +300,16 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase,
         bool CanSelectNone() => true;
 
         bool CanSelectAll() => true;
+
+        bool HasAnelementSelected() => CraftingDocument?.SelectedObjects?.Any() == true;
+        bool CanCut() => HasAnelementSelected();
+        bool CanPaste() => _recentFiles.CanPaste();
+        bool CanGroup() => IsGroupEnabled;
+        bool CanUngroup() => IsUngroupEnabled;
+        bool CanDetach() => IsDetachEnabled;
+        bool CanWeld() => IsWeldEnabled;
+        bool CanMakeHoles() => IsMakeHolesEnabled;
+        bool CanUndoMakeHoles() => IsBreakoutHolesEnabled;
         #endregion ItemSource Update Functions
 
         switch (item?.ItemClassID)
@@ -336,8 +334,6 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase,
                 }
                 IsMultipleSelection = !IsMultipleSelection;
                 ToggleIsActiveAndRefreshView(item, IsMultipleSelection);
-                // This HideSubMenu is not the local function of the other handler; only
-                // ToggleIsActiveAndRefreshView is declared locally here.
                 HideSubMenu();
                 // Records whether multiple selection was last set by this button. Turning it off
                 // clears the record.
@@ -494,7 +490,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase,
                     DefaultItem(LanguageKeys.common_label_basic_shape, FontIcons.Add_shape, HelpView.ID.helpid_crafting_machine_canvas_toolbar_insert_basic_shape_button, ESubMenuItemID.insertBasicShape),
                     DefaultItem(LanguageKeys.common_label_menu_group_item_vertical_line, FontIcons.Add_vertical_line, HelpView.ID.helpid_crafting_machine_canvas_toolbar_insert_vertical_line,ESubMenuItemID.insertVerticalLine),
                     DefaultItem(LanguageKeys.common_label_menu_group_item_horizontal_line, FontIcons.Add_horizontal_line,HelpView.ID.helpid_crafting_machine_canvas_toolbar_insert_horizontal_line,ESubMenuItemID.insertHorizontalLine),
-                    DefaultItem(LanguageKeys.crafting_panel_edit_attach_add_border, FontIcons.Border_offset,HelpView.ID.helpid_crafting_machine_canvas_toolbar_add_border_button,ESubMenuItemID.add_border).IsEnabled(CanAddBorder()||IsHelpModeActivated),
+                    DefaultItem(LanguageKeys.crafting_panel_edit_attach_add_border, FontIcons.Border_offset,HelpView.ID.helpid_crafting_machine_canvas_toolbar_add_border_button,ESubMenuItemID.add_border).IsEnabled(CanAddBorder||IsHelpModeActivated),
                 };
                 break;
             #endregion AddElement
@@ -530,15 +526,15 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase,
                 // override.
                 SubMenuItemSource = new SubMenuItem[]
                 {
-                    DefaultItem(LanguageKeys.common_label_align_left, FontIcons.Align_horizontal_left,HelpView.ID.helpid_crafting_machine_canvas_align_horizontal_left,ESubMenuItemID.align_left).IsEnabled(CanAlign()||IsHelpModeActivated),
-                    DefaultItem(LanguageKeys.common_label_align_center, FontIcons.Align_horizontal_center, HelpView.ID.helpid_crafting_machine_canvas_align_horizontal_center,ESubMenuItemID.align_center).IsEnabled(CanAlign()||IsHelpModeActivated),
-                    DefaultItem(LanguageKeys.common_label_align_right, FontIcons.Align_horizontal_right, HelpView.ID.helpid_crafting_machine_canvas_align_horizontal_right,ESubMenuItemID.align_right).IsEnabled(CanAlign()||IsHelpModeActivated),
-                    DefaultItem(LanguageKeys.common_label_align_horizontally, FontIcons.Align_horizontal_distribute, HelpView.ID.helpid_crafting_machine_canvas_align_horizontal_distribute,ESubMenuItemID.distribute_horizontally).IsEnabled(CanAlign()||IsHelpModeActivated),
+                    DefaultItem(LanguageKeys.common_label_align_left, FontIcons.Align_horizontal_left,HelpView.ID.helpid_crafting_machine_canvas_align_horizontal_left,ESubMenuItemID.align_left).IsEnabled(CanAlign||IsHelpModeActivated),
+                    DefaultItem(LanguageKeys.common_label_align_center, FontIcons.Align_horizontal_center, HelpView.ID.helpid_crafting_machine_canvas_align_horizontal_center,ESubMenuItemID.align_center).IsEnabled(CanAlign||IsHelpModeActivated),
+                    DefaultItem(LanguageKeys.common_label_align_right, FontIcons.Align_horizontal_right, HelpView.ID.helpid_crafting_machine_canvas_align_horizontal_right,ESubMenuItemID.align_right).IsEnabled(CanAlign||IsHelpModeActivated),
+                    DefaultItem(LanguageKeys.common_label_align_horizontally, FontIcons.Align_horizontal_distribute, HelpView.ID.helpid_crafting_machine_canvas_align_horizontal_distribute,ESubMenuItemID.distribute_horizontally).IsEnabled(CanAlign||IsHelpModeActivated),
 
-                    DefaultItem(LanguageKeys.common_label_align_top, FontIcons.Align_vertical_top, HelpView.ID.helpid_crafting_machine_canvas_align_vertical_top,ESubMenuItemID.align_top).IsEnabled(CanAlign()||IsHelpModeActivated),
-                    DefaultItem(LanguageKeys.common_label_align_middle, FontIcons.Align_vertical_center, HelpView.ID.helpid_crafting_machine_canvas_align_vertical_middle, ESubMenuItemID.align_middle).IsEnabled(CanAlign()||IsHelpModeActivated),
-                    DefaultItem(LanguageKeys.common_label_align_bottom, FontIcons.Align_vertical_bottom, HelpView.ID.helpid_crafting_machine_canvas_align_vertical_bottom, ESubMenuItemID.align_bottom).IsEnabled(CanAlign()||IsHelpModeActivated),
-                    DefaultItem(LanguageKeys.common_label_align_vertically, FontIcons.Align_vertical_distribute, HelpView.ID.helpid_crafting_machine_canvas_align_vertical_distribute,ESubMenuItemID.distribute_vertically).IsEnabled(CanAlign()||IsHelpModeActivated),
+                    DefaultItem(LanguageKeys.common_label_align_top, FontIcons.Align_vertical_top, HelpView.ID.helpid_crafting_machine_canvas_align_vertical_top,ESubMenuItemID.align_top).IsEnabled(CanAlign||IsHelpModeActivated),
+                    DefaultItem(LanguageKeys.common_label_align_middle, FontIcons.Align_vertical_center, HelpView.ID.helpid_crafting_machine_canvas_align_vertical_middle, ESubMenuItemID.align_middle).IsEnabled(CanAlign||IsHelpModeActivated),
+                    DefaultItem(LanguageKeys.common_label_align_bottom, FontIcons.Align_vertical_bottom, HelpView.ID.helpid_crafting_machine_canvas_align_vertical_bottom, ESubMenuItemID.align_bottom).IsEnabled(CanAlign||IsHelpModeActivated),
+                    DefaultItem(LanguageKeys.common_label_align_vertically, FontIcons.Align_vertical_distribute, HelpView.ID.helpid_crafting_machine_canvas_align_vertical_distribute,ESubMenuItemID.distribute_vertically).IsEnabled(CanAlign||IsHelpModeActivated),
                 };
                 break;
             #endregion TransformMenu

@@ -1,16 +1,8 @@
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Models.Utils;
 using Cyvarix.Crafting.ViewModels.Extensions;
-using Cyvarix.Crafting.Views.Dialogs.Modals._Base;
 using CraftingDocumentNS;
 using Microsoft.Maui.Layouts;
-using quasaBex.App.Shared.MachineDrivers;
-using quasaBex.App.Shared.Models.Enums;
-using quasaBex.App.Shared.ViewModels.Dialogs.Modals;
 using quasaBex.App.Shared.Views;
-using quasaBex.App.Shared.Views.Dialog;
-using quasaBex.App.Shared.Views.Dialog.Modals;
-using quasaBex.Core;
 using SkiaSharp.Views.Maui;
 using SkiaSharp.Views.Maui.Controls;
 using System;
@@ -166,28 +158,28 @@ namespace Cyvarix.Crafting.ViewModels
             // Each filter runs only when the selection contains at least one element of the
             // matching type, and it then adds every qualifying selected element, not just those of
             // that type.
-            if (CraftingDocument?.SelectedObjects?.Any(x => x.ElementType() == CraftingElementType.Path) == true)
+            if (CraftingDocument?.SelectedObjects?.Any(x => x.ElementType() == CraftingElementType.path) == true)
             {
                 // Elements whose usage is Noncrafting or Measurement cannot take a border, so they
                 // are excluded.
                 var PathsSelectedElements = CraftingDocument.SelectedObjects.Where(x => x is EmbeddedSvgElement
-                && (x as EmbeddedSvgElement).ContainedUsage != CraftingUsage.Noncrafting
+                && (x as EmbeddedSvgElement).ContainedUsage != CraftingUsage.none
                 && (x as EmbeddedSvgElement).ContainedUsage != CraftingUsage.Measurement);
                 // One element can pass more than one filter and be added more than once; this does
                 // not change the result, because only a non-empty list is tested.
                 AvailableSelectedElement.AddRange(PathsSelectedElements);
             }
-            if (CraftingDocument?.SelectedObjects?.Any(x => x.ElementType() == CraftingElementType.Image) == true)
+            if (CraftingDocument?.SelectedObjects?.Any(x => x.ElementType() == CraftingElementType.image) == true)
             {
                 var ImageSelectedElements = CraftingDocument.SelectedObjects.Where(x => x is ICraftingDocumentImageElement
-                && (x as ICraftingDocumentImageElement).ContainedUsage != CraftingUsage.Noncrafting
+                && (x as ICraftingDocumentImageElement).ContainedUsage != CraftingUsage.none
                 && (x as ICraftingDocumentImageElement).ContainedUsage != CraftingUsage.Measurement);
                 AvailableSelectedElement.AddRange(ImageSelectedElements);
             }
-            if (CraftingDocument?.SelectedObjects?.Any(x => x.ElementType() == CraftingElementType.Rectangle) == true)
+            if (CraftingDocument?.SelectedObjects?.Any(x => x.ElementType() == CraftingElementType.path) == true)
             {
                 var RectangleSelectedElements = CraftingDocument.SelectedObjects.Where(x => x is ICraftingDocumentImageElement
-                && (x as ICraftingDocumentImageElement).ContainedUsage != CraftingUsage.Noncrafting
+                && (x as ICraftingDocumentImageElement).ContainedUsage != CraftingUsage.none
                 && (x as ICraftingDocumentImageElement).ContainedUsage != CraftingUsage.Measurement);
                 AvailableSelectedElement.AddRange(RectangleSelectedElements);
             }

@@ -14,11 +14,9 @@ using Microsoft.Maui.Platform;
 using System.Collections.Generic;
 using SkiaSharp;
 using CraftingDocumentNS;
-using CraftingDocumentNS.Compatibility;
 using SkiaSharp.Views.Maui.Controls;
 using SkiaSharp.Views.Maui;
 using Cyvarix.Crafting.Views.Controls;
-using ColorPicker;
 using Mopups.Interfaces;
 using Cyvarix.Crafting.Utility;
 using quasaBex.App.Shared.Services;
@@ -28,27 +26,17 @@ using System.Threading;
 using Svg.Skia;
 using System.Linq;
 using Cyvarix.Crafting.Views;
-using Cyvarix.Crafting.Networking;
-using Cyvarix.Crafting.Networking.CraftingIntunables;
 using Newtonsoft.Json;
-using WinRT;
 using CommunityToolkit.Maui.Alerts;
 using Plugin.Maui.AppRating;
 using System.Numerics;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Mopups.Services;
 using Microsoft.Extensions.DependencyInjection;
-using static Cyvarix.Crafting.Networking.CraftingIntunables.FirmwareInformation;
-using Detach = CraftingDocumentNS.Detach;
-using static Cyvarix.Crafting.ViewModels.CraftingImagePropertiesViewModel;
-using static Cyvarix.Crafting.Services.CraftingMachinesPersistence;
 using static Cyvarix.Crafting.Services.IRecentFilesService;
-using Svg.Custom;
-using static Cyvarix.Crafting.Models.Enums;
 using UglyToad.PdfPig;
 using System.Threading.Tasks;
 using static Cyvarix.Crafting.ViewModels.CraftingMachineCanvasPageViewModel;
-using static Cyvarix.Crafting.ViewModels.ZoomToolbarViewModel;
 
 namespace Cyvarix.Crafting.ViewModels;
 
@@ -140,7 +128,7 @@ public partial class CraftingMachineCanvasPageViewModel :
             doc.MakeAddPreUndoFunction().Invoke();
             doc.CloneElementsBeforeMutation();
 
-            var elementsInSelection = doc.ElementsToDrawBoundedInSelectionBox().elementsWithin;
+            var elementsInSelection = doc.ElementsToDrawBoundedInSelectionBox().Item2;
             // The selection is rebuilt from the elements inside the selection box after cloning,
             // so the resize acts on the cloned instances and not on the ones held by the undo
             // snapshot.
@@ -677,7 +665,7 @@ public partial class CraftingMachineCanvasPageViewModel :
     private void InitializeToolbar()
     {
         TopLeftBarItemSource = GetTopLeftBarItemSource();
-        TopRightBarItemSource = MakeTopRightBarItemSource(showRedDotUpdateButton: false);
+        TopRightBarItemSource = MakeTopRightBarItemSource(false);
         ZoomToolbarItemSource = MakeZoomToolbarItemSource();
         SelectionToolgroupItemSource = SelectionToolbarItemSource();
         ClipboardToolgroupItemSource = ClipboardToolbarItemSource();
@@ -723,14 +711,14 @@ public partial class CraftingMachineCanvasPageViewModel :
     {
         // The update indicator is cleared first, so a stale red dot never survives a check that
         // fails or finds no update.
-        TopRightBarItemSource = MakeTopRightBarItemSource(showRedDotUpdateButton: false); // clear indicator
+        TopRightBarItemSource = MakeTopRightBarItemSource(false); // clear indicator
         ShowRedDotUpdateButton = false;
 
         // A selected LAN machine is used directly. In any other case the machine is resolved
         // through VerifyCraftingProjectSendMachine, which is called with silent set to false.
-        Func<Task<CraftingMachinesItem>> getItem = SelectedCraftingMachine is { } someSCM && someSCM.ConnectionType == CraftingMachineConnectionType.lan
+        Func<Task<CraftingMachinesItem>> getItem = SelectedCraftingMachine is { } someSCM && someSCM.ConnectionType == CraftingMachineConnectionType.wifi
             ? () => Task.FromResult(someSCM)
-            : () => VerifyCraftingProjectSendMachine(silent: false);
+            : () => VerifyCraftingProjectSendMachine(false);
 
         CraftingMachinesItem lastUsedOrFirstMachine = await getItem();
 

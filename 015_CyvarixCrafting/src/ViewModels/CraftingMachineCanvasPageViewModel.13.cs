@@ -1,7 +1,3 @@
-using Cyvarix.SkiaControlLib.Services;
-using Cyvarix.Shared;
-using Cyvarix.Shared.Tools;
-using Cyvarix.Svg;
 using Mopups.Interfaces;
 using SkiaSharp;
 using System;
@@ -14,20 +10,14 @@ using Camera.MAUI;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Mvvm.Input;
 using Cyvarix.Crafting.Services;
-using Cyvarix.Shared.Services;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Views;
 using Cyvarix.Crafting.Views.Modals;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using CommunityToolkit.Maui.Views;
-using Cyvarix.Winston4x;
 using Microsoft.Maui.Graphics.Text;
-using FontStyle = SkiaSharp.FontStyle;
-using MccSharp;
 using SkiaSharp.Views.Maui;
-using Cyvarix.SkiaControlLib.Models;
-using Cyvarix.Shared.Helpers;
 using UglyToad.PdfPig;
 using UglyToad.PdfPig.Content;
 using static Cyvarix.Crafting.Views.HelpView;
@@ -38,13 +28,10 @@ using Point = Microsoft.Maui.Graphics.Point;
 using quasaBex.App.Shared.Services;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls.PlatformConfiguration;
-using quasaBex.Crafting.Document;
 using CraftingDocumentNS;
 using Plugin.Maui.AppRating;
 using CommunityToolkit.Maui.Alerts;
 using Microsoft.Extensions.DependencyInjection;
-using Cyvarix.Crafting.Messages;
-using static Cyvarix.Crafting.Services.ViewTypeHelpers;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.ApplicationModel;
 using quasaBex.App.Shared;
@@ -55,7 +42,6 @@ using System.Timers;
 using CommunityToolkit.Maui.Extensions;
 using Application = Microsoft.Maui.Controls.Application;
 using Microsoft.Maui.Devices;
-using HAL.Momento.Exceptions;
 using System.Net;
 #if WINDOWS
 using Convert = System.Convert;
@@ -217,7 +203,7 @@ namespace Cyvarix.Crafting.ViewModels
 
             SetCrafterDownloadState(CraftingDownloaderStage.inProgress);
 
-            var result = await _urlDownloader.DownloadURLIntoMemoryAsync(_momentoDeviceInfoService.ConnectedMomentoDevice, FormUrlForDownloadCheck(softwareVersion, hardwareVersion, wifiVersion));
+            var result = await DownloadURLIntoMemoryAsync(FormUrlForDownloadCheck(softwareVersion, hardwareVersion, wifiVersion));
 
             if (!result.downloadStatusCode.HasValue)
             {
@@ -392,7 +378,7 @@ namespace Cyvarix.Crafting.ViewModels
         public bool CanDetachDesign => CanDetach;
         public bool IsMachineListAvailabe => !CraftingMachinesListIsEmpty;
         private bool CanSendtoMachine => !CraftingMachinesListIsEmpty && StartButtonEnabled && CanvasHasElements;
-        public string HideGridText => _i18n.GetString(_i18n.GetString2(IsGridVisible ? LanguageKeys.common_label_hide_grid : LanguageKeys.common_label_display_grid, IsGridVisible ? "Hide Grid" : "Display Grid"));
+        public string HideGridText => _i18n.GetString(_i18n.GetString2(IsGridVisible ? LanguageKeys.emb_view_panel_view_label_hide_grid : LanguageKeys.emb_view_panel_view_label_display_grid, IsGridVisible ? "Hide Grid" : "Display Grid"));
         public bool IsGridVisible
         {
             get => _preferences.Get("IsGridVisible", true);
@@ -403,7 +389,7 @@ namespace Cyvarix.Crafting.ViewModels
                 OnPropertyChanged(nameof(HideGridText));
             }
         }
-        public string HideRulerText => _i18n.GetString(_i18n.GetString2(IsRulerVisible ? LanguageKeys.common_label_hide_ruler : LanguageKeys.common_label_display_ruler, IsRulerVisible ? "Hide Ruler" : "Display Ruler"));
+        public string HideRulerText => _i18n.GetString(_i18n.GetString2(IsRulerVisible ? LanguageKeys.crafting_project_view_panel_label_hide_ruler : LanguageKeys.crafting_project_view_panel_label_display_ruler, IsRulerVisible ? "Hide Ruler" : "Display Ruler"));
         public bool IsRulerVisible
         {
             get => _preferences.Get("IsRulerVisible", true);
@@ -494,9 +480,9 @@ namespace Cyvarix.Crafting.ViewModels
         public string PltMode =>
             _pltMode switch
             {
-                EPltMode.Cyrera => "PLT: CyreRa",
-                EPltMode.Hpgl => "PLT: hpgl",
-                EPltMode.HpglMm => "PLT: hpgl-mm",
+                EPltMode.cyreRa => "PLT: CyreRa",
+                EPltMode.hpgl => "PLT: hpgl",
+                EPltMode.hpglMm => "PLT: hpgl-mm",
                 _ => "???",
             };
 

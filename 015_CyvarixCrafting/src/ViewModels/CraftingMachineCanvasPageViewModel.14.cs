@@ -4,7 +4,6 @@ using Microsoft.Maui.Devices;
 using Microsoft.Maui.ApplicationModel;
 using System.IO.Compression;
 using System;
-using Cyvarix.Crafting.Localization;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Utility;
@@ -15,8 +14,8 @@ using MetadataExtractor;
 using System.IO;
 using System.Xml.Serialization;
 using Cyvarix.Crafting.Extensions;
-using quasaBex.SewingAssistant.Model.Machines;
 using Cyvarix.Crafting.Views;
+using Cyvarix.Crafting.Views.Controls;
 using Cyvarix.Crafting.Views.Controls.Crafting;
 using SharpHook;
 using System.Windows.Input;
@@ -25,26 +24,17 @@ using Mopups.Pages;
 using Microsoft.Maui.Graphics;
 using Point = Microsoft.Maui.Graphics.Point;
 using Color = Microsoft.Maui.Graphics.Color;
-using NativeImageHelperBridge;
 using Cyvarix.Crafting.Embroidery;
-using Cyvarix.Crafting.Streaming;
 using FormsCommand = Microsoft.Maui.Controls.Command;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Input;
 using Exception = System.Exception;
-using CraftingStudioColors = Cyvarix.Crafting.Utility.CraftingStudioColors;
-using Updates = Cyvarix.Crafting.Services.Updates;
 using DateTime = System.DateTime;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using MPowerKit.ProgressRing;
-using Cyvarix.Crafting.ViewModels.Popups;
-using Cyvarix.Crafting.Pages;
-using Cyvarix.Crafting.Views.CraftingNewProjectDrawerContent.PickMachine;
-using MathAssistant.Lib.Mathematics.Geometry;
 using Plugin.Maui.AppRating;
-using static Cyvarix.Crafting.Utility.AppConstants;
 using Path = System.IO.Path;
 
 namespace Cyvarix.Crafting.ViewModels;
@@ -446,8 +436,8 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
                 var transform = CraftingDocument.SelectedObjects.CalculateTotalTransformedBounds();
                 // With nothing selected the bounds are null, and the size fields show the canvas
                 // size instead.
-                SelectedElementWidth = transform == null ? SvgCanvasWidth : (transform.Value.Width).RoundUp1dp();
-                SelectedElementHeight = transform == null ? SvgCanvasHeight : (transform.Value.Height).RoundUp1dp();
+                SelectedElementWidth = transform == null ? SvgCanvasWidth : Embroidery.MathsHelpers.RoundUp1dp(transform.Value.Width);
+                SelectedElementHeight = transform == null ? SvgCanvasHeight : Embroidery.MathsHelpers.RoundUp1dp(transform.Value.Height);
             }
 
             // Every property change restarts a 300 ms window, so "attachTopMenu" is sent once
@@ -695,7 +685,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         var cuttableElements = CraftingDocument?
             .Elements.Where(x => x is ICraftingElementLeaf)
             .Select(x => x as ICraftingElementLeaf)
-            .Where(x => x.Usage == CraftingUsage.Cut);
+            .Where(x => x.Usage == CraftingUsage.cutting);
 
         if (cuttableElements.Any())
         {

@@ -17,33 +17,18 @@ using Cyvarix.Crafting.Services;
 using quasaBex.App.Shared.Services;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.Views;
-using Cyvarix.Graphics.Helpers;
-using Cyvarix.Graphics.Objects;
-using Cyvarix.Graphics.Xen.Objects;
 using SkiaSharp;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using Cyvarix.Crafting.Extensions;
 using static Cyvarix.Crafting.Views.HelpView;
-using Cyvarix.Crafting.Cells;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Controls;
 using Cyvarix.Crafting.Utility;
-using Cyvarix.Crafting.ViewModels.Models;
-using quasaBex.App.Shared.Services.OfflineMachine;
-using Cyvarix.Crafting.Metadata;
-using Microsoft.Maui.Storage.Internals;
-using Point = Cyvarix.Graphics.Objects.Point;
-using quasaBex.Crafting.Document.Actions;
-using quasaBex.Crafting.Document.Extensions;
-using quasaBex.Crafting.Document;
 using Microsoft.Extensions.DependencyInjection;
-using Cyvarix.Crafting.Interface;
 using System.Web;
-using Cyvarix.Graphics.Extensions;
 using quasaBex.App.Shared.Utility;
-using quasaBex.App.Shared.Services.Validators;
 using SizeF = Microsoft.Maui.Graphics.SizeF;
 using quasaBex.SewingAssistant;
 using System.Text.Json.Serialization;
@@ -121,7 +106,7 @@ namespace Cyvarix.Crafting.ViewModels
                 return;
 
             Func<Task<CraftingMachinesItem>> machineGetter;
-            if (SelectedCraftingMachine != null && SelectedCraftingMachine.ConnectionType == MachineConnectionTypeEnum.WiFi)
+            if (SelectedCraftingMachine != null && SelectedCraftingMachine.ConnectionType == CraftingMachineConnectionType.wifi)
             {
                 var item = SelectedCraftingMachine;
                 machineGetter = () => Task.FromResult(item);
@@ -145,7 +130,7 @@ namespace Cyvarix.Crafting.ViewModels
                 return;
 
             Func<Task<CraftingMachinesItem>> machineGetter;
-            if (SelectedCraftingMachine != null && SelectedCraftingMachine.ConnectionType == MachineConnectionTypeEnum.WiFi)
+            if (SelectedCraftingMachine != null && SelectedCraftingMachine.ConnectionType == CraftingMachineConnectionType.wifi)
             {
                 var item = SelectedCraftingMachine;
                 machineGetter = () => Task.FromResult(item);
@@ -169,7 +154,7 @@ namespace Cyvarix.Crafting.ViewModels
                 return;
 
             Func<Task<CraftingMachinesItem>> machineGetter;
-            if (SelectedCraftingMachine != null && SelectedCraftingMachine.ConnectionType == MachineConnectionTypeEnum.WiFi)
+            if (SelectedCraftingMachine != null && SelectedCraftingMachine.ConnectionType == CraftingMachineConnectionType.wifi)
             {
                 var item = SelectedCraftingMachine;
                 machineGetter = () => Task.FromResult(item);

@@ -1,6 +1,7 @@
+using Cyvarix.Crafting.Views.InsertImageWizard;
+using Cyvarix.Crafting.Views.Modals;
+using Cyvarix.Crafting.Models;
 using CraftingDocumentNS;
-using quasaBex.CloudConnectivity;
-using Cyvarix.Crafting.Enums;
 using Cyvarix.Crafting.Extensions;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Utility;
@@ -8,18 +9,12 @@ using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.Views;
 using Cyvarix.Crafting.Views.Controls.Crafting;
-using Cyvarix.Crafting.Views.Controls.Common;
-using Drawing;
 using MPowerKit.ProgressRing;
 using quasaBex.App.Shared.Services;
 using SkiaSharp;
 using System.IO;
 using System.Windows.Input;
-using static Cyvarix.Crafting.ViewModels.Application;
 using static Cyvarix.Crafting.Views.HelpView;
-using Cyvarix.Crafting.Development.Utility;
-using quasaBex.Common.Appearance;
-using static Cyvarix.Crafting.Service.Fabrics.ImportFileManager;
 
 namespace Cyvarix.Crafting.ViewModels
 {
@@ -202,20 +197,20 @@ namespace Cyvarix.Crafting.ViewModels
                                 {
                                     await _navigation.NavigateAsync("InsertPDFWizard", new Dictionary<string, object>
                                     {
-                                        { nameof(Utility.ImportFileManager.FileName), fileName },
-                                        { nameof(Utility.ImportFileManager.FilePath), file.FullPath },
-                                        { nameof(Utility.ImportFileManager.FileBytes), filebytes },
-                                        { nameof(Utility.ImportFileManager.Type), InsertImageFileType.PDF }
+                                        { nameof(InsertImagePageViewModel.FileName), fileName },
+                                        { nameof(InsertImagePageViewModel.FilePath), file.FullPath },
+                                        { nameof(InsertImagePageViewModel.FileBytes), filebytes },
+                                        { nameof(InsertImagePageViewModel.Type), InsertImageFileType.PDF }
                                     });
                                 }
                                 else
                                 {
-                                    await _navigation.NavigateAsync(nameof(Views.InsertImageWizardPage), new Dictionary<string, object>
+                                    await _navigation.NavigateAsync(nameof(InsertImageWizardPage), new Dictionary<string, object>
                                     {
-                                        { nameof(Utility.ImportFileManager.FileName), fileName },
-                                        { nameof(Utility.ImportFileManager.FilePath), file.FullPath },
-                                        { nameof(Utility.ImportFileManager.FileBytes), filebytes },
-                                        { nameof(Utility.ImportFileManager.Type), InsertImageFileType.JPG }
+                                        { nameof(InsertImagePageViewModel.FileName), fileName },
+                                        { nameof(InsertImagePageViewModel.FilePath), file.FullPath },
+                                        { nameof(InsertImagePageViewModel.FileBytes), filebytes },
+                                        { nameof(InsertImagePageViewModel.Type), InsertImageFileType.JPG }
                                     });
                                 }
                             }
@@ -231,10 +226,10 @@ namespace Cyvarix.Crafting.ViewModels
                             {
                                 // An unrecognised format ends the insert after the alert. The
                                 // counters and save below are skipped.
-                                case EVectorFormat.None:
+                                case EVectorFormat.none:
                                     await _pageDialogService.DisplayAlertAsync(_i18n.GetString2(LanguageKeys.crafting_insert_error, "Error Inserting File"), _i18n.GetString2(LanguageKeys.crafting_file_is_not_ccm_or_svg, "The selected file is not a compatible file format"), _i18n.GetString2(LanguageKeys.emb_btn_ok, "OK"));
                                     return;
-                                case EVectorFormat.SVG:
+                                case EVectorFormat.svg:
                                     fileName = Path.GetFileNameWithoutExtension(fileName);
                                     using (var ms = new MemoryStream())
                                     {
@@ -242,15 +237,15 @@ namespace Cyvarix.Crafting.ViewModels
                                         var filebytes = ms.ToArray();
                                         await _navigation.NavigateAsync(nameof(InsertImageWizardPage), new Dictionary<string, object>
                                         {
-                                            { nameof(Utility.ImportFileManager.FileName), fileName },
-                                            { nameof(Utility.ImportFileManager.FileBytes), filebytes  },
-                                            { nameof(Utility.ImportFileManager.Type), InsertImageFileType.SVG }
+                                            { nameof(InsertImagePageViewModel.FileName), fileName },
+                                            { nameof(InsertImagePageViewModel.FileBytes), filebytes  },
+                                            { nameof(InsertImagePageViewModel.Type), InsertImageFileType.SVG }
                                         });
                                     }
                                     break;
                                 // ECCM content is opened into a separate document first. Unless
                                 // the open returns ok, nothing is inserted.
-                                case EVectorFormat.ECCM:
+                                case EVectorFormat.eccm:
                                     {
                                         var doc = CraftingDocumentNS.CraftingDocument.Create();
                                         if (await ECCM_U.HandleOpenECCM(stm, fileName, doc) != ECCMUtilities.HandleOpenECCMResult.ok)
@@ -263,7 +258,7 @@ namespace Cyvarix.Crafting.ViewModels
                                         HandleInsertCCMorECCM(CraftingDocument, doc);
                                     }
                                     break;
-                                case EVectorFormat.CCM:
+                                case EVectorFormat.ccm:
                                     var doc2 = CraftingDocumentNS.CraftingDocument.Create();
                                     // If protected elements cannot be decrypted, the user is
                                     // warned, but the rest of the CCM content is still inserted.
@@ -314,7 +309,7 @@ namespace Cyvarix.Crafting.ViewModels
             // before navigating.
             CraftingDocuments = CraftingDocument;
             IsFromCanvasPage = true;
-            await _navigation.NavigateAsync(nameof(CraftingMachineLibraryPage));
+            await _navigation.NavigateAsync(nameof(Views.Controls.Vault_Library.CraftingMachineLibraryPage));
         }
 
         internal void OnInsertFromVault()
@@ -328,7 +323,7 @@ namespace Cyvarix.Crafting.ViewModels
             // These fields are set before navigating, in the same way as for the library.
             CraftingDocuments = CraftingDocument;
             IsFromCanvasPage = true;
-            await _navigation.NavigateAsync(nameof(CraftingMachineVaultPage));
+            await _navigation.NavigateAsync(nameof(Views.Controls.Vault_Library.CraftingMachineVaultPage));
         }
 
         /// <summary>

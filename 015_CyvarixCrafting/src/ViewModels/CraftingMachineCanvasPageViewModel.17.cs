@@ -3,39 +3,23 @@ using System.Text;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using CPSWrapper;
 using CraftingDocumentNS;
-using CraftingDocumentNS.ExportImport.EmbroideryRead;
 using CraftingDocumentNS.ImageAlgorithms;
 using Cyvarix.Crafting.Extensions;
-using Cyvarix.Crafting.Messaging;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.ViewModels.Component;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.Views;
-using Cyvarix.SewingMachine.Models;
-using Cyvarix.SewingMachine.Services;
-using Cyvarix.SewingMachine.Services.ApplicationConfiguration;
-using HAL.Momento;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
-using Microsoft.Maui.Graphics.Win2D;
 using Microsoft.Maui.Storage;
 using quasaBex.App.Shared.Services;
-using quasaBex.Crafting.Document;
-using quasaBex.Crafting.Document.ImageAlgorithms;
-using quasaBex.Crafting.Document.ImageAlgorithms.EdgeDetection;
-using quasaBex.Crafting.Document.ImageAlgorithms.Requests.Requests;
-using quasaBex.SewingAssistant.Services.DesignPreloadManager;
 using SkiaSharp;
 using SkiaSharp.Views.Maui;
 using SkiaSharp.Views.Maui.Controls;
-using SkiaSharp.Views.Windows;
-using LanguageKeys = quasaBex.App.Shared.Models.LanguageKeys;
 using ICraftingDocument = CraftingDocumentNS.ICraftingDocument;
 using CraftingDocument = CraftingDocumentNS.CraftingDocument;
 using CraftingMachinesService = Cyvarix.Crafting.Services.CraftingMachinesService;
@@ -211,7 +195,7 @@ INavigatedFrom, IMultiplyPanelPageViewModel  {
 
                 var currentSelectedSvgElement =
                     (CraftingDocument.Elements.Where(x => x is ICraftingElementLeaf).Select(x => x as ICraftingElementLeaf))
-                    .Where(x => x.Usage == CraftingUsage.CutPath);
+                    .Where(x => x.Usage == CraftingUsage.cutting);
 
                 parameters.TryGetValue<List<CraftingMaterialSettings>>(PrepareProjectViewModel.CustomSettingsKey, out var customMaterialSettings);
                 _preferences.Set("IsNextPageLoaded", false);
@@ -239,7 +223,7 @@ INavigatedFrom, IMultiplyPanelPageViewModel  {
             }
             if (parameters.TryGetValue<DesignAndShapeCategory>(DesignsAndShapesPopUpViewModel.DesignsResultKey, out var designCategory)) {
 
-                var selectedItem = _craftingSamplesService.EnumerateItems().FirstOrDefault(x => x.IsSelected);
+                var selectedItem = _craftingSamplesService.EnumerateItems().FirstOrDefault(x => x.ItemFilePath == designCategory.PreviewImage);
                 if (selectedItem == null) return;
 
                 var fileName = selectedItem.ItemFilePath;
@@ -279,7 +263,7 @@ INavigatedFrom, IMultiplyPanelPageViewModel  {
                 if (!shapeCategory.ItemSelected)
                     return;
 
-                var selectedItem = _craftingSamplesService.EnumerateItems().FirstOrDefault(x => x.IsSelected);
+                var selectedItem = _craftingSamplesService.EnumerateItems().FirstOrDefault(x => x.ItemFilePath == shapeCategory.PreviewImage);
                 if (selectedItem == null) return;
 
                 CraftingDocument.MakeAddPreUndoFunction().Invoke();
@@ -472,10 +456,10 @@ INavigatedFrom, IMultiplyPanelPageViewModel  {
 
                     switch (insertImage.InsertImage) {
                         case SelectedInsertImageEnum.CaptureMatGuide:
-                            CraftingDocument.SetSelectedImageElementsType(CraftingUsage.MatGuide);
+                            CraftingDocument.SetSelectedImageElementsType(CraftingUsage.guide);
                             break;
                         case SelectedInsertImageEnum.BackgroudnGuide:
-                            CraftingDocument.SetSelectedImageElementsType(CraftingUsage.BackgroundGuide);
+                            CraftingDocument.SetSelectedImageElementsType(CraftingUsage.guide);
                             break;
                         case SelectedInsertImageEnum.CutToPaths:
                             var success = await ConvertSelectedEmbeddedSvgsToCuttingPaths();
@@ -499,7 +483,7 @@ INavigatedFrom, IMultiplyPanelPageViewModel  {
                             
                             // When no pen paths are found, the user is told, after the insert has
                             // been reverted, and the method returns.
-                            if (status == ExtractPathsStatus.NoPathsFound) {
+                            if (status == ExtractPathsStatus.failed_no_valid_paths_found) {
                                 _newUndo.undoAdd();
                                 _addAddCraftingOperationUndo();
                                 SvgElementCounter += 1;

@@ -1,27 +1,12 @@
 using System.Windows.Input;
-using Cyvarix.Crafting.Manager;
-using Cyvarix.Crafting.Manager.Goals;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Views;
 using CraftingDocumentNS;
-using HAL.Maui.NRFeatureFlag;
-using MauiIcons.Core;
-using MauiIcons.Fluent;
-using MauiIcons.Material.Rounded;
-using MauiIcons.Tabler.Filled;
 using quasaBex.App.Shared.Services;
 using SkiaSharp;
-using quasaBex.App.Shared.Theme;
 using static Cyvarix.Crafting.Views.HelpView;
-using static Cyvarix.Crafting.ViewModels.ImageRotatorViewModel;
-using static Cyvarix.Crafting.ViewModels.RulerView2ViewModel;
-using static Cyvarix.Crafting.ViewModels.ZoomSliderBoxViewModel;
-using static Cyvarix.Crafting.Views.GraphicsView5;
-using static CraftingDocumentNS.CraftingElementTypeFunctions;
 using static CraftingDocumentNS.CraftingExtensions;
-using static CraftingDocumentNS.LabelPaths;
-using static Svg2Skia.SvgWriter;
 using SkiaSharp.Views.Maui;
 using Microsoft.Maui.Graphics;
 using CommunityToolkit.Maui.Alerts;
@@ -447,30 +432,30 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         switch(item.ItemClassID)
         {
             case "MultiplyHorizontal":
-                multiplyModeSelected = MultiplyActionEnum.SelectHorizontal;
+                multiplyModeSelected = MultiplyActionEnum.Horizontal;
                 break;
 
             case "MultiplyVertical":
-                multiplyModeSelected = MultiplyActionEnum.SelectVertical;
+                multiplyModeSelected = MultiplyActionEnum.Vertical;
                 break;
 
             case "MultiplyTiles":
-                multiplyModeSelected = MultiplyActionEnum.SelectTiles;
+                multiplyModeSelected = MultiplyActionEnum.Tiles;
                 break;
 
             case "MultiplyFillMat":
-                multiplyModeSelected = MultiplyActionEnum.SelectFillMat;
+                multiplyModeSelected = MultiplyActionEnum.FillMat;
                 break;
 
             default:
-                multiplyModeSelected = MultiplyActionEnum.SelectNone;
+                multiplyModeSelected = MultiplyActionEnum.None;
                 break;
         }
         // The undo action wraps both the document state change and the panel selection, so one
         // undo reverts them together.
         System.Action action = CraftingDocument.MakeAddPreUndoFunction();
         CraftingDocument.CloneElementsBeforeMutation();
-        CraftingDocument.UpdateMultiplyState(true, multiplyModeSelected, MultiplyActionEnum.SelectNone);
+        CraftingDocument.UpdateMultiplyState(true, multiplyModeSelected, MultiplyActionEnum.None);
         // This reads the state before SelectMultiplyPanel changes it. The selected elements are
         // marked for multiply only when no mode was active before.
         if(MultiplySelectionState == MultiplySelectionEnum.None)
@@ -512,7 +497,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
         System.Action action = CraftingDocument.MakeAddPreUndoFunction();
         CraftingDocument.CloneElementsBeforeMutation();
-        CraftingDocument.UpdateMultiplyState(false, MultiplyActionEnum.SelectNoneCancelMultiply, MultiplyActionEnum.SelectNone);
+        CraftingDocument.UpdateMultiplyState(false, MultiplyActionEnum.NoneCancelMultiply, MultiplyActionEnum.None);
         DisableMultiplyMode();
         CraftingDocument.ClearElementsForMultiply();
         action.Invoke();
@@ -588,7 +573,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
        
         System.Action action = CraftingDocument.MakeAddPreUndoFunction();
         CraftingDocument.CloneElementsBeforeMutation();
-        CraftingDocument.UpdateMultiplyState(false, MultiplyActionEnum.SelectNoneApplyMultiply, MultiplyActionEnum.SelectNone);
+        CraftingDocument.UpdateMultiplyState(false, MultiplyActionEnum.NoneApplyMultiply, MultiplyActionEnum.None);
 
         ApplyMultiply();
 
@@ -609,7 +594,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         // Mat size is  12" by 12", 24" by 12", 24" by 24", else default.
         foreach(var element in CraftingDocument.SelectedObjectsAndGroups)
         {
-            if(element.ElementTypeUsage() == CraftingUsage.Printing)
+            if(element.ElementTypeUsage() == CraftingUsage.printing)
             {
                 isForPrinting = true;
             }

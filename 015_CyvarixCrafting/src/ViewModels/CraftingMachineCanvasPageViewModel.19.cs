@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CraftingDocumentNS;
-using CraftingHAL;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Views;
+using Cyvarix.Crafting.Models;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
@@ -130,7 +130,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             }
             if (!isChildOfAnySelected)
             {
-                if (element.ElementType() == CraftingElementType.Group)
+                if (element.ElementType() == CraftingElementType.group)
                 {
                     // A group with no leaf nodes passes All and is counted.
                     if (element.GetLeafNodes().All(x => x.ForMultiply))
@@ -157,17 +157,17 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     {
         // Mail is the default keyboard; iOS and Android get NumberPad here, while the rename
         // prompt also gives NumberPad on Mac Catalyst.
-        KeyboardType keyboardType = KeyboardType.Mail;
+        KeyboardType keyboardType = KeyboardType.Email;
 
         var deviceType = DeviceInfo.Platform.ToString().ToLower();
 
         switch (deviceType)
         {
             case "ios":
-                keyboardType = KeyboardType.NumberPad;
+                keyboardType = KeyboardType.Numeric;
                 break;
             case "android":
-                keyboardType = KeyboardType.NumberPad;
+                keyboardType = KeyboardType.Numeric;
                 break;
         }
 
@@ -180,20 +180,20 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     private async Task<string> ProjectRenamePromptDialog(string initialValue)
     {
-        KeyboardType keyboardType = KeyboardType.Mail;
+        KeyboardType keyboardType = KeyboardType.Email;
 
         var deviceType = DeviceInfo.Platform.ToString().ToLower();
 
         switch (deviceType)
         {
             case "ios":
-                keyboardType = KeyboardType.NumberPad;
+                keyboardType = KeyboardType.Numeric;
                 break;
             case "android":
-                keyboardType = KeyboardType.NumberPad;
+                keyboardType = KeyboardType.Numeric;
                 break;
             case "maccatalyst":
-                keyboardType = KeyboardType.NumberPad;
+                keyboardType = KeyboardType.Numeric;
                 break;
         }
 
@@ -398,35 +398,35 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
         AddBorderSelectedObjects.Clear();
 
-        if (CraftingDocument?.SelectedObjects?.Any(y => y.ElementType() == CraftingDocumentNS.CraftingElementType.Path) == true)
+        if (CraftingDocument?.SelectedObjects?.Any(y => y.ElementType() == CraftingDocumentNS.CraftingElementType.path) == true)
         {
             AddBorderSelectedObjects.AddRange(CraftingDocument.SelectedObjects.Where(x => x is EmbeddedSvgElement embedded
-                                                                                             && embedded.ContainedUsage != CraftingUsage.cut
+                                                                                             && embedded.ContainedUsage != CraftingUsage.cutting
                                                                                              && embedded.ContainedUsage != CraftingUsage.etch));
         }
 
-        if (CraftingDocument?.SelectedObjects?.Any(y => y.ElementType() == CraftingDocumentNS.CraftingElementType.Image) == true)
+        if (CraftingDocument?.SelectedObjects?.Any(y => y.ElementType() == CraftingDocumentNS.CraftingElementType.image) == true)
         {
             AddBorderSelectedObjects.AddRange(CraftingDocument.SelectedObjects.Where(x => x is ICraftingDocumentImageElement image
-                                                                                          && image.ContainedUsage != CraftingUsage.cut
+                                                                                          && image.ContainedUsage != CraftingUsage.cutting
                                                                                           && image.ContainedUsage != CraftingUsage.etch));
         }
 
-        if (CraftingDocument?.SelectedObjects?.Any(y => y.ElementType() == CraftingDocumentNS.CraftingElementType.Lettering) == true)
+        if (CraftingDocument?.SelectedObjects?.Any(y => y.ElementType() == CraftingDocumentNS.CraftingElementType.lettering) == true)
         {
             // Lettering is collected through the image-element interface, so only lettering that
             // also implements that interface is counted.
             AddBorderSelectedObjects.AddRange(CraftingDocument.SelectedObjects.Where(x => x is ICraftingDocumentImageElement lettering
-                                                                                          && lettering.ContainedUsage != CraftingUsage.cut
+                                                                                          && lettering.ContainedUsage != CraftingUsage.cutting
                                                                                           && lettering.ContainedUsage != CraftingUsage.etch));
         }
 
-        if (CraftingDocument?.SelectedObjects?.Any(y => y.ElementType() == CraftingDocumentNS.CraftingElementType.CombinedPath
-                                                     || y.ElementType() == CraftingDocumentNS.CraftingElementType.CutLine) == true)
+        if (CraftingDocument?.SelectedObjects?.Any(y => y.ElementType() == CraftingDocumentNS.CraftingElementType.path
+                                                     || y.ElementType() == CraftingDocumentNS.CraftingElementType.path) == true)
         {
             AddBorderSelectedObjects.AddRange(CraftingDocument.SelectedObjects.Where(x => x is ICraftingDocumentPathElement path
                                                                                           && path.PathType != CraftingPathType.cut
-                                                                                          && path.PathType != CraftingPathType.etch));
+                                                                                          && path.PathType != CraftingPathType.engrave));
         }
 
         // Elements matching more than one branch can be added twice; only a non-zero count matters

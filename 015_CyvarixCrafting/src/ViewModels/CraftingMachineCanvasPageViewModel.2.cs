@@ -8,7 +8,6 @@ using SkiaSharp;
 using Cyvarix.Crafting.Services;
 using MetadataExtractor;
 using static Microsoft.Maui.ApplicationModel.Permissions;
-using quasaBex.Crafting.Document;
 using Cyvarix.Crafting.Utility;
 using SkiaSharp.Views;
 using System.Diagnostics.Metrics;
@@ -49,7 +48,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         // is recorded.
         if (!CraftingDocument.MoveElementsToFront())
         {
-            ccmElements.removeClonesFromPreUndo();
+            ccmElements.UndoFunction();
             return;
         }
         // The undo step is committed only after a successful reorder, so a no-op never adds an
@@ -68,7 +67,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         var ccmElements = CraftingDocument.CloneElementsBeforeMutation();
         if (!CraftingDocument.MoveElementsForwards())
         {
-            ccmElements.removeClonesFromPreUndo();
+            ccmElements.UndoFunction();
             return;
         }
         undo();
@@ -143,7 +142,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         var ccmElements = CraftingDocument.CloneElementsBeforeMutation();
         if (!CraftingDocument.MoveElementsBackwards())
         {
-            ccmElements.removeClonesFromPreUndo();
+            ccmElements.UndoFunction();
             return;
         }
         undo();
@@ -159,7 +158,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         var ccmElements = CraftingDocument.CloneElementsBeforeMutation();
         if (!CraftingDocument.MoveElementsToBack())
         {
-            ccmElements.removeClonesFromPreUndo();
+            ccmElements.UndoFunction();
             return;
         }
         undo();
@@ -177,7 +176,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     {
         // The service is looked up at call time and may be missing when the handler or its
         // services are not ready; in that case nothing happens.
-        var quitConfirmationService = App.Current.Handler?.MauiContext?.Services.GetService<IQuitConfirmationService>();
+        var quitConfirmationService = Application.Current.Handler?.MauiContext?.Services.GetService<IQuitConfirmationService>();
         if (quitConfirmationService != null)
         {
             // The flag is cleared before the quit check so the quit path does not show a second
@@ -186,7 +185,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             // The app quits only if the close button was pressed earlier; otherwise clearing the
             // flag is the only effect.
             if (quitConfirmationService.CheckIfUserPressedCloseButton)
-                App.Current.Quit();
+                Application.Current.Quit();
         }
     }
 

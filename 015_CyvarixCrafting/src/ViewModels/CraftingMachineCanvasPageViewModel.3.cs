@@ -1,14 +1,13 @@
 using Camera.MAUI.ZXingHelper;
 using Camera.MAUI;
 using System;
-using Cyvarix.Crafting.Platforms.Helper;
 using Cyvarix.Crafting.Services;
 using System.Windows.Input;
-using Cyvarix.Crafting.Services.Interfaces;
 using Plugin.Maui.AppRating;
 using CraftingDocumentNS;
 using System.Collections.ObjectModel;
 using Cyvarix.Crafting.Views;
+using Cyvarix.Crafting.Views.Controls;
 using Image = Microsoft.Maui.Controls.Image;
 using Cyvarix.Crafting.Utility;
 using Cyvarix.Crafting.Extensions;
@@ -20,27 +19,17 @@ using CommunityToolkit.Maui.Core;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls.PlatformConfiguration.AndroidSpecific;
 using CommunityToolkit.Mvvm.Messaging;
-using Cyvarix.Crafting.Services.CraftingMachines;
 using Microsoft.Maui.Controls.Xaml.Diagnostics;
-using quasaBex.Crafting.Document;
 using UglyToad.PdfPig.Core;
 using MetadataExtractor;
-using quasaBex.Crafting.Document.ViewModel;
 using PdfPig = UglyToad.PdfPig;
-using Cyvarix.Crafting.Resources.Strings;
-using Cyvarix.Crafting.Crafting;
-using Comn3 = quasaBex.Crafting.Document.Common2;
-using Comn2 = Cyvarix.Crafting.Utility.Common2;
-using quasaBex.App.Shared.Platforms.Helpers;
 using Microsoft.Maui;
 using CommunityToolkit.Maui.Views;
 using Mopups.Services;
 using Microsoft.Maui.Diagnostics;
 using CommunityToolkit.Maui.Converters;
 using CommunityToolkit.Maui.Core.Extensions;
-using static Cyvarix.Crafting.Utility.Common2;
 using System.Collections;
-using ColorPicker;
 
 namespace Cyvarix.Crafting.ViewModels;
 
@@ -605,7 +594,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
         // Insert position depends on the drop target type: after by default, onto an element,
         // before a header, and before the end item.
-        InsertPosition pos = InsertPosition.InsertAfter;
+        InsertPosition pos = InsertPosition.after;
         if (item is FilmStripCraftingElement)
         {
             pos = InsertPosition.InsertOnto;
@@ -613,19 +602,19 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
         if(item is FilmStripCraftingHeader fsch)
         {
-            pos = InsertPosition.InsertBefore;
+            pos = InsertPosition.before;
             var t = fsch.CraftingElement;
             // Dropping on an expanded group's header inserts after it, placing the items inside
             // the open group rather than above it.
             if (t is not null && t.IsGroupExpanded())
             {
-                pos = InsertPosition.InsertAfter;
+                pos = InsertPosition.after;
             }
 		}
 
         if (item is FilmStripCraftingEndItem)
         {
-            pos = InsertPosition.InsertBefore;
+            pos = InsertPosition.before;
 		}
 
         OnReorderElements(targetElement, elementList, pos);

@@ -6,26 +6,18 @@ using SkiaSharp.Views.Maui.Controls.Hosting;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
 using CraftingDocumentNS;
-using quasaBex.App.Shared.Devices;
 using quasaBex.App.Shared.Services;
-using Cyvarix.Crafting.Services.Analytics;
-using Cyvarix.Crafting.VaultService;
 using Cyvarix.Crafting.Views;
-using Cyvarix.Crafting.Views.Onboarding;
-using HAL.Momento;
+using Cyvarix.Crafting.Views.Controls;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.Layouts;
-using Cyvarix.Crafting.Controls;
 using Microsoft.Maui;
-using Cyvarix.Crafting.PopUps;
 using CommunityToolkit.Maui.Views;
-using Cyvarix.Crafting.HAL.Toolbars.ToolbarButtonTools;
 using Newtonsoft.Json.Linq;
 using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Storage;
 using SkiaSharp;
-using ImTools;
 
 namespace Cyvarix.Crafting.ViewModels;
 
@@ -75,12 +67,12 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         // Capture mat guide images are always forced locked and non-resizable each time this runs,
         // whatever state they had before.
         HasCaptureMatGuide = 
-            CraftingDocument.Elements.OfType<ICraftingDocumentImageElement>().Any(item => item.ContainedUsage == CraftingUsage.CaptureMatGuide);
+            CraftingDocument.Elements.OfType<ICraftingDocumentImageElement>().Any(item => item.ContainedUsage == CraftingUsage.capturematguide);
         OnPropertyChanged(nameof(HasCaptureMatGuide));
 
         foreach (var element in CraftingDocument.Elements)
             if (element is ICraftingDocumentImageElement imgEl &&
-                imgEl.ContainedUsage == CraftingUsage.CaptureMatGuide)
+                imgEl.ContainedUsage == CraftingUsage.capturematguide)
             {
                 element.IsLocked = true;
                 element.IsDisableResize = true;
@@ -483,8 +475,8 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     {
         ImagePathItemSource = new[]
         {
-            new ImagePathTypeItem { Key = CraftingUsage.Print, Text = _i18n.GetString2(LanguageKeys.common_label_print, "Print") },
-            new ImagePathTypeItem { Key = CraftingUsage.Guide, Text = _i18n.GetString2(LanguageKeys.crafting_image_dropdown_guide, "Guide") }
+            new ImagePathTypeItem { Key = CraftingUsage.printing, Text = _i18n.GetString2(LanguageKeys.common_label_print, "Print") },
+            new ImagePathTypeItem { Key = CraftingUsage.guide, Text = _i18n.GetString2(LanguageKeys.crafting_image_dropdown_guide, "Guide") }
         };
     }
 
@@ -495,9 +487,9 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         var selectedImageElements = selectedObjects.Where(x => x is ICraftingDocumentImageElement);
         SetImagePrintButtonsVisibility();
         IsImageNameAvailable = selectedImageElements.Count() == 1;
-        IsImageSVGType = selectedImageElements.All(x => x.ElementType() == CraftingElementType.SVG);
+        IsImageSVGType = selectedImageElements.All(x => x.ElementType() == CraftingElementType.embeddedSvg);
         IsImageBitmapType = selectedImageElements.All(x =>
-            x.ElementType() == CraftingElementType.Bitmap || x.ElementType() == CraftingElementType.GIF);
+            x.ElementType() == CraftingElementType.image || x.ElementType() == CraftingElementType.image);
         // This value is set again in CheckIfBorderShouldBeEnabledImage, which is called below.
         IsAddBorderToImageAvailable = selectedObjects.Count() == 1;
         
@@ -509,7 +501,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     {
         var allGuideImages = CraftingDocument.SelectedObjects.Where(x => x is ICraftingDocumentImageElement)
             .Select(x => x as ICraftingDocumentImageElement)
-            .All(x => x != null && (x.ContainedUsage == CraftingUsage.Guide || x.ContainedUsage == CraftingUsage.CaptureMatGuide));
+            .All(x => x != null && (x.ContainedUsage == CraftingUsage.guide || x.ContainedUsage == CraftingUsage.capturematguide));
 
         IsAddBorderToImageAvailable = CraftingDocument.SelectedObjects?.Count() == 1;
         // The border can be added only when exactly one object is selected and it is not a guide
@@ -527,13 +519,13 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         {
             var t = item.ElementType();
 
-            if (t.Equals(CraftingElementType.SVG))
+            if (t.Equals(CraftingElementType.embeddedSvg))
                 IsBreakApartVisible = true;
 
-            if (t.Equals(CraftingElementType.Bitmap))
+            if (t.Equals(CraftingElementType.image))
                 IsRemoveBackgroundVisible = true;
             
-            if (t.Equals(CraftingElementType.GIF))
+            if (t.Equals(CraftingElementType.image))
                 IsRemoveBackgroundVisible = true;
         }
     }
@@ -544,13 +536,13 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         
         var (state, type) = CraftingDocument.GetSelectedImageElementsType();
 
-        HasMixedImageTypes = state == PathPropertyState.Mixed;
+        HasMixedImageTypes = state == PathPropertyState.mixed;
         // When there is no single type, the selection falls back to Print. When the types are
         // mixed, the overload without arguments then overrides the heading with the mixed label.
-        SetSelectedImageType(type.GetValueOrDefault(CraftingUsage.Print));
+        SetSelectedImageType(type.GetValueOrDefault(CraftingUsage.printing));
         SetSelectedImageType();
         var (guideOpacityState, guideValue) = CraftingDocument.GetSelectedImagesGuideOpacity();
-        HasMixedImageGuideOpacity = guideOpacityState == PathPropertyState.Mixed;
+        HasMixedImageGuideOpacity = guideOpacityState == PathPropertyState.mixed;
         // Both opacity properties are clamped, so a stored value outside 0.1 to 0.9 is shown
         // clamped.
         ImageGuideOpacity = guideValue;
@@ -580,7 +572,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     private void SetSelectedImageType(CraftingUsage imageType)
     {
-        var item = ImagePathItemSource.FindFirst(x => x.Key == imageType);
+        var item = ImagePathItemSource.FirstOrDefault(x => x.Key == imageType);
 
         // The item source holds only Print and Guide, so a CaptureMatGuide usage falls back to the
         // first entry.
@@ -607,21 +599,21 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         // The CaptureMatGuide case is reached only if that key is present in the selected item.
         switch (SelectedImagePathItem.Key)
         {
-            case CraftingUsage.Print:
+            case CraftingUsage.printing:
                 ImageTabIcon = FontIcons.Tab_image_print;
                 SelectedImagePathItemName = _i18n.GetString2(LanguageKeys.crafting_image_heading_image_print, "Image - Print");
                 IsImageGuideVisible = false;
                 ImageHelpID = HelpView.ID.helpid_crafting_machine_canvas_edit_panel_image_print;
                 ImageTitleHelpID = HelpView.ID.helpid_crafting_machine_canvas_image_panel_image_print_title;
                 break;
-            case CraftingUsage.Guide:
+            case CraftingUsage.guide:
                 ImageTabIcon = FontIcons.Tab_image_guide;
                 SelectedImagePathItemName = _i18n.GetString2(LanguageKeys.crafting_image_heading_image_guide, "Image - Guide");
                 IsImageGuideVisible = true;
                 ImageHelpID = HelpView.ID.helpid_crafting_machine_canvas_edit_panel_image_guide;
                 ImageTitleHelpID = HelpView.ID.helpid_crafting_machine_canvas_image_panel_image_guide_title;
                 break;
-            case CraftingUsage.CaptureMatGuide:
+            case CraftingUsage.capturematguide:
                 ImageTabIcon = FontIcons.Tab_image_guide;
                 SelectedImagePathItemName = _i18n.GetString2(LanguageKeys.crafting_image_heading_image_guide, "Image - Capture Mat Guide");
                 IsImageGuideVisible = true;

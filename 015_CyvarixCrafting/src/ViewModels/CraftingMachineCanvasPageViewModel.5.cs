@@ -1,5 +1,4 @@
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.Services.ExtensionMethods;
 using Cyvarix.Crafting.Extensions;
 using quasaBex.App.Shared.Services;
 using System;
@@ -18,20 +17,12 @@ using CommunityToolkit.Mvvm.Input;
 using static Microsoft.Maui.ApplicationModel.Permissions;
 using SkiaSharp;
 using Camera.MAUI;
-using quasaBex.Crafting;
 using Microsoft.Extensions.Logging;
-using Cyvarix.Crafting.Controls;
-using quasaBex.Crafting.Commands.CommandUndoStack;
-using static Cyvarix.Crafting.ViewModels.CraftingMachineCanvasPageViewModel.PageUIHandler;
-using Cyvarix.Crafting.Views.Shared;
-using Cyvarix.Crafting.Services.Helper;
-using Cyvarix.Crafting.Platform;
 using Cyvarix.Crafting.Views.Modals;
 using System.Runtime.CompilerServices;
 using Microsoft.Maui.ApplicationModel.Communication;
 using System.Collections;
 using Microsoft.Maui.Devices;
-using static Cyvarix.Crafting.ViewModels.CraftingMachineCanvasPageViewModel;
 
 #if WINDOWS
 using Windows.Graphics.Printing;
@@ -122,7 +113,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     private async Task<bool> ConvertSelectedEmbeddedSvgsToCuttingPaths()
     {
         ExtractPathsStatus status = CraftingDocument.ConvertSelectedEmbeddedSvgsToCuttingPaths();
-        if (status == ExtractPathsStatus.Empty)
+        if (status == ExtractPathsStatus.failed_no_valid_paths_found)
         {
             await _pageDialogService.DisplayAlertOnMainThreadAsync(
                 _i18n.GetString2(LanguageKeys.crafting_convert_to_cutting_paths, "Convert to Cutting Paths"),
@@ -138,7 +129,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     private async Task<bool> ConvertSelectedEmbeddedSvgsToPrints()
     {
         ExtractPathsStatus status = CraftingDocument.ConvertSelectedEmbeddedSvgsToPrints();
-        if (status == ExtractPathsStatus.Empty)
+        if (status == ExtractPathsStatus.failed_no_valid_paths_found)
         {
             await _pageDialogService.DisplayAlertOnMainThreadAsync(
                 _i18n.GetString2(LanguageKeys.crafting_convert_to_prints, "Convert to Prints"),
@@ -154,7 +145,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     private async Task<bool> ConvertSelectedEmbeddedSvgsToPens()
     {
         ExtractPathsStatus status = CraftingDocument.ConvertSelectedEmbeddedSvgsToPens();
-        if (status == ExtractPathsStatus.Empty)
+        if (status == ExtractPathsStatus.failed_no_valid_paths_found)
         {
             await _pageDialogService.DisplayAlertOnMainThreadAsync(
                 _i18n.GetString2(LanguageKeys.crafting_convert_to_pen_paths, "Convert to Pen Paths"),
@@ -194,7 +185,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         // embedded svgs        
         else
         {
-            await ConvertEmbeddedSvgsToCuttingPathsWithUndo();
+            await ConvertAndAddNode();
         }
     }
 
@@ -394,7 +385,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
                 return false;
             }
 
-            return SelectedLetteringProperties.Alignment == LetteringAlignment.Left;
+            return SelectedLetteringProperties.Alignment == LetteringAlignment.left;
         }
     }
 
@@ -407,7 +398,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
                 return false;
             }
 
-            return SelectedLetteringProperties.Alignment == LetteringAlignment.Center;
+            return SelectedLetteringProperties.Alignment == LetteringAlignment.center;
         }
     }
 
@@ -421,7 +412,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             }
 
 
-            return SelectedLetteringProperties.Alignment == LetteringAlignment.Right;
+            return SelectedLetteringProperties.Alignment == LetteringAlignment.right;
         }
     }
 
@@ -456,6 +447,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
         var currentPlatform = DeviceInfo.Platform;
 
+#if WINDOWS
         if (currentPlatform.Equals(DevicePlatform.WinUI) ||
             currentPlatform.Equals(DevicePlatform.Android))
         {
@@ -474,6 +466,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             }
         }
         else
+#endif
         {
             var result = await Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions
                 .GetService<CommunityToolkit.Maui.Core.IPopupService>(Microsoft.Maui.Controls.Application.Current
@@ -545,12 +538,12 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             {
                 UpdateCraftingDocumentLetters(() =>
                 {
-                    CraftingDocument.ConvertLettersToPaths();
+                    CraftingDocument.ConvertLetteringToPaths();
                     // explicitly inform the ui that something has changed
                     SvgElementCounter += 1;
 
                     SelectedSvgElementCounter += 1;
-                    UpdateDesignFileNameFromElement();
+                    GetCraftingPathSettings();
                 });
             }
 
@@ -632,7 +625,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             SizeInMm = 21m,
             Gap = 0,
             LineHeight = 1.2f,
-            Alignment = LetteringAlignment.Left
+            Alignment = LetteringAlignment.left
         };
     }
 

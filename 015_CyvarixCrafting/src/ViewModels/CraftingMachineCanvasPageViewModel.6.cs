@@ -5,28 +5,19 @@ using System.Text.RegularExpressions;
 using System.Windows.Input;
 using Cyvarix.Crafting.Cutter;
 using Cyvarix.Crafting.Extensions;
-using Cyvarix.Crafting.Graphics;
-using Cyvarix.Crafting.Helpers;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.Services.Apis;
 using Cyvarix.Crafting.Utility;
 using Cyvarix.Crafting.Views;
 using Cyvarix.Crafting.Views.Modals;
-using Cyvarix.Crafting.Views.SubToolbar;
 using CraftingDocumentNS;
 using CommunityToolkit.Maui.Core;
 using Microsoft.Maui.Dispatching;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Services;
 using quasaBex.App.Shared.Utility;
-using quasaBex.Crafting.Document.Export;
 using quasaBex.SewingAssistant;
-using quasaBex.SewingAssistant.Elements;
 using quasaBex.SewingAssistant.Models;
-using quasaBex.SewingAssistant.Models.v2;
-using quasaBex.SewingAssistant.Models.v3;
-using quasaBex.SewingAssistant.Util;
 using quasaBex.SewingAssistant.Views;
 using Newtonsoft.Json;
 using SkiaSharp;
@@ -165,6 +156,18 @@ namespace Cyvarix.Crafting.ViewModels
             Update_PopulateFilmstrip_SaveCCM();
         }
 
+        /// <summary>
+        /// Runs a change of the lettering (as converting it to paths) as one undo step.
+        /// </summary>
+        void UpdateCraftingDocumentLetters(Action mutation)
+        {
+            var add = CraftingDocument!.MakeAddPreUndoFunction();
+            CraftingDocument!.CloneElementsBeforeMutation();
+            mutation();
+            add();
+            Update_PopulateFilmstrip_SaveCCM();
+        }
+
         private string FontFamilyKeyToFamily(string fontFamilyKey)
         {
             // If no font matches the key, this returns the placeholder "???" rather than null.
@@ -210,7 +213,7 @@ namespace Cyvarix.Crafting.ViewModels
             {
                 foreach (var address in ipAddresses)
                 {
-                    list.Add((address.ipAddress, address.displayName));
+                    list.Add((address.ip, address.displayName));
                 }
             }
             devices = list;
@@ -314,13 +317,13 @@ namespace Cyvarix.Crafting.ViewModels
 
             foreach (var item in ipAddresses)
             {
-                var ip = item.ipAddress;
+                var ip = item.ip;
                 var displayName = item.displayName;
 
                 var response = await ReachableDevices.CheckHostIsCyreRaMachine(ip);
                 // The machine is matched by MAC address, so a cutter whose IP has changed is still
                 // found.
-                if (response == null || response.Value.macAddress != machine.MacAddress)
+                if (response == null || response.Value.MacAddress != machine.MacAddress)
                 {
                     continue; // skip if not Momento or not the same Momento
                 }

@@ -1,10 +1,8 @@
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Views;
-using Cyvarix.Crafting.Views.Tools;
 using System.Windows.Input;
 using System.Timers;
-using Cyvarix.Crafting.Utils;
 using System.Linq;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
@@ -14,13 +12,10 @@ using Cyvarix.Crafting.ViewModels.Modals;
 using quasaBex.App.Shared.Services;
 using quasaBex.App.Shared.ViewModels;
 using quasaBex.App.Shared.Views;
-using quasaBex.App.Shared.Utils;
 using System.Collections.Generic;
 using System;
-using LanguageKeys = Cyvarix.Crafting.Services.II18nConstants.LanguageKeys;
 using quasaBex.SewingAssistant;
 using CraftingDocumentNS;
-using ImTools;
 
 namespace Cyvarix.Crafting.ViewModels
 {
@@ -33,20 +28,20 @@ namespace Cyvarix.Crafting.ViewModels
             // falls back to the English text when no translation is found.
             CraftingPathItemSource = new[]
             {
-                new CraftingPathTypeItem() { Key = CraftingPathType.Print, Text = _i18n.GetString2(LanguageKeys.common_label_print, "Print") },
-                new CraftingPathTypeItem() { Key = CraftingPathType.Pen, Text = _i18n.GetString2(LanguageKeys.common_label_pen, "Pen") },
-                new CraftingPathTypeItem() { Key = CraftingPathType.Cut, Text = _i18n.GetString2(LanguageKeys.common_label_cut, MenuBtn_Cut) },
-                new CraftingPathTypeItem() { Key = CraftingPathType.PerforatedCut, Text = _i18n.GetString2(LanguageKeys.crafting_project_path_Perforated_Cut, "Perforated Cut") },
-                new CraftingPathTypeItem() { Key = CraftingPathType.Score, Text = _i18n.GetString2(LanguageKeys.crafting_project_path_score, "Score") },
-                new CraftingPathTypeItem() { Key = CraftingPathType.Engrave, Text = _i18n.GetString2(LanguageKeys.crafting_project_path_engrave, "Engrave") },
-                new CraftingPathTypeItem() { Key = CraftingPathType.Deboss, Text = _i18n.GetString2(LanguageKeys.crafting_project_path_deboss, "Deboss") },
-                new CraftingPathTypeItem() { Key = CraftingPathType.Guide, Text = _i18n.GetString2(LanguageKeys.crafting_image_dropdown_guide, "Guide") },
+                new CraftingPathTypeItem() { Key = CraftingPathType.print, Text = _i18n.GetString2(LanguageKeys.common_label_print, "Print") },
+                new CraftingPathTypeItem() { Key = CraftingPathType.pen, Text = _i18n.GetString2(LanguageKeys.common_label_pen, "Pen") },
+                new CraftingPathTypeItem() { Key = CraftingPathType.cut, Text = _i18n.GetString2(LanguageKeys.common_label_cut, MenuBtn_Cut) },
+                new CraftingPathTypeItem() { Key = CraftingPathType.perforated_cut, Text = _i18n.GetString2(LanguageKeys.crafting_project_path_Perforated_Cut, "Perforated Cut") },
+                new CraftingPathTypeItem() { Key = CraftingPathType.score, Text = _i18n.GetString2(LanguageKeys.crafting_project_path_score, "Score") },
+                new CraftingPathTypeItem() { Key = CraftingPathType.engrave, Text = _i18n.GetString2(LanguageKeys.crafting_project_path_engrave, "Engrave") },
+                new CraftingPathTypeItem() { Key = CraftingPathType.deboss, Text = _i18n.GetString2(LanguageKeys.crafting_project_path_deboss, "Deboss") },
+                new CraftingPathTypeItem() { Key = CraftingPathType.guide, Text = _i18n.GetString2(LanguageKeys.crafting_image_dropdown_guide, "Guide") },
             };
 
             // Cut is the initial selection. GetCraftingPathSettings replaces it with the
             // selection's real type once it runs.
             SelectedCraftingPathItem =
-                CraftingPathItemSource.FindFirst(x => x.Key == CraftingPathType.Cut);
+                CraftingPathItemSource.FirstOrDefault(x => x.Key == CraftingPathType.cut);
 
             // Pen choices come from the materials service rather than a fixed list, so the list
             // can be empty. SetCraftingPathElementProperties handles that case when converting to
@@ -75,7 +70,7 @@ namespace Cyvarix.Crafting.ViewModels
             };
 
             SelectedCraftingPathColourItem =
-                CraftingGuideColorItemSource.FindFirst(x => x.Key == CraftingDocumentNS.CraftingGuideColor.Red);
+                CraftingGuideColorItemSource.FirstOrDefault(x => x.Key == CraftingDocumentNS.CraftingGuideColor.Red);
 
 
             // These start as empty properties and black material, and stay that way until
@@ -107,7 +102,7 @@ namespace Cyvarix.Crafting.ViewModels
             get
             {
                 if (HasMixedPathTypes) return false;
-                if (SelectedCraftingPathItem.Key != CraftingPathType.Print) return false;
+                if (SelectedCraftingPathItem.Key != CraftingPathType.print) return false;
                 return true;
             }
         }
@@ -117,7 +112,7 @@ namespace Cyvarix.Crafting.ViewModels
             get
             {
                 if (HasMixedPathTypes) return false;
-                if (SelectedCraftingPathItem.Key != CraftingPathType.Pen) return false;
+                if (SelectedCraftingPathItem.Key != CraftingPathType.pen) return false;
                 return true;
             }
         }
@@ -127,7 +122,7 @@ namespace Cyvarix.Crafting.ViewModels
             get
             {
                 if (HasMixedPathTypes) return false;
-                if (SelectedCraftingPathItem.Key != CraftingPathType.Cut) return false;
+                if (SelectedCraftingPathItem.Key != CraftingPathType.cut) return false;
                 return true;
             }
         }
@@ -137,7 +132,7 @@ namespace Cyvarix.Crafting.ViewModels
             get
             {
                 if (HasMixedPathTypes) return false;
-                if (SelectedCraftingPathItem.Key != CraftingPathType.PerforatedCut) return false;
+                if (SelectedCraftingPathItem.Key != CraftingPathType.perforated_cut) return false;
                 return true;
             }
         }
@@ -147,7 +142,7 @@ namespace Cyvarix.Crafting.ViewModels
             get
             {
                 if (HasMixedPathTypes) return false;
-                if (SelectedCraftingPathItem.Key != CraftingPathType.Score) return false;
+                if (SelectedCraftingPathItem.Key != CraftingPathType.score) return false;
                 return true;
             }
         }
@@ -157,7 +152,7 @@ namespace Cyvarix.Crafting.ViewModels
             get
             {
                 if (HasMixedPathTypes) return false;
-                if (SelectedCraftingPathItem.Key != CraftingPathType.Engrave) return false;
+                if (SelectedCraftingPathItem.Key != CraftingPathType.engrave) return false;
                 return true;
             }
         }
@@ -167,7 +162,7 @@ namespace Cyvarix.Crafting.ViewModels
             get
             {
                 if (HasMixedPathTypes) return false;
-                if (SelectedCraftingPathItem.Key != CraftingPathType.Deboss) return false;
+                if (SelectedCraftingPathItem.Key != CraftingPathType.deboss) return false;
                 return true;
             }
         }
@@ -177,7 +172,7 @@ namespace Cyvarix.Crafting.ViewModels
             get
             {
                 if (HasMixedPathTypes) return false;
-                if (SelectedCraftingPathItem.Key != CraftingPathType.Guide) return false;
+                if (SelectedCraftingPathItem.Key != CraftingPathType.guide) return false;
                 return true;
             }
         }
@@ -223,7 +218,6 @@ namespace Cyvarix.Crafting.ViewModels
             CraftingPathName = CraftingPathName?.TrimEnd('\r', '\n', '\u2028');
         }
 
-        private Views.HelpView.ID _pathTitleHelpID;
 
         public Views.HelpView.ID PathTitleHelpID
         {
@@ -257,7 +251,7 @@ namespace Cyvarix.Crafting.ViewModels
         internal void SetDefaultLetteringPathProperties()
         {
             string penType = null;
-            if (PathType == CraftingDocumentNS.CraftingPathType.Pen)
+            if (PathType == CraftingDocumentNS.CraftingPathType.pen)
             {
                 penType = PenType;
             }
@@ -271,7 +265,7 @@ namespace Cyvarix.Crafting.ViewModels
             }
 
             float? strokeOpacity = null;
-            if (PathType == CraftingDocumentNS.CraftingPathType.Guide
+            if (PathType == CraftingDocumentNS.CraftingPathType.guide
                 || PathType == CraftingDocumentNS.CraftingPathType.Image)
             {
                 strokeOpacity = PathGuideOpacity;
@@ -284,7 +278,7 @@ namespace Cyvarix.Crafting.ViewModels
             }
 
             CraftingDocumentNS.CraftingGuideColor? guideColor = null;
-            if (PathType == CraftingDocumentNS.CraftingPathType.Guide)
+            if (PathType == CraftingDocumentNS.CraftingPathType.guide)
             {  
                 guideColor = GuideColor;
             }
@@ -716,11 +710,11 @@ namespace Cyvarix.Crafting.ViewModels
         {
             switch (newPathType)
             {
-                case CraftingDocumentNS.CraftingPathType.Print:
+                case CraftingDocumentNS.CraftingPathType.print:
                     CraftingDocument.ConvertSelectedPathsToPrint();
                     break;
 
-                case CraftingDocumentNS.CraftingPathType.Pen:
+                case CraftingDocumentNS.CraftingPathType.pen:
                     // New pen paths take the first listed pen. If the service returned no pens,
                     // they get an empty key and a 1 mm width.
                     var penItem = CraftingPathPenItemSource.FirstOrDefault();
@@ -729,27 +723,27 @@ namespace Cyvarix.Crafting.ViewModels
                     CraftingDocument.ConvertSelectedPathsToPen(newPen, newPenWidth);
                     break;
 
-                case CraftingDocumentNS.CraftingPathType.Cut:
+                case CraftingDocumentNS.CraftingPathType.cut:
                     CraftingDocument.ConvertSelectedPathsToCut();
                     break;
 
-                case CraftingDocumentNS.CraftingPathType.PerforatedCut:
+                case CraftingDocumentNS.CraftingPathType.perforated_cut:
                     CraftingDocument.ConvertSelectedPathsToPerforatedCut();
                     break;
 
-                case CraftingDocumentNS.CraftingPathType.Score:
+                case CraftingDocumentNS.CraftingPathType.score:
                     CraftingDocument.ConvertSelectedPathsToScore();
                     break;
 
-                case CraftingDocumentNS.CraftingPathType.Engrave:
+                case CraftingDocumentNS.CraftingPathType.engrave:
                     CraftingDocument.ConvertSelectedPathsToEngrave();
                     break;
 
-                case CraftingDocumentNS.CraftingPathType.Deboss:
+                case CraftingDocumentNS.CraftingPathType.deboss:
                     CraftingDocument.ConvertSelectedPathsToDeboss();
                     break;
 
-                case CraftingDocumentNS.CraftingPathType.Guide:
+                case CraftingDocumentNS.CraftingPathType.guide:
                     CraftingDocument.ConvertSelectedPathsToGuide();
                     break;
 
@@ -773,20 +767,20 @@ namespace Cyvarix.Crafting.ViewModels
             var (hasPathProperties, selectedPathProperties) = CraftingDocument.GetSelectedPathProperties();
             // HasMixedPathTypes must be set before SetSelectedCraftingPathType and the bump at the
             // end, because the Is… getters read it.
-            HasMixedPathTypes = (selectedPathProperties.PathTypeState == CraftingDocumentNS.PathPropertyState.Mixed);
+            HasMixedPathTypes = (selectedPathProperties.PathTypeState == CraftingDocumentNS.PathPropertyState.mixed);
             PathType = selectedPathProperties.PathType;
             SetSelectedCraftingPathType(PathType);
 
             SelectedDropDown(SelectedCraftingPathItem.Key);
 
             // Pen type.
-            HasMixedPenTypes = (selectedPathProperties.PenTypeState == CraftingDocumentNS.PathPropertyState.Mixed);
+            HasMixedPenTypes = (selectedPathProperties.PenTypeState == CraftingDocumentNS.PathPropertyState.mixed);
             PenType = selectedPathProperties.PenType;
             SetSelectedCraftingPenType(PenType);
 
             // Stroke.
             var (strokeColorState, strokeColor) = CraftingDocument.GetSelectedPathStrokeColor();
-            HasMixedStrokeColors = (strokeColorState == CraftingDocumentNS.PathPropertyState.Mixed);
+            HasMixedStrokeColors = (strokeColorState == CraftingDocumentNS.PathPropertyState.mixed);
             // A null stroke colour means the selection has no stroke. It is shown as black, but
             // HasStrokeColor stays false, and the stroke-size control follows the same flag.
             HasStrokeColor = strokeColor.HasValue;
@@ -795,19 +789,19 @@ namespace Cyvarix.Crafting.ViewModels
             StrokeColor = Microsoft.Maui.Graphics.Color.FromArgb(strokeColor.Value.Hex);
 
             var (strokeWidthState, strokeWidthInMm) = CraftingDocument.GetSelectedPathStrokeWidth();
-            HasMixedStrokeWidths = (strokeWidthState == CraftingDocumentNS.PathPropertyState.Mixed);
+            HasMixedStrokeWidths = (strokeWidthState == CraftingDocumentNS.PathPropertyState.mixed);
             // Default stroke width is 1mm.
             strokeWidthInMm ??= 1;
             StrokeWidthInMm = strokeWidthInMm.Value;
 
             var (strokeCutLengthState, strokeCutLengthInMm) = CraftingDocument.GetSelectedPathStrokeCutLength();
-            HasMixedStrokeCutLengths = (strokeCutLengthState == CraftingDocumentNS.PathPropertyState.Mixed);
+            HasMixedStrokeCutLengths = (strokeCutLengthState == CraftingDocumentNS.PathPropertyState.mixed);
             // Default stroke cut length is 3mm.
             strokeCutLengthInMm ??= 3.0f;
             StrokeCutLengthInMm = strokeCutLengthInMm.Value;
 
             var (strokeGapLengthState, strokeGapLengthInMm) = CraftingDocument.GetSelectedPathStrokeGapLength();
-            HasMixedStrokeGapLengths = (strokeGapLengthState == CraftingDocumentNS.PathPropertyState.Mixed);
+            HasMixedStrokeGapLengths = (strokeGapLengthState == CraftingDocumentNS.PathPropertyState.mixed);
             // Default stroke gap length is 3mm.
             strokeGapLengthInMm ??= 3.0f;
             StrokeGapLengthInMm = strokeGapLengthInMm.Value;
@@ -820,19 +814,19 @@ namespace Cyvarix.Crafting.ViewModels
             PathGuideOpacity = pathStrokeOpacity.Value;
 
             var (fillColorState, fillColor) = CraftingDocument.GetSelectedPathFillColor();
-            HasMixedFillColors = (fillColorState == CraftingDocumentNS.PathPropertyState.Mixed);
+            HasMixedFillColors = (fillColorState == CraftingDocumentNS.PathPropertyState.mixed);
             // No fill is shown as white while HasFillColor stays false.
             HasFillColor = fillColor.HasValue;
             fillColor ??= new CraftingDocumentNS.CraftingDocumentRGB() { r = 255, g = 255, b = 255 };
             FillColor = Microsoft.Maui.Graphics.Color.FromArgb(fillColor.Value.Hex);
 
             var (guideColorState, guideColor) = CraftingDocument.GetSelectedPathGuideColor();
-            HasMixedGuideColors = (guideColorState == CraftingDocumentNS.PathPropertyState.Mixed);
+            HasMixedGuideColors = (guideColorState == CraftingDocumentNS.PathPropertyState.mixed);
             guideColor ??= CraftingDocumentNS.CraftingGuideColor.Red;
             SetSelectedGuideColor(guideColor.Value);
 
             var (materialColorState, materialColor) = CraftingDocument.GetSelectedPathMaterialColor();
-            HasMixedMaterialColors = (materialColorState == CraftingDocumentNS.PathPropertyState.Mixed);
+            HasMixedMaterialColors = (materialColorState == CraftingDocumentNS.PathPropertyState.mixed);
             materialColor ??= new CraftingDocumentNS.CraftingDocumentRGB() { r = 255, g = 255, b = 255 };
             MaterialColor = Microsoft.Maui.Graphics.Color.FromArgb(materialColor.Value.Hex);
 

@@ -1,26 +1,20 @@
+using System.Windows.Input;
 using Camera.MAUI;
 using CommunityToolkit.Mvvm.Messaging;
 using CraftingDocumentNS;
-using Cyvarix.Crafting.Helpers;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Repositories;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Views;
+using Cyvarix.Crafting.Views.Controls;
 using Microsoft.VisualBasic;
 using quasaBex.App.Shared;
 using quasaBex.App.Shared.Services;
-using quasaBex.Models.Cloud;
 using SkiaSharp;
-using quasaBex.Crafting.Document;
 using UglyToad.PdfPig;
 using UglyToad.PdfPig.Core;
-using Cyvarix.Crafting.Helpers.RapidBounds;
 using Microsoft.Maui.Graphics.Platform;
-using ImTools;
 using Microsoft.Maui.Controls.Shapes;
 using MetadataExtractor;
-using quasaBex.SewingAssistant.Device;
-using ColorPicker;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Mopups.Services;
 
@@ -360,18 +354,18 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     {
         // These values are stored in preferences, so they persist across app restarts. Null means
         // not set.
-        get => _preferences.Get(nameof (CraftingProjectID), null);
+        get => _preferences.Get<string>(nameof (CraftingProjectID), null);
         set => _preferences.Set(nameof (CraftingProjectID), value);
     }
     public string FileID
     {
-        get => _preferences.Get(nameof (FileID), null);
+        get => _preferences.Get<string>(nameof (FileID), null);
         set => _preferences.Set(nameof (FileID), value);
     }
 
     public string FolderPath
     {
-        get => _preferences.Get(nameof (FolderPath), null);
+        get => _preferences.Get<string>(nameof (FolderPath), null);
         set => _preferences.Set(nameof (FolderPath), value);
     }
 
@@ -593,7 +587,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         var selectedPaths = CraftingDocument.SelectedObjects.Where(x=>x is ICraftingElementLeaf).Select(x => x as ICraftingDocumentPathElement);
         // All() is true for an empty sequence. So with no selected leaves, the selection is
         // treated as guide-only and the border stays disabled.
-        var hasGuidePathElement = selectedPaths.All(x => x is { PathType: CraftingPathType.Guide or CraftingPathType.Image });
+        var hasGuidePathElement = selectedPaths.All(x => x is { PathType: CraftingPathType.guide or CraftingPathType.Image });
         var selection = CraftingDocument.SelectedObjects;
 
         IsAddBorderPathElementEnabled = selection != null && selection.Count() == 1 && !hasGuidePathElement;
@@ -602,7 +596,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     private void SetSelectedCraftingPathType(CraftingPathType pathType)
     {
-        var pathItem = CraftingPathItemSource.FindFirst(x => x.Key == PathType);
+        var pathItem = CraftingPathItemSource.FirstOrDefault(x => x.Key == PathType);
         // Falls back to the first entry when no item matches the key.
         pathItem ??= CraftingPathItemSource.First();
 
@@ -614,7 +608,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     private void SetSelectedCraftingPenType(string penType)
     {
-        var penTypeItem = CraftingPathPenItemSource.FindFirst(x => x.Key == penType);
+        var penTypeItem = CraftingPathPenItemSource.FirstOrDefault(x => x.Key == penType);
         penTypeItem ??= CraftingPathPenItemSource.FirstOrDefault();
         
         if (penTypeItem == null)
@@ -626,7 +620,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     private void SetSelectedGuideColor(CraftingGuideColor guideColor)
     {
         GuideColor = guideColor;
-        var guideColorItem = CraftingGuideColorItemSource.FindFirst(x => x.Key == guideColor);
+        var guideColorItem = CraftingGuideColorItemSource.FirstOrDefault(x => x.Key == guideColor);
         guideColorItem ??= CraftingGuideColorItemSource.First();
 
         if (guideColorItem == null)
@@ -666,58 +660,58 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         
         switch (craftingPathType)
         {
-            case CraftingPathType.Cut:
-                PathTabIcon = Models.FontIcons.Tab_path_print;
+            case CraftingPathType.cut:
+                PathTabIcon = FontIcons.Tab_path_print;
                 EditPanelHeader = _i18n.GetString2(LanguageKeys.crafting_project_path_header_path_print, "Path - Print");
                 PathTitleHelpID = HelpView.ID.helpid_crafting_machine_canvas_edit_panel_path_view_label_path_title_print;
                 break;
 
-            case CraftingPathType.Pen:
-                PathTabIcon = Models.FontIcons.Tab_path_pen;
+            case CraftingPathType.pen:
+                PathTabIcon = FontIcons.Tab_path_pen;
                 EditPanelHeader = _i18n.GetString2(LanguageKeys.crafting_project_path_header_path_pen, "Path - Pen");
                 PathTitleHelpID = HelpView.ID.helpid_crafting_machine_canvas_edit_panel_path_view_label_path_title_pen;
                 break;
             // The Drag type maps to the "Cut" tab, icon and help ID, while the Cut type maps to
             // "Print".
             case CraftingPathType.Drag:
-                PathTabIcon = Models.FontIcons.Tab_path_cut;
+                PathTabIcon = FontIcons.Tab_path_cut;
                 EditPanelHeader = _i18n.GetString2(LanguageKeys.crafting_project_path_header_path_cut, "Path - Cut");
                 PathTitleHelpID = HelpView.ID.helpid_crafting_machine_canvas_edit_panel_path_view_label_path_title_cut;
                 break;
 
-            case CraftingPathType.PerforatedCut:
-                PathTabIcon = Models.FontIcons.Tab_path_perforated_cut;
+            case CraftingPathType.perforated_cut:
+                PathTabIcon = FontIcons.Tab_path_perforated_cut;
                 EditPanelHeader =
                     _i18n.GetString2(LanguageKeys.crafting_project_path_header_path_perforated, "Path - Perforated");
                 PathTitleHelpID = HelpView.ID.helpid_crafting_machine_canvas_edit_panel_path_view_label_path_title_perforated_cut;
                 break;
 
-            case CraftingPathType.Score:
-                PathTabIcon = Models.FontIcons.Tab_path_score;
+            case CraftingPathType.score:
+                PathTabIcon = FontIcons.Tab_path_score;
                 EditPanelHeader = _i18n.GetString2(LanguageKeys.crafting_project_path_header_path_score, "Path - Score");
                 PathTitleHelpID = HelpView.ID.helpid_crafting_machine_canvas_edit_panel_path_view_label_path_title_score;
                 break;
 
-            case CraftingPathType.Engrave:
-                PathTabIcon = Models.FontIcons.Tab_path_engrave;
+            case CraftingPathType.engrave:
+                PathTabIcon = FontIcons.Tab_path_engrave;
                 EditPanelHeader = _i18n.GetString2(LanguageKeys.crafting_project_path_header_path_engrave, "Path - Engrave");
                 PathTitleHelpID = HelpView.ID.helpid_crafting_machine_canvas_edit_panel_path_view_label_path_title_engrave;
                 break;
 
-            case CraftingPathType.Deboss:
-                PathTabIcon = Models.FontIcons.Tab_path_deboss;
+            case CraftingPathType.deboss:
+                PathTabIcon = FontIcons.Tab_path_deboss;
                 EditPanelHeader = _i18n.GetString2(LanguageKeys.crafting_project_path_header_path_deboss, "Path - Deboss");
                 PathTitleHelpID = HelpView.ID.helpid_crafting_machine_canvas_edit_panel_path_view_label_path_title_deboss;
                 break;
 
-            case CraftingPathType.Guide:
-                PathTabIcon = Models.FontIcons.Tab_path_guide;
+            case CraftingPathType.guide:
+                PathTabIcon = FontIcons.Tab_path_guide;
                 EditPanelHeader = _i18n.GetString2(LanguageKeys.crafting_project_path_header_path_guide, "Path - Guide");
                 PathTitleHelpID = HelpView.ID.helpid_crafting_machine_canvas_edit_panel_path_view_label_path_title_guide;
                 break;
             // Image paths share the Guide header, icon and help ID.
             case CraftingPathType.Image:
-                PathTabIcon = Models.FontIcons.Tab_path_guide;
+                PathTabIcon = FontIcons.Tab_path_guide;
                 EditPanelHeader = _i18n.GetString2(LanguageKeys.crafting_project_path_header_path_guide, "Path - Guide");
                 PathTitleHelpID = HelpView.ID.helpid_crafting_machine_canvas_edit_panel_path_view_label_path_title_guide;
                 break;

@@ -10,14 +10,8 @@ using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 
 using Cyvarix.Crafting.Cutter;
-using Cyvarix.Crafting.Cutter.DTO;
-using Cyvarix.Crafting.Helpers;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Models.SubMenuItems;
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.Services.Current;
-using Cyvarix.Crafting.Services.Mock;
-using Cyvarix.Crafting.Utilities.Extensions;
 using Cyvarix.Crafting.ViewModels.Extensions;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.Views;
@@ -25,27 +19,20 @@ using Cyvarix.Crafting.Views.Modals;
 
 using CraftingDocumentNS;
 
-using CraftingWikiLib;
 
-using HAL.Momento;
 
 using quasaBex.App.Shared.Services;
-using quasaBex.Crafting.Document;
-using quasaBex.Crafting.Serialization.CCM;
 
 using Newtonsoft.Json;
 
 using UglyToad.PdfPig.Fonts.Type1;
 
-using UI.MyAlert.MAUI;
 
-using WinRT;
 
 
 
 #if DEBUG
 
-using Cyvarix.Crafting.Services.Debug;
 
 #endif
 
@@ -79,10 +66,10 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             _recentFiles.DeleteAutoSaveFile(localCCMFilename);
             return;
             }
-        string ccmFolder = Windows.Storage.ApplicationData.Current.LocalFolder.Path;
+        string ccmFolder = FileSystem.AppDataDirectory;
         string ccmFilePath = Path.Combine(ccmFolder, localCCMFilename + ".ccm");
         CraftingDocument.EncryptProtectedElements(EncryptionHelper);
-        string ccm = CraftingDocument.SaveCCM(encrypted: false);
+        string ccm = CraftingDocument.SaveCCM();
         using (FileStream fileStream = File.Create(ccmFilePath))
             {
             byte[] bytes = Encoding.UTF8.GetBytes(ccm);
@@ -292,7 +279,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         StartButtonEnabled = false;
         _craftingProjectMachine = null;
         VerifyUSBStatus verified;
-        if (SelectedCraftingMachine is { } machine1 && machine1.ConnectionType == CraftingMachinesItem.EConnectionType.USB)
+        if (SelectedCraftingMachine is { } machine1 && machine1.ConnectionType == CraftingMachineConnectionType.usb)
             {
             _craftingProjectMachine = machine1.Clone();
             verified = await VerifyUSBIsConnected();
@@ -365,7 +352,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         bool hasCaptureMat;
             {
             hasCaptureMat = CraftingDocument.Elements.OfType<CraftingDocumentNS.ICraftingDocumentImageElement>()
-                .Any((CraftingDocumentNS.ICraftingDocumentImageElement item) => item.ContainedUsage == CraftingUsage.CaptureMat);
+                .Any((CraftingDocumentNS.ICraftingDocumentImageElement item) => item.ContainedUsage == CraftingUsage.capturematguide);
             }
             await _navigation.NavigateAsync("PrepareProjectPopup", new Dictionary<string, object>
             {
@@ -388,6 +375,56 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         {
         await _pageDialogService.DisplayAlertAsync("", _i18n.GetString(LanguageKeys.crafting_machine_send_to_cutter_popup_display_no_connection_error_message), _i18n.GetString(LanguageKeys.emb_btn_ok));
         }
+    private enum ESubMenuItemID
+    {
+        selectNone,
+        selectAll,
+        boxSelect,
+        duplicate,
+        delete,
+        group,
+        ungroup,
+        insertFromDevice,
+        insertFromVault,
+        insertFromLibrary,
+        zoomToCanvas,
+        zoomToSelection,
+        cut,
+        copy,
+        paste,
+        addLettering,
+        insertVerticalLine,
+        insertHorizontalLine,
+        attach,
+        detach,
+        weld,
+        make_holes,
+        break_out_holes,
+        add_border,
+        insertBasicShape,
+        insertSampleDesign,
+        align_left,
+        align_right,
+        align_center,
+        align_top,
+        align_bottom,
+        align_middle,
+        distribute_horizontally,
+        distribute_vertically,
+        file_save,
+        file_save_as,
+        file_rename,
+        settings,
+        manage_machines
+    }
+
+    private enum VerifyUSBStatus
+    {
+        ok,
+        failedErrorWasShown,
+        failedShouldShowError
+    }
+
     private async Task<VerifyUSBStatus> VerifyUSBIsConnected()
         {
         IMomentoUsbFactory? usbFactory = null;
@@ -665,35 +702,35 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
                     ItemIcon = FontIcons.Cut,
                     ItemClassID = MenuBtn_Cut,
                     IsActive = false,
-                    TooltipText = _i18n.GetString(LanguageKeys.common_label_cut, MenuBtn_Cut)
+                    TooltipText = _i18n.GetString2(LanguageKeys.common_label_cut, MenuBtn_Cut)
                 },
                 new ToolbarItems
                 {
                     ItemIcon = FontIcons.Copy,
                     ItemClassID = MenuBtn_Copy,
                     IsActive = false,
-                    TooltipText = _i18n.GetString(LanguageKeys.common_label_copy, MenuBtn_Copy)
+                    TooltipText = _i18n.GetString2(LanguageKeys.common_label_copy, MenuBtn_Copy)
                 },
                 new ToolbarItems
                 {
                     ItemIcon = FontIcons.Paste,
                     ItemClassID = MenuBtn_Paste,
                     IsActive = false,
-                    TooltipText = _i18n.GetString(LanguageKeys.common_label_paste, MenuBtn_Paste)
+                    TooltipText = _i18n.GetString2(LanguageKeys.common_label_paste, MenuBtn_Paste)
                 },
                  new ToolbarItems
                 {
                     ItemIcon = FontIcons.Duplicate,
                     ItemClassID = MenuBtn_Duplicate,
                     IsActive = false,
-                    TooltipText = _i18n.GetString(LanguageKeys.common_lable_duplicate, MenuBtn_Duplicate)
+                    TooltipText = _i18n.GetString2(LanguageKeys.common_lable_duplicate, MenuBtn_Duplicate)
                 },
                 new ToolbarItems
                 {
                     ItemIcon = FontIcons.Delete,
                     ItemClassID = MenuBtn_Delete,
                     IsActive = false,
-                    TooltipText = _i18n.GetString(LanguageKeys.common_label_delete, MenuBtn_Delete)
+                    TooltipText = _i18n.GetString2(LanguageKeys.common_label_delete, MenuBtn_Delete)
                 },
             };
         return data;

@@ -16,36 +16,18 @@ namespace Cyvarix.Crafting.ViewModels;
 
 public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMenuViewModel, IHelpViewModel, IToolbarViewModel, ITopLeftBarViewModel, ITopRightBarViewModel, IZoomToolBarViewModel, INavigationParameterReceiver, INavigatedFrom, IMultiplyPanelPageViewModel
 {
-    public bool IsGroupSelected { get; set; } = false;
-    public string GroupName { get; set; }
 
-    public bool CanGroup { get; set; } = false;
-    public bool CanAddBorder { get; set; } = false;
-    public bool CanUngroup { get; set; } = false;
 
-    public bool CanAttach { get; set; } = false;
-    public bool CanDetach { get; set; } = false;
-    public CraftingEditPanelTabType  MultiOrGroupTab { get; set; }
 
-    public string MultiOrGroupEditHeading { get; set; }
 
-    public HelpView.ID MultipleOrGroupHelpId { get; set; }
-    public HelpView.ID MultipleSelectNameLabelHelpId { get; set; }
-    public HelpView.ID MultipleSelectNameEntryHelpId { get; set; }
-    public HelpView.ID MultipleSelectUngroupHelpId { get; set; }
-    public HelpView.ID MultipleSelectDetachHelpId { get; set; }
-    public HelpView.ID MultipleSelectAddBorderHelpId { get; set; }
     
 
-    public ICollection<CraftingEditPanelTabItem> MultiOrGroupTabItems { get; set; }
 
     private bool _hasMixedPathTypes;
     private bool _hasMixedPenTypes;
 
-    private readonly II18n _i18n;
 
 
-    public CraftingDocumentNS.ICraftingDocument CraftingDocument { get; set; }
 
     /// <summary>
     /// Builds the edit panel tabs for the current selection in display order: one tab for the
@@ -267,7 +249,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         filteredObjectsList.Clear();
         // Comparing Any(...) with true turns a null document or selection into false, so that
         // branch is skipped.
-        var isText = CraftingDocument?.SelectedObjects?.Any(y=>CraftingElementType.textOnly == y.ElementType()) == true;
+        var isText = CraftingDocument?.SelectedObjects?.Any(y=>CraftingElementType.lettering == y.ElementType()) == true;
         if(isText)
         {
             // Text elements qualify only when their usage is neither cutting nor marking.
@@ -282,7 +264,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             && img.ContainedUsage != CraftingUsage.cutting 
             && !(img.ContainedUsage == CraftingUsage.marking )));
         }
-        var isCurve = CraftingDocument?.SelectedObjects?.Any(y =>CraftingElementType.curve == y.ElementType()) == true;
+        var isCurve = CraftingDocument?.SelectedObjects?.Any(y =>CraftingElementType.path == y.ElementType()) == true;
         if (isCurve)
         {
             filteredObjectsList.AddRange(CraftingDocument?.SelectedObjects?.Where(x => x is ICraftingDocumentImageElement img 
@@ -292,7 +274,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         }
         // For lettering or collection selections, only path elements whose type is neither Curve
         // nor Text are counted.
-        var ismultiOrGroup = CraftingDocument?.SelectedObjects?.Any(y =>CraftingElementType.interfaceLetteringElement == y.ElementType() || CraftingElementType.collection == y.ElementType()) == true;
+        var ismultiOrGroup = CraftingDocument?.SelectedObjects?.Any(y =>CraftingElementType.lettering == y.ElementType() || CraftingElementType.group == y.ElementType()) == true;
         if (ismultiOrGroup)
         {
             filteredObjectsList.AddRange(CraftingDocument?.SelectedObjects?.Where(x => x is ICraftingDocumentPathElement path 
@@ -330,7 +312,6 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         set => SetProperty(ref _hasStrokeColor, value);
     }
 
-    private Color _strokeColor;
     public Color StrokeColor
     {
         get => _strokeColor;
@@ -347,7 +328,6 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     /// <summary>
     /// Stroke width, cut length and gap length are in millimetres, as the property names state.
     /// </summary>
-    private float _strokeWidthInMm;
     public float StrokeWidthInMm
     {
         get => _strokeWidthInMm;
@@ -361,7 +341,6 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         set => SetProperty(ref _hasMixedStrokeCutLengths, value);
     }
     
-    private float _strokeCutLengthInMm;
     public float StrokeCutLengthInMm
     {
         get => _strokeCutLengthInMm;
@@ -375,7 +354,6 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         set => SetProperty(ref _hasMixedStrokeGapLengths, value);
     }
     
-    private float _strokeGapLengthInMm;
     public float StrokeGapLengthInMm
     {
         get => _strokeGapLengthInMm;
@@ -403,7 +381,6 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         set => SetProperty(ref _hasFillColor, value);
     }
 
-    private Color _fillColor;
     public Color FillColor
     {
         get => _fillColor;
@@ -426,7 +403,6 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     /// </summary>
     public CraftingDocumentNS.CraftingGuideColor GuideColor { get; set; }
     
-    private float _pathGuideOpacity;
     public float PathGuideOpacity
     {
         get => _pathGuideOpacity;
@@ -443,7 +419,6 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         set => SetProperty(ref _hasMixedMaterialColors, value);
     }
 
-    private Color _materialColor;
     public Color MaterialColor
     {
         get => _materialColor;
@@ -487,7 +462,6 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         set => SetProperty(ref _isAddBorderPathElementVisible, value);
     }
 
-    private bool _isAddBorderPathElementEnabled;
     public bool IsAddBorderPathElementEnabled
     {
         get => _isAddBorderPathElementEnabled;

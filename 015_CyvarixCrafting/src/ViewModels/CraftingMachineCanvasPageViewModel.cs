@@ -1,24 +1,18 @@
+using CraftingDocumentNS;
 using System.Collections;
+using System.Collections.ObjectModel;
 using System.Runtime.InteropServices;
 using System.Text.Json;
-using Cyvarix.Crafting.Constants;
-using Cyvarix.Crafting.CraftingDocument;
-using Cyvarix.Crafting.Messages;
-using Cyvarix.Crafting.Messages.CraftingMachine;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.Services.CraftingGuideType;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.Views;
 using Microsoft.Extensions.DependencyInjection;
-using quasaBex.Crafting.Document;
 using Mopups.Interfaces;
 using Mopups.Models;
 using Mopups.Services;
 using quasaBex.App.Shared.Services;
-using QuasaBex.Serialization.CCMF.Machines;
 using SkiaSharp;
-using CraftingDocumentNS = Cyvarix.Crafting.CraftingDocument;
 
 
 namespace Cyvarix.Crafting.ViewModels;
@@ -31,7 +25,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     private const string TopLeftBarCID_UndoButton = "UndoButton";
     private const string TopLeftBarCID_RedoButton = "RedoButton";
     private ICraftingDocument _craftingDocument;
-    public (SKPoint, SKPoint)? zoomToRectanglePoints;
+    public (SKPoint start, SKPoint end)? zoomToRectanglePoints;
 
     #region Fields.  
     bool _hasSelection;
@@ -52,6 +46,66 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     private bool isRenameEnabled;
     private bool HasElementsFlag;
     private CraftingTouchMode _craftingTouchMode;
+    // Fields the pieces use, as the older copy of this class declares them.
+    private QuasaBexMessageHandler<CraftingMachineCanvasPageViewModel> _quasaBexMsgHandler;
+    private bool isForPrinting;
+    private SKPoint originalPosition;
+    private bool moved;
+    int _changeCraftingImageGuideOpacityCounter;
+    int _changeCraftingCapturedMatImageGuideOpacityCounter;
+    private CraftingDocumentNS.LetteringProperties SelectedLetteringProperties;
+    int _isInUpdateLettering;
+    int _isFilmstripSpinnerVisibleCounter;
+    bool _hasMixedLetteringAlignment;
+    int _changeLettersCounter;
+    int _changeCraftingPathGuideOpacityCounter;
+    int _changeCraftingPathGapLengthCounter;
+    int _changeCraftingPathCutLengthCounter;
+    private string _selectedImagePathItemName;
+    private ImagePathTypeItem _selectedImagePathItem;
+    private CraftingFontStyle _selectedFontStyle;
+    private CraftingPathPenTypeItem _selectedCraftingPathPenItem;
+    private CraftingPathTypeItem _selectedCraftingPathItem;
+    private CraftingPathColorItem _selectedCraftingPathColourItem;
+    private HelpView.ID _multipleSelectUngroupHelpId;
+    private HelpView.ID _multipleSelectNameLabelHelpId;
+    private HelpView.ID _multipleSelectNameEntryHelpId;
+    private HelpView.ID _multipleSelectDetachHelpId;
+    private HelpView.ID _multipleSelectAddBorderHelpId;
+    private HelpView.ID _multipleOrGroupEditHelpID;
+    private ICollection<CraftingEditPanelTabItem> _multiOrGroupTabItems;
+    private CraftingEditPanelTabType _multiOrGroupTab;
+    private string _multiOrGroupEditHeading;
+    private string _letteringText;
+    private bool _letteringReverse;
+    private double _letteringLineHeight;
+    private int _letteringGap;
+    private ICollection<CraftingFontStyle> _letteringFontStyles;
+    private string _letteringFont;
+    bool _isRemoveBackgroundVisible;
+    private bool _isImageGuideVisible;
+    private bool _isGroupSelected;
+    bool _isBreakApartVisible;
+    bool _hasMixedLetteringSize;
+    bool _hasMixedLetteringLineHeight;
+    bool _hasMixedLetteringGap;
+    bool _hasMixedImageTypes = false;
+    private bool _hasMixedFonts;
+    bool _hasMixedFontStyle;
+    bool _hasLetteringText;
+    private bool _hasGroupedElements;
+    private bool _hasAttachedElements;
+    private string _groupName;
+    private ObservableCollection<FilmStripCraftingItem> _filmStrip;
+    private string _craftingImageName;
+    private bool _canUngroup;
+    private bool _canGroup;
+    private bool _canDetach;
+    private bool _canAttach;
+    private bool _canAddBorder;
+    int _filmstripUpdateCounter;
+    bool _hasCaptureMatGuide;
+    public const string DefaultLetteringFontName = "Avenir";
     private double _selectionWidth;
     private double _selectionHeight;
     private bool _canTransformLockProportions;
@@ -223,13 +277,13 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         // On Windows the suggested name gets a " (Windows)" suffix before the extension, e.g.
         // "Card" becomes "Card (Windows)" followed by the crafting extension.
         var appSuffix = Microsoft.Maui.Devices.DeviceInfo.Platform.Equals(Microsoft.Maui.Devices.DevicePlatform.WinUI) ? " (Windows)" : string.Empty;
-        var newFileName = $"{fileName}{appSuffix}{CraftingConstants.CraftingExtension}";
+        var newFileName = $"{fileName}{appSuffix}.ccm";
         var appFileService = ((Microsoft.Maui.Controls.Element)Microsoft.Maui.Controls.Application.Current).Handler.MauiContext.Services.GetService<IAppFileService>();
         // SaveCCM(true) returns the serialized document that is handed to the picker save; the
         // picker returns null parts when the user cancels.
         var saveCraftingfilepath = CraftingDocument.SaveCCM(true);
-        var result = await appFileService.SaveFileWithSelection(saveCraftingfilepath, newFileName, "", modifiedDateTime);
-        return result;
+        var result = await appFileService.SaveFile(System.Text.Encoding.UTF8.GetBytes(saveCraftingfilepath), newFileName, "CCM File", new List<string> { ".ccm" });
+        return result?.FilePath is { } path ? (Path.GetFileName(path), Path.GetDirectoryName(path)) : (null, null);
     }
     /// <summary>
     /// The method that handles the file save as for UWP (Mac and Windows)
@@ -312,7 +366,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
             // Any status other than Saved stops the rename before UpdateFile, so the project ID
             // and recent files entry stay unchanged.
-            if (result != Services.FileSaveStatus.Saved)
+            if (result != Services.FileSaveStatus.Success)
             {
                 return false;
             }
@@ -321,7 +375,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         {
             var appFileService = ((Microsoft.Maui.Controls.Element)Microsoft.Maui.Controls.Application.Current).Handler.MauiContext.Services.GetService<IAppFileService>();
             var result = await appFileService.SaveFile(FolderPath, ProjectName, PreviousName);
-            if (result != Services.FileSaveStatus.Saved)
+            if (result != Services.FileSaveStatus.Success)
             {
                 return false;
             }
@@ -387,7 +441,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         // and ends the save-as.
         while (string.IsNullOrEmpty(currentProject))
         {
-            currentProject = await RenameFilePage.DisplayFileRenamePage(_navigation, ProjectName ?? _i18n.GetString2(LanguageKeys.crafting_unnamed_project, "Untitled", null));
+            currentProject = await ProjectRenamePromptDialog(ProjectName ?? _i18n.GetString2(LanguageKeys.crafting_unnamed_project, "Untitled", null));
 
             if (currentProject == null)
             {
@@ -540,7 +594,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
         while (string.IsNullOrEmpty(currentProject))
         {
-            currentProject = await RenameFilePage.DisplayFileRenamePage(_navigation, ProjectName ?? _i18n.GetString2(LanguageKeys.crafting_unnamed_project, "Untitled", null));
+            currentProject = await ProjectRenamePromptDialog(ProjectName ?? _i18n.GetString2(LanguageKeys.crafting_unnamed_project, "Untitled", null));
             if (currentProject == null)
             {
                 return;
@@ -662,11 +716,11 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
         // OkToUngroupAfter pasted content wrapped in a group, which is opened straight away so the
         // pasted elements stay separate.
-        if (result == PasteResult.OkToUngroupAfter)
+        if (result == PasteResult.successGroup)
         {
             CraftingDocument.Ungroup();
         }
-        else if (result == PasteResult.Ok)
+        else if (result == PasteResult.successOneElement)
         {
             // Pass
         }
@@ -676,16 +730,16 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             {
                 // Encrypted content still counts as pasted: a warning is shown, then it falls
                 // through to recording undo.
-                case PasteResult.ContainsEncryptedData:
+                case PasteResult.error_decrypting:
                     ShowEncryptionWarning();
                     break;
-                case PasteResult.VersionFail:
+                case PasteResult.error_opening:
                     // pre.Item1 restores the elements cloned before the paste, so the failed paste
                     // leaves no partial change.
                     pre.Item1();
                     await DisplayError();
                     return;
-                case PasteResult.CouldNotUnpackZip:
+                case PasteResult.error_no_elements:
                     pre.Item1();
                     await DisplayError(_i18n.GetString2(LanguageKeys.crafting_file_is_bad_ccm, "Cannot load ccm file data", null));
                     return;
@@ -799,7 +853,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         // and white if both are missing, so every attached path gets one shared color.
         var usedColor = CraftingDocument.GetSelectedPathPrintMaterialColor();
 
-        if (usedColor.Item1 == PathPropertyState.None)
+        if (usedColor.Item1 == PathPropertyState.unknown)
         {
             usedColor = CraftingDocument.GetSelectedPathMaterialColor();
         }

@@ -1,30 +1,23 @@
+using quasaBex.App.Shared.Utility;
 using Camera.MAUI;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using Cyvarix.Builder.Demo.Components.Preferences;
-using Cyvarix.Crafting.Codes;
 using Cyvarix.Crafting.Cutter;
-using Cyvarix.Crafting.Dialogs;
 using Cyvarix.Crafting.Extensions;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Models.DownloadFirmware;
+using static Cyvarix.Crafting.Models.DownloadFirmware;
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.Utilities;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.ViewModels.VaultLibrary;
 using Cyvarix.Crafting.Views;
-using Cyvarix.Crafting.Views.CraftingMachineCanvas;
 using CraftingDocumentNS;
-using HAL.Momento;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Storage;
 using quasaBex.App.Shared.Models;
-using quasaBex.App.Shared.MVVM;
 using quasaBex.App.Shared.Services;
-using quasaBex.MHP;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;
 using System.Net;
@@ -36,8 +29,10 @@ using System.Windows.Input;
 
 namespace Cyvarix.Crafting.ViewModels
 {
+#if WINDOWS
     [WinRT.WinRTRuntimeClassName("Microsoft.UI.Xaml.Data.INotifyPropertyChanged")]
     [WinRT.WinRTExposedType(typeof(WinRT.Cyvarix_CraftingVtableClasses.Cyvarix_Crafting_ViewModels_Modals_CraftingFontDialogViewModelWinRTTypeDetails))]
+#endif
     public class CraftingMachineHomePageViewModel : ViewModelBase, INavigationParameterReceiver, INavigatedFrom
     {
         private QuasaBexMessageHandler<CraftingMachineHomePageViewModel> _quasaBexMsgHandler;
@@ -155,9 +150,9 @@ namespace Cyvarix.Crafting.ViewModels
         private async Task CheckForFirmwareUpdatesAsync()
         {
             ShowRedDotUpdateButton1 = false;
-            // A BLE-connected selection is used directly; any other connection first goes through
+            // A USB-connected selection is used directly; any other connection first goes through
             // the IP reachability check.
-            var machine = SelectedCraftingMachine != null && SelectedCraftingMachine.ConnectionType == CraftingMachinesItem.ConnectionMethod.BleConnection 
+            var machine = SelectedCraftingMachine != null && SelectedCraftingMachine.ConnectionType == CraftingMachineConnectionType.usb 
                 ? (await Task.FromResult(SelectedCraftingMachine)) 
                 : (await VerifyCraftingProjectSendMachine(returnNullIfCannotConnect: false));
             await CollectInfo(machine);
@@ -434,7 +429,7 @@ namespace Cyvarix.Crafting.ViewModels
                 var mainPage = Application.Current.MainPage;
                 // Re-evaluated for every stage so dialogs are suppressed while a login or
                 // registration page is in front.
-                onAccountPage = mainPage is LoginPage || mainPage is RegisterAccountPage;
+                onAccountPage = mainPage?.GetType().Name is "LoginPage" or "RegisterAccountPage";
 
                 switch (stage)
                 {
@@ -627,17 +622,17 @@ namespace Cyvarix.Crafting.ViewModels
         {
             return new ObservableCollection<ToolbarItems>
             {
-                new ToolbarItems(default(AppModule)) { ItemIcon = FontIcons.Chevron_right, ItemClassID = "MenuExpand", IsActive = true, ItemVisible = true },
-                new ToolbarItems(default(AppModule)) { ItemIcon = FontIcons.Home, ItemClassID = "Home" },
-                new ToolbarItems(default(AppModule)) { ItemIcon = FontIcons.Recent },
-                new ToolbarItems(default(AppModule)) { ItemIcon = FontIcons.Load_device, ItemClassID = "Open" },
-                new ToolbarItems(default(AppModule)) { ItemIcon = FontIcons.Load_vault, ItemClassID = "LoadVault" },
-                new ToolbarItems(default(AppModule)) { ItemIcon = FontIcons.Design_catalog_44, ItemClassID = "LoadLibrary" },
-                new ToolbarItems(default(AppModule)) { ItemIcon = FontIcons.Home, ItemClassID = "quasaBexHome" },
-                new ToolbarItems(default(AppModule)) { ItemIcon = FontIcons.Chevron_left, ItemClassID = "MenuCollapse", IsActive = true, ItemVisible = true },
-                new ToolbarItems(default(AppModule)) { ItemIcon = FontIcons.Settings, ItemClassID = "Settings", IsActive = false, ItemVisible = true },
-                new ToolbarItems(default(AppModule)) { ItemIcon = FontIcons.Manage_machines, ItemClassID = "Machines", IsActive = false, ItemVisible = true },
-                new ToolbarItems(default(AppModule)) { ItemIcon = FontIcons.Crafting_app_44, ItemClassID = "Crafting" }
+                new ToolbarItems() { ItemIcon = FontIcons.Chevron_right, ItemClassID = "MenuExpand", IsActive = true, ItemVisible = true },
+                new ToolbarItems() { ItemIcon = FontIcons.Home, ItemClassID = "Home" },
+                new ToolbarItems() { ItemIcon = FontIcons.Recent },
+                new ToolbarItems() { ItemIcon = FontIcons.Load_device, ItemClassID = "Open" },
+                new ToolbarItems() { ItemIcon = FontIcons.Load_vault, ItemClassID = "LoadVault" },
+                new ToolbarItems() { ItemIcon = FontIcons.Design_catalog_44, ItemClassID = "LoadLibrary" },
+                new ToolbarItems() { ItemIcon = FontIcons.Home, ItemClassID = "quasaBexHome" },
+                new ToolbarItems() { ItemIcon = FontIcons.Chevron_left, ItemClassID = "MenuCollapse", IsActive = true, ItemVisible = true },
+                new ToolbarItems() { ItemIcon = FontIcons.Settings, ItemClassID = "Settings", IsActive = false, ItemVisible = true },
+                new ToolbarItems() { ItemIcon = FontIcons.Manage_machines, ItemClassID = "Machines", IsActive = false, ItemVisible = true },
+                new ToolbarItems() { ItemIcon = FontIcons.Crafting_app_44, ItemClassID = "Crafting" }
             };
         }
 
@@ -855,7 +850,7 @@ namespace Cyvarix.Crafting.ViewModels
                 WeakReferenceMessenger.Default.Send(new NavigationMessage { NavigationInProgress = false });
                 return OpenResult.ok;
             }
-            catch (CraftingDocumentNS.CraftingDocumentOpenSaveException e) when (e.Cause == CraftingDocumentNS.CraftingDocumentOpenSaveException.ECause.newerCCMVersion)
+            catch (CraftingDocumentNS.CraftingDocumentOpenSaveException e) when (e.Cause == CraftingDocumentNS.CraftingDocumentOpenSaveException.ECause.newerVersion)
             {
                 await DisplayError(_i18n.GetString2(LanguageKeys.crafting_file_is_newer_ccm, "File is a newer version of ccm which cannot be loaded"));
                 WeakReferenceMessenger.Default.Send(new NavigationMessage { NavigationInProgress = false });
@@ -1179,7 +1174,7 @@ namespace Cyvarix.Crafting.ViewModels
                         {
                             _preferences.Set(CraftingUnitsKey, measurementsUnits);
                             _preferences.Set("CraftingDefaultDefined", userDefined);
-                            _preferences.Set(nameof(CraftingCanvasViewModel.GridSizeInMm), gridSizeInMm);
+                            _preferences.Set(nameof(CraftingMachineCanvasPageViewModel.GridSizeInMm), gridSizeInMm);
 
 
                             if (userId != null)

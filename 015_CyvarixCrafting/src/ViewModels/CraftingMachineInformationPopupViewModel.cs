@@ -5,7 +5,6 @@ using Microsoft.Maui.Storage;
 using System.Windows.Input;
 using Microsoft.Maui.Controls;
 using System.Threading.Tasks;
-using LanguageKeys = Cyvarix.Crafting.Services.LanguageKeys;
 using Cyvarix.Crafting.Views;
 using quasaBex.App.Shared.Services;
 using Mopups.Pages;

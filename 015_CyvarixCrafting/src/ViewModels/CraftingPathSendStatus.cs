@@ -1,4 +1,3 @@
-using Sewnet.Document;
 
 namespace Cyvarix.Crafting.ViewModels;
 

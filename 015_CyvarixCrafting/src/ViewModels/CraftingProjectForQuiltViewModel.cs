@@ -1,3 +1,4 @@
+using quasaBex.App.Shared.Utility;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -9,7 +10,7 @@ using System.Windows.Input;
 using Cyvarix.Crafting.Cutter;
 using Cyvarix.Crafting.Extensions;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Models.DownloadFirmware;
+using static Cyvarix.Crafting.Models.DownloadFirmware;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Utility;
 using Cyvarix.Crafting.Views.Modals;
@@ -25,7 +26,6 @@ using Newtonsoft.Json;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
-using ImTools;
 
 namespace Cyvarix.Crafting.ViewModels;
 
@@ -253,14 +253,14 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
             case EDocumentType.no_arrange_to_top:
                 doc = _originalCraftingDocument.Clone();
                 doc.WeldAttachedPathsOfType(CraftingPathType.cut);
-                doc.WeldAttachedPathsOfType(CraftingPathType.perforate);
+                doc.WeldAttachedPathsOfType(CraftingPathType.perforated_cut);
                 doc.ApplyLayoutForCutting(false, false, true, MaterialSizeWidthInMm, MaterialSizeHeightInMm,
                     IsPortraitNotLandscape(), SelectedMaterialColor, cuttingWidth, IsBoundryRectangleRequired(), IsMatlessMaterial(), isCommandsRequired);
                 break;
             case EDocumentType.no_arrange_with_flip_to_top:
                 doc = _originalCraftingDocument.Clone();
                 doc.WeldAttachedPathsOfType(CraftingPathType.cut);
-                doc.WeldAttachedPathsOfType(CraftingPathType.perforate);
+                doc.WeldAttachedPathsOfType(CraftingPathType.perforated_cut);
                 doc.ApplyLayoutForCutting(false, true, true, MaterialSizeWidthInMm, MaterialSizeHeightInMm,
                     IsPortraitNotLandscape(), SelectedMaterialColor, cuttingWidth, IsBoundryRectangleRequired(), IsMatlessMaterial(), isCommandsRequired);
                 break;
@@ -270,7 +270,7 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
         {
             doc = _originalCraftingDocument.Clone();
             doc.WeldAttachedPathsOfType(CraftingPathType.cut);
-            doc.WeldAttachedPathsOfType(CraftingPathType.perforate);
+            doc.WeldAttachedPathsOfType(CraftingPathType.perforated_cut);
         }
 
         // All elements are unlocked and unhidden so the preview can show and move every piece.
@@ -410,7 +410,7 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
             var scorePath = basePath.Where(x => x.Item1.PathType == CraftingPathType.score).Select(x => x.Item1.MaterialColor);
             var engravePath = basePath.Where(x => x.Item1.PathType == CraftingPathType.engrave).Select(x => x.Item1.MaterialColor);
             var cutPath = basePath.Where(x => x.Item1.PathType == CraftingPathType.cut).Select(x => x.Item1.MaterialColor);
-            var perforateCutPath = basePath.Where(x => x.Item1.PathType == CraftingPathType.perforate).Select(x => x.Item1.MaterialColor);
+            var perforateCutPath = basePath.Where(x => x.Item1.PathType == CraftingPathType.perforated_cut).Select(x => x.Item1.MaterialColor);
 
 
 
@@ -523,7 +523,7 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
             .FirstOrDefault(x => x.Key == settings.CraftingMat);
         CraftingMatIcon = SelectedCraftingMat.MatIcon;
         CraftingMatImage = SelectedCraftingMat.MatImage;
-        SelectedCraftingMaterial = CraftingMaterialItems.FindFirst(x => x.Key == settings.MaterialKey);
+        SelectedCraftingMaterial = CraftingMaterialItems.FirstOrDefault(x => x.Key == settings.MaterialKey);
         SelectedMaterialSize = MaterialSizeItems
             .FirstOrDefault(x => x.Key == settings.MaterialSize);
         FamilyKey = settings.FamilyKey;
@@ -1033,7 +1033,7 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
         float? craftingMatWidthInMm = FindMachineMaxCuttingWidth(CraftingMachineSize);
         ICraftingDocument doc = _originalCraftingDocument.Clone();
         doc.WeldAttachedPathsOfType(CraftingPathType.cut);
-        doc.WeldAttachedPathsOfType(CraftingPathType.perforate);
+        doc.WeldAttachedPathsOfType(CraftingPathType.perforated_cut);
         doc.ApplyLayoutForCutting(false, false, false, MaterialSizeWidthInMm, MaterialSizeHeightInMm,
             IsPortraitNotLandscape(), SelectedMaterialColor, craftingMatWidthInMm, IsBoundryRectangleRequired(),
             false, false);
@@ -1047,10 +1047,10 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
                 x =>
                 {
                     if (
-                        (x.ElementType() == CraftingElementType.RasterImageElement &&
+                        (x.ElementType() == CraftingElementType.image &&
                          x is RasterImageElement raster && raster.ContainedUsage != CraftingUsage.Quilt) ||
-                        x.ElementType() == CraftingElementType.TextElement ||
-                        (x.ElementType() == CraftingElementType.SvgPathElement &&
+                        x.ElementType() == CraftingElementType.lettering ||
+                        (x.ElementType() == CraftingElementType.embeddedSvg &&
                          x.ElementTypeUsage() != CraftingUsage.Quilt)
                     )
                         return true;
@@ -1196,7 +1196,7 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
             x =>
             {
                 if (
-                    x.ElementType() == CraftingElementType.SVGElement &&
+                    x.ElementType() == CraftingElementType.embeddedSvg &&
                     x is EmbeddedSvgElement v &&
                     v.ContainedUsage != CraftingUsage.Quilt
                 )
@@ -1209,10 +1209,10 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
                 x =>
                 {
                     if (
-                        (x.ElementType() == CraftingElementType.RasterImageElement &&
+                        (x.ElementType() == CraftingElementType.image &&
                          x is RasterImageElement raster && raster.ContainedUsage != CraftingUsage.Quilt) ||
-                        x.ElementType() == CraftingElementType.TextElement ||
-                        (x.ElementType() == CraftingElementType.SvgPathElement &&
+                        x.ElementType() == CraftingElementType.lettering ||
+                        (x.ElementType() == CraftingElementType.embeddedSvg &&
                          x.ElementTypeUsage() != CraftingUsage.Quilt)
                     )
                         return true;
@@ -1798,7 +1798,7 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
             // The button is disabled through the dispatcher for the whole send. The finally block
             // always re-enables it, including on early returns.
             SetCanSendToCutterOnMainThread(false);
-            if (CraftingMachine.ConnectionType == CraftingMachinesConnectionType.usbCable)
+            if (CraftingMachine.ConnectionType == CraftingMachineConnectionType.usb)
             {
                 if (!await _usbFactory.IsAvailable())
                 {
@@ -2050,7 +2050,7 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
         };
         FilteredMaterials.Insert(previousMaterialIndex, item);
         CraftingMaterialItems = FilteredMaterials;
-        SelectedCraftingMaterial = CraftingMaterialItems.FindFirst(x => x.Key == selectedKey);
+        SelectedCraftingMaterial = CraftingMaterialItems.FirstOrDefault(x => x.Key == selectedKey);
         UpdateAutomaticallyFlipForReverseCutting();
     }
     /// <summary>
@@ -2061,7 +2061,7 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
     {
         ShowRedDotUpdateButton = false;
         Func<Task<CraftingMachinesItem>> doThis;
-        if (SelectedCraftingMachine != null && SelectedCraftingMachine.ConnectionType == CraftingMachinesConnectionType.usbCable)
+        if (SelectedCraftingMachine != null && SelectedCraftingMachine.ConnectionType == CraftingMachineConnectionType.usb)
         {
             var selectedMachine = SelectedCraftingMachine;
             doThis = () => Task.FromResult(selectedMachine);

@@ -1,3 +1,4 @@
+using Cyvarix.Crafting.Views.Modals;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -15,7 +16,6 @@ using Cyvarix.Crafting.Utility;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.Views;
 using Cyvarix.Crafting.Views.PrepareProject;
-using ImTools;
 using SkiaSharp;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
@@ -374,7 +374,7 @@ namespace Cyvarix.Crafting.ViewModels
                     newDocument = _originalCraftingDocument.Clone();
                     newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.cut);
                     newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.perforated_cut);
-                    newDocument.ApplyLayoutForCutting(arrangeSplittedElements: false, flipForReverseCutting: false, moveToTopLeft: false, materialSizeWidthInMm: MaterialSizeWidthInMm, materialSizeHeightInMm: MaterialSizeHeightInMm, isPortrait: IsPortraitNotLandscape(), selectedMaterialColor: SelectedMaterialColor, maxCuttingWidthInMm: maxCuttingWidthInMm,boundary: IsBoundryRectangleRequired(),isMatlessMaterial: IsMatlessMaterial(),QuickWeld:QuickWeld);
+                    newDocument.ApplyLayoutForCutting(autoArrange: false, isFlipForReverse: false, isToTopLeft: false, materialSizeWidthInMm: MaterialSizeWidthInMm, materialSizeHeightInMm: MaterialSizeHeightInMm, isPortraitNotLandscape: IsPortraitNotLandscape(), SelectedMaterialColor: SelectedMaterialColor, MachineMaxCuttingWidthInMm: maxCuttingWidthInMm,isBoundryRequired: IsBoundryRectangleRequired(),isMatlessMaterial: IsMatlessMaterial(),isNewCommandsRequired:QuickWeld);
 
                     // Recorded so that ResetCurrentCraftingDocuments skips the mat-shift
                     // adjustment for the plain no_arrange layout.
@@ -386,21 +386,21 @@ namespace Cyvarix.Crafting.ViewModels
                     newDocument = _originalCraftingDocument.Clone();
                     newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.cut);
                     newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.perforated_cut);
-                    newDocument.ApplyLayoutForCutting(arrangeSplittedElements: false, flipForReverseCutting: true, moveToTopLeft: false, materialSizeWidthInMm: MaterialSizeWidthInMm, materialSizeHeightInMm: MaterialSizeHeightInMm, isPortrait: IsPortraitNotLandscape(), selectedMaterialColor: SelectedMaterialColor, maxCuttingWidthInMm: maxCuttingWidthInMm, boundary: IsBoundryRectangleRequired(),isMatlessMaterial: IsMatlessMaterial(), QuickWeld: QuickWeld);
+                    newDocument.ApplyLayoutForCutting(autoArrange: false, isFlipForReverse: true, isToTopLeft: false, materialSizeWidthInMm: MaterialSizeWidthInMm, materialSizeHeightInMm: MaterialSizeHeightInMm, isPortraitNotLandscape: IsPortraitNotLandscape(), SelectedMaterialColor: SelectedMaterialColor, MachineMaxCuttingWidthInMm: maxCuttingWidthInMm, isBoundryRequired: IsBoundryRectangleRequired(),isMatlessMaterial: IsMatlessMaterial(), isNewCommandsRequired: QuickWeld);
                     break;
 
                 case EDocumentType.no_arrange_to_top:
                     newDocument = _originalCraftingDocument.Clone();
                     newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.cut);
                     newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.perforated_cut);
-                    newDocument.ApplyLayoutForCutting(arrangeSplittedElements: false, flipForReverseCutting: false, moveToTopLeft: true, materialSizeWidthInMm: MaterialSizeWidthInMm, materialSizeHeightInMm: MaterialSizeHeightInMm, isPortrait: IsPortraitNotLandscape(), selectedMaterialColor: SelectedMaterialColor, maxCuttingWidthInMm: maxCuttingWidthInMm, boundary: IsBoundryRectangleRequired(), isMatlessMaterial: IsMatlessMaterial(), QuickWeld: QuickWeld);
+                    newDocument.ApplyLayoutForCutting(autoArrange: false, isFlipForReverse: false, isToTopLeft: true, materialSizeWidthInMm: MaterialSizeWidthInMm, materialSizeHeightInMm: MaterialSizeHeightInMm, isPortraitNotLandscape: IsPortraitNotLandscape(), SelectedMaterialColor: SelectedMaterialColor, MachineMaxCuttingWidthInMm: maxCuttingWidthInMm, isBoundryRequired: IsBoundryRectangleRequired(), isMatlessMaterial: IsMatlessMaterial(), isNewCommandsRequired: QuickWeld);
                     break;
                 
                 case EDocumentType.no_arrange_with_flip_to_top:
                     newDocument = _originalCraftingDocument.Clone();
                     newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.cut);
                     newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.perforated_cut);
-                    newDocument.ApplyLayoutForCutting(arrangeSplittedElements: false, flipForReverseCutting: true, moveToTopLeft: true, materialSizeWidthInMm: MaterialSizeWidthInMm, materialSizeHeightInMm: MaterialSizeHeightInMm, isPortrait: IsPortraitNotLandscape(), selectedMaterialColor: SelectedMaterialColor, maxCuttingWidthInMm: maxCuttingWidthInMm, boundary: IsBoundryRectangleRequired(), isMatlessMaterial: IsMatlessMaterial(), QuickWeld: QuickWeld);
+                    newDocument.ApplyLayoutForCutting(autoArrange: false, isFlipForReverse: true, isToTopLeft: true, materialSizeWidthInMm: MaterialSizeWidthInMm, materialSizeHeightInMm: MaterialSizeHeightInMm, isPortraitNotLandscape: IsPortraitNotLandscape(), SelectedMaterialColor: SelectedMaterialColor, MachineMaxCuttingWidthInMm: maxCuttingWidthInMm, isBoundryRequired: IsBoundryRectangleRequired(), isMatlessMaterial: IsMatlessMaterial(), isNewCommandsRequired: QuickWeld);
                     break;
 
                 case EDocumentType.arrange:
@@ -408,7 +408,7 @@ namespace Cyvarix.Crafting.ViewModels
                     newDocument = _originalCraftingDocument.Clone();
                     newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.cut);
                     newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.perforated_cut);
-                    newDocument.ApplyLayoutForCutting(arrangeSplittedElements: true, flipForReverseCutting: false, moveToTopLeft: false, materialSizeWidthInMm: MaterialSizeWidthInMm, materialSizeHeightInMm: MaterialSizeHeightInMm, isPortrait: IsPortraitNotLandscape(), selectedMaterialColor: SelectedMaterialColor, maxCuttingWidthInMm: maxCuttingWidthInMm, boundary: IsBoundryRectangleRequired(), isMatlessMaterial: IsMatlessMaterial(), QuickWeld: QuickWeld);
+                    newDocument.ApplyLayoutForCutting(autoArrange: true, isFlipForReverse: false, isToTopLeft: false, materialSizeWidthInMm: MaterialSizeWidthInMm, materialSizeHeightInMm: MaterialSizeHeightInMm, isPortraitNotLandscape: IsPortraitNotLandscape(), SelectedMaterialColor: SelectedMaterialColor, MachineMaxCuttingWidthInMm: maxCuttingWidthInMm, isBoundryRequired: IsBoundryRectangleRequired(), isMatlessMaterial: IsMatlessMaterial(), isNewCommandsRequired: QuickWeld);
                     break;
 
                 case EDocumentType.arrange_with_flip:
@@ -420,7 +420,7 @@ namespace Cyvarix.Crafting.ViewModels
                     newDocument = _originalCraftingDocument.Clone();
                     newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.cut);
                     newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.perforated_cut);
-                    newDocument.ApplyLayoutForCutting(arrangeSplittedElements: true, flipForReverseCutting: true, moveToTopLeft: false, materialSizeWidthInMm: arrangeWidth, materialSizeHeightInMm: arrangeHeight, isPortrait: IsPortraitNotLandscape(), selectedMaterialColor: SelectedMaterialColor, maxCuttingWidthInMm: maxCuttingWidthInMm, boundary: IsBoundryRectangleRequired(), isMatlessMaterial: IsMatlessMaterial(), QuickWeld: QuickWeld);
+                    newDocument.ApplyLayoutForCutting(autoArrange: true, isFlipForReverse: true, isToTopLeft: false, materialSizeWidthInMm: arrangeWidth, materialSizeHeightInMm: arrangeHeight, isPortraitNotLandscape: IsPortraitNotLandscape(), SelectedMaterialColor: SelectedMaterialColor, MachineMaxCuttingWidthInMm: maxCuttingWidthInMm, isBoundryRequired: IsBoundryRectangleRequired(), isMatlessMaterial: IsMatlessMaterial(), isNewCommandsRequired: QuickWeld);
                     break;
             }
 
@@ -465,7 +465,7 @@ namespace Cyvarix.Crafting.ViewModels
                 {
                     newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.cut);
                     newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.perforated_cut);
-                    newDocument.ApplyLayoutForCutting(arrangeSplittedElements: false, flipForReverseCutting: true, moveToTopLeft: false, materialSizeWidthInMm: MaterialSizeWidthInMm, materialSizeHeightInMm: MaterialSizeHeightInMm, isPortrait: IsPortraitNotLandscape(), selectedMaterialColor: SelectedMaterialColor, maxCuttingWidthInMm: maxCuttingWidthInMm, boundary: IsBoundryRectangleRequired(), isMatlessMaterial: IsMatlessMaterial(), QuickWeld: QuickWeld);
+                    newDocument.ApplyLayoutForCutting(autoArrange: false, isFlipForReverse: true, isToTopLeft: false, materialSizeWidthInMm: MaterialSizeWidthInMm, materialSizeHeightInMm: MaterialSizeHeightInMm, isPortraitNotLandscape: IsPortraitNotLandscape(), SelectedMaterialColor: SelectedMaterialColor, MachineMaxCuttingWidthInMm: maxCuttingWidthInMm, isBoundryRequired: IsBoundryRectangleRequired(), isMatlessMaterial: IsMatlessMaterial(), isNewCommandsRequired: QuickWeld);
                 }
 
 
@@ -476,7 +476,7 @@ namespace Cyvarix.Crafting.ViewModels
                         return true;
                     }
                    
-                    if (x is CraftingDocumentNS.ICraftingElementLeaf leaf1 && leaf1.Usage == CraftingDocumentNS.CraftingUsage.cut) {
+                    if (x is CraftingDocumentNS.ICraftingElementLeaf leaf1 && leaf1.Usage == CraftingDocumentNS.CraftingUsage.cutting) {
                         return true;
                     }
                     return false;
@@ -517,7 +517,7 @@ namespace Cyvarix.Crafting.ViewModels
                 newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.perforated_cut);
                 // The rearrange layout receives the pieces already placed in earlier passes and
                 // the mat key.
-                newDocument.ApplyLayoutForCuttingWithRearrange(arrangeSplittedElements: true, flipForReverseCutting: false, moveToTopLeft: false, materialSizeWidthInMm: newWidth, materialSizeHeightInMm: newHeight, isPortrait: IsPortraitNotLandscape(), selectedMaterialColor: SelectedMaterialColor, maxCuttingWidthInMm: maxCuttingWidthInMm, boundary: IsBoundryRectangleRequired(), isMatlessMaterial: IsMatlessMaterial(), QuickWeld: QuickWeld, elementsToRemove, selectedMaterial: SelectedCraftingMat.Key);
+                newDocument.ApplyLayoutForCuttingWithRearrange(autoArrange: true, isFlipForReverse: false, isToTopLeft: false, materialSizeWidthInMm: newWidth, materialSizeHeightInMm: newHeight, isPortraitNotLandscape: IsPortraitNotLandscape(), SelectedMaterialColor: SelectedMaterialColor, MachineMaxCuttingWidthInMm: maxCuttingWidthInMm, isBoundryRequired: IsBoundryRectangleRequired(), isMatlessMaterial: IsMatlessMaterial(), isNewCommandsRequired: QuickWeld, elementsToRemove: elementsToRemove, matName: SelectedCraftingMat.Key);
 
                 count++;
 
@@ -701,7 +701,7 @@ namespace Cyvarix.Crafting.ViewModels
 
             IEnumerable<(CraftingDocumentNS.ICraftingDocumentElement Element, CraftingDocumentNS.CraftingDocumentRGB MaterialHex)>
                 svgColors = from x in CurrentCraftingDocument.Elements
-                            where x is CraftingDocumentNS.ICraftingElementLeaf leaf && leaf.Usage == CraftingDocumentNS.CraftingUsage.cut
+                            where x is CraftingDocumentNS.ICraftingElementLeaf leaf && leaf.Usage == CraftingDocumentNS.CraftingUsage.cutting
                             select (x, x.MaterialColor());
 
             RenderPath fillColors = from x
@@ -850,7 +850,7 @@ namespace Cyvarix.Crafting.ViewModels
             SelectedCraftingMat = CraftingMatItems.FirstOrDefault(x => x.Key == settings.CraftingMat);
             CraftingMatIcon = SelectedCraftingMat.MatIcon;
             CraftingMatImage = SelectedCraftingMat.MatImage;
-            SelectedCraftingMaterial = CraftingMaterialItems.FindFirst(x => x.Key == settings.MaterialKey);
+            SelectedCraftingMaterial = CraftingMaterialItems.FirstOrDefault(x => x.Key == settings.MaterialKey);
             SelectedMaterialSize = MaterialSizeItems.FirstOrDefault(x => x.Key == settings.MaterialSize);
             ArrangeCutPieces = settings.ArrangeCutPieces;
             ManualSwitch = settings.ArrangeManually;
@@ -1467,7 +1467,7 @@ namespace Cyvarix.Crafting.ViewModels
             newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.cut);
             newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.perforated_cut);
 
-            newDocument.ApplyLayoutForCutting(arrangeSplittedElements: false, flipForReverseCutting: false, moveToTopLeft: false, materialSizeWidthInMm: MaterialSizeWidthInMm, materialSizeHeightInMm: MaterialSizeHeightInMm, isPortrait: this.IsPortraitNotLandscape(), selectedMaterialColor: SelectedMaterialColor, maxCuttingWidthInMm: maxCuttingWidthInMm, boundary: IsBoundryRectangleRequired(), isMatlessMaterial: false, QuickWeld: false);
+            newDocument.ApplyLayoutForCutting(autoArrange: false, isFlipForReverse: false, isToTopLeft: false, materialSizeWidthInMm: MaterialSizeWidthInMm, materialSizeHeightInMm: MaterialSizeHeightInMm, isPortraitNotLandscape: this.IsPortraitNotLandscape(), SelectedMaterialColor: SelectedMaterialColor, MachineMaxCuttingWidthInMm: maxCuttingWidthInMm, isBoundryRequired: IsBoundryRectangleRequired(), isMatlessMaterial: false, isNewCommandsRequired: false);
         }
 
         public CraftingProjectViewModel(IAnalytics analytics, II18n i18n, IPreferences preferences, ICraftingMaterialsService craftingMaterials, INavigationService navigationService, IPageDialogService dialog, ICanvasTransformService canvasTransformService, IMomentoUsbFactory usbFactory) : base(analytics)
@@ -1558,10 +1558,10 @@ namespace Cyvarix.Crafting.ViewModels
                 }
 
                 HasCaptureMatGuide = _originalCraftingDocument.Elements.OfType<CraftingDocumentNS.ICraftingDocumentImageElement>()
-                    .Any(item => item.ContainedUsage == CraftingDocumentNS.CraftingUsage.captureMatGuide);
+                    .Any(item => item.ContainedUsage == CraftingDocumentNS.CraftingUsage.capturematguide);
                 OnPropertyChanged(nameof(HasCaptureMatGuide));
                 CapturedmatImage = _originalCraftingDocument.Elements.OfType<CraftingDocumentNS.ICraftingDocumentImageElement>()
-                    .FirstOrDefault(item => item.ContainedUsage == CraftingDocumentNS.CraftingUsage.captureMatGuide);
+                    .FirstOrDefault(item => item.ContainedUsage == CraftingDocumentNS.CraftingUsage.capturematguide);
                 OnPropertyChanged(nameof(CapturedmatImage));
 
                 if (parameters.ContainsKey(CraftingMachineKey))
@@ -1710,7 +1710,7 @@ namespace Cyvarix.Crafting.ViewModels
             };
             FilteredMaterials.Insert(index, materialItem);
             CraftingMaterialItems = FilteredMaterials;
-            SelectedCraftingMaterial = CraftingMaterialItems.FindFirst(x => x.Key == selectedKey);
+            SelectedCraftingMaterial = CraftingMaterialItems.FirstOrDefault(x => x.Key == selectedKey);
             UpdateAutomaticallyFlipForReverseCutting(true);
             SetSelectedMaterialSettings(SelectedCraftingProjectMaterialItem);
         }
@@ -2006,6 +2006,13 @@ namespace Cyvarix.Crafting.ViewModels
             }
         }
 
+        // Printing is not wired here yet: the printable-area check runs, then the not-implemented alert.
+        private async Task OnPrint()
+        {
+            if (await CheckIfIsInBounds(true))
+                await NotImplementedYet();
+        }
+
         private async Task NotImplementedYet()
         {
             await _dialog.DisplayAlertOnMainThreadAsync("Crafting Action", "Not Implemented Yet.", "OK");
@@ -2086,7 +2093,7 @@ namespace Cyvarix.Crafting.ViewModels
 
             // USB uses the factory; every other type uses TCP/IP to the last known address with a
             // 2000 ms timeout.
-            if (CraftingMachine.ConnectionType == CraftingMachineConnectionType.Usb)
+            if (CraftingMachine.ConnectionType == CraftingMachineConnectionType.usb)
             {
                 if (!await _usbFactory.IsAvailable())
                 {
@@ -2232,7 +2239,7 @@ namespace Cyvarix.Crafting.ViewModels
             var rectF = new RectangleF(blanksize.left, blanksize.top, width - blanksize.left - blanksize.right, height - blanksize.top - blanksize.bottom);
             #endregion
 
-            await _navigationService.NavigateAsync(nameof(SendToCutterPopupPage), new Dictionary<string, object>
+            await _navigationService.NavigateAsync(nameof(Views.SendToCutter.SendToCutterPopupPage), new Dictionary<string, object>
             {   {"CraftingDocument" ,CurrentCraftingDocument },
                 {"SendToCutterSettings" ,sendToCutterSettings },
                 {SendToCutterPopupPageViewModel.CutterConnectionKey ,cc },
@@ -2317,22 +2324,22 @@ namespace Cyvarix.Crafting.ViewModels
                 var colors = Materials;
                 var allElements = CurrentCraftingDocument.Elements.Where(x =>
                     {
-                        if ((x.ElementType() == CraftingDocumentNS.CraftingElementType.rasterImage || x.ElementType() == CraftingDocumentNS.CraftingElementType.algenettePath)
+                        if ((x.ElementType() == CraftingDocumentNS.CraftingElementType.image || x.ElementType() == CraftingDocumentNS.CraftingElementType.path)
                             && x is CraftingDocumentNS.RasterImageElement raster
                             && raster.ContainedUsage != CraftingDocumentNS.CraftingUsage.smart
-                            && raster.ContainedUsage != CraftingDocumentNS.CraftingUsage.captureMatGuide)
+                            && raster.ContainedUsage != CraftingDocumentNS.CraftingUsage.capturematguide)
                         {
                             return true;
                         }
-                        else if (x.ElementType() == CraftingDocumentNS.CraftingElementType.svg)
+                        else if (x.ElementType() == CraftingDocumentNS.CraftingElementType.embeddedSvg)
                         {
                             return true;
                         }
                         else
                         {
-                            return x.ElementType() == CraftingDocumentNS.CraftingElementType.smartText
+                            return x.ElementType() == CraftingDocumentNS.CraftingElementType.lettering
                                 && x.ElementTypeUsage() != CraftingDocumentNS.CraftingUsage.smart
-                                && x.ElementTypeUsage() != CraftingDocumentNS.CraftingUsage.captureMatGuide;
+                                && x.ElementTypeUsage() != CraftingDocumentNS.CraftingUsage.capturematguide;
                         }
                     }
                 );
@@ -2518,7 +2525,7 @@ namespace Cyvarix.Crafting.ViewModels
         {
             var newCollection = CurrentCraftingDocument.Elements.Where(x => 
             { 
-                if(x is CraftingDocumentNS.ICraftingElementLeaf leaf && leaf.Usage == CraftingDocumentNS.CraftingUsage.cut){
+                if(x is CraftingDocumentNS.ICraftingElementLeaf leaf && leaf.Usage == CraftingDocumentNS.CraftingUsage.cutting){
                     return true;
                 }
                 return false;
@@ -2651,7 +2658,7 @@ namespace Cyvarix.Crafting.ViewModels
                 if (x.ElementType() == CraftingDocumentNS.CraftingElementType.embeddedSvg && x is CraftingDocumentNS.EmbeddedSvgElement embeddedSvg)
                 {
                     return embeddedSvg.ContainedUsage != CraftingDocumentNS.CraftingUsage.smart &&
-                        embeddedSvg.ContainedUsage != CraftingDocumentNS.CraftingUsage.captureMatGuide;
+                        embeddedSvg.ContainedUsage != CraftingDocumentNS.CraftingUsage.capturematguide;
                 }
                 return false;
             }
@@ -2660,22 +2667,22 @@ namespace Cyvarix.Crafting.ViewModels
             // This selection matches the one in PopulateDocumentBucket. Its combined bounds drive
             // the margin tests below.
             var smartCutElements = CurrentCraftingDocument.Elements.Where(x => {
-                if ((x.ElementType() == CraftingDocumentNS.CraftingElementType.rasterImage || x.ElementType() == CraftingDocumentNS.CraftingElementType.algenettePath)
+                if ((x.ElementType() == CraftingDocumentNS.CraftingElementType.image || x.ElementType() == CraftingDocumentNS.CraftingElementType.path)
                     && x is CraftingDocumentNS.RasterImageElement raster
                     && raster.ContainedUsage != CraftingDocumentNS.CraftingUsage.smart
-                    && raster.ContainedUsage != CraftingDocumentNS.CraftingUsage.captureMatGuide)
+                    && raster.ContainedUsage != CraftingDocumentNS.CraftingUsage.capturematguide)
                 {
                     return true;
                 }
-                else if (x.ElementType() == CraftingDocumentNS.CraftingElementType.svg)
+                else if (x.ElementType() == CraftingDocumentNS.CraftingElementType.embeddedSvg)
                 {
                     return true;
                 }
                 else
                 {
-                    return x.ElementType() == CraftingDocumentNS.CraftingElementType.smartText
+                    return x.ElementType() == CraftingDocumentNS.CraftingElementType.lettering
                         && x.ElementTypeUsage() != CraftingDocumentNS.CraftingUsage.smart
-                        && x.ElementTypeUsage() != CraftingDocumentNS.CraftingUsage.captureMatGuide;
+                        && x.ElementTypeUsage() != CraftingDocumentNS.CraftingUsage.capturematguide;
                 }
             }).Where(x => x.MaterialColor().Hex.ToLower() == selectedColor.ToLower());
 

@@ -1,3 +1,4 @@
+using Cyvarix.Crafting.Utility;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -6,18 +7,15 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Resources.Strings;
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.Utility;
+using static Cyvarix.Crafting.Utility.AppEnums;
 using Cyvarix.Crafting.ViewModels.Modals;
-using Cyvarix.Crafting.Views.HelpView;
+using static Cyvarix.Crafting.Views.HelpView;
 using Cyvarix.Crafting.Views.PrepareProject;
-using ImTools;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage;
-using quasaBex.App.Shared.Base;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Services;
 using quasaBex.App.Shared.Views;
@@ -371,7 +369,7 @@ namespace Cyvarix.Crafting.ViewModels
                 PreviousTool = (string)parameters[Tool];
             }
             await LoadMaterialSettings();
-            SelectedCraftingMaterial = CraftingMaterialItems.FindFirst((x) => x.Key == material.ToString());
+            SelectedCraftingMaterial = CraftingMaterialItems.FirstOrDefault((x) => x.Key == material.ToString());
             // A built-in material gets a suggested name, for example "Custom - Felt". A custom
             // setting keeps its own name.
             if (SelectedCraftingMaterial.FamilyKey != "custom-settings")

@@ -1,38 +1,24 @@
-using Cyvarix.Crafting.Attributes;
+using Cyvarix.Crafting.Views.Modals;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Utility;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.Views;
-using Cyvarix.Crafting.Views.Components;
-using Cyvarix.Momento.Protocol.CCM;
-using Cyvarix.Momento.Utility;
 using CraftingDocumentNS;
-using CraftingDocumentNS.Renderer;
-using CraftingDocumentNS.Renderer.SkiaSharp;
-using CraftingDocumentNS.Writer;
-using HAL.Momento.Extensions;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage;
 using quasaBex.App.Shared.Models;
-using quasaBex.App.Shared.Presenter;
 using quasaBex.App.Shared.Services;
 using quasaBex.App.Shared.ViewModels;
-using quasaBex.Crafting.Document;
-using quasaBex.Crafting.Document.Helpers;
-using quasaBex.Crafting.Document.Models;
-using quasaBex.Crafting.Document.Svg;
 using SkiaSharp;
 using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Windows.Input;
 using System.Xml.Serialization;
-using static Cyvarix.Crafting.Models.NetworkRoute;
 using DesignAndShapeCategory = Cyvarix.Crafting.ViewModels.DesignAndShapeCategory;
-using Window = CraftingDocumentNS.Writer.Window;
 
 namespace Cyvarix.Crafting.ViewModels
 {
@@ -320,12 +306,12 @@ namespace Cyvarix.Crafting.ViewModels
                 var pngEtc1 = CcmThumbnailHelper.GetPngThumbnailFileBytesForElements([(pathElement1, drawable1)], (64, 64), null, CcmThumbnailHelper.MakePngFastEncoder());
                 var pngEtc2 = CcmThumbnailHelper.GetPngThumbnailFileBytesForElements([(pathElement2, drawable2)], (64, 64), null, CcmThumbnailHelper.MakePngFastEncoder());
 
-                if (pngEtc1.pngFileBytes is not null &&
-                    pngEtc2.pngFileBytes is not null)
+                if (pngEtc1.imageBytesPng is not null &&
+                    pngEtc2.imageBytesPng is not null)
                 {
                     return (itemData,
-                            ImageSource.FromStream(() => new MemoryStream(pngEtc1.pngFileBytes)),
-                            ImageSource.FromStream(() => new MemoryStream(pngEtc2.pngFileBytes)));
+                            ImageSource.FromStream(() => new MemoryStream(pngEtc1.imageBytesPng)),
+                            ImageSource.FromStream(() => new MemoryStream(pngEtc2.imageBytesPng)));
                 }
                 else
                 {
@@ -364,11 +350,11 @@ namespace Cyvarix.Crafting.ViewModels
 
                 var pngEtc = CcmThumbnailHelper.GetPngThumbnailFileBytesForElements(drawablesOnly, (64, 64), null, CcmThumbnailHelper.MakePngFastEncoder());
 
-                if (pngEtc.pngFileBytes is not null)
+                if (pngEtc.imageBytesPng is not null)
                 {
                     return (itemData,
-                            ImageSource.FromStream(() => new MemoryStream(pngEtc.pngFileBytes)),
-                            ImageSource.FromStream(() => new MemoryStream(pngEtc.pngFileBytes)));
+                            ImageSource.FromStream(() => new MemoryStream(pngEtc.imageBytesPng)),
+                            ImageSource.FromStream(() => new MemoryStream(pngEtc.imageBytesPng)));
                 }
                 else
                 {

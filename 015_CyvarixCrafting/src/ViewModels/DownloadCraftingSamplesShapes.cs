@@ -1,9 +1,7 @@
 using System.Threading.Tasks;
 using quasaBex.App.Shared.Services;
 using Cyvarix.Crafting.Services;
-using micronsegsClassLibrary;
 using Microsoft.Maui.Controls;
-using Cyvarix.Crafting.Services.CraftingStockItems;
 using System.Linq;
 
 namespace Cyvarix.Crafting.ViewModels;
@@ -38,7 +36,7 @@ internal class DownloadCraftingSamplesShapes
             // The page is checked on every stage, so the value after the loop reflects the page
             // shown when the last stage arrived.
             var currentState = Application.Current!.MainPage;
-            if (currentState is Views.LoginPage || currentState is Views.RegisterAccountPage)
+            if (currentState?.GetType().Name is "LoginPage" or "RegisterAccountPage")
             {
                 isInAuthScreen = true;
             }

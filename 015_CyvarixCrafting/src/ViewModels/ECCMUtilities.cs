@@ -1,9 +1,6 @@
 using CraftingDocumentNS;
 using Newtonsoft.Json.Linq;
 using quasaBex.App.Shared.Services;
-using microtar_cs;
-using quasaBex.FileIO;
-using NaClWrapperNS;
 using System;
 using System.IO;
 using System.Linq;
@@ -62,9 +59,9 @@ internal static class ECCMStrings
     {
         switch (error)
         {
-            case ECCMError.WRONG_VERSION: await HandleEccmError(ECCMStrings.ERROR_MESSAGE_ECCM_WRONG_VERSION); break;
-            case ECCMError.CORRUPT_FILE: await HandleEccmError(ECCMStrings.ERROR_MESSAGE_ECCM_CORRUPTED); break;
-            case ECCMError.MISSING_KEYS: await HandleEccmError(ECCMStrings.ERROR_MESSAGE_ECCM_KEYS_MISSING); break;
+            case ECCMError.wrongEccmVersion: await HandleEccmError(ECCMStrings.ERROR_MESSAGE_ECCM_WRONG_VERSION); break;
+            case ECCMError.fileIsCorrupted: await HandleEccmError(ECCMStrings.ERROR_MESSAGE_ECCM_CORRUPTED); break;
+            case ECCMError.keyNotAvailable: await HandleEccmError(ECCMStrings.ERROR_MESSAGE_ECCM_KEYS_MISSING); break;
             default: await HandleEccmError("???"); break;
         }
 
@@ -130,7 +127,7 @@ internal static class ECCMStrings
             // ccmView is non-null here because both failure returns of CreateIECCM have been
             // handled above.
             var error = await craftingDocument.OpenECCM(strm, ccmView!);
-            if (error != ECCMError.OK)
+            if (error != ECCMError.ok)
             {
                 await HandleEccmError(error);
                 return HandleOpenECCMResult.failedWithErrorMessage;
@@ -155,7 +152,7 @@ internal static class ECCMStrings
         {
         }
 
-        await HandleEccmError(ECCMError.CORRUPT_FILE);
+        await HandleEccmError(ECCMError.fileIsCorrupted);
         return HandleOpenECCMResult.failedWithErrorMessage;
     }
 
@@ -183,26 +180,26 @@ internal static class ECCMStrings
                 // the reader.
                 if (mtar.mtar_rewind() != MTAR.MTAR_ESUCCESS)
                 {
-                    return ECCMError.CORRUPT_FILE;
+                    return ECCMError.fileIsCorrupted;
                 }
                 if (mtar.mtar_read_header(out _) != MTAR.MTAR_ESUCCESS)
                 {
-                    return ECCMError.CORRUPT_FILE;
+                    return ECCMError.fileIsCorrupted;
                 }
-                return ECCMError.OK;
+                return ECCMError.ok;
             },
             name =>
             {
                 // A missing entry or a short read are both reported as a corrupt file.
                 if (mtar.mtar_find(name, out var header) != MTAR.MTAR_ESUCCESS)
                 {
-                    return (null, ECCMError.CORRUPT_FILE);
+                    return (null, ECCMError.fileIsCorrupted);
                 }
                 if (mtar.mtar_read_data(out var ccmFileBytes, header.size) != MTAR.MTAR_ESUCCESS)
                 {
-                    return (null, ECCMError.CORRUPT_FILE);
+                    return (null, ECCMError.fileIsCorrupted);
                 }
-                return (ccmFileBytes, ECCMError.OK);
+                return (ccmFileBytes, ECCMError.ok);
             },
             async (bytez, keyId) =>
             {
@@ -211,7 +208,7 @@ internal static class ECCMStrings
                 var keyResult = await _msnCryptKeys.GetOrRetrieveDecryptKey(keyId, true);
                 if (keyResult is null || keyResult.Error.HasValue)
                 {
-                    return (null, ECCMError.MISSING_KEYS);
+                    return (null, ECCMError.keyNotAvailable);
                 }
 
 
@@ -226,7 +223,7 @@ internal static class ECCMStrings
                     var n = bytez.Take(NONCE_BYTES).ToArray();
                     if (_libSodium!.CryptoSecretboxDecrypt(out var m, bytez.Skip(NONCE_BYTES).ToArray(), n, k))
                     {
-                        return (m.Item1, ECCMError.OK);
+                        return (m.Item1, ECCMError.ok);
                     }
 
                 }
@@ -234,7 +231,7 @@ internal static class ECCMStrings
                 {
                 }
 
-                return (null, ECCMError.CORRUPT_FILE);
+                return (null, ECCMError.fileIsCorrupted);
             },
             DecodeJson,
             JsonLookup

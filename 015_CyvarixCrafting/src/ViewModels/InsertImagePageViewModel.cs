@@ -1,3 +1,4 @@
+using Cyvarix.Crafting.Views.Modals;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
@@ -105,7 +106,7 @@ namespace Cyvarix.Crafting.ViewModels
             _imageWizard.Image = image;
             _imageWizard.ReducedColours = colours;
 
-            if (_imageWizard.TryGetImageForReducedColours(out _, maxWidth: 500))
+            if (_imageWizard.TryGetImageForReducedColours(out _, scheduleUpdateInMilliseconds: 500))
             {
                 PreviewImageRedraw?.Invoke();
             }
@@ -118,7 +119,7 @@ namespace Cyvarix.Crafting.ViewModels
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 _ = _imageWizard.ReducedColours; // force update image, in case ReducedColours was changed in other thread
-                if (_imageWizard.TryGetImageForReducedColours(out _))
+                if (_imageWizard.TryGetImageForReducedColours(out _, null))
                 {
                     PreviewImageRedraw?.Invoke();
                 }

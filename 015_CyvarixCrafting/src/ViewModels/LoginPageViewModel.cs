@@ -13,10 +13,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using static Microsoft.Maui.Devices.DeviceInfo;
 using Microsoft.Maui.Platform;
-using Microsoft.UI;
-using Microsoft.UI.Windowing;
-using Microsoft.UI.Xaml;
-using WinRT.Interop;
 
 namespace Cyvarix.Crafting.ViewModels
 {
@@ -187,7 +183,7 @@ namespace Cyvarix.Crafting.ViewModels
                 _preferences.Set(LoadingPageViewModel.ShowIntro, false);
                 _preferences.Set(nameof(UserId), Email);
 
-                var user = await _auth.GetUserAsync(forceUpdate: true);
+                var user = await _auth.GetUserAsync(forceRefresh: true);
                 if (user is null)
                 {
                     user = await _api.GetUserAsync();
@@ -219,7 +215,7 @@ namespace Cyvarix.Crafting.ViewModels
                 }
 
                 UnsetWindowsTitlebarColor();
-                await _navigation.NavigateAsync($"/{nameof(SewnetHomePage)}");
+                await _navigation.NavigateAsync($"/{nameof(Cyvarix.Crafting.Views.SewnetHomePage)}");
             }
             catch (Exception ex)
             {
@@ -249,7 +245,7 @@ namespace Cyvarix.Crafting.ViewModels
 
         async Task OnRegisterAccountAsync()
         {
-            await _navigation.NavigateAsync($"/{nameof(RegisterAccountPage)}");
+            await _navigation.NavigateAsync("/RegisterAccountPage");
         }
 
         void UpdateIsQAToggleVisibleFlagAfterDelay()

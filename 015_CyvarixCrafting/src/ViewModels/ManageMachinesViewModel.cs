@@ -1,3 +1,4 @@
+using Cyvarix.Crafting.Utility;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

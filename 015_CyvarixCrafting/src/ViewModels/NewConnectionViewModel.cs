@@ -11,7 +11,6 @@ using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Cutter;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Views;
-using ZeroConf.SVP;
 using System.Threading.Tasks;
 using System.Collections;
 using System.Diagnostics;

@@ -91,39 +91,39 @@ public class PrepareCaptureViewModel : BindableBaseEx, INavigationParameterRecei
             {
                 new CraftingProjectMatItem(
                     key: "24-inch-by-12-inch-landscape",
-                    lengthMm: 304.8f,
-                    widthMm: 609.6f,
-                    icon: FontIcons.Label_mat_24x12_ls,
-                    matIcon: "Mat_24x12_Ls",
+                    height: 304.8f,
+                    width: 609.6f,
+                    matIcon: FontIcons.Label_mat_24x12_ls,
+                    matImage: "Mat_24x12_Ls",
                     text: _i18n.GetString2(LanguageKeys.crafting_project_mat_12_inch_by_24_inch_landscape, "12\" x 24\" Landscape"),
-                    description: isMetric ? "(305 x 610mm)" : ""
+                    metricText: isMetric ? "(305 x 610mm)" : ""
                 ),
                 new CraftingProjectMatItem(
                     key: "24-inch-by-12-inch-portrait",
-                    lengthMm: 609.6f,
-                    widthMm: 304.8f,
-                    icon: FontIcons.Label_mat_24x12_pt,
-                    matIcon: "Mat_24x12_Pt",
+                    height: 609.6f,
+                    width: 304.8f,
+                    matIcon: FontIcons.Label_mat_24x12_pt,
+                    matImage: "Mat_24x12_Pt",
                     text: _i18n.GetString2(LanguageKeys.crafting_project_mat_24_inch_by_12_inch_portrait, "24\" x 12\" Portrait"),
-                    description: isMetric ? "(610 x 305mm)" : ""
+                    metricText: isMetric ? "(610 x 305mm)" : ""
                 ),
                 new CraftingProjectMatItem(
                     key: "12-inch-by-12-inch",
-                    lengthMm: 304.8f,
-                    widthMm: 304.8f,
-                    icon: FontIcons.Label_mat_12x12,
-                    matIcon: "Mat_12x12",
+                    height: 304.8f,
+                    width: 304.8f,
+                    matIcon: FontIcons.Label_mat_12x12,
+                    matImage: "Mat_12x12",
                     text: _i18n.GetString2(LanguageKeys.crafting_project_mat_12_inch_by_12_inch, "12\" x 12\""),
-                    description: isMetric ? "(305 x 305mm)" : ""
+                    metricText: isMetric ? "(305 x 305mm)" : ""
                 ),
                 new CraftingProjectMatItem(
                     key: "24-inch-by-24",
-                    lengthMm: 609.6f,
-                    widthMm: 609.6f,
-                    icon: FontIcons.Label_mat_24x24,
-                    matIcon: "Mat_24x24",
+                    height: 609.6f,
+                    width: 609.6f,
+                    matIcon: FontIcons.Label_mat_24x24,
+                    matImage: "Mat_24x24",
                     text: _i18n.GetString2(LanguageKeys.crafting_project_mat_24_inch_by_24_inch, "24\" x 24\""),
-                    description: isMetric ? "(610 x 610mm)" : ""
+                    metricText: isMetric ? "(610 x 610mm)" : ""
                 )
             };
 

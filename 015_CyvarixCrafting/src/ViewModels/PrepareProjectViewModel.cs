@@ -10,7 +10,6 @@ using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Utility;
 using Cyvarix.Crafting.Views;
-using Cyvarix.Crafting.Views.ItemDetailTransferFormat;
 using Cyvarix.Crafting.Views.PrepareProject;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Mvvm.Input;
@@ -18,7 +17,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Services;
-using quasaBex.App.Shared.ViewModels.ControlBase;
 using CustomConfirmationPoupViewModel = Cyvarix.Crafting.ViewModels.Modals.CustomConfirmationPoupViewModel;
 
 namespace Cyvarix.Crafting.ViewModels;

@@ -1,3 +1,4 @@
+using quasaBex.SewingAssistant.Services;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Text.RegularExpressions;
@@ -230,8 +231,8 @@ namespace Cyvarix.Crafting.ViewModels
                 {
                     var parameters = new CustomPopup(
                                       title: _i18n.GetString2(LanguageKeys.IAM_signup_error_title, "Sign Up Error"),
-                                     message: String.Join(Environment.NewLine, ex.Errors.Select(e => _i18n.GetString(e))),
-                                      buttonText: _i18n.GetString("ok_button"));
+                                     description: String.Join(Environment.NewLine, ex.Errors.Select(e => _i18n.GetString(e))),
+                                      postiveBtn: _i18n.GetString("ok_button"));
 
                     await _navigation.PushModalAsync(parameters);
                 }
@@ -239,8 +240,8 @@ namespace Cyvarix.Crafting.ViewModels
                 {
                     var parameters = new CustomPopup(
                         title: _i18n.GetString2(LanguageKeys.IAM_signup_error_title, "Sign Up Error"),
-                        message: _i18n.GetString2(LanguageKeys.IAM_unable_to_signup_now_v2, "An error occurred when trying to sign up"),
-                        buttonText: _i18n.GetString("ok_button"));
+                        description: _i18n.GetString2(LanguageKeys.IAM_unable_to_signup_now_v2, "An error occurred when trying to sign up"),
+                        postiveBtn: _i18n.GetString("ok_button"));
 
                     await _navigation.PushModalAsync(parameters);
                 }
@@ -521,7 +522,7 @@ namespace Cyvarix.Crafting.ViewModels
         
         private async Task OnLoginCommand()
         {
-            await _navigation.NavigateAsync(path: "/LoginPage");
+            await _navigation.NavigateAsync("/LoginPage");
 
         }
 
@@ -556,7 +557,7 @@ namespace Cyvarix.Crafting.ViewModels
             }
 
             var pickerSource = new[] { terms, privacyPolicy }.Select(x => new PickerItem { Text = x }).ToArray();
-            var picker = Application.Current.Handler.MauiContext.Services.GetService<IDialogService>();
+            var picker = Application.Current.Handler.MauiContext.Services.GetService<IPageDialogService>();
 
             var parameters = new Dictionary<string, object>()
             {

@@ -1,5 +1,4 @@
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.ViewModels.Popups;
 using CommunityToolkit.Mvvm.Input;
 using quasaBex.App.Shared.Services;
 using System;

@@ -14,13 +14,12 @@ using CommunityToolkit.Mvvm.Input;
 using Cyvarix.Crafting.Cutter;
 using Cyvarix.Crafting.Cutter.Detail;
 using Cyvarix.Crafting.Extensions;
-using Cyvarix.Crafting.Helpers;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Utility;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.Views;
-using Cyvarix.Crafting.Views.HelpView;
+using static Cyvarix.Crafting.Views.HelpView;
 using Cyvarix.Crafting.Views.Modals;
 using Cyvarix.Crafting.Views.PrepareProject;
 using Cyvarix.Crafting.Views.SendToCutter;
@@ -30,7 +29,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage;
 using Mopups.Interfaces;
-using quasaBex.App.Shared.Base;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Services;
 using SkiaSharp;
@@ -2083,14 +2081,14 @@ private void CloseBladeErrorAlert()
 		var leftTools = new List<CraftingPathSendData>();
 		var rightTools = new List<CraftingPathSendData>();
 
-		if (pathTypes.Contains(CraftingPathType.path_attachment))
+		if (pathTypes.Contains(CraftingPathType.pen))
 		{
 			var penTypeSettings = _craftingMaterialsService.GetCraftingPenTypeSettings();
 
 			// One pen row is made per distinct pen type and stroke colour pair. An empty pen type
 			// is skipped.
 			foreach (var (penType, stroke) in materialPaths
-				         .Where(x => x.PathType == CraftingPathType.path_attachment)
+				         .Where(x => x.PathType == CraftingPathType.pen)
 				         .Select(x => (x.PenType, x.Stroke))
 				         .Distinct())
 			{
@@ -2122,7 +2120,7 @@ private void CloseBladeErrorAlert()
 
 				leftTools.Add(new CraftingPathSendData
 				{
-					PathType = CraftingPathType.path_attachment,
+					PathType = CraftingPathType.pen,
 					PenType = penType,
 					PenName = penName,
 					PenColor = penColor,
@@ -2138,11 +2136,11 @@ private void CloseBladeErrorAlert()
 			}
 		}
 
-		if (pathTypes.Contains(CraftingPathType.path_deboss))
+		if (pathTypes.Contains(CraftingPathType.deboss))
 		{
 			rightTools.Add(new CraftingPathSendData
 			{
-				PathType = CraftingPathType.path_deboss,
+				PathType = CraftingPathType.deboss,
 				Tool = ToolAttachment.Deboss,
 				Force = DebossForce,
 				Speed = DebossSpeed,
@@ -2158,11 +2156,11 @@ private void CloseBladeErrorAlert()
 		}
 
 		// Score paths use the deboss tool and its settings, but get their own row.
-		if (pathTypes.Contains(CraftingPathType.path_score))
+		if (pathTypes.Contains(CraftingPathType.score))
 		{
 			rightTools.Add(new CraftingPathSendData
 			{
-				PathType = CraftingPathType.path_score,
+				PathType = CraftingPathType.score,
 				Tool = ToolAttachment.Deboss,
 				Force = DebossForce,
 				Speed = DebossSpeed,
@@ -2174,11 +2172,11 @@ private void CloseBladeErrorAlert()
 			});
 		}
 
-		if (pathTypes.Contains(CraftingPathType.path_engrave))
+		if (pathTypes.Contains(CraftingPathType.engrave))
 		{
 			rightTools.Add(new CraftingPathSendData
 			{
-				PathType = CraftingPathType.path_engrave,
+				PathType = CraftingPathType.engrave,
 				Tool = ToolAttachment.Engrave,
 				Force = EngraveForce,
 				Speed = EngraveSpeed,
@@ -2191,7 +2189,7 @@ private void CloseBladeErrorAlert()
 			});
 		}
 
-		if (pathTypes.Contains(CraftingPathType.path_cut) || pathTypes.Contains(CraftingPathType.path_material_cut))
+		if (pathTypes.Contains(CraftingPathType.cut) || pathTypes.Contains(CraftingPathType.cut))
 		{
 			var bladeTool = ToolAttachment.None;
 			// Any other BladeKey leaves None, and no cut row is added for the cut paths.
@@ -2208,7 +2206,7 @@ private void CloseBladeErrorAlert()
 			{
 				rightTools.Add(new CraftingPathSendData
 				{
-					PathTypes = new[] { CraftingPathType.path_cut, CraftingPathType.path_material_cut },
+					PathTypes = new[] { CraftingPathType.cut, CraftingPathType.cut },
 					Tool = bladeTool,
 					Force = CutForce,
 					Speed = CutSpeed,
@@ -3050,12 +3048,12 @@ private void CloseBladeErrorAlert()
 		var materialColor = CraftingDocumentRGB.FromHex(MaterialColor.ToHex());
 		// Print content counts only when the material can be printed. It is either a print path on
 		// this material or an image in the print folder.
-		if (CraftingDocument.Elements.Where(x => x as ICraftingDocumentPathElement != null).Select(x => x as ICraftingDocumentPathElement).Where(x => x.MaterialColor.Equals(materialColor) && x.PathType == CraftingPathType.path_material_print).Count() > 0 && CanPrint)
+		if (CraftingDocument.Elements.Where(x => x as ICraftingDocumentPathElement != null).Select(x => x as ICraftingDocumentPathElement).Where(x => x.MaterialColor.Equals(materialColor) && x.PathType == CraftingPathType.print).Count() > 0 && CanPrint)
 		{
 			return true;
 		}
 			
-		if (CraftingDocument.Elements.Where(x => x as ICraftingDocumentImageElement != null).Select(x => x as ICraftingDocumentImageElement).Where(x => x.ContainedUsage.Equals(CraftingUsage.folder_material_print)).Count() > 0 && CanPrint)
+		if (CraftingDocument.Elements.Where(x => x as ICraftingDocumentImageElement != null).Select(x => x as ICraftingDocumentImageElement).Where(x => x.ContainedUsage.Equals(CraftingUsage.printing)).Count() > 0 && CanPrint)
 		{
 			return true;
 		}
@@ -3090,7 +3088,7 @@ private void CloseBladeErrorAlert()
 		}
 
 
-		bool areAllPathAttachment = (dataToSend.PathTypes ?? Array.Empty<CraftingPathType>()).SequenceEqual(new CraftingPathType[] { CraftingPathType.path_attachment });	
+		bool areAllPathAttachment = (dataToSend.PathTypes ?? Array.Empty<CraftingPathType>()).SequenceEqual(new CraftingPathType[] { CraftingPathType.pen });	
 
 		RectangleF? intersect = null;
 		System.ValueTuple<float, float> printCutOffset = new System.ValueTuple<float, float>(0f, 0f);

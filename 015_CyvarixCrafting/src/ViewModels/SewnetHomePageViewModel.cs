@@ -1,3 +1,5 @@
+using Cyvarix.Crafting.Views.CaptureMat;
+using Machine = quasaBex.SewingAssistant.Models.Machine;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Views;
@@ -22,9 +24,7 @@ using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.Services;
 using quasaBex.SewingAssistant.Walkthrough;
 using quasaBex.SewingAssistant.Views.ContentViews;
-using SkiaSharp.Extended.Utils;
 using Microsoft.AppCenter.Crashes;
-using FontIcons = quasaBex.App.Shared.Models.FontIcons;
 
 
 namespace Cyvarix.Crafting.ViewModels;
@@ -79,7 +79,7 @@ public partial class SewnetHomePageViewModel : ViewModelBase, INavigationParamet
 
     private async Task OnLaunchEmbroideryDesktopSoftware ()
     {
-        var docolorServices = App.Current.Handler.MauiContext.Services;
+        var docolorServices = Application.Current.Handler.MauiContext.Services;
 
         var embLauncher = docolorServices?.GetService<IEmbroideryDesktopLauncher>();
         var browser = docolorServices?.GetService<IBrowser>();
@@ -321,7 +321,7 @@ public partial class SewnetHomePageViewModel : ViewModelBase, INavigationParamet
                 SewnetSpaces.Add(new SewnetSpaceModel
                 {
                     Name = _i18n.GetString2(LanguageKeys.cyvarix_home_crafting_tile),
-                    Image = Cyvarix.Crafting.Models.FontIcons.Crafting_24,
+                    Image = FontIcons.Crafting_24,
                     NavigationPage = ""
                 });
         }
@@ -365,6 +365,16 @@ public partial class SewnetHomePageViewModel : ViewModelBase, INavigationParamet
         var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
         int dp = (int)(pixelValue / mainDisplayInfo.Density);
         return dp;
+    }
+
+    /// <summary>
+    /// Shows the "AddNew" tile while the machine list is still empty; InitializeAsync rebuilds the list.
+    /// </summary>
+    public Task AddFirstMachine ()
+    {
+        if (MyMachines.Count == 0)
+            MyMachines.Add(new Machine() { ID = "AddNew", Name = _i18n.GetString2(LanguageKeys.cyvarix_home_add_new), Image = "plus_square", ThumbnailImage = "plus_square" });
+        return Task.CompletedTask;
     }
 
     public async Task InitializeAsync ()
@@ -504,7 +514,7 @@ public partial class SewnetHomePageViewModel : ViewModelBase, INavigationParamet
             if (machine.Name == _i18n.GetString2(LanguageKeys.cyvarix_home_add_new))
             {
                 var navParams = new Dictionary<string, object> { { "shouldNavigateBack", true } };
-                await _navigationService.NavigateAsync(nameof(MachineListPage), navParams);
+                await _navigationService.NavigateAsync(nameof(quasaBex.SewingAssistant.Views.MachineListPage), navParams);
             }
             else
             {
@@ -582,7 +592,7 @@ public partial class SewnetHomePageViewModel : ViewModelBase, INavigationParamet
                 if (selectedMachines.Count == 0)
                 {
                     var navParams = new Dictionary<string, object> { { "shouldNavigateBack", false } };
-                    await _navigationService.NavigateAsync(nameof(MachineListPage), navParams);
+                    await _navigationService.NavigateAsync(nameof(quasaBex.SewingAssistant.Views.MachineListPage), navParams);
                 }
                 else
                 {
@@ -690,7 +700,7 @@ public partial class SewnetHomePageViewModel : ViewModelBase, INavigationParamet
                     // On iOS small viewports the Studio link opens in the external browser and
                     // returns without setting _isPageNavigated. The finally block still clears the
                     // other flags.
-                    if(DisplayUtility.ViewportSize == ViewportSize.Small)
+                    if(DisplayUtility.ViewportSize == ViewportSize.Compact)
                     {
                         await Launcher.OpenAsync(new Uri("https://library.sewing-portal.example/"));
                         return;
@@ -748,7 +758,7 @@ public partial class SewnetHomePageViewModel : ViewModelBase, INavigationParamet
                 // Small viewports use a bottom sheet whose DeleteMachine handler captures this
                 // machine. Larger viewports raise OpenDeleteSidesheet, and the view works from
                 // SelectedMachine.
-                if (viewportSize.Equals(ViewportSize.Small))
+                if (viewportSize.Equals(ViewportSize.Compact))
                 {
                     moreMachineBottomSheet = new MoreMachineBottomSheet();
                     moreMachineBottomSheet.SelectedMachine = machine;
@@ -895,7 +905,7 @@ public partial class SewnetHomePageViewModel : ViewModelBase, INavigationParamet
             if (whatsNewDictionaryData != null)
             {
                 Preferences.Set("last_whats_new_version", currentAppversionString);
-                await _navigationService.NavigateAsync(nameof(WhatsNewPopupPage));
+                await _navigationService.NavigateAsync("WhatsNewPopupPage");
             }
         }
 		else
@@ -1060,7 +1070,7 @@ public partial class SewnetHomePageViewModel : ViewModelBase, INavigationParamet
                 {
                     Index = 5,
                     Title = _i18n.GetString2(LanguageKeys.cyvarixhome_coachmark6_title),
-                    ImgUrl = DisplayUtility.ViewportSize == ViewportSize.Small
+                    ImgUrl = DisplayUtility.ViewportSize == ViewportSize.Compact
                         ? ""
                         : "wt_2_sewnethome",
                     Description = _i18n.GetString2(LanguageKeys.cyvarixhome_coachmark6_desc),
@@ -1072,7 +1082,7 @@ public partial class SewnetHomePageViewModel : ViewModelBase, INavigationParamet
         }
         else
         {
-            if (DisplayUtility.ViewportSize == ViewportSize.Small)
+            if (DisplayUtility.ViewportSize == ViewportSize.Compact)
             {
                 var items = new List<CoachMarkItem>();
                 items.Add(new CoachMarkItem
@@ -1151,7 +1161,7 @@ public partial class SewnetHomePageViewModel : ViewModelBase, INavigationParamet
             {
                 Index = 5,
                 Title = _i18n.GetString2(LanguageKeys.cyvarixhome_coachmark6_title),
-                ImgUrl = DisplayUtility.ViewportSize == ViewportSize.Small
+                ImgUrl = DisplayUtility.ViewportSize == ViewportSize.Compact
                         ? ""
                         : "wt_2_sewnethome",
                 Description = _i18n.GetString2(LanguageKeys.cyvarixhome_coachmark6_desc),

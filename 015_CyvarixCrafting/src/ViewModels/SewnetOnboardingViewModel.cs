@@ -1,10 +1,9 @@
+using quasaBex.App.Shared.Helpers;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using quasaBex.App.Shared.Services;
 using quasaBex.App.Shared.Utility;
-using quasaBex.App.Shared.ViewModels.Base;
 using quasaBex.SewingAssistant.Services;
-using Cyvarix.Crafting.Globalization;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
 using Microsoft.Maui.Devices;
@@ -66,7 +65,7 @@ namespace Cyvarix.Crafting.ViewModels
             OnbaordingScreens.Add(new SewnetOnboardingModel()
             {
                 Index = 0,
-                Title = title1 + (DisplayUtility.ViewportSize.Equals(ViewportSize.XSmal) ? "\n" : ""), // In screen with small Viewport height the title is breaking into two lines
+                Title = title1 + (DisplayUtility.ViewportSize.Equals(ViewportSize.Compact) ? "\n" : ""), // In screen with small Viewport height the title is breaking into two lines
                 TitlePrimary = titlePrimary1,
                 Description = description1,
                 Image = CurrentTheme + "_ob_1" + (DeviceInfo.Platform == DevicePlatform.iOS ? "_ios" : "")

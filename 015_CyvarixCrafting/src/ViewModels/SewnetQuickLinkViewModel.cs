@@ -1,3 +1,4 @@
+using quasaBex.App.Shared.Helpers;
 using System.Collections.Generic;  
 using System.Runtime.CompilerServices;  
 using System.Threading.Tasks;  
@@ -7,11 +8,9 @@ using CommunityToolkit.Mvvm.Input;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Services;
 using quasaBex.App.Shared.ViewModels;
-using quasaBex.App.Shared.ViewModels.Base;
 using quasaBex.SewingAssistant.Services;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.Utilities.SettingsUtils;
 
 namespace Cyvarix.Crafting.ViewModels  
 {  

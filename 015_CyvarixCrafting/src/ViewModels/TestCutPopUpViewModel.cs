@@ -9,7 +9,6 @@ using quasaBex.App.Shared.Services;
 using CommunityToolkit.Mvvm;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Cyvarix.Crafting.Settings;
 using Cyvarix.Crafting.Views;
 using Microsoft.Extensions.Logging;
 using System.Windows.Input;

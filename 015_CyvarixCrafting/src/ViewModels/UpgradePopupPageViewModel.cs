@@ -1,3 +1,4 @@
+using quasaBex.SewingAssistant.Services;
 using System.Reflection;
 using Cyvarix.Crafting.Services;
 using quasaBex.App.Shared.Services;

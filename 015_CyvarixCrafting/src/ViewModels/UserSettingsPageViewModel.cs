@@ -110,7 +110,7 @@ public partial class UserSettingsPageViewModel : ViewModelBase
         if (DeviceInfo.Platform.Equals(DevicePlatform.WinUI)
             || DeviceInfo.Platform.Equals(DevicePlatform.MacCatalyst))
         {
-            App.Current.Handler.MauiContext.Services.GetService<IWindowsToolbarTitleService>()?.SetTitle("");
+            Application.Current.Handler.MauiContext.Services.GetService<IWindowsToolbarTitleService>()?.SetTitle("");
         }
 
         if (DeviceInfo.Platform.Equals(DevicePlatform.MacCatalyst))
@@ -126,7 +126,7 @@ public partial class UserSettingsPageViewModel : ViewModelBase
 
         // The leading slash makes this an absolute route rather than one relative to the current
         // page.
-        await _navigation.NavigateAsync($"/{nameof(LoginPage)}");
+        await _navigation.NavigateAsync("/LoginPage");
     }
 
     public void TriggerUserSettingsViewEvent()

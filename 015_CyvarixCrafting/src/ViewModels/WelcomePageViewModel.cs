@@ -1,3 +1,4 @@
+using quasaBex.SewingAssistant.Services;
 using System.Windows.Input;
 using Cyvarix.Crafting.Extensions;
 using Cyvarix.Crafting.Models;
@@ -9,7 +10,6 @@ using quasaBex.App.Shared.Models;
 using Newtonsoft.Json;
 using quasaBex.App.Shared.Services;
 using quasaBex.App.Shared.Utility;
-using quasaBex.Crafting.Document.Writeable;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Storage;

@@ -36,7 +36,7 @@ public partial class WhatsNewViewModel : ViewModelBase
         if (latestWhatsNewItem != null)
         {
             // On mobile viewports the crafting and quilting features are hidden.
-            if (DisplayUtility.ViewportSize == ViewportSize.Mobile)
+            if (DisplayUtility.ViewportSize == ViewportSize.Compact)
             {
                 // Removes the items from the service's own list, not from a copy.
                 latestWhatsNewItem.Features.RemoveAll(feature =>

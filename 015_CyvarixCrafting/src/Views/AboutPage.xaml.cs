@@ -1,17 +1,11 @@
 using Cyvarix.Crafting.Views.Controls;
-using Cyvarix.Crafting.Views.Modals.Moppups.CraftingMachineCanvasPagePopups;
-using Cyvarix.Crafting.Enums;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.ViewModels;
 using Mopups.Pages;
 using Mopups.Services;
-using quasaBex.Crafting.Adapters;
-using quasaBex.Crafting.Library;
 using static System.Net.WebRequestMethods;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Plugin.Maui.AppRating;
-using quasaBex.Crafting.IO;
-using quasaBex.Crafting.Library.ArtObject;
 using Color = Microsoft.Maui.Graphics.Color;
 
 namespace Cyvarix.Crafting.Views;

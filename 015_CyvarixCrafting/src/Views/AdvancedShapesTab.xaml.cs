@@ -164,7 +164,7 @@ namespace Cyvarix.Crafting.Views
                 _viewModel.bounds = bounds;
 
                 var rectDoc = CraftingDocument.Create();
-                rectDoc.AddPath(svgPathData, new CraftingDocumentRGB { r = 0xAA, g = 0x81, b = 0xAC }, FillRule.Nonzero, new CraftingDocumentRGB { r = 0xAA, g = 0x81, b = 0xAC }, 1.00f, null, pathElementToCanvas.Transform, new CraftingDocumentRGB { r = 0xAA, g = 0x81, b = 0xAC });
+                rectDoc.AddPath(svgPathData, new CraftingDocumentRGB { r = 0xAA, g = 0x81, b = 0xAC }, FillRule.nonzero, new CraftingDocumentRGB { r = 0xAA, g = 0x81, b = 0xAC }, 1.00f, null, pathElementToCanvas.Transform, new CraftingDocumentRGB { r = 0xAA, g = 0x81, b = 0xAC });
                 _viewModel.pathElementToCanvas = pathElementToCanvas;
                 _viewModel.craftingDocument = rectDoc;
                 // The document and its clone point to the same instance here, so changes made

@@ -59,7 +59,7 @@ public partial class CaptureMatPage : ContentPage
         {
             switch (e.PropertyName)
             {
-                case nameof(_viewModel.PhotoPath):
+                case "PhotoPath":
                     break;
             }
         };

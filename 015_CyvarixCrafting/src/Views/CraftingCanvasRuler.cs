@@ -13,7 +13,7 @@ namespace Cyvarix.Crafting.Views
 
         public SKMatrix DocumentTransform { get; set; }
 
-        public (float, float) RulerWidthHeightInDips => (32, 32);
+        public (float width, float height) RulerWidthHeightInDips => (32, 32);
 
         public SKCanvas? Canvas { get; set; }
 

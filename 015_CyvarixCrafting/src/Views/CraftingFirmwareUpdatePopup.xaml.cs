@@ -1,11 +1,10 @@
 using CommunityToolkit.Mvvm.Messaging;
-using Cyvarix.Crafting.Resources.Languages;
-using Cyvarix.Crafting.Utility.AppEnums;
 using Cyvarix.Crafting.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
 using Mopups.Pages;
 
+using static Cyvarix.Crafting.Utility.AppEnums;
 namespace Cyvarix.Crafting.Views;
 
 public partial class CraftingFirmwareUpdatePopup : PopupPage

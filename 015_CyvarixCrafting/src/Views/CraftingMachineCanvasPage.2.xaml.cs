@@ -1,55 +1,31 @@
 #nullable disable
-using Cyvarix.Design.InterfaceField;
-using HAL.Momento;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Dispatching;
 using quasaBex.App.Shared.Canvas;
-using quasaBex.App.Shared.Commands;
 using quasaBex.App.Shared.Models;
-using quasaBex.Sewing.Core;
-using quasaBex.Sewing.Core.Image;
-using quasaBex.Sewing.DesignToThreads;
-using quasaBex.Sewing.OutlineGraphic;
-using quasaBex.Sewing.OutlineGraphic.InternalFormats;
 using SkiaSharp;
 using SkiaSharp.Views.Maui;
-using AppResources = quasaBex.App.Shared.Resources.Strings.AppResources;
 using CraftingDocumentNS;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Database.Tables;
 using Cyvarix.Crafting.Views.Controls;
-using Cyvarix.Crafting.Views.Controls.TextPicker;
-using Cyvarix.Crafting.ContentPages;
 using System.Linq;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Embroidery;
-using Cyvarix.Crafting.Macros;
-using quasaBex.Crafting.Document;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Layouts;
-using CraftingDocumentNS.Elements;
 using Svg.Skia;
 using System.Xml.Linq;
-using Microsoft.Maui.Graphics.Skia;
-using SharedTransferClasses;
-using ViewModels;
 
 using Rect = Microsoft.Maui.Graphics.Rect;
 using Point = Microsoft.Maui.Graphics.Point;
 using Svg;
 using Colors = Microsoft.Maui.Graphics.Colors;
-using static Cyvarix.Crafting.Services.QualityFormatter;
 using System.Windows.Input;
 using quasaBex.SewingAssistant;
 using System.Runtime.InteropServices;
-using Cyvarix.Crafting.UnhandledException;
-using Cyvarix.Crafting.UnhandledException.FileMonitoring;
-using SocketClientServiceStreaming;
 using System.Collections.Concurrent;
 using Cyvarix.Crafting.ViewModels.Modals;
-using Cyvarix.Crafting.UnhandledException.Logfile;
-using Cyvarix.Crafting.Resources.Strings;
 using CommunityToolkit.Maui.Extensions;
 using CommunityToolkit.Maui.Storage;
 
@@ -90,7 +66,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
 
             // The accumulated angle is normalised into the minus pi to plus pi range and converted
             // to degrees before display, so 3.5 radians shows as about -159.5 rather than 200.5.
-            double d2 = MathsHelpers.CorrectAngleInRadiansToMinusPiPlusPiRange(selectionRectangleBase.RotationInRadians, 1) * (180 / Math.PI);
+            double d2 = Cyvarix.Crafting.Embroidery.MathsHelpers.CorrectAngleInRadiansToMinusPiPlusPiRange(selectionRectangleBase.RotationInRadians, 1) * (180 / Math.PI);
             // Rounds to one decimal place, so 12.34 degrees becomes 12.3.
             d2 = Math.Round(d2 * 10) / 10;
             ViewModel.TransformRotation = d2;
@@ -161,7 +137,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
             {
                 return;
             }
-            OnFirstTouchMovedEventHandler_Default(sender.MostRecentPressed, pts, sharedTouchState);
+            OnFirstTouchMovedEventHandler_Default(sender.MostRecentPressedCoordinate, pts, sharedTouchState);
         };
 
 
@@ -214,7 +190,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
 
                 // PostConcat applies the pan in view pixels after the existing transform, so the
                 // finger offset moves the drawing one to one on screen regardless of zoom.
-                refToDraw = refToDraw.PostConcat(SKMatrix.CreateTranslation(dxy.dx, dxy.dy));
+                refToDraw = refToDraw.PostConcat(SKMatrix.CreateTranslation(dxy.X, dxy.Y));
 
                 ViewModel.DrawMatrix = refToDraw;
                 UpdateScrollbarPosition();
@@ -224,7 +200,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
         TouchEventsSanitizer.OnReleasedOrCancel
             = (tuple) =>
             {
-                OnReleasedOrCancelHandler_Default(tuple.Item1, tuple.Item2, tuple.Item3);
+                new TouchGestureHandlers { canvasPage = this, sharedTouchState = sharedTouchState, weakTES = weakTES }.OnReleased(tuple);
             };
 
         TouchEventsSanitizer.OnOneFingerTap
@@ -462,7 +438,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
                     continue;
             }
 
-            var search = CraftingScrollbar.ScrollerKind.scrollBar;
+            var search = CraftingScrollbar.ScrollerKind.scrollBounds;
             if (testThumbNotBounds) search = CraftingScrollbar.ScrollerKind.scrollThumb;
             // First throws if the scroller list has no entry of the searched kind.
             var (lleft, ltop, lright, lbottom, kind) = collectionVerticalScrollers.Where(x => x.kind == search).First();
@@ -642,14 +618,14 @@ public partial class CraftingMachineCanvasPage : ContentPage
         var absoluteToolBarPosition = GetAbsolutePosition(toolBar);
 
         //Calculate the absolute coordinates In the window For the submenu
-        var latestFolderPositionInWindow = absPositionForToolbarSelectedItem.absoluteY - absoluteToolBarPosition.absoluteY + subMenuHeightHeadPadding;
+        var latestFolderPositionInWindow = absPositionForToolbarSelectedItem.absoluteY - absoluteToolBarPosition.Top + subMenuHeightHeadPadding;
 
         //Calculate the submenu height
         float submenuHeight = (float)subMenu.HeightRequest;
 
         // Height available between the bottom of the top left bar and the top of the film strip,
         // less the bottom padding.
-        var availableHeight = GetAbsolutePosition(FilmStripControl).absoluteY - GetAbsolutePosition(topLeftBar).bottom + bottomPadding;
+        var availableHeight = GetAbsolutePosition(FilmStripControl).Top - GetAbsolutePosition(topLeftBar).Bottom + bottomPadding;
 
 
         // The submenu is shrunk to fit only when some space is available; a zero or negative
@@ -708,6 +684,9 @@ public partial class CraftingMachineCanvasPage : ContentPage
 
 
 
+    // subMenu is the page's only sub menu.
+    private void hideAllSubMenus() => subMenu.IsVisible = false;
+
     private async Task HandleToolbarFlyoutOrHide()
     {
         CraftingMachineCanvasPageViewModel tvm = ViewModel;
@@ -764,9 +743,9 @@ public partial class CraftingMachineCanvasPage : ContentPage
                 }
             }
 
-            if (tvm.TopLeftToolbarItemSource is not null)
+            if (tvm.TopLeftBarItemSource is not null)
             {
-                foreach (var x in tvm.TopLeftToolbarItemSource)
+                foreach (var x in tvm.TopLeftBarItemSource)
                 {
                     if (ViewModel.SelectedToolbarItem == x)
                     {

@@ -14,31 +14,20 @@ using SkiaSharp.Views.Maui.Controls;
 using Cyvarix.Crafting.ViewModels;
 
 using quasaBex.App.Shared.Models;
-using quasaBex.Extensibility;
 using quasaBex.SewingAssistant;
 using quasaBex.SewingAssistant.Helpers;
-using quasaBex.Extensibility.Machine;
 
 using CraftingDocumentNS;
 using CraftingDocument = CraftingDocumentNS.CraftingDocument;
 using static Cyvarix.Crafting.ViewModels.CraftingMachineCanvasPageViewModel;
 
-using quasaBex.Extensibility.Dock;
-using Cyvarix.Crafting.Code.Machine;
 using System.Runtime.CompilerServices;
-using quasaBex.Extensibility.Button;
 using SkiaSharp.Extended.UI.Controls;
-using Cyvarix.Crafting.Code.MiniCrafting;
 using Cyvarix.Crafting.Views.Modals;
 using Color = Microsoft.Maui.Graphics.Color;
-using ColorConverters = Microsoft.Maui.Graphics.ColorConverters;
 using CommunityToolkit.Mvvm.Input;
-using quasaBex.Extensibility.Machine.Port;
-using Cyvarix.Crafting.Code.Types;
 using Cyvarix.Crafting.Views.Controls;
-using CraftingEditCircle = Cyvarix.Crafting.Views.Controls.CraftingEditCircle;
-using CraftingEditPoint = Cyvarix.Crafting.Views.Controls.CraftingEditPoint;
-using Cyvarix.Crafting.Code.TextEditor;
+using MultiplySelectionEnum = Cyvarix.Crafting.ViewModels.MultiplySelectionEnum;
 
 namespace Cyvarix.Crafting.Views
 {

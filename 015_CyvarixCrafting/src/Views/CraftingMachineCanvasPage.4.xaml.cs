@@ -209,6 +209,7 @@ namespace Cyvarix.Crafting.Views
         protected override void OnHandlerChanged()
         {
             base.OnHandlerChanged();
+#if WINDOWS
             // The cast assumes the Windows SkiaSharp canvas. On any other platform nativeCanvas is
             // null.
             var nativeCanvas = CanvasView.Handler.PlatformView as SkiaSharp.Views.Windows.SKXamlCanvas;
@@ -231,6 +232,7 @@ namespace Cyvarix.Crafting.Views
                     }
                 }
             };
+#endif
         }
         #endregion
 
@@ -259,7 +261,7 @@ namespace Cyvarix.Crafting.Views
                 }
                 // The track is ordered ahead of the thumb so the thumb is always painted on top of
                 // it.
-                foreach (var (item, i) in e.Select((item, i) => (item, i)).OrderBy(x => x.item.Kind != CraftingScrollbar.ScrollerKind.scrollBounds))
+                foreach (var (item, i) in e.Select((item, i) => (item, i)).OrderBy(x => x.item.kind != CraftingScrollbar.ScrollerKind.scrollBounds))
                 {
                     var (iMinX, iMinY, iMaxX, iMaxY, kind) = item;
                     switch (kind)
@@ -344,12 +346,7 @@ namespace Cyvarix.Crafting.Views
                 return false;
             }
             var originalMatrix = ViewModel.DrawMatrix;
-            var mapper = MakeScrollbarMapper(
-                    viewModel: ViewModel,
-                    drawMatrix: originalMatrix,
-                    canvasView: CanvasView,
-                    scrollbar: _lastScrollbar
-                );
+            var mapper = MakeScrollbarMapper(ViewModel, originalMatrix, CanvasView, _lastScrollbar);
             // Both ends are computed with the negated difference between the current matrix and
             // the recalculated one, so the current translation is measured on the same scale as
             // the two ends.

@@ -1,42 +1,15 @@
-using Canvas = quasaBex.App.Shared.Views.Components.Canvas;
 using System;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Ado.CustomControl;
-using quasaBex.Crafting.Document.IO;
-using quasaBex.Crafting.Document.IO.Sewn;
 using Cyvarix.Crafting.Services;
 using quasaBex.App.Shared;
-using quasaBex.Crafting.Utils;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
-using quasaBex.Crafting.Document.UndoRedo;
-using Cyvarix.Crafting.Helpers;
-using Cyvarix.Crafting.Helpers.Ext;
-using Cyvarix.Crafting.Ui;
-using Cyvarix.Crafting.Ui.Controls;
-using Cyvarix.Crafting.Ui.Tool;
 using Cyvarix.Crafting.ViewModels;
-using Cyvarix.Crafting.ViewModels.Item;
 using Microsoft.Maui.Graphics;
-using quasaBex.App.Shared.Serivce;
-using quasaBex.Crafting.Document.Element;
-using quasaBex.Crafting.Document;
-using quasaBex.Crafting.Document.Ext;
-using quasaBex.Crafting.Document.Message;
-using quasaBex.Crafting.Document.Output;
-using quasaBex.Crafting.Document.Work;
-using quasaBex.Crafting.Geo;
 using Newtonsoft.Json;
+#if WINDOWS
 using Windows.System.Diagnostics;
-using CraftingElement = quasaBex.Crafting.Document.Element.CraftingElementMn9;
-using CraftingElementCircle = quasaBex.Crafting.Document.Element.CraftingElementCircleMn9;
-using CraftingElementEllipse = quasaBex.Crafting.Document.Element.CraftingElementEllipseMn9;
-using CraftingElementPolygon = quasaBex.Crafting.Document.Element.CraftingElementPolygonMn9;
-using CraftingElementRectangle = quasaBex.Crafting.Document.Element.CraftingElementRectangleMn9;
-using CraftingElementStar = quasaBex.Crafting.Document.Element.CraftingElementStarMn9;
-using CraftingElementText = quasaBex.Crafting.Document.Element.CraftingElementTextMn9;
-using Alignment = Cyvarix.Crafting.Helpers.Ext.Alignment;
-using CraftingManager = Cyvarix.Crafting.Services.CraftingManager;
+#endif
 using System;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -54,16 +27,10 @@ using System;
 using Microsoft.Maui.Controls;
 using System;
 using Microsoft.Maui.Controls;
-using quasaBex.App.Shared.Views.Settings;
-using quasaBex.App.Shared.Views.Module;
-using QuasaBex.App.Shared.Module;
-using quasaBex.App.Shared.Views.Components;
 using System;
 using Microsoft.Maui.Controls;
 using System.Windows.Input;
-using quasaBex.App.Shared.Views.Components;
 using SkiaSharp;
-using quasaBex.Crafting.Document.IO;
 
 namespace Cyvarix.Crafting.Views
 {

@@ -1,4 +1,3 @@
-using Cyvarix.Crafting.Layers;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Utility;
@@ -7,13 +6,11 @@ using CommunityToolkit.Mvvm.Messaging;
 using CraftingDocumentNS;
 using quasaBex.App.Shared.Enums;
 using quasaBex.App.Shared.Models;
-using quasaBex.App.Shared.UserPreference;
 using quasaBex.App.Shared.Utility;
 using quasaBex.App.Shared.Views.Controls;
 using System.ComponentModel;
 using MR.Gestures;
 using SharpHook;
-using Cyvarix.Crafting.Migration;
 
 #if WINDOWS
 using Windows.Devices.Input;
@@ -193,7 +190,7 @@ public partial class CraftingMachineCanvasPage : Microsoft.Maui.Controls.Content
     void Coachmark_IndexChanging(object sender, IndexChangingEventArgs e)
     {
         var oldIndex = e.CurrentIndex;
-        var newIndex = e.NewIndex;
+        var newIndex = e.NewIndex.Value;
         ResetCoachMarkPosition(newIndex);
     }
 
@@ -406,11 +403,11 @@ public partial class CraftingMachineCanvasPage : Microsoft.Maui.Controls.Content
             await ViewModel?.InitializeAsync();
             _onAppearingCounter++;
             object counter = 5;
-            if (!kek(ref counter))
+            if (!ZoomAllInOnePoint(ref counter))
             {
                 Dispatcher.StartTimer(TimeSpan.FromMilliseconds(25), () =>
                 {
-                    bool result = kek(ref counter);
+                    bool result = ZoomAllInOnePoint(ref counter);
                     return !result;
                 });
             }

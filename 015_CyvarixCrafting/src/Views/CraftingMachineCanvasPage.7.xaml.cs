@@ -92,13 +92,13 @@ public partial class CraftingMachineCanvasPage : ContentPage
 
                 selected = firstSelectedElementOrSentinelGroup.ElementType() switch
                 {
-                    CraftingElementType.EmbeddedSvg => CraftingSelectionEnum.Path,
-                    CraftingElementType.RasterBitmap or CraftingElementType.VectorImage or CraftingElementType.AWCImage => CraftingSelectionEnum.Image,
-                    CraftingElementType.Lettering => CraftingSelectionEnum.Lettering,                  
+                    CraftingElementType.embeddedSvg => CraftingSelectionEnum.Path,
+                    CraftingElementType.image => CraftingSelectionEnum.Image,
+                    CraftingElementType.lettering => CraftingSelectionEnum.Lettering,                  
                     _ => CraftingSelectionEnum.None
                 };
 
-                if (firstSelectedElementOrSentinelGroup.ElementType() is CraftingElementType.Lettering)
+                if (firstSelectedElementOrSentinelGroup.ElementType() is CraftingElementType.lettering)
                 {
                     IsLetteringElementSelected = true;
                 }                
@@ -134,7 +134,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
                     {
                         // A non-null first element means the selection is a group. It becomes an
                         // attached group or an ordinary group depending on its type.
-                        selectedMultiple = firstSelectedElementOrSentinelGroup.IsAttachedGroupType() ? MultipleSelectionStateEnum.AttachedGroup : MultipleSelectionStateEnum.Group;
+                        selectedMultiple = firstSelectedElementOrSentinelGroup.IsAttachedGroupType() ? MultipleSelectionStateEnum.Attached : MultipleSelectionStateEnum.Group;
                     }
                 }
             }
@@ -166,7 +166,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
         }
         // Nothing selected
         else if (ViewModel.CraftingDocument.Elements.OfType<ICraftingDocumentImageElement>()
-                .Any(item => item.ContainedUsage == CraftingUsage.CapturedMat))
+                .Any(item => item.ContainedUsage == CraftingUsage.capturematguide))
         {
             selected = CraftingSelectionEnum.None;
 
@@ -201,7 +201,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
     /// <summary>
     /// Get all SVG elements that are embedded SVG elements and not marker lines or captured mats.
     /// </summary>
-    IEnumerable<ICraftingDocumentElement> GetEmbeddedSvgElements => (ViewModel is null || ViewModel.CraftingDocument is null) ? null : ViewModel.CraftingDocument.Elements.Where(x => x.ElementType() is CraftingElementType.VectorImage && x is EmbeddedSvgElement svgElement && svgElement.ContainedUsage != CraftingUsage.MarkerLine && svgElement.ContainedUsage != CraftingUsage.CapturedMat);
+    IEnumerable<ICraftingDocumentElement> GetEmbeddedSvgElements => (ViewModel is null || ViewModel.CraftingDocument is null) ? null : ViewModel.CraftingDocument.Elements.Where(x => x.ElementType() is CraftingElementType.embeddedSvg && x is EmbeddedSvgElement svgElement && svgElement.ContainedUsage != CraftingUsage.guide && svgElement.ContainedUsage != CraftingUsage.capturematguide);
 
     /// <summary>
     /// Keeps raster bitmaps, AWC images, lettering and EmbeddedSvg-typed elements, leaving out
@@ -209,10 +209,10 @@ public partial class CraftingMachineCanvasPage : ContentPage
     /// </summary>
     IEnumerable<ICraftingDocumentElement> GetOtherElements()
     {
-        return (ViewModel?.CraftingDocument?.Elements).Where(x  => (x.ElementType() == CraftingElementType.RasterBitmap && x.ElementTypeUsage() != CraftingUsage.MarkerLine && x.ElementTypeUsage() != CraftingUsage.CapturedMat) ||
-                                                                           (x.ElementType() == CraftingElementType.AWCImage && x.ElementTypeUsage() != CraftingUsage.MarkerLine && x.ElementTypeUsage() != CraftingUsage.CapturedMat) ||
-                                                                           (x.ElementType() == CraftingElementType.Lettering && x.ElementTypeUsage() != CraftingUsage.MarkerLine && x.ElementTypeUsage() != CraftingUsage.CapturedMat) ||
-                                                                           (x.ElementType() == CraftingElementType.EmbeddedSvg && x.ElementTypeUsage() != CraftingUsage.MarkerLine && x.ElementTypeUsage() != CraftingUsage.CapturedMat));
+        return (ViewModel?.CraftingDocument?.Elements).Where(x  => (x.ElementType() == CraftingElementType.image && x.ElementTypeUsage() != CraftingUsage.guide && x.ElementTypeUsage() != CraftingUsage.capturematguide) ||
+                                                                           (x.ElementType() == CraftingElementType.image && x.ElementTypeUsage() != CraftingUsage.guide && x.ElementTypeUsage() != CraftingUsage.capturematguide) ||
+                                                                           (x.ElementType() == CraftingElementType.lettering && x.ElementTypeUsage() != CraftingUsage.guide && x.ElementTypeUsage() != CraftingUsage.capturematguide) ||
+                                                                           (x.ElementType() == CraftingElementType.embeddedSvg && x.ElementTypeUsage() != CraftingUsage.guide && x.ElementTypeUsage() != CraftingUsage.capturematguide));
     }
 
     /// <summary>
@@ -437,6 +437,21 @@ public partial class CraftingMachineCanvasPage : ContentPage
     /// percentage is relative to the current zoom: 150 multiplies the existing scale by 1.5, and
     /// 100 leaves it unchanged.
     /// </summary>
+    /// <summary>
+    /// Pinch zoom: scales by the ratio about the document point under the fingers' centre (in view pixels).
+    /// </summary>
+    private void ZoomScrollBy1FingerAnd2Finger(SKPoint centerInView, float scaleChangeRatio)
+    {
+        var vm = ViewModel;
+        if (vm is null || CanvasView is null)
+            return;
+        double density = DeviceDisplay.MainDisplayInfo.Density;
+        float cw = (float)(CanvasView.Width * density), ch = (float)(CanvasView.Height * density);
+        var viewMatrix = vm.DrawMatrix.PostConcat(CalculateMatrix(cw, ch, vm.SvgCanvasWidth, vm.SvgCanvasHeight, vm.DrawMatrix));
+        if (viewMatrix.TryInvert(out var inverse))
+            OnZoom(scaleChangeRatio * 100, inverse.MapPoint(centerInView));
+    }
+
     public void OnZoom(double percentage, SKPoint zoomDocumentPoint)
     {
         CraftingMachineCanvasPageViewModel vm = ViewModel;

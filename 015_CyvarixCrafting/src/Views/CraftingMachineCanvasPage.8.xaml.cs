@@ -8,14 +8,10 @@ using SkiaSharp;
 using SkiaSharp.Views.Maui;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.UserSettingsNS;
 using MR.Gestures;
-using quasaBex.Crafting.Document.PNGGenerator;
 using System.Security.Cryptography;
 using System.Linq;
 using CraftingDocumentNS;
-using quasaBex.Actuators;
-using Cyvarix.Crafting.Controls;
 using Cyvarix.Crafting.Views.Controls;
 using Cyvarix.Crafting.Extensions;
 using MetadataExtractor.Formats.Xmp;
@@ -186,9 +182,9 @@ public partial class CraftingMachineCanvasPage: Microsoft.Maui.Controls.ContentP
         }
 
 
-        if (a.tvm.TopLeftToolbarItemSource != null)
+        if (a.tvm.TopLeftBarItemSource != null)
         {
-            foreach (var model in a.tvm.TopLeftToolbarItemSource)
+            foreach (var model in a.tvm.TopLeftBarItemSource)
             {
                 if (!targetClassIDs.Contains(model.ItemClassID))
                 {
@@ -303,4 +299,11 @@ private bool ViewCheckForAreaLessThan0(CraftingMachineCanvasPage page)
         return viewMatrix;
 
     }
+
+    // The values the helpers above take by reference.
+    private struct AmalgamatedVertMenuMovementClass { public double heightOfSubMenu, heightAvailable; public float oyTopAfterNegMargin; }
+    private struct TestVariablesClass { public CraftingMachineCanvasPageViewModel tvm; }
+    private struct ViewMatrixVariablesClass { public double cw, ch; public CraftingMachineCanvasPageViewModel vm; }
+    private struct CalculateZCRclass { public double cw, ch; public CraftingMachineCanvasPageViewModel vm; }
+    private struct MakeScrollbarIfDesktopClass { public double canvasWidthInPixels, canvasHeightInPixels; public CraftingMachineCanvasPageViewModel vm; }
 }

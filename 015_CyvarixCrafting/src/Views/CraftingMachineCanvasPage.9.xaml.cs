@@ -3,20 +3,13 @@ using System.Security.Cryptography;
 using Microsoft.Maui.Controls.Compatibility;
 using Newtonsoft.Json;
 using SkiaSharp;
-using quasaBex.Crafting;
-using quasaBex.Crafting.Document;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.Views.Controls;
 using Cyvarix.Crafting.Views.Modals;
-using ColorPicker;
-using Colors = quasaBex.Crafting.Colors;
 using quasaBex.SewingAssistant;
-using Cyvarix.Crafting.Shared.Services;
 using CraftingDocumentNS;
 using quasaBex.App.Shared.Canvas;
-using Cyvarix.Crafting.Views.Controls.CustomFont;
-using Cyvarix.Crafting.ViewModels.Modals.CustomFont;
 
 namespace Cyvarix.Crafting.Views;
 
@@ -197,7 +190,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
             if (this.sharedTouchState.IsScrollbar(out var scrollbarType))
             {
                 sharedTouchState.TouchType = null;
-                canvasPage.ViewModel?.BumpSvgElementCounterAndPopulateFilmstripEtc(isUndoTarget: true);
+                canvasPage.ViewModel?.BumpSvgElementCounterAndPopulateFilmstripEtc(true);
                 return;
             }
 
@@ -206,7 +199,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
                 case CraftingTouchMode.@default:
                     {
                         canvasPage.OnOneFingerEndHandler_Default(sharedTouchState);
-                        canvasPage.ViewModel?.BumpSvgElementCounterAndPopulateFilmstripEtc(isUndoTarget: true);
+                        canvasPage.ViewModel?.BumpSvgElementCounterAndPopulateFilmstripEtc(true);
                     }
                     break;
                 case CraftingTouchMode.pan: break;
@@ -356,7 +349,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
                 case CraftingTouchMode.zoomToRectangle:
                     if (canvasPage.ViewModel.zoomToRectanglePoints != null)
                     {
-                        var startPt = canvasPage.ViewModel.zoomToRectanglePoints.Value.startPt;
+                        var startPt = canvasPage.ViewModel.zoomToRectanglePoints.Value.start;
                         canvasPage.ViewModel.zoomToRectanglePoints = (startPt, absDocCoord);
                         canvasPage.CanvasView.InvalidateSurface();
                     }
@@ -364,7 +357,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
                 case CraftingTouchMode.boxSelect:
                     if (canvasPage.ViewModel.zoomToRectanglePoints != null)
                     {
-                        var startPt = canvasPage.ViewModel.zoomToRectanglePoints.Value.startPt;
+                        var startPt = canvasPage.ViewModel.zoomToRectanglePoints.Value.start;
                         canvasPage.ViewModel.zoomToRectanglePoints = (startPt, absDocCoord);
                         canvasPage.CanvasView.InvalidateSurface();
                     }
@@ -438,12 +431,12 @@ public partial class CraftingMachineCanvasPage : ContentPage
 
             // Scrollbars are hit-tested before any mode handling, so a tap on a scrollbar scrolls
             // the view in every mode, including pan.
-            if (canvasPage.HitTestScrollbars(new[] { xy }, isVert: true) is TouchType touchedScrollbarVert)
+            if (canvasPage.HitTestScrollbars(new[] { xy }, testThumbNotBounds: true) is TouchType touchedScrollbarVert)
             {
                 canvasPage.PerformScrollTap(xy.ptView, touchedScrollbarVert);
                 return;
             }
-            if (canvasPage.HitTestScrollbars(new[] { xy }, isVert: false) is TouchType touchedScrollbarHoriz)
+            if (canvasPage.HitTestScrollbars(new[] { xy }, testThumbNotBounds: false) is TouchType touchedScrollbarHoriz)
             {
                 canvasPage.PerformScrollTap(xy.ptView, touchedScrollbarHoriz);
                 return;
@@ -469,7 +462,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
                     // a tap elsewhere selects or adds the element under the finger.
                     if (canvasPage.DetectHitOfSelectedObjectBoundaries(pt) == false)
                     {
-                        canvasPage.ViewModel.SelectSvgElement(xy.ptDocument, addSelectionViaControl: true);
+                        canvasPage.ViewModel.SelectSvgElement(xy.ptDocument, true);
                     }
                     break;
             }

@@ -1,36 +1,17 @@
 using Cyvarix.Crafting.Views.Controls;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Platform;
-using quasaBex.Core.Numerics;
-using quasaBex.Crafting.GalleryObject;
-using quasaBex.Crafting.Library.ArtObject;
-using quasaBex.Crafting.Settings;
 using SkiaSharp;
-using Cyvarix.Crafting.Enums;
-using Cyvarix.Crafting.Features;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Mopups.Pages;
 using Mopups.Services;
-using quasaBex.Crafting.IO;
-using quasaBex.Crafting.Library;
-using static Cyvarix.Crafting.Enums.RelativeStitchMovementEnum;
-using quasaBex.Crafting.Core.DataModel;
 using Color = Microsoft.Maui.Graphics.Color;
 using Cyvarix.Crafting.ViewModels;
-using Point = quasaBex.Crafting.Library.Point;
-using Cyvarix.Crafting.Utils;
-using quasaBex.Crafting.Extensions;
-using quasaBex.Crafting.VectorMath;
 using CommunityToolkit.Mvvm.Input;
-using Cyvarix.Crafting.Features.Dxf;
-using quasaBex.Crafting.Import;
-using Vector2 = quasaBex.Core.Numerics.Vector2;
 using System.Threading.Channels;
 using Path = System.IO.Path;
 using Cyvarix.Crafting.Views;
-using quasaBex.Crafting.Adapters;
-using quasaBex.Crafting.ExportImport;
 using SKPoint = SkiaSharp.SKPoint;
 
 namespace Cyvarix.Crafting.Views;
@@ -44,6 +25,11 @@ internal class SharedTouchState
 	internal bool HasCapturedTracker { get; set; }
 	
 	internal TouchType? TouchType { get; set; }
+
+	/// <summary>
+	/// The touch type a touch started with, when it differs from the one it ends with.
+	/// </summary>
+	internal TouchType? StarterTouchType { get; set; }
 	
 	internal SKPoint TouchPoint { get; set; }
 	
@@ -76,4 +62,12 @@ internal class SharedTouchState
 	/// </summary>
 	internal int SelectionChangeCount { get; set; }
 	internal Action AddPreUndo { get; set; }
+}
+
+/// <summary>
+/// The undo step of a touch that changes nothing.
+/// </summary>
+internal static class UndoStack
+{
+	internal static readonly Action PreNoop = () => { };
 }

@@ -1,9 +1,7 @@
 using CommunityToolkit.Maui.Core;
 using Cyvarix.Crafting.Embroidery;
-using Cyvarix.Crafting.Platforms;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Utility;
-using Cyvarix.Crafting.Utility.Progress;
 using Cyvarix.Crafting.Views.Controls;
 using CraftingDocumentNS;
 using Microsoft.Maui;
@@ -12,17 +10,13 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Layouts;
 using SharpHook;
 using SkiaSharp;
-using quasaBex.App.Shared.DoorApp;
 using quasaBex.App.Shared.Services;
-using quasaBex.App.Shared.Services.SVP;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using CraftingElementTypeExtension = CraftingDocumentNS.CraftingElementTypeExtension;
-using CraftingTransform = quasaBex.Document.Models.CraftingTransform;
 using ICraftingDocumentElement = CraftingDocumentNS.ICraftingDocumentElement;
-using ICraftingDocumentGroup = CraftingDocumentNS.ICraftingDocumentGroup;
 using ICraftingDocumentLetteringElement = CraftingDocumentNS.ICraftingDocumentLetteringElement;
 using CraftingExtensions = CraftingDocumentNS.CraftingExtensions;
 
@@ -42,7 +36,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
 
     private int lastFiveTimes = 0;
     private CraftingScrollbar? _lastScrollbar;
-    private readonly ZoomCenter _zoomCenter = new(x: 0, y: 0);
+    private ZoomCenter _zoomCenter;
     private const double FilmStripHeight = 88;
     private readonly II18n _i18n;
     private bool _isRightPanelInitialized = false;
@@ -107,7 +101,6 @@ public partial class CraftingMachineCanvasPage : ContentPage
     /// </summary>
     const int MmToDmm = 10;
 
-    private enum ApplySelectionTransformResult { acceptedPoint, rejectedPoint };
 
     private ApplySelectionTransformResult ApplySelectionTransform(float x, float y, ISelectionRectangle selectionRectangle, SKPoint ptNext, SKPoint absDocCoord, SharedTouchState sharedTouchState)
     {

@@ -8,6 +8,7 @@ using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Services;
 using quasaBex.App.Shared.Utility;
 using quasaBex.App.Shared.Views.Controls;
+using Enums = quasaBex.App.Shared.Enums;
 
 namespace Cyvarix.Crafting.Views
 {
@@ -204,7 +205,7 @@ namespace Cyvarix.Crafting.Views
         private void Coachmark_IndexChanging(object sender, IndexChangingEventArgs e)
         {
             int previousIndex = e.CurrentIndex;
-            int currentIndex = e.NewIndex;
+            int currentIndex = e.NewIndex.Value;
             ResetCoachMarkPosition(currentIndex);
         }
 

@@ -48,9 +48,9 @@ namespace Cyvarix.Crafting.Views
         /// </summary>
         private async void FirmwareUpdate_Clicked(object sender, EventArgs e)
         {
-            labelGrid.Row = 0;
-            itemsGrid.Row = 1;
-            textGrid.Row = 2;
+            Grid.SetRow(labelGrid, 0);
+            Grid.SetRow(itemsGrid, 1);
+            Grid.SetRow(textGrid, 2);
 
             await ViewModel.FirmwareUpdateConfirmButtonCliked();
         }

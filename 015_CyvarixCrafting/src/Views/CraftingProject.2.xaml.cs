@@ -148,6 +148,37 @@ public partial class CraftingProject : ContentPage, ITouchCanvasViewHandlerDeleg
         /// applies the shift before drawMatrix, so x and y are in viewbox units. A 200 wide view
         /// and 100 wide viewbox give x = 50.
         /// </summary>
+        /// <summary>
+        /// Draws mat, material, border (not when printing), the document's elements and the selection. An empty
+        /// DrawMatrix means no fit yet: the fit runs on a timer and this frame is skipped.
+        /// </summary>
+        void OnPaintSurfaceImpl(SKPaintSurfaceEventArgs args)
+        {
+            if (_viewModel == null || args?.Surface == null)
+                return;
+            if (_viewModel.DrawMatrix == SKMatrix.Empty)
+            {
+                Dispatcher.StartTimer(TimeSpan.FromMilliseconds(5), () => { ZoomToCanvas(); return false; });
+                return;
+            }
+            _displayDensity = (float)DeviceDisplay.MainDisplayInfo.Density;
+            var canvas = args.Surface.Canvas;
+            var mtx = CalculateMatrix(args.Info.Width, args.Info.Height, _viewModel.CraftingMatWidthInMm, _viewModel.CraftingMatHeightInMm, _viewModel.DrawMatrix);
+            canvas.Clear(SKColor.Parse("#9e9e9e"));
+            DrawCraftingMat(canvas, mtx);
+            DrawCraftingMaterial(canvas, _viewModel.SelectedMaterialColor, mtx);
+            if (!_viewModel.CanPrint)
+                DrawDefaultCraftingBorder(canvas, mtx);
+            var drawParams = new CanvasDrawParams { IsAntialiased = true, RemoveFillForCutPaths = true, MaterialSizeWidthInMm = _viewModel.MaterialSizeWidthInMm };
+            drawParams.SetupUnitConversion(pt => mtx.Invert().MapPoint(pt), _displayDensity);
+            using (new SKAutoCanvasRestore(canvas))
+            {
+                canvas.SetMatrix(mtx);
+                _viewModel.CurrentCraftingDocument?.DrawElements(canvas, drawParams);
+            }
+            DrawSelectionRectangle(canvas, mtx);
+        }
+
         static SKMatrix CalculateMatrix(double viewWidth, double viewHeight, double svgViewBoxWidth, double svgViewBoxHeight, SKMatrix drawMatrix)
         {
             var x = viewWidth / 2 - svgViewBoxWidth / 2;
@@ -235,11 +266,11 @@ public partial class CraftingProject : ContentPage, ITouchCanvasViewHandlerDeleg
             var CommandsRequired = _preferences.Get("CommandsRequired", false);
             if (CommandsRequired == true)
             {
-                HalfInchMarginValue = 5f;
+                _viewModel.HalfInchMarginValue = 5f;
             }
             else
             {
-                HalfInchMarginValue = 12f;
+                _viewModel.HalfInchMarginValue = 12f;
             }
 
             var outSideColor = _viewModel.CheckElementOutSide();
@@ -250,7 +281,7 @@ public partial class CraftingProject : ContentPage, ITouchCanvasViewHandlerDeleg
 
                 // With MinimumSize the border is limited to the overlap of the material and the
                 // mat on each axis.
-                if (_viewModel.ArrangeCutPieces == ArrangeCutMethod.MinimumSize)
+                if (_viewModel.ArrangeCutPieces == 0)
                 {
                     arrangePieceWidth = Math.Min(_viewModel.MaterialSizeWidthInMm, _viewModel.CraftingMatWidthInMm);
                     arrangePieceHeight = Math.Min(_viewModel.MaterialSizeHeightInMm, _viewModel.CraftingMatHeightInMm);
@@ -258,10 +289,10 @@ public partial class CraftingProject : ContentPage, ITouchCanvasViewHandlerDeleg
                 // The rectangle width comes from the piece width minus 8 and its height from the
                 // piece height minus (margin + 8). For a 300 x 300 piece with margin 12, the
                 // stroke is at (3, 15), 292 wide by 280 high.
-                var newWidthToUse = arrangePieceHeight - (HalfInchMarginValue + 3f);
+                var newWidthToUse = arrangePieceHeight - (_viewModel.HalfInchMarginValue + 3f);
                 var newHeightToUse = arrangePieceWidth - 3f;
                 canvas.SetMatrix(mtx);
-                canvas.DrawRect(3, HalfInchMarginValue + 3f, newHeightToUse - 5, newWidthToUse - 5, new SKPaint { Style = SKPaintStyle.Stroke, Color = outSideColor ? redColor : greenColor, StrokeWidth = 3f, IsAntialias = true });
+                canvas.DrawRect(3, _viewModel.HalfInchMarginValue + 3f, newHeightToUse - 5, newWidthToUse - 5, new SKPaint { Style = SKPaintStyle.Stroke, Color = outSideColor ? redColor : greenColor, StrokeWidth = 3f, IsAntialias = true });
             }
         }
         void DrawDefaultCraftingBorder(SKCanvas canvas, SKMatrix mtx)
@@ -276,19 +307,19 @@ public partial class CraftingProject : ContentPage, ITouchCanvasViewHandlerDeleg
             var CommandsRequired = _preferences.Get("CommandsRequired", false);
             if (CommandsRequired == true)
             {
-                MatlessMarginYValue = 18f;
-                MatlessMarginXValue = 12f;
+                _viewModel.MatlessMarginYValue = 18f;
+                _viewModel.MatlessMarginXValue = 12f;
             }
             else
             {
-                MatlessMarginYValue = 26f;
-                MatlessMarginXValue = 15f;
+                _viewModel.MatlessMarginYValue = 26f;
+                _viewModel.MatlessMarginXValue = 15f;
             }
 
             float arrangePieceWidth = _viewModel.MaterialSizeWidthInMm;
             float arrangePieceHeight = _viewModel.MaterialSizeHeightInMm;
 
-            if (_viewModel.ArrangeCutPieces == ArrangeCutMethod.MinimumSize)
+            if (_viewModel.ArrangeCutPieces == 0)
             {
                 arrangePieceWidth = Math.Min(_viewModel.MaterialSizeWidthInMm, _viewModel.CraftingMatWidthInMm);
                 arrangePieceHeight = Math.Min(_viewModel.MaterialSizeHeightInMm, _viewModel.CraftingMatHeightInMm);
@@ -296,17 +327,17 @@ public partial class CraftingProject : ContentPage, ITouchCanvasViewHandlerDeleg
             using (var state = new SKAutoCanvasRestore(canvas, true))
             {
                 float newHeightToUse = arrangePieceHeight - 3f;
-                float newHeightTmUse = arrangePieceHeight - MatlessMarginYValue;
+                float newHeightTmUse = arrangePieceHeight - _viewModel.MatlessMarginYValue;
                 float newWidthToUse = arrangePieceWidth - 3f;
-                float newWidthTmUse = arrangePieceWidth - MatlessMarginXValue;
+                float newWidthTmUse = arrangePieceWidth - _viewModel.MatlessMarginXValue;
                 // Matless material moves the frame origin to the larger matless margins. Otherwise
                 // the frame starts 3 mm in.
-                float marginStartY = (IsMatlessMaterial()) ? MatlessMarginYValue : 3f;
-                float marginStartX = (IsMatlessMaterial()) ? MatlessMarginXValue : 3f;
+                float marginStartY = (_viewModel.IsMatlessMaterial()) ? _viewModel.MatlessMarginYValue : 3f;
+                float marginStartX = (_viewModel.IsMatlessMaterial()) ? _viewModel.MatlessMarginXValue : 3f;
                 // Example, matless without CommandsRequired on a 300 x 300 piece: origin (15, 26),
                 // width 300 - 15 - 15 = 270, height 300 - 26 - 3 = 271.
-                float DrawFrameHeight = (IsMatlessMaterial()) ? newHeightTmUse - 3f : newHeightToUse - 5f;
-                float DrawFrameWidth = (IsMatlessMaterial()) ? newWidthTmUse - 15f : newWidthToUse - 5f;
+                float DrawFrameHeight = (_viewModel.IsMatlessMaterial()) ? newHeightTmUse - 3f : newHeightToUse - 5f;
+                float DrawFrameWidth = (_viewModel.IsMatlessMaterial()) ? newWidthTmUse - 15f : newWidthToUse - 5f;
                 // Draw the crafting Material
                 canvas.SetMatrix(mtx);
                 canvas.DrawRect(marginStartX, marginStartY, DrawFrameWidth, DrawFrameHeight, new SKPaint { Style = SKPaintStyle.Stroke, Color = outSideColor ? redColor : greenColor, StrokeWidth = 3f, IsAntialias = true });
@@ -458,7 +489,7 @@ public partial class CraftingProject : ContentPage, ITouchCanvasViewHandlerDeleg
             // Zoom Canvas Rectangle is the SKRect that we are going to use to calculate the size of the rectangle to zoom into.
             // 
             // To start with, we need the canvasView's SKRect
-            var (left, top, right, bottom) = GetCanvasViewBounds(canvasView);
+            var (left, top, right, bottom) = GetViewBounds(canvasView);
             var rect = new SKRect(left, top, right, bottom);
 
             // Adjust the rectangle if Ruler is shown

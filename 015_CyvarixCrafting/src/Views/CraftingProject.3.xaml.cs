@@ -33,6 +33,16 @@ namespace Cyvarix.Crafting.Views
             return CalculateMatrix(canvasWidthInPixels, canvasHeightInPixels, _viewModel.CraftingMatWidthInMm, _viewModel.CraftingMatHeightInMm, drawMatrix);
         }
         /// <summary>
+        /// The matrix from document to canvas pixels for a draw matrix: the draw matrix followed by the
+        /// fitting of the mat onto the canvas view.
+        /// </summary>
+        private SKMatrix GetAdjustedMatrixForScreenCoordinates(SKMatrix drawMatrix)
+        {
+            double density = DeviceDisplay.MainDisplayInfo.Density;
+            return drawMatrix.PostConcat(CalculateMatrix(drawMatrix, (float)(canvasView.Width * density), (float)(canvasView.Height * density), _viewModel));
+        }
+
+        /// <summary>
         /// Returns the view's edges as left, top, right and bottom, using X and Y, which MAUI gives
         /// relative to the parent layout and not to the page. Before layout has run, MAUI reports
         /// Width and Height as -1, so right and bottom then come out one unit less than left and

@@ -1,4 +1,3 @@
-using Cyvarix.Crafting.AugmentedReality;
 using Cyvarix.Crafting.ViewModels;
 using SkiaSharp;
 using System.Numerics;

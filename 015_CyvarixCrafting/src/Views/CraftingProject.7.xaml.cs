@@ -1,17 +1,10 @@
 using Camera.MAUI;
 using Cyvarix.Crafting;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Models.Data;
-using Cyvarix.Crafting.Models.Data.Project;
-using Cyvarix.Crafting.Tools;
-using Cyvarix.Crafting.Tools.Extensions;
 using Cyvarix.Crafting.ViewModels;
 using CommunityToolkit.Maui.Views;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.Views.Modals;
-using quasaBex.Crafting.Color;
-using quasaBex.Crafting.Document.Path;
-using quasaBex.SewingAssistant.Database.Local.Sync.Data.Online;
 using SkiaSharp;
 
 namespace Cyvarix.Crafting.Views;

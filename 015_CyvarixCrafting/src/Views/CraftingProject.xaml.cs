@@ -1,8 +1,6 @@
 using System.Linq;
 using System.Text.Json;
-using Cyvarix.Crafting.CutOperations;
 using Cyvarix.Crafting.Extensions;
-using Cyvarix.Crafting.Helpers;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels;
@@ -13,33 +11,34 @@ using Microsoft.Maui.Graphics;
 using SharpHook;
 using SkiaSharp;
 using SkiaSharp.Views.Maui;
-using CraftingDocument;
-using CraftingDocument.Reflectors;
-using Cyvarix.Crafting.Extensions.Adapters;
 using quasaBex.App.Shared.Extensions;
 using CraftingDocumentNS;
-using Cyvarix.Crafting.Services.Interface;
-using Cyvarix.Crafting.Views.Controls.TouchTracking;
-using Cyvarix.Crafting.Messages;
-using Cyvarix.Crafting.Websockets.PushNotification;
 using static Cyvarix.Crafting.Models.CraftingTouchState;
 using quasaBex.App.Shared.Canvas;
 using static quasaBex.App.Shared.Canvas.TouchEventsSanitizer;
 using System.Windows.Input;
 using Microsoft.Maui.Storage;
-using Cyvarix.Crafting.Views.Controls.HandleDrawers;
 using Svg;
 using Svg.Skia;
+using XY = quasaBex.App.Shared.Canvas.TouchEventsSanitizer.XY;
 
 namespace Cyvarix.Crafting.Views;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class CraftingProject : ContentPage, ITouchCanvasViewHandlerDelegate
 {
+   public CraftingProject(CraftingProjectViewModel viewModel)
+   {
+      InitializeComponent();
+      BindingContext = _viewModel = viewModel;
+   }
+
    #region
    private SKSvg svgCraftingMat;
-   private CraftingProjectViewModel viewModel;
-   private SvgSelectionRectangle _selectionRectangle;
+   private CraftingProjectViewModel _viewModel;
+   private SvgSelectionRectangle SelectionRectangle;
+   private TouchCanvasViewHandler _touchCanvasViewHandler = new TouchCanvasViewHandler();
+   private float _displayDensity = 1;
    readonly IPreferences _preferences;
    const float MarginValue = 3f;
     #endregion
@@ -169,7 +168,7 @@ public partial class CraftingProject : ContentPage, ITouchCanvasViewHandlerDeleg
          {
             // With Ctrl held, the tapped element is added to the selection rather than replacing
             // it.
-            doc.SetSelectedElement(capturedElement, viewModel.IsCtrlBtnPressed);
+            doc.SetSelectedElement(capturedElement, _viewModel.IsCtrlBtnPressed);
             var selectedElements = doc.SelectedObjectsAndGroups;
             if (selectedElements.Count() == 1)
             {
@@ -218,10 +217,7 @@ public partial class CraftingProject : ContentPage, ITouchCanvasViewHandlerDeleg
    private SvgSelectionRectangle GetSvgSelectionRectangleForSingleSelection(ICraftingDocumentElement craftingDocumentElement)
    {
       var selectionRect = SvgSelectionRectangle.CreateForSingleSelection(
-         craftingDocumentElement: craftingDocumentElement,
-         showScalingHandle: false,
-         showRotationHandle: false,
-         rotationIsAroundCenter: false);
+         craftingDocumentElement, false, false, false);
 
       selectionRect.RealWorldMmAsDocumentUnit = RealWorldMmAsDocumentUnit();
       selectionRect.HideScaleHandlers();
@@ -231,10 +227,7 @@ public partial class CraftingProject : ContentPage, ITouchCanvasViewHandlerDeleg
 
    private SvgSelectionRectangle GetSvgSelectionRectangleForMultiOrGroupSelection(IEnumerable<ICraftingDocumentElement> selectedObjects)
    {
-      var selectionRect = SvgSelectionRectangle.CreateForMultiOrGroupSelection(selectedObjects, selectedObjects,
-         showScalingHandle: false,
-         showRotationHandle: false,
-         rotationIsAroundCenter: false);
+      var selectionRect = SvgSelectionRectangle.CreateForMultiOrGroupSelection(selectedObjects, selectedObjects, false, false, false);
 
       selectionRect.RealWorldMmAsDocumentUnit = RealWorldMmAsDocumentUnit();
       selectionRect.HideScaleHandlers();
@@ -280,7 +273,7 @@ public partial class CraftingProject : ContentPage, ITouchCanvasViewHandlerDeleg
       // succeeds, so a failed box select leaves no undo step.
       var addPreUndoFunction = doc.MakeAddPreUndoFunction();
 
-      if (!doc.SelectByRectangle(documentRect: (left, top, right, bottom), rectIsInDocCoords: rectIsInDocCoords)){
+      if (!doc.SelectByRectangle((left, top, right, bottom), rectIsInDocCoords)){
          return false;
       }
       addPreUndoFunction();

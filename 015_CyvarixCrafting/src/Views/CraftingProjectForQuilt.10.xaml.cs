@@ -1,14 +1,11 @@
-using Cyvarix.Crafting.Core;
-using Cyvarix.Crafting.Utilities;
 using Cyvarix.Crafting.ViewModels;
 using Microsoft.Maui.Controls.Xaml;
 
 namespace Cyvarix.Crafting.Views;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class CraftingProjectForQuilt : ContentPage, ITouchCanvasViewHandlerDelegate
 {
-    public BindableProperty ProjectViewModelProperty = BindableProperty.Create(nameof(ProjectViewModel), typeof(ProjectViewModel), typeof(CraftingProject), null, BindingMode.OneWay);
+    public BindableProperty ProjectViewModelProperty = BindableProperty.Create("ProjectViewModel", typeof(CraftingProjectForQuiltViewModel), typeof(CraftingProjectForQuilt), null, BindingMode.OneWay);
 
     public CraftingProjectForQuilt()
     {

@@ -11,18 +11,31 @@ using Android.Widget;
 #endif
 using CommunityToolkit.Maui.Core.Extensions;
 using Microsoft.Maui.Controls.Shapes;
+#if WINDOWS
 using Microsoft.UI.Input;
+#endif
 using System.Runtime.CompilerServices;
+#if WINDOWS
 using Windows.System;
+#endif
 using Cyvarix.Crafting.ViewModels.Modals;
-using Cyvarix.Crafting.Utils;
-using Cyvarix.Crafting.Resources.Languages;
 using Microsoft.Maui.Platform;
+using SkiaSharp.Views.Maui.Controls;
 
 namespace Cyvarix.Crafting.Views;
 
 public partial class CraftingProjectForQuilt : ContentPage, ITouchCanvasViewHandlerDelegate
 {
+    /// <summary>
+    /// The view matrix for a draw matrix: the draw matrix followed by the mapping of the mat onto the canvas view.
+    /// </summary>
+    SKMatrix MapMatrix(SKMatrix drawMatrix)
+    {
+        double density = DeviceDisplay.MainDisplayInfo.Density;
+        return drawMatrix.PostConcat(CalculateMatrix(canvasView.Width * density, canvasView.Height * density,
+            _viewModel.CraftingMatWidthInMm, _viewModel.CraftingMatHeightInMm, drawMatrix));
+    }
+
     #region ZoomMaterial
     void OnZoom(double percentage)
     {

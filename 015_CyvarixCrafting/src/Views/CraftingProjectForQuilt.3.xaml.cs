@@ -6,31 +6,26 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Cyvarix.Crafting.Extensions;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Models.Messages;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels;
-using Cyvarix.Crafting.Views.CuttingProject;
 using Cyvarix.Crafting.Views.PrepareProject;
 using MetadataExtractor;
-using quasaBex.Core.Messaging;
-using quasaBex.SewingAssistant.Models.Barcode;
 using quasaBex.SewingAssistant.Services;
-using Network.Services;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+#if WINDOWS
 using Microsoft.UI.Input;
 using Microsoft.UI.Xaml.Controls;
+#endif
 using Newtonsoft.Json;
 using SkiaSharp;
+#if WINDOWS
 using WinRT.Interop;
 using Microsoft.UI.Windowing;
+#endif
 using System.Windows.Input;
-using static Cyvarix.Crafting.Views.BaseView;
-using quasaBex.Crafting.Document;
-using Cyvarix.Crafting.Views.Templates.ActionButton;
 using Microsoft.Maui.Controls.Shapes;
-using quasaBex.Cloud.Auth;
 
 #if WINDOWS
 using Microsoft.Maui.Platform;
@@ -73,7 +68,7 @@ static (Color? HelpButtonBackgroundColor, bool IsNotNull) Binding1getter(Craftin
 		{
 			var result1 = P;
 			if (P != null)
-				return ((result1?.HelpButtonBackgroundColor), true);
+				return ((result1.HelpButtonBackgroundColor), true);
 			return default;
 		}
 		static object Binding1source(CraftingProjectForQuiltViewModel P) => P;
@@ -81,7 +76,7 @@ static (Color? HelpButtonIconColor, bool IsNotNull) Binding2getter(CraftingProje
 		{
 			var result1 = P;
 			if (P != null)
-				return ((result1?.HelpButtonIconColor), true);
+				return ((result1.HelpButtonIconColor), true);
 			return default;
 		}
 		static object Binding2source(CraftingProjectForQuiltViewModel P) => P;
@@ -89,7 +84,7 @@ static (ICommand? ToggleHelpMode, bool IsNotNull) Binding3getter(CraftingProject
 		{
 			var result1 = P;
 			if (P != null)
-				return ((result1?.ToggleHelpMode), true);
+				return ((result1.ToggleHelpMode), true);
 			return default;
 		}
 		static object Binding3source(CraftingProjectForQuiltViewModel P) => P;
@@ -97,7 +92,7 @@ static (string? MaterialCount, bool IsNotNull) Binding4getter(CraftingProjectFor
 		{
 			var result1 = P;
 			if (P != null)
-				return ((result1?.MaterialCount), true);
+				return ((result1.MaterialCount), true);
 			return default;
 		}
 		static void Binding4setter(CraftingProjectForQuiltViewModel P, string? value)
@@ -111,7 +106,7 @@ static (ObservableCollection<CraftingProjectMaterialItem> ? Materials, bool IsNo
 		{
 			var result1 = P;
 			if (P != null)
-				return ((result1?.Materials), true);
+				return ((result1.Materials), true);
 			return default;
 		}
 		static void Binding5setter(CraftingProjectForQuiltViewModel P, ObservableCollection<CraftingProjectMaterialItem>? value)
@@ -126,7 +121,7 @@ static (ICommand? CollectionViewThreshold, bool IsNotNull) Binding6getter(Crafti
 		{
 			var result1 = P;
 			if (P != null)
-				return ((result1?.CollectionViewThreshold), true);
+				return ((result1.CollectionViewThreshold), true);
 			return default;
 		}
 		static object Binding6source(CraftingProjectForQuiltViewModel P) => P;
@@ -134,7 +129,7 @@ static (System.Collections.Generic.ICollection<Cyvarix.Crafting.Models.ToolbarIt
 		{
 			var result1 = P;
 			if (P != null)
-				return ((result1?.ZoomToolbarItemSource), true);
+				return ((result1.ZoomToolbarItemSource), true);
 			return default;
 		}
 		static object Binding7source(CraftingProjectForQuiltViewModel P) => P;
@@ -173,7 +168,7 @@ static (string? Text, bool IsNotNull) Binding8getter(CraftingProjectForQuiltView
 		{
 			var result1 = P;
 			if (P != null)
-			  return ((result1?.ShowMaterialOption), true);
+			  return ((result1.ShowMaterialOption), true);
 			return default;
 		}
 		static object Binding9source(CraftingProjectForQuiltViewModel P) => P;
@@ -181,7 +176,7 @@ static (bool CanFlipForReverseCutting, bool IsNotNull) Binding10getter(CraftingP
 		{
 			var result1 = P;
 			if (P != null)
-			  return ((result1?.CanFlipForReverseCutting), true);
+			  return ((result1.CanFlipForReverseCutting), true);
 			return default;
 		}
 		static void Binding10setter(CraftingProjectForQuiltViewModel P, bool value)
@@ -196,7 +191,7 @@ static (bool FlipForReverseCutting, bool IsNotNull) Binding11getter(CraftingProj
 		{
 			var result1 = P;
 			if (P != null)
-			  return ((result1?.FlipForReverseCutting), true);
+			  return ((result1.FlipForReverseCutting), true);
 			return default;
 		}
 		static void Binding11setter(CraftingProjectForQuiltViewModel P, bool value)
@@ -211,7 +206,7 @@ static (bool FlipForReverseCuttingAutomaticallyEnabled, bool IsNotNull) Binding1
 		{
 			var result1 = P;
 			if (P != null)
-			  return ((result1?.FlipForReverseCuttingAutomaticallyEnabled), true);
+			  return ((result1.FlipForReverseCuttingAutomaticallyEnabled), true);
 			return default;
 		}
 		static void Binding12setter(CraftingProjectForQuiltViewModel P, bool value)
@@ -240,7 +235,7 @@ static object Binding14source(CraftingProjectForQuiltViewModel P) =>
 		{
 			var result1 = P1F0;
 			if (P1F0 != null)
-				return ((result1?.CraftingMachineItems), true);
+				return ((result1.CraftingMachineItems), true);
 			return default;
 		}
 		static object Binding15source(CraftingProjectForQuiltViewModel P) => P;
@@ -248,7 +243,7 @@ static (Cyvarix.Crafting.Services.CraftingMachinesItem? SelectedCraftingMachine,
 		{
 			var result1 = P1H0;
 			if (P1H0 != null)
-				return ((result1?.SelectedCraftingMachine), true);
+				return ((result1.SelectedCraftingMachine), true);
 			return default;
 		}
 		static object Binding16source(CraftingProjectForQuiltViewModel P) => P;
@@ -256,7 +251,7 @@ static (ICommand? SelectedCraftingMachineChanged, bool IsNotNull) Binding17gette
 		{
 			var result1 = P1J0;
 			if (P1J0 != null)
-				return ((result1?.SelectedCraftingMachineChanged), true);
+				return ((result1.SelectedCraftingMachineChanged), true);
 			return default;
 		}
 		static object Binding17source(CraftingProjectForQuiltViewModel P) => P;
@@ -264,7 +259,7 @@ static (bool CraftingMachinesListIsEmpty, bool IsNotNull) Binding18getter(Crafti
 		{
 			var result1 = P1L0;
 			if (P1L0 != null)
-			  return ((result1?.CraftingMachinesListIsEmpty), true);
+			  return ((result1.CraftingMachinesListIsEmpty), true);
 			return default;
 		}
 		static object Binding18source(CraftingProjectForQuiltViewModel P) => P;
@@ -272,7 +267,7 @@ static (bool CraftingMachinesListIsEmpty, bool IsNotNull) Binding19getter(Crafti
 		{
 			var result1 = P1N0;
 			if (P1N0 != null)
-			  return ((result1?.CraftingMachinesListIsEmpty), true);
+			  return ((result1.CraftingMachinesListIsEmpty), true);
 			return default;
 		}
 		static object Binding19source(CraftingProjectForQuiltViewModel P) => P;
@@ -280,7 +275,7 @@ static (CommunityToolkit.Mvvm.Input.IAsyncRelayCommand? ConnectionSetupButton, b
 		{
 			var result1 = P1P0;
 			if (P1P0 != null)
-			  return ((result1?.ConnectionSetupButton), true);
+			  return ((result1.ConnectionSetupButton), true);
 			return default;
 		}
 		static object Binding20source(CraftingProjectForQuiltViewModel P) => P;
@@ -288,7 +283,7 @@ static (ICommand? CuttingMachineButton, bool IsNotNull) Binding21getter(Crafting
 		{
 			var result1 = P1R0;
 			if (P1R0 != null)
-			  return ((result1?.CuttingMachineButton), true);
+			  return ((result1.CuttingMachineButton), true);
 			return default;
 		}
 		static object Binding21source(CraftingProjectForQuiltViewModel P) => P;
@@ -296,7 +291,7 @@ static (ICommand? CloseCraftingProject, bool IsNotNull) Binding22getter(Crafting
 		{
 			var result1 = P1T0;
 			if (P1T0 != null)
-			  return ((result1?.CloseCraftingProject), true);
+			  return ((result1.CloseCraftingProject), true);
 			return default;
 		}
 		static object Binding22source(CraftingProjectForQuiltViewModel P) => P;
@@ -304,7 +299,7 @@ static (bool CanPerformCut, bool IsNotNull) Binding23getter(CraftingProjectForQu
 		{
 			var result1 = P1V0;
 			if (P1V0 != null)
-			  return ((result1?.CanPerformCut), true);
+			  return ((result1.CanPerformCut), true);
 			return default;
 		}
 		static object Binding23source(CraftingProjectForQuiltViewModel P) => P;
@@ -312,7 +307,7 @@ static (ICommand? SendToCutter, bool IsNotNull) Binding24getter(CraftingProjectF
 		{
 			var result1 = P1X0;
 			if (P1X0 != null)
-			  return ((result1?.SendToCutter), true);
+			  return ((result1.SendToCutter), true);
 			return default;
 		}
 		static object Binding24source(CraftingProjectForQuiltViewModel P) => P;
@@ -320,7 +315,7 @@ static (bool CanPerformCut, bool IsNotNull) Binding25getter(CraftingProjectForQu
 		{
 			var result1 = P1Z0;
 			if (P1Z0 != null)
-			  return ((result1?.CanPerformCut), true);
+			  return ((result1.CanPerformCut), true);
 			return default;
 		}
 		static object Binding25source(CraftingProjectForQuiltViewModel P) => P;
@@ -328,7 +323,7 @@ static (ICommand? SendToCutter, bool IsNotNull) Binding26getter(CraftingProjectF
 		{
 			var result1 = P110;
 			if (P110 != null)
-			  return ((result1?.SendToCutter), true);
+			  return ((result1.SendToCutter), true);
 			return default;
 		}
 		static object Binding26source(CraftingProjectForQuiltViewModel P) => P;
@@ -336,7 +331,7 @@ static (bool IsInHelpMode, bool IsNotNull) Binding27getter(CraftingProjectForQui
 		{
 			var result1 = P112;
 			if (P112 != null)
-			  return ((result1?.IsInHelpMode), true);
+			  return ((result1.IsInHelpMode), true);
 			return default;
 		}
 		static void Binding27setter(CraftingProjectForQuiltViewModel P, bool value)
@@ -351,7 +346,7 @@ static (ICommand? HelpCommand, bool IsNotNull) Binding28getter(CraftingProjectFo
 		{
 			var result1 = P114;
 			if (P114 != null)
-			  return ((result1?.HelpCommand), true);
+			  return ((result1.HelpCommand), true);
 			return default;
 		}
 		static object Binding28source(CraftingProjectForQuiltViewModel P) => P;
@@ -359,7 +354,7 @@ static (bool IsInProgress, bool IsNotNull) Binding29getter(CraftingProjectForQui
 		{
 			var result1 = P116;
 			if (P116 != null)
-			  return ((result1?.IsInProgress), true);
+			  return ((result1.IsInProgress), true);
 			return default;
 		}
 		static void Binding29setter(CraftingProjectForQuiltViewModel P, bool value)
@@ -374,7 +369,7 @@ static (bool IsInProgress, bool IsNotNull) Binding30getter(CraftingProjectForQui
 		{
 			var result1 = P118;
 			if (P118 != null)
-			  return ((result1?.IsInProgress), true);
+			  return ((result1.IsInProgress), true);
 			return default;
 		}
 		static void Binding30setter(CraftingProjectForQuiltViewModel P, bool value)
@@ -389,7 +384,7 @@ static (bool IsInProgress, bool IsNotNull) Binding31getter(CraftingProjectForQui
 		{
 			var result1 = P11A;
 			if (P11A != null)
-			  return ((result1?.IsInProgress), true);
+			  return ((result1.IsInProgress), true);
 			return default;
 		}
 		static void Binding31setter(CraftingProjectForQuiltViewModel P, bool value)
@@ -400,4 +395,11 @@ static (bool IsInProgress, bool IsNotNull) Binding31getter(CraftingProjectForQui
 		}
 
 		static object Binding31source(CraftingProjectForQuiltViewModel P) => P;
+}
+
+public partial class CraftingProjectForQuilt
+{
+    // The values the matrix helpers above take by reference.
+    private struct InitCurrentMatrices { public double cw, ch; public CraftingProjectForQuiltViewModel vm; }
+    private struct CalculateCurrentMatrixCorrectedForQuiltRotationTranslationAndScaleArgs { public double canvasWidthInPixels, canvasHeightInPixels; }
 }

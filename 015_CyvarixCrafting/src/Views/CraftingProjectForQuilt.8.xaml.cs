@@ -3,7 +3,6 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace Cyvarix.Crafting.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class CraftingProjectForQuilt : ContentPage, ITouchCanvasViewHandlerDelegate
 	{
 		private sealed partial class DeferredState

@@ -15,9 +15,10 @@ using SkiaSharp;
 using Svg.Skia;
 using System.ComponentModel;
 using static quasaBex.App.Shared.Canvas.TouchEventsSanitizer;
+#if WINDOWS
 using Microsoft.UI.Xaml.Input;
-using Cyvarix.Crafting.Helpers;
 using Microsoft.UI.Xaml;
+#endif
 using IView = Microsoft.Maui.IView;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Handlers;
@@ -25,6 +26,7 @@ using Color = Microsoft.Maui.Graphics.Color;
 using TouchPointsVector = quasaBex.App.Shared.Canvas.TouchEventsSanitizer.TouchPointsVector;
 using Size = Microsoft.Maui.Graphics.Size;
 using SkiaSharp.Extended.UI.Controls;
+using XY = quasaBex.App.Shared.Canvas.TouchEventsSanitizer.XY;
 
 	namespace Cyvarix.Crafting.Views
 {
@@ -110,7 +112,7 @@ using SkiaSharp.Extended.UI.Controls;
 					}
 					if (_viewModel?.CurrentCraftingDocument != null  && _viewModel != null)
 					{
-						if (_viewModel.CraftProjectTouchMode == CraftProjectTouchMode.movePaths)
+						if (_viewModel.CraftProjectTouchMode == CraftProjectTouchMode.@default)
 						{
 							// With no selection frame, or when no tracker is captured, a
 							// one-finger drag pans the canvas instead of moving pieces.
@@ -687,6 +689,7 @@ using SkiaSharp.Extended.UI.Controls;
 				protected override void OnHandlerChanged()
 				{
 					base.OnHandlerChanged();
+#if WINDOWS
 					global::SkiaSharp.Views.Windows.SKXamlCanvas nativeCanvas = canvasView.Handler.PlatformView as global::SkiaSharp.Views.Windows.SKXamlCanvas;
 					nativeCanvas.PointerWheelChanged += (object s, Microsoft.UI.Xaml.Input.PointerRoutedEventArgs e) =>
 					{
@@ -708,6 +711,7 @@ using SkiaSharp.Extended.UI.Controls;
 							this.canvasView.InvalidateSurface();
 						}
 					};
+#endif
 				}
 
 				private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -1,4 +1,3 @@
-using quasaBex.Crafting.Document;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.ViewModels;
 using Microsoft.Maui.Controls;

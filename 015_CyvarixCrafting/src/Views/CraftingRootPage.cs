@@ -1,4 +1,3 @@
-using Cyvarix.Crafting.Utilities;
 using Cyvarix.Crafting.ViewModels;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;

@@ -1,3 +1,5 @@
+using Cyvarix.Crafting.Views.Modals;
+
 namespace Cyvarix.Crafting.Views;
 
 public partial class DesignsAndShapesPopUp : ContentPage

@@ -1,4 +1,3 @@
-using HAL.Momento;
 using quasaBex.App.Shared.Canvas;
 using SkiaSharp;
 using SkiaSharp.Views.Maui;

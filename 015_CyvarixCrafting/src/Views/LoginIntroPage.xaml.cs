@@ -2,7 +2,6 @@ using Cyvarix.Crafting.Extensions;
 using Cyvarix.Crafting.ViewModels;
 using quasaBex.App.Shared.Services;
 using quasaBex.SewingAssistant.Services;
-using quasaBex.SewingAssistant.Services.LanguageService;
 
 namespace Cyvarix.Crafting.Views;
 
@@ -30,6 +29,7 @@ public partial class LoginIntroPage : ContentPage
 	{
 		// The 400 ms wait lets the native window and its handler exist before the handle is read;
 		// with no delay, Windows[0].Handler can still be null when the page first appears.
+#if WINDOWS
 		await Task.Delay(400);
 		var appWindow = Microsoft.UI.Windowing.AppWindow.GetFromWindowId(
 			Microsoft.UI.Win32Interop.GetWindowIdFromWindow(
@@ -42,6 +42,7 @@ public partial class LoginIntroPage : ContentPage
 		tb.ButtonHoverForegroundColor    = Microsoft.UI.Colors.White;
 		tb.ButtonPressedBackgroundColor  = Microsoft.UI.Colors.Gray;
 		tb.ButtonPressedForegroundColor  = Microsoft.UI.Colors.White;
+#endif
 		await Task.CompletedTask;
 	}
 

@@ -6,18 +6,22 @@ using Microsoft.Maui.Controls.PlatformConfiguration.WindowsSpecific;
 using Microsoft.Maui.Animations;
 using Microsoft.Maui.Platform;
 using System.Threading.Tasks;
+#if WINDOWS
 using WinRT.Interop;
+#endif
 using quasaBex.SewingAssistant.Services;
-using quasaBex.SewingAssistant.Data;
-using quasaBex.SewingAssistant.Models.Entities;
 using Microsoft.Maui.Devices;
 using DisplayOrientation = Microsoft.Maui.Devices.DisplayOrientation;
+#if WINDOWS
 using Microsoft.UI;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
+#endif
 using Application = Microsoft.Maui.Controls.Application;
+#if WINDOWS
 using UiWindow = Microsoft.UI.Xaml.Window;
+#endif
 namespace Cyvarix.Crafting.Views;
 
 public partial class LoginPage : ContentPage
@@ -140,16 +144,5 @@ public partial class LoginPage : ContentPage
         // On Android, the rotation mechanism changes the size without 
         //the layout asking it to reconsider
         InvalidateMeasure();
-    }
-    private void Signin_Entry_EntryFocused(object sender, EventArgs e)
-    {
-        // The button drops 150 units while an entry has focus and returns to zero margin when
-        // focus leaves.
-        SignInButton.Margin = new Thickness(0, 150, 0, 0);
-    }
-
-    private void Signin_Entry_EntryUnFocused(object sender, EventArgs e)
-    {
-        SignInButton.Margin = new Thickness(0, 0, 0, 0);
     }
 }

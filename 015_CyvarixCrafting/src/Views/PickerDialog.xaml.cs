@@ -5,6 +5,7 @@ using Mopups.PreBaked.Interfaces;
 using Mopups.Services;
 using System.Linq;
 
+using quasaBex.App.Shared.ViewModels;
 namespace Cyvarix.Crafting.Views;
 
 public partial class PickerDialog : IGenericViewModel<PickerDialogViewModel>

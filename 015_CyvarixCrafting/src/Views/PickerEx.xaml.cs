@@ -6,6 +6,7 @@ using System.Collections;
 using System.Linq;
 using System.Windows.Input;
 
+using quasaBex.App.Shared.ViewModels;
 namespace Cyvarix.Crafting.Views;
 
 public partial class PickerEx : Frame

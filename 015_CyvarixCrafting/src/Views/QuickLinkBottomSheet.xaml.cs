@@ -1,8 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
-using Cyvarix.Crafting.Controls;
 using System.Runtime.CompilerServices;
 using The49.Maui.BottomSheet;
-using Cyvarix.Crafting.Core;
 using Cyvarix.Crafting.ViewModels.Modals;
 
 namespace Cyvarix.Crafting.Views;

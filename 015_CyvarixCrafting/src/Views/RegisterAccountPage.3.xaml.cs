@@ -2,26 +2,18 @@ using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.Views.Controls;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Maui.Views;
-using quasaBex.App.Shared.Messages;
 using quasaBex.App.Shared.Services;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Views;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Layouts;
-using quasaBex.Crafting.Document;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Utilities;
 using Mopups.Services;
 using Cyvarix.Crafting.ViewModels.Modals;
 using quasaBex.App.Shared.Extensions;
 using CommunityToolkit.Maui.Layouts;
-using quasaBex.App.Shared.Assets.Buildin;
 using quasaBex.SewingAssistant.Services;
-using quasaBex.App.Shared.Logic.Utility;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
-using quasaBex.App.Shared.Logic.Operator;
-using Cyvarix.Crafting.ViewModels.Widgets;
-using Cyvarix.Crafting.Models.Stripes;
 
 namespace Cyvarix.Crafting.Views;
 

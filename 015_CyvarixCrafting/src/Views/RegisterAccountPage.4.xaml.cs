@@ -1,4 +1,3 @@
-using Cyvarix.Crafting.ViewModels.Registration;
 
 namespace Cyvarix.Crafting.Views
 {

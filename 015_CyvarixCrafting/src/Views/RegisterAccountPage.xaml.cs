@@ -9,11 +9,12 @@ using quasaBex.SewingAssistant.Services;
 using System.Runtime.InteropServices;
 
 #else
+#if WINDOWS
 using MAppWindow = Microsoft.UI.Windowing.AppWindow;
+#endif
 #endif
 
 using quasaBex.App.Shared.Utility;
-using Cyvarix.Crafting.Services.AppRating;
 using Cyvarix.Crafting.ViewModels;
 
 namespace Cyvarix.Crafting.Views;

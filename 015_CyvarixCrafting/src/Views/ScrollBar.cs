@@ -1,4 +1,3 @@
-using Cyvarix.Crafting.Document;
 using SkiaSharp;
 using SkiaSharp.Views.Maui.Controls;
 
@@ -197,7 +196,7 @@ namespace Cyvarix.Crafting.Views
             // its edge meets the padded span's end.
             yield return (posAdj - (barSpan1.Item2 - barSpan1.Item1) * 0.5f * xysize, y1a, posAdj + (barSpan1.Item2 - barSpan1.Item1) * 0.5f * xysize, y2a, ScrollerKind.scrollThumb);
         }
-        internal IEnumerable<(float, float, float, float, ScrollerKind)> HorizontalScrollerRects(SKCanvasView canvasView, float xpos)
+        internal IEnumerable<(float lleft, float ltop, float lright, float lbottom, ScrollerKind kind)> HorizontalScrollerRects(SKCanvasView canvasView, float xpos)
         {
             // Nothing is returned when there is no horizontal bar, so callers using First on the
             // result must check HasHorizontalScroller first.
@@ -218,7 +217,7 @@ namespace Cyvarix.Crafting.Views
                 ))
                 yield return x;
         }
-        internal IEnumerable<(float, float, float, float, ScrollerKind)> VerticalScrollerRects(SKCanvasView canvasView, float ypos)
+        internal IEnumerable<(float lleft, float ltop, float lright, float lbottom, ScrollerKind kind)> VerticalScrollerRects(SKCanvasView canvasView, float ypos)
         {
             if (!HasVerticalScroller)
             {
@@ -335,6 +334,22 @@ namespace Cyvarix.Crafting.Views
         private static float Lerp(float a, float b, float x)
         {
             return a * (1 - x) + b * x;
+        }
+
+        /// <summary>
+        /// The matrix that shows the document at scroll positions xpos and ypos (0 = start, 1 = end):
+        /// the document point then at the view's top left, and the matrix with the scale kept, moved
+        /// further by deltaX and deltaY.
+        /// </summary>
+        internal (SKPoint docTopLeft, SKMatrix matrix) CalculateNewMatrix(float xpos, float ypos, float deltaX, float deltaY)
+        {
+            float viewWidth = (_view.x2 - _view.x1) / _mtx.ScaleX, viewHeight = (_view.y2 - _view.y1) / _mtx.ScaleY;
+            float docX = Lerp(_doc.x1, Math.Max(_doc.x1, _doc.x2 - viewWidth), Clamp(0, 1, xpos));
+            float docY = Lerp(_doc.y1, Math.Max(_doc.y1, _doc.y2 - viewHeight), Clamp(0, 1, ypos));
+            var matrix = _mtx;
+            matrix.TransX = _view.x1 - docX * _mtx.ScaleX + deltaX;
+            matrix.TransY = _view.y1 - docY * _mtx.ScaleY + deltaY;
+            return (new SKPoint(docX, docY), matrix);
         }
     }
 }

@@ -1,5 +1,3 @@
-using quasaBex.Crafting.Document;
-using Cyvarix.Crafting.Controllers;
 using Cyvarix.Crafting.ViewModels;
 using SkiaSharp;
 

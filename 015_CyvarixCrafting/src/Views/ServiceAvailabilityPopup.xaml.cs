@@ -10,4 +10,9 @@ public partial class ServiceAvailabilityPopup : ContentPage
         // The OK button's CloseCommand binds against this view model.
         BindingContext = vm;
     }
+
+    public ServiceAvailabilityPopup(ServiceAvailabilityViewModel vm, string message, string title) : this(vm)
+    {
+        Title = title;
+    }
 }

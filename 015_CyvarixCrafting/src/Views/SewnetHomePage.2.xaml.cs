@@ -1,21 +1,14 @@
-using BindableObject = quasaBex.App.Shared.Utility.BindableObject;
 using SewnetHomePageViewModel = Cyvarix.Crafting.ViewModels.SewnetHomePageViewModel;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.Models;
 using CommunityToolkit.Maui.Layouts;
-using Cyvarix.Crafting.Manipulations;
 using quasaBex.SewingAssistant.Services;
-using Cyvarix.Crafting.UITests.Views.Pages;
 using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant;
-using Cyvarix.Graphics;
-using quasaBex.App.Shared.Interfaces;
 using quasaBex.App.Shared.Utility;
 using quasaBex.App.Shared.Views.Controls;
-using quasaBex.App.Shared.Views.Pages;
 using quasaBex.SewingAssistant.Helpers;
-using Cyvarix.Crafting.Platforms.Windows;
 using quasaBex.App.Shared.Enums;
 #if WINDOWS
 using SkiaSharp.Views.Windows;
@@ -33,21 +26,21 @@ public partial class SewnetHomePage : ContentPage
     private static readonly Dictionary<int, CoachMarkPointerPosition> LandscapeMappings =
         new Dictionary<int, CoachMarkPointerPosition>
         {
-            { 0, CoachMarkPointerPosition.bottom },
-            { 1, CoachMarkPointerPosition.right },
-            { 2, CoachMarkPointerPosition.right },
-            { 3, CoachMarkPointerPosition.right },
-            { 4, CoachMarkPointerPosition.right }
+            { 0, CoachMarkPointerPosition.Bottom },
+            { 1, CoachMarkPointerPosition.Right },
+            { 2, CoachMarkPointerPosition.Right },
+            { 3, CoachMarkPointerPosition.Right },
+            { 4, CoachMarkPointerPosition.Right }
         };
 
     private static readonly Dictionary<int, CoachMarkPointerPosition> PortraitMappings =
         new Dictionary<int, CoachMarkPointerPosition>
         {
-            { 0, CoachMarkPointerPosition.bottom },
-            { 1, CoachMarkPointerPosition.bottom },
-            { 2, CoachMarkPointerPosition.bottom },
-            { 3, CoachMarkPointerPosition.bottom },
-            { 4, CoachMarkPointerPosition.top }
+            { 0, CoachMarkPointerPosition.Bottom },
+            { 1, CoachMarkPointerPosition.Bottom },
+            { 2, CoachMarkPointerPosition.Bottom },
+            { 3, CoachMarkPointerPosition.Bottom },
+            { 4, CoachMarkPointerPosition.Top }
         };
 
     #endregion
@@ -57,6 +50,7 @@ public partial class SewnetHomePage : ContentPage
     protected async override void OnAppearing()
     {
         base.OnAppearing();
+        await this._viewModel.AddFirstMachine();
 
         if(_walkthroughPreference.AppTourCoachMarkEnabled)
         {

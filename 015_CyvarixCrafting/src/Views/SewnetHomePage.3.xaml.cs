@@ -1,15 +1,11 @@
 using Cyvarix.Crafting.ViewModels;
-using Cyvarix.SVG.Source;
 using Microsoft.Extensions.DependencyInjection;
 using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Enums;
-using quasaBex.App.Shared.Interfaces;
 using quasaBex.App.Shared.Models;
 using quasaBex.SewingAssistant;
-using quasaBex.SewingAssistant.Assets;
 using quasaBex.SewingAssistant.Interfaces;
 using quasaBex.SewingAssistant.Models;
-using quasaBex.SewingAssistant.Services.Cache;
 using quasaBex.SewingAssistant.ViewModels;
 using quasaBex.SewingAssistant.Views;
 

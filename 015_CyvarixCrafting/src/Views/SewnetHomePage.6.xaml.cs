@@ -4,19 +4,15 @@ using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Layouts;
+#if WINDOWS
 using Microsoft.UI.Xaml.Controls;
-using quasaBex.Crafting.Document;
+#endif
 using quasaBex.SewingAssistant;
-using quasaBex.SewingAssistant.Communication;
 using quasaBex.SewingAssistant.Models;
-using quasaBex.SewingAssistant.Sewing;
-using quasaBex.SewingAssistant.Thread;
 using SharpHook.Native;
 using SkiaSharp;
 using Svg.Skia;
-using ColorType = Cyvarix.Crafting.Services.ColorType;
 using Colors = Microsoft.Maui.Graphics.Colors;
-using UnderlineStyle = Cyvarix.Crafting.Services.UnderlineStyle;
 
 namespace Cyvarix.Crafting.Views;
 

@@ -7,6 +7,7 @@ using Cyvarix.Crafting.ViewModels;
 using quasaBex.App.Shared.Services;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp.Views.Maui;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace Cyvarix.Crafting.Views;
 
@@ -116,7 +117,7 @@ public partial class SewnetHomePage : ContentPage
         spacesY = SewnetSpaceGrid.Bounds.Bottom + BorderSewnetHome.Bounds.Y;
 
         // If we're on phones
-        if (DisplayUtility.ViewportSize == ViewportSize.Phone)
+        if (DisplayUtility.ViewportSize == ViewportSize.Compact)
         {
             // The myMachineY should be less than the SpacesY
             myMachineY = BorderSewnetHome.Bounds.Y + GridMachineList.Bounds.Top + 70;
@@ -178,7 +179,7 @@ public partial class SewnetHomePage : ContentPage
         // Check the device size to see where the coachmark x location should be
         if (displayOrientation == DisplayOrientation.Landscape || DeviceInfo.Idiom == DeviceIdiom.Desktop)
         {
-            var extendEmbroideryTile = DisplayUtility.ViewportSize == ViewportSize.Desktop ? 10 : 0;
+            var extendEmbroideryTile = DisplayUtility.ViewportSize == ViewportSize.Extended ? 10 : 0;
             spacesY = BorderSewnetHome.Bounds.Y + 20;
             // Landscape or desktop example: extendEmbroideryTile 10 gives embroideryX 235, step
             // 190, sewing 425, crafting 615, quilting 805.
@@ -200,7 +201,7 @@ public partial class SewnetHomePage : ContentPage
         }
         else
         {
-            if (DisplayUtility.ViewportSize == ViewportSize.Tablet)
+            if (DisplayUtility.ViewportSize == ViewportSize.Medium)
             {
                 embroideryX = 48;
                 addCoachMarkYLocation = 166;
@@ -219,13 +220,6 @@ public partial class SewnetHomePage : ContentPage
             quiltingX = craftingX;
             myMachineX = 48;
         }
-    }
-
-    protected async override void OnAppearing()
-    {
-        base.OnAppearing();
-        // Runs every time the page appears, not only the first time.
-        await this._viewModel.AddFirstMachine();
     }
 
     private void TestPage_Loaded(object sender, EventArgs e)
@@ -260,7 +254,7 @@ public partial class SewnetHomePage : ContentPage
         {
             // Settings navigation goes through CraftingMachineHomePageViewModel, resolved from the
             // app's service provider.
-            var x = App.Current?.Handler.MauiContext?.Services.GetService<Cyvarix.Crafting.ViewModels.CraftingMachineHomePageViewModel>();
+            var x = Application.Current?.Handler.MauiContext?.Services.GetService<Cyvarix.Crafting.ViewModels.CraftingMachineHomePageViewModel>();
             await x!.GoToSettingsAsync();
         }
         catch (Exception ex)
@@ -278,7 +272,7 @@ public partial class SewnetHomePage : ContentPage
         }
         else
         {
-            ResetCoachMarkPosition(e.NewIndex);
+            ResetCoachMarkPosition(e.NewIndex.Value);
         }
     }
 
@@ -337,7 +331,7 @@ public partial class SewnetHomePage : ContentPage
         int itemCount = _viewModel.MyMachines.Count;
 
         // If we're on a phone, just point the coachmark up if theres space for the spaces coach mark
-        if (DisplayUtility.ViewportSize == ViewportSize.Phone)
+        if (DisplayUtility.ViewportSize == ViewportSize.Compact)
         {
             // meaning theres no space for the spaces coachmark
             if (spacesY < 0)
@@ -346,10 +340,10 @@ public partial class SewnetHomePage : ContentPage
                 // is kept. The default arm depends on whether the machine count is even.
                 coachmarkSewnetHome.PointerPos = index switch
                 {
-                    1 => CoachMarkPointerPosition.TopCenter,
+                    1 => CoachMarkPointerPosition.TopCentered,
                     2 => CoachMarkPointerPosition.TopLeft,
                     3 => CoachMarkPointerPosition.BottomLeft,
-                    _ => (itemCount % 2 == 0) ? CoachMarkPointerPosition.TopLeft : CoachMarkPointerPosition.TopCenter,
+                    _ => (itemCount % 2 == 0) ? CoachMarkPointerPosition.TopLeft : CoachMarkPointerPosition.TopCentered,
                 };
             }
             return;
@@ -371,7 +365,7 @@ public partial class SewnetHomePage : ContentPage
             {
                 if (displayOrientationVar == DisplayOrientation.Landscape || DeviceInfo.Platform == DevicePlatform.MacCatalyst)
                 {
-                    coachmarkSewnetHome.PointerPos = CoachMarkPointerPosition.RightCenter;
+                    coachmarkSewnetHome.PointerPos = CoachMarkPointerPosition.RightCentered;
                     return;
                 }
             }

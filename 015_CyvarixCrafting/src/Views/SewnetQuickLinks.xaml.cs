@@ -61,7 +61,7 @@ public partial class SewnetQuickLinks : ContentPage
             {
                 indicator.IsVisible = true;
                 indicator.IsRunning = true;
-                if (DisplayUtility.ViewportSize == ViewportSize.Small)
+                if (DisplayUtility.ViewportSize == ViewportSize.Compact)
                 {
                     if (quickLinkBottomSheet != null)
                     {
@@ -69,7 +69,7 @@ public partial class SewnetQuickLinks : ContentPage
                         // not for selections made any other way.
                         if (isQuickLinkSwitching)
                         {
-                            if (DeviceInfo.Platform == DevicePlatform.iOS && DisplayUtility.ViewportSize == ViewportSize.Small)
+                            if (DeviceInfo.Platform == DevicePlatform.iOS && DisplayUtility.ViewportSize == ViewportSize.Compact)
                             {
                                 // On small iOS screens, picking the link that is already shown
                                 // skips the reload, so the spinner is hidden here because no
@@ -111,7 +111,7 @@ public partial class SewnetQuickLinks : ContentPage
 
         sewnetQuickLinkViewModel.NavigatedToBrowser += async (sender, e) =>
         {
-            if (DisplayUtility.ViewportSize == ViewportSize.Small)
+            if (DisplayUtility.ViewportSize == ViewportSize.Compact)
             {
                 if (quickLinkBottomSheet != null)
                 {
@@ -229,7 +229,7 @@ public partial class SewnetQuickLinks : ContentPage
             return;
         }
         isQuickLinkSwitching = true;
-        if (DisplayUtility.ViewportSize == ViewportSize.Small)
+        if (DisplayUtility.ViewportSize == ViewportSize.Compact)
         {
             quickLinkBottomSheet = new QuickLinkBottomSheet();
             if(DeviceInfo.Platform == DevicePlatform.iOS)
@@ -327,13 +327,13 @@ public partial class SewnetQuickLinks : ContentPage
         if (e.Url.Contains("/products-and-plans/"))
         {
             e.Cancel = true;
-           await _navigationservice.NavigateAsync($"{nameof(SubscriptionPopup)}");
+           await _navigationservice.NavigateAsync("SubscriptionPopup");
            
         }
         else if(e.Url.StartsWith("https://library.quasabex.com/checkout"))
         {
             e.Cancel = true;
-            await _navigationservice.NavigateAsync($"{nameof(SubscriptionPopup)}");
+            await _navigationservice.NavigateAsync("SubscriptionPopup");
         }
 
         // Runs for cancelled navigations too, so the shown quick link follows the requested URL

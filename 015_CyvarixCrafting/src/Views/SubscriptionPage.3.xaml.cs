@@ -1,4 +1,3 @@
-using Cyvarix.Crafting.Resources.Localization;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels;
 

@@ -2,11 +2,10 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Plugin.Maui.AppRating;
 using System.Text.Json;
+#if IOS
 using UIKit;
+#endif
 using Microsoft.AppCenter.Crashes;
-using quasaBex.Crafting.Service;
-using quasaBex.Services.Controller;
-using quasaBex.Services.Appearance;
 
 
 namespace Cyvarix.Crafting.Views

@@ -1,6 +1,5 @@
 using Cyvarix.Crafting.ViewModels;
 using Microsoft.Maui.Graphics;
-using Microsoft.Maui.Shapes;
 
 namespace Cyvarix.Crafting.Views
 {

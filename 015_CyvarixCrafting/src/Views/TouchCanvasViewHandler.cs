@@ -128,6 +128,20 @@ public partial class TouchCanvasViewHandler
         SetupTouchEventHandlers(_touchEventsSanitizer, _sharedCraftingTouchState, weakSelf);
     }
 
+    /// <summary>
+    /// The counterpart of Unhook: follows the canvas view's paint and touch events and sets up the
+    /// gesture callbacks.
+    /// </summary>
+    protected void Hook()
+    {
+        if (CanvasViewRef != null && CanvasViewRef.TryGetTarget(out var sKCanvasView))
+        {
+            sKCanvasView.PaintSurface += OnPaintSurface;
+            sKCanvasView.Touch += OnTouch;
+        }
+        HookForMode();
+    }
+
     protected void Unhook()
     {
         if (CanvasViewRef != null && CanvasViewRef.TryGetTarget(out var sKCanvasView))

@@ -1,6 +1,7 @@
 using Cyvarix.Crafting.Extensions;
 using Cyvarix.Crafting.Models;
 using Microsoft.Maui.Controls.Xaml;
+using quasaBex.App.Shared.Models;
 
 namespace Cyvarix.Crafting.Views;
 
@@ -474,7 +475,7 @@ public partial class WelcomePage : ContentPage
         return null;
     }
 
-    private static void SetTranslation(BindableObject target, BindableProperty property, string key)
+    private static void SetTranslation(BindableObject target, BindableProperty property, LanguageKeys key)
     {
         // The I18n extension may return a binding rather than text, so both cases are handled.
         var value = ((IMarkupExtension)new I18n { Name = key }).ProvideValue(null);

@@ -1,4 +1,3 @@
-using Cyvarix.Crafting.Interfaces.Services;
 using Cyvarix.Crafting.ViewModels;
 using Mopups.Services;
 using System.Runtime.Versioning;

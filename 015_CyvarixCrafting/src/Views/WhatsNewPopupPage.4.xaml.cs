@@ -6,7 +6,6 @@ using Microsoft.Maui.Graphics;
 using CommunityToolkit.Maui.Views;
 using Cyvarix.Crafting.Models.WhatsNew;
 using Cyvarix.Crafting.ViewModels.Modals;
-using Cyvarix.Crafting.Views.Base;
 using quasaBex.App.Shared.Extensions;
 
 namespace Cyvarix.Crafting.Views;

@@ -12,6 +12,7 @@ public class PurchasedSubscription {
     public long PeriodicityInMonths { get; set; }
     public long? MaximumDesktopActivations { get; set; }
     public string[] Access { get; set; }
+    public string SourceDescription { get; set; }
 }
 
 public class User {
@@ -33,6 +34,7 @@ public class User {
     public PurchasedSubscription[] PurchasedSubscriptions { get; set; }
     public string[] Access { get; set; }
     public object[] QuasaBexActiveDevices { get; set; }
+    public string MobileId { get; set; }
 }
 
 public static class UserExtensions {

@@ -125,3 +125,39 @@ namespace Cyvarix.Crafting
     {
     }
 }
+
+namespace Cyvarix.Crafting.Models.Library
+{
+    /// <summary>
+    /// A library category as the left panel lists it; the first node ("All Designs") is the default.
+    /// </summary>
+    public class CategoryNodeModel : Category
+    {
+        public string ItemClassId { get; set; }
+        public bool IsExpanded { get; set; }
+        public string ItemTypeIcon { get; set; }
+        public bool IsDefaultItem { get; set; }
+        public bool IsSelected { get; set; }
+    }
+
+    /// <summary>
+    /// A library design shown as a file card, with the shop data of the design it came from.
+    /// </summary>
+    public class LibraryFileModel : Cyvarix.Crafting.ViewModels.VaultLibrary.FileCardViewModel
+    {
+        public string DesignFileUrl { get; set; }
+        public string DesignPageUrl { get; set; }
+        public string Sku { get; set; }
+        public string Price { get; set; }
+        public bool IsAllowedCountry { get; set; }
+        public string DesignType { get; set; }
+        public bool IsAvailableAsSinglePurchase { get; set; }
+        public bool IsIncludedInSubscription { get; set; }
+        public bool IsFavorite { get; set; }
+        public bool IsPurchased { get; set; }
+        public int ColorBlockCount { get; set; }
+        public int StitchCount { get; set; }
+        public string ThumbnailUrl { get; set; }
+        public string SourceFileURI { get; set; }
+    }
+}

@@ -46,6 +46,10 @@ public class AlbumWithTags
     public List<string> tags { get; set; }
     public AlbumTypes AlbumType { get; set; }
     public List<AlbumWithTags> ChildAlbums { get; set; } = new();
+    // State of the album in the vault's left panel.
+    public bool IsDefaultTitleItem { get; set; }
+    public bool IsSelected { get; set; }
+    public bool IsExpanded { get; set; }
 }
 
 public class AlbumResponse

@@ -52,7 +52,7 @@ public class RequestDefaultsModalViewModel : ViewModelPopupBase
 
         // EndsWith ignores case here, so the preceding ToLower has no effect on the result.
         switch (cultureName?.EndsWith("-us", true, CultureInfo.InvariantCulture) ?? false ? RegionTypes.US :
-                cultureName?.EndsWith("-ca", true, CultureInfo.InvariantCulture) ?? false ? RegionTypes.CA : RegionTypes.NN)
+                cultureName?.EndsWith("-ca", true, CultureInfo.InvariantCulture) ?? false ? RegionTypes.CA : RegionTypes.Other)
         {
             case RegionTypes.US:
                 {

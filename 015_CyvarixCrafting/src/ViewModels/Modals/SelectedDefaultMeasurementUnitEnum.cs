@@ -1,4 +1,3 @@
-using Cyvarix.Crafting.Tools;
 using Microsoft.Maui.Controls;
 using System.Runtime.CompilerServices;
 

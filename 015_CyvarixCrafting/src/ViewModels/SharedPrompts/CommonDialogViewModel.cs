@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
 using quasaBex.App.Shared.Services;
 using Cyvarix.Crafting.Services;
-using Microsoft.Windows.ApplicationModel.Resources;
 using Mopups.PreBaked.Interfaces;
 using Mopups.PreBaked.Services;
 using CommunityToolkit.Maui.Core;

@@ -1,17 +1,8 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Cyvarix.Crafting.Controls.Designs;
-using Cyvarix.Crafting.Enums;
-using Cyvarix.Crafting.Enums.Extensions;
-using Cyvarix.Crafting.Helpers;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Models.Library;
-using Cyvarix.Crafting.Popups.Generic;
-using Cyvarix.Crafting.Popups.Main;
-using Cyvarix.Crafting.Popups.Onboarding;
-using Cyvarix.Crafting.Popups.Workspaces;
 using Cyvarix.Crafting.Services;
 using quasaBex.App.Shared.Services;
-using quasaBex.Crafting.Document.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -13,13 +13,10 @@ using Cyvarix.Crafting.Utility;
 using Cyvarix.Crafting.Models;
 using CommunityToolkit.Maui.Core;
 using Microsoft.Maui.Devices;
-using reports.macos.crafting;
 using Cyvarix.Crafting.Views.Controls.Crafting;
 using System.IO;
 using UglyToad.PdfPig.Content;
 using Svg;
-using crafting.unified.Commands;
-using Cyvarix.Crafting.Models.DigitizeWithMsn;
 using CraftingDocumentNS;
 using Cyvarix.Crafting.ViewModels.Modals;
 using CommunityToolkit.Mvvm.Input;
@@ -900,8 +897,8 @@ namespace Cyvarix.Crafting.ViewModels.VaultLibrary
 			KeyboardType promptKeyboardType = KeyboardType.Text;
 			switch (DeviceInfo.Platform.ToString().ToLower())
 			{
-				case "ios": promptKeyboardType = KeyboardType.ASCIICapable; break;
-				case "android": promptKeyboardType = KeyboardType.ASCIICapable; break;
+				case "ios": promptKeyboardType = KeyboardType.Default; break;
+				case "android": promptKeyboardType = KeyboardType.Default; break;
 			}
 
 			return await _dialog?.DisplayPromptAsync(

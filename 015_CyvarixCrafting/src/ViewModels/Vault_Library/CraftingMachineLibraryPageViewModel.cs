@@ -1,3 +1,4 @@
+using quasaBex.App.Shared.Helpers;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
@@ -21,7 +22,6 @@ using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Media;
 using Cyvarix.Crafting.Views.Modals;
 using MetadataExtractor;
-using quasaBex.Crafting.Document;
 
 namespace Cyvarix.Crafting.ViewModels.Vault_Library
 {

@@ -1,3 +1,4 @@
+using quasaBex.App.Shared.Helpers;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
@@ -6,10 +7,8 @@ using Cyvarix.Crafting.Models.TreeView;
 using Cyvarix.Crafting.Models.Vault;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels.VaultLibrary;
-using Cyvarix.Crafting.ViewModels.VaultLibrary.Models;
 using Cyvarix.Crafting.Views.Controls.TreeView;
 using quasaBex.App.Shared.Services;
-using quasaBex.App.Shared.ViewModels.Base;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Command = Microsoft.Maui.Controls.Command;
@@ -667,7 +666,7 @@ public partial class CraftingMachineVaultPageViewModel : ViewModelBase, INavigat
                         await openFileService.OpenSvgInCanvas(fileBytes, selectedFile.Title);
                     }
                     break;
-                case CraftingDocumentNS.EVectorFormat.ecmf:
+                case CraftingDocumentNS.EVectorFormat.eccm:
                     doc = CraftingDocumentNS.CraftingDocument.Create();
                     ECCMUtilities eCCMUtilities = new ECCMUtilities(_dialog, _i18n, _libSodium, _msnCryptKeys, _lastUsedColors);
                     var result = await eCCMUtilities.HandleOpenECCM(stream, selectedFile.Title, doc);
@@ -895,7 +894,7 @@ public partial class CraftingMachineVaultPageViewModel : ViewModelBase, INavigat
     {
         await _dialog.DisplayAlertAsync(
             _i18n.GetString(LanguageKeys.crafting_open_ccm_error),
-            _i18n.GetString(messageKey, messageHint),
+            _i18n.GetString2(messageKey, messageHint),
             _i18n.GetString(LanguageKeys.emb_btn_ok));
     }
 

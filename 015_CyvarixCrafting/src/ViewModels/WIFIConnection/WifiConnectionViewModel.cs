@@ -1,3 +1,4 @@
+using quasaBex.App.Shared.ViewModels;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Services;
 using System.Windows.Input;
@@ -10,7 +11,6 @@ using Cyvarix.Crafting.Extensions;
 using Microsoft.Maui.Graphics;
 using System.Collections.Concurrent;
 using System.Net.Sockets;
-using Cyvarix.Crafting.Mobile.AutoDrive;
 using CommunityToolkit.Maui.Core;
 using System;
 using Microsoft.Extensions.DependencyInjection;

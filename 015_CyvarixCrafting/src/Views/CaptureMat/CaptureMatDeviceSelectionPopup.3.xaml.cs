@@ -2,16 +2,12 @@ using Mopups.Interfaces;
 using Mopups.Services;
 using Mopups.Pages;
 
-using Cyvarix.Crafting.Lib;
-using Cyvarix.Crafting.Lib.Constants;
 
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Data.Model.Projects.Capture;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Controls.Shapes;
-using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Devices;
 using CommunityToolkit.Maui;
 

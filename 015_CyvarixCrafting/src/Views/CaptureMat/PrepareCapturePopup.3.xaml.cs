@@ -6,6 +6,7 @@ using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Devices;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.ViewModels;
+using quasaBex.App.Shared.Models;
 
 namespace Cyvarix.Crafting.Views.CaptureMat
 {

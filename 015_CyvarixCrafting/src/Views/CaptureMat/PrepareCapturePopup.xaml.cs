@@ -2,6 +2,7 @@ using Cyvarix.Crafting.Extensions;
 using Cyvarix.Crafting.Models;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Controls.Xaml;
+using quasaBex.App.Shared.Models;
 
 namespace Cyvarix.Crafting.Views.CaptureMat;
 
@@ -27,7 +28,7 @@ public partial class PrepareCapturePopup : ContentPage
 	/// <summary>
 	/// Resolves localized text through the I18n markup extension, without a service provider.
 	/// </summary>
-	private static object Translate(string key)
+	private static object Translate(LanguageKeys key)
 	{
 		return ((IMarkupExtension)new I18n { Name = key }).ProvideValue(null);
 	}
@@ -176,7 +177,7 @@ public partial class PrepareCapturePopup : ContentPage
 		Grid.SetRow(matItemList, 1);
 		matItemList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("CraftingMatItems"));
 		matItemList.SetValue(HelpView.IDProperty, HelpView.ID.helpid_cnc_0519_capture_from_device_capture_mat_matsize);
-		BindableLayout.SetItemTemplate(matItemList, new DataTemplate(LoadMatItemTemplate));
+		BindableLayout.SetItemTemplate(matItemList, CreateMatItemTemplate());
 		subGrid.Children.Add(matItemList);
 
 		contentGrid.Children.Add(subGrid);

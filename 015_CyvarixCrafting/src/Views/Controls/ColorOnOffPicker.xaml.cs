@@ -1,4 +1,3 @@
-using Cyvarix.Crafting.Views.Crafting;
 using CommunityToolkit.Maui.Core;
 using Microsoft.Extensions.DependencyInjection;
 using Cyvarix.Crafting.ViewModels.Modals;

@@ -1,5 +1,4 @@
 using CommunityToolkit.Maui.Core.Primitives;
-using Cyvarix.Crafting.Common;
 using Cyvarix.Crafting.Views.Controls.Crafting.Filmstrip;
 using CraftingDocumentNS;
 using SkiaSharp.Views.Maui;

@@ -1,9 +1,10 @@
 using System.Windows.Input;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.ViewModels.CommonShapesViewModel;
 using Mopups.Services;
 
+using static Cyvarix.Crafting.ViewModels.CommonShapesViewModel;
+using quasaBex.App.Shared.Models;
 namespace Cyvarix.Crafting.Views.Controls;
 
 public partial class PickerItemWithIconPopup

@@ -6,7 +6,7 @@ namespace Cyvarix.Crafting.Views.Controls;
 public partial class UnitSettingControl : Border
 {
     public static readonly BindableProperty SettingsTitleProperty =
-        BindableProperty.Create(nameof(SettingsTitle), typeof(string), typeof(UserSettingsPage), string.Empty, BindingMode.OneWay);
+        BindableProperty.Create(nameof(SettingsTitle), typeof(string), typeof(UnitSettingControl), string.Empty, BindingMode.OneWay);
 
     /// <summary>
     /// UseMm and UseInch are independent. This control never clears one when the other is set, so
@@ -14,10 +14,10 @@ public partial class UnitSettingControl : Border
     /// option.
     /// </summary>
     public static readonly BindableProperty UseMmProperty =
-        BindableProperty.Create(nameof(UseMm), typeof(bool), typeof(UserSettingsPage), false, BindingMode.OneWay);
+        BindableProperty.Create(nameof(UseMm), typeof(bool), typeof(UnitSettingControl), false, BindingMode.OneWay);
 
     public static readonly BindableProperty UseInchProperty =
-        BindableProperty.Create(nameof(UseInch), typeof(bool), typeof(UserSettingsPage), false, BindingMode.OneWay);
+        BindableProperty.Create(nameof(UseInch), typeof(bool), typeof(UnitSettingControl), false, BindingMode.OneWay);
 
     /// <summary>
     /// The tap recognizers run this command with "mm" or "inch" as the parameter. When it is null,
@@ -27,7 +27,7 @@ public partial class UnitSettingControl : Border
         BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(UnitSettingControl), null, BindingMode.OneWay);
 
     public static readonly BindableProperty SettingsIconProperty =
-        BindableProperty.Create(nameof(SettingsIcon), typeof(string), typeof(UserSettingsPage), string.Empty, BindingMode.OneWay);
+        BindableProperty.Create(nameof(SettingsIcon), typeof(string), typeof(UnitSettingControl), string.Empty, BindingMode.OneWay);
 
     public string SettingsTitle
     {

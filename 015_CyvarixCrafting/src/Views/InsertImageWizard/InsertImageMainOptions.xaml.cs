@@ -7,7 +7,7 @@ using CommunityToolkit.Mvvm.Input;
 using Cyvarix.Crafting.Platforms.Windows.Shortcut;
 using static quasaBex.App.Shared.WindowsMethods;
 #endif
-using static quasaBex.App.Shared.Constants;
+using quasaBex.App.Shared.Constants;
 #if MACCATALYST
 using Cyvarix.Crafting.Platforms.MacCatalyst.Shortcut;
 #endif

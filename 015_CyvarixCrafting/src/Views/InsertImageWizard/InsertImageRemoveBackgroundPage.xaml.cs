@@ -1,9 +1,6 @@
 using CommunityToolkit.Maui.Views;
-using Cyvarix.Crafting.Helper;
-using Cyvarix.Crafting.Helper.Managers;
 using Cyvarix.Crafting.Views.Controls;
 using Cyvarix.Crafting.Views.Modals;
-using quasaBex.Crafting.Document;
 using SkiaSharp;
 namespace Cyvarix.Crafting.Views.InsertImageWizard;
 

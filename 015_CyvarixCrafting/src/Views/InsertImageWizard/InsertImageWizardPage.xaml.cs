@@ -1,4 +1,3 @@
-using Cyvarix.Crafting.DocumentController;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels;
@@ -19,9 +18,8 @@ using Windows.ApplicationModel;
 using Windows.Storage;
 using SkiaSharp.Views.Windows;
 using Windows.UI.Popups;
-#endif
-using CraftingDocumentNS.ProjectFileNS;
 using Windows.Graphics.Imaging;
+#endif
 
 using System.Linq;
 
@@ -33,7 +31,6 @@ using Microsoft.Maui.Devices;
 using System.IO.Compression;
 
 using System.Text;
-using ProgressPopUp = Cyvarix.Crafting.Views.Modals.ProgressPopUp;
 
 namespace Cyvarix.Crafting.Views.InsertImageWizard;
 
@@ -193,6 +190,7 @@ public partial class InsertImageWizardPage
     protected override void OnHandlerChanged()
     {
         base.OnHandlerChanged();
+#if WINDOWS
         if (canvasViewImage.Handler.PlatformView is SKXamlCanvas canvas)
         {
             canvas.PointerWheelChanged += (s, e) =>
@@ -214,6 +212,7 @@ public partial class InsertImageWizardPage
                 }
             };
         }
+#endif
     }
 
     public void OnPanUpdated(object sender, PanUpdatedEventArgs e)
@@ -1003,7 +1002,7 @@ public partial class InsertImageWizardPage
         var translateX = _x / canvas.TotalMatrix.ScaleX;
         var translateY = _y / canvas.TotalMatrix.ScaleY;
 
-        SKMatrix translationMatrix = SKMatrix.MakeTranslation(translateX, translateY);
+        SKMatrix translationMatrix = SKMatrix.CreateTranslation(translateX, translateY);
 
         // Apply the translation matrix when drawing the picture
         canvas.DrawPicture(picture, ref translationMatrix, null);

@@ -6,7 +6,6 @@ using Mopups.Services;
 
 namespace Cyvarix.Crafting.Views.Modals;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class ColorPickerDialog : PopupPage, IGenericViewModel<ColorPickerDialogViewModel>
 {
     /// <summary>
@@ -15,8 +14,4 @@ public partial class ColorPickerDialog : PopupPage, IGenericViewModel<ColorPicke
     /// </summary>
     public new ColorPickerDialogViewModel BindingContext { get => (ColorPickerDialogViewModel)base.BindingContext; }
 
-    protected override void OnAppearing()
-    {
-        base.OnAppearing();
-    }
 }

@@ -3,10 +3,8 @@ using Color = Microsoft.Maui.Graphics.Color;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
-using Cyvarix.Crafting.Views.Tools;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Mopups.PreBaked.Interfaces;
-using Cyvarix.Crafting.Views.Base;
 
 namespace Cyvarix.Crafting.Views.Modals {
     [XamlCompilation(XamlCompilationOptions.Compile)]
@@ -62,7 +60,7 @@ namespace Cyvarix.Crafting.Views.Modals {
 
         public ColorPickerDialogViewModel ViewModel {
             get => BindingContext as ColorPickerDialogViewModel;
-            set => BindingContext = value;
+            set => base.BindingContext = value;
         }
 
         public void SetViewModel(ColorPickerDialogViewModel viewModel) {

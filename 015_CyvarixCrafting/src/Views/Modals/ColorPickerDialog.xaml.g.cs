@@ -1,5 +1,4 @@
 namespace Cyvarix.Crafting.Views.Modals {
-	[global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
 	[global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("Views\\Modals\\ColorPickerDialog.xaml")]
 	public partial class ColorPickerDialog : global::Mopups.Pages.PopupPage, global::Mopups.PreBaked.Interfaces.IGenericViewModel<global::Cyvarix.Crafting.ViewModels.Modals.ColorPickerDialogViewModel> {
 		private static global::Microsoft.Maui.Controls.DataTemplate CreateColorSwatchTemplate() {

@@ -30,7 +30,7 @@ internal class FrameBasedDialogSizer
     /// <summary>
     /// 크기가 변경될 때 실행되는 메서드
     /// </summary>
-    internal void OnSizeChangedHeight(Frame frame, double maxFrameHeight = 691)
+    internal void OnSizeChangedHeight(View frame, double maxFrameHeight = 691)
     {
         // 페이지를 찾기 위한 FindPage 메서드 호출
         Page page = FindPage(frame);
@@ -67,7 +67,7 @@ internal class FrameBasedDialogSizer
     /// <summary>
     /// 너비 변경시 실행
     /// </summary>
-    internal void OnSizeChangedWidth(Frame frame, double maxFrameWidth)
+    internal void OnSizeChangedWidth(View frame, double maxFrameWidth)
     {
         // 페이지를 찾기 위한 FindPage 메서드 호출
         Page page = FindPage(frame);

@@ -1,6 +1,5 @@
 using quasaBex.App.Shared;
 using Cyvarix.Crafting.Extensions;
-using Cyvarix.Crafting.Models.Enums;
 using Cyvarix.Crafting.ViewModels.Modals;
 using MemoryToolkit.Maui;
 

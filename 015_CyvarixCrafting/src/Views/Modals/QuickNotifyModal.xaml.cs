@@ -1,4 +1,5 @@
 using Cyvarix.Crafting.ViewModels.Modals;
+using Cyvarix.Crafting.ViewModels;
 
 namespace Cyvarix.Crafting.Views.Modals;
 

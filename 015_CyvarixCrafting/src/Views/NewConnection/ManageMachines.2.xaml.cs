@@ -7,6 +7,7 @@ using Microsoft.Maui.Controls.Xaml;
 using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Enums;
 using quasaBex.App.Shared.Services;
+using quasaBex.App.Shared.Models;
 
 namespace Cyvarix.Crafting.Views.NewConnection;
 
@@ -21,6 +22,12 @@ public partial class ManageMachines : ContentPage, INavigationParameterReceiver,
         InitializeComponent();
     }
 
+    private Frame mainFrame;
+    private Grid mainGrid, okCancelGrid;
+    private ScrollView scrollVw;
+    private StackLayout machineList;
+    private BoxView FirmwareUpdateIndicator;
+    private HelpView helpView;
     /// <summary>
     /// The help overlay spans all four rows of mainGrid and is added last, so it sits above the
     /// other controls.
@@ -158,7 +165,7 @@ public partial class ManageMachines : ContentPage, INavigationParameterReceiver,
             HasShadow = false
         };
         Grid.SetRow(machineListFrame, 0);
-        machineListFrame.SetDynamicResource(Frame.BorderColorProperty, "PanelButtonBorder");
+        machineListFrame.SetDynamicResource(Microsoft.Maui.Controls.Frame.BorderColorProperty, "PanelButtonBorder");
         machineListFrame.SetValue(HelpView.IDProperty, HelpView.ID.helpid_crafting_machine_manage_machines_machines_list);
 
         scrollVw = new ScrollView
@@ -177,8 +184,7 @@ public partial class ManageMachines : ContentPage, INavigationParameterReceiver,
             VerticalOptions = LayoutOptions.StartAndExpand
         };
         machineList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Machines"));
-        var machineItemTemplate = new MachineItemTemplate { root = this };
-        BindableLayout.SetItemTemplate(machineList, new DataTemplate(machineItemTemplate.LoadDataTemplate));
+        BindableLayout.SetItemTemplate(machineList, CreateMachineItemTemplate());
 
         scrollVw.Content = machineList;
         machineListFrame.Content = scrollVw;

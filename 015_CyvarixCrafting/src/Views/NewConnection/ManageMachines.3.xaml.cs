@@ -1,10 +1,7 @@
 using Microsoft.Maui.Controls.Internals;
 using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Enums;
-using quasaBex.App.Shared.Interfaces;
 using quasaBex.App.Shared.Services;
-using Cyvarix.Crafting.Services.AppDocuments;
-using Cyvarix.Crafting.Util;
 using Cyvarix.Crafting.ViewModels;
 
 namespace Cyvarix.Crafting.Views.NewConnection
@@ -37,7 +34,7 @@ namespace Cyvarix.Crafting.Views.NewConnection
                 // Dynamic resources let theme changes recolour existing cards without rebuilding
                 // the template.
                 frame.SetDynamicResource(VisualElement.BackgroundColorProperty, "EmbroideryMenuButtonColor");
-                frame.SetDynamicResource(Frame.BorderColorProperty, "ThreadItemBorderColor");
+                frame.SetDynamicResource(Microsoft.Maui.Controls.Frame.BorderColorProperty, "ThreadItemBorderColor");
 
                 // Value is the string "True"; the trigger matches when the bound IsSelected
                 // converts to it, so a true boolean highlights the card.
@@ -53,7 +50,7 @@ namespace Cyvarix.Crafting.Views.NewConnection
                 });
                 frameSelectedTrigger.Setters.Add(new Setter
                 {
-                    Property = Frame.BorderColorProperty,
+                    Property = Microsoft.Maui.Controls.Frame.BorderColorProperty,
                     Value = new DynamicResource("EmbroideryHighlightColor")
                 });
                 frame.Triggers.Add(frameSelectedTrigger);

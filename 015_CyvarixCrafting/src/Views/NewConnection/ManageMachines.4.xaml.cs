@@ -1,13 +1,9 @@
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.Styles;
-using Cyvarix.Crafting.Styles.Colors;
 using Cyvarix.Crafting.ViewModels;
-using Cyvarix.Crafting.ViewModels.NewConnection;
 using Cyvarix.Crafting.Views.Modals;
 using CommunityToolkit.Mvvm.Messaging;
 using quasaBex.App.Shared.Services;
-using quasaBex.Crafting.Document;
 
 namespace Cyvarix.Crafting.Views.NewConnection;
 
@@ -30,10 +26,5 @@ public partial class ManageMachines : ContentPage, INavigationParameterReceiver,
     }
 
 #region stuff
-    /// <summary>
-    /// Null when the BindingContext is not a ManageMachinesViewModel, so members that dereference
-    /// it assume that binding is set.
-    /// </summary>
-    private ManageMachinesViewModel? _viewModel => BindingContext as ManageMachinesViewModel;
     #endregion
 }

@@ -1,17 +1,11 @@
 using System.Collections.Concurrent;
 using CommunityToolkit.Mvvm.Messaging;
-using Cyvarix.Crafting.Models.DevicesManager;
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.Services.DevicesManager;
 using Cyvarix.Crafting.ViewModels;
-using Cyvarix.Crafting.Views.Converters;
-using HalSdk;
 using Microsoft.Maui.Controls.Shapes;
-using quasaBex.App.Shared.Localization;
 using quasaBex.App.Shared.Services;
 using SkiaSharp.Views.Maui;
 using SkiaSharp.Views.Maui.Controls;
-using UraniaGeneralAccess;
 
 namespace Cyvarix.Crafting.Views.NewConnection;
 

@@ -36,7 +36,7 @@ public class CraftingProjectMatItem : ObservableObject
 
     public bool FitsMachineSize(CraftingMachineSize machineSize)
     {
-        if(machineSize == CraftingMachineSize.Unknown)
+        if(machineSize == CraftingMachineSize.unknown)
         {
             return true;
         }

@@ -1,8 +1,3 @@
-using Cyvarix.Crafting.Controls.CraftingEntries;
-using Cyvarix.Crafting.Controls.CraftingPageEditor;
-using Cyvarix.Crafting.Controls.CraftingSelector;
-using Cyvarix.Crafting.Controls.Selection;
-using Cyvarix.Crafting.ViewModels.AppShell;
 using System.Runtime.CompilerServices;
 
 namespace Cyvarix.Crafting.Views.PrepareProject;

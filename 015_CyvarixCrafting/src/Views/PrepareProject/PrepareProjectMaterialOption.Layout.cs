@@ -1,3 +1,4 @@
+using quasaBex.App.Shared.Models;
 namespace Cyvarix.Crafting.Views.PrepareProject {
     using System.Collections.Generic;
     using Cyvarix.Crafting.Views.Controls;
@@ -8,6 +9,12 @@ namespace Cyvarix.Crafting.Views.PrepareProject {
     using Microsoft.Maui.Graphics;
 
     public partial class PrepareProjectMaterialOption : ContentPage {
+        private View mainGrid;
+        private ListView CraftingMaterialList;
+        private SearchText MaterialSearch;
+        private Grid okCancelGrid;
+        private HelpView helpView;
+        private DataTemplate MaterialItemTemplate;
 
         /// <summary>
         /// Builds the page in code: named elements are registered in the name scope before fields
@@ -28,7 +35,6 @@ namespace Cyvarix.Crafting.Views.PrepareProject {
             var foregroundFrame = new Frame();
             var materialListGrid = new Grid();
             var craftingMaterialList = new ListView();
-            var materialItemTemplate = new DataTemplate();
             var noMaterialLabel = new Label();
             var actionsStackLayout = new StackLayout();
             var divider = new BoxView();
@@ -109,7 +115,7 @@ namespace Cyvarix.Crafting.Views.PrepareProject {
             helpIconLabel.WidthRequest = 44;
             helpIconLabel.Padding = new Thickness(0);
             helpIconLabel.Margin = DeviceInfo.Platform == DevicePlatform.MacCatalyst ? new Thickness(-2, 0, 0, 0) : new Thickness(0);
-            helpIconLabel.Text = Cyvarix.Crafting.Models.FontIcons.Help;
+            helpIconLabel.Text = quasaBex.App.Shared.Models.FontIcons.Help;
             helpIconLabel.SetValue(Label.FontFamilyProperty, FindApplicationResource("FontIcons"));
             helpIconLabel.SetBinding(Label.TextColorProperty, "HelpButtonIconColor");
             helpIconLabel.SetValue(quasaBex.App.Shared.Behaviors.CursorBehavior.CursorProperty, quasaBex.App.Shared.Enums.CursorIcon.Pointer);
@@ -130,7 +136,7 @@ namespace Cyvarix.Crafting.Views.PrepareProject {
 
             Grid.SetRow(materialPicker, 0);
             materialPicker.AutomationId = "automation_MaterialPick_picker_prepareprojectmaterialoption";
-            materialPicker.SetDynamicResource(Frame.BorderColorProperty, "PanelButtonBorder");
+            materialPicker.SetDynamicResource(Microsoft.Maui.Controls.Frame.BorderColorProperty, "PanelButtonBorder");
             materialPicker.SetDynamicResource(VisualElement.BackgroundColorProperty, "PanelButtonBackground");
             materialPicker.SetValue(PickerEx.FontSizeProperty, 14.0);
             materialPicker.SetBinding(PickerEx.ItemsSourceProperty, "MaterialItems");
@@ -142,7 +148,7 @@ namespace Cyvarix.Crafting.Views.PrepareProject {
             materialContainerGrid.Children.Add(materialPicker);
 
             Grid.SetRow(backgroundFrame, 1);
-            backgroundFrame.SetDynamicResource(Frame.BorderColorProperty, "DividerColor");
+            backgroundFrame.SetDynamicResource(Microsoft.Maui.Controls.Frame.BorderColorProperty, "DividerColor");
             backgroundFrame.SetDynamicResource(VisualElement.BackgroundColorProperty, "EmbroideryPanelColor");
             backgroundFrame.CornerRadius = 12;
             backgroundFrame.HasShadow = false;
@@ -166,8 +172,8 @@ namespace Cyvarix.Crafting.Views.PrepareProject {
             craftingMaterialList.VerticalScrollBarVisibility = DeviceInfo.Platform == DevicePlatform.iOS || DeviceInfo.Platform == DevicePlatform.Android ? ScrollBarVisibility.Never : ScrollBarVisibility.Default;
             craftingMaterialList.Margin = new Thickness(0);
             craftingMaterialList.SetDynamicResource(VisualElement.BackgroundColorProperty, "EmbroideryPanelColor");
-            materialItemTemplate.LoadTemplate = LoadMaterialItemTemplate;
-            craftingMaterialList.ItemTemplate = materialItemTemplate;
+            loadDataTemplate();
+            craftingMaterialList.ItemTemplate = MaterialItemTemplate;
             materialListGrid.Children.Add(craftingMaterialList);
 
             noMaterialLabel.Margin = new Thickness(4);
@@ -194,7 +200,7 @@ namespace Cyvarix.Crafting.Views.PrepareProject {
 
             deleteButton.HorizontalOptions = LayoutOptions.StartAndExpand;
             deleteButton.VerticalOptions = LayoutOptions.StartAndExpand;
-            deleteButton.SetValue(EmbIconButtonBase.FontIconsGlyphProperty, Cyvarix.Crafting.Models.FontIcons.Delete);
+            deleteButton.SetValue(EmbIconButtonBase.FontIconsGlyphProperty, quasaBex.App.Shared.Models.FontIcons.Delete);
             deleteButton.SetValue(EmbIconButtonBase.FontIconsGlyphSizeProperty, 44.0);
             deleteButton.WidthRequest = 45;
             deleteButton.SetValue(quasaBex.App.Shared.Behaviors.CursorBehavior.CursorProperty, quasaBex.App.Shared.Enums.CursorIcon.Pointer);
@@ -206,7 +212,7 @@ namespace Cyvarix.Crafting.Views.PrepareProject {
 
             customizeButton.HorizontalOptions = LayoutOptions.EndAndExpand;
             customizeButton.VerticalOptions = LayoutOptions.EndAndExpand;
-            customizeButton.SetValue(EmbIconButtonBase.FontIconsGlyphProperty, Cyvarix.Crafting.Models.FontIcons.Edit);
+            customizeButton.SetValue(EmbIconButtonBase.FontIconsGlyphProperty, quasaBex.App.Shared.Models.FontIcons.Edit);
             customizeButton.SetValue(EmbIconButtonBase.FontIconsGlyphSizeProperty, 44.0);
             customizeButton.SetValue(quasaBex.App.Shared.Behaviors.CursorBehavior.CursorProperty, quasaBex.App.Shared.Enums.CursorIcon.Pointer);
             customizeButton.SetBinding(EmbIconButtonBase.IsAvailableProperty, "IsCustomizeAvailable");

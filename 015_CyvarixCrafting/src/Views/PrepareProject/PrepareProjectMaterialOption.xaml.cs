@@ -1,9 +1,6 @@
 using Cyvarix.Crafting.ViewModels;
-using quasaBex.Shared.ViewModel;
 using Microsoft.Maui.Controls;
 using Cyvarix.Crafting.Extensions;
-using Cyvarix.Crafting.Controls;
-using quasaBex.Shared.Platform;
 using Cyvarix.Crafting.Views.Controls;
 
 namespace Cyvarix.Crafting.Views.PrepareProject;

@@ -1,5 +1,4 @@
 using Cyvarix.Crafting.ViewModels;
-using quasaBex.SewingAssistant.Model;
 using System.Runtime.InteropServices;
 using System.Windows.Input;
 

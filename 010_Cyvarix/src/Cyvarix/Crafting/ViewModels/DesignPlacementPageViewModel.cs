@@ -59,7 +59,7 @@ public class DesignPlacementPageViewModel : ViewModelBase, INavigationParameterR
 	private async Task OnGoBackCommand() => await _navigationService.NavigateAsync("..");
 
 	private async Task OnSelectHoopPopupPageCommand() =>
-		await _navigationService.NavigateAsync(nameof(SelectHoopPopupPage), new Dictionary<string, object>
+		await _navigationService.NavigateAsync("SelectHoopPopupPage", new Dictionary<string, object>
 		{
 			{ nameof(MachineDescription), Machine }
 		});
@@ -125,7 +125,7 @@ public class DesignPlacementPageViewModel : ViewModelBase, INavigationParameterR
 			{ "item_variant", SelectedHoop.Identifier }
 		});
 		
-		return _navigationService.NavigateAsync(nameof(DesignPlacementFinalPreviewPage), new Dictionary<string, object>
+		return _navigationService.NavigateAsync("DesignPlacementFinalPreviewPage", new Dictionary<string, object>
 		{
 			{ "Hoop", SelectedHoop },
 			{ "PreviewImagePath", path },

@@ -230,7 +230,7 @@ public partial class DesignPlacementCameraPage : ContentPage
                 // When the bitmap needs rotating for its encoded origin, the rotated copy replaces
                 // it and the unrotated bitmap is disposed. Otherwise the decoded bitmap is
                 // returned unchanged.
-                var forOrientation = c.RotateForOrientation(codec.EncodedOrigin);
+                var forOrientation = quasaBex.App.Shared.Utility.SKBitmapHelpers.RotateForOrientation(c, codec.EncodedOrigin);
                 if (forOrientation is not null)
                 {
                     c.Dispose();

@@ -279,9 +279,9 @@ public partial class DesignPlacementPage
       var i18n = Application.Current?.Handler?.MauiContext?.Services.GetService<II18n>();
       this.DisplayAlert
       (
-        i18n.GetString2(LanguageKeys.SelectHoop, "Select Hoop", null),
-        i18n.GetString2(LanguageKeys.SelectHoop_Hint, "No hoop selected.\nPlease choose a hoop before proceeding.", null),
-        i18n.GetString2(LanguageKeys.OK, "OK", null)
+        i18n.GetString2("SelectHoop", "Select Hoop", null),
+        i18n.GetString2("SelectHoop_Hint", "No hoop selected.\nPlease choose a hoop before proceeding.", null),
+        i18n.GetString2("OK", "OK", null)
       );
 
       return;

@@ -1,5 +1,5 @@
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Services;
+using quasaBex.SewingAssistant.Services;
 using Newtonsoft.Json;
 
 namespace quasaBex.DesignPlacement.Services;

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using Cyvarix.Crafting.Utility;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.CustomControls;
-using Cyvarix.Crafting.Resources.Languages;
 using Mopups.Pages;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -64,7 +64,7 @@ public partial class CraftingEditPanelTabBar : ContentView
                 // handler, when the width already fits.
                 if (child.Width != TabButtonItemWidth)
                 {
-                    child.WidthRequest = TabButtonItemWidth;
+                    ((View)child).WidthRequest = TabButtonItemWidth;
                 }
             }
         }

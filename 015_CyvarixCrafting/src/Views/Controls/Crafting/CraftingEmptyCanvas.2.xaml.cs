@@ -2,7 +2,6 @@ using Cyvarix.Crafting.CustomControls;
 using Cyvarix.Crafting.Extensions;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.ViewModels;
-using HAL.Momento.Windows;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
@@ -13,6 +12,7 @@ using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Enums;
 using System;
 using System.Collections.Generic;
+using quasaBex.App.Shared.Models;
 
 namespace Cyvarix.Crafting.Views.Controls.Crafting;
 
@@ -26,13 +26,7 @@ public partial class CraftingEmptyCanvas : ContentPage
     private Grid okCancelGrid;
     private HelpView helpView;
 
-    private CraftingEmptyCanvasViewModel CurrentViewModel => ViewModel as CraftingEmptyCanvasViewModel;
-
-    public CraftingEmptyCanvas()
-    {
-        InitializeComponent();
-        ViewModel = new CraftingEmptyCanvasViewModel();
-    }
+    private CraftingEmptyCanvasViewModel CurrentViewModel => BindingContext as CraftingEmptyCanvasViewModel;
 
     /// <summary>
     /// Builds the dialog layout
@@ -175,7 +169,7 @@ public partial class CraftingEmptyCanvas : ContentPage
             HorizontalOptions = LayoutOptions.Fill
         };
         var presetPicker = new PickerEx();
-        presetPicker.SetDynamicResource(Frame.BorderColorProperty, "PanelButtonBorder");
+        presetPicker.SetDynamicResource(Microsoft.Maui.Controls.Frame.BorderColorProperty, "PanelButtonBorder");
         presetPicker.SetDynamicResource(VisualElement.BackgroundColorProperty, "PanelButtonBackground");
         presetPicker.HeightRequest = isMac ? 58 : 44;
         presetPicker.HorizontalOptions = LayoutOptions.Fill;
@@ -349,25 +343,13 @@ public partial class CraftingEmptyCanvas : ContentPage
         }
     }
 
-    /// <summary>
-    /// Called when the user taps on the Scroll View
-    /// </summary>
-    /// <param name="sender">The object that created the Event</param>
-    /// <param name="e">The event arguments</param>
-    private void ScrollViewTapped(object? sender, TappedEventArgs e)
-    {
-        // Tapping empty space in the scroll view takes focus away from the width and height
-        // entries.
-        PullFocus();
-    }
-
     private void CanvasWidthChanged(object? sender, EventArgs args)
     {
         // Writes back only on a real change, so a value the view model pushed into the control
         // does not loop back through the binding as a second update.
         if (CurrentViewModel.CanvasWidth != width_control.Value)
         {
-            CurrentViewModel.CanvasWidth = width_control.Value;
+            CurrentViewModel.CanvasWidth = (float)width_control.Value;
         }
     }
 
@@ -375,7 +357,7 @@ public partial class CraftingEmptyCanvas : ContentPage
     {
         if (CurrentViewModel.CanvasHeight != height_control.Value)
         {
-            CurrentViewModel.CanvasHeight = height_control.Value;
+            CurrentViewModel.CanvasHeight = (float)height_control.Value;
         }
     }
 

@@ -1,22 +1,14 @@
-using COMLibrary.UI.Controls;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.Views.Controls;
 using quasaBex.App.Shared.Models;
 using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Mvvm.Input;
-using Cyvarix.Crafting.Resources.Languages.StaticResources.Helpers;
 using Cyvarix.Crafting.ViewModels;
-using Microsoft.Maui.Handlers;
-using quasaBex.App.Shared.Resources.Languages.Static_Resources.Converter.ElementHandlers;
-using Cyvarix.Crafting.Mappings;
 using Microsoft.Maui.Platform;
 using Microsoft.Maui.Storage;
-using Microsoft.Maui.Graphics;
-using quasaBex.App.Shared.Managers;
 
 namespace Cyvarix.Crafting.Views.Controls.Crafting;
 
-[Microsoft.Maui.Controls.Xaml.XamlCompilation(Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
 [ContentProperty(nameof(Content))]
 public partial class CraftingEmptyCanvas : ContentPage
 {
@@ -54,11 +46,11 @@ public partial class CraftingEmptyCanvas : ContentPage
         #endif
 
         #if WINDOWS
-        ToolbarItemHelp.SetDynamicResource(MR.Gestures.Button.TextColorProperty, nameof(AppConstants.GLOBALSETTINGS_Button_FontColor));
-        ToolbarItemHelp.SetDynamicResource(MR.Gestures.Button.BackgroundColorProperty, nameof(AppConstants.GLOBALSETTINGS_Button_BackgroundColor));
+        ToolbarItemHelp.SetDynamicResource(MR.Gestures.Button.TextColorProperty, "GLOBALSETTINGS_Button_FontColor");
+        ToolbarItemHelp.SetDynamicResource(MR.Gestures.Button.BackgroundColorProperty, "GLOBALSETTINGS_Button_BackgroundColor");
         #else
-        ToolbarItemHelp.SetDynamicResource(Microsoft.Maui.Controls.Button.TextColorProperty, nameof(AppConstants.GLOBALSETTINGS_Button_FontColor));
-        ToolbarItemHelp.SetDynamicResource(Microsoft.Maui.Controls.Button.BackgroundColorProperty, nameof(AppConstants.GLOBALSETTINGS_Button_BackgroundColor));
+        ToolbarItemHelp.SetDynamicResource(Microsoft.Maui.Controls.Button.TextColorProperty, "GLOBALSETTINGS_Button_FontColor");
+        ToolbarItemHelp.SetDynamicResource(Microsoft.Maui.Controls.Button.BackgroundColorProperty, "GLOBALSETTINGS_Button_BackgroundColor");
         #endif
 
         ToolbarItemHelp.SetBinding(BackgroundColorProperty, static (CraftingEmptyCanvasViewModel model) => model.HelpButtonBackgroundColor, mode: BindingMode.OneWay);

@@ -34,18 +34,6 @@ public partial class CraftingEmptyCanvas : ContentPage
 	}
 
 
-	private void CanvasWidthChanged(object sender, EventArgs e)
-	{
-		_viewModel?.OnCanvasWidthChanged();
-	}
-
-
-	private void CanvasHeightChanged(object sender, EventArgs e)
-	{
-		_viewModel?.OnCanvasHeightChanged();
-	}
-
-
 	protected override void OnSizeAllocated(double width, double height)
 	{
 		base.OnSizeAllocated(width, height);

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Messaging;
-using Cyvarix.Crafting.Interface;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.ViewModels;
 using Microsoft.Extensions.DependencyInjection;

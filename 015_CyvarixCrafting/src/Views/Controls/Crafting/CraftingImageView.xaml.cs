@@ -1,6 +1,4 @@
 using Cyvarix.Crafting.ViewModels;
-using quasaBex.Crafting.Document;
-using quasaBex.Crafting.Document.Types.Image;
 
 namespace Cyvarix.Crafting.Views.Controls.Crafting;
 

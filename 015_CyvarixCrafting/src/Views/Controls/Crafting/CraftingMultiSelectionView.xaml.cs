@@ -1,15 +1,8 @@
-using Cyvarix.Crafting.UI.BottomSheet.Controller;
 using Cyvarix.Crafting.ViewModels;
-using Cyvarix.Crafting.Views.Windows;
 using CommunityToolkit.Maui.Extensions;
-using Cyvarix.Crafting.Message;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.UI.DialogProviders;
 using Cyvarix.Crafting.ViewModels.Modals;
-using Cyvarix.Crafting.Views.Controls.Modals;
 using CommunityToolkit.Maui.Views;
-using quasaBex.Crafting.Document;
-using Cyvarix.Crafting.Utils;
 
 namespace Cyvarix.Crafting.Views.Controls.Crafting;
 

@@ -1,8 +1,6 @@
 using Cyvarix.Crafting.Extensions;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.ViewModels;
-using Cyvarix.Crafting.Views.Base;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Graphics;
 using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Enums;
@@ -12,11 +10,6 @@ namespace Cyvarix.Crafting.Views.Controls.Crafting;
 
 public partial class CraftingMultiplyPanel : ContentView
 {
-    public CraftingMultiplyPanel()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Builds one rounded tile per toolbar entry; every binding reads from that entry as the tile's
     /// BindingContext.

@@ -8,16 +8,6 @@ namespace Cyvarix.Crafting.Views.Controls.Crafting;
 [XamlCompilation(Compile)]
 public partial class CraftingMultiplyPanel : ContentView
 {
-    /// <summary>
-    /// Both bindable properties default to null and are independent of the named horizontal_view
-    /// and vertical_view fields.
-    /// </summary>
-    public static readonly BindableProperty CraftingMultiplyHorizontalViewProperty =
-        BindableProperty.Create(nameof(CraftingMultiplyHorizontalView), typeof(View), typeof(CraftingMultiplyPanel), default);
-
-    public static readonly BindableProperty CraftingMultiplyVerticalViewProperty =
-        BindableProperty.Create(nameof(CraftingMultiplyVerticalView), typeof(View), typeof(CraftingMultiplyPanel), default);
-
     public View CraftingMultiplyHorizontalView {
         get { return (View)GetValue(CraftingMultiplyHorizontalViewProperty); }
         set { SetValue(CraftingMultiplyHorizontalViewProperty, value); }

@@ -18,6 +18,7 @@ using Cyvarix.Crafting.Models;
 using Microsoft.Maui.Graphics;
 
 using ICommand = System.Windows.Input.ICommand;
+using quasaBex.App.Shared.Models;
 
 namespace Cyvarix.Crafting.Views.Controls.Crafting;
 
@@ -26,15 +27,6 @@ public partial class CraftingOutputPanel : ContentView
 	private StackLayout outputPanel;
 	private PickerEx machinePicker;
 	private BoxView ManageMachinesIndicator;
-
-	#region Initialize	
-
-	public CraftingOutputPanel()
-	{
-		InitializeComponent();	
-	}
-
-	#endregion	
 
 	/// <summary>
 	/// Builds the whole panel in code.
@@ -79,7 +71,7 @@ public partial class CraftingOutputPanel : ContentView
 		machinePicker = new PickerEx();
 		machinePicker.SetValue(PickerEx.FontSizeProperty, 14d);
 		machinePicker.AutomationId = "automation_machinepicker_pickerex_outputpanel";
-		machinePicker.SetDynamicResource(Frame.BorderColorProperty, "EmbroideryHighlightColor");
+		machinePicker.SetDynamicResource(Microsoft.Maui.Controls.Frame.BorderColorProperty, "EmbroideryHighlightColor");
 		machinePicker.SetBinding(PickerEx.TitleProperty, new Binding("SelectedCraftingMachine.DisplayName"));
 		machinePicker.SetBinding(PickerEx.ItemsSourceProperty, new Binding("CraftingMachineItems"));
 		machinePicker.SetBinding(PickerEx.SelectedItemProperty, new Binding("SelectedCraftingMachine"));
@@ -318,7 +310,7 @@ public partial class CraftingOutputPanel : ContentView
 		Content = scrollView;
 	}
 
-	private static object Translate(string name)
+	private static object Translate(LanguageKeys name)
 	{
 		return ((IMarkupExtension)new I18n { Name = name }).ProvideValue(null);
 	}

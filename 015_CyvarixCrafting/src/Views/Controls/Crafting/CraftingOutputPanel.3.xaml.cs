@@ -3,7 +3,6 @@ namespace Cyvarix.Crafting.Views.Controls.Crafting
     using global::Microsoft.Maui.Controls;
     using global::Microsoft.Maui.Controls.Xaml;
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CraftingOutputPanel : ContentView
     {
         /// <summary>

@@ -1,15 +1,8 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Cyvarix.Crafting.Extensions;
-using Cyvarix.Crafting.Interfaces.ViewModels.Elements.Controls;
-using Cyvarix.Crafting.Resources.Languages;
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.Services.NavigationServices;
 using Cyvarix.Crafting.ViewModels.Modals;
-using Cyvarix.Crafting.ViewModels.Modals.Dialogs.Machines.Controls;
 using Microsoft.Maui.Controls.Xaml;
-using Microsoft.Maui.Storage;
-using quasaBex.Crafting.Document.Helpers;
-using quasaBex.Machine.Settings;
 
 namespace Cyvarix.Crafting.Views.Controls.Crafting;
 

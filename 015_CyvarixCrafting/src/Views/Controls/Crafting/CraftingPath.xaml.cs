@@ -1,7 +1,4 @@
 using System.Windows.Input;
-using BER.MAUI;
-using Cyvarix.Crafting.Data.Models.CraftingModels;
-using Cyvarix.Crafting.Data.Models.Documents;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.ViewModels.Modals;
 

@@ -13,11 +13,6 @@ public partial class CraftingPathView : ContentView
     public static readonly BindableProperty ShowPathTypeProperty =
         BindableProperty.Create(nameof(ShowPathType), typeof(bool), typeof(CraftingPathView), true);
 
-    public CraftingPathView()
-    {
-        Content = CreateLayout();
-    }
-
     public bool ShowPathType
     {
         get => (bool)GetValue(ShowPathTypeProperty);
@@ -35,7 +30,7 @@ public partial class CraftingPathView : ContentView
         header.SetBinding(Label.TextProperty, nameof(CraftingMachineCanvasPageViewModel.EditPanelHeader));
 
         var help = new HelpView();
-        help.SetBinding(HelpView.HelpIDProperty, nameof(CraftingMachineCanvasPageViewModel.PathTitleHelpID));
+        help.SetBinding(HelpView.IDProperty, nameof(CraftingMachineCanvasPageViewModel.PathTitleHelpID));
 
         var nameEntry = new Entry();
         nameEntry.SetBinding(IsVisibleProperty, nameof(CraftingMachineCanvasPageViewModel.IsNamePathElementVisible));

@@ -167,7 +167,7 @@ public class AppTreeNode : TreeNode<AppTreeNode>
 
     public string ParentViewId { get; set; }
 
-    public List<LabelTag>? Tags { get; set; }
+    public List<string>? Tags { get; set; }
 
     public List<AlbumWithTags>? ChildAlbums { get; set; }
     public string? Id { get; set; }

@@ -9,6 +9,7 @@ using Cyvarix.Crafting.Models;
 using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Enums;
 using Cyvarix.Crafting.CustomControls;
+using quasaBex.App.Shared.Models;
 
 namespace Cyvarix.Crafting.Views.Controls.VaultLibrary;
 
@@ -96,7 +97,7 @@ public partial class LibraryFilePreviewView : ContentView
 
         var galleryItemFrame = new FrameWithBorderWidth();
         Grid.SetRow(galleryItemFrame, 1);
-        galleryItemFrame.SetDynamicResource(Frame.BorderColorProperty, "CellBorder");
+        galleryItemFrame.SetDynamicResource(Microsoft.Maui.Controls.Frame.BorderColorProperty, "CellBorder");
         galleryItemFrame.Margin = new Thickness(16, 0, 16, 0);
         galleryItemFrame.HasShadow = false;
         galleryItemFrame.Padding = new Thickness(8);
@@ -171,13 +172,7 @@ public partial class LibraryFilePreviewView : ContentView
         techniqueColor.Orientation = StackOrientation.Horizontal;
         techniqueColor.HorizontalOptions = LayoutOptions.End;
         techniqueColor.SetBinding(BindableLayout.ItemsSourceProperty, "SelectedFile.Techniques");
-        var fileTechniquesValueTemplate = new DataTemplate();
-        var techniquesTemplateLoader = new TechniquesTemplateLoader
-        {
-            parentValues = new object[] { fileTechniquesValueTemplate, techniqueColor, fileTechniquesRow, fileDetailsStack, canvasRowGrid, previewContainerWrapper, rootgrid, this },
-            root = this,
-        };
-        fileTechniquesValueTemplate.LoadTemplate = techniquesTemplateLoader.LoadDataTemplate;
+        var fileTechniquesValueTemplate = CreateOperationsIconTemplate();
         BindableLayout.SetItemTemplate(techniqueColor, fileTechniquesValueTemplate);
         fileTechniquesRow.Children.Add(techniqueColor);
         fileDetailsStack.Children.Add(fileTechniquesRow);

@@ -6,11 +6,6 @@ namespace Cyvarix.Crafting.Views.Controls.VaultLibrary;
 public partial class LibraryFilePreviewView : ContentView
 {
 
-    public LibraryFilePreviewView()
-    {
-        InitializeComponent();
-    }
-
     private DataTemplate CreateOperationsIconTemplate()
     {
         return new DataTemplate(() =>

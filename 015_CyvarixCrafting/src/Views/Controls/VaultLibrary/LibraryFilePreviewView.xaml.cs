@@ -1,6 +1,4 @@
-using Cyvarix.Crafting.Assets;
 using Cyvarix.Crafting.Extensions;
-using Cyvarix.Crafting.Models.AppState;
 using Cyvarix.Crafting.Models.Vault;
 using Microsoft.Maui.Controls;
 

@@ -18,46 +18,25 @@ using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Enums;
 using quasaBex.App.Shared.Extensions;
 using quasaBex.App.Shared.Models;
-using quasaBex.App.Shared.Models.Machines;
-using quasaBex.App.Shared.Models.Messages;
-using quasaBex.App.Shared.Models.Multipoints;
-using quasaBex.App.Shared.Models.Transforms;
 using quasaBex.App.Shared.ViewModels;
-using quasaBex.App.Shared.ViewModels.Machines;
-using quasaBex.App.Shared.ViewModels.SewingMachines;
 using quasaBex.App.Shared.Views;
-using quasaBex.App.Shared.Views.Modals.Input;
-using quasaBex.Crafting.Document;
 using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Extensions;
 using CommunityToolkit.Maui.Views;
 using Cyvarix.Crafting.Services;
-using Cyvarix.Crafting.ViewModels.Vault_Library.Models;
 using Cyvarix.Crafting.Converters;
-using Cyvarix.Crafting.Events;
 using Cyvarix.Crafting.Extensions;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Models.Designs;
 using Cyvarix.Crafting.Models.Library;
-using Cyvarix.Crafting.Repositories;
-using Cyvarix.Crafting.Utils;
 using Cyvarix.Crafting.ViewModels;
-using Cyvarix.Crafting.ViewModels.Canvas;
-using Cyvarix.Crafting.ViewModels.General;
 using Cyvarix.Crafting.ViewModels.Vault_Library;
 using Cyvarix.Crafting.ViewModels.Modals;
-using Cyvarix.Crafting.Views.Controls.Controls;
-using Cyvarix.Crafting.Views.Controls.Designs;
-using Cyvarix.Crafting.Views.Controls.Embroidery;
 using Cyvarix.Crafting.Views.Controls.Vault_Library;
 using Cyvarix.Crafting.Views.Modals;
-using Cyvarix.Crafting.Views.Pages.Base;
-using Cyvarix.Crafting.Views.Pages.Vault_Library;
-using Cyvarix.Machine;
 using CommunityToolkit.Maui.Core.Services;
 using Plugin.Maui.AppRating;
 using Microsoft.Maui.Storage;
-using ColorPicker;
+using I18n = Cyvarix.Crafting.Extensions.I18n;
 
 namespace Cyvarix.Crafting.Views.Controls.VaultLibrary
 {
@@ -73,11 +52,6 @@ namespace Cyvarix.Crafting.Views.Controls.VaultLibrary
         private Frame loadMoreFilesSpinnerFrame;
         private Grid LoaderGrid;
         private ActivityIndicator LoadingIndicator;
-
-        public LibraryFilesView()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Builds the whole tree in code. Names are registered in a fresh NameScope on this view so
@@ -163,7 +137,7 @@ namespace Cyvarix.Crafting.Views.Controls.VaultLibrary
                 CornerRadius = 12,
                 Padding = new Thickness(0)
             };
-            searchButtonFrame.SetDynamicResource(Frame.BorderColorProperty, "PanelTextboxBorder");
+            searchButtonFrame.SetDynamicResource(Microsoft.Maui.Controls.Frame.BorderColorProperty, "PanelTextboxBorder");
             searchButtonFrame.SetDynamicResource(VisualElement.BackgroundColorProperty, "PanelTextboxBackground");
 
             var searchIconGrid = new Grid
@@ -279,7 +253,7 @@ namespace Cyvarix.Crafting.Views.Controls.VaultLibrary
             };
             nameScope.RegisterName("LibraryFileCollection", LibraryFileCollection);
             LibraryFileCollection.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("LibraryFiles"));
-            var fileTemplate = new DataTemplate(new LibraryFileItemTemplate { root = this }.LoadDataTemplate);
+            var fileTemplate = CreateFileCardTemplate();
             BindableLayout.SetItemTemplate(LibraryFileCollection, fileTemplate);
             filesStack.Children.Add(LibraryFileCollection);
 

@@ -1,19 +1,8 @@
 namespace Cyvarix.Crafting.Views.Controls.VaultLibrary;
 
-using global::Cyvarix.Crafting.Enums.Vault;
 using global::Cyvarix.Crafting.Models.Library;
-using global::Cyvarix.Crafting.ViewModels.Controls.Vault;
-using global::Cyvarix.Crafting.Views.Vault;
-using global::Cyvarix.Crafting.Views.Vault.Mini;
-using global::Cyvarix.Crafting.Factories;
-using global::Cyvarix.Crafting.Events.Vault;
 using System.IO;
-using GraphicsDocument = global::Cyvarix.Crafting.Document;
-using global::Cyvarix.Crafting.Enums.Common;
 using CommunityToolkit.Maui.Alerts;
-using HAL.Cyvarix.Crafting.Interop.Folder.Models;
-using HAL.Cyvarix.Crafting.Interface;
-using HAL.Momento;
 
 public partial class LibraryFilesView : ContentView
 {

@@ -1,16 +1,7 @@
 using Cyvarix.Crafting.CustomControls;
-using Cyvarix.Crafting.Manager;
 using Cyvarix.Crafting.Models;
-using Cyvarix.Crafting.Services.App;
-using Cyvarix.Crafting.Services.AppResources;
-using Cyvarix.Crafting.Services.AppResources.Abstracts;
-using Cyvarix.Crafting.Services.Modals;
-using Cyvarix.Crafting.ViewModels.PopUps;
 using Cyvarix.Crafting.ViewModels.VaultLibrary;
-using Cyvarix.Crafting.Views.Controls.CraftingContentSpecific.Measurement;
-using Cyvarix.Crafting.Views.Controls.Modals;
 using Mopups.Services;
-using quasaBex.Crafting;
 using static Mopups.Services.MopupService;
 
 namespace Cyvarix.Crafting.Views.Controls.VaultLibrary;

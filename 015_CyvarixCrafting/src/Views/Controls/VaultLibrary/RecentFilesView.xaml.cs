@@ -35,6 +35,7 @@ public partial class RecentFilesView : ContentView
     public RecentFilesView()
     {
         InitializeComponent();
+        BindableLayout.SetItemTemplate(FlexControl, CreateFileCardTemplate());
         this.outerStack.SizeChanged += OuterStack_SizeChanged;
         BindingContext = Application.Current.MainPage.Handler.MauiContext.Services.GetService<RecentFilesViewModel>();
         RegisterMessengers();

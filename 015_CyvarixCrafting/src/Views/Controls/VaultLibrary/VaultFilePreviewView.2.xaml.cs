@@ -9,6 +9,7 @@ using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Enums;
+using quasaBex.App.Shared.Models;
 
 namespace Cyvarix.Crafting.Views.Controls.VaultLibrary;
 
@@ -129,7 +130,7 @@ public partial class VaultFilePreviewView : ContentView
             AutomationId = "automation_ImageFrame_Frame_vaultfilespreviewview"
         };
         Grid.SetRow(imageFrame, 1);
-        imageFrame.SetDynamicResource(Frame.BorderColorProperty, "CellBorder");
+        imageFrame.SetDynamicResource(Microsoft.Maui.Controls.Frame.BorderColorProperty, "CellBorder");
         imageFrame.Margin = new Thickness(16, 0);
         imageFrame.HasShadow = false;
         imageFrame.Padding = new Thickness(8);
@@ -199,7 +200,7 @@ public partial class VaultFilePreviewView : ContentView
             HorizontalOptions = LayoutOptions.End
         };
         operationsStackLayout.SetBinding(BindableLayout.ItemsSourceProperty, "SelectedFile.Techniques");
-        BindableLayout.SetItemTemplate(operationsStackLayout, new DataTemplate(LoadTechniqueTemplate));
+        BindableLayout.SetItemTemplate(operationsStackLayout, new DataTemplate(CreateOperationIconTemplate));
         operationsGrid.Children.Add(operationsStackLayout);
         infoStackLayout.Children.Add(operationsGrid);
 
@@ -221,7 +222,7 @@ public partial class VaultFilePreviewView : ContentView
         Content = mainGrid;
     }
 
-    private static Label CreateHeadingLabel(string automationId, string textKey)
+    private static Label CreateHeadingLabel(string automationId, LanguageKeys textKey)
     {
         // Heading and value share one grid cell; Start here and End on the value keep them on the
         // same row at opposite edges.
@@ -258,7 +259,7 @@ public partial class VaultFilePreviewView : ContentView
     /// Called directly with a null service provider, outside XAML parsing, so the I18n extension
     /// must resolve the key without one.
     /// </summary>
-    private static object Translate(string key)
+    private static object Translate(LanguageKeys key)
     {
         return ((IMarkupExtension)new I18n { Name = key }).ProvideValue(null);
     }

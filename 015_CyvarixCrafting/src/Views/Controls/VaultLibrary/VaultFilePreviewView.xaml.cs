@@ -3,7 +3,6 @@ namespace Cyvarix.Crafting.Views.Controls.VaultLibrary;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 
-[global::Microsoft.Maui.Controls.Xaml.XamlFilePath("Views\\Controls\\Vault+Library\\VaultFilePreviewView.xaml")]
 public partial class VaultFilePreviewView : global::Microsoft.Maui.Controls.ContentView
 {
     /// <summary>

@@ -1,33 +1,16 @@
-using Cyvarix.Crafting.Services.Data;
-using Cyvarix.Crafting.Services.Dialog;
-using Cyvarix.Crafting.Services.Vault;
-using Cyvarix.Crafting.Shared.Contracts.Tags;
-using Cyvarix.Crafting.ViewModels.Global;
 using Cyvarix.Crafting.ViewModels.Vault_Library;
 using Cyvarix.Crafting.ViewModels.VaultLibrary;
-using Cyvarix.Crafting.Views.Controls.ScrollViews;
-using Cyvarix.Crafting.Views.Pages.ENANI;
 using Microsoft.Maui.Platform;
-using quasaBex.Crafting.Scripts;
-using quasaBex.Crafting.Scripts.IO;
-using quasaBex.SewingMachines.Communications;
-using quasaBex.SewingMachines.Model;
-using quasaBex.SewingMachines.MR6;
-using quasaBex.SewingMachines.MR7;
-using quasaBex.SewingMachines.MR8;
-using quasaBex.SewingMachines.Simulation;
-using quasaBex.SewingMachines.VE1;
 using Newtonsoft.Json;
 using SharpHook.Native;
 
+#if WINDOWS
 using Windows.ApplicationModel;
 using Windows.Graphics;
 using Windows.Graphics.Printing;
 using Windows.Media.Protection.PlayReady;
-using Cyvarix.Crafting.ViewModels.Home;
-using Cyvarix.Crafting.ViewModels.Bottom_Sheets.PageObjects;
+#endif
 using Cyvarix.Crafting.ViewModels;
-using Cyvarix.Crafting.ViewModels.Tags;
 
 namespace Cyvarix.Crafting.Views.Controls.VaultLibrary;
 
@@ -50,12 +33,6 @@ public partial class VaultFilesView : ContentView
     TagsPageViewModel? tagsPageViewModel => craftingMachineVaultPageViewModel?.TagsSubmenuViewModel?.TagsPageViewModel;
 
     #region Intialization
-
-    public VaultFilesView()
-    {
-        // Must run first so the XAML-defined controls exist before anything touches them.
-        InitializeComponent();
-    }
 
     #endregion
 }

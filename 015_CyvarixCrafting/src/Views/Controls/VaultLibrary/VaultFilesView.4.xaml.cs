@@ -6,11 +6,6 @@ namespace Cyvarix.Crafting.Views.Controls.VaultLibrary;
 
 public partial class VaultFilesView : ContentView
 {
-    public VaultFilesView()
-    {
-        InitializeComponent();
-    }
-
     private DataTemplate CreateFileCardTemplate()
     {
         // The factory runs once for each card it builds, so every card gets its own tap recognizer
@@ -46,14 +41,4 @@ public partial class VaultFilesView : ContentView
         });
     }
 
-    /// <summary>
-    /// Selection is flipped on the view model, and the card shows it through its IsSelected
-    /// binding. A tap on a card whose context is not a FileCardViewModel does nothing.
-    /// </summary>
-    private void FileCardTapped(object? sender, TappedEventArgs e)
-    {
-        if (sender is FileCard fileCard)
-            if (fileCard.BindingContext is FileCardViewModel viewModel)
-                viewModel.IsSelected = !viewModel.IsSelected;
-    }
 }

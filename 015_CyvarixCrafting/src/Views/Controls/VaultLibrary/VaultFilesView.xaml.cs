@@ -1,4 +1,3 @@
-using Cyvarix.Crafting.Controls.FontSelection;
 using Cyvarix.Crafting.Models.Vault;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.ViewModels.Vault_Library;

@@ -1,6 +1,4 @@
 using System.Linq;
-using Cyvarix.Crafting.Constants;
-using Cyvarix.Crafting.Controls;
 using Cyvarix.Crafting.Extensions;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
@@ -11,6 +9,8 @@ using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Devices;
 using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Enums;
+using quasaBex.App.Shared.Models;
+using I18n = Cyvarix.Crafting.Extensions.I18n;
 
 namespace Cyvarix.Crafting.Views.Controls.Vault_Library;
 
@@ -408,7 +408,7 @@ public partial class CraftingMachineVaultLeftPanel : Grid
         return tap;
     }
 
-    private static void SetTranslatedText(Label label, string key)
+    private static void SetTranslatedText(Label label, LanguageKeys key)
     {
         // Evaluates the I18n markup extension once, with no service provider. The text is fixed at
         // build time and does not follow a later language change, unlike the bound texts in this

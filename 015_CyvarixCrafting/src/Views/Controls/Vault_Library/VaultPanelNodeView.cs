@@ -11,13 +11,10 @@ using Microsoft.Maui.Layouts;
 using quasaBex.App.Shared.Behaviors;
 using quasaBex.App.Shared.Enums;
 using quasaBex.App.Shared.Models;
-using quasaBex.Crafting.Document;
 
-using Cyvarix.Crafting.Interfaces;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Models.Vault;
 using Cyvarix.Crafting.ViewModels.Vault_Library;
-using Cyvarix.Crafting.Views.Controls.Embroidery;
 
 namespace Cyvarix.Crafting.Views.Controls.Vault_Library;
 
