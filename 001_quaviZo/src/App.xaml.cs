@@ -1,13 +1,7 @@
 using DryIoc;
 using quasaBex.ProjectReader;
 using quasaBex.ProjectReader.Interfaces;
-using quasaBex.ProjectReader.Model.Settings.ProgramSettings;
 using quasaBex.SewingAssistant;
-using quaviZo.Localizsation.Resources;
-using quaviZo.Model;
-using quaviZo.Services.Device;
-using quaviZo.Services.Pause;
-using AppContext = quaviZo.Model.AppContext;
 
 [assembly: XmlnsDefinition("CommunityToolkit.Maui.Converters", "quaviZo.Converter")]
 

@@ -3,19 +3,17 @@ namespace quaviZo;
 using CommunityToolkit.Maui;
 using DryIoc;
 using FFImageLoading.Maui;
-using quasaBex;
-using quasaBex.Controls;
 using quasaBex.DesignPlacement;
-using quasaBex.Framework;
 using quasaBex.Monitor;
 using quasaBex.PhotoStitch;
 using quasaBex.ProjectReader;
 using quasaBex.QR;
 using quasaBex.Quilting;
 using quasaBex.SewingAssistant;
-using quaviZo.ViewModels;
 using quaviZo.Views;
+#if WINDOWS
 using Window = global::Microsoft.UI.Xaml.Window;
+#endif
 
 public partial class App
 {

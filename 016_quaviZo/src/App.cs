@@ -1,7 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
-using quasaBex.App;
-using quasaBex.Services;
 using quasaBex.SewingAssistant.Services;
 using Microsoft.Extensions.Logging;
 using System;

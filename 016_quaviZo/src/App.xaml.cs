@@ -1,10 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Cyvarix.Crafting.Services;
-using HAL.Momento;
 using Microsoft.Extensions.DependencyInjection;
-using quaviZo.Pages;
-using quaviZo.ViewModels;
-using quasaBex.App.Shared.Messages;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Services;
 using quasaBex.QR.Services;
@@ -19,7 +15,6 @@ public partial class App : Application
 {
     private readonly IAccessoryDataService? _accessoryService;
     private readonly IAccessoryLookupService? _accessoryLookupService;
-    private static Mutex? mutex;
 
 	public App(INavigationInterceptor interceptor, INavigationService navigation, II18n i18, IAccessoryDataService accessoryService, IAccessoryLookupService accessoryLookupService)
 	{

@@ -11,15 +11,9 @@ using quaviZo.Services;
 using quasaBex.App.Shared.Utility;
 using Microsoft.Maui.Graphics;
 using CommunityToolkit.Maui;
-using quaviZo.DIContainers;
 using CommunityToolkit.Mvvm.Messaging;
-using quasaBex.Monitor.Services;
-using quasaBex.SewingAssistant.Messages;
-using quasaBex.SewingAssistant.DIContainers;
-using PointerWheelChangedEventArgs = quasaBex.App.Shared.Models.PointerWheelChangedEventArgs;
 using quasaBex.App.Shared.Models;
 using Microsoft.Maui.ApplicationModel;
-using quasaBex.Monitor.ViewModel;
 using quasaBex.Monitor.Views;
 using quaviZo.Views;
 using System.Text.Json;
@@ -103,10 +97,10 @@ namespace quaviZo
         private void CreateFileMenu(bool isHomePage)
         {
             fileMenu = new MenuBarItem {
-                Text = _i18n.GetString2(LanguageKeys.File, "File", null) + "\u200B"
+                Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_file, "File", null) + "\u200B"
             };
 
-            var menuHome = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.Home, "Home", null) };
+            var menuHome = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_label_home, "Home", null) };
 
             KeyboardAccelerator homeKeyAccelerator = new KeyboardAccelerator
             {
@@ -119,18 +113,18 @@ namespace quaviZo
             menuHome.IsEnabled = false;
             fileMenu.Add(menuHome);
 
-            var insert = new MenuFlyoutSubItem { Text = _i18n.GetString2(LanguageKeys.Insert, "Insert", null) };
+            var insert = new MenuFlyoutSubItem { Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_item_insert, "Insert", null) };
 
-            var add = new MenuFlyoutSubItem { Text = _i18n.GetString2(LanguageKeys.Add, "Add", null) };
+            var add = new MenuFlyoutSubItem { Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_item_add, "Add", null) };
 
-            var fromDevice = new MenuFlyoutItem { ClassId = "menuItemFromDevice", Text = _i18n.GetString2(LanguageKeys.FromDevice, "From Device", null) };
+            var fromDevice = new MenuFlyoutItem { ClassId = "menuItemFromDevice", Text = _i18n.GetString2(LanguageKeys.common_toolbar_label_insert_from_device, "From Device", null) };
             // Items that have a ClassId and this handler publish a MenuItemMessage. Items without
             // a handler, such as Save, do nothing when clicked.
             fromDevice.Clicked += TopmenuFlyoutItemClicked;
 
-            var fromVault = new MenuFlyoutItem { ClassId = "menuItemFromVault", Text = _i18n.GetString2(LanguageKeys.FromVault, "From Vault", null) };
+            var fromVault = new MenuFlyoutItem { ClassId = "menuItemFromVault", Text = _i18n.GetString2(LanguageKeys.common_toolbar_label_insert_from_vault, "From Vault", null) };
             fromVault.Clicked += TopmenuFlyoutItemClicked;
-            var fromLibrary = new MenuFlyoutItem { ClassId = "menuItemFromLibrary", Text = _i18n.GetString2(LanguageKeys.FromLibrary, "From Library", null) };
+            var fromLibrary = new MenuFlyoutItem { ClassId = "menuItemFromLibrary", Text = _i18n.GetString2(LanguageKeys.common_toolbar_label_insert_from_library, "From Library", null) };
             fromLibrary.Clicked += TopmenuFlyoutItemClicked;
 
             // Insert sources can be chosen only on the machine home page. On other pages they are
@@ -139,7 +133,7 @@ namespace quaviZo
             fromVault.IsEnabled = isHomePage;
             fromLibrary.IsEnabled = isHomePage;
 
-            var save =  new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.Save, "Save", null) };
+            var save =  new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_item_save, "Save", null) };
 
             save.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
@@ -147,7 +141,7 @@ namespace quaviZo
                 Key = "S"
             });
 
-            var saveAs = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.SaveAs, "Save As", null) };
+            var saveAs = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_item_save_as, "Save As", null) };
 
             // GetMultipleModifiers always uses Ctrl, unlike GetModifier, which uses Cmd on
             // non-Windows platforms.
@@ -186,10 +180,10 @@ namespace quaviZo
         private void CreateEditMenu(bool isHomePage, bool isCraftingProjectPage) {
 
             editMenu = new MenuBarItem {
-                Text = _i18n.GetString2(LanguageKeys.Edit, "Edit", null) + "\u200B"
+                Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_edit, "Edit", null) + "\u200B"
             };
 
-            var undo = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.Undo, "Undo", null) };
+            var undo = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_item_undo, "Undo", null) };
 
             undo.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
@@ -200,7 +194,7 @@ namespace quaviZo
             undo.IsEnabled = false;
             editMenu.Add(undo);
 
-            var redo = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.Redo, "Redo", null) };
+            var redo = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_tooltip_redo, "Redo", null) };
 
             redo.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
@@ -212,7 +206,7 @@ namespace quaviZo
             editMenu.Add(redo);
             editMenu.Add(new MenuFlyoutSeparator());
 
-            var cut = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.Cut, "Cut", null) };
+            var cut = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_label_cut, "Cut", null) };
 
             cut.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
@@ -224,7 +218,7 @@ namespace quaviZo
             editMenu.Add(cut);
 
 
-            var copy = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.Copy, "Copy", null) };
+            var copy = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_label_copy, "Copy", null) };
 
             copy.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
@@ -235,7 +229,7 @@ namespace quaviZo
             copy.IsEnabled = false;
             editMenu.Add(copy);
 
-            var paste = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.Paste, "Paste", null) };
+            var paste = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_label_paste, "Paste", null) };
 
             paste.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
@@ -247,7 +241,7 @@ namespace quaviZo
             paste.IsEnabled = false;
             editMenu.Add(paste);
 
-            var duplicate = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.Duplicate, "Duplicate", null) };
+            var duplicate = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_lable_duplicate, "Duplicate", null) };
 
             duplicate.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
@@ -259,7 +253,7 @@ namespace quaviZo
             duplicate.IsEnabled = false;
             editMenu.Add(duplicate);
 
-            var delete = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.Delete, "Delete", null) };
+            var delete = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_label_delete, "Delete", null) };
 
             // The key is a backspace character, so Delete is bound to the modifier plus backspace.
             delete.KeyboardAccelerators.Add(new KeyboardAccelerator
@@ -271,7 +265,7 @@ namespace quaviZo
             delete.IsEnabled = false;
             editMenu.Add(delete);
 
-            var moveUp = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.MoveUp, "Move Up", null), ClassId = "menuItemUp" };
+            var moveUp = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.crafting_project_move_up, "Move Up", null), ClassId = "menuItemUp" };
             // The arrow-key accelerators have no modifier, so plain arrow keys trigger these items
             // whenever they are enabled.
             moveUp.KeyboardAccelerators.Add(new KeyboardAccelerator
@@ -287,7 +281,7 @@ namespace quaviZo
 
 
 
-            var moveDown = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.MoveDown, "Move Down", null), ClassId = "menuItemDown" };
+            var moveDown = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.crafting_project_move_down, "Move Down", null), ClassId = "menuItemDown" };
             moveDown.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
                 Modifiers = KeyboardAcceleratorModifiers.None,
@@ -299,7 +293,7 @@ namespace quaviZo
             editMenu.Add(moveDown);
 
 
-            var moveRight = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.MoveRight, "Move Right", null), ClassId = "menuItemRight" };
+            var moveRight = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.crafting_project_move_right, "Move Right", null), ClassId = "menuItemRight" };
             moveRight.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
                 Modifiers = KeyboardAcceleratorModifiers.None,
@@ -311,7 +305,7 @@ namespace quaviZo
             moveRight.Clicked += TopmenuFlyoutItemClicked;
             editMenu.Add(moveRight);
 
-            var moveLeft = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.MoveLeft, "Move Left", null), ClassId = "menuItemLeft" };
+            var moveLeft = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.crafting_project_move_left, "Move Left", null), ClassId = "menuItemLeft" };
             moveLeft.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
                 Modifiers = KeyboardAcceleratorModifiers.None,
@@ -325,7 +319,7 @@ namespace quaviZo
 
             editMenu.Add(new MenuFlyoutSeparator());
 
-            var multipleSelect = new MenuFlyoutItem { ClassId = "menuItemMultipleSelect", Text = _i18n.GetString2(LanguageKeys.MultipleSelect, "Multiple Select", null) };
+            var multipleSelect = new MenuFlyoutItem { ClassId = "menuItemMultipleSelect", Text = _i18n.GetString2(LanguageKeys.common_tooltip_multiple_select, "Multiple Select", null) };
 
             multipleSelect.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
@@ -337,7 +331,7 @@ namespace quaviZo
             multipleSelect.Clicked += TopmenuFlyoutItemClicked;
             editMenu.Add(multipleSelect);
 
-            var menuEditSelectAll = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.SelectAll, "Select All", null), ClassId = "menuItemSelectAll" };
+            var menuEditSelectAll = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_label_select_all, "Select All", null), ClassId = "menuItemSelectAll" };
             menuEditSelectAll.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
                 Modifiers = GetModifier(),
@@ -350,7 +344,7 @@ namespace quaviZo
             editMenu.Add(menuEditSelectAll);
 
   
-            var menuEditSelectNone = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.SelectNone, "Select None", null), ClassId = "menuItemSelectNone" };
+            var menuEditSelectNone = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_label_select_none, "Select None", null), ClassId = "menuItemSelectNone" };
             // Select None shares the key A with Select All and is told apart only by the added
             // Shift.
             menuEditSelectNone.KeyboardAccelerators.Add(new KeyboardAccelerator
@@ -364,7 +358,7 @@ namespace quaviZo
             menuEditSelectNone.Clicked += TopmenuFlyoutItemClicked;
             editMenu.Add(menuEditSelectNone);
 
-            var boxSelect = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.BoxSelect, "Box Select", null), ClassId = "menuItemBoxSelect" };
+            var boxSelect = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_label_select_box_select, "Box Select", null), ClassId = "menuItemBoxSelect" };
 
             boxSelect.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
@@ -387,18 +381,18 @@ namespace quaviZo
         private void CreateObjectMenu(bool isHomePage) {
 
             objectMenu = new MenuBarItem {
-                Text = _i18n.GetString2(LanguageKeys.Object, "Object", null)
+                Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_object, "Object", null)
             };
             // objectMenu was just replaced by a new instance, so this Remove matches nothing in
             // MenuBarItems.
             MenuBarItems.Remove(objectMenu);
-            var add = new MenuFlyoutSubItem { Text = _i18n.GetString2(LanguageKeys.Add, "Add", null) };
+            var add = new MenuFlyoutSubItem { Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_item_add, "Add", null) };
 
-            var lettering = CreateMenuItem("menuItemLettering", LanguageKeys.Lettering, "Lettering");
-            var sampleDesign = CreateMenuItem("menuItemSampleDesign", LanguageKeys.SampleDesign, "Sample Design");
-            var basicShape = CreateMenuItem("menuItemBasicShape", LanguageKeys.BasicShape, "Basic Shape");
-            var verticalLine = CreateMenuItem("menuItemVerticalLine", LanguageKeys.VerticalLine, "Vertical Line");
-            var horizontalLine = CreateMenuItem("menuItemHorizontalLine", LanguageKeys.HorizontalLine, "Horizontal Line");
+            var lettering = CreateMenuItem("menuItemLettering", LanguageKeys.common_label_lettering, "Lettering");
+            var sampleDesign = CreateMenuItem("menuItemSampleDesign", LanguageKeys.common_label_menu_group_item_sample_design, "Sample Design");
+            var basicShape = CreateMenuItem("menuItemBasicShape", LanguageKeys.common_label_basic_shape, "Basic Shape");
+            var verticalLine = CreateMenuItem("menuItemVerticalLine", LanguageKeys.common_label_menu_group_item_vertical_line, "Vertical Line");
+            var horizontalLine = CreateMenuItem("menuItemHorizontalLine", LanguageKeys.common_label_menu_group_item_horizontal_line, "Horizontal Line");
 
             lettering.IsEnabled = false;
             sampleDesign.IsEnabled = false;
@@ -416,54 +410,54 @@ namespace quaviZo
             // When a binding path is passed, IsEnabled is bound to that property on the shell's
             // binding context. The later explicit IsEnabled = false sets only the value the item
             // starts with.
-            var group = CreateMenuItem("menuItemGroup", LanguageKeys.Group, "Group", "CanGroup");
+            var group = CreateMenuItem("menuItemGroup", LanguageKeys.common_label_group, "Group", "CanGroup");
 
-            var ungroup = CreateMenuItem("menuItemUnGroup", LanguageKeys.Ungroup, "UnGroup", "CanUngroup");
+            var ungroup = CreateMenuItem("menuItemUnGroup", LanguageKeys.common_label_ungroup, "UnGroup", "CanUngroup");
             ungroup.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
                 Modifiers = GetModifier()  ,
                 Key = "U"
             });
 
-            var attach = CreateMenuItem("menuItemAttach", LanguageKeys.Attach, "Attach", "CanAttach");
-            var detach = CreateMenuItem("menuItemDetach", LanguageKeys.Detach, "Detach", "CanDetachDesign");
-            var hide = CreateMenuItem("menuItemHide", LanguageKeys.ObjectMenuHide, "Hide", "HasSelection");
-            var showAll = CreateMenuItem("menuItemShowAll", LanguageKeys.ShowAll, "Show All");
-            var lockItem = CreateMenuItem("menuItemLock", LanguageKeys.Lock, "Lock", "HasSelection");
+            var attach = CreateMenuItem("menuItemAttach", LanguageKeys.crafting_panel_edit_attach_title, "Attach", "CanAttach");
+            var detach = CreateMenuItem("menuItemDetach", LanguageKeys.crafting_panel_edit_attach_detach, "Detach", "CanDetachDesign");
+            var hide = CreateMenuItem("menuItemHide", LanguageKeys.common_label_menu_group_item_hide, "Hide", "HasSelection");
+            var showAll = CreateMenuItem("menuItemShowAll", LanguageKeys.common_label_menu_group_item_show_all, "Show All");
+            var lockItem = CreateMenuItem("menuItemLock", LanguageKeys.common_label_menu_group_item_lock, "Lock", "HasSelection");
             lockItem.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
                 Modifiers = GetModifier(),
                 Key = "L"
             });
-            var unlockAll = CreateMenuItem("menuItemUnlockAll", LanguageKeys.UnlockAll, "Unlock All");
+            var unlockAll = CreateMenuItem("menuItemUnlockAll", LanguageKeys.common_label_menu_group_item_unlock_all, "Unlock All");
            
-            var align = new MenuFlyoutSubItem {Text= _i18n.GetString2(LanguageKeys.Align, "Align", null) };
-            align.Add(CreateMenuItem("menuItemHzlAlnLeft", LanguageKeys.HorizontalAlignLeft, "Horizontal Align Left", "CanAlignDesign"));
-            align.Add(CreateMenuItem("menuItemHzlAlnCenter", LanguageKeys.HorizontalAlignCenter, "Horizontal Align Center", "CanAlignDesign"));
-            align.Add(CreateMenuItem("menuItemHzlAlnRight", LanguageKeys.HorizontalAlignRight, "Horizontal Align Right", "CanAlignDesign"));
-            align.Add(CreateMenuItem("menuItemHzlDistribute", LanguageKeys.HorizontalDistribute, "Horizontally Distribute", "CanAlignDesign"));
-            align.Add(CreateMenuItem("menuItemVtlAlnTop", LanguageKeys.VerticalAlignTop, "Vertical Align Top", "CanAlignDesign"));
-            align.Add(CreateMenuItem("menuItemVtlAlnCenter", LanguageKeys.VerticalAlignCenter, "Vertical Align Center", "CanAlignDesign"));
-            align.Add(CreateMenuItem("menuItemVtlAlnBottom", LanguageKeys.VerticalAlignBottom, "Vertical Align Bottom", "CanAlignDesign"));
-            align.Add(CreateMenuItem("menuItemVtlDistribute", LanguageKeys.VerticalDistribute, "Vertically Distribute", "CanAlignDesign"));
+            var align = new MenuFlyoutSubItem {Text= _i18n.GetString2(LanguageKeys.common_label_menu_group_item_align, "Align", null) };
+            align.Add(CreateMenuItem("menuItemHzlAlnLeft", LanguageKeys.common_label_menu_group_item_horizontal_align_left, "Horizontal Align Left", "CanAlignDesign"));
+            align.Add(CreateMenuItem("menuItemHzlAlnCenter", LanguageKeys.common_label_menu_group_item_horizontal_align_center, "Horizontal Align Center", "CanAlignDesign"));
+            align.Add(CreateMenuItem("menuItemHzlAlnRight", LanguageKeys.common_label_menu_group_item_horizontal_align_right, "Horizontal Align Right", "CanAlignDesign"));
+            align.Add(CreateMenuItem("menuItemHzlDistribute", LanguageKeys.common_label_menu_group_item_horizontally_distribute, "Horizontally Distribute", "CanAlignDesign"));
+            align.Add(CreateMenuItem("menuItemVtlAlnTop", LanguageKeys.common_label_menu_group_item_vertical_align_top, "Vertical Align Top", "CanAlignDesign"));
+            align.Add(CreateMenuItem("menuItemVtlAlnCenter", LanguageKeys.common_label_menu_group_item_vertical_align_center, "Vertical Align Center", "CanAlignDesign"));
+            align.Add(CreateMenuItem("menuItemVtlAlnBottom", LanguageKeys.common_label_menu_group_item_vertical_align_bottom, "Vertical Align Bottom", "CanAlignDesign"));
+            align.Add(CreateMenuItem("menuItemVtlDistribute", LanguageKeys.common_label_menu_group_item_vertically_distribute, "Vertically Distribute", "CanAlignDesign"));
 
-            var arrange = new MenuFlyoutSubItem { Text=_i18n.GetString2(LanguageKeys.Arrange, "Arrange", null)};
+            var arrange = new MenuFlyoutSubItem { Text=_i18n.GetString2(LanguageKeys.common_label_menu_group_item_arrange, "Arrange", null)};
 
-            arrange.Add(CreateMenuItem("menuItemMoveToFront", LanguageKeys.MoveToFront, "Move to Front", "HasSelection"));
-            arrange.Add(CreateMenuItem("menuItemMoveForward", LanguageKeys.MoveForward, "Move Forward", "HasSelection"));
-            arrange.Add(CreateMenuItem("menuItemMoveBackward", LanguageKeys.MoveBackward, "Move Backward", "HasSelection"));
-            arrange.Add(CreateMenuItem("menuItemMoveToBack", LanguageKeys.MoveToBack, "Move to Back", "HasSelection"));
+            arrange.Add(CreateMenuItem("menuItemMoveToFront", LanguageKeys.common_label_menu_group_item_move_to_front, "Move to Front", "HasSelection"));
+            arrange.Add(CreateMenuItem("menuItemMoveForward", LanguageKeys.common_label_menu_group_item_move_forward, "Move Forward", "HasSelection"));
+            arrange.Add(CreateMenuItem("menuItemMoveBackward", LanguageKeys.common_label_menu_group_item_move_backward, "Move Backward", "HasSelection"));
+            arrange.Add(CreateMenuItem("menuItemMoveToBack", LanguageKeys.common_label_menu_group_item_move_to_back, "Move to Back", "HasSelection"));
 
-            var weld = CreateMenuItem("menuItemWeld", LanguageKeys.Weld, "Weld", "CanWeldDesign");
+            var weld = CreateMenuItem("menuItemWeld", LanguageKeys.crafting_machine_toolbar_weld, "Weld", "CanWeldDesign");
             weld.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
                 Modifiers = GetModifier(),
                 Key = "W"
             });
-            var makeHoles = CreateMenuItem("menuItemMakeHoles", LanguageKeys.MakeHoles, "Make Holes", "CanCombineDesign");
-            var undoHoles = CreateMenuItem("menuItemUndoHoles", LanguageKeys.UndoHoles, "Undo Holes", "CanUnCombineDesign");
+            var makeHoles = CreateMenuItem("menuItemMakeHoles", LanguageKeys.crafting_machine_toolbar_make_holes, "Make Holes", "CanCombineDesign");
+            var undoHoles = CreateMenuItem("menuItemUndoHoles", LanguageKeys.crafting_machine_toolbar_undo_holes, "Undo Holes", "CanUnCombineDesign");
 
-            var addborder = CreateMenuItem("menuItemAddBorder", LanguageKeys.AddBorder, "Add Border", "HasSelection");
+            var addborder = CreateMenuItem("menuItemAddBorder", LanguageKeys.crafting_project_path_label_add_border, "Add Border", "HasSelection");
 
           
 
@@ -516,24 +510,24 @@ namespace quaviZo
         private void CreateViewMenu(bool isHomePage) {
 
             viewMenu = new MenuBarItem {
-                Text = _i18n.GetString2(LanguageKeys.View, "View", null) + "\u200B"
+                Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_view, "View", null) + "\u200B"
             };
 
-            var canvasColor = new MenuFlyoutItem { ClassId = "menuItemCanvasColor", Text = _i18n.GetString2(LanguageKeys.CanvasColor, "Canvas Color", null) };
+            var canvasColor = new MenuFlyoutItem { ClassId = "menuItemCanvasColor", Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_item_canvas_color, "Canvas Color", null) };
             canvasColor.IsEnabled=false;
-            var gridColor = new MenuFlyoutItem { ClassId = "menuItemGridColor", Text = _i18n.GetString2(LanguageKeys.GridColor, "Grid Color", null) };
+            var gridColor = new MenuFlyoutItem { ClassId = "menuItemGridColor", Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_item_grid_color, "Grid Color", null) };
             gridColor.IsEnabled=false;
 
-            var gridSize = new MenuFlyoutSubItem {Text=_i18n.GetString2(LanguageKeys.GridSize, "Grid Size", null) };
-            var fivemm = new MenuFlyoutItem { ClassId = "menuItemFivemm", Text =_i18n.GetString2(LanguageKeys.FiveMM, "5 mm", null) };
+            var gridSize = new MenuFlyoutSubItem {Text=_i18n.GetString2(LanguageKeys.common_label_menu_group_item_grid_size, "Grid Size", null) };
+            var fivemm = new MenuFlyoutItem { ClassId = "menuItemFivemm", Text =_i18n.GetString2(LanguageKeys.common_label_menu_group_item_5_mm, "5 mm", null) };
             fivemm.IsEnabled=false;
-            var tenmm = new MenuFlyoutItem { ClassId = "menuItemTenmm", Text =_i18n.GetString2(LanguageKeys.TenMM, "10 mm", null) };
+            var tenmm = new MenuFlyoutItem { ClassId = "menuItemTenmm", Text =_i18n.GetString2(LanguageKeys.common_label_menu_group_item_10_mm, "10 mm", null) };
             tenmm.IsEnabled=false;
-            var oneFourthInch = new MenuFlyoutItem { ClassId = "menuItemQuarterInch", Text = _i18n.GetString2(LanguageKeys.OneFourthInch, "1/4 inch", null) };
+            var oneFourthInch = new MenuFlyoutItem { ClassId = "menuItemQuarterInch", Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_item_quarter_inch, "1/4 inch", null) };
             oneFourthInch.IsEnabled=false;
-            var halfInch = new MenuFlyoutItem { ClassId = "menuItemHalfInch", Text =_i18n.GetString2(LanguageKeys.OneHalfInch, "1/2 inch", null) };
+            var halfInch = new MenuFlyoutItem { ClassId = "menuItemHalfInch", Text =_i18n.GetString2(LanguageKeys.common_label_menu_group_item_half_inch, "1/2 inch", null) };
             halfInch.IsEnabled=false;
-            var oneInch = new MenuFlyoutItem { ClassId = "menuItemOneInch", Text = _i18n.GetString2(LanguageKeys.OneInch, "1 inch", null)  };
+            var oneInch = new MenuFlyoutItem { ClassId = "menuItemOneInch", Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_item_1_inch, "1 inch", null)  };
             oneInch.IsEnabled=false;
             gridSize.Add(fivemm);
             gridSize.Add(tenmm);
@@ -542,7 +536,7 @@ namespace quaviZo
             gridSize.Add(oneInch);
 
             
-            var hideToolbox = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.HideRuler, "Hide Ruler", null) };
+            var hideToolbox = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.crafting_project_view_panel_label_hide_ruler, "Hide Ruler", null) };
             hideToolbox.IsEnabled=false;
             hideToolbox.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
@@ -559,7 +553,7 @@ namespace quaviZo
                 Key = "G"
             });
 
-            var zoomIn = new MenuFlyoutItem {Text=_i18n.GetString2(LanguageKeys.ZoomIn, "Zoom In", null) };
+            var zoomIn = new MenuFlyoutItem {Text=_i18n.GetString2(LanguageKeys.common_tooltip_zoom_in, "Zoom In", null) };
             zoomIn.IsEnabled=false;
             zoomIn.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
@@ -567,7 +561,7 @@ namespace quaviZo
                 Key = "+"
             });
 
-            var zoomOut = new MenuFlyoutItem { Text =_i18n.GetString2(LanguageKeys.ZoomOut, "Zoom Out", null) };
+            var zoomOut = new MenuFlyoutItem { Text =_i18n.GetString2(LanguageKeys.common_tooltip_zoom_out, "Zoom Out", null) };
             zoomOut.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
                 Modifiers = GetMultipleModifiers(),
@@ -576,7 +570,7 @@ namespace quaviZo
 
             zoomOut.IsEnabled=false;
 
-            var zoomToCanvas = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.ZoomToCanvas, "Zoom to Canvas", null) };
+            var zoomToCanvas = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_label_zoom_to_canvas, "Zoom to Canvas", null) };
 
             zoomToCanvas.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
@@ -586,7 +580,7 @@ namespace quaviZo
 
             zoomToCanvas.IsEnabled=false;
 
-            var zoomToSelection = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.ZoomToSelection, "Zoom to Selection", null) };
+            var zoomToSelection = new MenuFlyoutItem { Text = _i18n.GetString2(LanguageKeys.common_label_zoom_to_selection, "Zoom to Selection", null) };
 
             zoomToSelection.KeyboardAccelerators.Add(new KeyboardAccelerator
             {
@@ -616,31 +610,31 @@ namespace quaviZo
 
         private void CreateOutputMenu(bool isHomePage)
         {
-            menuOutput = new MenuBarItem { Text =_i18n.GetString2(LanguageKeys.Output, "Output", null) };
+            menuOutput = new MenuBarItem { Text =_i18n.GetString2(LanguageKeys.common_label_menu_group_output, "Output", null) };
  
-            var machinemenu = new MenuFlyoutSubItem { Text = _i18n.GetString2(LanguageKeys.MachineSettings, "Machine Settings", null) };
-            var settingsMenu = new MenuFlyoutItem { ClassId = "menuItemManageMachines", Text = _i18n.GetString2(LanguageKeys.ManageMachines, "Manage Machines", null) };
+            var machinemenu = new MenuFlyoutSubItem { Text = _i18n.GetString2(LanguageKeys.emb_machine_settings, "Machine Settings", null) };
+            var settingsMenu = new MenuFlyoutItem { ClassId = "menuItemManageMachines", Text = _i18n.GetString2(LanguageKeys.crafting_output_panel_manage_machines, "Manage Machines", null) };
             settingsMenu.IsEnabled = isHomePage;
             settingsMenu.Clicked += TopmenuFlyoutItemClicked;
 
-            var connectionsetupmenu = new MenuFlyoutItem { ClassId = "menuItemSetupConnection", Text = _i18n.GetString2(LanguageKeys.SetupConnection, "Setup Connection", null) };
+            var connectionsetupmenu = new MenuFlyoutItem { ClassId = "menuItemSetupConnection", Text = _i18n.GetString2(LanguageKeys.crafting_output_panel_connection_setup, "Setup Connection", null) };
             connectionsetupmenu.IsEnabled = isHomePage;
             connectionsetupmenu.Clicked += TopmenuFlyoutItemClicked;
 
             //machine info
-            var machineinfo = new MenuFlyoutItem { ClassId = "menuItemMachineInfo",Text = _i18n.GetString2(LanguageKeys.MachineInformation, "Machine Information", null) };
+            var machineinfo = new MenuFlyoutItem { ClassId = "menuItemMachineInfo",Text = _i18n.GetString2(LanguageKeys.crafting_project_output_panel_machine_information, "Machine Information", null) };
             machineinfo.IsEnabled = false;
 
-            var MachineSettingsLanguagemenu = new MenuFlyoutItem {ClassId= "menuItemLanguage", Text = _i18n.GetString2(LanguageKeys.SelectLanguage, "Select Language", null)};
+            var MachineSettingsLanguagemenu = new MenuFlyoutItem {ClassId= "menuItemLanguage", Text = _i18n.GetString2(LanguageKeys.emb_select_language, "Select Language", null)};
             MachineSettingsLanguagemenu.IsEnabled=false;
 
-            var MachineSettingsUpdateFirmwaremenu = new MenuFlyoutItem {ClassId= "menuItemUpdateFirmware", Text = _i18n.GetString2(LanguageKeys.UpdateFirmware, "Update Firmware", null) };
+            var MachineSettingsUpdateFirmwaremenu = new MenuFlyoutItem {ClassId= "menuItemUpdateFirmware", Text = _i18n.GetString2(LanguageKeys.crafting_project_output_panel_update_firmware, "Update Firmware", null) };
             // The binding is set first, and the false that follows only gives the starting value
             // until the binding supplies one.
             MachineSettingsUpdateFirmwaremenu.SetBinding(MenuItem.IsEnabledProperty, new Microsoft.Maui.Controls.Binding("IsMachineListAvailable"));
             MachineSettingsUpdateFirmwaremenu.IsEnabled=false;
 
-            var SendToMachineItemmenu = new MenuFlyoutItem { ClassId = "menuItemSendToMachine", Text = _i18n.GetString2(LanguageKeys.SendToMachine, "Send to Machine", null) };
+            var SendToMachineItemmenu = new MenuFlyoutItem { ClassId = "menuItemSendToMachine", Text = _i18n.GetString2(LanguageKeys.crafting_project_output_panel_button_send_to_machine, "Send to Machine", null) };
             SendToMachineItemmenu.SetBinding(MenuItem.IsEnabledProperty, new Microsoft.Maui.Controls.Binding("CanSendToMachine"));
             SendToMachineItemmenu.IsEnabled = false;
 
@@ -671,7 +665,7 @@ namespace quaviZo
         private void CreateHelpMenu(bool isCraftingModule) {
 
             menuHelp = new MenuBarItem {
-                Text = _i18n.GetString2(LanguageKeys.Help, "Help", null) + "\u200B"
+                Text = _i18n.GetString2(LanguageKeys.common_label_menu_group_help, "Help", null) + "\u200B"
             };
 
             if (isCraftingModule)
@@ -724,9 +718,9 @@ namespace quaviZo
                 // item's text was built with the same language.
                 if (sender is MenuFlyoutItem item)
                 {
-                string localFile= _i18n.GetString2(LanguageKeys.FromDevice, "From Device", null);
-                string vaultFile = _i18n.GetString2(LanguageKeys.FromVault, "From Vault", null);
-                string libraryFile = _i18n.GetString2(LanguageKeys.FromLibrary, "From Library", null);
+                string localFile= _i18n.GetString2(LanguageKeys.common_toolbar_label_insert_from_device, "From Device", null);
+                string vaultFile = _i18n.GetString2(LanguageKeys.common_toolbar_label_insert_from_vault, "From Vault", null);
+                string libraryFile = _i18n.GetString2(LanguageKeys.common_toolbar_label_insert_from_library, "From Library", null);
 
                 if (item.Text == localFile)
                     {
@@ -842,6 +836,20 @@ namespace quaviZo
             var navigationType = GetNavigationType(args.Source);
             var location = args.Current.Location.ToString();
             Console.WriteLine(location);
+            bool isHomePage = false, isCraftingMachinePage = false, isCraftingProjectPage = false, isCraftingModule = false;
+
+            // Both the route nested under SewnetHomePage and the direct route count as the crafting
+            // module; only the exact home route counts as home.
+            if (location.Contains("//DummyRootPage/SewnetHomePage/CraftingMachineHomePage", StringComparison.OrdinalIgnoreCase) ||
+                location.Contains("//DummyRootPage/CraftingMachineHomePage", StringComparison.OrdinalIgnoreCase))
+            {
+                isHomePage = location.Equals("//DummyRootPage/SewnetHomePage/CraftingMachineHomePage", StringComparison.OrdinalIgnoreCase);
+                isCraftingMachinePage = location.Contains("CraftingMachineCanvasPage", StringComparison.OrdinalIgnoreCase);
+                isCraftingProjectPage = location.Contains("CraftingProject", StringComparison.OrdinalIgnoreCase);
+                isCraftingModule = true;
+            }
+
+            MainThread.BeginInvokeOnMainThread(() => UpdateMenuVisibility(isHomePage, isCraftingMachinePage, isCraftingProjectPage, location, isCraftingModule));
 
             // The base handler runs before the interceptor is awaited, so Shell's own navigated
             // handling is finished before the interceptor sees the new page.

@@ -24,33 +24,33 @@ using FFImageLoading.Maui;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Handlers;
 using Microsoft.Maui.LifecycleEvents;
+#if WINDOWS
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml.Media;
+using quaviZo.Platforms.Windows;
+using WinRT.Interop;
+#endif
 using quasaBex.App.Shared.Services;
 using quasaBex.SewingAssistant.Interfaces;
 using quasaBex.SewingAssistant.Repository;
 using quasaBex.SewingAssistant.Services;
-using quaviZo.Platforms.Windows;
-using quaviZo.ViewModels;
 using Mopups.Services;
 using quaviZo.Views;
 using NetworkConnection;
 using Plugin.Maui.AppRating;
 using Zeroconf;
 using MR.Gestures;
-using WinRT.Interop;
-using IImageService = Cyvarix.Crafting.Services.IImageService;
-using ImageService = Cyvarix.Crafting.Services.ImageService;
 using quasaBex.Quilting.ViewModels;
 using quasaBex.Quilting.Views;
 using quasaBex.Quilting.Services.Interfaces;
 using quasaBex.Quilting.Services;
 using Mopups.Interfaces;
 using quasaBex.App.Shared;
+using ApiConfig = Cyvarix.Crafting.Services.ApiConfig;
 using System.Threading.Tasks;
 using quasaBex.Quilting.Views.Controls;
 using quasaBex.Quilting.ViewModels.Fabrics;
-using quasaBex.App.Shared.Connectivity;
+using quasaBex.Quilting.ViewModels.Print;
 
 namespace quaviZo;
 
@@ -69,6 +69,7 @@ public static class MauiProgram
 				// Maps the crafting BorderlessEntry to its own handler rather than the default
 				// EntryHandler.
 				handlers.AddHandler(typeof(Cyvarix.Crafting.CustomControls.BorderlessEntry), typeof(BorderlessEntryHandler));
+#if WINDOWS
 				// The Windows ToggleSwitch shows On/Off text labels by default. Clearing both
 				// content values hides them for every Switch.
 				SwitchHandler.Mapper.AppendToMapping("NoLabel", (handler, View) =>
@@ -88,6 +89,7 @@ public static class MauiProgram
 					// the width of its toggle.
 					h.PlatformView.MinWidth = 0;
 				});
+#endif
 			})
 			.ConfigureFonts(fonts =>
 			{
@@ -114,6 +116,7 @@ public static class MauiProgram
 		// Every Entry-based control goes through this one mapping. The later checks match
 		// subclasses too, so a BorderlessEntry first gets the grey border and then has it
 		// overwritten. Keep the subclass blocks after the general one.
+#if WINDOWS
 		EntryHandler.Mapper.AppendToMapping("CustomEntry", (handler, view) =>
 		{
 			// A grey 1.3 px border with 8 px rounded corners for plain entries.
@@ -152,18 +155,23 @@ public static class MauiProgram
 				handler.PlatformView.Margin = new Microsoft.UI.Xaml.Thickness(0, 0, 0, -2);
 			}
 		});
+#endif
 
 		EditorHandler.Mapper.AppendToMapping("CustomEditor", (h, v) =>
 		{
 		});
 
+#if WINDOWS
 		builder.RegisterFirebaseServices();
+#endif
 
 		// The language is set before services and pages are registered and before Build, so
 		// anything created from here on sees the chosen culture.
 		SetupLanguage();
 		SetupServices(builder);
+		Platforms.PluginConsumer.SetupServices(builder);
 		SetupPages(builder);
+		Platforms.PluginConsumer.SetupPages(builder);
 
 		return builder.Build();
 	}
@@ -214,7 +222,7 @@ public static class MauiProgram
 		// as the static Preferences and SecureStorage APIs.
 		builder.Services.AddSingleton(Preferences.Default);
 		builder.Services.AddSingleton(SecureStorage.Default);
-		builder.Services.AddSingleton<Cyvarix.Crafting.Services.IEncryptionService, AesEncryptionService>();
+		builder.Services.AddSingleton<quasaBex.App.Shared.Services.IEncryptionService, AesEncryptionService>();
 		builder.Services.AddSingleton<DataStorageService>();
 		builder.Services.AddSingleton<IApi, API>();
 		builder.Services.AddSingleton<IOfflineService, OfflineService>();
@@ -275,10 +283,13 @@ public static class MauiProgram
 		builder.Services.AddSingleton<IDatabaseSetup, DatabaseSetup>();
 
 		builder.Services.AddSingleton<IMomentoUsbFactory, MomentoUsbFactory>();
+		builder.Services.AddSingleton<quasaBex.ProjectReader.Interfaces.IGetQuasaBexToken, Services.GetQuasaBexToken>();
 
 		// This goes into the MAUI DependencyService, not the DI container. It can only be resolved
 		// with DependencyService.Get, not by constructor injection.
+#if WINDOWS
 		DependencyService.Register<IAppRestartService, AppRestartService>();
+#endif
 
 		builder.Services.AddSingleton<ICanvasTransformService, CanvasTransformService>();
 		builder.Services.AddSingleton<Cyvarix.Crafting.Services.IPrintService, Cyvarix.Crafting.Services.PrintService>();
@@ -589,6 +600,7 @@ public static class MauiProgram
     /// Despite its name, this only attaches the Windows close-confirmation handler shown here. It
     /// must run before Build because lifecycle events are read when the app is built.
     /// </summary>
+#if WINDOWS
     private static MauiAppBuilder RegisterFirebaseServices(this MauiAppBuilder builder)
     {
         builder.ConfigureLifecycleEvents(events =>
@@ -652,4 +664,5 @@ public static class MauiProgram
 	    });
 	    return builder;
 	}
+#endif
 }

@@ -16,7 +16,7 @@ static class TranslationSetup
         builder.Services.AddSingleton<IStringLocalization>(_ =>
         {
             // crafting is the most "native" dll to us - so we'll load translation-files from there
-            Assembly assoateViewLogicAssy = MeasurementUnitsEnum.Centimeter.GetType().GetAssembly(); 
+            Assembly assoateViewLogicAssy = MeasurementUnitsEnum.Metric.GetType().GetAssembly(); 
                 
             IStringLocalization localization = new StringLocalization();
 

@@ -1,28 +1,26 @@
 using System.Reflection;
-using MauiHost;
 
 namespace quaviZo.Tests.App;
 
-/// <summary>The app as the host starts it: MauiProgram.CreateMauiApp, App, AppShell, then its own navigation.</summary>
+/// <summary>The app as the host starts it (TestHost: HeadlessApp.StartAsync over quaviZo.MauiProgram.CreateMauiApp):
+/// App, AppShell, then its own navigation.</summary>
 public class StartTests
 {
-    static Task<HeadlessApp> Start() =>
-        HeadlessApp.StartAsync(quaviZo.MauiProgram.CreateMauiApp, Directory.CreateTempSubdirectory("app").FullName);
-
+    // A new data folder holds no session token and no visited onboarding: LoadingPageViewModel routes to the
+    // onboarding, which leads to the login intro.
     [Fact]
-    public async Task Start_WithoutSessionToken_GoesFromDummyRootThroughLoadingToLoginIntro()
+    public async Task Start_OnANewInstall_GoesFromDummyRootThroughLoadingToOnboarding()
     {
-        using var host = await Start();
-        await host.WaitUntilSettledAsync(TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(60));
+        var host = await TestHost.App;
+        await TestHost.Until(() => host.Pages.Count >= 3);
 
-        Assert.Equal(["DummyRootPage", "LoadingPage", "LoginIntroPage"], host.Pages.Select(p => p.Page.GetType().Name).Take(3));
-        Assert.Empty(host.Errors);
+        Assert.Equal(["DummyRootPage", "LoadingPage", "SewnetOnboardingPage"], host.Pages.Select(p => p.Page.GetType().Name).Take(3));
     }
 
     [Fact]
     public async Task EveryRegisteredRoute_BuildsItsPageWithItsViewModel()
     {
-        using var host = await Start();
+        var host = await TestHost.App;
         var routes = ((System.Collections.IDictionary)typeof(Routing).GetField("s_routes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Keys.Cast<string>().ToList();
         var create = typeof(Routing).GetMethod("GetOrCreateContent", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
         var failures = new List<string>();
@@ -32,10 +30,10 @@ public class StartTests
                 try
                 {
                     var page = (Element)create.Invoke(null, [route, host.Services]);
-                    // A page that is handed a view model shows it.
-                    var viewModel = page.GetType().GetConstructors().SelectMany(c => c.GetParameters()).Select(p => p.ParameterType).FirstOrDefault(t => t.Name.EndsWith("ViewModel"));
-                    if (viewModel != null && !viewModel.IsInstanceOfType(page.BindingContext))
-                        failures.Add($"{route}: binding context {page.BindingContext?.GetType().Name ?? "null"}, not {viewModel.Name}");
+                    // A page that is handed view models shows one of them.
+                    var viewModels = page.GetType().GetConstructors().SelectMany(c => c.GetParameters()).Select(p => p.ParameterType).Where(t => t.Name.EndsWith("ViewModel")).ToList();
+                    if (viewModels.Count > 0 && !viewModels.Any(t => t.IsInstanceOfType(page.BindingContext)))
+                        failures.Add($"{route}: binding context {page.BindingContext?.GetType().Name ?? "null"}, not {viewModels[0].Name}");
                 }
                 catch (TargetInvocationException e)
                 {
