@@ -71,7 +71,7 @@ internal static class Constants
 
     internal static string CloudfrontURL
     {
-        get { return Cloudfront_Prod; }
+        get { return quasaBex.App.Shared.Utility.ServerAddress.Apply(Cloudfront_Prod); }
     }
     public static string SewingAssistantImageFolderPath
     {

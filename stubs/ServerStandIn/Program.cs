@@ -7,7 +7,7 @@
 //    (Authorization: Bearer or Session-Token header);
 //  - DRM key service (v1.0/keys/...): always refuses with 403;
 //  - vault (api/v1/files..., api/v1/views), fabric stash (api/v1/fabrics..., fabric-types,
-//    fabric-materials), design and font library (api/v1/categories, search, designs/{sku}, fonts/{sku};
+//    fabric-materials), design and font library (api/v1/categories, [designs/|fonts/]search, designs/{sku}, fonts/{sku};
 //    a design file is refused with 403), support requests (api/v2/accounts/email/support, recorded);
 //  - update checks ([qa/]updatecheck/{product}/): the newest file DIR/updatecheck/{product}/<version>.<ext>
 //    is offered when it is newer than the version asked about (SVER or version), otherwise 204;
@@ -327,9 +327,9 @@ api.MapPut("/v1/fabrics/{id}/restore", (string id, HttpContext c) => MarkDeleted
 
 // Design and font library (public catalogue; no purchases, so a design file is refused).
 app.MapGet("/api/v1/categories", () => J(new { categories = library["categories"] }));
-app.MapGet("/api/v1/search", (HttpRequest r) =>
+IResult Search(HttpRequest r)
 {
-    var kind = r.Query["type"] == "font" ? "fonts" : "designs";
+    var kind = r.Query["type"] == "font" || r.Path.StartsWithSegments("/api/v1/fonts") ? "fonts" : "designs";
     IEnumerable<JsonNode> items = library[kind]!.AsArray();
     var q = r.Query["q"].ToString();
     var categories = r.Query["categories"].ToString().Split(',', StringSplitOptions.RemoveEmptyEntries);
@@ -342,7 +342,10 @@ app.MapGet("/api/v1/search", (HttpRequest r) =>
     var offset = int.TryParse(r.Query["offset"], out var o) ? o : 0;
     var limit = int.TryParse(r.Query["limit"], out var l) && l > 0 ? l : all.Count;
     return J(new Dictionary<string, object> { [kind] = all.Skip(offset).Take(limit).ToList(), ["limit"] = limit, ["offset"] = offset, ["total"] = all.Count });
-});
+}
+// The app asks designs/search and fonts/search.
+foreach (var path in new[] { "search", "designs/search", "fonts/search" })
+    app.MapGet("/api/v1/" + path, Search);
 IResult Item(string kind, string sku) => library[kind]!.AsArray().FirstOrDefault(i => Str(i["sku"]) == sku) is { } i ? J(i) : Results.NotFound();
 app.MapGet("/api/v1/designs/{sku}", (string sku) => Item("designs", sku));
 app.MapGet("/api/v1/fonts/{sku}", (string sku) => Item("fonts", sku));

@@ -1,5 +1,7 @@
 using System.Reflection;
 using Cyvarix.Crafting.Services;
+using Cyvarix.Crafting.ViewModels;
+using CommunityToolkit.Maui;
 using Cyvarix.FabricStash.ViewModels;
 using Cyvarix.FabricStash.Views;
 using CommunityToolkit.Maui.Storage;
@@ -82,6 +84,35 @@ static class TestHost
         s.AddSingleton<ICraftingMaterialsService, CraftingMaterialsService>();
         s.AddSingleton<LibraryApiSetup>();
         s.AddSingleton<IMomentoUsbFactory, MomentoUsbFactory>();
+        builder.UseMauiCommunityToolkit();
+        s.AddSingleton<IPageDialogService, PageDialogService>();
+        s.AddSingleton<ICraftingSamplesOrShapesService, CraftingSamplesOrShapesService>();
+        s.AddSingleton<ILibSodium, LibSodiumService>();
+        s.AddSingleton<IMsnCryptKeys, QuasaBexCryptKeyService>();
+        s.AddSingleton<VaultApiSetup>();
+        s.AddSingleton<IVault2API, Vault2API>();
+        s.AddSingleton<IVaultSynchronizeService, VaultSynchronizeService>();
+        s.AddSingleton<ICraftingLastUsedColors, CraftingLastUsedColors>();
+        s.AddSingleton<IZeroconf, ZeroCon>();
+        s.AddSingleton<IAppColorsWrapperService, AppColorsWrapperService>();
+        s.AddSingleton<ICanvasTransformService, CanvasTransformService>();
+        s.AddSingleton<IQuasaBexMessageReceiver>(sp => new QuasaBexMessageReceiver(sp.GetRequiredService<ISecureStorage>(), sp.GetRequiredService<IApi>(),
+            new Cyvarix.Crafting.Services.ApiConfig(sp.GetRequiredService<IPreferences>()), sp.GetRequiredService<DataStorageService>()));
+        s.AddTransient<LoadingPageViewModel>();
+        s.AddTransient<CraftingMachineCanvasPageViewModel>();
+        s.AddTransient<InsertImagePageViewModel>();
+        s.AddTransient<PrepareProjectViewModel>();
+        s.AddTransient<CraftingProjectViewModel>();
+        s.AddTransient<SendToCutterPopupPageViewModel>();
+        s.AddTransient<NewConnectionViewModel>();
+        s.AddTransient<ManageMachinesViewModel>();
+        // Account (the server tests), as 016 registers it.
+        s.AddSingleton<IAuth, Auth>();
+        s.AddSingleton<IBrowser>(x => Browser.Default);
+        s.AddTransient<LoginPageViewModel>();
+        s.AddTransient<RegisterAccountPageViewModel>();
+        s.AddSingleton<IXamarinFormsDevice, XamarinFormsDevice>();
+        s.AddTransient<quasaBex.Monitor.ViewModels.MonitorPageViewModel>();
         // Sewing assistant and project reader, as the app's MauiProgram registers them.
         s.AddSingleton<ISettingsService, SettingsService>();
         s.AddTransient<IDatabaseConnection, DatabaseConnection>();
@@ -207,6 +238,8 @@ public sealed class RecordingHost
 {
     public IServiceProvider Services { get; }
     public List<(string Call, string Page, IDictionary<string, object> Parameters)> Navigations { get; } = new();
+    /// <summary>What GetParameters answers: the parameters the page being made was navigated to with.</summary>
+    public Dictionary<string, object> Parameters { get; set; }
 
     public RecordingHost()
     {
@@ -227,6 +260,7 @@ public sealed class RecordingHost
 
         protected override object Invoke(MethodInfo method, object[] args)
         {
+            if (method.Name == "GetParameters") return _host.Parameters;
             lock (_host.Navigations) _host.Navigations.Add((method.Name, args.FirstOrDefault() as string, args.OfType<IDictionary<string, object>>().FirstOrDefault()));
             return method.ReturnType == typeof(Task) ? Task.CompletedTask : method.ReturnType != typeof(void) && method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null;
         }

@@ -15,8 +15,8 @@ public class MachineCommunicationsAPIs : IMachineCommunicationAPI
 
 	internal class Constants
 	{
-		internal const string MachineMessagesURL = "https://service.example/server/rest/device/machineMessages/";
-		internal const string ProjectStatusURL = "https://service.example/server/rest/device/projectStatus/";
+		internal static string MachineMessagesURL => quasaBex.App.Shared.Utility.ServerAddress.Apply("https://service.example/server/rest/device/machineMessages/");
+		internal static string ProjectStatusURL => quasaBex.App.Shared.Utility.ServerAddress.Apply("https://service.example/server/rest/device/projectStatus/");
 	}
 
 	#endregion

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using Camera.MAUI;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Cyvarix.Crafting.Helpers;
 using Cyvarix.Crafting.Views;
 using quasaBex.App.Shared.Canvas;
 using quasaBex.App.Shared.Utility;

@@ -1499,7 +1499,7 @@ namespace quasaBex.SewingAssistant.Repository
                 // There are 30 attempts with a 3 second pause after each failure, which is 90
                 // seconds of waiting plus the time each request takes.
                 int numberOfTimes = 30; //Roughly 2 mins
-                string zipUrl = "https://images.example/SewingAssistantImages.zip";
+                string zipUrl = quasaBex.App.Shared.Utility.ServerAddress.Apply("https://images.example/SewingAssistantImages.zip");
                 bool result = false;
                 for (int i = 0; i < numberOfTimes; i++)
                 {

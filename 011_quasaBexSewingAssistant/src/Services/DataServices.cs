@@ -79,7 +79,7 @@ namespace quasaBex.SewingAssistant.Services
             {
                 try
                 {
-                    var response = await _httpClient.GetAsync(DownloadUrl);
+                    var response = await _httpClient.GetAsync(quasaBex.App.Shared.Utility.ServerAddress.Apply(DownloadUrl));
                     if (response.IsSuccessStatusCode)
                     {
                         // The whole body is read into memory first, so nothing is written for a

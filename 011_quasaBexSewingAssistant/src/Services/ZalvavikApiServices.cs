@@ -11,7 +11,7 @@ namespace quasaBex.SewingAssistant.Services
             // A new client per call; only HttpRequestException maps to false, other exceptions
             // such as cancellation propagate.
             using var httpClient = new HttpClient();
-            var apiUrl = "https://api.sewingsupport.example/api/v2/accounts/email/support";
+            var apiUrl = quasaBex.App.Shared.Utility.ServerAddress.Apply("https://api.sewingsupport.example/api/v2/accounts/email/support");
 
             try
             {

@@ -144,7 +144,7 @@ namespace Cyvarix.Crafting.Services
         {
             await CheckIfSessionTokenIsOld();
 
-            string requestUrl = "https://api.service.example/api/v2/users";
+            string requestUrl = quasaBex.App.Shared.Utility.ServerAddress.Apply("https://api.service.example/api/v2/users");
             using var request = new HttpRequestMessage(HttpMethod.Delete, requestUrl);
 
             if (!string.IsNullOrEmpty(SessionToken))
@@ -162,7 +162,7 @@ namespace Cyvarix.Crafting.Services
                     // return false and leave the session intact.
                     await _secureStorage.RemoveAllSafe();
                     // Clear the authentication header after user deletion
-                    _client.DefaultRequestHeaders.Remove("Bearer");
+                    _client.DefaultRequestHeaders.Remove("Authorization");
                     _newClient.DefaultRequestHeaders.Remove("Session-Token");
                     LoggedIn = false;
                     return true;
@@ -599,7 +599,7 @@ namespace Cyvarix.Crafting.Services
                 // DataStorageService, which is not touched here.
                 await _secureStorage.RemoveAllSafe();
                 // Clear the authentication header after logout
-                _client.DefaultRequestHeaders.Remove("Bearer");
+                _client.DefaultRequestHeaders.Remove("Authorization");
                 _newClient.DefaultRequestHeaders.Remove("Session-Token");
                 LoggedIn = false;
             }

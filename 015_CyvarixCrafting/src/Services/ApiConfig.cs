@@ -26,8 +26,8 @@ namespace Cyvarix.Crafting.Services
             this._preferences = preferences;
         }
 
-        private string QUASABEX_HUB_BASE_URL => UseStagingEnvironment ? QA_QUASABEX_HUB_BASE_URL : LIVE_QUASABEX_HUB_BASE_URL;
-        private string LOGIN_API_BASE_URL => UseStagingEnvironment ? QA_LOGIN_API_BASE_URL : LIVE_LOGIN_API_BASE_URL;
+        private string QUASABEX_HUB_BASE_URL => quasaBex.App.Shared.Utility.ServerAddress.Apply(UseStagingEnvironment ? QA_QUASABEX_HUB_BASE_URL : LIVE_QUASABEX_HUB_BASE_URL);
+        private string LOGIN_API_BASE_URL => quasaBex.App.Shared.Utility.ServerAddress.Apply(UseStagingEnvironment ? QA_LOGIN_API_BASE_URL : LIVE_LOGIN_API_BASE_URL);
 
         /// <summary>
         /// A missing preference reads as false, which means the live servers.
@@ -77,8 +77,8 @@ namespace Cyvarix.Crafting.Services
         /// <summary>
         /// Switches on UseStagingEnvironmentDRM, which currently mirrors UseStagingEnvironment.
         /// </summary>
-        public string DRM_API_BASE_URL => UseStagingEnvironmentDRM ? "https://drm.qa.hub.example/v1.0/" : "https://drm.hub.example/v1.0/";
+        public string DRM_API_BASE_URL => quasaBex.App.Shared.Utility.ServerAddress.Apply(UseStagingEnvironmentDRM ? "https://drm.qa.hub.example/v1.0/" : "https://drm.hub.example/v1.0/");
 
-        public string CHECK_APP_VERSION_URL => DownloadQAService.DownloadQA ? "https://download.hub.example/qa/updatecheck/uwp/" : "https://download.hub.example/updatecheck/uwp/";
+        public string CHECK_APP_VERSION_URL => quasaBex.App.Shared.Utility.ServerAddress.Apply(DownloadQAService.DownloadQA ? "https://download.hub.example/qa/updatecheck/uwp/" : "https://download.hub.example/updatecheck/uwp/");
     }
 }

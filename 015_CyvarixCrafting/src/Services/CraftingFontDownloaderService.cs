@@ -26,6 +26,7 @@ public class CraftingFontDownloaderService : ICraftingFontDownloaderService
         {
             url = "https://download.vendor-updates.example/qa/updatecheck/cfonts/";
         }
+        url = quasaBex.App.Shared.Utility.ServerAddress.Apply(url);
 
         string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
         folder = Path.Combine(folder, "installed-fonts");

@@ -298,7 +298,7 @@ namespace Cyvarix.Crafting.Services
         /// </summary>
         private string FormUrlForDownloadCheck(string softwareVersion = null, string hardwareVersion = null, string wifiVersion = null)
         {
-            string url = DownloadQAService.DownloadQA ? "https://updates.example/qa/updatecheck/momento2/" : "https://updates.example/updatecheck/momento2/";
+            string url = quasaBex.App.Shared.Utility.ServerAddress.Apply(DownloadQAService.DownloadQA ? "https://updates.example/qa/updatecheck/momento2/" : "https://updates.example/updatecheck/momento2/");
             if (softwareVersion != null)
             {
                 url += $"?SVER={softwareVersion}";

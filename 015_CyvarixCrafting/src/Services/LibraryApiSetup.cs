@@ -18,7 +18,7 @@ namespace Cyvarix.Crafting.Services
 
         private bool UseStagingEnvironment => _preferences.Get("UseStagingEnvironment", false);
 
-        private string LIBRARY_BASE_URL => UseStagingEnvironment ? QA_LIBRARY_BASE_URL : LIVE_LIBRARY_BASE_URL;
+        private string LIBRARY_BASE_URL => quasaBex.App.Shared.Utility.ServerAddress.Apply(UseStagingEnvironment ? QA_LIBRARY_BASE_URL : LIVE_LIBRARY_BASE_URL);
 
         public string CATEGORIES_URL => LIBRARY_BASE_URL + "categories";
         public string DESIGN_SEARCH_URL => LIBRARY_BASE_URL + "designs/search";

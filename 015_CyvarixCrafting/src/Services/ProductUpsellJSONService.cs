@@ -34,7 +34,7 @@ public class ProductUpsellJSONService : IProductUpsellJSONService
 				// The file fetched here is deserialized into ProductList exactly as the embedded
 				// copy is. It has to follow the same key names and nesting as that copy for both
 				// sources to produce equivalent lists.
-				url = "https://productupsell-cdn.example/ProductList.json";
+				url = quasaBex.App.Shared.Utility.ServerAddress.Apply("https://productupsell-cdn.example/ProductList.json");
 
 				// Send a GET request
 				HttpResponseMessage response = await client.GetAsync(url);

@@ -18,7 +18,7 @@ namespace Cyvarix.Crafting.Services
             _preferences = preferences;
         }
 
-        private string VAULT_BASE_URL => UseStagingEnvironment ?  QA_VAULT_BASE_URL : LIVE_VAULT_BASE_URL;
+        private string VAULT_BASE_URL => quasaBex.App.Shared.Utility.ServerAddress.Apply(UseStagingEnvironment ?  QA_VAULT_BASE_URL : LIVE_VAULT_BASE_URL);
 
         /// <summary>
         /// The "{id}" placeholder here and in the URLs below is replaced by the caller with the

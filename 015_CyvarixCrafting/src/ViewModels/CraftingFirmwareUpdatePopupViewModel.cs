@@ -406,7 +406,7 @@ namespace Cyvarix.Crafting.ViewModels
         private List<string> _filenamesExtracted;
         public string FormUrlForDownloadCheck(String? softwareVersion = null, String? hardwareVersion = null, String? wifiVersion = null)
         {
-            var url = (DownloadQAService.DownloadQA) ? "https://download.example/qa/updatecheck/momento2/" : "https://download.example/updatecheck/momento2/";
+            var url = quasaBex.App.Shared.Utility.ServerAddress.Apply((DownloadQAService.DownloadQA) ? "https://download.example/qa/updatecheck/momento2/" : "https://download.example/updatecheck/momento2/");
             if (softwareVersion != null)
             {
                 url += "?SVER=" + softwareVersion;

@@ -223,7 +223,7 @@ namespace Cyvarix.Crafting.ViewModels
         }
         string? FormUrlForDownloadCheck(string? softwareVersion = null, string? hardwareVersion = null, string? wifiVersion = null)
         {
-            string url = DownloadQAService.DownloadQA ? "https://download.quasabex.example/qa/updatecheck/momento2/" : "https://download.quasabex.example/updatecheck/momento2/";
+            string url = quasaBex.App.Shared.Utility.ServerAddress.Apply(DownloadQAService.DownloadQA ? "https://download.quasabex.example/qa/updatecheck/momento2/" : "https://download.quasabex.example/updatecheck/momento2/");
 
             if (softwareVersion != null)
             {

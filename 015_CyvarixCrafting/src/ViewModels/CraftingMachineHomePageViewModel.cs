@@ -289,9 +289,9 @@ namespace Cyvarix.Crafting.ViewModels
 
         private string FormUrlForDownloadCheck(string softwareVersion = null, string hardwareVersion = null, string wifiVersion = null)
         {
-            string url = DownloadQAService.DownloadQA
+            string url = quasaBex.App.Shared.Utility.ServerAddress.Apply(DownloadQAService.DownloadQA
                 ? "https://download.example/qa/updatecheck/momento2/"
-                : "https://download.example/updatecheck/momento2/";
+                : "https://download.example/updatecheck/momento2/");
             // Only SVER starts the query with '?'; HVER and WVER are appended with '&', so they
             // form a valid query only when a software version was given. Example: SVER=1.2 and
             // HVER=3 give "...momento2/?SVER=1.2&HVER=3".

@@ -2224,9 +2224,9 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
     private string FormUrlForDownloadCheck(string softwareVersion = null, string hardwareVersion = null,
         string wifiVersion = null)
     {
-        var url = DownloadQAService.DownloadQA
+        var url = quasaBex.App.Shared.Utility.ServerAddress.Apply(DownloadQAService.DownloadQA
             ? "https://updates.example/qa/updatecheck/device/"
-            : "https://updates.example/updatecheck/device/";
+            : "https://updates.example/updatecheck/device/");
         // The later parameters are joined with "&", so they assume a software version was given
         // first.
         if (softwareVersion != null)

@@ -295,7 +295,7 @@ public partial class SubscriptionPageViewModel : ViewModelBase, IDisposable
         try
         {
             using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
-            var response = await http.GetStringAsync(url);
+            var response = await http.GetStringAsync(quasaBex.App.Shared.Utility.ServerAddress.Apply(url));
 
             using var doc = JsonDocument.Parse(response);
             var root = doc.RootElement;

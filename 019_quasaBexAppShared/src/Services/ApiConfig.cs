@@ -25,7 +25,7 @@ public class ApiConfig
         _dataStorageService = dataStorageService;
     }
 
-    string BASE_URL => _preferences.Get("UseStagingEnvironment", false) ? QA_FABRIC_STASH_BASE_URL : LIVE_FABRIC_STASH_BASE_URL;
+    string BASE_URL => Utility.ServerAddress.Apply(_preferences.Get("UseStagingEnvironment", false) ? QA_FABRIC_STASH_BASE_URL : LIVE_FABRIC_STASH_BASE_URL);
 
     /// <summary>
     /// Placeholders: {0} page index, {1} page size (0 = all), {2} include pattern images.

@@ -20,7 +20,7 @@ namespace quasaBex.App.Shared.Services
 			_preferences = preferences;
 		}
 
-		string VAULT_BASE_URL => UseStagingEnvironment ? QA_VAULT_BASE_URL : LIVE_VAULT_BASE_URL;
+		string VAULT_BASE_URL => Utility.ServerAddress.Apply(UseStagingEnvironment ? QA_VAULT_BASE_URL : LIVE_VAULT_BASE_URL);
 
 		string THUMBNAIL_URL => VAULT_BASE_URL + "files/{id}/thumbnail";
 

@@ -1,4 +1,5 @@
 using System.Text;
+using System.Windows.Input;
 using CraftingDocumentNS;
 using Cyvarix.Crafting.Cutter;
 using Cyvarix.Crafting.Models;
@@ -7,67 +8,59 @@ using Cyvarix.Crafting.ViewModels;
 using CutterStandIn;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Storage;
+using MauiHost;
 using quasaBex.SewingAssistant.Interfaces;
 using quasaBex.SewingAssistant.Services;
 
 namespace quaviZo.Tests.Crafting;
 
-/// <summary>The jobs of the crafting view models, each built with the services the app registers (navigation recorded).
-/// Written while Cyvarix.Crafting did not compile yet: not run so far.</summary>
+/// <summary>The jobs of the crafting view models, each resolved from the services the app registers (navigation recorded).</summary>
+[Collection("Cutter")]
 public class ViewModelJobTests
 {
     readonly RecordingHost _host = new();
-
-    /// <summary>A view model made from the host's services plus the crafting services the app's MauiProgram registers beside them.</summary>
-    T Vm<T>(params object[] extra)
-    {
-        var sp = _host.Services;
-        object Make<TImpl>() => ActivatorUtilities.CreateInstance<TImpl>(sp);
-        var vault2 = ActivatorUtilities.CreateInstance<Vault2API>(sp, Make<VaultApiSetup>());
-        object[] crafting = [Make<CraftingLastUsedColors>(), Make<ZeroCon>(), Make<CraftingSamplesOrShapesService>(), Make<LibSodiumService>(),
-            Make<QuasaBexCryptKeyService>(), ActivatorUtilities.CreateInstance<VaultSynchronizeService>(sp, vault2), vault2, Make<AppColorsWrapperService>(),
-            new QuasaBexMessageReceiver(sp.GetRequiredService<ISecureStorage>(), sp.GetRequiredService<IApi>(), new ApiConfig(sp.GetRequiredService<IPreferences>()), sp.GetRequiredService<quasaBex.App.Shared.Services.DataStorageService>())];
-        return ActivatorUtilities.CreateInstance<T>(sp, [.. extra, .. crafting]);
-    }
 
     static ICraftingDocumentElement Square(float x) => ElementFactory.CreateCutPathWithSvgPathData($"M{x},0 L{x + 10},0 L{x + 10},10 L{x},10 Z", new CraftingDocumentRGB { r = 170, g = 129, b = 172 });
 
     [Fact]
     public async Task Job1_canvas_shape_text_group_multiply_align_undo_path_type_and_ccm_round_trip()
     {
-        var vm = Vm<CraftingMachineCanvasPageViewModel>();
+        var vm = _host.Get<CraftingMachineCanvasPageViewModel>();
         vm.CraftingDocument = CraftingDocumentNS.CraftingDocument.Create();
         var doc = vm.CraftingDocument;
         doc.Insert([Square(0)], null);
         doc.AddLettering("TEXT", new LetteringProperties(), new PathProperties(), new CraftingDocumentRGB());
-        Assert.Equal(2, doc.Elements.Count());
+        Assert.Equal(2, doc.RootElement.Children.Count());
 
         doc.SetSelectedAll();
         vm.GroupCommand.Execute(null);
-        Assert.Single(doc.Elements);
+        Assert.Single(doc.RootElement.Children);
         Assert.True(doc.ApplyUndo());
-        Assert.Equal(2, doc.Elements.Count());
+        Assert.Equal(2, doc.RootElement.Children.Count());
         Assert.True(doc.ApplyRedo());
-        Assert.Single(doc.Elements);
+        Assert.Single(doc.RootElement.Children);
 
         doc.SetSelectedAll();
-        Assert.True(doc.SetSelectedForMultiply());
-        doc.UpdateMultiplyState(true, MultiplyActionEnum.Horizontal, MultiplyActionEnum.None);
-        Assert.True(doc.ApplyMultiply());
+        vm.ShowApplyButton = true; // what the page sets on a selection
+        var horizontal = vm.MultiplyPanelItemSource.First(i => i.ItemClassID == "MultiplyHorizontal");
+        vm.MultiplyPanelSelectedCommand.Execute(horizontal);
+        vm.HorizontalRepeats = 2;
+        vm.ApplyMultiplyCommand.Execute(horizontal);
+        Assert.True(doc.RootElement.Children.Count() > 1);
         doc.SetSelectedAll();
         doc.AlignLeft();
-        Assert.All(doc.Elements, e => Assert.Equal(doc.Elements.Min(x => x.getElementBounds().Value.Left), e.getElementBounds().Value.Left, 2));
+        Assert.All(doc.RootElement.Children, e => Assert.Equal(doc.RootElement.Children.Min(x => x.getElementBounds().Value.Left), e.getElementBounds().Value.Left, 2));
 
         doc.Insert([Square(50)], null);
         var path = doc.Elements.OfType<ICraftingDocumentPathElement>().Last();
         doc.SetSelectedElement((ICraftingDocumentElement)path, false);
         vm.SelectedCraftingPathItem = vm.CraftingPathItemSource.First(p => p.Key == CraftingPathType.pen);
         vm.CraftingPathTypeChanged.Execute(null);
-        Assert.Equal(CraftingPathType.pen, path.PathType);
+        Assert.Contains(doc.Elements.OfType<ICraftingDocumentPathElement>(), p => p.PathType == CraftingPathType.pen);
 
         var file = Path.Combine(FileSystem.AppDataDirectory, "job1.ccm");
         await File.WriteAllTextAsync(file, doc.SaveCCM());
-        await new OpenFileService(_host.Get<quasaBex.App.Shared.Services.INavigationService>(), null, ActivatorUtilities.CreateInstance<CraftingLastUsedColors>(_host.Services), _host.Get<II18n>())
+        await new OpenFileService(_host.Get<quasaBex.App.Shared.Services.INavigationService>(), _host.Get<quasaBex.App.Shared.Services.IPageDialogService>(), _host.Get<ICraftingLastUsedColors>(), _host.Get<II18n>())
             .OpenCCMInCanvas(file, "job1", FileSystem.AppDataDirectory, null);
         var opened = (ICraftingDocument)_host.Navigations.Last().Parameters["CraftingDocument"];
         Assert.Equal(doc.Elements.Count(), opened.Elements.Count());
@@ -81,24 +74,32 @@ public class ViewModelJobTests
         using (var canvas = new SkiaSharp.SKCanvas(bitmap)) canvas.DrawRect(10, 10, 20, 20, new SkiaSharp.SKPaint { Color = SkiaSharp.SKColors.Black });
         var png = SkiaSharp.SKImage.FromBitmap(bitmap).Encode(SkiaSharp.SKEncodedImageFormat.Png, 100).ToArray();
 
-        var wizard = Vm<InsertImagePageViewModel>(ParamsNav.For(_host, new() { ["FileName"] = "square", ["FilePath"] = "square.png", ["FileBytes"] = png, ["Type"] = InsertImageFileType.PNG }));
+        _host.Parameters = new() { ["FileName"] = "square", ["FilePath"] = "square.png", ["FileBytes"] = png, ["Type"] = InsertImageFileType.PNG };
+        var wizard = _host.Get<InsertImagePageViewModel>();
         wizard.InitializeProperties();
+        wizard.Image = wizard.TransformedImage = SkiaSharp.SKImage.FromEncodedData(png); // what the page does when it loads the bitmap
         wizard.SelectedRadioButton = SelectedInsertImageEnum.RemoveBackground;
         wizard.RemoveBackgroundCommand.Execute(null);
+        await TestHost.Until(() => wizard.TransformedImage != wizard.Image);
         wizard.ApplyInsertImage.Execute(null);
         await TestHost.Until(() => _host.Navigations.Any(n => n.Parameters?.ContainsKey("InsertImageResult") == true));
         var result = (InsertImageResult)_host.Navigations.Last(n => n.Parameters?.ContainsKey("InsertImageResult") == true).Parameters["InsertImageResult"];
         Assert.NotNull(result.Image);
 
-        var pdf = Vm<InsertImagePageViewModel>(ParamsNav.For(_host, new() { ["FileName"] = "page", ["FilePath"] = MakePdf(), ["Type"] = InsertImageFileType.PDF }));
+        var pdfFile = MakePdf();
+        _host.Parameters = new() { ["FileName"] = "page", ["FilePath"] = pdfFile, ["Type"] = InsertImageFileType.PDF };
+        var pdf = _host.Get<InsertImagePageViewModel>();
         pdf.InitializeProperties();
-        Assert.NotEmpty(pdf.getConvertedPages());
+        await TestHost.Until(() => pdf.IsParsingFinished() || pdf.ErrorDuringParsing);
+        Assert.False(pdf.ErrorDuringParsing);
+        Assert.Contains("<path", Assert.Single(pdf.getConvertedPages()).ToString());
     }
 
     static string MakePdf()
     {
         var builder = new UglyToad.PdfPig.Writer.PdfDocumentBuilder();
         var page = builder.AddPage(UglyToad.PdfPig.Content.PageSize.A4);
+        page.SetStrokeColor(0, 0, 0);
         page.DrawRectangle(new UglyToad.PdfPig.Core.PdfPoint(50, 50), 100, 100);
         var file = Path.Combine(FileSystem.AppDataDirectory, "page.pdf");
         File.WriteAllBytes(file, builder.Build());
@@ -108,17 +109,24 @@ public class ViewModelJobTests
     [Fact]
     public async Task Job3_prepare_project_chooses_mat_and_material_and_lays_the_document_out_on_the_mat()
     {
-        var prepare = Vm<PrepareProjectViewModel>();
+        _host.Parameters = new() { ["ForPrintingKey"] = false, ["CraftingMaterialColorSettings"] = new CraftingMaterialColorSettings("12-inch-by-12-inch") { MaterialSizeWidthInMm = 304.8f, MaterialSizeHeightInMm = 304.8f },
+            [PrepareProjectViewModel.HasCaptureMat] = false };
+        var prepare = _host.Get<PrepareProjectViewModel>();
         await prepare.Initialize();
         prepare.SelectedCraftingMat = prepare.CraftingMatItems.First(m => m.CraftingMat.Key == CraftingMatItem.keyMat12InchBy12Inch);
         prepare.ApplyPrepareProjectCommand.Execute(null);
+        prepare.OnMaterialTypeItemCommand(prepare.CraftingMaterialItems.First(m => m.IsActive));
+        prepare.ApplyPrepareProjectCommand.Execute(null);
+        await TestHost.Until(() => _host.Navigations.Any(n => n.Parameters?.ContainsKey(PrepareProjectViewModel.ProjectResultKey) == true));
         var applied = Assert.Single(_host.Navigations, n => n.Parameters?.ContainsKey(PrepareProjectViewModel.ProjectResultKey) == true);
 
-        var project = Vm<CraftingProjectViewModel>();
         var doc = CraftingDocumentNS.CraftingDocument.Create();
         doc.Insert([Square(400)], null);
-        project.OriginalCraftingDocument = doc;
-        await project.OnNavigatedTo(new(applied.Parameters) { [PrepareProjectViewModel.MatResultKey] = prepare.SelectedCraftingMat.CraftingMat });
+        // The canvas hands the result on to the CraftingProject page.
+        _host.Parameters = new() { ["OriginalCraftingDocument"] = doc, ["CraftingMaterialColorSettings"] = applied.Parameters[PrepareProjectViewModel.ProjectResultKey],
+            [PrepareProjectViewModel.CustomSettingsKey] = applied.Parameters[PrepareProjectViewModel.CustomSettingsKey] };
+        var project = _host.Get<CraftingProjectViewModel>();
+        await project.InitializeAsync();
         Assert.Equal(CraftingMatItem.keyMat12InchBy12Inch, project.SelectedCraftingMat.Key);
         Assert.All(project.CurrentCraftingDocument.Elements, e => Assert.True(e.getElementBounds().Value.Right <= 304.8f));
     }
@@ -130,26 +138,35 @@ public class ViewModelJobTests
         CutterConnectionFactory.port_number = machine.Port;
         try
         {
-            machine.MatIn = true;
-            var vm = Vm<SendToCutterPopupPageViewModel>();
+            (machine.MatIn, machine.BytesPerTick) = (true, 1); // about a minute of cutting
             var doc = CraftingDocumentNS.CraftingDocument.Create();
-            doc.Insert([Square(0)], null);
-            SendToCutterPopupPageViewModel.CutterCraftingDocument = doc;
-            vm.CutterConnection = await CutterConnectionFactory.MakeTCPIPConnection("127.0.0.1", 2000);
+            doc.Insert(Enumerable.Range(0, 12).Select(i => Square(i * 15)), null);
+            _host.Parameters = new() { ["CraftingDocument"] = doc, [SendToCutterPopupPageViewModel.CutterConnectionKey] = await CutterConnectionFactory.MakeTCPIPConnection("127.0.0.1", 2000),
+                [nameof(SendToCutterSettings)] = new SendToCutterSettings { MaterialColor = Color.FromRgb(170, 129, 172), MatName = "12\" x 12\"", MatKey = CraftingMatItem.keyMat12InchBy12Inch, MaterialSize = "12\" x 12\"",
+                    MatSizeWidthInMm = 304.8f, MatSizeHeightInMm = 304.8f, MaterialSizeWidthInMm = 304.8f, MaterialSizeHeightInMm = 304.8f, BladeKey = "cut40", CutForce = 10, CutSpeed = 10, MaxForce = 33, MaxSpeed = 10, MinSpeed = 1, MinForce = 1, AllowCut = "true" } };
+            var vm = _host.Get<SendToCutterPopupPageViewModel>();
             vm.InitializeAsync();
+            await TestHost.Until(() => vm.VisiblePage == SendToCutterPage.InsertTools);
             vm.StartCommand.Execute(null);
-            await TestHost.Until(() => machine.State == MachineState.Busy);
+            await TestHost.Until(() => machine.Announced > 0 && machine.Received == machine.Announced);
+            // Start, pause, resume: the button's label follows the machine's reported state.
+            var label = vm.StartButtonText;
             vm.StartPauseResumeCommand.Execute(null);
-            await TestHost.Until(() => machine.State == MachineState.Paused);
+            await TestHost.Until(() => machine.State == MachineState.Busy && vm.StartButtonText != label);
+            label = vm.StartButtonText;
             vm.StartPauseResumeCommand.Execute(null);
-            await TestHost.Until(() => machine.State == MachineState.Busy && vm.SendingProgressValue > 0);
+            await TestHost.Until(() => machine.State == MachineState.Paused && vm.StartButtonText != label);
+            vm.StartPauseResumeCommand.Execute(null);
+            await TestHost.Until(() => machine.State == MachineState.Busy && vm.ProcessingProgressValue > 0);
             machine.ReportBladeError();
             await TestHost.Until(() => _host.Get<Mopups.Interfaces.IPopupNavigation>().PopupStack.Any(p => p is Cyvarix.Crafting.Views.Modals.BladeErrorModal));
+            HeadlessPlatform.AnswerAlert = request => true; // yes, cancel the cut
             vm.CloseSendToCutterCommand.Execute(null);
             await TestHost.Until(() => machine.State == MachineState.Idle);
         }
         finally
         {
+            HeadlessPlatform.AnswerAlert = HeadlessPlatform.Dismissed;
             CutterConnectionFactory.port_number = 8080;
         }
     }
@@ -162,28 +179,41 @@ public class ViewModelJobTests
         try
         {
             var machines = _host.Get<ICraftingMachinesService>();
-            var connect = Vm<NewConnectionViewModel>();
+            var connect = _host.Get<NewConnectionViewModel>();
             connect.InitializeAsync();
+            await TestHost.Until(() => connect.VisiblePage != NewConnectionPage.Unknown);
+            var next = (CommunityToolkit.Mvvm.Input.IAsyncRelayCommand)connect.NextPageCommand;
+            await next.ExecuteAsync(NewConnectionPage.EnterIPManually);
             (connect.IpAddressPartOne, connect.IpAddressPartTwo, connect.IpAddressPartThree, connect.IpAddressPartFour) = ("127", "0", "0", "1");
-            connect.ContinueCommand.Execute(null);
-            await TestHost.Until(() => connect.ApplyNewConnectionCommand.CanExecute(null));
+            await next.ExecuteAsync(NewConnectionPage.SaveMachine);
+            Assert.Equal(NewConnectionPage.SaveMachine, connect.VisiblePage);
             connect.ApplyNewConnectionCommand.Execute(null);
-            await TestHost.Until(() => machines.Machines.Any(m => m.MacAddress == machine.Mac));
+            Assert.Contains(machines.Machines, m => m.MacAddress == machine.Mac);
 
-            var manage = Vm<ManageMachinesViewModel>();
-            manage.InitializeAsync();
-            await TestHost.Until(() => manage.Machines.Any(m => m.MacAddress == machine.Mac));
-            manage.SelectedMachineItem = manage.Machines.Single(m => m.MacAddress == machine.Mac);
-            manage.SelectedMachineItem.MachineName = "Studio";
-            manage.MachineNameEditCompleted.Execute(null);
-            Assert.Equal("Studio", machines.Machines.Single(m => m.MacAddress == machine.Mac).MachineName);
+            var manage = _host.Get<ManageMachinesViewModel>();
+            manage.GetAvailableMachines();
+            manage.MachineItemTappedCmd.Execute(manage.Machines.Single(m => m.MacAddress == machine.Mac));
+            // Rename and delete each open a dialog page bound to its own view model, as the app's pages are.
+            async Task<ManageMachinesViewModel> Dialog(ICommand open, string page)
+            {
+                open.Execute(null);
+                Assert.Equal(page, _host.Navigations.Last().Page);
+                var dialog = _host.Get<ManageMachinesViewModel>();
+                await dialog.OnNavigatedTo(new(_host.Navigations.Last().Parameters));
+                return dialog;
+            }
+            var rename = await Dialog(manage.RenameMachineCommand, "RenameMachineView");
+            rename.MachineName = "Studio\n";
+            rename.MachineNameEditCompleted.Execute(null);
+            rename.CloseRenameDialogCmd.Execute(1);
+            Assert.Equal("Studio", machines.Machines.Single(m => m.MacAddress == machine.Mac).DisplayName);
 
-            var (status, info) = await machines.CollectMachineInfo(manage.SelectedMachineItem);
+            var (status, info) = await machines.CollectMachineInfo(rename.SelectedMachineItem);
             Assert.Equal(CraftingMachinesInfoStatus.ok, status);
             Assert.Equal(machine.SoftwareVersion, info[CraftingMachinesInfoType.softwareVersion]);
-            Assert.True(info.ContainsKey(CraftingMachinesInfoType.machineLanguages));
+            Assert.Contains("BD:50", machine.Commands); // its languages asked; their names come from the firmware server
 
-            manage.DeleteMachineCommand.Execute(null);
+            (await Dialog(manage.DeleteMachineCommand, "DeleteMachineConfirmationView")).CloseRenameDialogCmd.Execute(2);
             await TestHost.Until(() => !machines.Machines.Any(m => m.MacAddress == machine.Mac));
         }
         finally
@@ -197,29 +227,8 @@ public class ViewModelJobTests
     {
         _host.Get<ISettingsService>().IsOnboardingVisited = true;
         _host.Get<ISecureStorage>().Remove("SessionToken");
-        var vm = Vm<LoadingPageViewModel>();
+        var vm = _host.Get<LoadingPageViewModel>();
         await vm.OnNavigatedToCommand.ExecuteAsync(null);
         Assert.Equal("LoginIntroPage", _host.Navigations.Last().Page);
-    }
-
-    /// <summary>The page's navigation parameters (the wizard reads them from GetParameters when made); other calls recorded as by the host.</summary>
-    public class ParamsNav : System.Reflection.DispatchProxy
-    {
-        RecordingHost _host; Dictionary<string, object> _parameters;
-
-        public static quasaBex.App.Shared.Services.INavigationService For(RecordingHost host, Dictionary<string, object> parameters)
-        {
-            var nav = Create<quasaBex.App.Shared.Services.INavigationService, ParamsNav>();
-            ((ParamsNav)(object)nav)._host = host;
-            ((ParamsNav)(object)nav)._parameters = parameters;
-            return nav;
-        }
-
-        protected override object Invoke(System.Reflection.MethodInfo method, object[] args)
-        {
-            if (method.Name == "GetParameters") return _parameters;
-            lock (_host.Navigations) _host.Navigations.Add((method.Name, args.FirstOrDefault() as string, args.OfType<IDictionary<string, object>>().FirstOrDefault()));
-            return method.ReturnType == typeof(Task) ? Task.CompletedTask : method.ReturnType != typeof(void) && method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null;
-        }
     }
 }

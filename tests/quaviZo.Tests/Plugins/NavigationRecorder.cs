@@ -18,6 +18,7 @@ public class NavigationRecorder : DispatchProxy
     {
         Calls.Add((method.Name, args));
         return method.ReturnType == typeof(Task) ? Task.CompletedTask
+            : method.ReturnType == typeof(IReadOnlyList<Page>) ? Array.Empty<Page>()
             : method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null;
     }
 }

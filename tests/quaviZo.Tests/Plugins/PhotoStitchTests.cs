@@ -18,7 +18,7 @@ public class PhotoStitchTests
     [Fact]
     public async Task PhotoBecomesStitchedDesignWithPreview()
     {
-        HeadlessPlatform.Init(Directory.CreateTempSubdirectory().FullName);
+        await TestHost.App;
         var vm = new PhotoDesignerPreviewPageViewModel(new PhotostitchDummy(), new FilterService(), NavigationRecorder.Create().Service, null, null);
         await vm.InitializeAsync();
         var page = await UiThread.Current.InvokeAsync(() =>
