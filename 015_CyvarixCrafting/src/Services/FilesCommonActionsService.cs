@@ -7,6 +7,8 @@ using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.ViewModels.VaultLibrary;
+using Cyvarix.Crafting.Views;
+using Cyvarix.Crafting.Views.SendToCutter;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
@@ -64,7 +66,7 @@ namespace Cyvarix.Crafting.Services
                 _i18n.GetString2(LanguageKeys.common_label_rename, "Rename"),
                 _i18n.GetString2(LanguageKeys.common_label_enter_below, "Enter below..."),
                 _i18n.GetString2(LanguageKeys.emb_btn_ok, "OK"),
-                _i18n.GetString2(LanguageKeys.emb_btn_cancel, "Cancel"), null, -1, keyboard: keyboardType, initialValue: selectedFile.Title);
+                _i18n.GetString2(LanguageKeys.emb_btn_cancel, "Cancel"), null, -1, keyboardType: keyboardType, initialValue: selectedFile.Title);
 
             // Null means the prompt was cancelled; an empty string still goes to UpdateFileCard.
             if (name == null)
@@ -166,7 +168,7 @@ namespace Cyvarix.Crafting.Services
                     IAppFileService appFileService = Application.Current.Handler.MauiContext.Services.GetService<IAppFileService>();
                     // The extension filter is built from Type with a leading dot, for example
                     // "ccm" becomes ".ccm".
-                    FileSaveStatus status = await appFileService.SaveFile(path, fileName, fileTypeName, new() { $".{fileType}" });
+                    FileSaveStatus status = await appFileService.SaveFile(path, fileName, fileTypeName, new List<string> { $".{fileType}" });
                     // Only Failed shows an error; any other status, such as a cancelled save, is
                     // silent.
                     if (status == FileSaveStatus.Failed)
