@@ -241,7 +241,8 @@ static async Task<(string Name, string Type, byte[] Bytes)?> Upload(IFormCollect
 api.MapPost("/v1/files/search", async (HttpContext c) =>
 {
     var q = await Body(c.Request) ?? new JsonObject();
-    var page = (int?)q["PageIndex"] ?? 0;
+    // Pages count from 1 (the app asks page 1 first); without PageIndex the first page is meant.
+    var page = Math.Max(1, (int?)q["PageIndex"] ?? 1);
     var keyword = (string)q["SearchKeyword"];
     var types = (q["FileTypes"] as JsonArray)?.Select(Str).ToList();
     Func<VaultFile, object> key = (string)q["SortBy"] switch { "Name" => v => v.Name, "Size" => v => v.Bytes.Length, "Type" => v => v.Type, _ => v => v.LastModified };
@@ -253,7 +254,7 @@ api.MapPost("/v1/files/search", async (HttpContext c) =>
             && (string.IsNullOrEmpty(keyword) || v.Name.Contains(keyword, StringComparison.OrdinalIgnoreCase))
             && (types is not { Count: > 0 } || types.Contains(v.Type, StringComparer.OrdinalIgnoreCase)));
         var all = ((string)q["SortOrder"] == "asc" ? found.OrderBy(key) : found.OrderByDescending(key)).ToList();
-        return J(new { results = all.Skip(page * VaultPageSize).Take(VaultPageSize).Select(Details).ToList(), totalCount = all.Count, pageIndex = page, pageSize = VaultPageSize });
+        return J(new { results = all.Skip((page - 1) * VaultPageSize).Take(VaultPageSize).Select(Details).ToList(), totalCount = all.Count, pageIndex = page, pageSize = VaultPageSize });
     }
 });
 api.MapGet("/v1/views", () => J(new { views = Array.Empty<object>() }));

@@ -28,7 +28,7 @@ namespace quaviZo.Tests;
 /// The one headless app of the test process (Essentials, Application.Current, Shell routes and the data folder are
 /// process-wide): the parts' services, view models and routes as the app's MauiProgram registers them, a Shell rooted
 /// at "DummyRootPage" reporting to the navigation interceptor as AppShell does, and the sewing assistant's package
-/// database set up. The app's translations and session token are small stand-ins (no token: nothing is sent to a machine).
+/// database set up. The app's translations are a small stand-in; the project reader's token is the app's session token, as 016 gives it.
 /// </summary>
 static class TestHost
 {
@@ -92,6 +92,12 @@ static class TestHost
         s.AddSingleton<VaultApiSetup>();
         s.AddSingleton<IVault2API, Vault2API>();
         s.AddSingleton<IVaultSynchronizeService, VaultSynchronizeService>();
+        s.AddSingleton<IVaultFileService, VaultFileService>();
+        s.AddSingleton<ILibraryFileService, LibraryFileService>();
+        s.AddSingleton<IFilesCommonActionsService, FilesCommonActionsService>();
+        s.AddTransient<Cyvarix.Crafting.ViewModels.Vault_Library.CraftingMachineVaultPageViewModel>();
+        s.AddTransient<Cyvarix.Crafting.ViewModels.Vault_Library.CraftingMachineLibraryPageViewModel>();
+        s.AddTransient<CraftingFirmwareUpdatePopupViewModel>();
         s.AddSingleton<ICraftingLastUsedColors, CraftingLastUsedColors>();
         s.AddSingleton<IZeroconf, ZeroCon>();
         s.AddSingleton<IAppColorsWrapperService, AppColorsWrapperService>();
@@ -120,7 +126,7 @@ static class TestHost
         s.AddSingleton<IAnalytics, Analytics>();
         s.AddSingleton<IWalkthroughPreference, WalkthroughPrefernce>();
         s.AddSingleton<IStringLocalization, Texts>();
-        s.AddSingleton<IGetQuasaBexToken, NoToken>();
+        s.AddSingleton<IGetQuasaBexToken, AppToken>();
         // Fabric stash.
         s.AddSingleton<IFabricStashService, FabricStashService>();
         s.AddTransient<FabricStashImageEditPageViewModel>();
@@ -177,9 +183,10 @@ static class TestHost
         public string GetTranslatedStringFromKey(string key, string hint = null) => hint ?? key;
     }
 
-    class NoToken : IGetQuasaBexToken
+    /// <summary>As 016's GetQuasaBexToken (in the app assembly, not built yet).</summary>
+    class AppToken(IApi api) : IGetQuasaBexToken
     {
-        public string GetQuasaBexTokenOrNull() => null;
+        public string GetQuasaBexTokenOrNull() => api.SessionToken;
     }
 
     class TestApp : Application

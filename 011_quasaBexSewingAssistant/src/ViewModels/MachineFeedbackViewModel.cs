@@ -62,7 +62,7 @@ namespace quasaBex.SewingAssistant.ViewModels
                     Email = userData?.Email ?? string.Empty,
                     Message = $"I hope this message finds you well. My name is {userData?.FirstName}, and I would like to request the addition of the {Brand}-{Model} machine to the quasaBex application for my use. \n Thank you for considering my request. I look forward to your response.",
                     Name = userData?.FirstName + " " + userData?.LastName,
-                    Phone = userData?.PhoneNumber.ToString() ?? string.Empty,
+                    Phone = userData?.PhoneNumber?.ToString() ?? string.Empty,
                 };
                 // Both failure paths set the same generic Error text, so the user cannot tell
                 // whether the request was rejected or no profile was stored. The snackbar and

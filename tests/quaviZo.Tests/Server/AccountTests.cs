@@ -33,6 +33,12 @@ public class AccountTests(StandIn server) : IClassFixture<StandIn>
         await login.Login.ExecuteAsync(null);
         Assert.Equal(("NavigateAsync", "/SewnetHomePage"), (host.Navigations[^1].Call, host.Navigations[^1].Page));
         Assert.Equal("Ada", (await api.GetUserAsync()).FirstName);
+        // A restart: freshly built services read the kept token back and the start goes home, still signed in.
+        Preferences.Remove("CraftingProjectID");
+        var restarted = new RecordingHost();
+        await restarted.Get<LoadingPageViewModel>().OnNavigatedToCommand.ExecuteAsync(null);
+        Assert.Equal("/SewnetHomePage", restarted.Navigations[^1].Page);
+        Assert.Equal("Ada", (await restarted.Get<IApi>().GetUserAsync()).FirstName);
 
         Assert.True(await api.DeleteUserAsync());
         Assert.Null(await api.GetUserAsync());

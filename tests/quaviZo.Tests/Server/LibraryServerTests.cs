@@ -1,12 +1,15 @@
 using Cyvarix.Crafting.Models.Library;
 using Cyvarix.Crafting.Services;
+using Cyvarix.Crafting.ViewModels.Vault_Library;
+using CommunityToolkit.Mvvm.Input;
+using MauiHost;
 
 namespace quaviZo.Tests.Server;
 
 public class LibraryServerTests(StandIn server) : IClassFixture<StandIn>
 {
     [Fact]
-    public async Task Categories_and_search_are_served_and_a_protected_design_is_refused()
+    public async Task Categories_and_search_are_served_and_the_page_tells_a_protected_design_is_refused()
     {
         var library = new RecordingHost().Get<ILibraryAPI>();
         await library.InitializeAsync();
@@ -18,8 +21,12 @@ public class LibraryServerTests(StandIn server) : IClassFixture<StandIn>
         Assert.Equal("D1001", Assert.Single((await library.SearchDesigns(new LibrarySearchRequest { SearchQuery = "bear" })).designs).sku);
         Assert.Equal(["Block Serif", "Script Sans"], (await library.SearchFonts(new FontsSearchRequest())).fonts.Select(f => f.name));
 
-        var (result, file) = await library.GetLibraryDRMFile("D1001", false);
-        Assert.Equal(GetLibraryDRMResult.forbidden, result);
-        Assert.Null(file.FileBytes);
+        // On the library page, opening a design not paid for is refused and the user is told why.
+        var page = new RecordingHost().Get<CraftingMachineLibraryPageViewModel>();
+        page.LoadMoreFiles();
+        await TestHost.Until(() => page.LibraryFiles.Count == 3 && !page.IsBusy);
+        page.SelectItemCommand.Execute(page.LibraryFiles.Single(f => f.Sku == "D1001"));
+        await TestHost.App.Result.InvokeAsync(() => ((IAsyncRelayCommand)page.OpenInCanvasCommand).ExecuteAsync(null));
+        Assert.Contains(HeadlessPlatform.Alerts, a => a.Message == "Your current subscription level does not allow you to open this design");
     }
 }
