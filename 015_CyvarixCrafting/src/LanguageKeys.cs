@@ -1276,4 +1276,9 @@ public enum LanguageKeys
     subscription_services_web_only_message_v2,
     subscription_services_ios_only_message_v2,
     subscription_services_android_only_message_v2,
+    // Keys of the design placement machine list page (DesignPlacementMachineListPage.xaml).
+    DesignPlacementTitle,
+    DesignPlacementSelectMachine,
+    DesignPlacementSelectMachineDescription,
+    DesignPlacementSearchMachines,
 }

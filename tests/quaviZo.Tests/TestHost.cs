@@ -106,6 +106,9 @@ static class TestHost
         s.AddTransient<SendToCutterPopupPageViewModel>();
         s.AddTransient<NewConnectionViewModel>();
         s.AddTransient<ManageMachinesViewModel>();
+        s.AddTransient<CraftingAddBorderViewModel>();
+        s.AddTransient<CustomSettingsViewModel>();
+        s.AddTransient<CraftingFirmwareUpdatePopupViewModel>();
         // Account (the server tests), as 016 registers it.
         s.AddSingleton<IAuth, Auth>();
         s.AddSingleton<IBrowser>(x => Browser.Default);

@@ -91,6 +91,17 @@ public partial class SewnetHomePage : ContentPage
         }
     }
 
+    /// <summary>
+    /// The content moves under a shown coach mark: it follows to its step without animation.
+    /// </summary>
+    private void ScrollView_Scrolled(object sender, ScrolledEventArgs e)
+    {
+        if (coachmarkSewnetHome.IsVisible)
+        {
+            ResetCoachMarkPosition(coachmarkSewnetHome.CoachMarkIndex, false);
+        }
+    }
+
     private void GetCoachMarkPositions(object? sender, EventArgs e)
     {
         CalculateCoachMarkPositions();

@@ -20,9 +20,10 @@ public partial class PrepareCapturePopup : ContentPage
 	private Button okBtn;
 	private HelpView helpView;
 
-	public PrepareCapturePopup()
+	public PrepareCapturePopup(ViewModels.PrepareCaptureViewModel viewModel)
 	{
 		InitializeComponent();
+		BindingContext = viewModel;
 	}
 
 	/// <summary>

@@ -29,6 +29,19 @@ public partial class UnitSettingControl : Border
     public static readonly BindableProperty SettingsIconProperty =
         BindableProperty.Create(nameof(SettingsIcon), typeof(string), typeof(UnitSettingControl), string.Empty, BindingMode.OneWay);
 
+    /// <summary>
+    /// Whether the control shows at all: the settings page shows each area's unit choice on its own rule.
+    /// </summary>
+    public static readonly BindableProperty IsUnitVisibleProperty =
+        BindableProperty.Create(nameof(IsUnitVisible), typeof(bool), typeof(UnitSettingControl), true, BindingMode.TwoWay,
+            propertyChanged: (control, oldValue, newValue) => ((UnitSettingControl)control).IsVisible = (bool)newValue);
+
+    public bool IsUnitVisible
+    {
+        get => (bool)GetValue(IsUnitVisibleProperty);
+        set => SetValue(IsUnitVisibleProperty, value);
+    }
+
     public string SettingsTitle
     {
         get => (string)GetValue(SettingsTitleProperty);
