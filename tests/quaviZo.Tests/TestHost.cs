@@ -191,7 +191,7 @@ static class TestHost
             _interceptor = interceptor;
             // What the app's resources give the pages shown in these tests.
             foreach (var key in new[] { "BackgroundGrayColor", "Black", "QuiltDarkPageSecondaryBackground", "QuiltDarkPrimary", "QuiltDarkResource", "ThemeColor", "White",
-                "AccentColor", "LightPrimaryTextColor", "SendToCraftingAnimationTextColor",
+                "AccentColor", "LightPrimaryTextColor", "SendToCraftingAnimationTextColor", "QuiltErrorColor", "QuiltDarkErrorColor",
                 "DropDownButtonIconDark", "DropDownButtonIconLight", "InputFieldBorderLight", "InputFieldDark", "TextDescriptionColorLight" })
                 Resources[key] = Colors.Gray;
             foreach (var key in new[] { "LabelSmallHeading", "QuiltingLabelCaptionLight", "IconDefault", "LabelDefault", "LabelHeadingStyle", "LabelXSRegularStyle", "ToastErrorLabelStyle",
@@ -207,6 +207,7 @@ static class TestHost
             Resources["FontIcons"] = "FontIcons";
             Resources["Base"] = Resources["S"] = Resources["SM"] = 14d;
             Resources["IsNullOrEmpty"] = new Cyvarix.FabricStash.Converters.GenericPropertyConverter();
+            Resources["IsNotNullOrEmpty"] = new CommunityToolkit.Maui.Converters.IsStringNotNullOrEmptyConverter();
             Resources.MergedDictionaries.Add(new quasaBex.Quilting.Converters.QuiltingConverters());
         }
 

@@ -1,6 +1,13 @@
 using System.Runtime.InteropServices;
+using Cyvarix.Crafting.Models;
+using Cyvarix.Crafting.Services;
+using Cyvarix.Crafting.ViewModels;
+using Cyvarix.Crafting.Views;
+using Microsoft.Extensions.DependencyInjection;
 using OpenCvSharp;
 using quasaBex.DesignPlacement.Services;
+using SkiaSharp;
+using SkiaSharp.Views.Maui.Controls;
 using Point = OpenCvSharp.Point;
 
 namespace quaviZo.Tests.Plugins;
@@ -36,5 +43,46 @@ public class DesignPlacementTests
             Assert.Empty(await new HoopFinder().FindHoopAsync(path));
         }
         finally { File.Delete(path); }
+    }
+
+    /// <summary>
+    /// The placement page finds the hoop in the photo, and with a hoop chosen its "next" straightens the hoop's inside
+    /// into a picture of the hoop's size (2 px per mm) that goes to the final preview: the red left half of the hooped
+    /// cloth lands on the left, the blue right half on the right, and the frame at the edges.
+    /// </summary>
+    [Fact]
+    public async Task DesignIsPlacedInTheHoopOfThePhoto()
+    {
+        if (RuntimeInformation.ProcessArchitecture != Architecture.X64) return;
+        var path = Path.Combine(Path.GetTempPath(), $"hoop-{Guid.NewGuid():N}.jpg");
+        using (var photo = new Mat(480, 640, MatType.CV_8UC3, new Scalar(150, 160, 170)))
+        {
+            Cv2.FillPoly(photo, new[] { new[] { new Point(120, 90), new Point(320, 110), new Point(295, 405), new Point(90, 390) } }, new Scalar(0, 0, 230));
+            Cv2.FillPoly(photo, new[] { new[] { new Point(320, 110), new Point(520, 130), new Point(500, 420), new Point(295, 405) } }, new Scalar(230, 0, 0));
+            Cv2.Polylines(photo, new[] { new[] { new Point(120, 90), new Point(520, 130), new Point(500, 420), new Point(90, 390) } }, true, new Scalar(30, 30, 30), 14, LineTypes.AntiAlias);
+            Cv2.ImWrite(path, photo);
+        }
+        var host = new RecordingHost { Parameters = new() { ["ImagePath"] = path, [nameof(MachineDescription)] = new MachineDescription { productId = "m1" } } };
+        var app = await TestHost.App;
+        await app.InvokeAsync(async () =>
+        {
+            var vm = ActivatorUtilities.CreateInstance<DesignPlacementPageViewModel>(host.Services, new HoopFinder(), ActivatorUtilities.CreateInstance<HoopService>(host.Services));
+            var page = new DesignPlacementPage(vm);
+            await TestHost.Until(() => vm.Corners?.Length == 4);
+            var canvas = page.FindByName<SKCanvasView>("canvasView");
+            canvas.WidthRequest = 640;
+            canvas.HeightRequest = 480;
+            canvas.InvalidateSurface();
+            await vm.OnNavigatedTo(new() { ["SelectedHoop"] = new Hoop { Identifier = "h1", Width = 100, Height = 100 } });
+            ((IButtonController)page.FindByName<ImageButton>("next")).SendClicked();
+        });
+        var preview = Assert.Single(host.Navigations, n => n.Page == "DesignPlacementFinalPreviewPage").Parameters;
+        using var placed = SKBitmap.Decode((string)preview["PreviewImagePath"]);
+        Assert.Equal((200, 200), (placed.Width, placed.Height));
+        SKColor frame = placed.GetPixel(2, 100), left = placed.GetPixel(50, 100), right = placed.GetPixel(150, 100);
+        Assert.True(frame.Red < 90 && frame.Blue < 90, frame.ToString()); // the hoop's own edge, not a crop inside it
+        Assert.True(left.Red > 180 && left.Blue < 80, left.ToString());
+        Assert.True(right.Blue > 180 && right.Red < 80, right.ToString());
+        File.Delete(path);
     }
 }

@@ -127,6 +127,8 @@ public class CustomImageButton : Border
 {
 	public static readonly BindableProperty CommandProperty = Bp.Create<CustomImageButton, ICommand>(nameof(Command));
 	public static readonly BindableProperty CommandParameterProperty = Bp.Create<CustomImageButton, object>(nameof(CommandParameter));
+	public static readonly BindableProperty ContentPaddingProperty = Bp.Create<CustomImageButton, Thickness>(nameof(ContentPadding), default, (b, o, n) => ((CustomImageButton)b)._layout.Margin = (Thickness)n);
+	public static readonly BindableProperty IconSizeProperty = Bp.Create<CustomImageButton, double>(nameof(IconSize), 14d, (b, o, n) => ((CustomImageButton)b)._icon.FontSize = (double)n);
 	public static readonly BindableProperty FontFamilyProperty = Bp.Create<CustomImageButton, string>(nameof(FontFamily), null, (b, o, n) => ((CustomImageButton)b)._text.FontFamily = (string)n);
 	public static readonly BindableProperty HorizontalAlignOptionsProperty = Bp.Create<CustomImageButton, LayoutOptions>(nameof(HorizontalAlignOptions), LayoutOptions.Center, (b, o, n) => ((CustomImageButton)b)._layout.HorizontalOptions = (LayoutOptions)n);
 	public static readonly BindableProperty IsTextVisibleProperty = Bp.Create<CustomImageButton, bool>(nameof(IsTextVisible), true, (b, o, n) => ((CustomImageButton)b)._text.IsVisible = (bool)n);
@@ -148,6 +150,8 @@ public class CustomImageButton : Border
 
 	public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
 	public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+	public Thickness ContentPadding { get => (Thickness)GetValue(ContentPaddingProperty); set => SetValue(ContentPaddingProperty, value); }
+	public double IconSize { get => (double)GetValue(IconSizeProperty); set => SetValue(IconSizeProperty, value); }
 	public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
 	public LayoutOptions HorizontalAlignOptions { get => (LayoutOptions)GetValue(HorizontalAlignOptionsProperty); set => SetValue(HorizontalAlignOptionsProperty, value); }
 	public bool IsTextVisible { get => (bool)GetValue(IsTextVisibleProperty); set => SetValue(IsTextVisibleProperty, value); }
