@@ -5,6 +5,7 @@ using Microsoft.Maui.Storage;
 using quasaBex.App.Shared.ViewModels;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting;
+using Cyvarix.Crafting.Views;
 using quasaBex.SewingAssistant.Views;
 using quasaBex.SewingAssistant.ViewModels;
 using quaviZo.Services;

@@ -71,7 +71,7 @@ public partial class FeaturesListBlock : Grid
     private void SetIconColor()
     {
         // Any theme other than Light, including Unspecified, takes the dark branch.
-        if (App.Current.RequestedTheme == AppTheme.Light)
+        if (Application.Current.RequestedTheme == AppTheme.Light)
         {
             icon.TextColor = IconColorLight;
             iconBorder.Background = IconBgLight;
@@ -99,7 +99,7 @@ public partial class FeaturesListBlock : Grid
 
         // This handler holds a reference to the block, so a discarded block stays reachable and
         // keeps updating while the app lives.
-        App.Current.RequestedThemeChanged += (_, _) =>
+        Application.Current.RequestedThemeChanged += (_, _) =>
         {
             SetIconColor();
         };

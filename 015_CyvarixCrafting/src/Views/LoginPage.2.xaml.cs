@@ -7,6 +7,7 @@ using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Controls.Xaml;
 using quasaBex.App.Shared.Extensions;
 using quasaBex.App.Shared.Models;
+using quasaBex.App.Shared.Views.Controls;
 using quasaBex.SewingAssistant.Views.Controls;
 
 namespace Cyvarix.Crafting.Views;
@@ -23,7 +24,7 @@ public partial class LoginPage : ContentPage
 
         // Replaces the fixed color set in InitializeComponent with the app resource. It throws if
         // the "PageBackgroundColor" key is missing.
-        this.BackgroundColor = (Color)App.Current.Resources["PageBackgroundColor"];
+        this.BackgroundColor = (Color)Application.Current.Resources["PageBackgroundColor"];
         Shell.SetNavBarIsVisible(this, false);
 
         HideSoftInputOnTapped = true;
@@ -47,7 +48,7 @@ public partial class LoginPage : ContentPage
         HideSoftInputOnTapped = true;
         Shell.SetBackButtonBehavior(this, new BackButtonBehavior { IsVisible = false, IsEnabled = false });
 
-        var isNotConverter = (IValueConverter)App.Current.Resources["IsNot"];
+        var isNotConverter = (IValueConverter)Application.Current.Resources["IsNot"];
 
         var rootGrid = new Grid { RowSpacing = 0 };
         rootGrid.SetDynamicResource(VisualElement.BackgroundColorProperty, "PageBackgroundColor");

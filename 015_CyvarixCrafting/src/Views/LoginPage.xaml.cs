@@ -49,6 +49,7 @@ public partial class LoginPage : ContentPage
         // be set too early and lost.
         await Task.Delay(400);
 
+#if WINDOWS
         // Only the first window is styled; a second window keeps its default title bar colours.
         var mauiWindow = Application.Current.Windows[0];
         var platformView = mauiWindow.Handler.PlatformView as UiWindow;
@@ -64,6 +65,7 @@ public partial class LoginPage : ContentPage
         titleBar.ButtonHoverForegroundColor = Microsoft.UI.Colors.White;
         titleBar.ButtonPressedBackgroundColor = Microsoft.UI.Colors.Gray;
         titleBar.ButtonPressedForegroundColor = Microsoft.UI.Colors.White;
+#endif
 
         await Task.CompletedTask;
     }

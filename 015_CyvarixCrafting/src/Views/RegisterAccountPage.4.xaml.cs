@@ -6,6 +6,6 @@ namespace Cyvarix.Crafting.Views
         /// <summary>
         /// Declared nullable, so code reading it must handle null.
         /// </summary>
-        private RegisterAccountViewModel? viewModel;
+        private ViewModels.RegisterAccountPageViewModel? viewModel;
     }
 }

@@ -5,7 +5,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Windows.Graphics;
 using quasaBex.SewingAssistant.Utils;
-using quasaBex.SewingAssistant.Services;
 using System.Runtime.InteropServices;
 
 #else
@@ -15,6 +14,7 @@ using MAppWindow = Microsoft.UI.Windowing.AppWindow;
 #endif
 
 using quasaBex.App.Shared.Utility;
+using quasaBex.SewingAssistant.Services;
 using Cyvarix.Crafting.ViewModels;
 
 namespace Cyvarix.Crafting.Views;
@@ -50,6 +50,7 @@ public partial class RegisterAccountPage : ContentPage
     private async void ApplyDarkTitleBar()
     {
         await Task.Delay(400);
+#if WINDOWS
         var window = Application.Current.Windows[0].Handler.PlatformView as Microsoft.UI.Xaml.Window;
         var hwnd = WinRT.Interop.WindowNative.GetWindowHandle(window);
         var windowId = Microsoft.UI.Win32Interop.GetWindowIdFromWindow(hwnd);
@@ -64,6 +65,7 @@ public partial class RegisterAccountPage : ContentPage
         titleBar.ButtonHoverForegroundColor = Microsoft.UI.Colors.White;
         titleBar.ButtonPressedBackgroundColor = Microsoft.UI.Colors.Gray;
         titleBar.ButtonPressedForegroundColor = Microsoft.UI.Colors.White;
+#endif
 
         await Task.CompletedTask;
     }

@@ -11,7 +11,6 @@ using System.Linq;
 
 namespace Cyvarix.Crafting.Views;
 
-[XamlFilePath("Views/SubscriptionPage.xaml")]
 public partial class SubscriptionPage : ContentPage
 {
     private string _lastSelectedPlan = "";

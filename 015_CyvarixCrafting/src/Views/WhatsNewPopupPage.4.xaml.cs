@@ -57,7 +57,7 @@ public partial class WhatsNewPopupPage : ContentPage
             // which element and property it is producing a value for.
             var valueTarget = new SimpleValueTargetProvider(
                 new object[] { featuresListBlock },
-                Layout.PaddingProperty,
+                Microsoft.Maui.Controls.Layout.PaddingProperty,
                 new INameScope[] { nameScope },
                 false);
 
@@ -70,7 +70,7 @@ public partial class WhatsNewPopupPage : ContentPage
             // The extension yields a binding rather than a fixed thickness, so the right padding
             // ("0,0,4,0" compact, "0,0,12,0" otherwise) follows the viewport.
             var paddingBinding = ((IMarkupExtension<BindingBase>)padding).ProvideValue(serviceProvider);
-            featuresListBlock.SetBinding(Layout.PaddingProperty, paddingBinding);
+            featuresListBlock.SetBinding(Microsoft.Maui.Controls.Layout.PaddingProperty, paddingBinding);
 
             return featuresListBlock;
         });

@@ -52,7 +52,7 @@ public partial class WhatsNewPopupPage : ContentPage
 
     private void FadeOutPopup()
     {
-        if (DisplayUtility.ViewportSize != ViewportSize.Phone)
+        if (DisplayUtility.ViewportSize != ViewportSize.Compact)
             AnimationUtilities.FadeOut(popupgrid);
         else
             AnimationUtilities.FadeOut(overlay);

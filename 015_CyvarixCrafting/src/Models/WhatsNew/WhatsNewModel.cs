@@ -23,4 +23,20 @@ public class WhatsNewItem
 public class FeatureCategory
 {
     public string CategoryId { get; set; }
+    public string Category { get; set; }
+    public string Icon { get; set; }
+    public Color IconColorLight { get; set; }
+    public Color IconColorDark { get; set; }
+    public Brush IconBackgroundLight { get; set; }
+    public List<FeatureItem> Items { get; set; } = new();
+}
+
+/// <summary>
+/// One new feature of a category; Index 0 is the first of its list (no rule above it).
+/// </summary>
+public class FeatureItem
+{
+    public int Index { get; set; }
+    public string Title { get; set; }
+    public string Description { get; set; }
 }

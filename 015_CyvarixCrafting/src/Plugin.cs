@@ -1,9 +1,9 @@
-using EmbroideryApp.Services;
-using EmbroideryApp.ViewModels;
-using EmbroideryApp.Views;
+using Cyvarix.Crafting.Services;
+using Cyvarix.Crafting.ViewModels;
+using Cyvarix.Crafting.Views;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace EmbroideryApp;
+namespace Cyvarix.Crafting;
 
 public static class Plugin
 {
