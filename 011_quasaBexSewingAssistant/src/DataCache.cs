@@ -95,6 +95,8 @@ namespace quasaBex.SewingAssistant
 		sewing_assistant_machine_filter_pfaff_tilte,
 		sewing_assistant_machine_filter_singer_tilte,
 		sewing_assistant_machine_filter_viking_tilte,
+		sewing_assistant_machine_list_beta_info_desc,
+		sewing_assistant_machine_list_beta_info_title,
 		sewing_assistant_machine_search_placeholder_v2,
 		sewing_assistant_manual_download_internet_alert_cancel_button,
 		sewing_assistant_manual_download_internet_alert_desc,

@@ -696,4 +696,10 @@ namespace quasaBex.SewingAssistant.Models
     public required string Action { get; set; }
     public required string Image { get; set; }
   }
+
+  public class Step
+  {
+    public string Name { get; set; }
+    public string Remarks { get; set; }
+  }
 }

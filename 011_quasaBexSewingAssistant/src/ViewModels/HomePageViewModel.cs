@@ -36,6 +36,8 @@ public partial class HomePageViewModel : ViewModelBase
     private readonly IStringLocalization _stringLocalization;
     private readonly ISewingWalkthrough _sewingWalkthrough;
     private readonly IWalkthroughPreference _walkthroughPreference;
+    private readonly IProjectJOSProvider _projectJOSProvider;
+    private readonly IProjectInformationProvider _projectInformationProvider;
     private readonly List<CoachMarkItem> _baseCoachMarks = new();
     private readonly List<CoachMarkItem> _addedCoachMarks = new();
 
@@ -79,7 +81,7 @@ public partial class HomePageViewModel : ViewModelBase
     public HomePageViewModel(INavigationService navigationService, IAnalytics analytics, ISettingsService settingsService,
         IMachineRepository machineRepository, IFabricRepository fabricRepository, Lazy<SewingTechniqueViewModel> sewingTechniqueViewModel,
         ProjectGroupViewModel projectGroupViewModel, IStringLocalization stringLocalization, ISewingWalkthrough sewingWalkthrough,
-        IWalkthroughPreference walkthroughPreference) : base(analytics, navigationService)
+        IWalkthroughPreference walkthroughPreference, IProjectJOSProvider projectJOSProvider, IProjectInformationProvider projectInformationProvider) : base(analytics, navigationService)
     {
         _settingsService = settingsService;
         _machineRepository = machineRepository;
@@ -89,6 +91,8 @@ public partial class HomePageViewModel : ViewModelBase
         _stringLocalization = stringLocalization;
         _sewingWalkthrough = sewingWalkthrough;
         _walkthroughPreference = walkthroughPreference;
+        _projectJOSProvider = projectJOSProvider;
+        _projectInformationProvider = projectInformationProvider;
     }
 
     public async Task<int> LoadMachineData(string machineId)
@@ -195,12 +199,16 @@ public partial class HomePageViewModel : ViewModelBase
         }
     }
 
-    /// <summary>Opens a project in the project reader.</summary>
+    /// <summary>Opens a project in the project reader: its .jos (cached or downloaded) becomes the reader's current project.</summary>
     [RelayCommand]
     private async Task OpenProjectFile(Project project)
     {
         if (project == null)
             return;
+        var (_, josStream) = await _projectJOSProvider.GetStreamOnJOSFile(project.ID, false);
+        if (josStream == null)
+            return;
+        _projectInformationProvider.SetCurrentProjectID(project.ID, josStream);
         await Navigation.NavigateAsync("ProjectReaderPage", new Dictionary<string, object>
         {
             { "SelectedMachine", project.Machine },

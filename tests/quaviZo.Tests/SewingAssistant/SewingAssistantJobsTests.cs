@@ -1,8 +1,12 @@
+using System.Formats.Tar;
+using System.Text;
 using MauiHost;
+using quasaBex.ProjectReader.Interfaces;
 using quasaBex.SewingAssistant.Interfaces;
 using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.Services;
 using quasaBex.SewingAssistant.ViewModels;
+using quasaBex.SewingAssistant.Views;
 using ZXing.Net.Maui.Controls;
 
 namespace quaviZo.Tests.SewingAssistant;
@@ -97,6 +101,73 @@ public class SewingAssistantJobsTests
         Assert.Equal(2, await stitches.LoadStitches(Computerized, "SC1"));
         stitches.ShowNextResourceItem();
         Assert.Equal("Zigzag", stitches.SelectedResourceItem.Name);
+    }
+
+    [Fact]
+    public async Task Home_OpensAProjectInTheReader_WithItsJosLoaded()
+    {
+        var host = new RecordingHost();
+        // The project's .jos in the reader's download cache.
+        var jos = Path.Combine(Directory.CreateDirectory(Path.Combine(FileSystem.AppDataDirectory, "project-reader-jos-cache")).FullName, "SA1.jos");
+        using (var tar = new TarWriter(File.Create(jos), TarEntryFormat.Pax))
+            tar.WriteEntry(new PaxTarEntry(TarEntryType.RegularFile, "project.xml")
+                { DataStream = new MemoryStream(Encoding.UTF8.GetBytes("<project identifier=\"SA1\"><abstract xml:lang=\"en\" id=\"a1\">A pillow</abstract></project>")) });
+
+        await host.Get<HomePageViewModel>().OpenProjectFileCommand.ExecuteAsync(new Project { ID = "SA1", Name = "Pillow", Machine = Computerized });
+
+        Assert.Equal("A pillow", host.Get<IProjectInformationProvider>().GetAbstract(null).AbstractText);
+        var (_, page, parameters) = host.Navigations.Last();
+        Assert.Equal("ProjectReaderPage", page);
+        Assert.Equal(("SA1", Computerized), (parameters["ProjectNumber"], parameters["SelectedMachine"]));
+    }
+
+    [Fact]
+    public async Task ProjectDetails_LoadsALessonsSteps_AndDoneClosesThem()
+    {
+        var host = new RecordingHost();
+        var details = host.Get<CategoryProjectDetailsViewModel>();
+        await details.OnNavigatedTo(new() { { "ProjectID", "L1" }, { "SelectedTab", "GetStarted" } });
+        Assert.Equal("Threading", details.ProjectHeading);
+        Assert.Equal("Follow the thread guides.", Assert.Single(details.LearningSteps).Steps);
+        await details.LearningDoneCommand.ExecuteAsync(null);
+        Assert.Equal("PopModalAsync", host.Navigations.Last().Call);
+    }
+
+    [Fact]
+    public async Task Video_TappedOpensThePlayer()
+    {
+        var host = new RecordingHost();
+        await UiThread.Current.InvokeAsync(async () =>
+        {
+            host.Get<SewingTechniqueViewModel>().VideoTappedCommand.Execute("https://video.example/a.mp4");
+            await TestHost.Until(() => Shell.Current.Navigation.NavigationStack.LastOrDefault() is MediaView);
+            await Shell.Current.Navigation.PopAsync();
+        });
+    }
+
+    // Skipping the walkthrough leads to the machine list until a machine is added, then to the home page.
+    [Theory]
+    [InlineData(false, "MachineListPage")]
+    [InlineData(true, "HomePage")]
+    public async Task Walkthrough_SkipGoesToMachineListOrHome(bool machineAdded, string page)
+    {
+        var host = new RecordingHost();
+        var machines = host.Get<IMachineRepository>();
+        foreach (var machine in await machines.GetAll())
+        {
+            machine.Selected = machineAdded && machine.ID == Computerized ? 1 : 0;
+            await machines.UpdateMachine(machine);
+        }
+        await host.Get<WalkthroughViewModel>().SkipCommand.ExecuteAsync(null);
+        Assert.Equal(page, host.Navigations.First(n => n.Page != null).Page);
+    }
+
+    [Fact]
+    public async Task SubscriptionPopup_OpensThePlansPage()
+    {
+        var popup = new RecordingHost().Get<SubscriptionPopupViewModel>();
+        await ((CommunityToolkit.Mvvm.Input.IAsyncRelayCommand)popup.Openurl).ExecuteAsync(null);
+        Assert.Equal(popup.Link, HeadlessPlatform.Launcher.Opened.Last());
     }
 
     [Fact]

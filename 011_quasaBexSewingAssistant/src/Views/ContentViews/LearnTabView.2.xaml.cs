@@ -1,5 +1,6 @@
 using CommunityToolkit.Maui.Views;
 using quasaBex.SewingAssistant.Models;
+using quasaBex.SewingAssistant.ViewModels;
 using quasaBex.SewingAssistant.Views.Controls;
 using quasaBex.SewingAssistant.Views.DataTemplates;
 
@@ -7,6 +8,7 @@ namespace quasaBex.SewingAssistant.Views.ContentViews;
 
 public partial class LearnTabView : ContentView
 {
+    private DataTemplate _presentersDataTemplate;
 
     private void LearnTabView_SizeChanged(object? sender, EventArgs e)
     {
@@ -17,12 +19,12 @@ public partial class LearnTabView : ContentView
     {
         // Any other binding context, null included, returns here and leaves the list and template
         // as they were.
-        if (BindingContext is not MyClothingItemPatternViewModel vm)
+        if (BindingContext is not LearnTabViewModel vm)
         {
             return;
         }
 
-        LearningPresenters.ItemsSource = vm.GetLearningDetails;
+        learnItems.ItemsSource = vm.LearningDetails;
         ShowedDetailsOnSizeChanged();
     }
 

@@ -1,6 +1,7 @@
 using FFImageLoading;
 using FFImageLoading.Maui;
 using Microsoft.Maui.Controls.Xaml;
+using quasaBex.SewingAssistant.Views.Controls;
 
 namespace quasaBex.SewingAssistant.Views.ContentViews;
 

@@ -165,6 +165,20 @@ public partial class SewingTechniqueView : ContentView
         FabricSwitchTapped?.Invoke(this, new TechniqueTappedEventArgs(null));
     }
 
+    /// <summary>A left swipe on the step bar shows the segment selector in place of the thread selector.</summary>
+    private void ShowSegementsSwiped(object sender, SwipedEventArgs e)
+    {
+        segementSelector.IsVisible = true;
+        threadSelector.IsVisible = false;
+    }
+
+    /// <summary>A right swipe on the step bar shows the thread selector in place of the segment selector.</summary>
+    private void ShowThreadsSwiped(object sender, SwipedEventArgs e)
+    {
+        threadSelector.IsVisible = true;
+        segementSelector.IsVisible = false;
+    }
+
     private void TapGestureRecognizer_Tapped(object sender, TappedEventArgs e)
     {
         // The first back tap only closes the open project panel. A second tap clears the fabric

@@ -4,6 +4,7 @@ using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Controls.Xaml.Internals;
 using quasaBex.App.Shared.Extensions;
+using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.ViewModels;
 
 namespace quasaBex.SewingAssistant.Views.DataTemplates;
