@@ -166,7 +166,12 @@ namespace quasaBex.SewingAssistant
             builder.Services.AddTransient<Views.NewUserWizardModalPage>();
             builder.Services.AddSingleton<ViewModels.NewUserWizardViewModel>();
 
-            // The PDF viewer is made by HomePage with the file to show (new PDFViewer(fileName)): no route, nothing from DI.
+            Routing.RegisterRoute(nameof(Views.PDFViewer), typeof(Views.PDFViewer));
+            // Unlike the other pages, the PDF viewer page itself is a singleton; navigating to it
+            // repeatedly reuses one page instance for the app's lifetime, and its Lazy is a
+            // singleton too.
+            builder.Services.AddSingleton<Views.PDFViewer>();
+            builder.Services.AddSingleton(provider => new Lazy<Views.PDFViewer>(() => provider.GetRequiredService<Views.PDFViewer>()));
             builder.Services.AddSingleton(provider => new Lazy<PDFViewerViewModel>(() => provider.GetRequiredService<PDFViewerViewModel>()));
             builder.Services.AddSingleton<PDFViewerViewModel>();
 
@@ -185,7 +190,9 @@ namespace quasaBex.SewingAssistant
             builder.Services.AddTransient(provider => new Lazy<LearningCenterTabView>(() => provider.GetRequiredService<LearningCenterTabView>()));
             builder.Services.AddTransient<LearningCenterTabView>();
 
-            // ProductPageView is made by HomePage with the page address (new ProductPageView(url, ...)): no route, nothing from DI.
+            Routing.RegisterRoute(nameof(ProductPageView), typeof(ProductPageView));
+            builder.Services.AddTransient<ProductPageView>();
+            builder.Services.AddTransient(provider => new Lazy<Views.ContentViews.ProductPageView>(() => provider.GetRequiredService<Views.ContentViews.ProductPageView>()));
             // Transient Lazy over a transient view model: each wrapper produces its own
             // ProductPageViewModel on first access.
             builder.Services.AddTransient(provider => new Lazy<ProductPageViewModel>(() => provider.GetRequiredService<ProductPageViewModel>()));

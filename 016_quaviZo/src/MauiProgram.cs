@@ -402,6 +402,11 @@ public static class MauiProgram
 		builder.Services.AddTransient<RegisterAccountPage>();
 		builder.Services.AddTransient<RegisterAccountPageViewModel>();
 		Routing.RegisterRoute(nameof(RegisterAccountPage), typeof(RegisterAccountPage));
+		builder.Services.AddTransient<SubscriptionPage>();
+		builder.Services.AddTransient<SubscriptionPageViewModel>();
+		Routing.RegisterRoute(nameof(SubscriptionPage), typeof(SubscriptionPage));
+		// No app store here: the billing stand-in answers unpaid.
+		builder.Services.AddSingleton<IInAppPurchaseService, InAppPurchaseServiceUnpaid>();
 
 		//Crafting Pages
 		builder.Services.AddTransient<CraftingMachineHomePage>();
@@ -571,6 +576,20 @@ public static class MauiProgram
 		builder.Services.AddTransient<VaultScreenPageViewModel>();
 		Routing.RegisterRoute(nameof(VaultScreenPage), typeof(VaultScreenPage));
 
+		// The fabric stash (Cyvarix.FabricStash).
+		builder.Services.AddTransient<Cyvarix.FabricStash.ViewModels.FabricViewModel>();
+		builder.Services.AddTransient<Cyvarix.FabricStash.ViewModels.StashHomeContentViewModel>();
+		builder.Services.AddTransient<Cyvarix.FabricStash.Views.StashPage>();
+		builder.Services.AddTransient<Cyvarix.FabricStash.Views.FabricListPage>();
+		Routing.RegisterRoute(nameof(Cyvarix.FabricStash.Views.FabricListPage), typeof(Cyvarix.FabricStash.Views.FabricListPage));
+		builder.Services.AddTransient<Cyvarix.FabricStash.Views.FabricImageOptionsPage>();
+		builder.Services.AddTransient<Cyvarix.FabricStash.ViewModels.FabricImageOptions.FabricImageOptionsViewModel>();
+		Routing.RegisterRoute(nameof(Cyvarix.FabricStash.Views.FabricImageOptionsPage), typeof(Cyvarix.FabricStash.Views.FabricImageOptionsPage));
+		builder.Services.AddTransient<Cyvarix.FabricStash.Views.FabricStashImageEditPage>();
+		builder.Services.AddTransient<Cyvarix.FabricStash.ViewModels.FabricStashImageEditPageViewModel>();
+		Routing.RegisterRoute(nameof(Cyvarix.FabricStash.Views.FabricStashImageEditPage), typeof(Cyvarix.FabricStash.Views.FabricStashImageEditPage));
+		Routing.RegisterRoute(nameof(Cyvarix.FabricStash.Views.EditFabricStashPage), typeof(Cyvarix.FabricStash.Views.EditFabricStashPage));
+
         builder.Services.AddTransient<MeasurementPopupViewmodel>();
 
         builder.Services.AddSingleton<IAccessoryDataService, AccessoryDataService>();
@@ -582,6 +601,9 @@ public static class MauiProgram
         builder.Services.AddTransient<CaptureMatDeviceSelectionPopup>();
         builder.Services.AddTransient<CaptureMatDeviceSelectionViewModel>();
         Routing.RegisterRoute(nameof(CaptureMatDeviceSelectionPopup), typeof(CaptureMatDeviceSelectionPopup));
+        builder.Services.AddTransient<CaptureMatPage>();
+        builder.Services.AddTransient<CaptureMatViewModel>();
+        Routing.RegisterRoute(nameof(CaptureMatPage), typeof(CaptureMatPage));
 
         builder.Services.AddTransient<CaptureAlertPopup>();
         builder.Services.AddTransient<CaptureRequestViewModel>();

@@ -8,9 +8,8 @@ namespace MauiHost;
 
 public static class Program
 {
-    // The app this host starts. Joined by a ProjectReference to 016_quaviZo and this body becoming
-    // `=> quaviZo.MauiProgram.CreateMauiApp();`
-    static MauiApp CreateApp() => throw new InvalidOperationException("quaviZo is not joined to the host yet");
+    // The app this host starts.
+    static MauiApp CreateApp() => quaviZo.MauiProgram.CreateMauiApp();
 
     static int Main(string[] args) => Run(CreateApp, NavigateThroughApp, args);
 

@@ -12,9 +12,8 @@ namespace quaviZo.Tests.Crafting;
 /// <summary>The views of Cyvarix.Crafting on the app's resources (016's App.xaml, Light theme as App.SetTheme copies it).</summary>
 public class CraftingViewTests
 {
-    // Waiting on other parts: DeleteAccountMessage (account pages), LoginIntroPage (011's CustomButton, and the
-    // FontIcon prefix in 011's CustomOutlineButton.xaml).
-    static readonly string[] Pending = ["DeleteAccountMessage", "LoginIntroPage"];
+    // Their view models fetch the plans from the server as they are made: the server tests build them.
+    static readonly string[] Pending = ["SubscriptionPage", "SubscriptionSuccessPage"];
     static readonly Lazy<Task> resources = new(() => TestHost.App.Result.InvokeAsync(() =>
     {
         var xaml = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../016_quaviZo/src/App.xaml"));
