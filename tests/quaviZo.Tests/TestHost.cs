@@ -26,9 +26,8 @@ namespace quaviZo.Tests;
 
 /// <summary>
 /// The one headless app of the test process (Essentials, Application.Current, Shell routes and the data folder are
-/// process-wide): the parts' services, view models and routes as the app's MauiProgram registers them, a Shell rooted
-/// at "DummyRootPage" reporting to the navigation interceptor as AppShell does, and the sewing assistant's package
-/// database set up. The app's translations are a small stand-in; the project reader's token is the app's session token, as 016 gives it.
+/// process-wide): quaviZo itself (MauiProgram, App, AppShell) started as stubs/MauiHost starts it, on a new data folder,
+/// with the sewing assistant's package database set up.
 /// </summary>
 static class TestHost
 {
@@ -43,6 +42,8 @@ static class TestHost
         // "ready-to-sync" and the crafting fonts live under local application data.
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(folder, "local"));
         var host = await HeadlessApp.StartAsync(CreateApp, folder);
+        // The app's own start (loading page, then the onboarding) is over before a test begins.
+        await host.WaitUntilSettledAsync(TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(60));
         await host.Services.GetRequiredService<IDatabaseSetup>().UpgradeTablesIfNecessary();
         return host;
     }
@@ -51,123 +52,11 @@ static class TestHost
     {
         // An existing image folder means no sewing assistant image download is needed.
         Directory.CreateDirectory(quasaBex.SewingAssistant.Constants.SewingAssistantImageFolderPath);
-        var builder = MauiApp.CreateBuilder();
-        builder.UseMauiApp<TestApp>();
-        var s = builder.Services;
-        s.AddSingleton<NavigationService>();
-        s.AddSingleton<INavigationService>(c => c.GetRequiredService<NavigationService>());
-        s.AddSingleton<INavigationInterceptor>(c => c.GetRequiredService<NavigationService>());
-        s.AddSingleton(Preferences.Default);
-        s.AddSingleton(SecureStorage.Default);
-        s.AddSingleton<IEncryptionService, AesEncryptionService>();
-        s.AddSingleton<DataStorageService>();
-        s.AddSingleton<IDataStorageService, DataStorageService>();
-        quasaBex.App.Shared.Plugin.SetupServices(builder);
-        quasaBex.ProjectReader.Plugin.SetupServices(builder);
-        quasaBex.ProjectReader.Plugin.SetupPages(builder);
-        quasaBex.SewingAssistant.Plugin.SetupServices(builder);
-        quasaBex.SewingAssistant.Plugin.SetupPages(builder);
-        // Crafting, as 016's MauiProgram registers it.
-        s.AddSingleton<IApi, API>();
-        s.AddSingleton<IOfflineService, OfflineService>();
-        s.AddSingleton<Cyvarix.Crafting.Services.ApiConfig>();
-        s.AddSingleton<II18n, I18n>();
-        s.AddSingleton<ISubscriptionService, SubscriptionService>();
-        s.AddSingleton<IRecentFilesService, RecentFilesService>();
-        s.AddSingleton<IRemoteConfig, RemoteConfigStatic>();
-        s.AddSingleton<ILibraryAPI, LibraryAPI>();
-        s.AddSingleton<ILibraryFontsService, LibraryFontsService>();
-        s.AddSingleton<ICraftingMachinesService, CraftingMachinesService>();
-        s.AddSingleton<IAppFileService, AppFileService>();
-        s.AddSingleton<ICraftingFontProvider, CraftingFontProvider>();
-        s.AddSingleton<ICraftingFontDownloaderService, CraftingFontDownloaderService>();
-        s.AddSingleton<ICraftingMaterialsService, CraftingMaterialsService>();
-        s.AddSingleton<LibraryApiSetup>();
-        s.AddSingleton<IMomentoUsbFactory, MomentoUsbFactory>();
-        builder.UseMauiCommunityToolkit();
-        s.AddSingleton<IPageDialogService, PageDialogService>();
-        s.AddSingleton<ICraftingSamplesOrShapesService, CraftingSamplesOrShapesService>();
-        s.AddSingleton<ILibSodium, LibSodiumService>();
-        s.AddSingleton<IMsnCryptKeys, QuasaBexCryptKeyService>();
-        s.AddSingleton<VaultApiSetup>();
-        s.AddSingleton<IVault2API, Vault2API>();
-        s.AddSingleton<IVaultSynchronizeService, VaultSynchronizeService>();
-        s.AddSingleton<IVaultFileService, VaultFileService>();
-        s.AddSingleton<ILibraryFileService, LibraryFileService>();
-        s.AddSingleton<IFilesCommonActionsService, FilesCommonActionsService>();
-        s.AddTransient<Cyvarix.Crafting.ViewModels.Vault_Library.CraftingMachineVaultPageViewModel>();
-        s.AddTransient<Cyvarix.Crafting.ViewModels.Vault_Library.CraftingMachineLibraryPageViewModel>();
-        s.AddTransient<CraftingFirmwareUpdatePopupViewModel>();
-        s.AddSingleton<ICraftingLastUsedColors, CraftingLastUsedColors>();
-        s.AddSingleton<IZeroconf, ZeroCon>();
-        s.AddSingleton<IAppColorsWrapperService, AppColorsWrapperService>();
-        s.AddSingleton<ICanvasTransformService, CanvasTransformService>();
-        s.AddSingleton<IQuasaBexMessageReceiver>(sp => new QuasaBexMessageReceiver(sp.GetRequiredService<ISecureStorage>(), sp.GetRequiredService<IApi>(),
-            new Cyvarix.Crafting.Services.ApiConfig(sp.GetRequiredService<IPreferences>()), sp.GetRequiredService<DataStorageService>()));
-        s.AddTransient<LoadingPageViewModel>();
-        s.AddTransient<CraftingMachineCanvasPageViewModel>();
-        s.AddTransient<InsertImagePageViewModel>();
-        s.AddTransient<PrepareProjectViewModel>();
-        s.AddTransient<CraftingProjectViewModel>();
-        s.AddTransient<SendToCutterPopupPageViewModel>();
-        s.AddTransient<NewConnectionViewModel>();
-        s.AddTransient<ManageMachinesViewModel>();
-        s.AddTransient<CraftingAddBorderViewModel>();
-        s.AddTransient<CustomSettingsViewModel>();
-        s.AddTransient<CraftingFirmwareUpdatePopupViewModel>();
-        // Account (the server tests), as 016 registers it.
-        s.AddSingleton<IAuth, Auth>();
-        s.AddSingleton<IBrowser>(x => Browser.Default);
-        s.AddTransient<LoginPageViewModel>();
-        s.AddTransient<RegisterAccountPageViewModel>();
-        s.AddSingleton<IXamarinFormsDevice, XamarinFormsDevice>();
-        s.AddTransient<quasaBex.Monitor.ViewModels.MonitorPageViewModel>();
-        // Sewing assistant and project reader, as the app's MauiProgram registers them.
-        s.AddSingleton<ISettingsService, SettingsService>();
-        s.AddTransient<IDatabaseConnection, DatabaseConnection>();
-        s.AddSingleton<IMachineRepository, MachineRepository>();
-        s.AddSingleton<IAnalytics, Analytics>();
-        s.AddSingleton<IWalkthroughPreference, WalkthroughPrefernce>();
-        s.AddSingleton<IStringLocalization, Texts>();
-        s.AddSingleton<IGetQuasaBexToken, AppToken>();
-        // Fabric stash.
-        s.AddSingleton<IFabricStashService, FabricStashService>();
-        s.AddTransient<FabricStashImageEditPageViewModel>();
-        s.AddTransient<FabricStashImageEditPage>();
-        // Quilting.
-        s.AddSingleton<IFileService, FileService>();
-        s.AddSingleton<IQpfParserService, QpfParserService>();
-        s.AddSingleton<IMenuLayoutService, MenuLayoutService>();
-        s.AddSingleton<IPlatformInfoService, PlatformInfoService>();
-        s.AddSingleton<IStorageService, StorageService>();
-        s.AddSingleton<IQuiltLayoutService, QuiltLayoutService>();
-        s.AddSingleton(FileSaver.Default);
-        s.AddSingleton<IPopupNavigation>(MopupService.Instance);
-        s.AddSingleton<IRecentsService, RecentsService>();
-        s.AddSingleton<IQuiltBlockDesignService, QuiltBlockDesignService>();
-        s.AddSingleton<IStitchingInstructionsService, StitchingInstructionsService>();
-        s.AddSingleton<IScreenCaptureService, ScreenCaptureService>();
-        s.AddSingleton<IQpfDataSyncService, QpfDataSyncService>();
-        s.AddTransient<QuiltTemplatesPopupViewModel>();
-        s.AddTransient<QuiltblockDesignViewModel>();
-        s.AddTransient<FabricStashViewModel>();
-        s.AddTransient<CanvasSaveChangesPopupViewModel>();
-        s.AddTransient<PrintInstructionsViewModel>();
-        Page<QuiltingHomePage, QuiltingHomePageViewModel>(s);
-        Page<QuiltingCanvasPage, CanvasPageViewModel>(s);
-        Page<QuiltingProjectOverview, QuiltingProjectOverviewViewModel>(s);
-        Page<SendToCraftingOverview, SendToCraftingOverviewViewModel>(s);
-        Page<SendToCraftingAnimationPage, SendToCraftingAnimationPageViewModel>(s);
-        Page<SendToCraftingPreview, SendToCraftingPreviewViewModel>(s);
-        Registrations = s.ToArray();
-        return builder.Build();
-    }
-
-    static void Page<TPage, TViewModel>(IServiceCollection services) where TPage : class where TViewModel : class
-    {
-        services.AddTransient<TPage>();
-        services.AddTransient<TViewModel>();
-        Routing.RegisterRoute(typeof(TPage).Name, typeof(TPage));
+        var app = quaviZo.MauiProgram.CreateMauiApp();
+        // What the app registered, for RecordingHost (the container keeps its descriptors internally).
+        var callSites = app.Services.GetType().GetProperty("CallSiteFactory", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app.Services);
+        Registrations = (ServiceDescriptor[])callSites.GetType().GetField("_descriptors", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(callSites);
+        return app;
     }
 
     /// <summary>Waits for work the view models start without awaiting it and that tells of its end only by its state.</summary>
@@ -175,71 +64,9 @@ static class TestHost
 
     public static async Task Until(Func<Task<bool>> condition)
     {
-        for (var i = 0; i < 600 && !await condition(); i++)
+        for (var i = 0; i < 1200 && !await condition(); i++)
             await Task.Delay(25);
         Assert.True(await condition());
-    }
-
-    class Texts : IStringLocalization
-    {
-        public void AddJsonStringsToTranslationDatabase(string twoCharLanguageCode, Assembly assembly, string resourceName, bool prepend) { }
-        public string GetTranslatedStringFromKey(string key, string hint = null) => hint ?? key;
-    }
-
-    /// <summary>As 016's GetQuasaBexToken (in the app assembly, not built yet).</summary>
-    class AppToken(IApi api) : IGetQuasaBexToken
-    {
-        public string GetQuasaBexTokenOrNull() => api.SessionToken;
-    }
-
-    class TestApp : Application
-    {
-        readonly INavigationInterceptor _interceptor;
-
-        public TestApp(INavigationInterceptor interceptor)
-        {
-            _interceptor = interceptor;
-            // What the app's resources give the pages shown in these tests.
-            foreach (var key in new[] { "BackgroundGrayColor", "Black", "QuiltDarkPageSecondaryBackground", "QuiltDarkPrimary", "QuiltDarkResource", "ThemeColor", "White",
-                "AccentColor", "LightPrimaryTextColor", "SendToCraftingAnimationTextColor", "QuiltErrorColor", "QuiltDarkErrorColor",
-                "DropDownButtonIconDark", "DropDownButtonIconLight", "InputFieldBorderLight", "InputFieldDark", "TextDescriptionColorLight" })
-                Resources[key] = Colors.Gray;
-            foreach (var key in new[] { "LabelSmallHeading", "QuiltingLabelCaptionLight", "IconDefault", "LabelDefault", "LabelHeadingStyle", "LabelXSRegularStyle", "ToastErrorLabelStyle",
-                "SendToCraftAnimationIconStyle", "SendToCraftAnimationLoaderTextStyle", "SendToCraftAnimationTextStyle" })
-                Resources[key] = new Style(typeof(Label));
-            foreach (var key in new[] { "DefaultButton", "DeleteDownloadButtonStyle", "OpenInCanvasButtonStyle", "QuiltingHelpButtonStyle", "QuiltingOutlineButtonStyle" })
-                Resources[key] = new Style(typeof(Button));
-            foreach (var key in new[] { "RoundedBorderStyle", "AppThemeRoundedBorderStyle", "ToastSuccessStyle", "ToastErrorStyle" })
-                Resources[key] = new Style(typeof(Border));
-            Resources["EntryNormalStyle"] = new Style(typeof(Entry));
-            Resources["SpanLabelSmallHeading"] = Resources["SpanLabelDefault"] = Resources["SpanXSLabelHeadingStyle"] = new Style(typeof(Span));
-            Resources["ThemeGrid"] = new Style(typeof(Grid));
-            Resources["FontIcons"] = "FontIcons";
-            Resources["Base"] = Resources["S"] = Resources["SM"] = 14d;
-            Resources["IsNullOrEmpty"] = new Cyvarix.FabricStash.Converters.GenericPropertyConverter();
-            Resources["IsNotNullOrEmpty"] = new CommunityToolkit.Maui.Converters.IsStringNotNullOrEmptyConverter();
-            Resources.MergedDictionaries.Add(new quasaBex.Quilting.Converters.QuiltingConverters());
-        }
-
-        protected override Window CreateWindow(IActivationState activationState) => new(new TestShell(_interceptor));
-    }
-
-    class TestShell : Shell
-    {
-        readonly INavigationInterceptor _interceptor;
-
-        public TestShell(INavigationInterceptor interceptor)
-        {
-            _interceptor = interceptor;
-            Items.Add(new ShellContent { Route = "DummyRootPage", Content = new ContentPage() });
-        }
-
-        protected override async void OnNavigated(ShellNavigatedEventArgs args)
-        {
-            base.OnNavigated(args);
-            var type = args.Source is ShellNavigationSource.Pop or ShellNavigationSource.PopToRoot ? NavigationType.Pop : NavigationType.Push;
-            await _interceptor.OnNavigatedTo(CurrentPage?.BindingContext, type);
-        }
     }
 }
 

@@ -24,7 +24,8 @@ public class StartTests
         var routes = ((System.Collections.IDictionary)typeof(Routing).GetField("s_routes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Keys.Cast<string>().ToList();
         var create = typeof(Routing).GetMethod("GetOrCreateContent", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
         var failures = new List<string>();
-        foreach (var route in routes)
+        // HomePage makes these two itself with the file or address to show (new PDFViewer(fileName)); nothing navigates to their routes.
+        foreach (var route in routes.Except(["PDFViewer", "ProductPageView"]))
             await host.InvokeAsync(() =>
             {
                 try

@@ -181,10 +181,12 @@ public class QuiltingJobTests
 
             await preview.SendToCraftingCommand.ExecuteAsync(null);
             var animation = Assert.IsType<SendToCraftingAnimationPageViewModel>(Shell.Current.CurrentPage.BindingContext);
-            animation.PerformNavigation(); // hands the documents over before it navigates
-            var documents = Assert.IsType<List<CraftingDocumentNS.ICraftingDocument>>(navigation.GetParameters()[SendToCraftingAnimationPageViewModel.DocumentsParameter]);
-            // The crafting project's page (Cyvarix.Crafting, not part of this host) reads them there when it opens.
-            Assert.Equal(preview.CraftingDocuments, documents);
+            animation.PerformNavigation(); // opens the crafting project of the quilt with the documents
+            // It opens the crafting project page (which then asks for a cutting machine: none is set up here).
+            Cyvarix.Crafting.ViewModels.CraftingProjectForQuiltViewModel Project() => app.Pages.Select(p => p.Page.BindingContext).OfType<Cyvarix.Crafting.ViewModels.CraftingProjectForQuiltViewModel>().LastOrDefault();
+            await TestHost.Until(() => Project()?.CraftingDocumentsFromQuilting != null);
+            Assert.Equal(preview.CraftingDocuments, Project().CraftingDocumentsFromQuilting);
+            await Shell.Current.GoToAsync("//DummyRootPage"); // back to the app's root for the next test
         });
     }
 }
