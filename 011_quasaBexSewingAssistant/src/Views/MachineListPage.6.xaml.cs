@@ -1,4 +1,5 @@
 using quasaBex.SewingAssistant.Models;
+using quasaBex.SewingAssistant.Repository;
 using quasaBex.SewingAssistant.Views.Controls;
 using System;
 using The49.Maui.BottomSheet;
@@ -12,7 +13,7 @@ public partial class MachineListPage : BasePage, IDisposable
     /// <summary>
     /// Private backing field to hold the dao
     /// </summary>
-    private MachineDao? dao;
+    private MachineRepository? dao;
 
     /// <summary>
     /// Private backing field to Holds, if the event has aready been subscribed
@@ -25,7 +26,7 @@ public partial class MachineListPage : BasePage, IDisposable
     /// <summary>
     /// Gets the lazily instanziated dao
     /// </summary>
-    public MachineDao Dao => dao ?? (dao = new MachineDao()); 
+    public MachineRepository Dao => dao ?? (dao = new MachineRepository(new DatabaseConnection())); 
     #endregion
 
     #region Constructor
@@ -40,20 +41,6 @@ public partial class MachineListPage : BasePage, IDisposable
     #endregion
 
     #region Protected Overwritten Methods
-
-    /// <inheritdoc />
-    protected override async void OnAppearing()
-    {
-        // OnAppearing can run several times for one page, so the flag keeps the handler from being
-        // added twice, which would make one tap open the sheet twice.
-        if (!this.hasSubscribedMachineItemTap)
-        {
-            MachineItemCard.MachineItemTapped += this.OnMachineItemCardMachineItemTapped;
-            this.hasSubscribedMachineItemTap = true;
-        }
-
-        base.OnAppearing();
-    }
 
     /// <inheritdoc />
     protected override void OnDisappearing()
@@ -78,7 +65,7 @@ public partial class MachineListPage : BasePage, IDisposable
     private void OnMachineItemCardMachineItemTapped(object? sender, Machine? e)
     {        
         // Scroll first so the tapped item is in view behind the opened sheet.
-        this.ItemsCollectionView.ScrollTo(e.ID);
+        this.machineCollection.ScrollTo(e.ID);
         this.ShowMachineDetails(e);
     }
     #endregion

@@ -1,3 +1,5 @@
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using The49.Maui.BottomSheet;
 
 namespace quasaBex.SewingAssistant.Views.ContentViews;
@@ -23,9 +25,24 @@ public partial class CMProjectCategoryView
 	}
 	#endregion //CONSTRUCTOR
 
+	/// <summary>The indicator items, one per shown product category.</summary>
+	private ObservableCollection<object> IndicatorCollection { get; } = new();
 
-    private void TapGestureRecognizer_Tapped(object? sender, TappedEventArgs e)
-    {
-		Bottomsheet.Show();
-    }
+	/// <summary>The binding that holds the selected indicator item.</summary>
+	private ProjectBinding CurrentSelectionBinding => this.BindingContext as ProjectBinding;
+
+	/// <summary>Keeps the selection on an item of the collection: the first one when the selected item went away.</summary>
+	private void OnIndicatorItems_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
+	{
+		if (this.CurrentSelectionBinding != null && !this.IndicatorCollection.Contains(this.CurrentSelectionBinding.CurrentSelection))
+		{
+			this.CurrentSelectionBinding.CurrentSelection = this.IndicatorCollection.FirstOrDefault();
+		}
+	}
+}
+
+/// <summary>Binding context of the indicator: the selected item.</summary>
+public partial class ProjectBinding : ObservableObject
+{
+	[ObservableProperty] private object currentSelection;
 }

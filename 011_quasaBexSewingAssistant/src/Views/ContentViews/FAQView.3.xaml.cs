@@ -26,4 +26,15 @@ public partial class FAQView : ContentView
 
     public FAQ? CurrentNode => previousFilterChoice;
     Border? borderCurrentBorder = null;
+
+    /// <summary>Makes the FAQ the filter choice, selected in the list, and returns the frame around the list.</summary>
+    private Border PopulateFilterList(FAQ faq)
+    {
+        if (previousFilterChoice != null) previousFilterChoice.IsSelected = false;
+        previousFilterChoice = faq;
+        faq.IsSelected = true;
+        Element frame = fAQCollection;
+        while (frame is not Border) frame = frame.Parent;
+        return (Border)frame;
+    }
 }

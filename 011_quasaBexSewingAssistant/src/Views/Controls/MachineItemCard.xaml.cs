@@ -22,6 +22,9 @@ public partial class MachineItemCard : ContentView, IDisposable
 
     public event EventHandler<TappedEventArgs> Tapped;
 
+    /// <summary>Raised by every card when it is tapped, with the card's machine.</summary>
+    public static event EventHandler<Models.Machine> MachineItemTapped;
+
     bool _disposed;
 
     public string ImgSource
@@ -75,6 +78,7 @@ public partial class MachineItemCard : ContentView, IDisposable
     private void MachineItemCard_Tapped(object? sender, TappedEventArgs e)
     {
         Tapped?.Invoke(this, e);
+        MachineItemTapped?.Invoke(this, BindingContext as Models.Machine);
     }
 
     public MachineItemCard()
