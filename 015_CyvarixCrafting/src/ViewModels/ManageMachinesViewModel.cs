@@ -45,6 +45,9 @@ namespace Cyvarix.Crafting.ViewModels
             get => _machineName;
             set => SetProperty(ref _machineName, value);
         }
+
+        // The address the machine had before (ManageMachines.ReceiveNavigationParameters).
+        public string OldIp { get; set; }
         public ObservableCollection<CraftingMachinesItem> Machines { get; set; }
 
         public ManageMachinesViewModel(IAnalytics analytics, IPopupService dialogService, ICraftingMachinesService craftingMachinesService, Services.IZeroconf zeroconf, INavigationService navigation, Mopups.Interfaces.IPopupNavigation popupNavigation) : base(analytics)

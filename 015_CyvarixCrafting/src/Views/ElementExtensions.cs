@@ -24,4 +24,10 @@ internal static class ElementExtensions
         }
         return new Rect(x, y, view.Width, view.Height);
     }
+
+    /// <summary>
+    /// The app's registered instance of T; throws when none is registered.
+    /// </summary>
+    public static T GetSingleton<T>(this Element element) =>
+        Application.Current.Handler.MauiContext.Services.GetRequiredService<T>();
 }
