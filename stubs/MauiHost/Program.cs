@@ -45,10 +45,12 @@ public static class Program
         Console.WriteLine($"[host] navigate: {route}");
         try
         {
-            host.InvokeAsync(() => navigate(host.Services, route)).GetAwaiter().GetResult();
+            // A page may keep its navigation busy (a download that retries): the time limit holds here too.
+            if (!host.InvokeAsync(() => navigate(host.Services, route)).Wait(limit)) Console.WriteLine("[host] time limit reached");
         }
         catch (Exception e)
         {
+            if (e is AggregateException a) e = a.InnerException;
             Console.Error.WriteLine($"[host] navigation failed: {(e is TargetInvocationException t ? t.InnerException : e)}");
             return 2;
         }
