@@ -257,6 +257,8 @@ public partial class CraftingMachineVaultPageViewModel : ViewModelBase, INavigat
         set => SetProperty(ref _previousSelectedAlbumNode, value);
     }
 
+    public TagsSubmenuViewModel? TagsSubmenuViewModel { get; set; }
+
     public AlbumWithTags? CurrentSelectedAlbumNode
     {
         get => _currentSelectedAlbumNode;

@@ -7,6 +7,7 @@ using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.Models;
 using Microsoft.Maui.Layouts;
+using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Devices;
 using CommunityToolkit.Maui;
@@ -17,24 +18,14 @@ public partial class CaptureMatDeviceSelectionPopup : ContentPage
 {
     private readonly Data.DataBase _database;
 
+	/// <summary>
+	/// Sets no BindingContext; XAML bindings expect a CaptureMatDeviceSelectionViewModel.
+	/// </summary>
     public CaptureMatDeviceSelectionPopup()
 	{
 		InitializeComponent();
 		
 		_database = Data.DataBase.Instance();
-	}
-
-	protected override void OnBindingContextChanged()
-	{
-		base.OnBindingContextChanged();
-
-		// The template is rebuilt each time the binding context changes, and each call of the
-		// factory produces a fresh border with its own name scope, so rows never share label
-		// instances.
-		this.Options.ItemTemplate = new DataTemplate(() =>
-		{
-			return this.LoadDataTemplate();
-		});
 	}
 
     protected object LoadDataTemplate()

@@ -26,6 +26,14 @@ public partial class CaptureMatDeviceSelectionPopup : ContentPage
         // BindingContext change; OnAppearing and the size handler read it and need a view model of
         // this type to be set.
         _viewModel = BindingContext as CaptureMatDeviceSelectionViewModel;
+
+		// The template is rebuilt each time the binding context changes, and each call of the
+		// factory produces a fresh border with its own name scope, so rows never share label
+		// instances.
+		this.collectionDeviceList.ItemTemplate = new DataTemplate(() =>
+		{
+			return this.LoadDataTemplate();
+		});
     }
     async void StartRotateAnimation()
     {

@@ -5,11 +5,4 @@ namespace Cyvarix.Crafting.Views.CaptureMat;
 
 public partial class CaptureMatDeviceSelectionPopup : ContentPage
 {
-	/// <summary>
-	/// Sets no BindingContext; XAML bindings expect a CaptureMatDeviceSelectionViewModel.
-	/// </summary>
-	public CaptureMatDeviceSelectionPopup()
-	{
-		InitializeComponent();
-	}
 }
