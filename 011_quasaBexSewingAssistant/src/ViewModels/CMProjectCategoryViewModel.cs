@@ -56,6 +56,13 @@ public partial class CMProjectCategoryViewModel : ViewModelBase, INavigationPara
 
     public bool IsProjectReaderMachine;
 
+    // The parts a PartsView bound to this view model lists, and those selected among them.
+    public ObservableRangeCollection<Part> Parts { get; } = new ObservableRangeCollection<Part>();
+    public List<Part> SelectedParts { get; } = new List<Part>();
+    public event EventHandler<PartModifiedEventArgs> PartsListChanged;
+    public event EventHandler<PartModifiedEventArgs> PartIsSelectedChanged;
+    public event EventHandler DataLoaded;
+
 
     public CMProjectCategoryViewModel(INavigationService navigationService, ISettingsService settingsService, IAnalytics analytics
         , ICategoryProviderFactory categoryProviderFactory, IProjectIconsInS3 projectIconsInS3

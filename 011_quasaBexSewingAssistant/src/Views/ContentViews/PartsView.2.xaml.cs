@@ -17,6 +17,7 @@ namespace quasaBex.SewingAssistant.Views.ContentViews
         private Grid PartViewGrid;
         private TabView partsCollectionViewPortrait;
         private CollectionView partsCollectionView;
+        private IndicatorView partsGrid;
 
         /// <summary>
         /// One part card: step number and name; a tap selects the part through TapPartItemCommand.
@@ -290,6 +291,9 @@ namespace quasaBex.SewingAssistant.Views.ContentViews
             Grid.SetRowSpan(partDetailsView, 3);
             Grid.SetColumn(partDetailsView, 1);
             PartViewGrid.Children.Add(partDetailsView);
+
+            // Named element whose Count PartsView.4 sets when it loads the selections.
+            partsGrid = new IndicatorView();
 
             Content = PartViewGrid;
         }

@@ -8,13 +8,6 @@ public partial class PartsView : ContentView
 {
     private CMProjectCategoryViewModel? _viewModel;
 
-    public PartsView()
-    {
-        InitializeComponent();
-
-        BindingContextChanged += OnBindingContextChanged;
-    }
-
     private void OnBindingContextChanged(object? sender, EventArgs e)
     {
         if (_viewModel is not null)
@@ -39,11 +32,11 @@ public partial class PartsView : ContentView
 
     private void VM_PartIsSelectedChanged(object? sender, PartModifiedEventArgs e)
     {
-        if(e.Part is null || pcView is null) return;
+        if(e.Part is null || partsCollectionView is null) return;
 
         // Cards are looked up by the event's Id as a name; with no Id or no match, the card keeps
         // its state.
-        if(e.Id is not null && pcView.FindByName<NumberedtemCard>(e.Id) is NumberedtemCard card)
+        if(e.Id is not null && partsCollectionView.FindByName<NumberedtemCard>(e.Id) is NumberedtemCard card)
         {
             card.IsSelected = e.Part.IsSelected;
         }
@@ -66,13 +59,13 @@ public partial class PartsView : ContentView
     {
         // With no category or no parts, the list is cleared instead of showing stale cards from an
         // earlier load.
-        if(_viewModel is null || _viewModel.Category is null || _viewModel.Parts.Count == 0)
+        if(_viewModel is null || _viewModel.SelectedProjectCategory is null || _viewModel.Parts.Count == 0)
         {
-            if(pcView is not null)
+            if(partsCollectionView is not null)
             {
                 partsGrid.Count = 3;
-                pcView.ItemsSource = null;
-                pcView.EmptyView = null;
+                partsCollectionView.ItemsSource = null;
+                partsCollectionView.EmptyView = null;
             }
             return;
         }
@@ -89,14 +82,8 @@ public partial class PartsView : ContentView
 
         // ItemsSource is set after the selection sync so the cards bind to the updated IsSelected
         // values.
-        pcView.ItemsSource =  _viewModel.Parts;
+        partsCollectionView.ItemsSource =  _viewModel.Parts;
 
-    }
-    #endregion
-    #region NumberedCard Tapped
-
-    public void NumberedtemCard_Tapped(object? sender, EventArgs e)
-    {
     }
     #endregion
 }

@@ -50,7 +50,7 @@ namespace quasaBex.SewingAssistant.Views.ContentViews
         /// <summary>
         /// With a null view model, the reselection above is skipped until PartsViewModel is set.
         /// </summary>
-        public PartsView():this(null) {}
+        public PartsView():this(null) { BindingContextChanged += OnBindingContextChanged; }
 
         public bool IsPartDetailsLoaded()
         {

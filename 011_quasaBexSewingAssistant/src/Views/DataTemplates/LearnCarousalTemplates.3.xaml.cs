@@ -185,6 +185,14 @@ public partial class LearnCarousalTemplates : ResourceDictionary
     // Prevent player from skippling to another Learn Templates/Cards until playback is finished
     async void Button_Clicked(System.Object sender, System.EventArgs e)
     {
+        // A video address (string) opens the full-screen page, passing false as the last MediaView
+        // argument unlike the tap and Windows handlers; a LearnCarousal toggles its player below.
+        var parameter = ((Button)sender).CommandParameter as string;
+        if (parameter != null)
+        {
+            await Shell.Current.Navigation.PushAsync(new MediaView(parameter, true, true, false));
+            return;
+        }
         // The button is disabled on entry. Every branch that reaches the player returns while it
         // is still disabled, so the card cannot be pressed again mid-playback. It is re-enabled
         // only when no MediaElement is found, when the state is none of the three handled ones, or
@@ -265,11 +273,20 @@ public partial class LearnCarousalTemplates : ResourceDictionary
 
 
     /// <summary>
-    /// Taps toggle the same player as the button. The difference is that a stopped player is not
-    /// started here; only the glyph and the notice are reset.
+    /// A LearnCarousal parameter: taps toggle the same player as the button. The difference is that
+    /// a stopped player is not started here; only the glyph and the notice are reset.
     /// </summary>
-    void TapGestureRecognizer_Tapped(System.Object sender, Microsoft.Maui.Controls.TappedEventArgs e)
+    async void TapGestureRecognizer_Tapped(System.Object sender, Microsoft.Maui.Controls.TappedEventArgs e)
     {
+        // A video address (string) opens the full-screen page, only while online.
+        if (e.Parameter is string parameter)
+        {
+            if (sender is Grid && Connectivity.Current.NetworkAccess == NetworkAccess.Internet)
+            {
+                await Shell.Current.Navigation.PushAsync(new MediaView(parameter, true, true, true));
+            }
+            return;
+        }
         try
         {
             Debug.Print("<<<<<<<<<<<< In Eventhandler page grid tapped >>>>>>>>>>>>>");

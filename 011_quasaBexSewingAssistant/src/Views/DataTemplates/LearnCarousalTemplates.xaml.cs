@@ -5,11 +5,6 @@ namespace quasaBex.SewingAssistant.Views.DataTemplates;
 
 public partial class LearnCarousalTemplates : ResourceDictionary
 {
-	public LearnCarousalTemplates()
-	{
-		InitializeComponent();
-	}
-
 	/// <summary>
 	/// Play is posted to the main thread because MediaElement calls must run on the UI thread.
 	/// </summary>
@@ -139,39 +134,6 @@ public partial class LearnCarousalTemplates : ResourceDictionary
 			}
 		});
 	}
-
-	/// <summary>
-	/// A tap opens the full-screen page only while online and only when the tap parameter is a
-	/// string.
-	/// </summary>
-	private async void TapGestureRecognizer_Tapped(object sender, TappedEventArgs e)
-	{
-        var grid = sender as Grid;
-        var accessType = Connectivity.Current.NetworkAccess;
-
-        if (grid != null && accessType == NetworkAccess.Internet)
-        {
-            var parameter = e.Parameter as string;
-            if (parameter != null)
-            {
-                var view = new MediaView(parameter, true, true, true);
-                await Shell.Current.Navigation.PushAsync(view);
-            }
-        }
-    }
-
-    /// <summary>
-    /// Unlike the tap and Windows handlers, this button passes false as the last MediaView
-    /// argument.
-    /// </summary>
-    private async void Button_Clicked(object sender, EventArgs e)
-    {
-		var parameter = ((Button)sender).CommandParameter as string;
-		if (parameter != null)
-		{
-			await Shell.Current.Navigation.PushAsync(new MediaView(parameter, true, true, false));
-		}
-    }
 
     private async void Windows_Button_Clicked(object sender, EventArgs e)
     {
