@@ -89,6 +89,7 @@ public class ProjectReaderJobsTests
     {
         var host = await OpenProject();
         File.WriteAllBytes(Path.Combine(quasaBex.SewingAssistant.Constants.SewingAssistantImageFolderPath, "pic.png"), Bytes("PIC"));
+        quasaBex.SewingAssistant.DataCache.IsImageUpdateNeeded = false; // the images are here (the app's start may still be fetching them)
         var html = host.Get<IHtmlConverter>();
         var step = html.StepPageContentToHtml(host.Get<IProjectInformationProvider>().GetSteps(0, 1, null).Single());
         Assert.Contains("src=\"https://player.example/1#t=5&end=9&loop=1", step);

@@ -139,6 +139,7 @@ public class SewingAssistantJobsTests
         var host = new RecordingHost();
         await UiThread.Current.InvokeAsync(async () =>
         {
+            await Shell.Current.GoToAsync("//DummyRootPage"); // from the app's root, whatever an earlier test left open
             host.Get<SewingTechniqueViewModel>().VideoTappedCommand.Execute("https://video.example/a.mp4");
             await TestHost.Until(() => Shell.Current.Navigation.NavigationStack.LastOrDefault() is MediaView);
             await Shell.Current.Navigation.PopAsync();
