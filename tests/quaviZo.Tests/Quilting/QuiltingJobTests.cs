@@ -181,11 +181,15 @@ public class QuiltingJobTests
 
             await preview.SendToCraftingCommand.ExecuteAsync(null);
             var animation = Assert.IsType<SendToCraftingAnimationPageViewModel>(Shell.Current.CurrentPage.BindingContext);
-            animation.PerformNavigation(); // opens the crafting project of the quilt with the documents
-            // It opens the crafting project page (which then asks for a cutting machine: none is set up here).
-            Cyvarix.Crafting.ViewModels.CraftingProjectForQuiltViewModel Project() => app.Pages.Select(p => p.Page.BindingContext).OfType<Cyvarix.Crafting.ViewModels.CraftingProjectForQuiltViewModel>().LastOrDefault();
-            await TestHost.Until(() => Project()?.CraftingDocumentsFromQuilting != null);
-            Assert.Equal(preview.CraftingDocuments, Project().CraftingDocumentsFromQuilting);
+            // Forward, it opens the crafting project of the quilt with the documents (recorded here: shown, that page
+            // would go on to ask for a cutting machine).
+            var recorded = new RecordingHost();
+            var handOver = recorded.Get<SendToCraftingAnimationPageViewModel>();
+            await handOver.OnNavigatedTo(animation.Parameters);
+            handOver.PerformNavigation();
+            var (_, route, parameters) = recorded.Navigations.Last();
+            Assert.Equal(SendToCraftingAnimationPageViewModel.CraftingProjectRoute, route);
+            Assert.Equal(preview.CraftingDocuments, Assert.IsType<List<CraftingDocumentNS.ICraftingDocument>>(parameters[SendToCraftingAnimationPageViewModel.DocumentsParameter]));
             await Shell.Current.GoToAsync("//DummyRootPage"); // back to the app's root for the next test
         });
     }

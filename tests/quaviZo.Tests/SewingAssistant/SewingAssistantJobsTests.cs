@@ -33,6 +33,14 @@ public class SewingAssistantJobsTests
         version.VersionNumber = 0;
         await host.Get<ITableVersionsRepository>().UpdateTableVersion(version);
 
+        // The images are current, so the upgrade has no image download to wait for (it retries for 90 s).
+        Directory.CreateDirectory(quasaBex.SewingAssistant.Constants.SewingAssistantImageFolderPath);
+        host.Get<ISettingsService>().IsImageUpdateNeeded = false;
+        if (await host.Get<ITableVersionsRepository>().GetByTableName("SewingAssistantImages") is { } images)
+        {
+            images.VersionNumber = 99;
+            await host.Get<ITableVersionsRepository>().UpdateTableVersion(images);
+        }
         await host.Get<IDatabaseSetup>().UpgradeTablesIfNecessary();
 
         var merged = await machines.GetMachineByID(Mechanical);
