@@ -164,14 +164,15 @@ public class ServerJobTests(StandIn server) : IClassFixture<StandIn>
         var host = await SignedIn("sam@test.local");
         Assert.True(await host.Get<IApi>().VerifyLogin());
         Preferences.Remove("Plan");
-        // 016 registers neither the page nor a billing service: the page gets the unpaid billing stand-in.
-        var page = ActivatorUtilities.CreateInstance<SubscriptionPageViewModel>(host.Services, new InAppPurchaseServiceUnpaid());
+        // As 016 registers it, with the billing stand-in that answers unpaid.
+        var page = host.Get<SubscriptionPageViewModel>();
         try
         {
             await TestHost.Until(() => page.AccountId != 0 && page.SelectedFeatureList.Count > 0);
             Assert.Equal(("Essential", "Vault space"), (page.SelectedPlan, page.SelectedFeatureList.Single().Title));
             Assert.Equal(("Basic", false), (page.ActivePlan, page.IsSubscribed));
 
+            await Task.Delay(1100); // a press within a second of the app's last one is dropped as a double click (ClickHandler)
             page.PurchaseCommand.Execute(null);
             await TestHost.Until(() => HeadlessPlatform.Alerts.Any(a => a.Title == "Purchase Failed"));
             Assert.Equal(("Basic", false, false), (page.ActivePlan, page.IsSubscribed, Preferences.ContainsKey("Plan")));
