@@ -189,7 +189,7 @@ public class ViewModelJobTests
             await next.ExecuteAsync(NewConnectionPage.SaveMachine);
             Assert.Equal(NewConnectionPage.SaveMachine, connect.VisiblePage);
             connect.ApplyNewConnectionCommand.Execute(null);
-            Assert.Contains(machines.Machines, m => m.MacAddress == machine.Mac);
+            await TestHost.Until(() => machines.Machines.Any(m => m.MacAddress == machine.Mac));
 
             var manage = _host.Get<ManageMachinesViewModel>();
             manage.GetAvailableMachines();
