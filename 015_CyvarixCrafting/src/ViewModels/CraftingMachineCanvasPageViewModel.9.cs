@@ -375,56 +375,6 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         {
         await _pageDialogService.DisplayAlertAsync("", _i18n.GetString(LanguageKeys.crafting_machine_send_to_cutter_popup_display_no_connection_error_message), _i18n.GetString(LanguageKeys.emb_btn_ok));
         }
-    private enum ESubMenuItemID
-    {
-        selectNone,
-        selectAll,
-        boxSelect,
-        duplicate,
-        delete,
-        group,
-        ungroup,
-        insertFromDevice,
-        insertFromVault,
-        insertFromLibrary,
-        zoomToCanvas,
-        zoomToSelection,
-        cut,
-        copy,
-        paste,
-        addLettering,
-        insertVerticalLine,
-        insertHorizontalLine,
-        attach,
-        detach,
-        weld,
-        make_holes,
-        break_out_holes,
-        add_border,
-        insertBasicShape,
-        insertSampleDesign,
-        align_left,
-        align_right,
-        align_center,
-        align_top,
-        align_bottom,
-        align_middle,
-        distribute_horizontally,
-        distribute_vertically,
-        file_save,
-        file_save_as,
-        file_rename,
-        settings,
-        manage_machines
-    }
-
-    private enum VerifyUSBStatus
-    {
-        ok,
-        failedErrorWasShown,
-        failedShouldShowError
-    }
-
     private async Task<VerifyUSBStatus> VerifyUSBIsConnected()
         {
         IMomentoUsbFactory? usbFactory = null;

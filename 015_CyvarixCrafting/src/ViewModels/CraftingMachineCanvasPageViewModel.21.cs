@@ -1,9 +1,10 @@
 using System.Text;
-using EmbroideryApp.Services;
+using CraftingDocumentNS;
+using Cyvarix.Crafting.Services;
 using Microsoft.Maui.Devices;
 using quasaBex.App.Shared.Services;
 
-namespace EmbroideryApp.ViewModels;
+namespace Cyvarix.Crafting.ViewModels;
 
 public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMenuViewModel, IHelpViewModel, IToolbarViewModel, ITopLeftBarViewModel, ITopRightBarViewModel, IZoomToolBarViewModel, INavigationParameterReceiver, INavigatedFrom, IMultiplyPanelPageViewModel
 {
@@ -58,7 +59,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     }
 
     /// <summary>
-    /// Serializes the document (isPan: false) as UTF-8 and saves it through the app file service
+    /// Serializes the document as UTF-8 and saves it through the app file service
     /// with a .ccm filter. Returns (null, null) when no path comes back, because
     /// Path.GetDirectoryName and Path.GetFileName return null for a null path.
     /// </summary>
@@ -66,7 +67,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         string fileName
     )
     {
-        var cCMFile = CraftingDocument.SaveCCM(isPan: false);
+        var cCMFile = CraftingDocument.SaveCCM();
 
         var bytes = Encoding.UTF8.GetBytes(cCMFile);
 
