@@ -215,6 +215,7 @@ public partial class HomePageViewModel : ViewModelBase
             { "ProjectTitle", project.Name },
             { "ProjectNumber", project.ID },
             { "SelectedFabric", SelectedFabric },
+            { "ShowMachineSyncButton", _projectJOSProvider.IsMachineValid(project.Machine) },
         });
     }
 
