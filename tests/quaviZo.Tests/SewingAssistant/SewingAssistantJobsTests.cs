@@ -217,6 +217,26 @@ public class SewingAssistantJobsTests
     }
 
     [Fact]
+    public async Task Lesson_TappedOnAPhone_OpensItsCarousel()
+    {
+        var host = new RecordingHost();
+        host.Get<ISettingsService>().SelectedMachineId = Computerized;
+        var lessons = host.Get<GetStartedViewModel>();
+        Assert.Equal(2, await lessons.LoadLessons(Computerized));
+        var screen = HeadlessPlatform.Display.MainDisplayInfo;
+        HeadlessPlatform.Display.MainDisplayInfo = new(390, 844, 1, DisplayOrientation.Portrait, DisplayRotation.Rotation0, 60);
+        try { await lessons.TapLearnItemCommand.ExecuteAsync(lessons.LearningDetails[1]); }
+        finally { HeadlessPlatform.Display.MainDisplayInfo = screen; }
+
+        var (_, page, parameters) = host.Navigations.Last();
+        Assert.Equal("GettingStartedCarousal", page);
+        host.Parameters = new(parameters);
+        var carousel = (GettingStartedCarousalViewModel)host.Get<GettingStartedCarousal>().BindingContext;
+        await TestHost.Until(() => carousel.CarouselPageNo == "02 / 02");
+        Assert.Equal(lessons.LearningDetails[1].Name, carousel.CarouselHeading);
+    }
+
+    [Fact]
     public async Task Settings_StartPageAndSelectedMachineKeptInPreferences()
     {
         var host = new RecordingHost();
