@@ -18,7 +18,7 @@ public partial class CanvasPageViewModel : BaseViewModel
 
         try
         {
-            if (data is MenuItemGroup menuItem)
+            if (data is MenuItemGroup menuItem && !IsHomeButtonAction(menuItem))
             {
                 // A blocked save returns before any selection state changes, so the menu stays as
                 // it was.

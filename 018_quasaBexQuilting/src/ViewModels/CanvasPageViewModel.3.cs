@@ -187,6 +187,7 @@ public partial class CanvasPageViewModel : INavigationParameterReceiver
 	partial void OnIsModifySashingEnabledChanged(bool value) => SetLayout(l => l.ShowSashing = value);
 	partial void OnBorderWidthChanged(double value) => SetLayout(l => l.BorderWidth = value);
 	partial void OnSashingWidthChanged(double value) => SetLayout(l => l.SashingWidth = value);
+	partial void OnUnitsChanged(MeasurementUnits value) { if (ProjectFile is not null) ProjectFile.Header.MeasurementUnits = value; }
 
 	private void SetLayout(Action<QuiltLayout> change)
 	{

@@ -12,15 +12,14 @@ namespace quasaBex.Quilting.Views.Popup;
 public partial class QuiltBlockDesignLayout : Mopups.Pages.PopupPage, IDisposable
 {
     /// <summary>
-    /// Set after InitializeComponent, so XAML bindings do not resolve against this property unless
-    /// BindingContext is assigned elsewhere.
+    /// Set after InitializeComponent, together with BindingContext, so the XAML bindings resolve against it.
     /// </summary>
     public QuiltblockDesignViewModel QuiltBlockDesignVM { get; set; }
     public QuiltBlockDesignLayout(QuiltblockDesignViewModel quiltblockdesignvm)
     {
         InitializeComponent();
 
-        QuiltBlockDesignVM = quiltblockdesignvm;
+        BindingContext = QuiltBlockDesignVM = quiltblockdesignvm;
 
         // The handler is never detached, so the view model keeps this page alive as long as it
         // lives.
