@@ -1,13 +1,21 @@
+using System.Reflection;
+using CommunityToolkit.Mvvm.Input;
+using Cyvarix.Crafting.Models;
+using Cyvarix.Crafting.ViewModels;
 using MauiHost;
+using Mopups.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Services;
 using quasaBex.Quilting.Enums;
+using quasaBex.Quilting.Helpers;
 using quasaBex.Quilting.Models;
 using quasaBex.Quilting.Models.Quilt;
 using quasaBex.Quilting.Services.Interfaces;
 using quasaBex.Quilting.ViewModels;
 using quasaBex.Quilting.Views;
+using quasaBex.Quilting.Views.Controls;
+using quasaBex.Quilting.Views.Popup;
 using SkiaSharp;
 using SkiaSharp.Views.Maui.Controls;
 
@@ -190,6 +198,78 @@ public class QuiltingJobTests
             var (_, route, parameters) = recorded.Navigations.Last();
             Assert.Equal(SendToCraftingAnimationPageViewModel.CraftingProjectRoute, route);
             Assert.Equal(preview.CraftingDocuments, Assert.IsType<List<CraftingDocumentNS.ICraftingDocument>>(parameters[SendToCraftingAnimationPageViewModel.DocumentsParameter]));
+            await Shell.Current.GoToAsync("//DummyRootPage"); // back to the app's root for the next test
+        });
+    }
+
+    [Fact]
+    public async Task A_quilt_laid_out_in_centimetres_from_the_quilting_tile_is_saved_and_cut_in_centimetres()
+    {
+        var app = await TestHost.App;
+        await app.InvokeAsync(async () =>
+        {
+            // The quilting tile of the home (its view model marks the session logged in: undone for the other tests).
+            bool loggedIn = Preferences.Default.ContainsKey(SewnetHomePageViewModel.LoggedIn);
+            var sewnetHome = app.Services.GetRequiredService<SewnetHomePageViewModel>();
+            if (!loggedIn)
+                Preferences.Default.Remove(SewnetHomePageViewModel.LoggedIn);
+            await ((IAsyncRelayCommand<SewnetSpaceModel>)sewnetHome.GoToSewnetSpace).ExecuteAsync(sewnetHome.SewnetSpaces.Single(s => s.Image == FontIcons.Quilt_app_48));
+            await ((QuiltingHomePageViewModel)Assert.IsType<QuiltingHomePage>(Shell.Current.CurrentPage).BindingContext).NewQuiltCommand.ExecuteAsync(null);
+            var page = Assert.IsType<QuiltingCanvasPage>(Shell.Current.CurrentPage);
+            var vm = (CanvasPageViewModel)page.BindingContext;
+            vm.GetData(); // as its first paint does
+            var popups = app.Services.GetRequiredService<IPopupNavigation>();
+            void Press(MenuButtons button) => ((IButtonController)page.FindByName<VerticalStackLayout>("SideMenu").Children.OfType<SideMenuButton>()
+                .Single(b => ((MenuItemGroup)b.BindingContext).IconParameter == button)).SendClicked();
+            void Tap(View view) => typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(view.GestureRecognizers.OfType<TapGestureRecognizer>().Single(), [view, null]);
+
+            // The lap quilt template (sashing 1, border 2), centimetres, then 36 x 47 typed into the size cards: 3 x 4 blocks.
+            Press(MenuButtons.Templates);
+            var templates = (QuiltTemplatesPopupViewModel)popups.PopupStack.Last().BindingContext;
+            templates.SelectedQuiltAsyncCommand.Execute(templates.QuiltLayouts.Single(l => l.QuiltName == "Lap quilt"));
+            await templates.ConfirmPreQuiltCommand.ExecuteAsync(null);
+            Tap((View)page.GetVisualTreeDescendants().OfType<QuiltDetailsView>().Single().FindByName<VerticalStackLayout>("UnitsView").Children.Single(r => ((ViewOptions)((View)r).BindingContext).Name == "Centimeter"));
+            foreach (var (card, size) in page.GetVisualTreeDescendants().OfType<DimensionsCard>().Zip(["36", "47"]))
+            {
+                var entry = card.FindByName<Entry>("DimensionEntry");
+                ((IView)entry).IsFocused = true;
+                entry.Text = size;
+                ((IView)entry).IsFocused = false;
+            }
+            Assert.Equal((3, 4, 36d, 47d, MeasurementUnits.Centimeter), (vm.ProjectFile.Layout.Columns, vm.ProjectFile.Layout.Rows, vm.QuiltWidth, vm.QuiltHeight, vm.Units));
+
+            // The four-patch tile of the block design popup, then OK.
+            Press(MenuButtons.BlockDesign);
+            await TestHost.Until(() => popups.PopupStack.Count == 1);
+            var blockPopup = Assert.IsType<QuiltBlockDesignLayout>(popups.PopupStack.Last());
+            var tiles = blockPopup.FindByName<FlexLayout>("QuiltBlocksItemsLayout").Children.Cast<Grid>().ToList();
+            Assert.Equal(3, tiles.Count);
+            Tap((View)tiles.Single(t => ((QuiltBlockItem)t.BindingContext).QuiltBlock.Id == "four-patch").Children[0]);
+            ((IButtonController)blockPopup.GetVisualTreeDescendants().OfType<Button>().Single(b => b.AutomationId == "AutomationId_QuiltBlock_OK")).SendClicked();
+            await TestHost.Until(() => popups.PopupStack.Count == 0);
+            Assert.All(vm.QuiltProjectData.QuiltAreas.Where(a => a.Type == QuiltAreaItemType.Block), a => Assert.Equal("four-patch", a.Block.QuiltBlock.Id));
+
+            // Saved with centimetres in its header; Home goes back to the quilting home, which lists it.
+            vm.QuiltProjectName = "Centimetre quilt";
+            Press(MenuButtons.Save);
+            await TestHost.Until(() => File.Exists(vm.QuiltFilePath ?? ""));
+            var saved = await app.Services.GetRequiredService<IRecentsService>().LoadAsync(vm.QuiltFilePath);
+            Assert.Equal((MeasurementUnits.Centimeter, 36d, 47d), (saved.Header.MeasurementUnits, saved.Layout.Width, saved.Layout.Height));
+            Press(MenuButtons.Home);
+            await TestHost.Until(() => Shell.Current.CurrentPage is QuiltingHomePage home
+                && ((QuiltingHomePageViewModel)home.BindingContext).RecentQuilts.Any(q => q.ProjectName == "Centimetre quilt" && q.MeasurementUnits == MeasurementUnits.Centimeter));
+
+            // Send to crafting: the four-patch squares of 5 cm are cut at 50 mm.
+            await app.Services.GetRequiredService<INavigationService>().NavigateAsync(nameof(SendToCraftingOverview), new() { [CanvasPageViewModel.QuiltFilePathParameter] = vm.QuiltFilePath });
+            var overview = Assert.IsType<SendToCraftingOverviewViewModel>(Shell.Current.CurrentPage.BindingContext);
+            var blocks = overview.SendToCraftingPieces.Single(p => p.QuiltAreaType == QuiltAreaItemType.Block);
+            blocks.IsChecked = true;
+            await overview.NextCommand.ExecuteAsync(null);
+            var preview = Assert.IsType<SendToCraftingPreviewViewModel>(Shell.Current.CurrentPage.BindingContext);
+            var bounds = preview.CraftingDocuments.SelectMany(d => d.Elements).Select(e => CraftingDocumentNS.CraftingExtensions.getElementBounds(e).Value).ToList();
+            Assert.Equal(4 * 12, bounds.Count);
+            Assert.All(bounds, b => Assert.Equal((50, 50), (b.Width, b.Height)));
             await Shell.Current.GoToAsync("//DummyRootPage"); // back to the app's root for the next test
         });
     }
