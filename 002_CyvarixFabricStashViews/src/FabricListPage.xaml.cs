@@ -20,6 +20,12 @@ public partial class FabricListPage : BasePage, IDisposable
         BindingContext = ViewModel = viewModel;
     }
 
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ViewModel.LoadAsync();
+    }
+
     /// <summary>
     /// Finalizer path passes false; the same flag guard applies, so repeated calls are harmless.
     /// </summary>

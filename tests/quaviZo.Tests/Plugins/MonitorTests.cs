@@ -2,6 +2,7 @@ using System.Reflection;
 using Cyvarix.Crafting.Services;
 using quasaBex.App.Shared.Services;
 using quasaBex.Monitor.ViewModels;
+using quasaBex.Monitor.Views;
 
 namespace quaviZo.Tests.Plugins;
 
@@ -30,12 +31,12 @@ public class MonitorTests
     static MachineStatus Status(string state, string blockId, long blockStitch, long designStitch) => new()
     {
         CurrentState = state, Mode = "embroidery-stitchout", ColorBlockId = blockId, ColorBlockStitchNumber = blockStitch, DesignStitchNumber = designStitch,
-        ColorBlocks = new() { new ColorBlock { Index = 0, Id = "d:0", NumStitches = 100 }, new ColorBlock { Index = 1, Id = "d:1", NumStitches = 200 } },
+        ColorBlocks = new() { new ColorBlock { Index = 0, Id = "d:0", NumStitches = 100, ThreadName = "Red" }, new ColorBlock { Index = 1, Id = "d:1", NumStitches = 200, ThreadName = "Blue" } },
     };
 
     /// <summary>
     /// The monitor lists the machines that can report a sewable, shows the colour blocks' progress of the
-    /// selected one and, when the machine stops for a thread change, opens the status dialog.
+    /// selected one, named by their threads, and, when the machine stops for a thread change, opens the status dialog.
     /// </summary>
     [Fact]
     public async Task ListsMachinesShowsBlockProgressAndOpensThreadChangeDialog()
@@ -51,12 +52,14 @@ public class MonitorTests
         vm.ScrollToEventEvent += (_, e) => scrolledTo.Add(e.index);
         try
         {
-            await UiThreadRun(vm.Initialize);
+            var page = await TestHost.App.Result.InvokeAsync(() => new MonitorPage(vm));
             await TestHost.Until(() => !vm.BeforeGettingMachines);
             Assert.Equal("emb", Assert.Single(vm.Machines).clientId);
 
             await UiThreadRun(() => vm.SelectMachine.Execute(vm.Machines[0]));
             await TestHost.Until(() => vm.ColorBlockVMs.Count == 2 && vm.Status != null);
+            var labels = await TestHost.App.Result.InvokeAsync(() => page.FindByName<StackLayout>("ColorBlocks").GetVisualTreeDescendants().OfType<Label>().Select(l => l.Text).ToList());
+            Assert.Equal(["Red", "Blue"], labels);
             Assert.Equal((0.5, true, 0.0, false), (vm.ColorBlockVMs[0].Progress, vm.ColorBlockVMs[0].IsInProgress, vm.ColorBlockVMs[1].Progress, vm.ColorBlockVMs[1].IsComplete));
             Assert.Empty(calls.Calls);
 

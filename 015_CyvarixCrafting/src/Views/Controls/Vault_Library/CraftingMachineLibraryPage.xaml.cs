@@ -54,6 +54,7 @@ namespace Cyvarix.Crafting.Views.Controls.Vault_Library
             // Loading runs again on every appearance, so the spinner bound to IsBusy can show each
             // time the page returns to view.
             await _viewModel.InitializeAsync();
+            await _viewModel.SetUpLeftPanel();
         }
 
         protected override void OnDisappearing()
