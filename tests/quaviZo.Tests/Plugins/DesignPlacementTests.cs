@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using System.Runtime.InteropServices;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
@@ -6,6 +7,7 @@ using Cyvarix.Crafting.Views;
 using Microsoft.Extensions.DependencyInjection;
 using OpenCvSharp;
 using quasaBex.DesignPlacement.Services;
+using quaviZo.Tests.Server;
 using SkiaSharp;
 using SkiaSharp.Views.Maui.Controls;
 using Point = OpenCvSharp.Point;
@@ -83,6 +85,64 @@ public class DesignPlacementTests
         Assert.True(frame.Red < 90 && frame.Blue < 90, frame.ToString()); // the hoop's own edge, not a crop inside it
         Assert.True(left.Red > 180 && left.Blue < 80, left.ToString());
         Assert.True(right.Blue > 180 && right.Red < 80, right.ToString());
+        File.Delete(path);
+    }
+}
+
+/// <summary>
+/// Design placement against the server stand-in: its machine is listed, the help page has its five animations, the
+/// remote config offers that machine's two hoops, and the picture placed in the photo's hoop is sent to the machine.
+/// </summary>
+public class DesignPlacementServerTests(StandIn server) : IClassFixture<StandIn>
+{
+    [Fact]
+    public async Task The_listed_machine_is_offered_its_hoops_and_sent_the_placed_design()
+    {
+        if (RuntimeInformation.ProcessArchitecture != Architecture.X64) return;
+        await server.Client.PutAsJsonAsync("/standin/machines/E1", new { name = "Sewing room", productId = "68026787", AcceptedMessages = new[] { new { Id = "load-embedded-hoop-background" } } });
+        var host = new RecordingHost();
+        await host.Get<IApi>().RegisterAsync("Dee", "Placer", "dee@test.local", "Secret#123", "Secret#123");
+        var list = host.Get<DesignPlacementMachineListPageViewModel>();
+        await list.OnNavigatedTo(new());
+        await list.OnNavigatedFrom(quasaBex.App.Shared.Services.NavigationType.Pop);
+        var machine = Assert.Single(list.Machines);
+        await list.DesignPlacementHelpPageCommand.ExecuteAsync(null);
+        Assert.Equal(5, host.Get<DesignPlacementHelpPageViewModel>().Intro.Count(i => i.Animation != null));
+
+        var path = Path.Combine(Path.GetTempPath(), $"hoop-{Guid.NewGuid():N}.jpg");
+        using (var photo = new Mat(480, 640, MatType.CV_8UC3, new Scalar(150, 160, 170)))
+        {
+            Cv2.Polylines(photo, new[] { new[] { new Point(120, 90), new Point(520, 130), new Point(500, 420), new Point(90, 390) } }, true, new Scalar(30, 30, 30), 14, LineTypes.AntiAlias);
+            Cv2.ImWrite(path, photo);
+        }
+        host.Parameters = new() { ["ImagePath"] = path, [nameof(MachineDescription)] = machine };
+        var vm = host.Get<DesignPlacementPageViewModel>();
+        var app = await TestHost.App;
+        var page = await app.InvokeAsync(() => new DesignPlacementPage(vm));
+        await TestHost.Until(() => vm.Corners?.Length == 4);
+        await vm.SelectHoopPopupPageCommand.ExecuteAsync(null);
+        host.Parameters = new(host.Navigations[^1].Parameters);
+        var picker = host.Get<SelectHoopPopupPageViewModel>();
+        await picker.InitializeAsync();
+        Assert.Equal(["240 x 150 mm", "100 x 100 mm"], picker.Hoops.Select(h => h.Size));
+        picker.Selected.Execute(picker.Hoops.First());
+        await vm.OnNavigatedTo(new(host.Navigations[^1].Parameters));
+        await app.InvokeAsync(() =>
+        {
+            var canvas = page.FindByName<SKCanvasView>("canvasView");
+            (canvas.WidthRequest, canvas.HeightRequest) = (640, 480);
+            canvas.InvalidateSurface();
+            ((IButtonController)page.FindByName<ImageButton>("next")).SendClicked();
+            return 0;
+        });
+
+        host.Parameters = new(Assert.Single(host.Navigations, n => n.Page == "DesignPlacementFinalPreviewPage").Parameters);
+        var preview = host.Get<DesignPlacementFinalPreviewPageViewModel>();
+        await preview.InitializeAsync();
+        await preview.SendImage.ExecuteAsync(null);
+        var sent = await server.Client.GetStringAsync("/standin/machines/E1/messages");
+        Assert.Contains("load-embedded-hoop-background", sent);
+        Assert.Contains("240x150", sent);
         File.Delete(path);
     }
 }
