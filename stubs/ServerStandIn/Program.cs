@@ -10,7 +10,9 @@
 //    fabric-materials), design and font library (api/v1/categories, [designs/|fonts/]search, designs/{sku}, fonts/{sku};
 //    a design file is refused with 403), support requests (api/v2/accounts/email/support, recorded);
 //  - update checks ([qa/]updatecheck/{product}/): the newest file DIR/updatecheck/{product}/<version>.<ext>
-//    is offered when it is newer than the version asked about (SVER or version), otherwise 204;
+//    (versions compared by their numbers) is offered when it is newer than the version asked about (SVER or
+//    version), otherwise 204; DIR/updatecheck/{product}/languages.json ({"en": {"order": 1, "english_name":
+//    "English"}, ...}) is answered as its "languages", each with that file's url, newer or not;
 //  - download hosts: any other GET is answered with the file of that path under the folder given with
 //    --files (image zip, manuals, .jos and icon tar, firmware, font packs, ProductList.json, plan details);
 //    DIR/library.json, if present, replaces the built-in library catalogue.
@@ -25,6 +27,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -363,8 +366,9 @@ app.MapPost("/api/v2/accounts/email/support", async (HttpRequest r) =>
 // Update checks: app (uwp), font packs (cfonts) and firmware (any other product).
 static int CompareVersions(string a, string b)
 {
-    var x = a.Split('.', '-', '_');
-    var y = b.Split('.', '-', '_');
+    // The numbers in each, in turn: "2.500" is newer than "V2.400".
+    var x = Regex.Matches(a, @"\d+").Select(m => m.Value).ToArray();
+    var y = Regex.Matches(b, @"\d+").Select(m => m.Value).ToArray();
     for (var i = 0; i < Math.Max(x.Length, y.Length); i++)
     {
         string p = i < x.Length ? x[i] : "0", q = i < y.Length ? y[i] : "0";
@@ -377,16 +381,24 @@ IResult UpdateCheck(string product, HttpRequest r)
 {
     var folder = files is null ? null : Path.Combine(files, "updatecheck", product);
     var latest = folder is not null && Directory.Exists(folder)
-        ? Directory.GetFiles(folder).Select(Path.GetFileName).Order(Comparer<string>.Create((a, b) => CompareVersions(Path.GetFileNameWithoutExtension(a), Path.GetFileNameWithoutExtension(b)))).LastOrDefault()
+        ? Directory.GetFiles(folder).Select(Path.GetFileName).Where(f => f != "languages.json").Order(Comparer<string>.Create((a, b) => CompareVersions(Path.GetFileNameWithoutExtension(a), Path.GetFileNameWithoutExtension(b)))).LastOrDefault()
         : null;
     if (latest is null) return Results.NoContent();
     var version = Path.GetFileNameWithoutExtension(latest);
     var asked = r.Query["SVER"].FirstOrDefault() ?? r.Query["version"].FirstOrDefault();
-    if (!string.IsNullOrEmpty(asked) && CompareVersions(asked, version) >= 0) return Results.NoContent();
     var url = $"{r.Scheme}://{r.Host}/updatecheck/{product}/{Uri.EscapeDataString(latest)}";
-    return J(product is "uwp" or "cfonts"
+    // The served firmware's languages, from languages.json beside it, each with that firmware's url; told also
+    // when the version asked about is the newest.
+    var languagesFile = Path.Combine(folder, "languages.json");
+    var languages = File.Exists(languagesFile) ? JsonNode.Parse(File.ReadAllText(languagesFile))!.AsObject() : null;
+    foreach (var language in languages ?? new JsonObject()) language.Value!["url"] = url;
+    if (!string.IsNullOrEmpty(asked) && CompareVersions(asked, version) >= 0)
+        return languages is null ? Results.NoContent() : J(new Dictionary<string, object> { ["languages"] = languages });
+    var answer = product is "uwp" or "cfonts"
         ? new Dictionary<string, object> { ["download-url"] = url, ["version-number"] = version }
-        : new Dictionary<string, object> { ["version-numbers"] = new[] { version }, ["download-urls"] = new[] { url } });
+        : new Dictionary<string, object> { ["version-numbers"] = new[] { version }, ["download-urls"] = new[] { url } };
+    if (languages is not null) answer["languages"] = languages;
+    return J(answer);
 }
 app.MapGet("/updatecheck/{product}", UpdateCheck);
 app.MapGet("/qa/updatecheck/{product}", UpdateCheck);
