@@ -20,7 +20,7 @@ public class SewingAssistantJobsTests
     {
         var host = new RecordingHost();
         var machines = host.Get<IMachineRepository>();
-        Assert.Equal(3, (await machines.GetAll()).Count);
+        Assert.Equal(4, (await machines.GetAll()).Count);
         Assert.Equal(1, (await host.Get<ITableVersionsRepository>().GetByTableName("Machine")).VersionNumber);
 
         // A local database older than the package: its machine rows differ and the user selected one.
@@ -61,7 +61,7 @@ public class SewingAssistantJobsTests
         }
         var vm = host.Get<MachineListViewModel>();
         await TestHost.Until(() => !vm.IsLoading);
-        Assert.Equal(3, vm.MachineList.Count);
+        Assert.Equal(4, vm.MachineList.Count);
 
         await vm.FilterMachineCommand.ExecuteAsync("Maker B");
         Assert.Equal(new[] { "Sample Serger 3" }, vm.MachineData.Select(m => m.Name));

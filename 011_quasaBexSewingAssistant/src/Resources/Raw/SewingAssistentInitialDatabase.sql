@@ -43,7 +43,8 @@ SELECT column1, 1, '', 0 FROM (VALUES ('Machine'), ('Fabric'), ('FAQ'), ('Learni
 INSERT INTO Machine VALUES
  ('68027682', 'Sample Computerized 1', 'SC1', 'Maker A', 'Computerized sewing machine', 'sc1.png', 0, 'sc1_thumb.png', '', '', '[{"FileName":"sc1_manual.pdf","Folder":"","LanguageCode":"en"}]', ''),
  ('68027376', 'Sample Mechanical 2', 'SM2', 'Maker A', 'Mechanical sewing machine', 'sm2.png', 0, 'sm2_thumb.png', '', '', '', ''),
- ('68030001', 'Sample Serger 3', 'SS3', 'Maker B', 'Serger', 'ss3.png', 0, 'ss3_thumb.png', '', '', '', '');
+ ('68030001', 'Sample Serger 3', 'SS3', 'Maker B', 'Serger', 'ss3.png', 0, 'ss3_thumb.png', '', '', '', ''),
+ ('68026787', 'Sample Project Reader 4', 'PR4', 'Maker A', 'Sewing machine with step-by-step projects', 'pr4.png', 0, 'pr4_thumb.png', '', '', '', '');
 INSERT INTO Fabric VALUES ('WovenMedium', 'Woven', 'Cotton and linen', '', 'woven.png', 1), ('StretchLight', 'Knit', 'Jersey and stretch', '', 'knit.png', 2);
 INSERT INTO Technique VALUES ('T1', 'Straight seam', 'Join two layers', 'seam.png', 'seam_24'), ('T2', 'Hem', 'Finish an edge', 'hem.png', 'hem_24');
 INSERT INTO TechniqueDetails VALUES
@@ -57,8 +58,8 @@ INSERT INTO FAQ VALUES ('Q1', 'Thread breaks', '[{"Video":"","Steps":"Rethread t
  ('Q2', 'Needle skips stitches', '[{"Video":"","Steps":"Change the needle."}]', '', 'q2.png', 'q2.png', 2, 'needle,skip');
 INSERT INTO Learning VALUES ('L1', 'Threading', 'Thread the machine', '[{"Video":"","Steps":"Follow the thread guides."}]', '', 'l1.png', 'l1.png', '', 'Set up Machine'),
  ('L2', 'Bobbin', 'Wind the bobbin', '[{"Video":"","Steps":"Wind and insert the bobbin."}]', '', 'l2.png', 'l2.png', '', 'Set up Machine');
-INSERT INTO MachineFabric VALUES ('68027682', 'WovenMedium'), ('68027682', 'StretchLight'), ('68027376', 'WovenMedium');
-INSERT INTO MachineTechnique VALUES ('68027682', 'T1'), ('68027682', 'T2'), ('68027376', 'T1');
+INSERT INTO MachineFabric VALUES ('68027682', 'WovenMedium'), ('68027682', 'StretchLight'), ('68027376', 'WovenMedium'), ('68026787', 'WovenMedium');
+INSERT INTO MachineTechnique VALUES ('68027682', 'T1'), ('68027682', 'T2'), ('68027376', 'T1'), ('68026787', 'T1');
 INSERT INTO MachineAccessory VALUES ('68027682', 'A1'), ('68027682', 'A2');
 INSERT INTO MachineStitch VALUES ('68027682', 'S1'), ('68027682', 'S2');
 INSERT INTO MachinePartList VALUES ('68027682', 'P1');
