@@ -426,6 +426,11 @@ public partial class HomePage : BasePage
             mainTab.IsVisible = false;
             contentRow.Children.Clear();
             contentRow.Children.Add(_projectCategoryView.Value);
+            // The category's subcategories load as tabs (a selected tab loads its list); without tabs
+            // the category's own list loads.
+            _projectCategoryViewModel.SelectedMainCategoryTabID = args.SelectedItem.ID;
+            if (await _projectCategoryViewModel.LoadSubcategoryTabs(args.SelectedItem.ID) == 0)
+                await _projectCategoryViewModel.LoadProjects(args.SelectedItem.ID, _projectCategoryViewModel.SelectedFabric);
             // A fabric popup is shown only for categories that need a fabric choice. A null
             // TabName is passed as an empty string.
             if (_projectInformationProvider.IsCategoryRequiringFabricChoice(args.SelectedItem.ID, args.SelectedItem.TabName ?? ""))

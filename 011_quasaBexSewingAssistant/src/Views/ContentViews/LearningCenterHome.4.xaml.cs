@@ -18,7 +18,7 @@ public partial class LearningCenterHome
     public event EventHandler<LearningCenterHomeChangedEventArgs> ProjectUserTapped;
     public event EventHandler<EventArgs> CoachMarkDismissed;
 
-    private DataTemplate CreateTileTemplate() => new DataTemplate(CreateLearningCenterTabTemplate);
+    private Grid CreateTileTemplate() => CreateLearningCenterTabTemplate();
 
     private void LearningCenterTab_Tapped(object sender, EventArgs e)
     {

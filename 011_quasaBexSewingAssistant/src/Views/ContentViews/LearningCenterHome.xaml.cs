@@ -18,9 +18,10 @@ public partial class LearningCenterHome : ContentView
     private TransparentOverlay transparentOverlay;
     private CoachMark coachmark;
 
-    public LearningCenterHome()
+    public LearningCenterHome(LearningCenterViewModel learningCenterViewModel)
     {
         InitializeComponent();
+        BindingContext = learningCenterViewModel;
     }
 
     private void InitializeComponent()
