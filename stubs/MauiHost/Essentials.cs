@@ -13,6 +13,7 @@ public static partial class HeadlessPlatform
     /// <summary>Where Preferences, SecureStorage, AppData and Cache are kept (default ~/.quaviZo).</summary>
     public static string DataFolder { get; private set; }
     public static HostDisplay Display { get; } = new();
+    public static HostDeviceInfo Device { get; } = new();
     public static HostAppInfo AppInfo { get; } = new();
     /// <summary>Launcher, Browser and Share: records and prints what it is asked to open.</summary>
     public static HostLauncher Launcher { get; } = new();
@@ -23,7 +24,7 @@ public static partial class HeadlessPlatform
         Set(typeof(Preferences), new FileStore(Path.Combine(DataFolder, "preferences.json")));
         Set(typeof(SecureStorage), new FileStore(Path.Combine(DataFolder, "securestorage.json")));
         Set(typeof(FileSystem), new HostFileSystem(DataFolder));
-        Set(typeof(DeviceInfo), new HostDeviceInfo());
+        Set(typeof(DeviceInfo), Device);
         Set(typeof(DeviceDisplay), Display);
         Set(typeof(Microsoft.Maui.ApplicationModel.AppInfo), AppInfo);
         Set(typeof(Connectivity), new HostConnectivity());
@@ -115,7 +116,8 @@ sealed class HostFileSystem(string dataFolder) : IFileSystem
     public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(Find(filename) != null);
 }
 
-sealed class HostDeviceInfo : IDeviceInfo
+/// <summary>A desktop unless set (a test on a tablet sets Tablet).</summary>
+public sealed class HostDeviceInfo : IDeviceInfo
 {
     public string Model => "Headless";
     public string Manufacturer => "MauiHost";
@@ -123,7 +125,7 @@ sealed class HostDeviceInfo : IDeviceInfo
     public string VersionString => Environment.OSVersion.Version.ToString();
     public Version Version => Environment.OSVersion.Version;
     public DevicePlatform Platform { get; } = DevicePlatform.Create(OperatingSystem.IsLinux() ? "Linux" : Environment.OSVersion.Platform.ToString());
-    public DeviceIdiom Idiom => DeviceIdiom.Desktop;
+    public DeviceIdiom Idiom { get; set; } = DeviceIdiom.Desktop;
     public DeviceType DeviceType => DeviceType.Physical;
 }
 
