@@ -33,6 +33,18 @@ public partial class CraftingProject : ContentPage, ITouchCanvasViewHandlerDeleg
       BindingContext = _viewModel = viewModel;
    }
 
+   protected override async void OnAppearing()
+   {
+      base.OnAppearing();
+
+      // The view model is initialized only once.
+      if (!isInitialized)
+      {
+         await _viewModel.InitializeAsync();
+         isInitialized = true;
+      }
+   }
+
    #region
    private SKSvg svgCraftingMat;
    private CraftingProjectViewModel _viewModel;
