@@ -349,6 +349,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             MaterialSizeWidthInMm = SvgCanvasWidth,
             MaterialSizeHeightInMm = SvgCanvasHeight
             };
+        craftingMaterialColorSettings.SetDefaultCraftingMatForMachineSize(_craftingProjectMachine.MachineSize.GetValueOrDefault());
         bool hasCaptureMat;
             {
             hasCaptureMat = CraftingDocument.Elements.OfType<CraftingDocumentNS.ICraftingDocumentImageElement>()

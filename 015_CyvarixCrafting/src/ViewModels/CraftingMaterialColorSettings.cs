@@ -18,14 +18,15 @@ namespace Cyvarix.Crafting.ViewModels
 		}
 
 		/// <summary>
-		/// Whatever machine size is passed in, the method leaves the 24-by-12 landscape mat
-		/// selected.
+		/// The 24-by-12 mat for everybody: landscape where it fits the machine, portrait on a machine
+		/// that takes mats no wider than 12 inches.
 		/// </summary>
 		public void SetDefaultCraftingMatForMachineSize(CraftingMachineSize machineSize)
 		{
-			if (machineSize == CraftingMachineSize._24inch)
+			if (machineSize == CraftingMachineSize._12inch)
 			{
-				this.CraftingMat = CraftingMatItem.keyMat24InchBy12InchLandscape;
+				this.CraftingMat = CraftingMatItem.keyMat24InchBy12InchPortrait;
+				return;
 			}
 
 			// On by default for everybody since we don't know what mat people use.
