@@ -26,6 +26,12 @@ public partial class PrepareCapturePopup : ContentPage
 		BindingContext = viewModel;
 	}
 
+	protected override void OnAppearing()
+	{
+		base.OnAppearing();
+		(BindingContext as ViewModels.PrepareCaptureViewModel)?.Initialize();
+	}
+
 	/// <summary>
 	/// Resolves localized text through the I18n markup extension, without a service provider.
 	/// </summary>
