@@ -623,9 +623,10 @@ namespace CraftingDocumentNS
             if (_widthInMm == 0 || _heightInMm == 0)
             {
                 // For a capture-mat guide, a new document takes the given canvas size rather than
-                // the image size.
+                // the image size, and the guide (the photo of the whole mat) covers it.
                 _widthInMm = canvasWidthInMm;
                 _heightInMm = canvasHeightInMm;
+                result.TransformElement(SKMatrix.CreateScale(canvasWidthInMm / Math.Max(bounds.Width, 1), canvasHeightInMm / Math.Max(bounds.Height, 1)));
             }
             else
             {
