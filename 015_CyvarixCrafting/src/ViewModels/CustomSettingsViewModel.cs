@@ -666,7 +666,7 @@ namespace Cyvarix.Crafting.ViewModels
                     { "IsCustomSaved", true },
                     { "NewMaterialKey", SelectedCraftingMaterial.Key }
                 };
-                closePopupAction?.Invoke((PopupOptions.Ok, parameters));
+                closePopupAction?.Invoke((PopupOptions.Done, parameters));
             }
         }
 

@@ -109,6 +109,7 @@ public class PageFlowTests
             Assert.DoesNotContain(popups.PopupStack, p => p is CustomSettings);
             var saved = Assert.Single(await TestHost.Get<ICraftingMaterialsService>().ReadFromClipDataFile<CraftingMaterialItem>());
             Assert.Equal(("custom - cardboard", "custom-settings", 900, "Blade_60"), (saved.Key, saved.FamilyKey, saved.CutForce, saved.SelectedTool));
+            await TestHost.Until(() => prepare.CraftingMaterialItems.Any(m => m.Key == saved.Key)); // prepare project lists it
         }
         finally
         {
