@@ -54,7 +54,7 @@ public class ProjectReaderSendTests(StandIn server) : IClassFixture<StandIn>
                 // No machine added yet: the sewing assistant tile opens the machine list, where the user adds the reader machine.
                 foreach (var added in await machines.GetSelectedMachines())
                     await machines.UpdateMachine(Assign(added, 0));
-                await app.Services.GetRequiredService<quasaBex.App.Shared.Services.INavigationService>().NavigateAsync("/SewnetHomePage", new()); // where a log-in lands
+                await app.Services.GetRequiredService<quasaBex.App.Shared.Services.INavigationService>().NavigateAsync("/SewnetOnboardingPage", new()); // where a new install lands
                 bool loggedIn = Preferences.Default.ContainsKey(SewnetHomePageViewModel.LoggedIn);
                 var sewnetHome = app.Services.GetRequiredService<SewnetHomePageViewModel>();
                 if (!loggedIn)
