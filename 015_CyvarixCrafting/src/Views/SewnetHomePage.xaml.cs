@@ -40,6 +40,8 @@ public partial class SewnetHomePage : ContentPage
     public SewnetHomePage(SewnetHomePageViewModel sewnetHomePageViewModel, IWalkthroughPreference walkthroughPreference, II18n i18n)
     {
         InitializeComponent();
+        machineCollection.ItemTemplate = CreateMachineTemplate();
+        BindableLayout.SetItemTemplate(sewnetSpaces, new DataTemplate(LoadSewnetSpaceTemplate));
 
         _viewModel = sewnetHomePageViewModel;
         BindingContext = sewnetHomePageViewModel;
