@@ -18,7 +18,8 @@ public abstract class ViewModelBase : ObservableObject
     {
         Analytics = analytics;
         Navigation = nav;
-        NavigateTo = new AsyncRelayCommand<string>(async x => await Navigation.NavigateAsync(x));
+        // A web address is opened in the browser; anything else is a page route.
+        NavigateTo = new AsyncRelayCommand<string>(async x => await (x.StartsWith("https://") || x.StartsWith("http://") ? Browser.OpenAsync(x) : Navigation.NavigateAsync(x)));
     }
 
     protected ViewModelBase(IAnalytics analytics)
