@@ -32,6 +32,7 @@ public static partial class HeadlessPlatform
         Set(typeof(Share), Launcher);
         Set(typeof(Clipboard), new HostClipboard());
         Set(typeof(FilePicker), new HostFilePicker());
+        Set(typeof(Accelerometer), new HostAccelerometer());
         Set(typeof(VersionTracking), null); // MAUI's own, made again over these Preferences when next used
         DependencyService.Register<Microsoft.Maui.Controls.Internals.IFontNamedSizeService, HostFontSizes>();
         UiThread.Install();
@@ -122,7 +123,8 @@ sealed class HostDeviceInfo : IDeviceInfo
     public string Name => Environment.MachineName;
     public string VersionString => Environment.OSVersion.Version.ToString();
     public Version Version => Environment.OSVersion.Version;
-    public DevicePlatform Platform { get; } = DevicePlatform.Create(OperatingSystem.IsLinux() ? "Linux" : Environment.OSVersion.Platform.ToString());
+    // The app's only head is Windows: the host reports what it reports, so the app takes its desktop paths.
+    public DevicePlatform Platform => DevicePlatform.WinUI;
     public DeviceIdiom Idiom => DeviceIdiom.Desktop;
     public DeviceType DeviceType => DeviceType.Physical;
 }
@@ -220,4 +222,27 @@ sealed class HostFilePicker : IFilePicker
 {
     public Task<FileResult> PickAsync(PickOptions options) => Task.FromResult<FileResult>(null);
     public Task<IEnumerable<FileResult>> PickMultipleAsync(PickOptions options) => Task.FromResult(Enumerable.Empty<FileResult>());
+}
+
+/// <summary>A device lying flat and still, screen up: once started, a reading of 1 g on Z at the asked speed.</summary>
+sealed class HostAccelerometer : IAccelerometer
+{
+    Timer timer;
+    public bool IsSupported => true;
+    public bool IsMonitoring => timer != null;
+    public event EventHandler<AccelerometerChangedEventArgs> ReadingChanged;
+    public event EventHandler ShakeDetected { add { } remove { } }
+
+    public void Start(SensorSpeed sensorSpeed)
+    {
+        if (IsMonitoring) throw new InvalidOperationException("Accelerometer has already been started.");
+        var period = TimeSpan.FromMilliseconds(sensorSpeed switch { SensorSpeed.Fastest => 5, SensorSpeed.Game => 20, SensorSpeed.UI => 60, _ => 200 });
+        timer = new Timer(_ => ReadingChanged?.Invoke(this, new(new AccelerometerData(0, 0, 1))), null, TimeSpan.Zero, period);
+    }
+
+    public void Stop()
+    {
+        timer?.Dispose();
+        timer = null;
+    }
 }
