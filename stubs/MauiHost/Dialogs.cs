@@ -39,10 +39,13 @@ public static partial class HeadlessPlatform
     };
 }
 
-/// <summary>A window's services with the platform's dialog handlers added.</summary>
-sealed class WindowServices(IServiceProvider services) : IKeyedServiceProvider
+/// <summary>The app's or a window's services with what the platform adds: its dialog handlers and the embroidery
+/// launcher that the Windows head registers in the app's place.</summary>
+sealed class PlatformServices(IServiceProvider services) : IKeyedServiceProvider
 {
-    public object GetService(Type serviceType) => services.GetService(serviceType);
+    static readonly HostEmbroideryLauncher embroideryLauncher = new();
+    public object GetService(Type serviceType) =>
+        serviceType == typeof(quasaBex.App.Shared.Services.IEmbroideryDesktopLauncher) ? embroideryLauncher : services.GetService(serviceType);
     public object GetKeyedService(Type serviceType, object serviceKey) =>
         HeadlessPlatform.DialogHandler(serviceKey) ?? ((IKeyedServiceProvider)services).GetKeyedService(serviceType, serviceKey);
     public object GetRequiredKeyedService(Type serviceType, object serviceKey) =>

@@ -65,9 +65,9 @@ public sealed class HeadlessApp : IPlatformApplication, IDisposable
             Application.PageDisappearing += OnPageDisappearing;
         }
         HeadlessPlatform.AppInfo.ReadFrom(app.GetType().Assembly);
-        app.Handler = new HostHandler(new MauiContext(appScope));
+        app.Handler = new HostHandler(new MauiContext(new PlatformServices(appScope)));
 
-        var windowContext = new MauiContext(new WindowServices(appScope.CreateScope().ServiceProvider));
+        var windowContext = new MauiContext(new PlatformServices(appScope.CreateScope().ServiceProvider));
         var window = app.CreateWindow(new ActivationState(windowContext));
         Window = window as Window;
         window.Handler = new HostHandler(windowContext);
