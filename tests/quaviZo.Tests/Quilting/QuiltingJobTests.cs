@@ -198,6 +198,9 @@ public class QuiltingJobTests
             var (_, route, parameters) = recorded.Navigations.Last();
             Assert.Equal(SendToCraftingAnimationPageViewModel.CraftingProjectRoute, route);
             Assert.Equal(preview.CraftingDocuments, Assert.IsType<List<CraftingDocumentNS.ICraftingDocument>>(parameters[SendToCraftingAnimationPageViewModel.DocumentsParameter]));
+            // The shown page goes on by itself after its slide (and the page it opens presses the app's click filter): waited out.
+            await TestHost.Until(() => Shell.Current.CurrentPage is not SendToCraftingAnimationPage);
+            await Task.Delay(1100);
             await Shell.Current.GoToAsync("//DummyRootPage"); // back to the app's root for the next test
         });
     }
