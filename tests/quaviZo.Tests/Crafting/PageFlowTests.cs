@@ -27,7 +27,7 @@ public class PageFlowTests
         return app;
     }
 
-    static Task Root(MauiHost.HeadlessApp app) => app.InvokeAsync(() => Shell.Current.GoToAsync("//DummyRootPage"));
+    static Task Root(MauiHost.HeadlessApp app) => app.InvokeAsync(() => Shell.Current.GoToAsync("//DummyRootPage/SewnetOnboardingPage"));
 
     [Fact]
     public async Task Prepare_project_lays_two_shapes_out_on_the_cut_project_and_sends_them_to_the_cutter()

@@ -18,7 +18,7 @@ public class VaultLibraryPageTests(StandIn server) : IClassFixture<StandIn>
         return Assert.IsType<T>(Shell.Current.CurrentPage);
     }
 
-    static Task Back() => TestHost.App.Result.InvokeAsync(() => Shell.Current.GoToAsync("//DummyRootPage"));
+    static Task Back() => TestHost.App.Result.InvokeAsync(() => Shell.Current.GoToAsync("//DummyRootPage/SewnetOnboardingPage"));
 
     [Fact]
     public async Task The_vault_page_lists_the_uploaded_files_as_cards()

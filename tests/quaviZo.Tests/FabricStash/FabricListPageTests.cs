@@ -30,6 +30,6 @@ public class FabricListPageTests(StandIn server) : IClassFixture<StandIn>
             });
             Assert.Equal("Linen", card);
         }
-        finally { await app.InvokeAsync(() => Shell.Current.GoToAsync("//DummyRootPage")); }
+        finally { await app.InvokeAsync(() => Shell.Current.GoToAsync("//DummyRootPage/SewnetOnboardingPage")); }
     }
 }

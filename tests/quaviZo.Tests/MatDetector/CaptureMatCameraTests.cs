@@ -77,7 +77,7 @@ public class CaptureMatCameraTests
         finally
         {
             Environment.SetEnvironmentVariable("QUAVIZO_CAMERA_IMAGE", null);
-            await app.InvokeAsync(() => Shell.Current.GoToAsync("//DummyRootPage")); // back to the app's root for the next test
+            await app.InvokeAsync(() => Shell.Current.GoToAsync("//DummyRootPage/SewnetOnboardingPage")); // where a new install lands, for the next test
             File.Delete(picture);
         }
     }

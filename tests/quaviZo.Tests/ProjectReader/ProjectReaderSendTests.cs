@@ -104,7 +104,7 @@ public class ProjectReaderSendTests(StandIn server) : IClassFixture<StandIn>
             await api.Logout();
             foreach (var added in await machines.GetSelectedMachines())
                 await machines.UpdateMachine(Assign(added, 0));
-            await app.InvokeAsync(() => Shell.Current.GoToAsync("//DummyRootPage"));
+            await app.InvokeAsync(() => Shell.Current.GoToAsync("//DummyRootPage/SewnetOnboardingPage"));
         }
     }
 

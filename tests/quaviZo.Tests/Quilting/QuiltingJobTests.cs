@@ -201,7 +201,7 @@ public class QuiltingJobTests
             // The shown page goes on by itself after its slide (and the page it opens presses the app's click filter): waited out.
             await TestHost.Until(() => Shell.Current.CurrentPage is not SendToCraftingAnimationPage);
             await Task.Delay(1100);
-            await Shell.Current.GoToAsync("//DummyRootPage"); // back to the app's root for the next test
+            await Shell.Current.GoToAsync("//DummyRootPage/SewnetOnboardingPage"); // where a new install lands, for the next test
         });
     }
 
@@ -273,7 +273,7 @@ public class QuiltingJobTests
             var bounds = preview.CraftingDocuments.SelectMany(d => d.Elements).Select(e => CraftingDocumentNS.CraftingExtensions.getElementBounds(e).Value).ToList();
             Assert.Equal(4 * 12, bounds.Count);
             Assert.All(bounds, b => Assert.Equal((50, 50), (b.Width, b.Height)));
-            await Shell.Current.GoToAsync("//DummyRootPage"); // back to the app's root for the next test
+            await Shell.Current.GoToAsync("//DummyRootPage/SewnetOnboardingPage"); // where a new install lands, for the next test
         });
     }
 }
