@@ -301,7 +301,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     public async Task InitializeAsync()
     {
-        InitializeFinish();
+        await Initialize();
     }
 
     private void InitializeFinish()
