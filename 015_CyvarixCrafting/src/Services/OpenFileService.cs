@@ -5,7 +5,7 @@ namespace Cyvarix.Crafting.Services;
 
 /// <summary>
 /// Opens a file in the crafting canvas: a ccm (or eccm content) as a new document, an svg as a document
-/// holding it, an image or pdf through the insert image wizard, which then passes it to the canvas.
+/// holding it, an image or pdf through the canvas, which hands it to the insert image wizard and takes back its result.
 /// </summary>
 public class OpenFileService
 {
@@ -76,13 +76,16 @@ public class OpenFileService
         await OpenImageInCanvas(memory.ToArray(), filename, fileType, filePath, 1, isPdf);
     }
 
-    /// <summary>A pdf goes to the pdf wizard, any other image to the image wizard; they read these four parameters.</summary>
+    /// <summary>The canvas takes the file (ShouldOpenFile): it hands a pdf to the pdf wizard, any other image to the image wizard,
+    /// which read these four parameters and give the result back to the canvas.</summary>
     public Task OpenImageInCanvas(byte[] bytes, string filename, string fileType, string filePath, int pageNumber, bool isPdf) =>
-        _navigation.NavigateAsync(isPdf ? "InsertPDFWizard" : "InsertImageWizardPage", new Dictionary<string, object>
+        _navigation.NavigateAsync(CanvasPage, new Dictionary<string, object>
         {
+            { Models.ConstraintKeys.ShouldOpenFile, true },
+            { "SetNewProjectName", filename },
             { "FileName", filename },
             { "FilePath", filePath },
             { "FileBytes", bytes },
-            { "Type", isPdf ? ViewModels.InsertImageFileType.PDF : ViewModels.InsertImageFileType.JPG },
+            { "Type", isPdf ? ViewModels.InsertImageFileType.PDF : fileType.TrimStart('.').Equals("png", StringComparison.OrdinalIgnoreCase) ? ViewModels.InsertImageFileType.PNG : ViewModels.InsertImageFileType.JPG },
         });
 }
