@@ -1320,6 +1320,9 @@ namespace Cyvarix.Crafting.ViewModels
 
         private void OnRemoveBorder()
         {
+            // Until the advanced tab holds a shape there is no document, so no border to remove.
+            if (craftingDocument == null)
+                return;
             // Groups are split first so the removal sees each border element on its own.
             OnUnGroupElements();
             var creatingBorders = new CraftingBorderAlgorithm
