@@ -1425,6 +1425,13 @@ namespace Cyvarix.Crafting.ViewModels
                 SVGElements = getConvertedPages(),
                 PageNumbers = pages
             };
+            // An image cut to paths hands over its traced outline as svg data, which the canvas
+            // converts to cut paths, as it does a pdf page.
+            if (SelectedRadioButton == SelectedInsertImageEnum.CutToPaths && Type != InsertImageFileType.SVG && Type != InsertImageFileType.EMBEDDEDSVG)
+            {
+                results.Type = InsertImageFileType.SVG;
+                results.FileResult = TraceOutlineAsSvg(TransformedImage);
+            }
             if (CraftingMachineCanvasPageViewModel.IsFromCanvasPage)
             {
                 var navigationParams = new Dictionary<string, object>
@@ -1454,6 +1461,23 @@ namespace Cyvarix.Crafting.ViewModels
         void Close()
         {
             _navigation.GoBackAsync();
+        }
+
+        /// <summary>
+        /// The outlines of the image's opaque pixels from the border tracer, as svg paths in image pixels.
+        /// </summary>
+        static byte[] TraceOutlineAsSvg(SKImage image)
+        {
+            var bitmap = new CraftingDocumentNS.ImageAlgorithms.CraftingBorderAlgorithm().CreateBitmapForBorderImage(image, 0, false, false).Value;
+            var toImage = bitmap.matrix.ToSKMatrix();
+            var paths = new CraftingDocumentNS.ImageAlgorithms.BorderTracerAlgorithm().Convert01BitmapToPathEdges(bitmap.bytes, bitmap.finalWidth, bitmap.finalHeight, int.MaxValue)
+                .Select(edge =>
+                {
+                    using var path = SKPath.ParseSvgPathData(edge.d);
+                    path.Transform(toImage);
+                    return $"<path d=\"{path.ToSvgPathData()}\"/>";
+                });
+            return Encoding.UTF8.GetBytes($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{image.Width}\" height=\"{image.Height}\">{string.Concat(paths)}</svg>");
         }
 
         public Color HelpButtonBackgroundColor => _IsInHelpMode ? AppColors.EmbroideryMenuButtonIconColor : AppColors.GetColor("PanelBackground");
