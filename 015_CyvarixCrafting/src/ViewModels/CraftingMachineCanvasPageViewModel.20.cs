@@ -42,11 +42,12 @@ public partial class CraftingMachineCanvasPageViewModel
         }
     }
 
-    // The insert-line settings OnInsertLine passes to the document; a line needs a CalculatedLineLength above zero.
+    // The insert-line settings OnInsertLine passes to the document. A line is 40 mm long, as the canvas's
+    // cut line (P_Edit_submenu_Update_CutLine).
     public string ForgroundColour { get; set; }
     public string BackgroundColour { get; set; }
     public string LinestyleSelection { get; set; }
-    public float CalculatedLineLength { get; set; }
+    public float CalculatedLineLength { get; set; } = 40.0f;
     public string CraftingPathColor { get; set; }
 
     /// <summary>
