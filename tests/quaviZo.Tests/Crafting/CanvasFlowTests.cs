@@ -1,0 +1,149 @@
+using CommunityToolkit.Mvvm.Input;
+using CraftingDocumentNS;
+using Cyvarix.Crafting.Services;
+using Cyvarix.Crafting.ViewModels;
+using Cyvarix.Crafting.ViewModels.VaultLibrary;
+using MauiHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Controls.Internals;
+using quasaBex.App.Shared.Services;
+
+namespace quaviZo.Tests.Crafting;
+
+/// <summary>The crafting canvas reached from the crafting home through the app's own navigation, shown by the host.</summary>
+public class CanvasFlowTests
+{
+    static HeadlessApp App => TestHost.App.Result;
+    static T Get<T>() => App.Services.GetRequiredService<T>();
+    static Task<T> OnUi<T>(Func<T> read) => App.InvokeAsync(read);
+    static T Shown<T>() where T : class => (Shell.Current.Navigation.ModalStack.LastOrDefault() ?? Shell.Current.CurrentPage)?.BindingContext as T;
+    static Task UntilShown<T>(Func<T, bool> ready) where T : class => TestHost.Until(() => OnUi(() => Shown<T>() is { } vm && ready(vm)));
+    // A press within a second of the app's last one is dropped as a double click (ClickHandler).
+    static Task AfterLastPress() => Task.Delay(1100);
+
+    /// <summary>The crafting home, from the app's root (the units asked on a first visit already chosen).</summary>
+    static async Task AtHome()
+    {
+        await TestHost.App;
+        Preferences.Default.Set("CraftingDefaultDefined", true);
+        await App.InvokeAsync(async () =>
+        {
+            await Shell.Current.Navigation.PopToRootAsync();
+            await Get<INavigationService>().NavigateAsync("CraftingMachineHomePage", new());
+        });
+    }
+
+    /// <summary>What the home does with the file picked on "Open".</summary>
+    static OpenFileService Opener() => new(Get<INavigationService>(), Get<IPageDialogService>(), Get<ICraftingLastUsedColors>(), Get<II18n>());
+
+    /// <summary>A new 12" x 12" project from the home's recent files panel.</summary>
+    static async Task<CraftingMachineCanvasPageViewModel> NewProject()
+    {
+        await AtHome();
+        await App.InvokeAsync(() => ((IAsyncRelayCommand)Get<RecentFilesViewModel>().SmallCanvasSize).ExecuteAsync(null));
+        await UntilShown<CraftingMachineCanvasPageViewModel>(vm => vm.SvgCanvasWidth == 304.8f);
+        return Shown<CraftingMachineCanvasPageViewModel>();
+    }
+
+    static async Task AddElement(CraftingMachineCanvasPageViewModel canvas, string item)
+    {
+        await AfterLastPress();
+        await App.InvokeAsync(() =>
+        {
+            canvas.ToolbarSelectedItemCommand.Execute(canvas.ToolbarItemSource.First(i => i.ItemClassID == "AddElementMenu"));
+            canvas.SubMenuItemCommand.Execute(canvas.SubMenuItemSource.First(i => i.ItemClassID.ToString() == item));
+            return 0;
+        });
+    }
+
+    [Fact]
+    public async Task A_saved_project_reopens_whole_from_the_recent_list()
+    {
+        var canvas = await NewProject();
+        await App.InvokeAsync(() =>
+        {
+            canvas.CraftingDocument.Insert([ElementFactory.CreateCutPathWithSvgPathData("M0,0 L10,0 L10,10 Z", new CraftingDocumentRGB()),
+                ElementFactory.CreateCutPathWithSvgPathData("M20,0 L30,0 L30,10 Z", new CraftingDocumentRGB())], null);
+            return 0;
+        });
+        var name = "Kept " + Guid.NewGuid();
+        HeadlessPlatform.AnswerAlert = r => r.Arguments is PromptArguments ? name : HeadlessPlatform.Dismissed(r);
+        try { await App.InvokeAsync(() => ((IAsyncRelayCommand)canvas.SaveClickCommand).ExecuteAsync(null)); }
+        finally { HeadlessPlatform.AnswerAlert = HeadlessPlatform.Dismissed; }
+
+        await AtHome();
+        var recent = Get<RecentFilesViewModel>();
+        var saved = (await Get<IRecentFilesService>().GetLocalFiles()).First(f => f.Title == name);
+        await AfterLastPress();
+        await App.InvokeAsync(() => { recent.SelectItemCommand.Execute(saved); return ((IAsyncRelayCommand)recent.OpenInCanvasCommand).ExecuteAsync(null); });
+        await UntilShown<CraftingMachineCanvasPageViewModel>(vm => vm != canvas && vm.ProjectName == name);
+        Assert.Equal(2, Shown<CraftingMachineCanvasPageViewModel>().CraftingDocument.Elements.OfType<ICraftingDocumentPathElement>().Count());
+    }
+
+    [Fact]
+    public async Task A_png_opened_from_the_home_and_cut_to_paths_lands_on_the_canvas_as_its_traced_outline()
+    {
+        await AtHome();
+        using var bitmap = new SkiaSharp.SKBitmap(40, 40);
+        bitmap.Erase(SkiaSharp.SKColors.Transparent);
+        using (var draw = new SkiaSharp.SKCanvas(bitmap)) draw.DrawRect(10, 10, 20, 20, new SkiaSharp.SKPaint { Color = SkiaSharp.SKColors.Black });
+        var png = new MemoryStream(SkiaSharp.SKImage.FromBitmap(bitmap).Encode(SkiaSharp.SKEncodedImageFormat.Png, 100).ToArray());
+
+        await App.InvokeAsync(() => Opener().OpenImageInCanvas(png, "square", ".png", "square.png"));
+        await UntilShown<InsertImagePageViewModel>(wizard => wizard.Type == InsertImageFileType.PNG && wizard.Image != null);
+        await App.InvokeAsync(() =>
+        {
+            var wizard = Shown<InsertImagePageViewModel>();
+            wizard.RadioButtonCommand.Execute(SelectedInsertImageEnum.CutToPaths);
+            wizard.ApplyInsertImage.Execute(null);
+            return 0;
+        });
+        await UntilShown<CraftingMachineCanvasPageViewModel>(vm => vm.CraftingDocument.Elements.Any());
+        var cut = Assert.Single(Shown<CraftingMachineCanvasPageViewModel>().CraftingDocument.Elements.OfType<ICraftingDocumentPathElement>());
+        Assert.Equal(CraftingPathType.cut, cut.PathType);
+    }
+
+    [Fact]
+    public async Task A_pdf_opened_from_the_home_lands_on_the_canvas_with_its_page()
+    {
+        await AtHome();
+        var builder = new UglyToad.PdfPig.Writer.PdfDocumentBuilder();
+        var page = builder.AddPage(UglyToad.PdfPig.Content.PageSize.A4);
+        page.SetStrokeColor(0, 0, 0);
+        page.DrawRectangle(new UglyToad.PdfPig.Core.PdfPoint(50, 50), 100, 100);
+        var file = Path.Combine(FileSystem.AppDataDirectory, "flow.pdf");
+        File.WriteAllBytes(file, builder.Build());
+
+        await App.InvokeAsync(() => Opener().OpenImageInCanvas(File.OpenRead(file), "flow", ".pdf", file));
+        await UntilShown<InsertImagePageViewModel>(wizard => wizard.Type == InsertImageFileType.PDF && wizard.IsParsingFinished());
+        await App.InvokeAsync(() => { Shown<InsertImagePageViewModel>().ApplyInsertPDF.Execute(null); return 0; });
+        await UntilShown<CraftingMachineCanvasPageViewModel>(vm => vm.CraftingDocument.Elements.OfType<ICraftingDocumentPathElement>().Any());
+    }
+
+    [Fact]
+    public async Task A_basic_shape_is_added_to_the_canvas()
+    {
+        var canvas = await NewProject();
+        var errors = App.Errors.Count;
+        await AddElement(canvas, "insertBasicShape");
+        await UntilShown<CommonShapesViewModel>(shapes => shapes.SampleData.Any());
+        await App.InvokeAsync(() =>
+        {
+            var shapes = Shown<CommonShapesViewModel>();
+            shapes.SelectShapeCommand.Execute(shapes.SampleData.First());
+            shapes.ApplyShapeSelectCommand.Execute(null);
+            return 0;
+        });
+        await UntilShown<CraftingMachineCanvasPageViewModel>(vm => vm.CraftingDocument.Elements.OfType<ICraftingDocumentPathElement>().Any());
+        Assert.Equal(errors, App.Errors.Count);
+    }
+
+    [Fact]
+    public async Task A_line_is_inserted()
+    {
+        var canvas = await NewProject();
+        await AddElement(canvas, "insertHorizontalLine");
+        await TestHost.Until(() => OnUi(() => canvas.CraftingDocument.Elements.OfType<EmbeddedSvgElement>().Any()));
+        Assert.Equal(40, canvas.CraftingDocument.Elements.OfType<EmbeddedSvgElement>().Single().getElementBounds().Value.Width, 1);
+    }
+}
