@@ -583,14 +583,13 @@ namespace Cyvarix.Crafting.Cutter
             }
 
             /// <summary>
-            /// Always closes any current client first; uses the factory port, not the Port
-            /// property.
+            /// Always closes any current client first; reconnects to the port it was made for.
             /// </summary>
             public async Task<bool> Connect()
             {  // connect with some sort of timeout, c'mon now
                 cc.Close();
                 this.MaybeLog(() => $"TCPIPConnection1.CreateTcpClientOrTimeout()");
-                var client = await CreateTcpClientOrTimeout(IPAddress, CutterConnectionFactory.port_number, receiveBufferSize: 16384);
+                var client = await CreateTcpClientOrTimeout(IPAddress, Port, receiveBufferSize: 16384);
                 if (client == null)
                 {
                     this.MaybeLog(() => $"TCPIPConnection1.CreateTcpClientOrTimeout() - null");
