@@ -3,7 +3,7 @@ using Cyvarix.Crafting.ViewModels;
 
 namespace quaviZo.Tests.Server;
 
-public class AccountTests(StandIn server) : IClassFixture<StandIn>
+public class AccountTests : StandInTest
 {
     [Fact]
     public async Task Register_log_out_wrong_password_log_in_and_delete()

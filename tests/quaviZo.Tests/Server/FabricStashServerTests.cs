@@ -4,7 +4,7 @@ using quasaBex.App.Shared.Services;
 
 namespace quaviZo.Tests.Server;
 
-public class FabricStashServerTests(StandIn server) : IClassFixture<StandIn>
+public class FabricStashServerTests : StandInTest
 {
     [Fact]
     public async Task Fabrics_are_listed_added_updated_deleted_and_restored()

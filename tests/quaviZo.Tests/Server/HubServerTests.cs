@@ -4,7 +4,7 @@ using quasaBex.Monitor.ViewModels;
 
 namespace quaviZo.Tests.Server;
 
-public class HubServerTests(StandIn server) : IClassFixture<StandIn>
+public class HubServerTests : StandInTest
 {
     [Fact]
     public async Task Online_machines_and_a_machine_status_reach_the_monitor_page()

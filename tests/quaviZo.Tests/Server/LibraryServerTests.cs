@@ -6,7 +6,7 @@ using MauiHost;
 
 namespace quaviZo.Tests.Server;
 
-public class LibraryServerTests(StandIn server) : IClassFixture<StandIn>
+public class LibraryServerTests : StandInTest
 {
     [Fact]
     public async Task Categories_and_search_are_served_and_the_page_tells_a_protected_design_is_refused()

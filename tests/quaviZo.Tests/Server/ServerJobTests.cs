@@ -18,7 +18,7 @@ using static System.IO.Path;
 namespace quaviZo.Tests.Server;
 
 /// <summary>Issue 15's jobs 2, 4, 6, 7 and 9 against the server stand-in, with the files it serves made here.</summary>
-public class ServerJobTests(StandIn server) : IClassFixture<StandIn>
+public class ServerJobTests : StandInTest
 {
     static async Task<RecordingHost> SignedIn(string email)
     {

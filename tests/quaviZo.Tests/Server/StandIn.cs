@@ -1,13 +1,11 @@
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using quasaBex.App.Shared.Utility;
 
 namespace quaviZo.Tests.Server;
 
 /// <summary>
-/// The server stand-in (stubs/ServerStandIn) as a child process on a free port of 127.0.0.1, with the app's server
-/// setting pointed at it; disposing stops it and clears the setting.
+/// The server stand-in (stubs/ServerStandIn) as a child process on a free port of 127.0.0.1 that it takes itself
+/// and tells on its output, with the app's server setting pointed at it; disposing stops it and clears the setting.
 /// </summary>
 public sealed class StandIn : IDisposable
 {
@@ -18,19 +16,15 @@ public sealed class StandIn : IDisposable
 
     public StandIn()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        Address = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-        listener.Stop();
         var dll = Path.Combine(AppContext.BaseDirectory, "ServerStandIn.dll");
-        _process = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { dll, "--urls", Address, "--files", Files }, RedirectStandardOutput = true });
-        _process.BeginOutputReadLine();
+        _process = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { dll, "--urls", "http://127.0.0.1:0", "--files", Files }, RedirectStandardOutput = true });
+        // Kestrel tells the port it took once it listens ("Now listening on: http://127.0.0.1:PORT").
+        while (Address == null && _process.StandardOutput.ReadLine() is { } line)
+            if (line.IndexOf("Now listening on: ") is >= 0 and var at)
+                Address = line[(at + "Now listening on: ".Length)..].Trim();
+        if (Address == null) throw new InvalidOperationException("the server stand-in did not start");
+        _ = _process.StandardOutput.ReadToEndAsync();
         Client = new HttpClient { BaseAddress = new Uri(Address) };
-        for (var i = 0; ; i++)
-        {
-            try { Client.GetAsync("/api/v1/categories").Result.EnsureSuccessStatusCode(); break; }
-            catch when (i < 200 && !_process.HasExited) { Thread.Sleep(50); }
-        }
         Environment.SetEnvironmentVariable(ServerAddress.Variable, Address);
     }
 
@@ -42,4 +36,11 @@ public sealed class StandIn : IDisposable
         _process.Dispose();
         Client.Dispose();
     }
+}
+
+/// <summary>Each server test has its own stand-in (xunit makes the class anew for each test).</summary>
+public abstract class StandInTest : IDisposable
+{
+    protected readonly StandIn server = new();
+    public void Dispose() => server.Dispose();
 }
