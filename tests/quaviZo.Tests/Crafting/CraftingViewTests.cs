@@ -26,6 +26,14 @@ public class CraftingViewTests
         return 0;
     }));
 
+    /// <summary>What the UI thread (where the views are made) prints; the app's background work prints on to the console.</summary>
+    sealed class UiThreadOutput(TextWriter console) : StringWriter
+    {
+        public override void Write(char value) { if (MauiHost.UiThread.Current.IsUiThread) base.Write(value); else console.Write(value); }
+        public override void Write(char[] buffer, int index, int count) { if (MauiHost.UiThread.Current.IsUiThread) base.Write(buffer, index, count); else console.Write(buffer, index, count); }
+        public override void Write(string value) { if (MauiHost.UiThread.Current.IsUiThread) base.Write(value); else console.Write(value); }
+    }
+
     /// <summary>From the app's services, or made with them (view models the test host does not register); delegates null.</summary>
     static object Make(IServiceProvider services, Type type, int depth = 0)
     {
@@ -47,7 +55,7 @@ public class CraftingViewTests
             await app.InvokeAsync(() =>
             {
                 var console = Console.Out;
-                var written = new StringWriter();
+                var written = new UiThreadOutput(console);
                 Console.SetOut(written); // some constructors catch their faults and only print them
                 try { Make(app.Services, type); }
                 catch (Exception e) { failures.Add($"{type.Name}: {(e as TargetInvocationException)?.InnerException?.Message ?? e.Message}"); }
