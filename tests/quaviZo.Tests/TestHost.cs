@@ -59,6 +59,16 @@ static class TestHost
         return app;
     }
 
+    /// <summary>Presses a button the app guards with its double-click filter (ClickHandler drops a press within a second of
+    /// its last one, which may come from work an earlier test left running): the press waits that second out.</summary>
+    public static async Task Press(System.Windows.Input.ICommand button)
+    {
+        var last = typeof(Cyvarix.Crafting.Utility.ClickHandler).GetField("lastClickTime", BindingFlags.NonPublic | BindingFlags.Instance);
+        while (DateTime.Now - (DateTime)last.GetValue(Cyvarix.Crafting.Utility.ClickHandler.Instance) < TimeSpan.FromMilliseconds(1100))
+            await Task.Delay(25);
+        button.Execute(null);
+    }
+
     /// <summary>Waits for work the view models start without awaiting it and that tells of its end only by its state.</summary>
     public static Task Until(Func<bool> condition) => Until(() => Task.FromResult(condition()));
 

@@ -147,8 +147,7 @@ public class ViewModelJobTests
             var vm = _host.Get<SendToCutterPopupPageViewModel>();
             vm.InitializeAsync();
             await TestHost.Until(() => vm.VisiblePage == SendToCutterPage.InsertTools);
-            await Task.Delay(1100); // a press within a second of the app's last one is dropped as a double click (ClickHandler)
-            vm.StartCommand.Execute(null);
+            await TestHost.Press(vm.StartCommand);
             await TestHost.Until(() => machine.Announced > 0 && machine.Received == machine.Announced);
             // Start, pause, resume: the button's label follows the machine's reported state.
             var label = vm.StartButtonText;

@@ -172,8 +172,7 @@ public class ServerJobTests : StandInTest
             Assert.Equal(("Essential", "Vault space"), (page.SelectedPlan, page.SelectedFeatureList.Single().Title));
             Assert.Equal(("Basic", false), (page.ActivePlan, page.IsSubscribed));
 
-            await Task.Delay(1100); // a press within a second of the app's last one is dropped as a double click (ClickHandler)
-            page.PurchaseCommand.Execute(null);
+            await TestHost.Press(page.PurchaseCommand);
             await TestHost.Until(() => HeadlessPlatform.Alerts.Any(a => a.Title == "Purchase Failed"));
             Assert.Equal(("Basic", false, false), (page.ActivePlan, page.IsSubscribed, Preferences.ContainsKey("Plan")));
         }
