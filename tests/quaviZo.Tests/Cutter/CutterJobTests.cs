@@ -155,12 +155,13 @@ public class CutterJobTests : IDisposable
     [InlineData(true)]
     public async Task A_machine_that_does_not_answer_gives_the_error_path(bool silentListener)
     {
-        // Nothing listening at all, or a listener that takes the connection and never answers.
+        // Nothing listening at all (the port only bound, so no other process takes it meanwhile), or a listener that
+        // takes the connection and never answers.
         var silent = new TcpListener(IPAddress.Loopback, 0);
-        silent.Start();
-        CutterConnectionFactory.port_number = ((IPEndPoint)silent.LocalEndpoint).Port;
-        if (!silentListener)
-            silent.Stop();
+        silent.Server.Bind(silent.LocalEndpoint);
+        if (silentListener)
+            silent.Server.Listen();
+        CutterConnectionFactory.port_number = ((IPEndPoint)silent.Server.LocalEndPoint).Port;
         try
         {
             var clock = Stopwatch.StartNew();
