@@ -18,7 +18,7 @@ using static System.IO.Path;
 namespace quaviZo.Tests.Server;
 
 /// <summary>Issue 15's jobs 2, 4, 6, 7 and 9 against the server stand-in, with the files it serves made here.</summary>
-public class ServerJobTests(StandIn server) : IClassFixture<StandIn>
+public class ServerJobTests : StandInTest
 {
     static async Task<RecordingHost> SignedIn(string email)
     {
@@ -172,8 +172,7 @@ public class ServerJobTests(StandIn server) : IClassFixture<StandIn>
             Assert.Equal(("Essential", "Vault space"), (page.SelectedPlan, page.SelectedFeatureList.Single().Title));
             Assert.Equal(("Basic", false), (page.ActivePlan, page.IsSubscribed));
 
-            await Task.Delay(1100); // a press within a second of the app's last one is dropped as a double click (ClickHandler)
-            page.PurchaseCommand.Execute(null);
+            await TestHost.Press(page.PurchaseCommand);
             await TestHost.Until(() => HeadlessPlatform.Alerts.Any(a => a.Title == "Purchase Failed"));
             Assert.Equal(("Basic", false, false), (page.ActivePlan, page.IsSubscribed, Preferences.ContainsKey("Plan")));
         }
