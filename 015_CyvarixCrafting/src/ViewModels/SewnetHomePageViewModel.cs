@@ -1015,7 +1015,7 @@ public partial class SewnetHomePageViewModel : ViewModelBase, INavigationParamet
                 WeakReferenceMessenger.Default.Register<string>(this, async (recipient, message) =>
                 {
                     var navStack = Shell.Current.Navigation.NavigationStack.ToList();
-                    if (navStack.Any())
+                    if (navStack.LastOrDefault() != null) // the root of Shell's stack is null
                     {
                         if (navStack.Last().GetType() == typeof(SewnetHomePage)
                         || navStack.Last().GetType() == typeof(SewnetHomePage))
