@@ -14,7 +14,11 @@ public class AboutAndUpgradeTests
     {
         var app = await TestHost.App;
         var navigation = app.Services.GetRequiredService<INavigationService>();
-        await app.InvokeAsync(() => navigation.NavigateAsync("AboutPage"));
+        await app.InvokeAsync(async () =>
+        {
+            await Shell.Current.GoToAsync("//DummyRootPage/SewnetOnboardingPage"); // from where a new install lands, whatever an earlier test left shown
+            await navigation.NavigateAsync("AboutPage");
+        });
         await app.InvokeAsync(() =>
         {
             var about = Shell.Current.Navigation.NavigationStack.OfType<AboutPage>().Last();

@@ -5,7 +5,6 @@ using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.ViewModels.VaultLibrary;
 using MauiHost;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Maui.Controls.Internals;
 using quasaBex.App.Shared.Services;
 
 namespace quaviZo.Tests.Crafting;
@@ -50,14 +49,15 @@ public class CanvasFlowTests
         await AfterLastPress();
         await App.InvokeAsync(() =>
         {
-            canvas.ToolbarSelectedItemCommand.Execute(canvas.ToolbarItemSource.First(i => i.ItemClassID == "AddElementMenu"));
+            // The Windows head shows the add menu in the final tool group.
+            canvas.ToolbarSelectedItemCommand.Execute(canvas.FinalToolgroupItemSource.First(i => i.ItemClassID == "AddElementMenu"));
             canvas.SubMenuItemCommand.Execute(canvas.SubMenuItemSource.First(i => i.ItemClassID.ToString() == item));
             return 0;
         });
     }
 
     [Fact]
-    public async Task A_saved_project_reopens_whole_from_the_recent_list()
+    public async Task A_saved_project_reopens_whole_from_its_file()
     {
         var canvas = await NewProject();
         await App.InvokeAsync(() =>
@@ -66,16 +66,14 @@ public class CanvasFlowTests
                 ElementFactory.CreateCutPathWithSvgPathData("M20,0 L30,0 L30,10 Z", new CraftingDocumentRGB())], null);
             return 0;
         });
-        var name = "Kept " + Guid.NewGuid();
-        HeadlessPlatform.AnswerAlert = r => r.Arguments is PromptArguments ? name : HeadlessPlatform.Dismissed(r);
-        try { await App.InvokeAsync(() => ((IAsyncRelayCommand)canvas.SaveClickCommand).ExecuteAsync(null)); }
-        finally { HeadlessPlatform.AnswerAlert = HeadlessPlatform.Dismissed; }
+        // The Windows head saves through the file saver, under the project's name (what its save dialog suggests),
+        // and opens a saved project from its file (the recent list there is the vault's).
+        await App.InvokeAsync(() => { canvas.ProjectName = "Kept " + Guid.NewGuid(); return ((IAsyncRelayCommand)canvas.SaveClickCommand).ExecuteAsync(null); });
+        var (name, file) = (canvas.ProjectName, canvas.FolderPath);
+        Assert.True(File.Exists(file));
 
         await AtHome();
-        var recent = Get<RecentFilesViewModel>();
-        var saved = (await Get<IRecentFilesService>().GetLocalFiles()).First(f => f.Title == name);
-        await AfterLastPress();
-        await App.InvokeAsync(() => { recent.SelectItemCommand.Execute(saved); return ((IAsyncRelayCommand)recent.OpenInCanvasCommand).ExecuteAsync(null); });
+        await App.InvokeAsync(() => Opener().OpenCCMInCanvas(file, name, Path.GetDirectoryName(file), new CraftingEncryptionHelper(Get<ILibSodium>(), Get<IMsnCryptKeys>())));
         await UntilShown<CraftingMachineCanvasPageViewModel>(vm => vm != canvas && vm.ProjectName == name);
         Assert.Equal(2, Shown<CraftingMachineCanvasPageViewModel>().CraftingDocument.Elements.OfType<ICraftingDocumentPathElement>().Count());
     }

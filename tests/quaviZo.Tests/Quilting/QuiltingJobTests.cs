@@ -244,13 +244,13 @@ public class QuiltingJobTests
 
             // The four-patch tile of the block design popup, then OK.
             Press(MenuButtons.BlockDesign);
-            await TestHost.Until(() => popups.PopupStack.Count == 1);
-            var blockPopup = Assert.IsType<QuiltBlockDesignLayout>(popups.PopupStack.Last());
+            await TestHost.Until(() => popups.PopupStack.LastOrDefault() is QuiltBlockDesignLayout); // above any popup an earlier test left
+            var blockPopup = (QuiltBlockDesignLayout)popups.PopupStack.Last();
             var tiles = blockPopup.FindByName<FlexLayout>("QuiltBlocksItemsLayout").Children.Cast<Grid>().ToList();
             Assert.Equal(3, tiles.Count);
             Tap((View)tiles.Single(t => ((QuiltBlockItem)t.BindingContext).QuiltBlock.Id == "four-patch").Children[0]);
             ((IButtonController)blockPopup.GetVisualTreeDescendants().OfType<Button>().Single(b => b.AutomationId == "AutomationId_QuiltBlock_OK")).SendClicked();
-            await TestHost.Until(() => popups.PopupStack.Count == 0);
+            await TestHost.Until(() => !popups.PopupStack.Contains(blockPopup));
             Assert.All(vm.QuiltProjectData.QuiltAreas.Where(a => a.Type == QuiltAreaItemType.Block), a => Assert.Equal("four-patch", a.Block.QuiltBlock.Id));
 
             // Saved with centimetres in its header; Home goes back to the quilting home, which lists it.
