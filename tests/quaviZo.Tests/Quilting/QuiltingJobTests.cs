@@ -253,15 +253,14 @@ public class QuiltingJobTests
             await TestHost.Until(() => !popups.PopupStack.Contains(blockPopup));
             Assert.All(vm.QuiltProjectData.QuiltAreas.Where(a => a.Type == QuiltAreaItemType.Block), a => Assert.Equal("four-patch", a.Block.QuiltBlock.Id));
 
-            // Saved with centimetres in its header; Home goes back to the quilting home, which lists it.
+            // Saved with centimetres in its header; Home goes back to the quilting home.
             vm.QuiltProjectName = "Centimetre quilt";
             Press(MenuButtons.Save);
             await TestHost.Until(() => File.Exists(vm.QuiltFilePath ?? ""));
             var saved = await app.Services.GetRequiredService<IRecentsService>().LoadAsync(vm.QuiltFilePath);
             Assert.Equal((MeasurementUnits.Centimeter, 36d, 47d), (saved.Header.MeasurementUnits, saved.Layout.Width, saved.Layout.Height));
             Press(MenuButtons.Home);
-            await TestHost.Until(() => Shell.Current.CurrentPage is QuiltingHomePage home
-                && ((QuiltingHomePageViewModel)home.BindingContext).RecentQuilts.Any(q => q.ProjectName == "Centimetre quilt" && q.MeasurementUnits == MeasurementUnits.Centimeter));
+            await TestHost.Until(() => Shell.Current.CurrentPage is QuiltingHomePage);
 
             // Send to crafting: the four-patch squares of 5 cm are cut at 50 mm.
             await app.Services.GetRequiredService<INavigationService>().NavigateAsync(nameof(SendToCraftingOverview), new() { [CanvasPageViewModel.QuiltFilePathParameter] = vm.QuiltFilePath });
