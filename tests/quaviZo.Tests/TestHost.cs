@@ -69,6 +69,10 @@ static class TestHost
         button.Execute(null);
     }
 
+    /// <summary>A tap on a view, through its tap recognizer as the platform raises it.</summary>
+    public static void Tap(View view) => typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)
+        .Invoke(view.GestureRecognizers.OfType<TapGestureRecognizer>().Single(), [view, null]);
+
     /// <summary>Waits for work the view models start without awaiting it and that tells of its end only by its state.</summary>
     public static Task Until(Func<bool> condition) => Until(() => Task.FromResult(condition()));
 

@@ -275,9 +275,9 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     async Task<(string? fileName, string? folderPath)> SaveCCMFileToSelectedLocation(string fileId, string fileName, DateTime modifiedDateTime)
     {
         // On Windows the suggested name gets a " (Windows)" suffix before the extension, e.g.
-        // "Card" becomes "Card (Windows)" followed by the crafting extension.
+        // "Card" becomes "Card (Windows)"; the file service adds the crafting extension.
         var appSuffix = Microsoft.Maui.Devices.DeviceInfo.Platform.Equals(Microsoft.Maui.Devices.DevicePlatform.WinUI) ? " (Windows)" : string.Empty;
-        var newFileName = $"{fileName}{appSuffix}.ccm";
+        var newFileName = $"{fileName}{appSuffix}";
         var appFileService = ((Microsoft.Maui.Controls.Element)Microsoft.Maui.Controls.Application.Current).Handler.MauiContext.Services.GetService<IAppFileService>();
         // SaveCCM(true) returns the serialized document that is handed to the picker save; the
         // picker returns null parts when the user cancels.

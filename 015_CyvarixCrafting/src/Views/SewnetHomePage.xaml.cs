@@ -433,6 +433,7 @@ public partial class SewnetHomePage : ContentPage
         // Positions are computed before index 0 is set, so the first placement uses the current
         // layout.
         CalculateCoachMarkPositions();
+        coachmarkSewnetHome.IsVisible = true;
         coachmarkSewnetHome.CoachMarkIndex = 0;
     }
 }

@@ -18,7 +18,7 @@ public class LanguageTests
         public void RestartApp() => Count++;
     }
 
-    /// <summary>The texts of every registered route's page (titles, labels, buttons, placeholders) that are a key of the language tables.</summary>
+    /// <summary>The texts of every registered route's page (titles, labels, buttons, toolbar items, placeholders) that are a key of the language tables.</summary>
     static async Task<List<string>> KeysShownAsync(HeadlessApp host)
     {
         var table = JsonConvert.DeserializeObject<Dictionary<string, string>>(host.Services.GetRequiredService<IRemoteConfig>().GetString("language_default"));
@@ -33,6 +33,7 @@ public class LanguageTests
                     shown.Add($"{route}: {element.GetType().Name}.{property.Name} = {property.GetValue(element)}");
             var children = element is IVisualTreeElement tree ? tree.GetVisualChildren().Cast<object>() : [];
             if (element is Label { FormattedText: not null } label) children = children.Concat(label.FormattedText.Spans);
+            if (element is Page page) children = children.Concat(page.ToolbarItems);
             foreach (var child in children) Walk(route, child);
         }
         foreach (var route in routes.Except(["PDFViewer", "ProductPageView"]))

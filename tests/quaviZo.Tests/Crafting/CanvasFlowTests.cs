@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using CraftingDocumentNS;
+using Cyvarix.Crafting;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.ViewModels.VaultLibrary;
@@ -57,6 +58,33 @@ public class CanvasFlowTests
     }
 
     [Fact]
+    public async Task Each_canvas_tap_of_the_home_opens_its_size_and_capture_mat_reaches_the_device_selection()
+    {
+        // The home's own tap under the label shown, through its gesture recognizer (custom and capture mat guard against double clicks).
+        static Task Tap(string label) => App.InvokeAsync(() => TestHost.Press(new Command(() =>
+            TestHost.Tap((View)Shell.Current.CurrentPage.FindByName<View>("recent_files_view").GetVisualTreeDescendants().OfType<Label>().Single(l => l.Text == label).Parent))));
+
+        // The app writes a mat height first: "12 x 24" is its landscape mat.
+        foreach (var (label, width, height) in new[] { ("12 x 12", 304.8f, 304.8f), ("12 x 24", 609.6f, 304.8f), ("24 x 12", 304.8f, 609.6f), ("24 x 24", 609.6f, 609.6f) })
+        {
+            await AtHome();
+            await Tap(label);
+            await UntilShown<CraftingMachineCanvasPageViewModel>(vm => (vm.SvgCanvasWidth, vm.SvgCanvasHeight) == (width, height));
+        }
+        try
+        {
+            await AtHome();
+            await Tap(Get<II18n>().GetString2(LanguageKeys.crafting_recent_custom_size));
+            await UntilShown<CraftingEmptyCanvasViewModel>(_ => true);
+            await App.InvokeAsync(() => Shell.Current.Navigation.PopModalAsync());
+            await AtHome();
+            await Tap(Get<II18n>().GetString2(LanguageKeys.crafting_title_capture_mat));
+            await UntilShown<CaptureMatDeviceSelectionViewModel>(_ => true);
+        }
+        finally { await App.InvokeAsync(async () => { while (Shell.Current.Navigation.ModalStack.Count > 0) await Shell.Current.Navigation.PopModalAsync(); }); }
+    }
+
+    [Fact]
     public async Task A_saved_project_reopens_whole_from_its_file()
     {
         var canvas = await NewProject();
@@ -68,8 +96,10 @@ public class CanvasFlowTests
         });
         // The Windows head saves through the file saver, under the project's name (what its save dialog suggests),
         // and opens a saved project from its file (the recent list there is the vault's).
-        await App.InvokeAsync(() => { canvas.ProjectName = "Kept " + Guid.NewGuid(); return ((IAsyncRelayCommand)canvas.SaveClickCommand).ExecuteAsync(null); });
+        var kept = "Kept " + Guid.NewGuid();
+        await App.InvokeAsync(() => { canvas.ProjectName = kept; return ((IAsyncRelayCommand)canvas.SaveClickCommand).ExecuteAsync(null); });
         var (name, file) = (canvas.ProjectName, canvas.FolderPath);
+        Assert.Equal(($"{kept} (Windows)", $"{kept} (Windows).ccm"), (name, Path.GetFileName(file)));
         Assert.True(File.Exists(file));
 
         await AtHome();

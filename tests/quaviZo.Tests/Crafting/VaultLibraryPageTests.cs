@@ -1,8 +1,14 @@
+using Cyvarix.Crafting.Models.Library;
 using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels.Vault_Library;
 using Cyvarix.Crafting.ViewModels.VaultLibrary;
+using Cyvarix.Crafting.Views.Controls;
 using Cyvarix.Crafting.Views.Controls.Vault_Library;
 using Cyvarix.Crafting.Views.Controls.VaultLibrary;
+using Cyvarix.Crafting.Views.Modals;
+using MauiHost;
+using Microsoft.Maui.Controls.Internals;
+using Mopups.Interfaces;
 using quasaBex.App.Shared.Services;
 using quaviZo.Tests.Server;
 
@@ -21,7 +27,7 @@ public class VaultLibraryPageTests(StandIn server) : IClassFixture<StandIn>
     static Task Back() => TestHost.App.Result.InvokeAsync(() => Shell.Current.GoToAsync("//DummyRootPage/SewnetOnboardingPage"));
 
     [Fact]
-    public async Task The_vault_page_lists_the_uploaded_files_as_cards()
+    public async Task The_vault_page_lists_the_uploaded_files_as_cards_and_a_tapped_card_is_renamed_and_deleted()
     {
         var host = new RecordingHost();
         await host.Get<IApi>().RegisterAsync("Vera", "Ult", "vera@test.local", "Secret#123", "Secret#123");
@@ -32,8 +38,41 @@ public class VaultLibraryPageTests(StandIn server) : IClassFixture<StandIn>
         Assert.True(await host.Get<IVaultSynchronizeService>().SynchronizeOnDemandAsync());
 
         var page = await Open<CraftingMachineVaultPage>(nameof(CraftingMachineVaultPage));
-        try { await TestHost.Until(() => TestHost.App.Result.InvokeAsync(() => page.GetVisualTreeDescendants().OfType<VaultFilePreviewView>().Any(v => v.BindingContext is FileCardViewModel { Title: "Fern" }))); }
-        finally { await Back(); }
+        var app = TestHost.App.Result;
+        var vm = (CraftingMachineVaultPageViewModel)page.BindingContext;
+        var vault = host.Get<IVault2API>();
+        await vault.InitializeAsync();
+        // A card as the user sees it: the title its label shows.
+        Task<FileCard> Card(string title) => app.InvokeAsync(() => page.GetVisualTreeDescendants().OfType<FileCard>().SingleOrDefault(c =>
+            c.GetVisualTreeDescendants().OfType<Label>().Single(l => l.AutomationId == "automation_UnselectedCard_Title_Label_filecard").Text == title));
+        try
+        {
+            await TestHost.Until(async () => await Card("Fern") != null);
+
+            // A tap on the card selects it (its tap waits 250 ms for a second one) and shows the preview.
+            var card = await Card("Fern");
+            await app.InvokeAsync(() => { TestHost.Tap(card); return 0; });
+            await TestHost.Until(() => vm.SelectedFile is { Title: "Fern", IsSelected: true } && vm.IsPreviewVisible);
+
+            // Rename, answering its prompt: the card and the vault on the server have the new name.
+            HeadlessPlatform.AnswerAlert = request => request.Arguments is PromptArguments ? "Fern leaf" : HeadlessPlatform.Dismissed(request);
+            await app.InvokeAsync(() => { vm.RenameCommand.Execute(null); return 0; });
+            await TestHost.Until(async () => await Card("Fern leaf") != null);
+            Assert.Equal("Fern leaf", Assert.Single((await vault.PerformSearch()).results).name);
+
+            // Delete, pressing Yes in its confirmation: the card is gone, here and on the server.
+            await app.InvokeAsync(() => { vm.DeleteCommand.Execute(null); return 0; });
+            var popups = TestHost.Get<IPopupNavigation>();
+            await TestHost.Until(() => popups.PopupStack.LastOrDefault() is DeleteConfrimationModal);
+            await app.InvokeAsync(() => { ((IButtonController)popups.PopupStack.Last().GetVisualTreeDescendants().OfType<Button>().Single(b => b.AutomationId == "automation_ok_btn_deleteconfirmation")).SendClicked(); return 0; });
+            await TestHost.Until(async () => vm.VaultFiles.Count == 0 && !vm.IsPreviewVisible && await app.InvokeAsync(() => !page.GetVisualTreeDescendants().OfType<FileCard>().Any()));
+            Assert.Empty((await vault.PerformSearch()).results);
+        }
+        finally
+        {
+            HeadlessPlatform.AnswerAlert = HeadlessPlatform.Dismissed;
+            await Back();
+        }
     }
 
     [Fact]
@@ -46,7 +85,13 @@ public class VaultLibraryPageTests(StandIn server) : IClassFixture<StandIn>
             await TestHost.Until(() => vm.LibraryFiles?.Count == 3 && vm.CategoryNodeList?.Count > 1 && !vm.IsBusy);
             Assert.Contains(vm.CategoryNodeList, n => n.name == "Animals");
 
-            await vm.LeftPanelNodeSelected(vm.CategoryNodeList.Single(n => n.name == "Animals"));
+            // The category as the user taps it in the left panel's node view.
+            await TestHost.App.Result.InvokeAsync(() =>
+            {
+                TestHost.Tap(page.GetVisualTreeDescendants().OfType<LibraryPanelNodeView>().Single()
+                    .GetVisualTreeDescendants().OfType<Border>().Single(b => b.BindingContext is CategoryNodeModel { name: "Animals" }));
+                return 0;
+            });
             await TestHost.Until(() => vm.LibraryFiles?.Count == 2);
         }
         finally { await Back(); }

@@ -31,8 +31,7 @@ public class ProjectReaderSendTests(StandIn server) : IClassFixture<StandIn>
                 """u8.ToArray()) });
         await server.Client.PutAsync("/standin/machines/M1", new StringContent("""{ "productId": "FHV28802", "name": "Studio" }""", null, "application/json"));
         Task<string> Messages() => server.Client.GetStringAsync("/standin/machines/M1/messages");
-        void Tap(View view) => typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(view.GestureRecognizers.OfType<TapGestureRecognizer>().Single(), [view, null]);
+        void Tap(View view) => TestHost.Tap(view);
         // A collection's item as its template makes it for the item, in the collection's view.
         View Item(Element view, object item, string collection = null)
         {

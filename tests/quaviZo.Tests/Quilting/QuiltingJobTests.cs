@@ -224,8 +224,7 @@ public class QuiltingJobTests
             var popups = app.Services.GetRequiredService<IPopupNavigation>();
             void Press(MenuButtons button) => ((IButtonController)page.FindByName<VerticalStackLayout>("SideMenu").Children.OfType<SideMenuButton>()
                 .Single(b => ((MenuItemGroup)b.BindingContext).IconParameter == button)).SendClicked();
-            void Tap(View view) => typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(view.GestureRecognizers.OfType<TapGestureRecognizer>().Single(), [view, null]);
+            void Tap(View view) => TestHost.Tap(view);
 
             // The lap quilt template (sashing 1, border 2), centimetres, then 36 x 47 typed into the size cards: 3 x 4 blocks.
             Press(MenuButtons.Templates);

@@ -4,28 +4,44 @@ using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.Views;
 using quasaBex.App.Shared.Services;
+using quasaBex.App.Shared.Views.Controls;
 
 namespace quaviZo.Tests.Server;
 
-public class HomeTests(StandIn server) : IClassFixture<StandIn>
+public class HomeTests : StandInTest
 {
-    /// <summary>A user who has seen the tour logs in after an update (English chosen): What's new shows once over the
-    /// home, which shows its machine list, the four spaces, the basic subscription and quick links that open, and reaches Settings.</summary>
+    /// <summary>A new user signs up (English chosen): the home offers the app tour; skipped, it lets What's new show once
+    /// after the next update, over the home, which shows its machine list, the four spaces, the basic subscription and
+    /// quick links that open, and reaches Settings, whose Quick Start offers the tour again: its Start shows the tour's steps.</summary>
     [Fact]
-    public async Task Log_in_after_an_update_shows_Whats_new_once_then_the_home_and_its_links()
+    public async Task Sign_up_skips_the_tour_then_after_an_update_Whats_new_shows_once_then_the_home_and_its_links_and_Quick_Start_runs_the_tour()
     {
         var app = await TestHost.App;
         var seen = app.Pages.Count;
-        await server.Client.PostAsync("/api/Account/Register", new FormUrlEncodedContent(new Dictionary<string, string>
-            { ["Email"] = "home@test.local", ["Password"] = "Secret#123", ["ConfirmPassword"] = "Secret#123" }));
         var language = Preferences.Get("languagePreference", "SL");
         Preferences.Set("languagePreference", "en");
         Preferences.Set(SewnetHomePageViewModel.LoggedIn, true);
-        Preferences.Set("AppTourCoachMarkEnabled", false);
-        Preferences.Set("last_whats_new_version", "0.9");
         Page Top() => app.InvokeAsync(() => Shell.Current.Navigation.NavigationStack.LastOrDefault()).Result;
+        // The welcome coach mark of the home now on top, pressed on its button of that text.
+        async Task PressOnWelcome(string text)
+        {
+            var welcome = Assert.IsType<SewnetHomePage>(Top()).FindByName<Border>("welcomeCoachmark");
+            await TestHost.Until(() => welcome is { IsVisible: true, Opacity: 1 });
+            await app.InvokeAsync(() => { ((IButtonController)welcome.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == text)).SendClicked(); return 0; });
+            await TestHost.Until(() => !welcome.IsVisible);
+        }
         try
         {
+            var register = app.Services.GetRequiredService<RegisterAccountPageViewModel>();
+            (register.FirstName, register.LastName, register.Email) = ("Ho", "Me", "home@test.local");
+            register.Password = register.ConfirmPassword = "Secret#123";
+            register.ToggleTermsAndConditions.Execute(null);
+            await app.InvokeAsync(() => register.SignUpCommand.ExecuteAsync(null));
+            await PressOnWelcome("Skip");
+            Assert.False(Preferences.Get("AppTourCoachMarkEnabled", true));
+            Assert.DoesNotContain(app.Pages.Skip(seen), p => p.Page is WhatsNewPopupPage);
+            Preferences.Set("last_whats_new_version", "0.9");
+
             var login = app.Services.GetRequiredService<LoginPageViewModel>();
             (login.Email, login.Password, login.IsSigninDisabled) = ("home@test.local", "Secret#123", false);
             await app.InvokeAsync(() => login.Login.ExecuteAsync(null));
@@ -52,10 +68,23 @@ public class HomeTests(StandIn server) : IClassFixture<StandIn>
             await TestHost.Until(() => Top() is SewnetQuickLinks);
 
             await app.InvokeAsync(() => app.Services.GetRequiredService<INavigationService>().NavigateAsync("/SewnetHomePage"));
-            var settings = Assert.IsType<SewnetHomePage>(Top()).ToolbarItems[0];
+            var toolbar = Assert.IsType<SewnetHomePage>(Top()).ToolbarItems;
+            Assert.Equal(["Settings", "Sign out"], toolbar.Select(t => t.Text));
+            var settings = toolbar[0];
             await app.InvokeAsync(() => { ((IMenuItemController)settings).Activate(); return 0; });
             await TestHost.Until(() => Top() is SettingsPage);
             Assert.Single(app.Pages.Skip(seen), p => p.Page is WhatsNewPopupPage);
+
+            var quickStart = ((SettingsPageViewModel)Top().BindingContext).AppWalkthroughCommand;
+            await app.InvokeAsync(() => quickStart.ExecuteAsync(null));
+            await TestHost.Until(() => Top() is WalkthroughSetting);
+            var walkthrough = ((WalkthroughSettingsViewModel)Top().BindingContext).WalkThroughPageCommand;
+            await app.InvokeAsync(() => walkthrough.ExecuteAsync(null));
+            await PressOnWelcome("Get Started");
+            var tour = ((SewnetHomePage)Top()).FindByName<CoachMark>("coachmarkSewnetHome");
+            await TestHost.Until(() => tour is { IsVisible: true, CoachMarkIndex: 0 });
+            Assert.Equal("My Machines", await app.InvokeAsync(() => tour.FindByName<Label>("title").Text));
+            Assert.False(Preferences.Get("AppTourCoachMarkEnabled", true));
         }
         finally { Preferences.Set("languagePreference", language); }
     }

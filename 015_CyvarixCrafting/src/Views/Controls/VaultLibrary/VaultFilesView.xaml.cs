@@ -12,6 +12,7 @@ public partial class VaultFilesView : ContentView
     public VaultFilesView()
 	{
 		InitializeComponent();
+		BindableLayout.SetItemTemplate(FlexControl, CreateFileCardTemplate());
 		// Tears down the child views too when this view is torn down.
 		TearDownBehavior.SetCascade(this, true);
 		FlexControl.SizeChanged += FlexControl_SizeChanged;
