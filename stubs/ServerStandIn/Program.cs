@@ -1,7 +1,8 @@
 // Stand-in for the web services the app reaches by placeholder hosts (*.example). All of them answer on
 // one address, so the app's server setting can point every base address here:
-//  - hub (server/rest/...): push registration, clients (online machines), machine status, hub messages,
-//    machine events, file area, and the project reader's device/projectStatus and device/machineMessages;
+//  - hub (server/rest/...): push registration, clients (online machines), machine status, hub messages (posted
+//    to a client, read from its message box once each), machine events, file area, and the project reader's
+//    device/projectStatus and device/machineMessages;
 //  - login (api/Account/Register, api/Account/Login, api/User/CurrentUser, api/account/RenewToken) and
 //    account deletion (DELETE api/v2/users): session tokens are issued, renewed and checked
 //    (Authorization: Bearer or Session-Token header);
@@ -171,6 +172,18 @@ IResult Record(string id, JsonNode body)
     }
 }
 hub.MapPost("/messages/{id}", async (string id, HttpRequest r) => Record(id, await Body(r)));
+// A client's message box: the messages recorded for its id since its last read, each handed out once.
+var read = new Dictionary<string, int>();
+hub.MapGet("/messages/{id}", (string id) =>
+{
+    lock (gate)
+    {
+        var list = messages.GetValueOrDefault(id) ?? new();
+        var from = read.GetValueOrDefault(id);
+        read[id] = list.Count;
+        return J(list.Skip(from).ToList());
+    }
+});
 hub.MapGet("/device/projectStatus/{id}/{time?}", (string id) => { lock (gate) return projects.TryGetValue(id, out var p) ? J(p) : Results.NotFound(); });
 // The machine takes up what the message names: project, sewable, step and fabric show in its project status.
 var projectKeys = new Dictionary<string, string> { ["project-id"] = "loadedProject", ["sewable-id"] = "loadedStitch", ["step-number"] = "currentStep", ["fabric"] = "currentFabric" };

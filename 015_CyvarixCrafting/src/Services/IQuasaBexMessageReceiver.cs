@@ -14,7 +14,7 @@ public enum QuasaBexDataType
 public interface IQuasaBexMessageReceiver
 {
     /// <summary>
-    /// The returned object is the token that UnhookObserver takes together with the same name.
+    /// The returned object is the token that UnhookObserver takes to remove this observer.
     /// </summary>
     public object HookObserver(object receiver, QuasaBexDataType[] types, string name,
         Func<(object sender, string type, (string, string)[] data), Task> recvDataFn);

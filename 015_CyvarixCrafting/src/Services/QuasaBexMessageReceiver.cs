@@ -58,7 +58,7 @@ public class QuasaBexMessageReceiver : IQuasaBexMessageReceiver
     {
         lock (_observers)
         {
-            _observers.RemoveAll(o => o == token && o.Name == name);
+            _observers.RemoveAll(o => o == token);
             if (_observers.Count == 0)
             {
                 _polling?.Cancel();
