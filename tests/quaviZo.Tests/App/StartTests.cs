@@ -43,6 +43,10 @@ public class StartTests
                 return 0;
             });
 
+        // Pages built here start their own work (the monitor's first machine fetch fails and shows its status page): waited
+        // out, then back where a new install lands, for the next test.
+        await host.WaitUntilSettledAsync(TimeSpan.FromSeconds(4), TimeSpan.FromSeconds(30));
+        await host.InvokeAsync(() => Shell.Current.GoToAsync("//DummyRootPage/SewnetOnboardingPage"));
         Assert.True(routes.Count > 60, $"{routes.Count} routes");
         Assert.Empty(failures);
     }

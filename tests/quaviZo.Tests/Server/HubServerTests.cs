@@ -50,7 +50,8 @@ public class HubServerTests : StandInTest
         await TestHost.Get<IApi>().RegisterAsync("Des", "Ktop", "desk@test.local", "Secret#123", "Secret#123");
         var receiver = (QuasaBexMessageReceiver)TestHost.Get<IQuasaBexMessageReceiver>();
         var desktop = await receiver.GetClientIdAsync();
-        await server.Client.PutAsJsonAsync($"/standin/machines/{desktop}", new { name = "Desk", productId = "windows" }); // the hub's client
+        // The hub's client that takes captured images.
+        await server.Client.PutAsJsonAsync($"/standin/machines/{desktop}", new { name = "Desk", productId = "windows", AcceptedMessages = new[] { new { Id = QuasaBexConstants.RECEIVE_CAPTURED_IMAGE } } });
         // The phone: the app on another device, signed in to the same account.
         var phone = new RecordingHost();
         await phone.Get<IApi>().Login("desk@test.local", "Secret#123");
