@@ -38,6 +38,10 @@ public class LanguageTests
         }
         foreach (var route in routes.Except(["PDFViewer", "ProductPageView"]))
             await host.InvokeAsync(() => { Walk(route, Page(host, route)); return 0; });
+        // Pages built here start their own work (the monitor's first machine fetch fails and shows its status page): waited
+        // out, then back where a new install lands.
+        await host.WaitUntilSettledAsync(TimeSpan.FromSeconds(4), TimeSpan.FromSeconds(30));
+        await host.InvokeAsync(() => Shell.Current.GoToAsync("//DummyRootPage/SewnetOnboardingPage"));
         return shown;
     }
 
