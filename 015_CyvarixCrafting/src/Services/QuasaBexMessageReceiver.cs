@@ -19,7 +19,7 @@ public class QuasaBexMessageReceiver : IQuasaBexMessageReceiver
 {
     const string UuidKey = "QuasaBexMessageReceiverUuid";
 
-    record Observer(object Receiver, QuasaBexDataType[] Types, string Name, Func<(object sender, string type, (string, string)[] data), Task> Fn);
+    record Observer(object Receiver, QuasaBexDataType[] Types, Func<(object sender, string type, (string, string)[] data), Task> Fn);
 
     readonly ISecureStorage _secureStorage;
     readonly IApi _api;
@@ -41,7 +41,7 @@ public class QuasaBexMessageReceiver : IQuasaBexMessageReceiver
 
     public object HookObserver(object receiver, QuasaBexDataType[] types, string name, Func<(object sender, string type, (string, string)[] data), Task> recvDataFn)
     {
-        var observer = new Observer(receiver, types, name, recvDataFn);
+        var observer = new Observer(receiver, types, recvDataFn);
         lock (_observers)
         {
             _observers.Add(observer);
