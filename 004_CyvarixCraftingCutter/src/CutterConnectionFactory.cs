@@ -438,6 +438,12 @@ namespace Cyvarix.Crafting.Cutter
                         }
 
                         var observedTask = recvTask?.Item1;
+                        // A reply that a read left pending by an earlier call has already queued
+                        // is taken at once, not after the full timeout.
+                        lock (this)
+                        {
+                            if (_readDataQueue.Any(b => b.Length > 0)) observedTask = Task.CompletedTask;
+                        }
                         if (observedTask == null)
                         {
                             int dlyTimeoutDefault = 50;

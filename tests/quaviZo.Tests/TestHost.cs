@@ -44,7 +44,9 @@ static class TestHost
         var host = await HeadlessApp.StartAsync(CreateApp, folder);
         // The app's own start (loading page, then the onboarding) is over before a test begins.
         await host.WaitUntilSettledAsync(TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(60));
-        await host.Services.GetRequiredService<IDatabaseSetup>().UpgradeTablesIfNecessary();
+        // The app's own upgrade (on Window.Created) is over: its table versions are written and its package copy deleted.
+        var versions = host.Services.GetRequiredService<ITableVersionsRepository>();
+        await Until(async () => (await versions.GetAll()).Count > 0 && !File.Exists(Path.Combine(FileSystem.AppDataDirectory, "SewingAssistentInitialDatabase.db3")));
         return host;
     }
 

@@ -101,36 +101,37 @@ namespace quasaBex.SewingAssistant.Repository
             ISettingsService settingsService)
         {
             _connection = new SQLite.SQLiteAsyncConnection(Constants.DatabasePath, true);
-            _connection.CreateTableAsync<TableVersion>();
-            _connection.CreateTableAsync<Machine>();
-            _connection.CreateTableAsync<Fabric>();
-            _connection.CreateTableAsync<FAQ>();
-            _connection.CreateTableAsync<Learning>();
-            _connection.CreateTableAsync<Stitch>();
-            _connection.CreateTableAsync<PartList>();
-            _connection.CreateTableAsync<Technique>();
-            _connection.CreateTableAsync<Accessory>();
-            _connection.CreateTableAsync<AdvancedTechnique>();
-            _connection.CreateTableAsync<AdvancedFeature>();
-            _connection.CreateTableAsync<TechniqueDetails>();
-            _connection.CreateTableAsync<MachineAccessory>();
-            _connection.CreateTableAsync<MachineFabric>();
-            _connection.CreateTableAsync<MachineFAQ>();
-            _connection.CreateTableAsync<MachineLearning>();
-            _connection.CreateTableAsync<MachinePartList>();
-            _connection.CreateTableAsync<MachineTechnique>();
-            _connection.CreateTableAsync<MachineStitch>();
-            _connection.CreateTableAsync<MachineAdvancedTechnique>();
-            _connection.CreateTableAsync<MachineAdvancedFeature>();
-            _connection.CreateTableAsync<AccessoryLocalisation>();
-            _connection.CreateTableAsync<AdvancedFeatureLocalisation>();
-            _connection.CreateTableAsync<AdvancedTechniqueLocalisation>();
-            _connection.CreateTableAsync<FabricLocalisation>();
-            _connection.CreateTableAsync<FAQLocalisation>();
-            _connection.CreateTableAsync<LearningLocalisation>();
-            _connection.CreateTableAsync<PartListLocalisation>();
-            _connection.CreateTableAsync<StitchLocalisation>();
-            _connection.CreateTableAsync<TechniqueLocalisation>();
+            // The first upgrade runs as soon as this setup exists: its tables are there before it.
+            _connection.CreateTableAsync<TableVersion>().Wait();
+            _connection.CreateTableAsync<Machine>().Wait();
+            _connection.CreateTableAsync<Fabric>().Wait();
+            _connection.CreateTableAsync<FAQ>().Wait();
+            _connection.CreateTableAsync<Learning>().Wait();
+            _connection.CreateTableAsync<Stitch>().Wait();
+            _connection.CreateTableAsync<PartList>().Wait();
+            _connection.CreateTableAsync<Technique>().Wait();
+            _connection.CreateTableAsync<Accessory>().Wait();
+            _connection.CreateTableAsync<AdvancedTechnique>().Wait();
+            _connection.CreateTableAsync<AdvancedFeature>().Wait();
+            _connection.CreateTableAsync<TechniqueDetails>().Wait();
+            _connection.CreateTableAsync<MachineAccessory>().Wait();
+            _connection.CreateTableAsync<MachineFabric>().Wait();
+            _connection.CreateTableAsync<MachineFAQ>().Wait();
+            _connection.CreateTableAsync<MachineLearning>().Wait();
+            _connection.CreateTableAsync<MachinePartList>().Wait();
+            _connection.CreateTableAsync<MachineTechnique>().Wait();
+            _connection.CreateTableAsync<MachineStitch>().Wait();
+            _connection.CreateTableAsync<MachineAdvancedTechnique>().Wait();
+            _connection.CreateTableAsync<MachineAdvancedFeature>().Wait();
+            _connection.CreateTableAsync<AccessoryLocalisation>().Wait();
+            _connection.CreateTableAsync<AdvancedFeatureLocalisation>().Wait();
+            _connection.CreateTableAsync<AdvancedTechniqueLocalisation>().Wait();
+            _connection.CreateTableAsync<FabricLocalisation>().Wait();
+            _connection.CreateTableAsync<FAQLocalisation>().Wait();
+            _connection.CreateTableAsync<LearningLocalisation>().Wait();
+            _connection.CreateTableAsync<PartListLocalisation>().Wait();
+            _connection.CreateTableAsync<StitchLocalisation>().Wait();
+            _connection.CreateTableAsync<TechniqueLocalisation>().Wait();
             // This connection points at the copy made by CopyDatabase. The file may not exist yet
             // when the constructor runs, so it has to be copied before any query is made through
             // this connection.

@@ -17,7 +17,8 @@ public class ToastAndColorPickerTests
         var toast = Assert.IsType<ToastMessage>(Shell.Current.Navigation.ModalStack.Last());
         Assert.Equal("Could not save", toast.FindByName<Label>("ToastLabel").Text);
         Assert.Equal(FontIcons.Stop_24, toast.FindByName<Label>("Icon").Text);
-        await app.InvokeAsync(() => Shell.Current.Navigation.PopModalAsync());
+        // The toast closes itself: popped here first, its own later pop would take whatever page is on top then.
+        await TestHost.Until(() => app.InvokeAsync(() => !Shell.Current.Navigation.ModalStack.Contains(toast)));
     }
 
     [Fact]

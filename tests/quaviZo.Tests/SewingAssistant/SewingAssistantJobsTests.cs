@@ -231,8 +231,9 @@ public class SewingAssistantJobsTests
         var (_, page, parameters) = host.Navigations.Last();
         Assert.Equal("GettingStartedCarousal", page);
         host.Parameters = new(parameters);
-        var carousel = (GettingStartedCarousalViewModel)host.Get<GettingStartedCarousal>().BindingContext;
-        await TestHost.Until(() => carousel.CarouselPageNo == "02 / 02");
+        // Made on the UI thread, as Shell makes it: its bindings then update it there only.
+        var carousel = (GettingStartedCarousalViewModel)(await UiThread.Current.InvokeAsync(() => host.Get<GettingStartedCarousal>())).BindingContext;
+        await TestHost.Until(() => carousel.CarouselPageNo == "02 / 02" && carousel.CarouselHeading != null);
         Assert.Equal(lessons.LearningDetails[1].Name, carousel.CarouselHeading);
     }
 
