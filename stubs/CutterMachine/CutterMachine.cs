@@ -173,8 +173,10 @@ namespace CutterStandIn
                         State = MachineState.Busy;
                     return null;
                 case "BD:100,7":
-                    State = State == MachineState.Busy ? MachineState.Paused
-                        : Processed < Received || _pending > 0 ? MachineState.Busy : MachineState.Idle;
+                    // Toggles a job in hand; standby, as after a cancel, has none to resume.
+                    if (State != MachineState.Idle)
+                        State = State == MachineState.Busy ? MachineState.Paused
+                            : Processed < Received || _pending > 0 ? MachineState.Busy : MachineState.Idle;
                     return null;
                 case "BD:100,6":
                     _pending = 0;

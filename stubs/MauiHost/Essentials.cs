@@ -160,10 +160,10 @@ public sealed class HostAppInfo : IAppInfo
     internal void ReadFrom(Assembly app) => (PackageName, Name, Version) = (app.GetName().Name, app.GetName().Name, app.GetName().Version);
 }
 
-/// <summary>Reports the machine's network interfaces that are up.</summary>
+/// <summary>Reports the machine's network interfaces that are up; a change is raised on the UI thread, as a platform raises it.</summary>
 sealed class HostConnectivity : IConnectivity
 {
-    public HostConnectivity() => NetworkChange.NetworkAddressChanged += (s, e) => ConnectivityChanged?.Invoke(this, new(NetworkAccess, ConnectionProfiles));
+    public HostConnectivity() => NetworkChange.NetworkAddressChanged += (s, e) => UiThread.Current.Dispatch(() => ConnectivityChanged?.Invoke(this, new(NetworkAccess, ConnectionProfiles)));
 
     static IEnumerable<NetworkInterface> Up => NetworkInterface.GetAllNetworkInterfaces()
         .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback);

@@ -18,8 +18,6 @@ public class CanvasFlowTests
     static Task<T> OnUi<T>(Func<T> read) => App.InvokeAsync(read);
     static T Shown<T>() where T : class => (Shell.Current.Navigation.ModalStack.LastOrDefault() ?? Shell.Current.CurrentPage)?.BindingContext as T;
     static Task UntilShown<T>(Func<T, bool> ready) where T : class => TestHost.Until(() => OnUi(() => Shown<T>() is { } vm && ready(vm)));
-    // A press within a second of the app's last one is dropped as a double click (ClickHandler).
-    static Task AfterLastPress() => Task.Delay(1100);
 
     /// <summary>The crafting home, from the app's root (the units asked on a first visit already chosen).</summary>
     static async Task AtHome()
@@ -47,13 +45,11 @@ public class CanvasFlowTests
 
     static async Task AddElement(CraftingMachineCanvasPageViewModel canvas, string item)
     {
-        await AfterLastPress();
         await App.InvokeAsync(() =>
         {
-            // The Windows head shows the add menu in the final tool group.
+            // The Windows head shows the add menu in the final tool group; its items guard against double clicks.
             canvas.ToolbarSelectedItemCommand.Execute(canvas.FinalToolgroupItemSource.First(i => i.ItemClassID == "AddElementMenu"));
-            canvas.SubMenuItemCommand.Execute(canvas.SubMenuItemSource.First(i => i.ItemClassID.ToString() == item));
-            return 0;
+            return TestHost.Press(new Command(() => canvas.SubMenuItemCommand.Execute(canvas.SubMenuItemSource.First(i => i.ItemClassID.ToString() == item))));
         });
     }
 

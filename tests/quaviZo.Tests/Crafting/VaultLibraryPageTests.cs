@@ -35,7 +35,7 @@ public class VaultLibraryPageTests(StandIn server) : IClassFixture<StandIn>
         var id = Guid.NewGuid().ToString("N");
         File.WriteAllText(recent.SaveAutoSaveFile("Fern", DateTime.Now, id), "<ccm version='1.0' width='300mm' height='300mm'><path d='M0,0 L10,0 L10,10 Z'/></ccm>");
         Assert.True(recent.MoveToRecentFilesFolder(id));
-        Assert.True(await host.Get<IVaultSynchronizeService>().SynchronizeOnDemandAsync());
+        Assert.True(await UiThread.Current.InvokeAsync(() => host.Get<IVaultSynchronizeService>().SynchronizeOnDemandAsync()));
 
         var page = await Open<CraftingMachineVaultPage>(nameof(CraftingMachineVaultPage));
         var app = TestHost.App.Result;

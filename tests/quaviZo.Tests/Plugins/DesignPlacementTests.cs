@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using Cyvarix.Crafting.Models;
 using Cyvarix.Crafting.Services;
@@ -16,6 +17,10 @@ namespace quaviZo.Tests.Plugins;
 
 public class DesignPlacementTests
 {
+    /// <summary>The page's own start is over: the hoop found in the photo, the saved hoop restored or cleared.</summary>
+    internal static bool Started(DesignPlacementPage page) =>
+        (bool)typeof(DesignPlacementPage).GetField("_initializeAsyncIsFinished", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+
     /// <summary>
     /// A photo of a tilted, rounded hoop frame on a cloth-grey ground gives its four corners in
     /// image pixels, clockwise from top-left. OpenCV's native part exists for x64 only: elsewhere
@@ -66,11 +71,13 @@ public class DesignPlacementTests
         }
         var host = new RecordingHost { Parameters = new() { ["ImagePath"] = path, [nameof(MachineDescription)] = new MachineDescription { productId = "m1" } } };
         var app = await TestHost.App;
+        var savedHoop = Preferences.Get("SelectedHoop", (string)null);
         await app.InvokeAsync(async () =>
         {
             var vm = ActivatorUtilities.CreateInstance<DesignPlacementPageViewModel>(host.Services, new HoopFinder(), ActivatorUtilities.CreateInstance<HoopService>(host.Services));
             var page = new DesignPlacementPage(vm);
-            await TestHost.Until(() => vm.Corners?.Length == 4);
+            await TestHost.Until(() => Started(page));
+            Assert.Equal(4, vm.Corners?.Length);
             var canvas = page.FindByName<SKCanvasView>("canvasView");
             canvas.WidthRequest = 640;
             canvas.HeightRequest = 480;
@@ -85,6 +92,7 @@ public class DesignPlacementTests
         Assert.True(frame.Red < 90 && frame.Blue < 90, frame.ToString()); // the hoop's own edge, not a crop inside it
         Assert.True(left.Red > 180 && left.Blue < 80, left.ToString());
         Assert.True(right.Blue > 180 && right.Red < 80, right.ToString());
+        Preferences.Set("SelectedHoop", savedHoop);
         File.Delete(path);
     }
 }
@@ -118,15 +126,17 @@ public class DesignPlacementServerTests(StandIn server) : IClassFixture<StandIn>
         host.Parameters = new() { ["ImagePath"] = path, [nameof(MachineDescription)] = machine };
         var vm = host.Get<DesignPlacementPageViewModel>();
         var app = await TestHost.App;
+        var savedHoop = Preferences.Get("SelectedHoop", (string)null);
         var page = await app.InvokeAsync(() => new DesignPlacementPage(vm));
-        await TestHost.Until(() => vm.Corners?.Length == 4);
+        await TestHost.Until(() => app.InvokeAsync(() => DesignPlacementTests.Started(page)));
+        Assert.Equal(4, vm.Corners?.Length);
         await vm.SelectHoopPopupPageCommand.ExecuteAsync(null);
         host.Parameters = new(host.Navigations[^1].Parameters);
         var picker = host.Get<SelectHoopPopupPageViewModel>();
         await picker.InitializeAsync();
         Assert.Equal(["240 x 150 mm", "100 x 100 mm"], picker.Hoops.Select(h => h.Size));
         picker.Selected.Execute(picker.Hoops.First());
-        await vm.OnNavigatedTo(new(host.Navigations[^1].Parameters));
+        await app.InvokeAsync(() => vm.OnNavigatedTo(new(host.Navigations[^1].Parameters)));
         await app.InvokeAsync(() =>
         {
             var canvas = page.FindByName<SKCanvasView>("canvasView");
@@ -143,6 +153,7 @@ public class DesignPlacementServerTests(StandIn server) : IClassFixture<StandIn>
         var sent = await server.Client.GetStringAsync("/standin/machines/E1/messages");
         Assert.Contains("load-embedded-hoop-background", sent);
         Assert.Contains("240x150", sent);
+        Preferences.Set("SelectedHoop", savedHoop);
         File.Delete(path);
     }
 }

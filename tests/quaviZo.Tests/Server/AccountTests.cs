@@ -24,13 +24,13 @@ public class AccountTests : StandInTest
         var login = host.Get<LoginPageViewModel>();
         (login.Email, login.Password, login.IsSigninDisabled) = ("ada@test.local", "wrong", false);
         host.Navigations.Clear();
-        await login.Login.ExecuteAsync(null);
+        await TestHost.App.Result.InvokeAsync(() => login.Login.ExecuteAsync(null));
         // The login page's error popup; the password is cleared for another try.
         Assert.Equal("PushModalAsync", Assert.Single(host.Navigations).Call);
         Assert.Null(login.Password);
 
         (login.Password, login.IsSigninDisabled) = ("Secret#123", false);
-        await login.Login.ExecuteAsync(null);
+        await TestHost.App.Result.InvokeAsync(() => login.Login.ExecuteAsync(null));
         Assert.Equal(("NavigateAsync", "/SewnetHomePage"), (host.Navigations[^1].Call, host.Navigations[^1].Page));
         Assert.Equal("Ada", (await api.GetUserAsync()).FirstName);
         // A restart: freshly built services read the kept token back and the start goes home, still signed in.

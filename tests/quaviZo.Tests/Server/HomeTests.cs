@@ -50,7 +50,8 @@ public class HomeTests : StandInTest
             await app.InvokeAsync(() => whatsNew.CloseWhatsNewPopupCommand.ExecuteAsync(null));
             var home = Assert.IsType<SewnetHomePage>(Top());
             var vm = (SewnetHomePageViewModel)home.BindingContext;
-            await TestHost.Until(() => vm.Subscription != null);
+            // Shown again when What's new closed, the home lists its machines anew.
+            await TestHost.Until(() => app.InvokeAsync(() => vm.Subscription != null && vm.MyMachines.Count > 0));
             await app.InvokeAsync(() =>
             {
                 Assert.NotNull(home.FindByName<CollectionView>("machineCollection").ItemTemplate);

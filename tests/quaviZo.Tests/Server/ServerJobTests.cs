@@ -44,7 +44,7 @@ public class ServerJobTests : StandInTest
         var id = Guid.NewGuid().ToString("N");
         File.WriteAllText(recent.SaveAutoSaveFile("Rose", DateTime.Now, id), "<ccm version='1.0' width='300mm' height='300mm'><path d='M0,0 L10,0 L10,10 Z'/></ccm>");
         Assert.True(recent.MoveToRecentFilesFolder(id));
-        Assert.True(await host.Get<IVaultSynchronizeService>().SynchronizeOnDemandAsync());
+        Assert.True(await UiThread.Current.InvokeAsync(() => host.Get<IVaultSynchronizeService>().SynchronizeOnDemandAsync()));
 
         var files = host.Get<IVaultFileService>();
         var card = Assert.Single(await files.GetFileCards("Rose", ["ccm"], 1));
