@@ -422,9 +422,11 @@ namespace Cyvarix.Crafting.Cutter
                         var nwStream = TcpClient.GetStream();
 
                         var recvTaskTmp = recvTask;
-                        // A new read starts only when none is pending or the last one faulted or
-                        // was cancelled; otherwise the pending one is reused.
-                        if (!recvTaskTmp.HasValue || recvTaskTmp.Value.Item1?.IsFaulted == true || recvTaskTmp.Value.Item1?.IsCanceled == true)
+                        // A new read starts only when none is pending or the last one is over
+                        // (done, faulted or cancelled: a read that finished before SpinupReadAsync
+                        // stored it is not cleared by its continuation); otherwise the pending one
+                        // is reused.
+                        if (!recvTaskTmp.HasValue || recvTaskTmp.Value.Item1?.IsCompleted == true)
                         {
                             var readCounter = Interlocked.Increment(ref _recvCounter);
                             this.MaybeLog(() => $"Start ReadAsync @{readCounter}");

@@ -39,13 +39,15 @@ public static partial class HeadlessPlatform
     };
 }
 
-/// <summary>The app's or a window's services with what the platform adds: its dialog handlers and the embroidery
-/// launcher that the Windows head registers in the app's place.</summary>
+/// <summary>The app's or a window's services with what the platform adds: its dialog handlers, the embroidery
+/// launcher that the Windows head registers in the app's place and animations timed on the UI thread.</summary>
 sealed class PlatformServices(IServiceProvider services) : IKeyedServiceProvider
 {
     static readonly HostEmbroideryLauncher embroideryLauncher = new();
+    readonly Microsoft.Maui.Animations.AnimationManager animations = new(UiThread.Current.CreateTicker());
     public object GetService(Type serviceType) =>
-        serviceType == typeof(quasaBex.App.Shared.Services.IEmbroideryDesktopLauncher) ? embroideryLauncher : services.GetService(serviceType);
+        serviceType == typeof(quasaBex.App.Shared.Services.IEmbroideryDesktopLauncher) ? embroideryLauncher
+        : serviceType == typeof(Microsoft.Maui.Animations.IAnimationManager) ? animations : services.GetService(serviceType);
     public object GetKeyedService(Type serviceType, object serviceKey) =>
         HeadlessPlatform.DialogHandler(serviceKey) ?? ((IKeyedServiceProvider)services).GetKeyedService(serviceType, serviceKey);
     public object GetRequiredKeyedService(Type serviceType, object serviceKey) =>

@@ -1,6 +1,7 @@
 // Stands in for the platform's UI thread and MAUI dispatcher (on plain net10.0 Dispatcher and MainThread throw).
 using System.Collections.Concurrent;
 using System.Reflection;
+using Microsoft.Maui.Animations;
 using Microsoft.Maui.Dispatching;
 
 namespace MauiHost;
@@ -80,6 +81,9 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
         return true;
     }
     public IDispatcherTimer CreateTimer() => new UiTimer(this);
+    /// <summary>The ticker of the animations: as a platform's frame callback, it fires on the UI thread (MAUI's own fires on
+    /// pool threads, where it races the UI thread over the animations it keeps and an awaited animation can end unheard).</summary>
+    public ITicker CreateTicker() => new UiTicker(this);
     /// <summary>As on a platform: the UI thread has the dispatcher, other threads none.</summary>
     IDispatcher IDispatcherProvider.GetForCurrentThread() => IsUiThread ? this : null;
 
@@ -95,6 +99,29 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
     }
     public Task<T> InvokeAsync<T>(Func<T> work) => InvokeAsync(() => Task.FromResult(work()));
     public Task InvokeAsync(Func<Task> work) => InvokeAsync(async () => { await work(); return 0; });
+
+    sealed class UiTicker(UiThread ui) : ITicker
+    {
+        IDispatcherTimer timer;
+        public bool IsRunning => timer != null;
+        public bool SystemEnabled => true;
+        public int MaxFps { get; set; } = 60;
+        public Action Fire { get; set; }
+
+        public void Start()
+        {
+            if (timer != null) return;
+            timer = ui.CreateTimer();
+            timer.Interval = TimeSpan.FromMilliseconds(1000 / MaxFps);
+            timer.Tick += (_, _) => Fire?.Invoke();
+            timer.Start();
+        }
+        public void Stop()
+        {
+            timer?.Stop();
+            timer = null;
+        }
+    }
 
     sealed class UiTimer(UiThread ui) : IDispatcherTimer
     {

@@ -38,6 +38,11 @@ static class TestHost
 
     static async Task<HeadlessApp> Start()
     {
+        // The test runner keeps two pool threads waiting for the whole run (xunit's assembly run and the test host's
+        // message loop): the app gets the pool's usual minimum beside them, or on two cores its work waits for the pool
+        // to add threads (half a second or more each, past the cutter's reply wait).
+        ThreadPool.GetMinThreads(out var workers, out var ports);
+        ThreadPool.SetMinThreads(workers + 2, ports);
         var folder = Directory.CreateTempSubdirectory("quavizo-tests").FullName;
         // "ready-to-sync" and the crafting fonts live under local application data.
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(folder, "local"));

@@ -18,23 +18,32 @@ public class AccountPagesJobTests
     [Fact]
     public async Task Job2_deleting_the_account_of_a_paid_user_warns_of_the_subscription_then_asks_once_more()
     {
-        await SetUser("crafting");
         var app = await TestHost.App;
-        await app.InvokeAsync(async () =>
+        // The user the app keeps, put back after: a later home page reads it (a subscription without a name stops its taps).
+        var kept = await TestHost.Get<IOfflineService>().GetUserSubscriptionsAsync();
+        await SetUser("crafting");
+        try
         {
-            var modals = Shell.Current.Navigation.ModalStack;
-            var open = modals.Count; // what earlier tests left open
-            var settings = ActivatorUtilities.CreateInstance<UserSettingsPageViewModel>(app.Services);
-            await settings.InitializeAsync();
-            await settings.DeleteAccountCommand.ExecuteAsync(null);
-            var confirmation = (DeleteAccountConfirmationViewModel)Assert.IsType<DeleteAccountConfirmationView>(modals.Last()).BindingContext;
-            Assert.True(confirmation.HasPurchasedSubscriptions);
+            await app.InvokeAsync(async () =>
+            {
+                var modals = Shell.Current.Navigation.ModalStack;
+                var open = modals.Count; // what earlier tests left open
+                var settings = ActivatorUtilities.CreateInstance<UserSettingsPageViewModel>(app.Services);
+                await settings.InitializeAsync();
+                await settings.DeleteAccountCommand.ExecuteAsync(null);
+                var confirmation = (DeleteAccountConfirmationViewModel)Assert.IsType<DeleteAccountConfirmationView>(modals.Last()).BindingContext;
+                Assert.True(confirmation.HasPurchasedSubscriptions);
 
-            await confirmation.DeleteAccountCommand.ExecuteAsync(null);
-            Assert.Equal(open + 1, modals.Count);
-            var final = Assert.IsType<FinalDeleteAccountConfirmationPopup>(modals.Last());
-            await ((FinalDeleteAccountConfirmationPopupViewModel)final.BindingContext).CancelCommand.ExecuteAsync(null);
-            Assert.Equal(open, modals.Count);
-        });
+                await confirmation.DeleteAccountCommand.ExecuteAsync(null);
+                Assert.Equal(open + 1, modals.Count);
+                var final = Assert.IsType<FinalDeleteAccountConfirmationPopup>(modals.Last());
+                await ((FinalDeleteAccountConfirmationPopupViewModel)final.BindingContext).CancelCommand.ExecuteAsync(null);
+                Assert.Equal(open, modals.Count);
+            });
+        }
+        finally
+        {
+            await TestHost.Get<IOfflineService>().UpdateUserSubscriptionsAsync(kept);
+        }
     }
 }

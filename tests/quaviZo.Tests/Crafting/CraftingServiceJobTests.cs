@@ -15,8 +15,8 @@ namespace quaviZo.Tests.Crafting;
 
 public class CraftingServiceJobTests
 {
-    /// <summary>The test's own call that makes the user paid for the given features (or unpaid with none).</summary>
-    static Task SetPaid(params string[] features) => TestHost.Get<IOfflineService>().UpdateUserSubscriptionsAsync(features.Length == 0 ? null : new User
+    /// <summary>The test's own call that makes the user paid for the given features.</summary>
+    static Task SetPaid(params string[] features) => TestHost.Get<IOfflineService>().UpdateUserSubscriptionsAsync(new User
     {
         PurchasedSubscriptions = [new() { SubscribedDate = DateTime.Now.AddDays(-2), ExpirationDate = DateTime.Now.AddDays(30), Access = features }],
     });
@@ -80,6 +80,7 @@ public class CraftingServiceJobTests
         }));
         var fonts = TestHost.Get<ICraftingFontProvider>();
         fonts.ReenumerateFonts();
+        var kept = await TestHost.Get<IOfflineService>().GetUserSubscriptionsAsync(); // the user as the test found it
         try
         {
             await fonts.UpdateCraftingFontsFeature();
@@ -90,7 +91,7 @@ public class CraftingServiceJobTests
         }
         finally
         {
-            await SetPaid();
+            await TestHost.Get<IOfflineService>().UpdateUserSubscriptionsAsync(kept);
             await fonts.UpdateCraftingFontsFeature();
         }
 
@@ -106,6 +107,7 @@ public class CraftingServiceJobTests
         var subscription = (SubscriptionService)TestHost.Get<ISubscriptionService>();
         Assert.False(await subscription.CheckForChangesAsync()); // no server answer: nothing changes
         Assert.False(await AllowFunction.AllowBySubscriptionOnly("emb-wizard-qrcode"));
+        var kept = await TestHost.Get<IOfflineService>().GetUserSubscriptionsAsync();
         try
         {
             await SetPaid("emb-wizard-qrcode");
@@ -114,7 +116,7 @@ public class CraftingServiceJobTests
         }
         finally
         {
-            await SetPaid();
+            await TestHost.Get<IOfflineService>().UpdateUserSubscriptionsAsync(kept);
         }
     }
 }

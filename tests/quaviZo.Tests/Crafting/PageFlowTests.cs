@@ -71,8 +71,7 @@ public class PageFlowTests
 
             await app.InvokeAsync(() => { project.SendToCutter.Execute(null); return 0; });
             await TestHost.Until(() => app.CurrentPage?.BindingContext is SendToCutterPopupPageViewModel { VisiblePage: SendToCutterPage.InsertTools });
-            await Task.Delay(1100); // a press within a second of the app's last one is dropped as a double click (ClickHandler)
-            await app.InvokeAsync(() => { ((SendToCutterPopupPageViewModel)app.CurrentPage.BindingContext).StartCommand.Execute(null); return 0; });
+            await app.InvokeAsync(() => TestHost.Press(((SendToCutterPopupPageViewModel)app.CurrentPage.BindingContext).StartCommand));
             await TestHost.Until(() => machine.Announced > 0 && machine.Received == machine.Announced);
             Assert.Equal(2, Regex.Matches(machine.Plt, @"U(?!0,0 )\d+,\d+ D").Count); // the two squares (the blade's drag stroke starts at 0,0)
         }
@@ -124,15 +123,13 @@ public class PageFlowTests
         try
         {
             var capture = (CaptureMatViewModel)app.CurrentPage.BindingContext;
-            await Task.Delay(1100); // ClickHandler's double-click filter
-            await app.InvokeAsync(() => { capture.ChangeMat.Execute(null); return 0; });
+            await app.InvokeAsync(() => TestHost.Press(capture.ChangeMat));
             await TestHost.Until(() => app.CurrentPage is PrepareCapturePopup);
             var prepare = (PrepareCaptureViewModel)app.CurrentPage.BindingContext;
             Assert.Equal(4, prepare.CraftingMatItems.Count);
             Assert.Equal(CraftingMatItem.keyMat24InchBy12InchLandscape, prepare.SelectedCraftingMat.CraftingMat.Key);
             await app.InvokeAsync(() => { prepare.CraftingMatChanged.Execute(prepare.CraftingMatItems.Single(m => m.CraftingMat.Key == CraftingMatItem.keyMat12InchBy12Inch)); return 0; });
-            await Task.Delay(1100);
-            await app.InvokeAsync(() => { prepare.ApplyPrepareCaptureCommand.Execute(null); return 0; });
+            await app.InvokeAsync(() => TestHost.Press(prepare.ApplyPrepareCaptureCommand));
             await TestHost.Until(() => app.CurrentPage is CaptureMatPage);
             Assert.Equal(CraftingMatItem.keyMat12InchBy12Inch, capture.MatKey);
         }

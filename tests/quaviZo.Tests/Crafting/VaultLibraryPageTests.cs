@@ -35,7 +35,10 @@ public class VaultLibraryPageTests(StandIn server) : IClassFixture<StandIn>
         var id = Guid.NewGuid().ToString("N");
         File.WriteAllText(recent.SaveAutoSaveFile("Fern", DateTime.Now, id), "<ccm version='1.0' width='300mm' height='300mm'><path d='M0,0 L10,0 L10,10 Z'/></ccm>");
         Assert.True(recent.MoveToRecentFilesFolder(id));
-        Assert.True(await UiThread.Current.InvokeAsync(() => host.Get<IVaultSynchronizeService>().SynchronizeOnDemandAsync()));
+        // The app's own synchronization, whose guard keeps out the runs the app starts itself (a connectivity change, the
+        // recent files' timer): a second one of the host's would upload the file again beside them. A run already going
+        // answers false, so the test's run comes once it is over.
+        await TestHost.Until(() => UiThread.Current.InvokeAsync(() => TestHost.Get<IVaultSynchronizeService>().SynchronizeOnDemandAsync()));
 
         var page = await Open<CraftingMachineVaultPage>(nameof(CraftingMachineVaultPage));
         var app = TestHost.App.Result;

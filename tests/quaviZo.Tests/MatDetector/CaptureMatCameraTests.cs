@@ -52,12 +52,7 @@ public class CaptureMatCameraTests
             var vm = (CaptureMatViewModel)page.BindingContext;
             // Once the camera runs, the page asks for the mat: the user closes the question, keeping the mat given.
             await TestHost.Until(() => app.CurrentPage is PrepareCapturePopup);
-            await Task.Delay(1100); // a press within a second of the app's last one is dropped as a double click (ClickHandler)
-            await app.InvokeAsync(() =>
-            {
-                ((PrepareCaptureViewModel)app.CurrentPage.BindingContext).ClosePrepareCaptureCommand.Execute(null);
-                return 0;
-            });
+            await app.InvokeAsync(() => TestHost.Press(((PrepareCaptureViewModel)app.CurrentPage.BindingContext).ClosePrepareCaptureCommand));
             await TestHost.Until(() => app.CurrentPage == page);
             // The platform draws the overlay at its size.
             await app.InvokeAsync(() =>

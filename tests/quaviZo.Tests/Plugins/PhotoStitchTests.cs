@@ -33,7 +33,7 @@ public class PhotoStitchTests
             vm.Inverted = true; // asks for new stitches and repaints
             return p;
         });
-        for (int i = 0; i < 100 && vm.Vp3BytesInBase64 == null; i++) await Task.Delay(50);
+        await TestHost.Until(() => vm.Vp3BytesInBase64 != null);
 
         Assert.NotEmpty(Convert.FromBase64String(vm.Vp4BytesInBase64));
         Assert.NotEmpty(Convert.FromBase64String(vm.Vp3BytesInBase64));
