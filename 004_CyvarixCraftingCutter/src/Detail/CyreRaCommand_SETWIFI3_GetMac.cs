@@ -10,7 +10,7 @@ public class CyreRaCommand_SETWIFI3_GetMac : CyreRaCommandVersionBase
     public CyreRaCommand_SETWIFI3_GetMac() : base()
     {
         _cmd = "SETWIFI=3;";
-        // Only lowercase hex digits are accepted here.
-        _regex = new Regex(@"[; ]*MAC=([0-9a-f:]+);");
+        // Both lowercase and uppercase hex digits are accepted here.
+        _regex = new Regex(@"[; ]*MAC=([0-9a-fA-F:]+);");
     }
 }
