@@ -153,7 +153,8 @@ public class MatDetector : IDisposable
 
 
             (Mat WarpedMat, Mat DisplayContour, (int CenterX, int CenterY)) detectionResult = Detect(frame);
-            Mat warpedMat = detectionResult.WarpedMat;
+            detectionResult.DisplayContour?.Dispose();
+            using Mat warpedMat = detectionResult.WarpedMat;
             (int CenterX, int CenterY) detectionResultCentre = detectionResult.Item3;
            
 
@@ -175,9 +176,8 @@ public class MatDetector : IDisposable
             }
 
             double matCVWidth, matCVHeight;
-            // For a non-square guide the expected sides are swapped, so its width is checked
-            // against the warped mat height. Keep this in step with the argument order of
-            // CheckSizeMatchRectangle below.
+            // For a non-square guide the expected sides are swapped here and swapped back by the
+            // argument order of CheckSizeMatchRectangle below. Keep the two in step.
             if (rect.Height != rect.Width)
             {
                 matCVHeight = rect.Width; ;
@@ -192,10 +192,10 @@ public class MatDetector : IDisposable
 
             }
 
-            // Argument order is swapped on purpose: matCVHeight goes to refWidth and matCVWidth to
-            // refHeight. Together with the swap above, a non-square guide is compared transposed
-            // against the warped mat, while a square guide compares as is.
-            if (!CheckSizeMatchRectangle((int)matCVHeight, (int)matCVWidth, warpedMat.Height, warpedMat.Width))
+            // matCVHeight goes to refWidth and matCVWidth to refHeight, undoing the swap above: the
+            // warp keeps the mat as it lies in the frame, so the guide's width is checked against
+            // the warped mat's width and its height against the height.
+            if (!CheckSizeMatchRectangle((int)matCVHeight, (int)matCVWidth, warpedMat.Width, warpedMat.Height))
             {
                 return null;
             }
@@ -258,7 +258,7 @@ public class MatDetector : IDisposable
         Mat binaryImage = PreprocessImage(frame);
 
         // Clone the frame for drawing contours, so the frame itself stays clean.
-        Mat contourDrawingTarget = frame.Clone(); 
+        using Mat contourDrawingTarget = frame.Clone(); 
 
 
         string currentTime = DateTime.Now.ToString("yyyyMMdd_HHmmss");
@@ -270,6 +270,7 @@ public class MatDetector : IDisposable
             HierarchyIndex[] hierarchy;
             Cv2.FindContours(binaryImage, out contours, out hierarchy, RetrievalModes.External, ContourApproximationModes.ApproxSimple);
 
+            _lastContour = null;
             // Contours are tried from largest area down, so the first one IsMat accepts is the
             // largest qualifying mat.
             foreach (var contour in contours.OrderByDescending(c => Cv2.ContourArea(c)).ToArray())
@@ -277,9 +278,8 @@ public class MatDetector : IDisposable
                 var (isMat, approx) = IsMat(frame, contour);
                 if (isMat)
                 {
-                    // _lastContour is a field that is never cleared here, so when a frame finds no
-                    // mat, the previous frame's contour is warped against the current frame
-                    // instead of returning nulls.
+                    // _lastContour is cleared before the search, so when a frame finds no mat,
+                    // nulls are returned.
                     _lastContour = approx;
                     break;
                 }
@@ -436,6 +436,7 @@ public class MatDetector : IDisposable
         string currentTime = DateTime.Now.ToString("yyyyMMdd_HHmmss");
         string fileName = $"PointsContour_{currentTime}.png"; // Name the visualization
         saveImage(displayContour, fileName);
+        displayContour.Dispose();
 
 
         // Step 2: Estimate width and height
@@ -478,6 +479,8 @@ public class MatDetector : IDisposable
         // Rotating keeps the same canvas size, so the corners get clipped and the gaps are filled
         // with black. The output size therefore stays dstWidth by dstHeight.
         Cv2.WarpAffine(cropped, alignedCropped, rotMat, cropped.Size(), InterpolationFlags.Linear);
+        cropped.Dispose();
+        rotMat.Dispose();
 
         return (alignedCropped, ordered);
     }
@@ -485,10 +488,10 @@ public class MatDetector : IDisposable
 
     private static double EstimateSkewAngle(Mat input)
     {
-        Mat gray = new Mat();
+        using Mat gray = new Mat();
         Cv2.CvtColor(input, gray, ColorConversionCodes.BGR2GRAY);
         Cv2.GaussianBlur(gray, gray, new Size(5, 5), 0);
-        Mat edges = new Mat();
+        using Mat edges = new Mat();
         Cv2.Canny(gray, edges, 50, 200);
 
         // Use HoughLinesP for better angle accuracy
@@ -509,7 +512,7 @@ public class MatDetector : IDisposable
         }
 
 
-        Mat displayLines = input.Clone();
+        using Mat displayLines = input.Clone();
 
         // Draw each line on a copy of the input
         foreach (var line in segments)
@@ -530,16 +533,16 @@ public class MatDetector : IDisposable
     {
         Point2f[] rect = new Point2f[4];
 
-        // The smallest x+y is top-left and the largest is bottom-right, while the smallest x−y is
-        // top-right and the largest is bottom-left. On a quad tilted near 45 degrees two slots can
+        // The smallest x+y is top-left and the largest is bottom-right, while the largest x−y is
+        // top-right and the smallest is bottom-left. On a quad tilted near 45 degrees two slots can
         // pick the same point and the warp collapses.
         float[] s = pts.Select(p => p.X + p.Y).ToArray();
         rect[0] = pts[Array.IndexOf(s, s.Min())]; // Top-left
         rect[2] = pts[Array.IndexOf(s, s.Max())]; // Bottom-right
 
         float[] diff = pts.Select(p => p.X - p.Y).ToArray();
-        rect[1] = pts[Array.IndexOf(diff, diff.Min())]; // Top-right
-        rect[3] = pts[Array.IndexOf(diff, diff.Max())]; // Bottom-left
+        rect[1] = pts[Array.IndexOf(diff, diff.Max())]; // Top-right
+        rect[3] = pts[Array.IndexOf(diff, diff.Min())]; // Bottom-left
 
         return rect;
     }
