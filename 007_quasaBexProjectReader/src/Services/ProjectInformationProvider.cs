@@ -214,7 +214,7 @@ namespace quasaBex.ProjectReader.Services
         }
 
         IAbstract? IProjectInformationProvider.GetAbstract(string? fabricOrNull)
-            => GetThroughCache(CKAbstract, NoLangNeeded, fabricOrNull!, () => MakeAbstract(fabricOrNull));
+            => GetThroughCache(CKAbstract, TwoCharLanguageCode, fabricOrNull!, () => MakeAbstract(fabricOrNull));
 
         (IEnumerable<string>, byte[]?)? IProjectInformationProvider.ListMaterials 
             => GetThroughCache<object>(
