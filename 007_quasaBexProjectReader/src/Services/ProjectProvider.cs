@@ -133,6 +133,7 @@ namespace quasaBex.ProjectReader.Services
                             // A failure while pruning or writing only skips caching; the
                             // downloaded stream is still returned.
                             File.WriteAllBytes(cache_jos!, buffer);
+                            File.SetCreationTime(cache_jos!, DateTime.Now);
                         }
                         catch
                         { }
