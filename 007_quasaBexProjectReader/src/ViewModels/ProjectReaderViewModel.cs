@@ -194,7 +194,7 @@ public partial class ProjectReaderViewModel : ViewModelBase, INavigationParamete
 		var devices = await _projectReaderMachines.GetProjectReaderMachines(machineID);
 		// selectedMachine comes from Find and can be null when no stored machine has
 		// SelectedMachineID.
-		var sendMachines = devices.Select(x => new SendMachine() { ID = x.ID, Nickname = x.Nickname, ClientID = x.ClientID, Name = selectedMachine.Name, Manufacturer = selectedMachine.Manufacturer, Image = selectedMachine.Image });
+		var sendMachines = devices.Select(x => new SendMachine() { ID = x.ID, Nickname = x.Nickname, ClientID = x.ClientID, Name = selectedMachine?.Name, Manufacturer = selectedMachine?.Manufacturer, Image = selectedMachine?.Image });
 		sendToMachineBottomSheet = new SendToMachineBottomSheet(_navigationService);
 		sendToMachineBottomSheet.FoundMachines = sendMachines.Count() > 0;
 		sendToMachineBottomSheet.ItemsSource = sendMachines;
@@ -214,7 +214,7 @@ public partial class ProjectReaderViewModel : ViewModelBase, INavigationParamete
 			sendToMachineBottomSheet.IsRefreshing = true;
 			var _ = await _machineRepository.GetAll();
 			var all_machines = await _projectReaderMachines.GetProjectReaderMachines(machineID);
-			var sm = all_machines.Select(x => new SendMachine() { ID = x.ID, Nickname = x.Nickname, ClientID = x.ClientID, Name = selectedMachine.Name, Manufacturer = selectedMachine.Manufacturer, Image = selectedMachine.Image });
+			var sm = all_machines.Select(x => new SendMachine() { ID = x.ID, Nickname = x.Nickname, ClientID = x.ClientID, Name = selectedMachine?.Name, Manufacturer = selectedMachine?.Manufacturer, Image = selectedMachine?.Image });
 			sendToMachineBottomSheet.FoundMachines = sm.Count() > 0;
 			sendToMachineBottomSheet.ItemsSource = sm;
 			sendToMachineBottomSheet.IsRefreshing = false;
