@@ -80,9 +80,9 @@ public partial class ProjectReaderPage : ContentPage
 
     void SetIndicatorStates()
     {
-        // The grids are looked up again while the list is empty, since the indicator's visual tree
-        // may not be built on the first call.
-        if (indicatorGrids == null || indicatorGrids.Count == 0)
+        // The grids are looked up again while their number differs from the item count, since the
+        // indicator's visual tree may not be built on the first call or the items may have changed.
+        if (indicatorGrids == null || indicatorGrids.Count != indicatorView.Count)
             indicatorGrids = indicatorView.GetVisualTreeDescendants().OfType<Grid>().ToList();
 
         if (indicatorGrids.Count > 0)
@@ -92,16 +92,17 @@ public partial class ProjectReaderPage : ContentPage
             var activeIndicatorGridIndex = carouselView.Position;
 
             // Mark the current Indicator as Current
-            VisualStateManager.GoToState(indicatorGrids[activeIndicatorGridIndex], "Current");
+            if (activeIndicatorGridIndex < indicatorGrids.Count)
+                VisualStateManager.GoToState(indicatorGrids[activeIndicatorGridIndex], "Current");
 
             // Mark all Indicators prior to the Current as Visited
-            for (var i = 0; i < activeIndicatorGridIndex; i++)
+            for (var i = 0; i < Math.Min(activeIndicatorGridIndex, indicatorGrids.Count); i++)
             {
                 VisualStateManager.GoToState(indicatorGrids[i], "Visited");
             }
 
             // Mark all Indicators after the Current as Unvisited
-            for (var i = indicatorView.Count - 1; i > activeIndicatorGridIndex; i--)
+            for (var i = Math.Min(indicatorView.Count, indicatorGrids.Count) - 1; i > activeIndicatorGridIndex; i--)
             {
                 VisualStateManager.GoToState(indicatorGrids[i], "Unvisited");
             }
