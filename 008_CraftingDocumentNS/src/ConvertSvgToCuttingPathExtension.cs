@@ -290,7 +290,7 @@ namespace CraftingDocumentNS
             totalMatrix = totalMatrix.PostConcat(embSvg.GetTotalMatrix());
 
             // Calculate stroke width transformation factor for unitless stroke widths
-            float strokeWidthFactor = 1.0f; // Default no scaling
+            float strokeWidthFactor = 0.264583320f; // Default matches the simple fallback scaling
             
             if (hasDimensions && hasViewBox)
             {
