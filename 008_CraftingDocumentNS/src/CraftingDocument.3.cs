@@ -293,6 +293,7 @@ namespace CraftingDocumentNS
             }
 
             var integratedLettering = false;
+            var convertedElements = new List<ICraftingDocumentElement>();
 
             foreach (var element in selection)
             {
@@ -355,6 +356,7 @@ namespace CraftingDocumentNS
                         }
 
                         integratedLettering = true;
+                        convertedElements.Add(element);
                     }
                 }
             }
@@ -366,6 +368,10 @@ namespace CraftingDocumentNS
 
             foreach (var element in selection.Reverse())
             {
+                if (!convertedElements.Contains(element))
+                {
+                    continue;
+                }
                 var parentGroup = element.Parent;
                 (parentGroup as ICraftingDocumentElementWithChildren).GetChildList().Remove(element);
             }
