@@ -422,8 +422,8 @@ namespace CraftingDocumentNS
                                     if (leaf.Usage == CraftingUsage.printing)
                                     {
                                         // A printing element raises the base offset from 3 mm to
-                                        // 20 mm. The value is not reset, so every later element of
-                                        // the same colour also moves by 20 mm.
+                                        // 20 mm. The value is not reset, so every element of the
+                                        // same colour moves by 20 mm.
                                         _3mmX = 20;
                                         _3mmY = 20;
                                     }
@@ -496,15 +496,27 @@ namespace CraftingDocumentNS
                                             }
                                         }
                                     }
-                                    // _3mmY and _y build the horizontal offset, and _3mmX and _x
-                                    // build the vertical one. For a cut element on the root on a
-                                    // mat, with left=50 and top=40, this gives x = 3 - 50 + 1 =
-                                    // -46 and y = 3 - 40 + 3 = -34.
-                                    float _xx = _3mmY - boundsFinal.Value.Left + _y;
-                                    float _yy = _3mmX - boundsFinal.Value.Top + _x;
-                                    SKMatrix mat = SKMatrix.CreateTranslation(_xx, _yy);
-                                    (element as ICraftingDocumentElement).TransformElement(mat);
                                 }
+                            }
+                        }
+                        // When printing is involved, cut elements stay aligned with the print.
+                        if (_3mmX == 20)
+                        {
+                            _x = 0;
+                            _y = 0;
+                        }
+                        // _3mmY and _y build the horizontal offset, and _3mmX and _x
+                        // build the vertical one. For a cut element on the root on a
+                        // mat, with left=50 and top=40, this gives x = 3 - 50 + 1 =
+                        // -46 and y = 3 - 40 + 3 = -34.
+                        float _xx = _3mmY - boundsFinal.Value.Left + _y;
+                        float _yy = _3mmX - boundsFinal.Value.Top + _x;
+                        SKMatrix mat = SKMatrix.CreateTranslation(_xx, _yy);
+                        foreach (var element in leafElementsToArrangeByMatchingColor.ToList())
+                        {
+                            if (element != null && element is ICraftingElementLeaf)
+                            {
+                                (element as ICraftingDocumentElement).TransformElement(mat);
                             }
                         }
                     }
