@@ -209,8 +209,8 @@ public partial class CraftingDocument : ICraftingDocument
             return false;
         }
 
-        // With GroupOn the elements are first gathered into one group, which then goes through the
-        // same temporary wrap.
+        // With GroupOn the elements are first gathered into one group; each is then multiplied on
+        // its own inside it, as the canvas previews it, so the whole result ends up in that group.
         if (multiplyProperties.GroupOn)
         {
             ICraftingDocumentElement newGroup = null;
