@@ -397,7 +397,7 @@ namespace CraftingDocumentNS
 
 		private void				DeleteCacheForReducedColoursIfInvalid()
 		{
-			if ( _cache.Lookup(CacheForReducedColoursKey, out var _) )
+			if ( !_cache.Lookup(CacheForReducedColoursKey, out var _) )
 			{
 				_cache.Clear();
 			}
