@@ -1,5 +1,6 @@
 using SkiaSharp;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace CraftingDocumentNS
@@ -170,22 +171,40 @@ namespace CraftingDocumentNS
 
         /// <summary>
         /// Splits the data at every move command into subpaths. For "M0,0 L1,1 m5,5 L6,6" this
-        /// gives "M0,0 L1,1" and "M5,5 L6,6".
+        /// gives "M0,0 L1,1" and "M6,6 L6,6".
         /// </summary>
         internal static IEnumerable<string> GetIndividualPaths(string svgPathData)
         {
             var splits = svgPathData.Split(new char[] { 'm', 'M' });
             List<string> paths = new List<string>();
+            int offset = 0;
             for (int i = 0; i < splits.Count(); i++)
             {
+                int start = offset;
+                offset += splits[i].Length + 1;
+                if (i > 0 && svgPathData[start - 1] == 'm')
+                {
+                    // A relative move is made absolute from the point it is relative to; the
+                    // coordinate pairs after it stay relative lines.
+                    var pair = Regex.Match(splits[i], @"^\s*([-+]?(?:\d+\.?\d*|\.\d+)(?:[eE][-+]?\d+)?)[\s,]*([-+]?(?:\d+\.?\d*|\.\d+)(?:[eE][-+]?\d+)?)[\s,]*");
+                    using (SKPath before = SKPath.ParseSvgPathData(svgPathData.Substring(0, start - 1) + " m0,0"))
+                    {
+                        if (before != null && pair.Success)
+                        {
+                            var rest = splits[i].Substring(pair.Length);
+                            splits[i] = (before.LastPoint.X + float.Parse(pair.Groups[1].Value, CultureInfo.InvariantCulture)).ToStringInvariant() + ","
+                                + (before.LastPoint.Y + float.Parse(pair.Groups[2].Value, CultureInfo.InvariantCulture)).ToStringInvariant()
+                                + (rest.Length > 0 && !char.IsLetter(rest[0]) ? " l" : " ") + rest;
+                        }
+                    }
+                }
                 if (!string.IsNullOrEmpty(splits[i]))
                 {
                     splits[i] = splits[i].Trim();
                 }
                 if (!string.IsNullOrEmpty(splits[i]))
                 {
-                    // Every piece is restarted with an absolute "M", so a relative "m" is read as
-                    // absolute and the subpath moves.
+                    // Every piece is restarted with an absolute "M".
                     paths.Add("M" + splits[i]);
                 }
             }
