@@ -29,7 +29,7 @@ namespace CraftingDocumentNS
         /// <summary>
         /// Copies by reference: the clone shares the parsed document, picture and data strings with
         /// this element, and only the transform matrix is cloned. Identifier, Parent,
-        /// IsCuttingCompleted, IsShiftIgnored and the encryption fields are not carried over.
+        /// IsCuttingCompleted and IsShiftIgnored are not carried over.
         /// </summary>
         public object Clone()
         {
@@ -52,7 +52,10 @@ namespace CraftingDocumentNS
                     IsLocked = IsLocked,
                     IsProtected = IsProtected,
                     IsDisableResize = IsDisableResize,
-                    DpiSource = DpiSource
+                    DpiSource = DpiSource,
+                    KeyID = KeyID,
+                    InitializationVector = InitializationVector,
+                    EncryptedData = EncryptedData
                 };
         }
 
@@ -583,7 +586,7 @@ namespace CraftingDocumentNS
             }
             var dpiSource = node.Attributes.GetNamedItem("dpi-source");
             if (dpiSource != null)
-                DpiSource = ((dpiSource.Value == "96") ? (int?)96 : (int?)72);
+                DpiSource = string.IsNullOrEmpty(dpiSource.Value) ? (int?)null : ((dpiSource.Value == "96") ? (int?)96 : (int?)72);
 
             var usage = CraftingUsage.printing;
             var u = node.Attributes.GetNamedItem("type");
@@ -687,7 +690,7 @@ namespace CraftingDocumentNS
         }
 
         /// <summary>
-        /// Rebuilds the picture from the decrypted bytes, always at the default 96 DPI. On failure
+        /// Rebuilds the picture from the decrypted bytes at the source DPI, or the default 96 when none is set. On failure
         /// the stored data is cleared.
         /// </summary>
         public void SetDecryptedData(byte[] decryptedData)
@@ -698,7 +701,7 @@ namespace CraftingDocumentNS
             if (document != null)
             {
                 var dataString = Convert.ToBase64String(decryptedData);
-                if (FinishCreate(this, document, dataString, null))
+                if (FinishCreate(this, document, dataString, DpiSource))
                 {
                     finishCreateOk = true;
                 }
