@@ -652,7 +652,8 @@ namespace CraftingDocumentNS.ImageAlgorithms
 
           // draw old svg embed
 
-          canvas.DrawPicture(SVGElement.GetPicture(), new SKPoint(0, 0), null);
+          var svgMatrix = SVGElement.GetTotalMatrix();
+          canvas.DrawPicture(SVGElement.GetPicture(), ref svgMatrix, null);
         }
 
         if (AddBorderMarginInMm <= 0.001) { return MakeResult(); }
