@@ -58,6 +58,8 @@ public partial class PhotoDesignerPreviewPage : ContentPage, ICameraPreviewProce
         {
             if (_isGenerating) return;
             _isGenerating = true;
+            try
+            {
 
             // Width and height both come from the snapshot width, capped at 1000, so the frame is
             // stretched into a square of at most 1000x1000.
@@ -130,7 +132,11 @@ public partial class PhotoDesignerPreviewPage : ContentPage, ICameraPreviewProce
             {
                 await canvasView.FadeTo(0.0, 150, Easing.CubicInOut);
             }
-            _isGenerating = false;
+            }
+            finally
+            {
+                _isGenerating = false;
+            }
         }
 }
 
