@@ -555,12 +555,12 @@ public partial class PhotoDesignerPreviewPage : ContentPage, ICameraPreviewProce
                             // The filters are composed in the order listed in Preprocessing. Each
                             // new filter is set as the outer filter, so its input is the output of
                             // the earlier chain.
-                            filters = filters != null ? SKImageFilter.CreateCompose(filters, filter) : filter;
+                            filters = filters != null ? SKImageFilter.CreateCompose(filter, filters) : filter;
                         }
                         else if (item.Function == Function.Erode)
                         {
                             var filter = SKImageFilter.CreateErode(item.Parameters.Thickness!.Value, item.Parameters.Thickness!.Value);
-                            filters = filters != null ? SKImageFilter.CreateCompose(filters, filter) : filter;
+                            filters = filters != null ? SKImageFilter.CreateCompose(filter, filters) : filter;
                         }
                     }
                 }
