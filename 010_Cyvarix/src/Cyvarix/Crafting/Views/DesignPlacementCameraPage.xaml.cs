@@ -203,7 +203,8 @@ public partial class DesignPlacementCameraPage : ContentPage
         }
         catch (Exception ex)
         {
-            
+            OnRetakeClicked(this, EventArgs.Empty);
+            await DisplayAlert("Error", ex.Message, "OK");
         }
     }
 
