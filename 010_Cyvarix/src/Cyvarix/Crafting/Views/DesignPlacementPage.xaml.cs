@@ -74,7 +74,8 @@ public partial class DesignPlacementPage
     }
     catch
     {
-      // ignored
+      // Without the view model's data there is nothing to paint, so the page is not marked ready.
+      return;
     }
 
     this._initializeAsyncIsFinished = true;
@@ -573,11 +574,17 @@ public partial class DesignPlacementPage
   /// </summary>
   private bool SetActive(SKPoint location, float radius)
   {
-    var point = this._points.FirstOrDefault(p => new SKRect(p.X - radius, p.Y - radius, p.X + radius, p.Y + radius).Contains(location));
-    this._activePoint = this._points.IndexOf(point);
+    var index = -1;
+    for (var i = 0; i < this._points.Count && index == -1; i++)
+    {
+      var p = this._points[i];
+      if (new SKRect(p.X - radius, p.Y - radius, p.X + radius, p.Y + radius).Contains(location))
+        index = i;
+    }
 
-    // A miss yields the default point, which is empty, so false is returned; a corner exactly at
-    // (0,0) is also treated as a miss.
-    return !point.IsEmpty;
+    this._activePoint = index;
+
+    // A miss leaves the index at -1, so false is returned.
+    return index != -1;
   }
 }
