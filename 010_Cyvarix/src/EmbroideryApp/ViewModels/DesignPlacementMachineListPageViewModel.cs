@@ -20,6 +20,7 @@ namespace EmbroideryApp.ViewModels
         /// </summary>
         private readonly System.Timers.Timer _refreshTimer = new(TimeSpan.FromSeconds(30).TotalMilliseconds);
         private bool _isBusy = true;
+        private bool _isShown;
         private ICollection<MachineDescription> _machines;
 
         public DesignPlacementMachineListPageViewModel(IAnalytics analytics, INavigationService navigation, IApi api) : base(analytics)
@@ -63,6 +64,7 @@ namespace EmbroideryApp.ViewModels
 
         public void Destroy()
         {
+            _isShown = false;
             if (_refreshTimer is not null)
             {
                 _refreshTimer.Stop();
@@ -101,13 +103,14 @@ namespace EmbroideryApp.ViewModels
             catch (Exception) { }
             finally
             {
-                _refreshTimer.Start();
+                if (_isShown) _refreshTimer.Start();
                 IsBusy = false;
             }
         }
 
         public async Task OnNavigatedTo(Dictionary<string, object> parameters)
         {
+            _isShown = true;
             await RefreshAsync();
         }
 
@@ -115,6 +118,7 @@ namespace EmbroideryApp.ViewModels
         {
             // Polling pauses while another page is on top; it resumes on the next OnNavigatedTo
             // through RefreshAsync.
+            _isShown = false;
             _refreshTimer.Stop();   
             return Task.CompletedTask;
         }
