@@ -104,11 +104,13 @@ namespace EmbroideryApp.ViewModels
         private async Task OnSelectHoopPopupPageCommand() => await _navigationService.NavigateAsync("SelectHoopPopupPage", new Dictionary<string, object>() { { "MachineDescription", Machine } });
         private async Task OnGoHomePageCommand() => await _navigationService.NavigateAsync("../../");
         /// <summary>
-        /// Expects both Machine and SelectedHoop to be set; with no hoop chosen,
-        /// SelectedHoop.Identifier throws before navigation.
+        /// Expects Machine to be set; with no hoop chosen, the hoop picker is opened
+        /// instead of the preview.
         /// </summary>
         private Task OnPreview(string path)
         {
+            if (SelectedHoop is null)
+                return OnSelectHoopPopupPageCommand();
             Analytics.TrackEvent("design_placement_editing_complete", new Dictionary<string, object>{
                 { "item_id", Machine.productId },
                 { "item_variant", SelectedHoop.Identifier }});
