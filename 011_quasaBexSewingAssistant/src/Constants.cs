@@ -69,9 +69,9 @@ public static class Constants
 				return _prmMapping;
 			}
 
-			// The field is assigned before the service lookup, so if the lookup throws, later
-			// calls return this empty dictionary rather than retrying.
-			_prmMapping = new Dictionary<string, string>();
+			// The field is assigned only after the mapping is complete, so if the lookup throws,
+			// later calls retry.
+			var mapping = new Dictionary<string, string>();
 			// Needs a running application with a handler and services; called too early, the null
 			// chain ends in the throw below.
 			var apiSDKProjectReader = Microsoft.Maui.Controls.Application.Current?.Handler?.MauiContext?.Services.GetRequiredService<IProjectReaderMachines>()
@@ -80,9 +80,10 @@ public static class Constants
 			{
 				// Keyed by code, so a code repeated in the service pairs makes Add throw; several
 				// codes may still map to one machine.
-				_prmMapping.Add(code, machine);
+				mapping.Add(code, machine);
 			}
 
+			_prmMapping = mapping;
 			return _prmMapping;
 		}
 	}
