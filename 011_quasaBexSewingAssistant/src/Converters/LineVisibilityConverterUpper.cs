@@ -16,6 +16,11 @@ public class LineVisibilityConverterUpper : IMultiValueConverter
             if (values[0] is LearningDetail currentField && values[1] is ObservableRangeCollection<LearningDetail> learningDetailList)
             {
                 var index = learningDetailList.IndexOf(currentField);
+                if (index < 0)
+                {
+                    return Colors.LightGray;
+                }
+
                 // True for every step except the last one, which has no following step to connect
                 // to.
                 if (learningDetailList.Count > index + 1)
