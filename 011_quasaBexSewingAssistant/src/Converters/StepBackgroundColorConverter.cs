@@ -18,7 +18,7 @@ public class StepBackgroundColorConverter : IMultiValueConverter
                 var index = learningDetailList.IndexOf(currentField);
                 // The completion state is read from the list entry found by IndexOf, which
                 // compares against the bound item.
-                if (learningDetailList[index].Completed)
+                if (index >= 0 && learningDetailList[index].Completed)
                 {
                     return "completed";
                 }
