@@ -17,24 +17,20 @@ public class StepLabelColorConverter : IMultiValueConverter
             {
                 var index = learningDetailList.IndexOf(currentField);
                 // Completed steps get near-white text for contrast on the completed card.
-                if (learningDetailList[index].Completed)
+                if (currentField.Completed)
                 {
-                    return new AppThemeBindingExtension
-                    {
-                        Light = Color.FromArgb("#FFF"),
-                        Dark = Color.FromArgb("#F4F4FA")
-                    };
+                    return Application.Current?.RequestedTheme == AppTheme.Dark
+                        ? Color.FromArgb("#F4F4FA")
+                        : Color.FromArgb("#FFF");
                 }
             }
         }
         
         // Steps that are not completed, or inputs that do not match, fall back to the darker
         // default theme colours.
-        return new AppThemeBindingExtension
-        {
-            Light = Color.FromArgb("#4E2F5D"),
-            Dark = Color.FromArgb("#E1E3E9")
-        };
+        return Application.Current?.RequestedTheme == AppTheme.Dark
+            ? Color.FromArgb("#E1E3E9")
+            : Color.FromArgb("#4E2F5D");
     }
 
     public object[] ConvertBack(object? value, Type?[]? targetTypes, object? parameter, CultureInfo? culture)
