@@ -31,7 +31,7 @@ namespace quasaBex.SewingAssistant.Repository
 
             if (Connection != null)
             {
-                await Connection.CloseAsync();
+                await Connection.CloseAsync().ConfigureAwait(false);
             }
             _disposed = true;
         }
