@@ -7,6 +7,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using quasaBex.SewingAssistant.Services;
 using Microsoft.Maui.Networking;
@@ -24,6 +25,7 @@ namespace quasaBex.SewingAssistant.Repository
     public class DatabaseSetup : IDatabaseSetup, IDisposable
     {
         private bool _disposed;
+        private int _isImageDownloadRunning;
         private SQLite.SQLiteAsyncConnection _connection { get; }
         private SQLite.SQLiteAsyncConnection _initialDatabaseConnection { get; }
         private ITableVersionsRepository _tableVersionsRepo { get; }
@@ -451,6 +453,7 @@ namespace quasaBex.SewingAssistant.Repository
                 // The ID is changed with raw SQL because the repository updates by primary key and
                 // cannot change the key itself.
                 await _connection.ExecuteAsync("UPDATE [Machine] SET [ID] = '68027376' WHERE [ID] = '6868027376';");
+                bugMachine.ID = "68027376";
                 
                 //Attempting to update cascading rows (when ID is update the corresponding rows don't update)
                 await _connection.ExecuteAsync("UPDATE [MachineTechnique] SET [MachineID] = '68027376' WHERE [MachineID] = '6868027376';");
@@ -476,8 +479,8 @@ namespace quasaBex.SewingAssistant.Repository
             foreach (Machine machine in machines)
             {
                 // The match is made against the list read before the ID rewrite. After a rename
-                // this list still holds the old ID, so a renamed machine is updated as existing
-                // only if the repository's update succeeds for the new key.
+                // the renamed entry in this list carries the new ID, so a renamed machine is
+                // updated as existing.
                 var currentMachine = currentMachines.Where((m) => m.ID == machine.ID).FirstOrDefault();
                 //If already exists in the database
                 if (currentMachine != null)
@@ -1583,6 +1586,8 @@ namespace quasaBex.SewingAssistant.Repository
         public void Connectivity_ConnectivityChanged(object? sender, Microsoft.Maui.Networking.ConnectivityChangedEventArgs e)
         {
             //Event can be called many times, from many threads, so need to make sure we split it up so we dont accidently do it twice multiple times
+            if (Interlocked.CompareExchange(ref _isImageDownloadRunning, 1, 0) != 0)
+                return;
             Task.Run(async () =>
             {
                 // The flag is read from settings, not DataCache. Both are cleared together on
@@ -1616,7 +1621,7 @@ namespace quasaBex.SewingAssistant.Repository
                         DataCache.IsImageUpdateNeeded = false;
                     }
                 }
-            });
+            }).ContinueWith(_ => { Interlocked.Exchange(ref _isImageDownloadRunning, 0); });
         }
     }
 }
