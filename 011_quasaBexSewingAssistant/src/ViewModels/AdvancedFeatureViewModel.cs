@@ -93,16 +93,17 @@ namespace quasaBex.SewingAssistant.ViewModels
         /// </summary>
         public async Task<int> LoadAdvancedFeature(string machineId)
         {
-            // navigatingBackFromVideo is set only in VideoTapped and is never cleared here, so
-            // once a video has been opened, every later call returns early with the existing list.
+            // navigatingBackFromVideo is set in VideoTapped and cleared here, so only the first
+            // call after a video has been opened returns early with the existing list.
             if (navigatingBackFromVideo)
             {
+                navigatingBackFromVideo = false;
                 return 1;
             }
             LoadingCollectionEnabled = true;
             CollectionEnabled = false;
             // The list is cleared before the fetch, so on the empty result below the screen keeps
-            // an empty list with the loading state still on and CollectionEnabled false.
+            // an empty list.
             ProjectCategories.Clear();
             var response = await _advancedFeatureRepository.GetCategoryListByMachineID(machineId);
             var categoryList = new List<ProjectCategory>();
@@ -123,6 +124,8 @@ namespace quasaBex.SewingAssistant.ViewModels
             }
             if (categoryList.Count == 0)
             {
+                LoadingCollectionEnabled = false;
+                CollectionEnabled = true;
                 return 0;
             }
             // Replace the contents in one step rather than adding one at a time, so the bound list
