@@ -184,6 +184,7 @@ public partial class CMProjectCategoryViewModel : ViewModelBase, INavigationPara
         // size is.
         if (navigatingBackFromVideo)
         {
+            navigatingBackFromVideo = false;
             return 1;
         }
 
