@@ -84,6 +84,7 @@ public class CMProjectGroupViewModel : ViewModelBase
     {
         // This clears the project-reader flag so the list is treated as repository data.
         IsProjectReaderMachine = false;
+        _learningDetailsCacheKey = null;
         var projects = await _learningRepository.GetLearningByMachineIDAndCategoryID(selectedMachineID,cartegoryId);
         List<Project> dataList = new List<Project>();
         foreach (var project in projects)
@@ -104,6 +105,7 @@ public class CMProjectGroupViewModel : ViewModelBase
     }
     public async Task<int> LoadAdvancedFeature(string selectedMachineID, string cartegoryId)
     {
+        _learningDetailsCacheKey = null;
         IsProjectReaderMachine = false;
         var projects = await _advancedFeatureRepository.GetAdvancedFeatureByMachineIDAndCategory(selectedMachineID,cartegoryId);
         List<Project> dataList = new List<Project>();
