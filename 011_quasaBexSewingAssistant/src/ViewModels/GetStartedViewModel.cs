@@ -306,7 +306,7 @@ public partial class GetStartedViewModel : ViewModelBase
     public async Task<int> LoadLessons(string selectedMachineId, bool isMachineSwitching = true)
     {
         // On return from MediaView the reload is skipped, so the carousel keeps its place. The
-        // flag is set in VideoTapped and cleared only after a reload runs.
+        // flag is set in VideoTapped and cleared on the next call, whether or not a reload runs.
         if (!navigatingBackFromVideo)
         {
             LoadingCollectionEnabled = true;
@@ -341,6 +341,10 @@ public partial class GetStartedViewModel : ViewModelBase
             LoadingCollectionEnabled = false;
             CollectionEnabled = true;
 
+            navigatingBackFromVideo = false;
+        }
+        else
+        {
             navigatingBackFromVideo = false;
         }
 
