@@ -59,12 +59,12 @@ public partial class GettingStartedCarousalViewModel : ViewModelBase
 	}
 	
 	/// <summary>
-	/// Marks the lesson done for the machine held in settings, which can differ from _machineID
-	/// taken from the navigation parameters.
+	/// Marks the lesson done for the machine taken from the navigation parameters, falling back to
+	/// the machine held in settings when none was given.
 	/// </summary>
 	private async Task UpdateCompletionStatus(string learnId)
 	{
-		await _learningRepository.UpdateCompletionStatus(_settingsService.SelectedMachineId, learnId, true);
+		await _learningRepository.UpdateCompletionStatus(_machineID ?? _settingsService.SelectedMachineId, learnId, true);
 	}
 
 	[RelayCommand]
