@@ -86,9 +86,8 @@ namespace quasaBex.SewingAssistant.ViewModels
             // The tour shows only when it has not been marked as seen and the selected machine has
             // no project-reader mapping. Either condition failing hides it.
             IsCoachMarkVisible = !walkthroughPreference.LearningCenterWalkthrough && !IsJoyOs(settingsService.SelectedMachineId);
-            // The walkthrough is marked as seen as soon as it is decided to show it, so it appears
-            // at most once even if it is never dismissed. When it is hidden the flag stays false.
-            walkthroughPreference.LearningCenterWalkthrough = !IsCoachMarkVisible;
+            // The walkthrough is marked as seen only when it is dismissed (CoachMarkDismissed), so a
+            // tour hidden for a project-reader machine still shows on other machines.
         }
 
         public bool IsJoyOs(string machineId)
