@@ -219,6 +219,7 @@ namespace quasaBex.SewingAssistant.ViewModels;
                 MachineData.Clear();
                 MachineData.AddRange(MachineList, NotifyCollectionChangedAction.Add);
             }
+            startIndex = MachineList.Count;
             return Task.CompletedTask;
         }
         private Task CoachMarkDismiss()
