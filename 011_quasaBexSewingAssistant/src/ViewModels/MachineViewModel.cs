@@ -47,7 +47,9 @@ public partial class MachineViewModel : ViewModelBase
 
     [ObservableProperty] private bool isLearningCenterVisible;
 
-    [ObservableProperty] private Machine selectedMachine;
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(SetupClosed))]
+    private Machine selectedMachine;
 
     [ObservableProperty] private bool _isSetupWizardVisible;
     [ObservableProperty] private bool _isHelpActionVisible;
@@ -166,9 +168,9 @@ public partial class MachineViewModel : ViewModelBase
                     NewuserDescPart2 = data[1];
                 }
                 LoadLearningCenterIcons();
-                // Shows the guide whenever a machine loads here, without checking Selected;
-                // LoadMachineData later sets visibility by the completion rule.
-                this.IsSetupWizardVisible = true;
+                // Shows the guide only while setup is not completed; LoadMachineData also
+                // applies the learning and part list rule.
+                this.IsSetupWizardVisible = SelectedMachine?.Selected < SetupCompltedMinValue;
                 this.IsHelpActionVisible = false;
             }
             catch (Exception ex)
