@@ -112,8 +112,8 @@ namespace quasaBex.SewingAssistant.ViewModels
                 var partList = partLists.Where(part => part.Type == type).FirstOrDefault();
                 if (partList != null)
                 {
-                    // Null Steps JSON yields an empty tab rather than an exception, but then
-                    // Parts[0] below would throw when that tab is shown.
+                    // Null Steps JSON yields an empty tab rather than an exception, and showing
+                    // that tab leaves no part selected.
                     var partsList = JsonConvert.DeserializeObject<List<Part>>(partList.Steps) ?? new List<Part>();
                     // The ordering is deferred, so the sort runs each time this sequence is
                     // enumerated by ReplaceRange.
@@ -135,9 +135,10 @@ namespace quasaBex.SewingAssistant.ViewModels
                 SelectedView = partLists?.Where(p => p.Type == SelectedTab.TabName).FirstOrDefault()?.ImagePath;
                 Parts.ReplaceRange(partsDictionary[SelectedTab.TabName]);
                 // Assigning SelectedPart runs OnSelectedPartChanged, which reads
-                // selectedPartIndex; that index is not reset here, so it keeps its value from the
-                // last machine shown.
-                SelectedPart = Parts[0];
+                // selectedPartIndex; that index is reset first so it starts at the first step.
+                selectedPartIndex = 0;
+                SelectedItemIndex = 0;
+                SelectedPart = Parts.FirstOrDefault();
             }
             // Returns 0 when none of the part lists matches a known type, letting the caller treat
             // it like a machine with no parts.
@@ -190,7 +191,7 @@ namespace quasaBex.SewingAssistant.ViewModels
                 SelectedItemIndex = 0;
                 Parts.Clear();
                 Parts.ReplaceRange(partsDictionary[SelectedTab.TabName]);
-                SelectedPart = Parts[0];
+                SelectedPart = Parts.FirstOrDefault();
             }
         }
 
