@@ -94,8 +94,8 @@ namespace quasaBex.SewingAssistant.ViewModels
             }
             else
             {
-                // If no tab has the old name, SelectedTab becomes null even though tabs exist.
-                SelectedTab = Tabs.FirstOrDefault(tab => tab.TabName == current.TabName);
+                // If no tab has the old name, the first tab is selected.
+                SelectedTab = Tabs.FirstOrDefault(tab => tab.TabName == current.TabName) ?? Tabs.First();
             }
 
             return Tabs.Count;
