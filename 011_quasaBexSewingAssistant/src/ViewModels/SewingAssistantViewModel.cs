@@ -217,27 +217,39 @@ public partial class SewingAssistantViewModel : ViewModelBase
     {
         if (_selectedTechnique != null && _selectedFabric != null)
         {
-            // The machine ID comes from the last LoadFabrics or LoadFabricsByTechnique call. It
-            // stays empty until one of them has run with a non-empty ID.
-            var techniqueDetails = await _techniqueRepository.GetTechniqueDetailsByMachineIDFabricIDAndTechniqueID(_currentMachineId, _selectedFabric.ID, _selectedTechnique.ID);
-            SewingError = null;
             try
             {
-                // Backslashes are stripped before parsing the accessory JSON. A null result clears
-                // the list instead of keeping the previous technique's settings.
-                var items = JsonConvert.DeserializeObject<List<SewingData>>(techniqueDetails.AccessorySetting.Replace("\\", ""));
-                if (items != null)
-                    AccessoriesSettings.ReplaceRange(items);
-                else
-                    AccessoriesSettings.Clear();
-            }
-            catch (Exception)
-            {
+                // The machine ID comes from the last LoadFabrics or LoadFabricsByTechnique call. It
+                // stays empty until one of them has run with a non-empty ID.
+                var techniqueDetails = await _techniqueRepository.GetTechniqueDetailsByMachineIDFabricIDAndTechniqueID(_currentMachineId, _selectedFabric.ID, _selectedTechnique.ID);
+                if (techniqueDetails == null)
+                    throw new InvalidOperationException("Technique details not found.");
+                SewingError = null;
+                try
+                {
+                    // Backslashes are stripped before parsing the accessory JSON. A null result clears
+                    // the list instead of keeping the previous technique's settings.
+                    var items = JsonConvert.DeserializeObject<List<SewingData>>(techniqueDetails.AccessorySetting.Replace("\\", ""));
+                    if (items != null)
+                        AccessoriesSettings.ReplaceRange(items);
+                    else
+                        AccessoriesSettings.Clear();
+                }
+                catch (Exception)
+                {
 
+                }
+                // Video and steps are assigned even when parsing the accessory settings throws.
+                Video = techniqueDetails.Video;
+                Step = techniqueDetails.Steps;
             }
-            // Video and steps are assigned even when parsing the accessory settings throws.
-            Video = techniqueDetails.Video;
-            Step = techniqueDetails.Steps;
+            catch (Exception ex)
+            {
+                AccessoriesSettings.Clear();
+                Video = null;
+                Step = null;
+                SewingError = ex.Message;
+            }
             OnPropertyChanged(nameof(AccessoriesSettings));
             OnPropertyChanged(nameof(SewingError));
         }
