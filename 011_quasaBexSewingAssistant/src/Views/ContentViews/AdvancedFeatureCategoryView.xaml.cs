@@ -62,7 +62,13 @@ public partial class AdvancedFeatureCategoryView : ContentView
 
     private async void ProjectCategory_Tapped(object sender, TappedEventArgs e)
     {
-        Project project = (Project)sender;
+        // The category cards (CreateProjectCategoryTemplate) wire their tap here: the sender is the
+        // card, bound to a ProjectCategory, which is a category tap.
+        if (((BindableObject)sender).BindingContext is not Project project)
+        {
+            CategoryTapped(sender, e);
+            return;
+        }
         contentRow.IsVisible = false;
         await _advancedFeatureViewModel.LoadProjectDetails(project.ID);
         if (_advancedFeatureViewModel.IsProgressIndicatorVisible)
