@@ -43,7 +43,7 @@ public partial class LearnTabView : ContentView
                 VisualStateManager.GoToState(indicatorGrids[i], "Visited");
             }
             // and later steps as unvisited
-            for (int i = indicatorView.Count - 1; i > currentStep; i--)
+            for (int i = Math.Min(indicatorView.Count, indicatorGrids.Count) - 1; i > currentStep; i--)
             {
                 VisualStateManager.GoToState(indicatorGrids[i], "Unvisited");
             }
