@@ -42,7 +42,7 @@ namespace quasaBex.SewingAssistant.Views.ContentViews
                 indicatorGrids = IndicatorView.GetVisualTreeDescendants().OfType<Grid>().ToList();
             }
 
-            if (indicatorGrids.Count > 0)
+            if (indicatorGrids.Count > 0 && indicatorGrids.Count >= IndicatorView.Count)
             {
                 int currentPosition = IndicatorView.Position;
 
