@@ -17,7 +17,7 @@ public partial class MachineItemCard : ContentView, IDisposable
     public static readonly BindableProperty CardStrokeProperty = BindableProperty.Create(nameof(CardStroke), typeof(Brush), typeof(MachineItemCard), defaultValue: Brush.White, propertyChanged: (bindable, oldValue, newValue) =>
     {
         var card = (MachineItemCard)bindable;
-        card.cardBorder.Background = (Brush)newValue;
+        card.cardBorder.Stroke = (Brush)newValue;
     });
 
     public event EventHandler<TappedEventArgs> Tapped;
