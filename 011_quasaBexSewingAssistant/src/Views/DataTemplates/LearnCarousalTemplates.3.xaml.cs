@@ -193,10 +193,9 @@ public partial class LearnCarousalTemplates : ResourceDictionary
             await Shell.Current.Navigation.PushAsync(new MediaView(parameter, true, true, false));
             return;
         }
-        // The button is disabled on entry. Every branch that reaches the player returns while it
-        // is still disabled, so the card cannot be pressed again mid-playback. It is re-enabled
-        // only when no MediaElement is found, when the state is none of the three handled ones, or
-        // when an exception occurs.
+        // The button is disabled on entry while the player is driven. Every branch that reaches
+        // the player re-enables it before returning, as do the paths where no MediaElement is
+        // found, the state is none of the three handled ones, or an exception occurs.
         try
         {
             Debug.Print("<<<<<<<<<<<< In Eventhandler LearnCarousal.LearnCarousalTemplates page button clicked >>>>>>>>>>>>>");
@@ -223,6 +222,7 @@ public partial class LearnCarousalTemplates : ResourceDictionary
                 if (mediaElement.CurrentState == CommunityToolkit.Maui.Core.Primitives.MediaElementState.Playing)
                 {
                     mediaElement.Pause();
+                    bt.IsEnabled = true;
                     return;
                 }
                 else if (mediaElement.CurrentState == CommunityToolkit.Maui.Core.Primitives.MediaElementState.Paused)
@@ -233,6 +233,7 @@ public partial class LearnCarousalTemplates : ResourceDictionary
                         fis.Glyph = PlayGlyph;
                     }
                     mediaElement.Play();
+                    bt.IsEnabled = true;
                     return;
                 }
                 else if (mediaElement.CurrentState == CommunityToolkit.Maui.Core.Primitives.MediaElementState.Stopped)
@@ -253,6 +254,7 @@ public partial class LearnCarousalTemplates : ResourceDictionary
                     Debug.Print("START2---------------------------");
                     mediaElement.Play();
                     Debug.Print($"VIDEO STATE (Play2): {mediaElement.CurrentState}");
+                    bt.IsEnabled = true;
                     return;
                 }
             }
