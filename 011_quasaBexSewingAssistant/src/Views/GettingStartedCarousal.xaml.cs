@@ -110,10 +110,10 @@ public partial class GettingStartedCarousal : BasePage
     private void SetIndicatorStates()
     {
         // Lazy initialization of the cached indicators list
-        if (indicatorGrids == null || indicatorGrids.Count == 0)
+        if (indicatorGrids == null || indicatorGrids.Count < indicatorView.Count)
         {
-            // Caches every Grid under the indicator view. The list is rebuilt while it is empty,
-            // so a call made before the indicators exist can be retried. The code assumes tree
+            // Caches every Grid under the indicator view. The list is rebuilt while it holds fewer
+            // grids than indicators, so a call made before the indicators exist can be retried. The code assumes tree
             // order matches indicator order.
             indicatorGrids = indicatorView.GetVisualTreeDescendants().OfType<Grid>().ToList();
         }
@@ -124,16 +124,17 @@ public partial class GettingStartedCarousal : BasePage
             var currentIndex = lesson.Position;
 
             // Update the current indicator
-            VisualStateManager.GoToState(indicatorGrids[currentIndex], "Current");
+            if (currentIndex >= 0 && currentIndex < indicatorGrids.Count)
+                VisualStateManager.GoToState(indicatorGrids[currentIndex], "Current");
 
             // Update visited indicators
-            for (int i = 0; i < currentIndex; i++)
+            for (int i = 0; i < Math.Min(currentIndex, indicatorGrids.Count); i++)
             {
                 VisualStateManager.GoToState(indicatorGrids[i], "Visited");
             }
 
             // Update unvisited indicators
-            for (int i = indicatorView.Count - 1; i > currentIndex; i--)
+            for (int i = Math.Min(indicatorView.Count, indicatorGrids.Count) - 1; i > currentIndex; i--)
             {
                 VisualStateManager.GoToState(indicatorGrids[i], "Unvisited");
             }
