@@ -1602,8 +1602,8 @@ public partial class HomePage : BasePage
                         return true;
                     }
                 }
-            case 1:
-                // On the second tab, back closes open selection sheets before returning to the
+            case 4:
+                // On this tab, back closes open selection sheets before returning to the
                 // first tab.
                 if (sewingAssistantView.Value.IsFabricSelectionLoaded())
                 {
@@ -1619,10 +1619,10 @@ public partial class HomePage : BasePage
                     _homepageViewModel.SelectedTab = _homepageViewModel.TabItems[0];
                 }
                 return true;
-            case 2:
+            case 5:
                 _homepageViewModel.SelectedTab = _homepageViewModel.TabItems[0];
                 return true;
-            case 3:
+            case 1:
                 if (_accessoriesTabView.Value.IsDetailsBottomSheetLoaded())
                 {
                     _accessoriesTabView.Value.DismissDetailsBottomSheet();
@@ -1632,7 +1632,7 @@ public partial class HomePage : BasePage
                     _homepageViewModel.SelectedTab = _homepageViewModel.TabItems[0];
                 }
                 return true;
-            case 4:
+            case 2:
                 if (_stitchesView.Value.IsDetailsBottomSheetLoaded())
                 {
                     _stitchesView.Value.DismissDetailsBottomSheet();
@@ -1642,7 +1642,7 @@ public partial class HomePage : BasePage
                     _homepageViewModel.SelectedTab = _homepageViewModel.TabItems[0];
                 }
                 return true;
-            case 5:
+            case 3:
                 if (_partsView.Value.IsPartDetailsLoaded())
                 {
                     _partsView.Value.DismissPartDetailsBottomSheet();
@@ -1735,6 +1735,7 @@ public partial class HomePage : BasePage
         // serialises through the semaphore.
         bool isAlertShowing = false;
         _isMachineSwitching = false;
+        MessagingCenter.Unsubscribe<GetStartedViewModel>(this, "Completed");
         MessagingCenter.Subscribe<GetStartedViewModel>(this, "Completed", async sender =>
         {
             if (!isAlertShowing)
