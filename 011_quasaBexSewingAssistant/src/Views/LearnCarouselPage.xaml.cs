@@ -87,16 +87,17 @@ public partial class LearnCarouselPage : BasePage
     /// </summary>
     void SetIndicatorStates()
     {
-        if (indicatorGrids == null || indicatorGrids.Count == 0)
+        if (indicatorGrids == null || indicatorGrids.Count == 0 || indicatorGrids.Count < indicatorView.Count)
         {
-            // The grids are collected once and reused. Index i must be the dot for item i, and the
+            // The grids are collected again whenever there are fewer than the dots, and otherwise reused.
+            // Index i must be the dot for item i, and the
             // list must hold at least indicatorView.Count entries.
             indicatorGrids = indicatorView.GetVisualTreeDescendants()
                                           .OfType<Grid>()
                                           .ToList();           
         }
 
-        if (indicatorGrids.Count > 0)
+        if (indicatorGrids.Count > 0 && indicatorGrids.Count >= indicatorView.Count && carouselView.Position < indicatorGrids.Count)
         {
             int currentPosition = carouselView.Position;
 
