@@ -402,7 +402,7 @@ namespace quasaBex.SewingAssistant.Views
             {
                 machineViewModel.IsLearningCenterVisible = false;
                 // Without learning center tabs, only tab or category content falls back to the
-                // machine view. Group content and the home view are left as they are.
+                // machine view. Group content and the home view are shown again.
                 if (_isLearningCenterTabsLoaded || _isProjectReaderCategoriesLoaded)
                 {
                     // If current content is learning center but no data, show machine home
@@ -410,6 +410,14 @@ namespace quasaBex.SewingAssistant.Views
                     _isProjectReaderCategoriesLoaded = false;
                     contentRow.Children.Clear();
                     contentRow.Children.Add(myMachine);
+                }
+                else if (_isProjectReaderGroupsLoaded)
+                {
+                    contentRow.Children.Add(_projectGroupView);
+                }
+                else
+                {
+                    contentRow.Children.Add(_learningCenterHome);
                 }
             }
 
