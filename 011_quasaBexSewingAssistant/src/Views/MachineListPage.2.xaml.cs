@@ -83,7 +83,7 @@ public partial class MachineListPage : BasePage, IDisposable
 		if (!string.IsNullOrWhiteSpace(query))
 		{
 			var matches = chipFilteredList
-				.Where(m => (m.Name.Contains(query, StringComparison.OrdinalIgnoreCase) || m.Manufacturer.Contains(query, StringComparison.OrdinalIgnoreCase)))
+				.Where(m => (m.Name.Contains(query, StringComparison.OrdinalIgnoreCase) || (m.Manufacturer != null && m.Manufacturer.Contains(query, StringComparison.OrdinalIgnoreCase))))
 				.ToList();
 
 			if (matches.Any())
