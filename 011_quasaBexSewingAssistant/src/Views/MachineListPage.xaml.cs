@@ -320,7 +320,7 @@ public partial class MachineListPage : BasePage, IDisposable
         // machine from C sorts after every A and B machine.
         var search = _machineListViewModel.MachineList.Where(machine =>
                 machine.Name.Contains(e.NewTextValue, StringComparison.OrdinalIgnoreCase) ||
-                machine.Manufacturer.Contains(e.NewTextValue, StringComparison.OrdinalIgnoreCase))
+                (machine.Manufacturer?.Contains(e.NewTextValue, StringComparison.OrdinalIgnoreCase) ?? false))
             .OrderBy(m => _machineListViewModel.customOrder.ContainsKey(m.Manufacturer)
                 ? _machineListViewModel.customOrder[m.Manufacturer]
                 : int.MaxValue)
@@ -472,7 +472,7 @@ public partial class MachineListPage : BasePage, IDisposable
             
                 var searchQuery = chipFilteredList
                     .Where(m => (m.Name.Contains(query, StringComparison.OrdinalIgnoreCase) ||
-                                 m.Manufacturer.Contains(query, StringComparison.OrdinalIgnoreCase)))
+                                 (m.Manufacturer?.Contains(query, StringComparison.OrdinalIgnoreCase) ?? false)))
                     .ToList();
 
         
