@@ -56,7 +56,7 @@ public partial class NewUserGetStartedView : ContentView
                 .ToList();
         }
 
-        if (indicatorGrids.Count > 0)
+        if (indicatorGrids.Count > _getStartedViewModel.CarouselPosition)
         {
             var currentIndex = _getStartedViewModel.CarouselPosition;
 
@@ -69,7 +69,7 @@ public partial class NewUserGetStartedView : ContentView
                 VisualStateManager.GoToState(indicatorGrids[i], "Visited");
             }
 
-            for (int i = indicatorView.Count - 1; i > currentIndex; i--)
+            for (int i = Math.Min(indicatorView.Count, indicatorGrids.Count) - 1; i > currentIndex; i--)
             {
                 VisualStateManager.GoToState(indicatorGrids[i], "Unvisited");
             }
