@@ -92,7 +92,7 @@ public class ImageNameToImageSourceConverter : IValueConverter
                 {
                     if (LoadSvgImageFromResourceName != null)
                     {
-                        source = ImageSource.FromResource(imageName, (Assembly)null);
+                        source = LoadSvgImageFromResourceName(imageName);
                     }
                     else
                     {
