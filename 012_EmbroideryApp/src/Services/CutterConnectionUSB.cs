@@ -37,7 +37,7 @@ class CutterConnectionUSB : ICutterConnection, IDisposable {
 
     Action<string> ICutterConnection.Logger { get; set; }
 
-    bool ICutterConnection.IsValidAndOpen => _usbMac is not null;
+    bool ICutterConnection.IsValidAndOpen => _usbMac is not null && Volatile.Read(ref _isOpen) == 1;
 
     bool ICutterConnection.CanWrite => _usbMac is not null;
 
