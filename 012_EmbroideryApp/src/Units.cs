@@ -7,7 +7,7 @@ public static class Units
 
     public static double ToInches(this double val, string units = Inches)
     {
-        if (units == Millimeters)
+        if (units != Millimeters)
             return val;
 
         return val / 25.4;
