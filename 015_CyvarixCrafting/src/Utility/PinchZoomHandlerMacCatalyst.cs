@@ -7,7 +7,7 @@ namespace Cyvarix.Crafting.Utility
             int result = 0;
             try
             {
-                if (scale >= 1.0 && scale <= 1.5)
+                if (scale >= 1.0)
                 {
 
                     result = 110 + (int)((scale - 1.0) * 500);
