@@ -103,6 +103,7 @@ namespace EmbroideryApp.ViewModels
                 SetProperty(ref _IsInHelpMode, value);
                 OnPropertyChanged(nameof(HelpButtonBackgroundColor));
                 OnPropertyChanged(nameof(HelpButtonIconColor));
+                OnPropertyChanged(nameof(HelpCommand));
             }
         }
 
