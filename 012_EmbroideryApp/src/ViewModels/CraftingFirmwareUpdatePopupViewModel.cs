@@ -309,7 +309,7 @@ namespace EmbroideryApp.ViewModels
 			// collect info from machine
 			_collectedMachineInfo = await _craftingMachinesService.CollectMachineInfo(item);
 
-			var machineInfo = _collectedMachineInfo.Value.dict;
+			var machineInfo = _collectedMachineInfo?.dict;
 			if (machineInfo != null && machineInfo.Count > 0)
 			{
 				// check languages supported
@@ -657,6 +657,7 @@ namespace EmbroideryApp.ViewModels
 			HttpResponseMessage response = null;
 			var noPartDownloaded = true;
 			var successExtract = false;
+			int partsExtracted = 0;
 
 			int count = 1;
 			string fileName = null;
@@ -677,6 +678,7 @@ namespace EmbroideryApp.ViewModels
 						// for now, at least catch error!
 						response = await httpClient.GetAsync(url);
 						LogItExtension.LogIt(response);
+						response.EnsureSuccessStatusCode();
 					}
 
 						
@@ -694,6 +696,7 @@ namespace EmbroideryApp.ViewModels
 						Extract(partStream, fileName);
 						
 						successExtract = true;
+						partsExtracted++;
 					}
 					catch(Exception ex)
 					{
@@ -707,7 +710,7 @@ namespace EmbroideryApp.ViewModels
 			{
 				yield return CraftingDownloaderStage.errorCannotConnectToUrl;
 			}
-			if (successExtract == false)
+			if (successExtract == false || partsExtracted < MainFirmwareDownloadUrls.Count)
 			{
 				yield return CraftingDownloaderStage.downloadAndInstallFailed;
 			}
@@ -970,6 +973,7 @@ namespace EmbroideryApp.ViewModels
 
 						ShowFirmwareUpdateConfirmButton = false;
 						success = await ApplyWiFiFirmware(craftMachineIp, WifiFirmwareDownloadUrl);
+						if (!success) _iFirmwarePartsToApply--;
 						BtnApplyText = TextOK;
 						ShowFirmwareUpdateConfirmButton = true;
 						
@@ -999,6 +1003,7 @@ namespace EmbroideryApp.ViewModels
 
 					    ShowFirmwareUpdateConfirmButton = false;
 					    success = await ApplyMachineFirmwareUpdatesFileAsync(filename, craftMachineIp);
+					    if (!success) _iFirmwarePartsToApply--;
 						BtnApplyText = TextOK;
 					    ShowFirmwareUpdateConfirmButton = true;
 					}
