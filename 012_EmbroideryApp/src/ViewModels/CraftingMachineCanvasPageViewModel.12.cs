@@ -165,6 +165,8 @@ namespace EmbroideryApp.ViewModels
 
             }
         }
+        private double _lastIndividualTransformRotation;
+
         public void    OnTransformRotationChanged()
         {
             
@@ -174,13 +176,16 @@ namespace EmbroideryApp.ViewModels
                 
                 saveLastState();
 
+                double rotationDelta = TransformRotation - _lastIndividualTransformRotation;
+                _lastIndividualTransformRotation = TransformRotation;
+
                 foreach (var item in CraftingDocument.SelectedObjectsAndGroups)
                 {
                     // Elements whose parent is a group are skipped here; only elements outside a
                     // group are rotated on their own.
                     if (!item.Parent.IsGroupType())
                     {
-                        RotateIndividually(item, TransformRotation);
+                        RotateIndividually(item, rotationDelta);
                     }
                 }
                 
