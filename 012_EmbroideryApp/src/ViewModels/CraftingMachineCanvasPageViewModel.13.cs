@@ -454,8 +454,8 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     #region constructor
     /// <summary>
-    /// Any exception during construction is swallowed, so a failing step leaves the remaining steps
-    /// unrun and the view model partly initialised.
+    /// Any exception during construction is passed on to the caller, so a partly initialised view
+    /// model is never handed out.
     /// </summary>
     public CraftingMachineCanvasPageViewModel(II18n i18n, IPageDialogService dialog, INavigationService navigation, ICraftingLastUsedColors lastUsedColors, IPreferences preferences, ICraftingFontProvider fontProvider, IZeroconf zeroconf, ICraftingMachinesService craftingMachinesService, ICraftingMaterialsService craftingmaterialsService, ICraftingSamplesOrShapesService craftingSamplesService, ILibSodium libSodium, IMsnCryptKeys msnCryptKeys, IQuasaBexMessageReceiver msnMsgRecvr, IRecentFilesService recentFiles, IVaultSynchronizeService vaultSynchronizeService, IApi api, IVault2API vaultAPI, ICraftingFontProvider craftingFontProvider, IAnalytics analytics, IAppColorsWrapperService appColorsWrapperService, IPopupNavigation popupNavigation) : base(analytics)
     {
@@ -528,7 +528,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             SetDefaultGridSize();
             FillMatSelected = true;
         }
-        catch (Exception) { }
+        catch (Exception) { throw; }
     }
 
     private void InitializeToolbar()
