@@ -329,19 +329,26 @@ namespace EmbroideryApp.ViewModels
             }
             _isPopupShown = true;
             // The popup is awaited on a background task so this method can return its
-            // TaskCompletionSource task at once. If the popup returns null, the task never
-            // completes and _isPopupShown stays true, which blocks later close prompts.
+            // TaskCompletionSource task at once. If the popup returns null or fails, the task
+            // completes with None.
             Task.Factory.StartNew(async () =>
             {
-
-                var parameters = new Dictionary<string, object>();
-                var ret = await CloseDocumentModalViewModel.GenerateVM().GeneratePopup(parameters);
-                if (ret != null)
+                var action = SelectedActionForCloseProject.None;
+                try
                 {
-                    var action = ret.GetValue<SelectedActionForCloseProject>("CloseDocument");
-                    _isPopupShown = false;
-                    tcs.SetResult(action);
+                    var parameters = new Dictionary<string, object>();
+                    var ret = await CloseDocumentModalViewModel.GenerateVM().GeneratePopup(parameters);
+                    if (ret != null)
+                    {
+                        action = ret.GetValue<SelectedActionForCloseProject>("CloseDocument");
+                    }
                 }
+                catch (Exception)
+                {
+                    action = SelectedActionForCloseProject.None;
+                }
+                _isPopupShown = false;
+                tcs.SetResult(action);
             });
             return tcs.Task;
         }
