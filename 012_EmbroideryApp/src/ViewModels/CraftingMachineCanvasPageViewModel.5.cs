@@ -240,9 +240,9 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase,
     private void SetLetteringPresets()
     {
         var selected = _fontProvider.GetFonts().Where(
-            x => x.Name?.Equals(SelectedLetteringProperties.FontFamilyKey) ?? false);
-        // This matches by display name against the family key, unlike the other lookups, which use
-        // font_family_key. When nothing matches, the first style is used as a fallback.
+            x => x.font_family_key?.Equals(SelectedLetteringProperties.FontFamilyKey) ?? false);
+        // This matches by font_family_key, like the other lookups. When no style matches, the
+        // first style is used as a fallback.
         if (selected.Count() > 0)
             LetteringFontStyles = selected.First().FontStyles2.Select(x => new CraftingFontStyle { StyleInfo = x })
                 .ToArray();
