@@ -13,6 +13,7 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Storage;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui;
 using Windows.Globalization.NumberFormatting;
 using Windows.UI.Popups;
@@ -253,9 +254,9 @@ namespace EmbroideryApp.ViewModels {
 
 			_storeLocalCCMFile++;
 			int storeValue = _storeLocalCCMFile;
-			// Runs on a thread pool thread; StoreLocalCCMFile and the top-menu updates below
-			// therefore run off the UI thread.
-			_ = Task.Run(async () => {
+			// Runs on the main thread; StoreLocalCCMFile and the top-menu updates below
+			// therefore run on the UI thread, after the delay.
+			_ = MainThread.InvokeOnMainThreadAsync(async () => {
 				await Task.Delay(PathThicknessChangedDelayInMilliseconds);
 
 				// Debounce: each call bumps the counter and captures its value, and only the task
