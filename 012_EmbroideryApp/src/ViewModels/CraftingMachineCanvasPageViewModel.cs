@@ -695,7 +695,8 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     /// <summary>
     /// A call made while another is running is dropped, not queued. Exceptions from the action are
-    /// swallowed, and the finally block clears _isBusy so a throw does not block later calls.
+    /// caught; a save in progress is ended and reported. The finally block clears _isBusy so a
+    /// throw does not block later calls.
     /// </summary>
     protected async Task ExecuteIfNotBusy(Func<Task> actionToExecute)
     {
@@ -712,6 +713,11 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         }
         catch (Exception)
         {
+            if (IsSaving)
+            {
+                IsSaving = false;
+                await SaveError();
+            }
         }
         finally
         {
