@@ -50,6 +50,7 @@ namespace Cyvarix.Crafting.ViewModels
 				{
 					return false;
 				}
+				return true;
 			}
 			// With a mat, both dimensions must be within the mat's size. Equal sizes still fit.
 			if (craftingMat != null && (this.MaterialSizeWidthInMm > craftingMat.WidthInMm || this.MaterialSizeHeightInMm > craftingMat.HeightInMm))
