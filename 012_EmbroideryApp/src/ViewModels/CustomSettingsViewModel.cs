@@ -278,7 +278,14 @@ public class CustomSettingsViewModel : ViewModelBase
                 SelectedCraftingMaterial.EngraveSpeed = CuttingSpeed;
             } else
             {
-                SelectedCraftingMaterial.CutForce = CuttingForce;
+                if (IsMatlessSelected)
+                {
+                    SelectedCraftingMaterial.CutForceMatless = CuttingForce;
+                }
+                else
+                {
+                    SelectedCraftingMaterial.CutForce = CuttingForce;
+                }
                 SelectedCraftingMaterial.CutSpeed = CuttingSpeed;
             }
             SelectedCraftingMaterial.Text = CustomSettingName;
@@ -286,9 +293,8 @@ public class CustomSettingsViewModel : ViewModelBase
             // above. For example, "Custom - Felt" becomes the key "custom - felt".
             SelectedCraftingMaterial.Key = CustomSettingName.ToLower();
             SelectedCraftingMaterial.FamilyKey = "custom-settings";
-            // SelectedTool is dereferenced here without a check, while the branches above do check
-            // it for null.
-            SelectedCraftingMaterial.SelectedTool = SelectedTool.Key;
+            // When no tool is selected, no tool key is stored.
+            SelectedCraftingMaterial.SelectedTool = SelectedTool?.Key;
             // SettingId is set only once, so it stays stable across renames. It is the key with
             // spaces removed and upper-cased: "custom - felt" gives "CUSTOM-FELT".
             if(SelectedCraftingMaterial.SettingId == null)
@@ -363,19 +369,19 @@ public class CustomSettingsViewModel : ViewModelBase
             if (PreviousSelectedTool != null)
             {
                 SetSelectedSettings(PreviousSelectedTool);
-                SelectedTool = ToolItems.FirstOrDefault(item => item.Key.ToUpperInvariant() == PreviousTool.ToUpperInvariant());
+                SelectedTool = ToolItems?.FirstOrDefault(item => item.Key.ToUpperInvariant() == PreviousTool.ToUpperInvariant());
             }
         }else
         {
             IsCuttingCompleted = false;
-            SelectedTool = ToolItems.FirstOrDefault();
+            SelectedTool = ToolItems?.FirstOrDefault();
             SetToolSettings();
         }
         // A custom setting's stored tool takes over last, overriding both branches above, and its
         // saved values are reloaded.
         if(SelectedCraftingMaterial.SelectedTool != null)
         {
-            SelectedTool = ToolItems.FirstOrDefault(item => item.Key.ToUpperInvariant() == SelectedCraftingMaterial.SelectedTool.ToUpperInvariant());
+            SelectedTool = ToolItems?.FirstOrDefault(item => item.Key.ToUpperInvariant() == SelectedCraftingMaterial.SelectedTool.ToUpperInvariant());
             SetToolSettings();
         }
     }
