@@ -411,7 +411,7 @@ public class InsertImagePageViewModel : ViewModelBase
 
     async Task OnApplyInsertPDF()
     {
-        if (!OkButtonIsEnabled && IsParsingFinished())
+        if (!OkButtonIsEnabled || !IsParsingFinished())
         {
             return;
         }
@@ -1142,7 +1142,9 @@ public class InsertImagePageViewModel : ViewModelBase
     public void OnPageNavigated()
     {
         // For page 3, a FilePath of "doc.pdf" becomes "doc.pdf#page=3".
-        FilePath = FilePath + "#page=" + CurrentPage.ToString();
+        var pageIndex = FilePath?.IndexOf("#page=", StringComparison.Ordinal) ?? -1;
+        var basePath = pageIndex >= 0 ? FilePath.Substring(0, pageIndex) : FilePath;
+        FilePath = basePath + "#page=" + CurrentPage.ToString();
     }
 
     /// <summary>
