@@ -175,7 +175,10 @@ public partial class LanguagePreferenceViewModel : ViewModelBase
 
     private async Task OnLanguageSelectionCancelled()
     {
-        SelectedLanguage = currentLanguage;
+        if (currentLanguage != null)
+        {
+            SelectedLanguage = currentLanguage;
+        }
     }
 
     public String languagePreference
