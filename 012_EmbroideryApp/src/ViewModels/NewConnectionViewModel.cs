@@ -144,6 +144,7 @@ namespace EmbroideryApp.ViewModels
             }
             catch (Exception)
             {
+                MachineNameItems = Array.Empty<MachineNameItem>();
             }
         }
 
@@ -935,6 +936,14 @@ namespace EmbroideryApp.ViewModels
                             var cyrera_machine_ip = EnterMachineAddressText;
                             var useEncryptedMethod = await IsNewTypeCyreRaMachine(cyrera_machine_ip);
                             var (ok, errorMessage) = await SwitchCutterToLocalWiFi(WiFiSSID, WiFiPassword, lastIpSection, cyrera_machine_ip, useEncryptedMethod, _i18n);
+                            if (!ok)
+                            {
+                                await _pageDialogService?.DisplayAlertAsync(
+                                    _i18n.GetString2(LanguageKeys.common_label_alert, "alert"),
+                                    errorMessage,
+                                    _i18n.GetString2(LanguageKeys.emb_btn_ok, "OK"));
+                                return;
+                            }
 
                             await Task.Delay(2000);
                         }
@@ -1389,8 +1398,12 @@ namespace EmbroideryApp.ViewModels
                     [NewMachineResultKey] = newItem
                 });
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _ = _pageDialogService?.DisplayAlertAsync(
+                    _i18n.GetString2(LanguageKeys.dialog_error_title, "Error"),
+                    ex.Message,
+                    _i18n.GetString2(LanguageKeys.emb_btn_ok, "OK"));
             }
         }
 
