@@ -102,9 +102,12 @@ public class LibraryFilesViewModel : ObservableObject
 		}
 
 		const string lookupName = "Animals";
-		// FirstOrDefault gives null when no category has this name, and the next lines read it
-		// without a check.
+		// FirstOrDefault gives null when no category has this name; the search is skipped then.
 		var categoryPets = _categoriesResult.categories.FirstOrDefault(p => p.name == lookupName);
+		if (categoryPets == null)
+		{
+			return;
+		}
 		// Create category ids
 		var categoryIDs = new List<int> { categoryPets.id };
 		// Parent id first, then its direct sub-category ids; deeper levels are not added.
