@@ -339,11 +339,12 @@ public partial class AdvancedShapesTab : ContentView
 		float graphicHeight = _viewModel.ElementHeightClone + adderHeight;
 
 		float w1 = canvas.LocalClipBounds.Width;
+		float h1 = canvas.LocalClipBounds.Height;
 
-		// Both ratios divide the clip width. For 203.2 x 101.6 mm on width 600, the graphic is
+		// Each ratio divides the matching clip side. For 203.2 x 101.6 mm on a 600 x 600 clip, the graphic is
 		// 303.2 x 201.6, the scales are 1.979 and 2.976, and 1.979 is applied.
 		float scaleX =  w1 / (graphicWidth);
-		float scaleY =  w1 / (graphicHeight);
+		float scaleY =  h1 / (graphicHeight);
 
 		float minScale = Math.Min(scaleX, scaleY);
 
