@@ -13,7 +13,6 @@ namespace EmbroideryApp.Views.Controls.Crafting
     /// <summary>
     /// The multiply panel that allows the user to multiply the crafting project design.
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CraftingMultiplyPanel : ContentView
     {
     }
