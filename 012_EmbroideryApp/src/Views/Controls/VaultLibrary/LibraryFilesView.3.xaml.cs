@@ -64,6 +64,7 @@ public partial class LibraryFilesView : ContentView
                     filteredLibraryFiles.Remove(newFileType);
 
                     newFileType.IsSelected = true;
+                    newFileType.IsHidden = false;
 
                     var filteredlibraryFilesDescription = new StringBuilder();
 
