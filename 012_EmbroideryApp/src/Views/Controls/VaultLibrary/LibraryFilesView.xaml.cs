@@ -122,7 +122,7 @@ public partial class LibraryFilesView : ContentView
             // Set before loading so the next size change keeps the current offset instead of
             // jumping back to the selected file.
             _isLoadingMoreInProgress = true;
-            _vwModel.LoadMoreFiles();
+            _vwModel?.LoadMoreFiles();
         }
 
         lastYScroll = (int)e.ScrollY;
