@@ -17,15 +17,15 @@ public partial class RecentFilesPreview : ContentView
     {
         InitializeComponent();
 
-        // The MainDisplayInfo values used here are in device pixels.
-        double HalfScreenWidth = DeviceDisplay.MainDisplayInfo.Width / 2;
+        // The MainDisplayInfo values used here are in device pixels, so they are divided by the density.
+        double HalfScreenWidth = DeviceDisplay.MainDisplayInfo.Width / DeviceDisplay.MainDisplayInfo.Density / 2;
 
         var popupWidthPercentage = 0.38;
 
         // Set the width to a percentage of the main display width
-        PreviewPopup.WidthRequest = DeviceDisplay.MainDisplayInfo.Width * popupWidthPercentage;
+        PreviewPopup.WidthRequest = DeviceDisplay.MainDisplayInfo.Width / DeviceDisplay.MainDisplayInfo.Density * popupWidthPercentage;
         // Set the height to a percentage of the main display height
-        PreviewPopup.HeightRequest = DeviceDisplay.MainDisplayInfo.Height * 2;
+        PreviewPopup.HeightRequest = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density / 2;
         // The left margin is half the screen minus half the popup width, which centres the popup
         // horizontally. For example, on a 1920-wide display the popup is 729.6 wide and the left
         // margin is 960 - 364.8 = 595.2. The popup sits 100 below the top.
