@@ -19,7 +19,17 @@ public partial class RecentFilesView : ContentView
 
     static DataTemplate CreateFileCardTemplate() => new(() =>
     {
-        var card = new Grid();
+        var card = new Grid
+        {
+            RowDefinitions =
+            {
+                new RowDefinition { Height = GridLength.Star },
+                new RowDefinition { Height = GridLength.Auto },
+                new RowDefinition { Height = GridLength.Auto },
+                new RowDefinition { Height = GridLength.Auto },
+                new RowDefinition { Height = GridLength.Auto },
+            },
+        };
         // ClassId carries the comparison key so a card element can be matched back to its view
         // model.
         card.SetBinding(Element.ClassIdProperty, nameof(FileCardViewModel.ComparsionId));
@@ -47,10 +57,10 @@ public partial class RecentFilesView : ContentView
         selected.SetBinding(CheckBox.IsCheckedProperty, nameof(FileCardViewModel.IsSelected));
 
         card.Children.Add(thumbnail);
-        card.Children.Add(title);
-        card.Children.Add(modified);
-        card.Children.Add(symbol);
-        card.Children.Add(selected);
+        card.Add(title, 0, 1);
+        card.Add(modified, 0, 2);
+        card.Add(symbol, 0, 3);
+        card.Add(selected, 0, 4);
         return card;
     });
 }
