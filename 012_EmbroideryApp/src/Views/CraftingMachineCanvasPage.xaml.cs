@@ -61,8 +61,8 @@ public partial class CraftingMachineCanvasPage : ContentPage
     }
     void InitializeTouchEventsSanitizer()
     {
-        // Document mapping is replaced with a function that always returns the empty point.
-        TouchEventsSanitizer.CanvasViewDrawCoordToDocument = (p) => SKPoint.Empty;
+        // Document mapping inverts the canvas draw matrix; a matrix that cannot be inverted gives the empty point.
+        TouchEventsSanitizer.CanvasViewDrawCoordToDocument = (p) => CalculateMatrix(ViewModel.DrawBounds.Width, ViewModel.DrawBounds.Height, ViewModel.SvgCanvasWidth, ViewModel.SvgCanvasHeight, ViewModel.DrawMatrix).TryInvert(out SKMatrix inv) ? inv.MapPoint(p) : SKPoint.Empty;
         // One SharedTouchState is captured by all the handlers below, so a gesture's type, start
         // point and undo counter carry from the first move through deltas to the end.
         var sharedTouchState = new SharedTouchState();
@@ -152,15 +152,15 @@ public partial class CraftingMachineCanvasPage : ContentPage
             {
                 // Vertical correction grows with the selection center's angle and X distance and
                 // takes the sign of the horizontal pan; it is zeroed near the left edge (X below
-                // 20) or far down (Y above 300). Any failure here, including no
-                // SvgSelectionRectangle selected, aborts the whole pan silently through the empty
+                // 20) or far down (Y above 300). Without an SvgSelectionRectangle the correction
+                // is zero; any other failure aborts the whole pan silently through the empty
                 // catch.
-                var dyRotationCenter = Math.Sign(d.x) * Math.Atan((SelectionRectangle as SvgSelectionRectangle).Center.Y / (SelectionRectangle as SvgSelectionRectangle).Center.X) * (SelectionRectangle as SvgSelectionRectangle).Center.X / 150;
-                if ((SelectionRectangle as SvgSelectionRectangle).Center.X < 20)
+                var dyRotationCenter = SelectionRectangle is SvgSelectionRectangle ? Math.Sign(d.x) * Math.Atan((SelectionRectangle as SvgSelectionRectangle).Center.Y / (SelectionRectangle as SvgSelectionRectangle).Center.X) * (SelectionRectangle as SvgSelectionRectangle).Center.X / 150 : 0;
+                if ((SelectionRectangle as SvgSelectionRectangle)?.Center.X < 20)
                 {
                     dyRotationCenter = 0;
                 }
-                if ((SelectionRectangle as SvgSelectionRectangle).Center.Y > 300)
+                if ((SelectionRectangle as SvgSelectionRectangle)?.Center.Y > 300)
                 {
                     dyRotationCenter = 0;
                 }
@@ -363,11 +363,13 @@ thumbKind = TouchType.scrollbarHorizontal,
 
     void OnFirstTouchMovedEventHandler_Default(TouchEventsSanitizer.TouchPointsVector? mostRecentPressed, TouchEventsSanitizer.TouchPointsVector[] pts, SharedTouchState sharedTouchState)
     {
-        // A scrollbar hit sets the touch type but not HasCapturedTracker, so the following deltas
+        // A scrollbar hit sets the touch type and clears HasCapturedTracker, so the following deltas
         // pan the view as if nothing were captured.
+        sharedTouchState.SelectionChangeCount = 0;
         if (HitTestScrollbars(pts, true) is TouchType ht)
         {
             sharedTouchState.TouchType = ht;
+            sharedTouchState.HasCapturedTracker = false;
             return;
         }
         else
@@ -606,11 +608,10 @@ thumbKind = TouchType.scrollbarHorizontal,
 
                 subMenu.Opacity = 0.0;
                 subMenu.Margin = new Thickness(0, 0, 0, 0);
-                // Height allows 48 per submenu item; this reads Count before the null check that
-                // follows.
-                subMenu.HeightRequest = ViewModel.SubMenuItemSource.Count * 48;
+                // Height allows 48 per submenu item; Count is read only after the null check.
                 if (ViewModel.SubMenuItemSource is not null)
                 {
+                    subMenu.HeightRequest = ViewModel.SubMenuItemSource.Count * 48;
                     if (ViewModel.SubMenuItemSource.Any(x => x.ItemClassID.ToString() == "insertFromLibrary"))
                     {
                         subMenu.WidthRequest = 460;
