@@ -527,6 +527,7 @@ namespace EmbroideryApp.Views
             base.OnAppearing();
 
             ReceiveKeyboardArrowkeyEvents();
+            TrackKeyPress();
 
             // The view model is initialized only once. Registrations and the key hook are redone
             // on every appearance.
@@ -535,7 +536,6 @@ namespace EmbroideryApp.Views
                 await viewModel.InitializeAsync();
                 isInitialized = true;
             }
-            TrackKeyPress();
         }
         protected override void OnDisappearing()
         {
@@ -596,7 +596,9 @@ namespace EmbroideryApp.Views
             // The wheel handler assumes a Windows SKXamlCanvas platform view; each wheel notch
             // zooms by 1% around the canvas centre, and the event is marked handled so the page
             // does not scroll.
-            var xamlControl = this.canvasView.Handler.PlatformView as SkiaSharp.Views.Windows.SKXamlCanvas;
+            var xamlControl = this.canvasView.Handler?.PlatformView as SkiaSharp.Views.Windows.SKXamlCanvas;
+            if (xamlControl == null)
+                return;
             xamlControl.PointerWheelChanged += (s, e) =>
             {
                 var mouseMovementDelta = e.GetCurrentPoint(xamlControl).Properties.MouseWheelDelta;
@@ -664,22 +666,14 @@ namespace EmbroideryApp.Views
             float cw = (float)(canvasView.Width * displayScale);
             float ch = (float)(canvasView.Height * displayScale);
 
-            // Adds a half-canvas translation so that mapping the centre through the inverse gives
-            // the document point currently shown there.
-            SKMatrix kpm(SKMatrix mtx)
-            {
-                var m = mtx.PostConcat(SKMatrix.CreateTranslation(cw * (float)0.5, ch * (float)0.5));
-                return m;
-            }
-
             // Document point under the canvas centre, taken from the matrix before scaling. Canvas
             // size is in pixels (DIPs times density), matching the matrix space.
-            var p = kpm(vm.DrawMatrix).Invert().MapPoint(cw * 0.5f, ch * 0.5f);
+            var p = vm.DrawMatrix.Invert().MapPoint(cw * 0.5f, ch * 0.5f);
 
             var m = vm.DrawMatrix;
             m = m.PostConcat(SKMatrix.CreateScale((float)zoom, (float)zoom));
 
-            var p4 = kpm(m).MapPoint(p.X, p.Y);
+            var p4 = m.MapPoint(p.X, p.Y);
 
             // Shift so the canvas-centre point found before scaling lands back at the canvas
             // centre; zoom is anchored on the view centre, not the origin.
