@@ -165,8 +165,12 @@ public partial class InsertImageWizardPage : Microsoft.Maui.Controls.ContentPage
         base.OnHandlerChanged();
 
         // This cast targets the Windows SkiaSharp canvas. On any other platform the result is
-        // null, and the event subscription on the next line throws.
-        var skXamlCanvas = canvasViewImage.Handler.PlatformView as SkiaSharp.Views.Windows.SKXamlCanvas;
+        // null, and no wheel handler is attached.
+        var skXamlCanvas = canvasViewImage.Handler?.PlatformView as SkiaSharp.Views.Windows.SKXamlCanvas;
+        if (skXamlCanvas == null)
+        {
+            return;
+        }
         skXamlCanvas.PointerWheelChanged += (s, e) =>
         {
 
