@@ -91,7 +91,7 @@ public partial class HelpButtonPopup : Mopups.Pages.PopupPage, Mopups.PreBaked.I
             vm.DebugText = debugText;
         }
 
-        if (BindingContext is HelpButtonDialogViewModel vm2)
+        if (BindingContext is HelpButtonPopupViewModel vm2)
         {
             if (vm2.WebViewSource == null)
             {
