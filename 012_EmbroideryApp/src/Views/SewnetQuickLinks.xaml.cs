@@ -178,6 +178,8 @@ public partial class SewnetQuickLinks : ContentPage
     /// </summary>
     private async void EvaluateJavascriptInAndroid()
     {
+        try
+        {
         // Normal file downloads
         await webView.EvaluateJavaScriptAsync(@"
         document.addEventListener('click', function(event) {
@@ -223,6 +225,11 @@ public partial class SewnetQuickLinks : ContentPage
                 }
             }, true);
     ");
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"Error injecting JavaScript: {ex}");
+        }
     }
 
 
