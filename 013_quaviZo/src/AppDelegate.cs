@@ -13,6 +13,7 @@ namespace quaviZo
     {
         private IUIMenuBuilder builder;
         private string _receivedMessage;
+        private bool _menuRebuildRequested;
 
         /// <summary>
         /// MAUI builds its app from the shared MauiProgram setup.
@@ -97,8 +98,12 @@ namespace quaviZo
                 builder.RemoveMenu(UIMenuIdentifier.BringAllToFront.GetConstant());
                 builder.RemoveMenu(UIMenuIdentifier.Help.GetConstant());
                 builder.RemoveMenu(UIMenuIdentifier.MinimizeAndZoom.GetConstant());
-                // Asks the system to build the menu bar again so the removals take effect.
-                builder.System.SetNeedsRebuild();
+                // Asks the system, once, to build the menu bar again so the removals take effect.
+                if (!_menuRebuildRequested)
+                {
+                    _menuRebuildRequested = true;
+                    builder.System.SetNeedsRebuild();
+                }
             } catch (Exception ex)
             {
                 System.Console.WriteLine("Error at BuildMenu " + ex.Message);
