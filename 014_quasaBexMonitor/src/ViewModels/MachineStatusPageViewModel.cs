@@ -327,9 +327,8 @@ public class MachineStatusPageViewModel : ViewModelBase
         }
         else
         {
-            // Any block type without a branch here, such as basting, throws rather than showing an
-            // empty dialog.
-            throw new Exception("Not a valid color block type!");
+            // Any block type without a branch here, such as basting, leaves the dialog reset.
+            Console.WriteLine("Not a valid color block type!");
         }
     }
 
