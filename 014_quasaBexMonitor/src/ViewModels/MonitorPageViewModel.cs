@@ -322,9 +322,9 @@ namespace quasaBex.Monitor.ViewModels
             _timeRemainingTimer.Elapsed += TimeRemainingTimerElapsed;
             _timeRemainingTimer.AutoReset = true;
 
-            // This fetches machines at once. The machine polling timer is configured here but not
-            // started in this method.
+            // This fetches machines at once and then starts the machine polling timer.
             GetMachines(this, null);
+            _machinePollingTimer.Start();
         }
 
         /// <summary>
@@ -446,11 +446,10 @@ namespace quasaBex.Monitor.ViewModels
                     await DisplayStatusDialog("server-error");
                 }
 
-                // This serializes the status update steps below. The mutex is thread-affine, so it
-                // must be released on the same thread that waited. Because the await in
-                // UpdateDialog runs between WaitOne and ReleaseMutex, both calls have to stay on
-                // the main thread. An exception thrown before ReleaseMutex leaves the mutex held.
-                _newStateMutex.WaitOne();
+                // This serializes the status update steps below. The semaphore is not reentrant,
+                // so a second poll on the same thread waits until the first has released it. An
+                // exception thrown before Release leaves the semaphore held.
+                await _newStateSemaphore.WaitAsync();
 
                 if (Status != null)
                 {
@@ -464,7 +463,7 @@ namespace quasaBex.Monitor.ViewModels
                     await UpdateDialog();
                 }
                 
-                _newStateMutex.ReleaseMutex();
+                _newStateSemaphore.Release();
             });
         }
 
@@ -695,7 +694,7 @@ namespace quasaBex.Monitor.ViewModels
                     // If the block is currently being processed, Progress equals CurrentStitch divided by the total 
                     // number of stitches in the block. If the block is not being processed and not completed
                     // the  Progress equals 0 and if not being processed but completed Progress equals 1. 
-                    viewModel.Progress = viewModel.IsInProgress ? status.ColorBlockStitchNumber.Value / (double)block.NumStitches.Value :
+                    viewModel.Progress = viewModel.IsInProgress ? (block.NumStitches > 0 ? status.ColorBlockStitchNumber.GetValueOrDefault() / (double)block.NumStitches.Value : 0) :
                         viewModel.IsComplete ? 1 : 0;
 
                     previous = viewModel;
@@ -948,6 +947,7 @@ namespace quasaBex.Monitor.ViewModels
         private readonly INavigationService _navigation;
         private readonly IXamarinFormsDevice _xamarinFormsDevice;
         private readonly Mutex _newStateMutex;
+        private readonly SemaphoreSlim _newStateSemaphore = new SemaphoreSlim(1, 1);
         private readonly II18n _i18n;
         private bool _gettingMachines;
         private MachineDescription _selectedMachine;
