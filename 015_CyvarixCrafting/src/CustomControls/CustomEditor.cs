@@ -43,7 +43,7 @@ namespace Cyvarix.Crafting.CustomControls
             {
                 Focus();
                 CursorPosition = 0;
-                SelectionLength = Text.Length;
+                SelectionLength = Text?.Length ?? 0;
 
                 _isFirstSizeAllocation = false;
             }
@@ -62,7 +62,7 @@ namespace Cyvarix.Crafting.CustomControls
                             {
                                 Focus();
                                 CursorPosition = 0;
-                                SelectionLength = Text.Length;
+                                SelectionLength = Text?.Length ?? 0;
                             }
                         });
                     
