@@ -162,7 +162,7 @@ namespace Cyvarix.Crafting.Cutter
                     return commandReply.StartsWith(";RCMD=20,");
 
                 case CyreRaCommandWithReply.ReportCuttingProgress:
-                    return commandReply.StartsWith(";RCMD=12,");
+                    return commandReply.StartsWith(";RCMD=13,");
 
                 case CyreRaCommandWithReply.CheckMaterialLoadingStatus:
                     // All four material commands accept the same "RCMD=36," prefix.
