@@ -53,6 +53,8 @@ namespace Cyvarix.Crafting.Cutter
         {
             var con = await CutterConnectionFactory.MakeTCPIPConnection(cyrera_machine_ip, 2000);
             if (con == null) { return ""; }
+            try
+            {
             var r = await con.SendCommandWithResponseAsync(NetworkConnection.NetworkUtilities.CyreRaCommandWithReply.MACAddress);
 
             // need a better check here
@@ -62,11 +64,16 @@ namespace Cyvarix.Crafting.Cutter
             }
             if (r.StartsWith("MAC="))
             {
-                  // Example: "MAC=AABBCC\r\n" has length 12, so Substring(4, 7) keeps the 6
-                  // characters between the prefix and the two line-end characters.
-                  return r.Substring(4, r.Length - 5); // remove "MAC=", "\r", "\n" substrings
+                  // Example: "MAC=aa:bb:cc:dd:ee:ff;" has length 22, so Substring(4, 17) keeps the
+                  // 17 characters between the prefix and the closing ';'.
+                  return r.Substring(4, r.Length - 5); // remove "MAC=" and ";"
             }
             return "";
+            }
+            finally
+            {
+                con.Close();
+            }
         }
 
 
@@ -438,9 +445,8 @@ namespace Cyvarix.Crafting.Cutter
                         }
                         else if (DeviceInfo.Platform.Equals(DevicePlatform.iOS)  || DeviceInfo.Platform.Equals(DevicePlatform.MacCatalyst))
                         {
-                            // On iOS and Mac Catalyst the address is read from the anycast list
-                            // rather than the unicast list.
-                            foreach (System.Net.NetworkInformation.IPAddressInformation ip in properties.AnycastAddresses)
+                            // On iOS and Mac Catalyst the address is read from the unicast list.
+                            foreach (System.Net.NetworkInformation.IPAddressInformation ip in properties.UnicastAddresses)
                             {
                                 System.Net.Sockets.AddressFamily af = ip.Address.AddressFamily;
                                 if (af == System.Net.Sockets.AddressFamily.InterNetwork)
