@@ -180,11 +180,11 @@ namespace Cyvarix.Crafting.Services
 				{
 					queryString.Add("q", request.SearchQuery.Trim());
 				}
-				// The first page sends no offset; later pages send PageSize * PageNumber - 1, e.g.
-				// size 20 page 3 gives offset 59.
+				// The first page sends no offset; later pages send PageSize * (PageNumber - 1), e.g.
+				// size 20 page 3 gives offset 40.
 				if (request.PageNumber > 1 && request.PageSize > 0)
 				{
-					queryString.Add("offset", ((request.PageSize * request.PageNumber) - 1).ToString());
+					queryString.Add("offset", (request.PageSize * (request.PageNumber - 1)).ToString());
 				}
 				if (request.PageSize > 0)
 				{
@@ -302,7 +302,7 @@ namespace Cyvarix.Crafting.Services
 
 				if (request.PageNumber > 1 && request.PageSize > 0)
 				{
-					queryString.Add("offset", ((request.PageSize * request.PageNumber) - 1).ToString());
+					queryString.Add("offset", (request.PageSize * (request.PageNumber - 1)).ToString());
 				}
 				if (request.PageSize > 0)
 				{ queryString.Add("limit", request.PageSize.ToString()); }
