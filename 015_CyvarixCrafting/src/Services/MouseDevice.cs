@@ -81,12 +81,13 @@ public class UsbMac : IUsbMac
 
     public async Task<ICollection<(string key, string value)>?> ReadCommand()
     {
-        // Replies are read into a fixed 256-byte unmanaged buffer, which the finally block frees
-        // on every path.
+        // Replies are read into a fixed 256-byte unmanaged buffer followed by one zero byte, which
+        // the finally block frees on every path.
         int batchSize = 256;
-        IntPtr readBuffer = Marshal.AllocHGlobal(batchSize);
+        IntPtr readBuffer = Marshal.AllocHGlobal(batchSize + 1);
         try
         {
+            Marshal.WriteByte(readBuffer, batchSize, 0);
             // No data and zero length make this a read-only call. A negative count is an error
             // code and sets "status" to "false".
             int readCount = IOKitExtSendAndRead(_usbDevicePointer, IntPtr.Zero, 0, readBuffer, (uint)batchSize);
