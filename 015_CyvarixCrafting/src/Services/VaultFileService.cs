@@ -77,7 +77,7 @@ namespace Cyvarix.Crafting.Services
                     }
                 }
             }
-            return (fileCardModelList, result.totalCount);
+            return (fileCardModelList, result?.totalCount ?? 0);
         }
 
         #endregion
@@ -221,7 +221,7 @@ namespace Cyvarix.Crafting.Services
         {
             List<FileCardViewModel> fileCardModelList = new List<FileCardViewModel>();
             VaultSearchResult result = await _vault2API.PerformSearch(page, SortBy.LastModified, SortDirection.Descending, false, "", new List<string> { albumId }, null, false);
-            return (ConvertVaultApiResponse(fileCardModelList, result), result.totalCount);
+            return (ConvertVaultApiResponse(fileCardModelList, result), result?.totalCount ?? 0);
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace Cyvarix.Crafting.Services
             // The final true argument asks the server for files that belong to no album.
             VaultSearchResult result = await _vault2API.PerformSearch(page, SortBy.LastModified, SortDirection.Descending, false, "", null, fileTypes, true);
 
-            return (ConvertVaultApiResponse(fileCardModelList, result), result.totalCount);
+            return (ConvertVaultApiResponse(fileCardModelList, result), result?.totalCount ?? 0);
         }
 
         /// <summary>
@@ -263,7 +263,7 @@ namespace Cyvarix.Crafting.Services
             List<FileCardViewModel> fileCardModelList = new List<FileCardViewModel>();
             // The fourth argument set to true limits the search to starred files.
             VaultSearchResult result = await _vault2API.PerformSearch(page, SortBy.LastModified, SortDirection.Descending, true, "", null, fileTypes, false);
-            return (ConvertVaultApiResponse(fileCardModelList, result), result.totalCount);
+            return (ConvertVaultApiResponse(fileCardModelList, result), result?.totalCount ?? 0);
         }
 
         #endregion
