@@ -84,17 +84,17 @@ public class VaultSynchronizeService : IVaultSynchronizeService
                         else
                         {
                             // After the third failure with internet access, the file is no longer
-                            // retried. Desktop deletes it, and mobile marks it synchronized with a
-                            // millisecond timestamp in place of an upload id, so a later run skips
+                            // retried in this run. Desktop leaves it pending, and mobile marks it
+                            // synchronized keeping its earlier upload id, so a later run skips
                             // it until it is modified again. A failure while offline leaves the
                             // file pending.
                             if (attempts == 2 && checkConnectivity && result == false)
                             {
                                 if (DeviceInfo.Current.Platform.Equals(DevicePlatform.MacCatalyst) || DeviceInfo.Current.Platform.Equals(DevicePlatform.WinUI)) 
-                                { DeleteDataFile(file); break; } 
+                                { break; } 
 
                                 if (DeviceInfo.Current.Platform.Equals(DevicePlatform.Android) || DeviceInfo.Current.Platform.Equals(DevicePlatform.iOS))
-                                { _recentFilesService.UpdateFileAsSynchronized(file.id, DateTimeOffset.Now.ToUnixTimeMilliseconds().ToString()); break; }
+                                { _recentFilesService.UpdateFileAsSynchronized(file.id, file.uploadResultId); break; }
                             }
                         }
                     }
