@@ -70,7 +70,7 @@ namespace Cyvarix.Crafting.ViewModels
         public ICommand RemindMeLaterCommand { get; }
 
         private bool _IsInHelpMode;
-        public bool IsInHelpMode { get => _IsInHelpMode; set { SetProperty(ref _IsInHelpMode, value); OnPropertyChanged(nameof(HelpButtonBackgroundColor)); OnPropertyChanged(nameof(HelpButtonIconColor)); } }
+        public bool IsInHelpMode { get => _IsInHelpMode; set { SetProperty(ref _IsInHelpMode, value); OnPropertyChanged(nameof(HelpButtonBackgroundColor)); OnPropertyChanged(nameof(HelpButtonIconColor)); OnPropertyChanged(nameof(HelpCommand)); } }
 
         public AccessoryThresholdPopupViewModel(INavigationService navigation, IAnalytics analytics, IProductUpsellJSONService productUpsellJSONService, string locale)
             : base(analytics)
