@@ -38,8 +38,9 @@ namespace Cyvarix.Crafting.ViewModels
 
 			// The handler captures only the weak reference, so the static colour event does not
 			// keep this view model alive by itself.
-			_weakSelf = new WeakReference<BindableBaseEx>(this);
-			AppColors.AppColorsIsUpdated += pass => HandleAppColorsChanged(_weakSelf);
+			var weakSelf = new WeakReference<BindableBaseEx>(this);
+			_weakSelf = weakSelf;
+			AppColors.AppColorsIsUpdated += pass => HandleAppColorsChanged(weakSelf);
 		}
 
 		~BindableBaseEx()
