@@ -31,7 +31,8 @@ namespace Cyvarix.Crafting.ViewModels
 		protected BindablePopupBase(IPreBakedMopupService popupService) : base(popupService)
 		{
 			_weakSelf = new WeakReference<BindablePopupBase>(this);
-			AppColors.AppColorsIsUpdated += pass => HandleAppColorsChanged(_weakSelf);
+			var weakSelf = _weakSelf;
+			AppColors.AppColorsIsUpdated += pass => HandleAppColorsChanged(weakSelf);
 		}
 
 		~BindablePopupBase()
