@@ -1124,8 +1124,12 @@ namespace Cyvarix.Crafting.ViewModels
 
             var bounds = selectedSvgElement.getElementBounds();
             var currentDimension = isHeight ? bounds.Value.Height : bounds.Value.Width;
-            // A zero current dimension gives an infinite or NaN scale here, because float division
-            // does not throw.
+            // A zero current dimension would give an infinite or NaN scale, because float division
+            // does not throw, so that axis is left as it is.
+            if (currentDimension == 0)
+            {
+                return;
+            }
             var scale = newDimensionInMm / currentDimension;
             var scaleX = isHeight ? 1 : scale;
             var scaleY = isHeight ? scale : 1;
