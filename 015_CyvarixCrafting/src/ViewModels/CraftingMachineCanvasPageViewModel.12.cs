@@ -563,8 +563,8 @@ public partial class CraftingMachineCanvasPageViewModel :
         IPopupNavigation popupNavigation)
         : base(analytics)
     {
-        // Every exception thrown during construction is swallowed. A failure part-way leaves the
-        // later steps unrun, for example no document and no grid size.
+        // Every exception thrown during construction is passed on to the caller, so a view model
+        // left without a document or grid size is never handed out.
         try
         {
             _fontProvider = fontProvider;
@@ -654,6 +654,7 @@ public partial class CraftingMachineCanvasPageViewModel :
         }
         catch (Exception)
         {
+            throw;
         }
     }
 
