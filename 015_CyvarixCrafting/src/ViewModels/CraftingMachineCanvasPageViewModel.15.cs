@@ -285,6 +285,7 @@ namespace Cyvarix.Crafting.ViewModels
                     }
                     catch (Exception ex)
                     {
+                        _isBusy = false;
                         await SaveError(null);
                         action = SelectedActionForCloseProject.None;
                     }
@@ -308,17 +309,25 @@ namespace Cyvarix.Crafting.ViewModels
             Task.Factory.StartNew(
                 async () =>
                 {
-                    var vm = CloseDocumentModalViewModel.GenerateVM();
-
-                    var popupParams = new Dictionary<string, object>();
-
-                    var rtnValue = await vm.GeneratePopup(popupParams);
-
-                    if (rtnValue != null)
+                    try
                     {
-                        SelectedActionForCloseProject action = rtnValue.GetValue<SelectedActionForCloseProject>("CloseDocument");
+                        var vm = CloseDocumentModalViewModel.GenerateVM();
+
+                        var popupParams = new Dictionary<string, object>();
+
+                        var rtnValue = await vm.GeneratePopup(popupParams);
+
+                        if (rtnValue != null)
+                        {
+                            SelectedActionForCloseProject action = rtnValue.GetValue<SelectedActionForCloseProject>("CloseDocument");
+                            _isPopupShown = false;
+                            tcs.SetResult(action);
+                        }
+                    }
+                    finally
+                    {
                         _isPopupShown = false;
-                        tcs.SetResult(action);
+                        tcs.TrySetResult(SelectedActionForCloseProject.None);
                     }
                 });
             return tcs.Task;
