@@ -451,6 +451,11 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
                 multiplyModeSelected = MultiplyActionEnum.None;
                 break;
         }
+        if(!ShowApplyButton || (item.ItemClassID == "MultiplyFillMat" && !isEligibleForFillMat()))
+        {
+            SelectMultiplyPanel(item);
+            return;
+        }
         // The undo action wraps both the document state change and the panel selection, so one
         // undo reverts them together.
         System.Action action = CraftingDocument.MakeAddPreUndoFunction();
