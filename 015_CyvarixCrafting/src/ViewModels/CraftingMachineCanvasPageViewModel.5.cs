@@ -564,7 +564,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     private void SetLetteringPresets()
     {
-        var test = _fontProvider.GetFonts().Where(x => x.Name?.Equals(SelectedLetteringProperties.FontFamilyKey) ==
+        var test = _fontProvider.GetFonts().Where(x => x.font_family_key?.Equals(SelectedLetteringProperties.FontFamilyKey) ==
                                                       true);
         if (test.Count() > 0)
         {
@@ -576,7 +576,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             LetteringFontStyles = Enumerable.Empty<CraftingFontStyle>().ToArray();
         }
 
-        LetteringFont = SelectedLetteringProperties.FontFamilyKey;
+        LetteringFont = FontFamilyKeyToFamily(SelectedLetteringProperties.FontFamilyKey);
         SelectedFontStyle = LetteringFontStyles.FirstOrDefault((x) =>
             x != null && x.StyleInfo?.ActiveFontStyle?.Equals(SelectedLetteringProperties.FontStyleKey) == true);
 
