@@ -93,7 +93,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             }
         _storeLocalCCMFile++;
         int num = _storeLocalCCMFile;
-        _ = Task.Run(async () =>
+        _ = Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(async () =>
         {
             await Task.Delay(PathThicknessChangedDelayInMilliseconds);
             if (num.Equals(_storeLocalCCMFile))
