@@ -267,9 +267,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         var isCurve = CraftingDocument?.SelectedObjects?.Any(y =>CraftingElementType.path == y.ElementType()) == true;
         if (isCurve)
         {
-            filteredObjectsList.AddRange(CraftingDocument?.SelectedObjects?.Where(x => x is ICraftingDocumentImageElement img 
-            && img.ContainedUsage != CraftingUsage.cutting 
-            && !(img.ContainedUsage == CraftingUsage.marking)));
+            filteredObjectsList.AddRange(CraftingDocument?.SelectedObjects?.Where(x => CraftingElementType.path == x.ElementType()));
 
         }
         // For lettering or collection selections, only path elements whose type is neither Curve
