@@ -790,6 +790,7 @@ namespace Cyvarix.Crafting.ViewModels
                 }
                 catch (Exception)
                 {
+                    WeakReferenceMessenger.Default.Send(new NavigationMessage { NavigationInProgress = false });
                     await DisplayError(_i18n.GetString2(LanguageKeys.crafting_file_is_bad_ccm, "Cannot load ccm file data"));
                     return OpenResult.error;
                 }
