@@ -80,7 +80,11 @@ public class CraftingMachineInformationPopupViewModel : ViewModelPopupBase
     public bool IsCopyToClipboardEnabled
     {
         get { return _isCopyToClipboardEnabled; }
-        set { SetProperty(ref _isCopyToClipboardEnabled, value); }
+        set
+        {
+            SetProperty(ref _isCopyToClipboardEnabled, value);
+            RaisePropertyChanged(nameof(CopyToClipboardCommand));
+        }
     }
 
     Func<Task<CraftingMachinesItem>> _machineGetter;
