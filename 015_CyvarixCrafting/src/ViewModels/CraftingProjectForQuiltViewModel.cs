@@ -2012,12 +2012,16 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
 
     private void UpdateMaterials(string selectedKey)
     {
-        // The replacement is inserted at the material's position in AllMaterials. Nothing is
-        // removed, so the old entry is shifted along. A key that is not found throws.
-        var previousSelectedMaterialSettings = AllMaterials.FirstOrDefault(materials => materials.NameKey == selectedKey);
+        // The replacement takes the material's position in FilteredMaterials, replacing the old
+        // entry; a material not listed yet (e.g. a custom setting) is inserted at its position in
+        // the source list. A key that is not in the source list throws.
+        var previousSelectedMaterialSettings = FilteredMaterials.FirstOrDefault(materials => materials.Key == selectedKey);
 
-        var previousMaterialIndex = AllMaterials.IndexOf(previousSelectedMaterialSettings);
-        var newMaterials = AllMaterials.FirstOrDefault(materials => materials.NameKey == selectedKey);
+        var previousMaterialIndex = FilteredMaterials.IndexOf(previousSelectedMaterialSettings);
+        List<CraftingMaterialSettings> materialSource = AllMaterials != null && AllMaterials.Count > 0
+            ? AllMaterials
+            : _craftingMaterials.GetCraftingMaterialSettings().ToList();
+        var newMaterials = materialSource.FirstOrDefault(materials => materials.NameKey == selectedKey);
         var item = new CraftingMaterialItem()
         {
             Key = newMaterials.NameKey,
@@ -2048,7 +2052,10 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
             FamilyKey = newMaterials.FamilyKey,
             IsActive = newMaterials.CutForceMatless == 0 ? false : true
         };
-        FilteredMaterials.Insert(previousMaterialIndex, item);
+        if (previousMaterialIndex >= 0)
+            FilteredMaterials[previousMaterialIndex] = item;
+        else
+            FilteredMaterials.Insert(materialSource.IndexOf(newMaterials), item);
         CraftingMaterialItems = FilteredMaterials;
         SelectedCraftingMaterial = CraftingMaterialItems.FirstOrDefault(x => x.Key == selectedKey);
         UpdateAutomaticallyFlipForReverseCutting();
