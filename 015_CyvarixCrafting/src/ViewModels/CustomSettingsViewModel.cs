@@ -637,7 +637,10 @@ namespace Cyvarix.Crafting.ViewModels
                 }
                 else
                 {
-                    SelectedCraftingMaterial.CutForce = CuttingForce;
+                    if (IsMatlessSelected)
+                        SelectedCraftingMaterial.CutForceMatless = CuttingForce;
+                    else
+                        SelectedCraftingMaterial.CutForce = CuttingForce;
                     SelectedCraftingMaterial.CutSpeed = CuttingSpeed;
                 }
 
@@ -646,7 +649,7 @@ namespace Cyvarix.Crafting.ViewModels
                 // caller.
                 SelectedCraftingMaterial.Key = CustomSettingName.ToLower();
                 SelectedCraftingMaterial.FamilyKey = "custom-settings";
-                SelectedCraftingMaterial.SelectedTool = SelectedTool.Key;
+                SelectedCraftingMaterial.SelectedTool = SelectedTool?.Key;
                 if (SelectedCraftingMaterial.SettingId == null)
                 {
                     // A new setting's id is its key with spaces removed, upper-cased. For example,
