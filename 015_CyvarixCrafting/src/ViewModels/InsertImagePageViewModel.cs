@@ -388,14 +388,10 @@ namespace Cyvarix.Crafting.ViewModels
 
         async Task OnApplyInsertPDF()
         {
-            // When OK is disabled, the method only stops if parsing has finished. While a PDF is
-            // still being parsed, it carries on.
-            if (!OkButtonIsEnabled)
+            // The method stops when OK is disabled or while a PDF is still being parsed.
+            if (!OkButtonIsEnabled || !IsParsingFinished())
             {
-                if (IsParsingFinished())
-                {
-                    return;
-                }
+                return;
             }
             // The PDF result is handed over as SVG page data, so Type and the selected mode are
             // changed before the result is built.
