@@ -220,7 +220,7 @@ namespace Cyvarix.Crafting.ViewModels
             }
             else
             {
-                return machine;
+                return machine2 ?? machine;
             }
         }
         private async Task<CraftingMachinesItem> ResolveMachine_mDNS(CraftingMachinesItem machine)
