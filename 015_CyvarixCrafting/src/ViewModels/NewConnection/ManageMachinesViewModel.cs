@@ -108,8 +108,10 @@ public partial class ManageMachinesViewModel : ObservableObject
                 ? IpSetupValueState.Validated
                 : IpSetupValueState.Success;
 
-            // First throws when the device is not in the list, including the Default fallback.
-            ManageMachines.First(a => a.Item == device).IpValue.Verified = state;
+            // A device that is not in the list, including the Default fallback, is skipped.
+            MachineIpSetupValue? ipValue = ManageMachines.FirstOrDefault(a => a.Item == device).IpValue;
+            if (ipValue != null)
+                ipValue.Verified = state;
         }
 
         VerifyIpSetupValues();
