@@ -209,6 +209,7 @@ namespace Cyvarix.Crafting.ViewModels
                     })
                     .ToArray();
             } catch (Exception) {
+                MachineNameItems = new MachineNameItem[0];
             }
         }
         #endregion Page:ScanSuccessful
