@@ -557,7 +557,7 @@ public class PrepareProjectViewModel : BindableBaseEx
         OnCraftingMatChanged(SelectedCraftingMat);
         BumpControlVsibilityForMaterialType();
 
-        if (hasCapturedMat)
+        if (hasCapturedMat && !IsRefreshed)
         {
             OnApplyPrepareProject();
             IsBackButtonVisible = false;
