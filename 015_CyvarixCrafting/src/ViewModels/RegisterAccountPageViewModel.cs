@@ -395,14 +395,12 @@ namespace Cyvarix.Crafting.ViewModels
             IsPasswordError = false;
             var valid = true;
 
-            FirstName = FirstName?.Trim();
-            if (string.IsNullOrEmpty(FirstName))
+            if (string.IsNullOrWhiteSpace(FirstName))
             {
                 valid = false;
             }
 
-            LastName = LastName?.Trim();
-            if (string.IsNullOrEmpty(LastName))
+            if (string.IsNullOrWhiteSpace(LastName))
             {
                 valid = false;
             }
