@@ -779,7 +779,7 @@ public class SendToCutterPopupPageViewModel : ViewModelBaseEx, INavigationParame
 				}
 
 				var pltData = GeneratePltData(position, MaterialSizeWidthInMm, MaterialSizeHeightInMm, CuttingSpeed,
-					CuttingForce, matOffset, rightCalibration, bottomCalibration, topCalibration, MatLessXOffset, MatLessYOffset, selectedTool);
+					CuttingForce, matOffset, bottomCalibration, topCalibration, rightCalibration, MatLessXOffset, MatLessYOffset, selectedTool);
 
 				// SendModeValue 1 is also the value OnSendPltData uses when cutting starts right
 				// after sending.
