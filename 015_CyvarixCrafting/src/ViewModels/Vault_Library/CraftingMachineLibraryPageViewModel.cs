@@ -220,8 +220,8 @@ namespace Cyvarix.Crafting.ViewModels.Vault_Library
         });
 
         /// <summary>
-        /// Search runs on every text change; clearing the text does not reload the category
-        /// results, it only resets the caption.
+        /// Search runs on every text change; clearing the text resets the caption and reloads the
+        /// selected category's results.
         /// </summary>
         public ICommand TextChangedCommand => new Command(() =>
         {
@@ -229,6 +229,12 @@ namespace Cyvarix.Crafting.ViewModels.Vault_Library
             if (string.IsNullOrWhiteSpace(_searchText))
             {
                 SearchTextResults = _categoryPath;
+                var currentNode = PrevSelectedLeftPanelNode;
+                if (currentNode != null)
+                {
+                    PrevSelectedLeftPanelNode = null;
+                    _ = LeftPanelNodeSelected(currentNode);
+                }
             }
         });
 
@@ -768,7 +774,8 @@ namespace Cyvarix.Crafting.ViewModels.Vault_Library
                 {
                     name = category.name,
                     ItemClassId = category.id.ToString(),
-                    id = category.id
+                    id = category.id,
+                    categories = category.categories
                 };
 
                 nodeList.Add(categoryNode);
@@ -933,8 +940,8 @@ namespace Cyvarix.Crafting.ViewModels.Vault_Library
         }
 
         /// <summary>
-        /// Restarts a name search from page 1 across all categories, even when a category is
-        /// selected.
+        /// Restarts a name search from page 1 within the selected category, or across all
+        /// categories when none is selected.
         /// </summary>
         private void Search()
         {
@@ -955,7 +962,21 @@ namespace Cyvarix.Crafting.ViewModels.Vault_Library
 
                 await _libraryAPI.InitializeAsync();
 
-                var result = await _libraryFileService.SearchDesignsByName(SearchText, PageIndexToLoad);
+                int parentCategoryId = 0;
+                if (PrevSelectedLeftPanelNode != null)
+                {
+                    int.TryParse(PrevSelectedLeftPanelNode.ItemClassId, out parentCategoryId);
+                }
+                LibrarySearchResult? result;
+                if (parentCategoryId > 0)
+                {
+                    List<int> categoryIds = GetCategoryIds(parentCategoryId, PrevSelectedLeftPanelNode);
+                    result = await _libraryFileService.FilterDesignsByName(SearchText, categoryIds, PageIndexToLoad);
+                }
+                else
+                {
+                    result = await _libraryFileService.SearchDesignsByName(SearchText, PageIndexToLoad);
+                }
 
                 PopulateDesigns(result);
                 SearchTextResults = string.Format(_i18n.GetString2(LanguageKeys.crafting_machine_vault_page_search_text_results, "Search Result({0})"),LibraryFiles == null? 0 : LibraryFiles.Count);
