@@ -518,9 +518,9 @@ namespace Cyvarix.Crafting.ViewModels.WIFIConnection
                         else
                         {
                             // they want manual IP?
-                            EnterFinalMachineAddressRefreshAsync();
-                            // This is read before the refresh started just above has finished, so
-                            // it still holds the earlier address value.
+                            FinalMachineIPAddress = await ReachableDevices.FindSkyCutterAtDesiredAddress(EnterIpText);
+                            // This is read after the lookup just above has finished, so it holds
+                            // the address that was found.
                             if (FinalMachineIPAddress == "")
                             {
                                 // don't take the next step if we can't communicate at all
