@@ -45,5 +45,7 @@ public partial class AppIntroPage
     protected override void OnNavigatedTo(NavigatedToEventArgs args)
     {
         base.OnNavigatedTo(args);
+        Shell.Current.Navigating -= Current_Navigating;
+        Shell.Current.Navigating += Current_Navigating;
     }
 }
