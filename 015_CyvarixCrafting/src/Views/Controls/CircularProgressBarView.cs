@@ -52,15 +52,14 @@ namespace Cyvarix.Crafting.Views.Controls
 
         // Property for setting progress
         public static readonly BindableProperty ProgressProperty =
-            BindableProperty.Create(nameof(Progress), typeof(int), typeof(CircularProgressBarView), 0, BindingMode.TwoWay,
+            BindableProperty.Create(nameof(Progress), typeof(double), typeof(CircularProgressBarView), 0.0, BindingMode.TwoWay,
                 propertyChanged: OnProgressPropertyChanged);
 
         private double progress;
 
         /// <summary>
-        /// Progress is kept in a plain field, separate from ProgressProperty, so bindings to
-        /// ProgressProperty never change the drawn arc; only this setter redraws with the new
-        /// value.
+        /// Progress is kept in a plain field that mirrors ProgressProperty, so both bindings to
+        /// ProgressProperty and this setter redraw the arc with the new value.
         /// </summary>
         public double Progress
         {
@@ -68,6 +67,7 @@ namespace Cyvarix.Crafting.Views.Controls
             set
             {
                 progress = value;
+                SetValue(ProgressProperty, value);
                 InvalidateSurface(); // Redraw the canvas
             }
         }
@@ -77,6 +77,7 @@ namespace Cyvarix.Crafting.Views.Controls
         {
             if (bindable is CircularProgressBarView view)
             {
+                view.progress = (double)newValue;
                 view.InvalidateSurface(); // Trigger the canvas redraw
             }
         }
@@ -148,8 +149,6 @@ namespace Cyvarix.Crafting.Views.Controls
                     (float)(360 * Progress) // Sweep angle
                 );
 
-                canvas.DrawPath(path, paint);
-
                 // Draw the base ring
                 paint.Color = RingBaseColor.ToSKColor();
                 paint.Style = SKPaintStyle.Fill;
@@ -159,6 +158,9 @@ namespace Cyvarix.Crafting.Views.Controls
                 paint.Style = SKPaintStyle.Stroke;
                 paint.Color = RingProgressColor.ToSKColor();
                 canvas.DrawCircle(info.Width / 2, info.Height / 2, radius, paint);
+
+                paint.Color = ProgressColor.ToSKColor();
+                canvas.DrawPath(path, paint);
             }
         }
     }
