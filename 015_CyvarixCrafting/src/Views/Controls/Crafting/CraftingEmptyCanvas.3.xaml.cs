@@ -69,7 +69,7 @@ public partial class CraftingEmptyCanvas : ContentPage
         {
             return null;
         }
-        return (value == ContentExtentStatus.Landscape, value == ContentExtentStatus.Portrait || value == ContentExtentStatus.Both);
+        return (value == ContentExtentStatus.Landscape || value == ContentExtentStatus.Both, value == ContentExtentStatus.Portrait || value == ContentExtentStatus.Both);
     }
 
     #endregion
