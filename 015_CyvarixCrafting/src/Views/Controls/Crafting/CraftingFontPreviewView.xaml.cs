@@ -189,7 +189,7 @@ public partial class CraftingFontPreviewView : ContentView
             {
                 if (good.Count() > 0)
                 {
-                    good = good.OrderBy(x => -ItemTextLength(x)).Take(1).ToList();
+                    good = good.OrderBy(x => -AdjustedLength(x.Item1)).Take(1).ToList();
                 }
                 if (bad.Count() > 0)
                 {
