@@ -109,7 +109,7 @@ namespace Cyvarix.Crafting.Views.Controls.Crafting
 
         private void CalculateManageMachineCoachmarksForTablets()
         {
-            manageMachinesBorgerX = manage_machines_border.Bounds.Right;
+            manageMachinesBorgerX = manage_machines_border_minimized.Bounds.Right;
             managemachinesBorderY = manage_machine_grid_minimized.Bounds.Top + manage_machines_border_minimized.Bounds.Top - invisible_grid.Margin.Top;
             var test = temp_grid.Bounds.Top;
         }
