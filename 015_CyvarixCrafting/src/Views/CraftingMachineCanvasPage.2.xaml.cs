@@ -669,7 +669,7 @@ public partial class CraftingMachineCanvasPage : ContentPage
 
         bool SpaceAvailableInWindow(float adjustedPosition)
         {
-            if (adjustedPosition >= 0 && availableHeight >= submenuHeight)
+            if (adjustedPosition >= 0 && adjustedPosition + submenuHeight <= availableHeight)
                 return true;
 
             return false;
@@ -762,12 +762,10 @@ public partial class CraftingMachineCanvasPage : ContentPage
             {
                 subMenu.Opacity = 0;
                 subMenu.Margin = new Thickness(0, 0, 0, 0);
-                // Each submenu row is 48 units high, so five items request 240. Count is read
-                // before the null check below, so a null source throws here.
-                subMenu.HeightRequest = ViewModel.SubMenuItemSource.Count * 48;
-
                 if (ViewModel.SubMenuItemSource is not null)
                 {
+                    // Each submenu row is 48 units high, so five items request 240.
+                    subMenu.HeightRequest = ViewModel.SubMenuItemSource.Count * 48;
                     if (ViewModel.SubMenuItemSource.Any(x => x.ItemClassID.ToString() == "insertFromLibrary"))
                     {
                         subMenu.WidthRequest = 460;
