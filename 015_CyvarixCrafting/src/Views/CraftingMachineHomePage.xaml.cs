@@ -53,6 +53,10 @@ namespace Cyvarix.Crafting.Views
         private async void _craftingHomePageViewModel_TriggerCoachMarksEvent(object sender, EventArgs e)
         {
             _walkthroughPreference.ResetCraftingWalkthroughs();
+            left_panel_view.CraftingHomeLeftPanelCoachMarkIndexChanged -= OnLeftPanelCoachMarkIndexChanged;
+            left_panel_view.CraftingHomeLeftPanelCoachMarkIndexChanged += OnLeftPanelCoachMarkIndexChanged;
+            recent_files_view.RecentFilesViewCoachMarkIndexChanged -= OnRecentFilesCoachMarkIndexChanged;
+            recent_files_view.RecentFilesViewCoachMarkIndexChanged += OnRecentFilesCoachMarkIndexChanged;
             await Task.Delay(1000);
             LoadDefaultCoachmark();
 
