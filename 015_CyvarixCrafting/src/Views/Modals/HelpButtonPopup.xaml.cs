@@ -97,7 +97,7 @@ public partial class HelpButtonPopup : PopupPage, IGenericViewModel<HelpButtonPo
             ViewModel.DebugText = url;
         }
 
-        if (BindingContext is HelpButtonDialogViewModel viewModel)
+        if (BindingContext is HelpButtonPopupViewModel viewModel)
         {
             if (viewModel.WebViewSource == null)
             {
