@@ -13,12 +13,13 @@ public partial class RegisterAccountPage : ContentPage
         // opens with empty fields instead of failing to construct.
         try
         {
+            BindingContext = _registerViewModel = this.GetSingleton<RegisterAccountPageViewModel>();
             user = this.GetSingleton<ICloudUser>();
 
             // Null profile values are skipped so existing view model entries are kept.
-            if (user.CloudUserFirstName != null) this.GetSingleton<RegisterAccountPageViewModel>().FirstName = user.CloudUserFirstName;
-            if (user.CloudUserLastName != null) this.GetSingleton<RegisterAccountPageViewModel>().LastName = user.CloudUserLastName;
-            if (user.CloudUserEmail != null) this.GetSingleton<RegisterAccountPageViewModel>().Email = user.CloudUserEmail;
+            if (user.CloudUserFirstName != null) _registerViewModel.FirstName = user.CloudUserFirstName;
+            if (user.CloudUserLastName != null) _registerViewModel.LastName = user.CloudUserLastName;
+            if (user.CloudUserEmail != null) _registerViewModel.Email = user.CloudUserEmail;
         }
         catch
         {
