@@ -13,12 +13,14 @@ public partial class SendToCutterProcessingCut : ContentView
         InitializeComponent();
     }
     private SendToCutterPopupPageViewModel? VM => BindingContext as SendToCutterPopupPageViewModel;
+    private bool _cutCounted;
 
 
     protected override void OnBindingContextChanged()
     {
         if (VM != null)
         {
+          _cutCounted = false;
           VM.PropertyChanged += OnPropertyChanged;
         }
         
@@ -52,8 +54,9 @@ public partial class SendToCutterProcessingCut : ContentView
                      await Task.Delay(10);
                  }
 
-                 if (ProgressBarProcessing.Progress >= 1)
+                 if (ProgressBarProcessing.Progress >= 1 && !_cutCounted)
                  {
+                    _cutCounted = true;
                     // Unsubscribing first means later progress changes cannot count the same cut a
                     // second time.
                     OnRemoveBindingContext();
