@@ -243,7 +243,7 @@ public partial class SewnetHomePage : ContentPage
     {
         base.OnSizeAllocated(width, height);
         // Validate values
-        if (width < 1 || height < 1 || Math.Abs(_previousHeight - height) < 1 || Math.Abs(_previousWidth - width) < 1)
+        if (width < 1 || height < 1 || (Math.Abs(_previousHeight - height) < 1 && Math.Abs(_previousWidth - width) < 1))
             return;
         _previousHeight = height;
         _previousWidth = width;
