@@ -171,6 +171,8 @@ public partial class SewnetQuickLinks : ContentPage
 
     private async void EvaluateJavascriptInAndroid()
     {
+        try
+        {
         // Capture-phase listener that records the link's file name and URL in localStorage for any
         // anchor with a download attribute. The name falls back to the last URL path segment, then
         // to 'downloaded_file'.
@@ -219,6 +221,12 @@ public partial class SewnetQuickLinks : ContentPage
                 }
             }, true);
     ");
+        }
+        catch (Exception ex)
+        {
+            // Log any JavaScript injection errors for debugging
+            Console.WriteLine($"Error injecting JavaScript: {ex}");
+        }
     }
 
     private async void QuickLink_Switch_Tapped(object sender, TappedEventArgs e)
