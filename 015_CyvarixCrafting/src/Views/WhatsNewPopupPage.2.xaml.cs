@@ -4,7 +4,7 @@ using System.Runtime.Versioning;
 
 namespace Cyvarix.Crafting.Views;
 
-public class WhatsNewPopupPage : ContentPage
+public partial class WhatsNewPopupPage : ContentPage
 {
     public WhatsNewPopupPage()
     {
