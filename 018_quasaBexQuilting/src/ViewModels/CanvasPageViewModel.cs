@@ -357,9 +357,9 @@ public partial class CanvasPageViewModel
 							// where 90° is style 1 and 60° is style 0.
 							rule.MenuOptions.ToList()?.ForEach(p => p.ChangeState(false));
 							if (rule.Rotation == ClRotation.degree90)
-								subSelection.MenuOptions.FirstOrDefault(p => p.Value == 1).ChangeState(true);
+								rule.MenuOptions.FirstOrDefault(p => p.Value == 1)?.ChangeState(true);
 							else
-								subSelection.MenuOptions.FirstOrDefault(p => p.Value == 0).ChangeState(true);
+								rule.MenuOptions.FirstOrDefault(p => p.Value == 0)?.ChangeState(true);
 						}
 					}
 				}
