@@ -109,6 +109,17 @@ public partial class DimensionsCard : Border
         rcs.SetDimension(newValue?.ToString() ?? "");
     }
 
+    protected override void OnPropertyChanged(string propertyName = null)
+    {
+        base.OnPropertyChanged(propertyName);
+
+        // The shown text depends on the limits, so it is rewritten when they change.
+        if ((propertyName == nameof(MinimumValue) || propertyName == nameof(MaximumValue) || propertyName == nameof(DisableLimitValidation)) && DimensionEntry is not null)
+        {
+            SetDimension(Dimension.ToString());
+        }
+    }
+
     private void DimensionEntry_TextChanged(object sender, TextChangedEventArgs e)
     {
         // Rejects non-numeric text by restoring the previous text. Empty text is allowed so the
