@@ -158,6 +158,8 @@ public class TouchEventsSanitizer
 
     List<string> _recentTouchEvents = new List<string>();
 
+    const int MaxRecentTouchEvents = 1000;
+
     static int _touchEventCounter = 0;
 
     public void OnTouch(SKTouchEventArgs args)
@@ -171,6 +173,8 @@ public class TouchEventsSanitizer
                                 $"type={args.ActionType}; " +
                                 $"doc={ShowDocumentPoint()}; " +
                                 $"id={args.Id}; tc={_touchDictionary.Count}; ");
+            if (_recentTouchEvents.Count > MaxRecentTouchEvents)
+                _recentTouchEvents.RemoveAt(0);
             string ShowTime() => (timeSinceClassStartInMs / 1000).ToString("F2");
             string ShowDocumentPoint() => ptDocument.X.ToString("F1") + "," + ptDocument.Y.ToString("F1");
         };
