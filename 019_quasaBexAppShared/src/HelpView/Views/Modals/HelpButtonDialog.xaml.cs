@@ -103,7 +103,9 @@ public partial class HelpButtonDialog
                 return;
             }
 
-            if (e.Url.Contains("https://help.vendor.example"))
+            if (Uri.TryCreate(e.Url, UriKind.Absolute, out var helpUri) &&
+                helpUri.Scheme == Uri.UriSchemeHttps &&
+                string.Equals(helpUri.Host, "help.vendor.example", StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }
