@@ -96,9 +96,9 @@ public partial class HelpButtonPopup : PopupPage,
             ViewModel.DebugText = urlText;
         }
         #endregion
-        // Casts to HelpButtonDialogViewModel, not the HelpButtonPopupViewModel that ViewModel
-        // sets, so navigation is let through unchecked unless the context is of that type.
-        var bindingContext = base.BindingContext as HelpButtonDialogViewModel;
+        // Casts to the HelpButtonPopupViewModel that ViewModel sets, so navigation is let
+        // through unchecked unless the context is of that type.
+        var bindingContext = base.BindingContext as HelpButtonPopupViewModel;
 
         if (bindingContext == null)
             return;
