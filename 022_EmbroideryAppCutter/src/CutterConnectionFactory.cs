@@ -460,10 +460,11 @@ namespace EmbroideryApp.Cutter
                     {
                         var nwStream = TcpClient.GetStream();
 
-                        // A new read starts only when none is pending or the last one failed; a
-                        // read that is still running is reused, so two reads never compete for the
-                        // stream.
-                        if (!recvTask.HasValue || recvTask.Value.Item1?.IsFaulted == true || recvTask.Value.Item1?.IsCanceled == true)
+                        // A new read starts only when none is pending or the last one is over
+                        // (done, faulted or cancelled: a read that finished before SpinupReadAsync
+                        // stored it is not cleared by its continuation); a read that is still
+                        // running is reused, so two reads never compete for the stream.
+                        if (!recvTask.HasValue || recvTask.Value.Item1?.IsCompleted == true)
                         {
                             var readCounter = Interlocked.Increment(ref _recvCounter);
 
