@@ -52,7 +52,7 @@ namespace EmbroideryApp.Cutter.Detail
         public CyreRaCommand_SETWIFI3_GetMac()
         {
             _cmd = "SETWIFI=3;";
-            _regex = new Regex(@"[; ]*MAC=([0-9a-f:]+);");
+            _regex = new Regex(@"[; ]*MAC=([0-9a-fA-F:]+);");
         }
     }
     public class CyreRaCommand_SETWIFI3_GetWifiFirmwareVersion : CyreRaCommandVersionBase
