@@ -63,7 +63,7 @@ public class CutterParserTests
     [InlineData("GETMAC", "MAC=AA:0B:cc;", "||aa:0b:cc")]
     [InlineData("GETMAC", "MAC=zz:00;", null)]
     [InlineData("WIFIMAC", "MAC=aa:bb;WIFIVER=1.2.3;", "||aa:bb")]
-    [InlineData("WIFIMAC", "MAC=AA:BB;WIFIVER=1.2.3;", null)]
+    [InlineData("WIFIMAC", "MAC=AA:BB;WIFIVER=1.2.3;", "||AA:BB")]
     [InlineData("WIFIVER", "MAC=aa:bb;WIFIVER=1.2.3;", "||1.2.3")]
     [InlineData("WIFIVER", "WIFIVER=1.2b;", null)]
     [InlineData("BD50", "RCMD=50,2,1;", "||2,1")]
