@@ -49,6 +49,28 @@ public class MatDetectorTests
     }
 
     [Fact]
+    public void LandscapeMatKeepsItsOrientation_AndAFrameWithoutAMatFindsNone()
+    {
+        // The OpenCV native library is shipped for linux-x64 only.
+        if (RuntimeInformation.ProcessArchitecture != Architecture.X64) return;
+        // A 24 x 12 gridded mat lying landscape in the frame, lined up with a landscape guide of its size.
+        using var frame = new Mat(720, 720, MatType.CV_8UC3, new Scalar(235, 235, 235));
+        Cv2.Rectangle(frame, new Rect(60, 204, 600, 312), new Scalar(60, 110, 40), -1);
+        for (int i = 0; i <= 24; i++)
+            Cv2.Line(frame, new Point(72 + i * 24, 216), new Point(72 + i * 24, 504), Scalar.White, 1);
+        for (int i = 0; i <= 12; i++)
+            Cv2.Line(frame, new Point(72, 216 + i * 24), new Point(648, 216 + i * 24), Scalar.White, 1);
+        var detector = new Detector();
+        using var warped = detector.Detect(frame).WarpedMat;
+        Assert.True(warped.Width > warped.Height, $"{warped.Width} x {warped.Height}");
+        using var grid = detector.DetectMatAndDimensions(new MemoryStream(frame.ImEncode(".png")), new Microsoft.Maui.Graphics.Rect(0, 0, warped.Width, warped.Height));
+        Assert.True(grid?.Width > grid?.Height, $"{grid?.Width} x {grid?.Height}");
+        // the next frame shows no mat
+        using var empty = new Mat(720, 720, MatType.CV_8UC3, new Scalar(235, 235, 235));
+        Assert.Null(detector.Detect(empty).WarpedMat);
+    }
+
+    [Fact]
     public void BlurredMatIsRefused()
     {
         // The OpenCV native library is shipped for linux-x64 only.
