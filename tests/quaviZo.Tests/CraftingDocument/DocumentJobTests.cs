@@ -67,6 +67,17 @@ public class DocumentJobTests
     }
 
     [Fact]
+    public void Job1_UncombineKeepsASubpathAfterARelativeMoveInPlace()
+    {
+        // after the close the pen is back at 10,10: the second square starts at 30,10
+        var doc = NewDoc("M10,10 L20,10 L20,20 Z m20,0 10,0 0,10 z");
+        doc.SetSelectedAll();
+        Assert.True(doc.Uncombine());
+        Assert.Equal(new[] { new SKRect(10, 10, 20, 20), new SKRect(30, 10, 40, 20) }, doc.Elements.Select(Bounds).OrderBy(r => r.Left));
+        Assert.False(doc.CanUncombine());
+    }
+
+    [Fact]
     public void Job2_SaveCcmAndOpenAgain_NewerVersionFails()
     {
         var doc = NewDoc("M0,0 L10,0 L10,10 L0,10 Z", "M20,0 L40,0 L40,5 L20,5 Z");
