@@ -169,13 +169,30 @@ namespace CraftingDocumentNS
         // Helper method for separating a string like "MxxxxxMxxxxxMxxxxx" into an array of strings like "Mxxxxx" for path node splitting
         internal static IEnumerable<string> GetIndividualPaths(string svgPathData)
         {
-            // Splits on both m and M, so a relative move becomes an absolute "M" piece, and text
-            // before the first move is kept with an "M" in front of it.
+            // Splits on both m and M; a relative move is made absolute from the point it is
+            // relative to, and text before the first move is kept with an "M" in front of it.
             var paths = svgPathData.Split(new char[] { 'm', 'M' });
             var pathsWithMs = new List<string>();
 
-            for (int i = 0; i < paths.Count(); i++)
+            for (int i = 0, offset = 0; i < paths.Count(); i++)
             {
+                int start = offset;
+                offset += paths[i].Length + 1;
+                if (i > 0 && svgPathData[start - 1] == 'm')
+                {
+                    // The coordinate pairs after the move stay relative lines.
+                    var pair = System.Text.RegularExpressions.Regex.Match(paths[i], @"^\s*([-+]?(?:\d+\.?\d*|\.\d+)(?:[eE][-+]?\d+)?)[\s,]*([-+]?(?:\d+\.?\d*|\.\d+)(?:[eE][-+]?\d+)?)[\s,]*");
+                    using (SKPath before = SKPath.ParseSvgPathData(svgPathData.Substring(0, start - 1) + " m0,0"))
+                    {
+                        if (before != null && pair.Success)
+                        {
+                            var rest = paths[i].Substring(pair.Length);
+                            paths[i] = (before.LastPoint.X + float.Parse(pair.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture)).ToStringInvariant() + ","
+                                + (before.LastPoint.Y + float.Parse(pair.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture)).ToStringInvariant()
+                                + (rest.Length > 0 && !char.IsLetter(rest[0]) ? " l" : " ") + rest;
+                        }
+                    }
+                }
                 // Pieces that are empty, or only whitespace once trimmed, are dropped, so "M0 0 M"
                 // gives only "M0 0".
                 if (!String.IsNullOrEmpty(paths[i])) { paths[i] = paths[i].Trim(); }
