@@ -131,6 +131,7 @@ namespace CraftingDocumentNS
             }
 
             bool lettersConverted = false;
+            var convertedElements = new List<ICraftingDocumentElement>();
             foreach (var element in selectedElements)
             {
                 if (element is ICraftingDocumentPathElement pathElement)
@@ -141,8 +142,8 @@ namespace CraftingDocumentNS
                         var group = this.GroupElement(element);
 
                         // If no group can be found or made above the lettering, the element is
-                        // ungrouped and skipped. Its original stays in place because it is only
-                        // removed later.
+                        // ungrouped and skipped. Its original stays in place because only the
+                        // converted ones are removed later.
                         if (!(group is ICraftingDocumentElementWithChildren parentWithChildren))
                         {
                             UngroupElement(element);
@@ -205,6 +206,7 @@ namespace CraftingDocumentNS
                             parentWithChildren.GetChildList().Add(newElement);
                         }
                         lettersConverted = true;
+                        convertedElements.Add(element);
                     }
                 }
             }
@@ -214,9 +216,13 @@ namespace CraftingDocumentNS
             {
                 return false;
             }
-            // Every selected lettering is removed here, including any that were skipped above.
+            // Only the converted letterings are removed here; any skipped above stay.
             foreach (var currentElement in selectedElements.Reverse())
             {
+                if (!convertedElements.Contains(currentElement))
+                {
+                    continue;
+                }
                 (currentElement.Parent as ICraftingDocumentElementWithChildren).GetChildList().Remove(currentElement);
             }
             _rootElement.VerifyParents();
