@@ -573,17 +573,29 @@ namespace CraftingDocumentNS
                                         }
                                     }
                                 }
-
-
-                                // Example: bounds left 15, xShift 3, shift 3 gives a translate of
-                                // -9, putting the block's left edge at 6.
-                                float arrangementTranslateX = xShift - bounds.Value.Left + bottomShiftDistance;
-                                float arrangementTranslateY = yShift - bounds.Value.Top + leftShiftDistance;
-
-                                SKMatrix transform =
-                                SKMatrix.CreateTranslation(arrangementTranslateX, arrangementTranslateY);
-                                TransformElement(e, transform);
                             }
+                        }
+                    }
+                    // With the 20 mm shift (printing involved, or a group) no further offset is
+                    // added, so cut elements stay aligned with the print.
+                    if (xShift == 20)
+                    {
+                        leftShiftDistance = 0;
+                        bottomShiftDistance = 0;
+                    }
+
+                    // Example: bounds left 15, xShift 3, shift 3 gives a translate of
+                    // -9, putting the block's left edge at 6.
+                    float arrangementTranslateX = xShift - bounds.Value.Left + bottomShiftDistance;
+                    float arrangementTranslateY = yShift - bounds.Value.Top + leftShiftDistance;
+
+                    SKMatrix transform =
+                    SKMatrix.CreateTranslation(arrangementTranslateX, arrangementTranslateY);
+                    foreach (var e in elementsToArrange.ToList())
+                    {
+                        if (e is ICraftingElementLeaf)
+                        {
+                            TransformElement(e, transform);
                         }
                     }
                 }
