@@ -202,6 +202,17 @@ public class DocumentJobTests
         Assert.Equal(240, Bounds(one.Elements.Single()).Left, 0.1);
         one.ApplyLayoutForCutting(false, false, true, 300, 300, true, Colors.Red, null);
         Assert.Equal((4, 6), ((int)Bounds(one.Elements.Single()).Left, (int)Bounds(one.Elements.Single()).Top));
+
+        // a print and a cut of one colour move to the top left as one block
+        (float, float) Gap(bool toTopLeft)
+        {
+            var both = Doc.Create();
+            both.OpenCCM(Ccm("<path d='M50,50 L60,50 L60,60 Z' crafting-type='print' material-color='#ff0000'/><path d='M80,70 L90,70 L90,80 Z' material-color='#ff0000'/>"));
+            both.ApplyLayoutForCuttingWithRearrange(false, false, toTopLeft, 300, 300, true, Colors.Red, null);
+            var (print, cut) = (Bounds(both.Elements.First()), Bounds(both.Elements.Last()));
+            return (cut.Left - print.Left, cut.Top - print.Top);
+        }
+        Assert.Equal(Gap(false), Gap(true));
     }
 
     [Fact]
