@@ -154,8 +154,8 @@ namespace CraftingDocumentNS
 
         /// <summary>
         /// Selection state is copied before IsHidden and IsLocked are set. Setting either to true
-        /// then clears the selection on the copy. Identifier, Parent, the cut-state flags and the
-        /// encrypted data are not copied.
+        /// then clears the selection on the copy. Identifier, Parent and the cut-state flags are
+        /// not copied.
         /// </summary>
         public object Clone()
         {
@@ -182,6 +182,9 @@ namespace CraftingDocumentNS
                 IsLocked = this.IsLocked,
                 IsProtected = this.IsProtected,
                 IsDisableResize = this.IsDisableResize,
+                KeyID = this.KeyID,
+                InitializationVector = this.InitializationVector,
+                EncryptedData = this.EncryptedData,
         };
 }
 
