@@ -208,8 +208,8 @@ namespace CraftingDocumentNS
         public object Clone()
         {
             // Letters and the colours are value or immutable copies. Transform and
-            // LetterProperties are cloned so the copy can be edited on its own. Parent, Identifier
-            // and the encrypted fields are not carried over.
+            // LetterProperties are cloned so the copy can be edited on its own. Parent and
+            // Identifier are not carried over.
             return new LetteringElement
             {
                 Transform = (CraftingMatrix?)this.Transform?.Clone(),
@@ -236,6 +236,9 @@ namespace CraftingDocumentNS
                 IsLocked = this.IsLocked,
                 IsProtected = this.IsProtected,
                 IsDisableResize = this.IsDisableResize,
+                KeyID = this.KeyID,
+                InitializationVector = this.InitializationVector,
+                EncryptedData = this.EncryptedData,
             };
         }
 
