@@ -65,6 +65,17 @@ public class DocumentRuleTests
         Assert.Null(RasterImageElement.CreateFromImageFileBytes(System.Text.Encoding.ASCII.GetBytes("GIF89a")));
     }
 
+    [Fact]
+    public void SvgInsertedWithoutDpiKeepsItsSizeThroughCcm()
+    {
+        var doc = Doc.Create();
+        doc.SetupEmptyDocument(300, 300);
+        doc.InsertSVG("<svg xmlns='http://www.w3.org/2000/svg' width='100%' height='100%' viewBox='0 0 96 48'><rect width='96' height='48'/></svg>", "box", null);
+        var back = Doc.Create();
+        back.OpenCCM(doc.SaveCCM());
+        Assert.Equal(Bounds(doc.Elements.Single(e => e is EmbeddedSvgElement)), Bounds(back.Elements.Single(e => e is EmbeddedSvgElement)));
+    }
+
     // Selection: hidden or locked elements drop out of the selection, a group counts as selected
     // only when all its leaves are, and grouping needs two top-most elements.
     [Fact]
