@@ -116,7 +116,7 @@ public partial class AdvancedFeatureCategoryView : ContentView
                 VisualStateManager.GoToState(indicatorGrids[selectedItem], "Visited");
             }
             // Select unvisited grids
-            for (int unselectedItem = indicatorView.Count - 1; unselectedItem > currentPos; unselectedItem--)
+            for (int unselectedItem = Math.Min(indicatorView.Count, indicatorGrids.Count) - 1; unselectedItem > currentPos; unselectedItem--)
             {
                 VisualStateManager.GoToState(indicatorGrids[unselectedItem], "Unvisited");
             }
@@ -141,7 +141,7 @@ public partial class AdvancedFeatureCategoryView : ContentView
                 VisualStateManager.GoToState(indicatorGrids[selectedItem], "Visited");
             }
             // Select unvisited grids
-            for (int unselectedItem = indicatorView.Count - 1; unselectedItem > currentPos; unselectedItem--)
+            for (int unselectedItem = Math.Min(indicatorView.Count, indicatorGrids.Count) - 1; unselectedItem > currentPos; unselectedItem--)
             {
                 VisualStateManager.GoToState(indicatorGrids[unselectedItem], "Unvisited");
             }
