@@ -340,8 +340,8 @@ public partial class SewingTechniqueView : ContentView
             {
                 int position = _viewModel.CarouselPosition;   
 
-                // CarouselPosition must be below indicatorGrids.Count, and the Unvisited loop
-                // needs at least indicatorView.Count grids.
+                // CarouselPosition must be below indicatorGrids.Count; the Unvisited loop stops at
+                // the last grid found.
                 VisualStateManager.GoToState(indicatorGrids[position], "Current");
 
                 for (int i = 0; i < position; i++)
@@ -349,7 +349,7 @@ public partial class SewingTechniqueView : ContentView
                     VisualStateManager.GoToState(indicatorGrids[i], "Visited");
                 }
                 
-                for (int i = indicatorView.Count-1; i > position; i--)
+                for (int i = Math.Min(indicatorView.Count, indicatorGrids.Count) - 1; i > position; i--)
                 {
                     VisualStateManager.GoToState(indicatorGrids[i], "Unvisited");
                 }
@@ -378,7 +378,7 @@ public partial class SewingTechniqueView : ContentView
                     VisualStateManager.GoToState(indicatorGrids[i], "Visited");
                 }
 
-                for (int i = indicatorView.Count - 1; i > position; i--)
+                for (int i = Math.Min(indicatorView.Count, indicatorGrids.Count) - 1; i > position; i--)
                 {
                     VisualStateManager.GoToState(indicatorGrids[i], "Unvisited");
                 }
