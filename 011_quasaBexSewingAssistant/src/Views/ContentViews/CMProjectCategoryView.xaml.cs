@@ -141,7 +141,7 @@ public partial class CMProjectCategoryView : ContentView, INotifyPropertyChanged
             }
 
             // Set the states of the grids after the current grid to Unvisited
-            for (int i = indicatorView.Count - 1; i > carouselPosition; i--)
+            for (int i = Math.Min(indicatorView.Count, indicatorGrids.Count) - 1; i > carouselPosition; i--)
             {
                 VisualStateManager.GoToState(indicatorGrids[i], "Unvisited");
             }
@@ -172,7 +172,7 @@ public partial class CMProjectCategoryView : ContentView, INotifyPropertyChanged
             }
 
             // Set the states of the grids after the current grid to Unvisited
-            for (int i = indicatorView.Count - 1; i > carouselPosition; i--)
+            for (int i = Math.Min(indicatorView.Count, indicatorGrids.Count) - 1; i > carouselPosition; i--)
             {
                 VisualStateManager.GoToState(indicatorGrids[i], "Unvisited");
             }
