@@ -52,7 +52,7 @@ public partial class CategoryProjectDetailsPage : BasePage
                 VisualStateManager.GoToState(indicatorGrids[i], "Visited");
 
             // Change to "Unvisited" state for those items after it
-            for (int i = indicatorView.Count - 1; i > currentPosition; i--)
+            for (int i = Math.Min(indicatorView.Count, indicatorGrids.Count) - 1; i > currentPosition; i--)
                 VisualStateManager.GoToState(indicatorGrids[i], "Unvisited");
         }
     }
