@@ -67,7 +67,7 @@ public partial class PartDetailsView : ContentView
             }
 
             // Set unvisited indicator state 
-            for (int i = IndicatorView.Count - 1; i > IndicatorView.Position; i--)
+            for (int i = Math.Min(IndicatorView.Count, indicatorGrids.Count) - 1; i > IndicatorView.Position; i--)
             {
                 VisualStateManager.GoToState(indicatorGrids[i], "Unvisited");
             }
