@@ -134,7 +134,7 @@ public partial class CMProjectCategoryViewModel : ViewModelBase, INavigationPara
 
         CategoryDetailMargin = new Microsoft.Maui.Thickness(16, 0);
         // Keep the previous selection before it is replaced. The tabs are new instances, so they
-        // are matched by TabName. If that name is gone, SelectedTab becomes null.
+        // are matched by TabName. If that name is gone, the first tab is selected.
         var selected = SelectedTab;
         if (selected == null)
         {
@@ -142,7 +142,7 @@ public partial class CMProjectCategoryViewModel : ViewModelBase, INavigationPara
         }
         else
         {
-            SelectedTab = Tabs.FirstOrDefault(tab => tab.TabName == selected.TabName);
+            SelectedTab = Tabs.FirstOrDefault(tab => tab.TabName == selected.TabName) ?? Tabs.First();
         }
         return Task.FromResult(Tabs.Count);
     }
