@@ -162,10 +162,10 @@ namespace quasaBex.SewingAssistant.Repository
                 return;
 
             if (_connection != null)
-                await _connection.CloseAsync();
+                await _connection.CloseAsync().ConfigureAwait(false);
 
             if (_initialDatabaseConnection != null)
-                await _initialDatabaseConnection.CloseAsync();
+                await _initialDatabaseConnection.CloseAsync().ConfigureAwait(false);
 
             _disposed = true;
         }
