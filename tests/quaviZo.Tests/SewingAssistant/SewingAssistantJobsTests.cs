@@ -7,6 +7,7 @@ using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.Services;
 using quasaBex.SewingAssistant.ViewModels;
 using quasaBex.SewingAssistant.Views;
+using quasaBex.SewingAssistant.Views.ContentViews;
 using ZXing.Net.Maui.Controls;
 
 namespace quaviZo.Tests.SewingAssistant;
@@ -112,6 +113,18 @@ public class SewingAssistantJobsTests
     }
 
     [Fact]
+    public async Task Parts_LoadedAgain_StartAtTheFirstPart()
+    {
+        var parts = new RecordingHost().Get<PartsViewModel>();
+        Assert.Equal(2, await parts.LoadDataAsync(Computerized, "SC1"));
+        parts.NextBtnTapped();
+        // The parts loaded again (the home page appears again): Next goes on from the first part.
+        Assert.Equal(2, await parts.LoadDataAsync(Computerized, "SC1"));
+        parts.NextBtnTapped();
+        Assert.Equal("Hand wheel", parts.SelectedPart.Name);
+    }
+
+    [Fact]
     public async Task Home_OpensAProjectInTheReader_WithItsJosLoaded()
     {
         var host = new RecordingHost();
@@ -152,6 +165,23 @@ public class SewingAssistantJobsTests
             await TestHost.Until(() => Shell.Current.Navigation.NavigationStack.LastOrDefault() is MediaView);
             await Shell.Current.Navigation.PopAsync();
         });
+    }
+
+    [Fact]
+    public async Task AdvancedFeatures_TappedCategoryCard_SelectsItsCategory()
+    {
+        var host = new RecordingHost();
+        var features = host.Get<AdvancedFeatureViewModel>();
+        var category = new ProjectCategory { MachineID = Computerized, CategoryID = "Embroidery", Name = "Embroidery" };
+        await UiThread.Current.InvokeAsync(() =>
+        {
+            var list = host.Get<AdvancedFeatureCategoryView>().GetVisualTreeDescendants().OfType<CollectionView>().Single(c => c.ItemsSource == features.ProjectCategories);
+            var card = (Grid)list.ItemTemplate.CreateContent();
+            card.BindingContext = category;
+            TestHost.Tap((View)card.Children[0]);
+            return 0;
+        });
+        await TestHost.Until(() => features.SelectedProjectCategory == category && category.IsSelected);
     }
 
     // Skipping the walkthrough leads to the machine list until a machine is added, then to the home page.
