@@ -8,8 +8,8 @@ namespace Cyvarix.Crafting.Converters;
 public class ImageNameToImageSourceConverter : IValueConverter
 {
 	/// <summary>
-	/// Only its presence is checked: when set, SVG resources load on every platform, and otherwise
-	/// only on Android or iOS.
+	/// When set, it loads the SVG names on every platform; otherwise they load as resources only on
+	/// Android or iOS.
 	/// </summary>
 	public static Func<string, ImageSource> LoadSvgImageFromResourceName;
 	
@@ -81,7 +81,7 @@ public class ImageNameToImageSourceConverter : IValueConverter
 				{
 					if (LoadSvgImageFromResourceName != null)
 					{
-						imageSource = ImageSource.FromResource(imageName);
+						imageSource = LoadSvgImageFromResourceName(imageName);
 					}
 					else
 					{
