@@ -30,9 +30,10 @@ internal class CutterConnectionUSB : ICutterConnection, IDisposable
 
 
     /// <summary>
-    /// These flags report only that an IUsbMac is present, not that it is open.
+    /// IsValidAndOpen also needs the device open; CanWrite and CanRead report only that an IUsbMac
+    /// is present.
     /// </summary>
-    bool ICutterConnection.IsValidAndOpen => _usbMac != null;
+    bool ICutterConnection.IsValidAndOpen => _usbMac != null && Volatile.Read(ref _isOpen) == 1;
     bool ICutterConnection.CanWrite => _usbMac != null;
     bool ICutterConnection.CanRead => _usbMac != null;
     string usb_connection_token => "usb_connection_token";
