@@ -6,12 +6,12 @@ namespace quasaBex.App.Shared.Utility
         public const string Inches = "inch";
 
         /// <summary>
-        /// Any units other than Millimeters, including the default, is divided by 25.4, so 50.8
-        /// becomes 2.
+        /// Only a value in Millimeters is divided by 25.4, so 50.8 mm becomes 2; any other units,
+        /// including the default, is returned as it is.
         /// </summary>
         public static double ToInches(this double val, string units = Inches)
         {
-            if (units == Millimeters)
+            if (units != Millimeters)
             {
                 return val;
             }
