@@ -629,6 +629,7 @@ namespace Cyvarix.Crafting.ViewModels
                 bool isResponseReceived = false;
                 bool hasCompletedDownloading = false;
                 bool isSucceeded = false;
+                int partsExtracted = 0;
 
                 // Download
 
@@ -642,6 +643,7 @@ namespace Cyvarix.Crafting.ViewModels
                         isResponseReceived = false;
                         response = await client.GetAsync(url);
                         response.LogIt();
+                        response.EnsureSuccessStatusCode();
                         isResponseReceived = true;
                     }
                     catch (Exception ex)
@@ -657,6 +659,7 @@ namespace Cyvarix.Crafting.ViewModels
 
                             Extract(responseStream, filename);
                             isSucceeded = true;
+                            partsExtracted++;
                         }
                         catch (Exception ex)
                         {
@@ -669,7 +672,7 @@ namespace Cyvarix.Crafting.ViewModels
                 {
                     yield return CraftingDownloaderStage.errorCannotConnectToUrl;
                 }
-                if (!isSucceeded)
+                if (!isSucceeded || partsExtracted < MainFirmwareDownloadUrls.Count)
                 {
                     yield return CraftingDownloaderStage.downloadAndInstallFailed;
                 }
@@ -939,6 +942,7 @@ namespace Cyvarix.Crafting.ViewModels
                         _iFirmwarePartsToApply++;
                         ShowFirmwareUpdateConfirmButton = false;
                         isConnectionSuccessful = await ApplyWiFiFirmware(wifi_network_ip, WifiFirmwareDownloadUrl);
+                        if (!isConnectionSuccessful) _iFirmwarePartsToApply--;
                         BtnApplyText = TextOK;
                         ShowFirmwareUpdateConfirmButton = true;
                     }
@@ -963,6 +967,7 @@ namespace Cyvarix.Crafting.ViewModels
                         _iFirmwarePartsToApply++;
                         ShowFirmwareUpdateConfirmButton = false;
                         isConnectionSuccessful = await ApplyMachineFirmwareUpdatesFileAsync(filename, wifi_network_ip);
+                        if (!isConnectionSuccessful) _iFirmwarePartsToApply--;
                         BtnApplyText = TextOK;
                         ShowFirmwareUpdateConfirmButton = true;
                     }
