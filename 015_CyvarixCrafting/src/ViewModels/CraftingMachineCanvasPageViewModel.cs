@@ -607,8 +607,9 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     }
 
     /// <summary>
-    /// Runs the action only if no other action is running; exceptions are swallowed and _isBusy is
-    /// always reset in finally, so a failing action never blocks later calls.
+    /// Runs the action only if no other action is running; exceptions are caught, a save in progress
+    /// is ended and reported, and _isBusy is always reset in finally, so a failing action never
+    /// blocks later calls.
     /// </summary>
     protected async Task ExecuteIfNotBusy(Func<Task> actionToExecute)
     {
@@ -623,6 +624,11 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         }
         catch (Exception)
         {
+            if (IsSaving)
+            {
+                IsSaving = false;
+                await SaveError();
+            }
         }
         finally
         {
