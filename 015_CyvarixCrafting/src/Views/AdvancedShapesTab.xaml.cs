@@ -308,8 +308,8 @@ namespace Cyvarix.Crafting.Views
             var viewPortWidth = canvas.LocalClipBounds.Width;
 
             var scaleX = viewPortWidth / totalWidth;
-            // Both scales use the view width, because the preview area is treated as square.
-            var scaleY = viewPortWidth / totalHeight;
+            // Each scale uses the matching side of the view, which need not be square.
+            var scaleY = canvas.LocalClipBounds.Height / totalHeight;
             var targetScale = Math.Min(scaleX, scaleY);
 
             canvas.Scale(targetScale);
