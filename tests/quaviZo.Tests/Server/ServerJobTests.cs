@@ -93,6 +93,26 @@ public class ServerJobTests : StandInTest
     }
 
     [Fact]
+    public async Task A_firmware_part_the_server_no_longer_has_is_not_sent_and_the_update_reports_an_error()
+    {
+        var part = Served("updatecheck/momento2/V2.500.bin");
+        File.WriteAllText(part, "FIRMWARE-V2.500;");
+        using var machine = new CutterMachine(0).Start();
+        CutterConnectionFactory.port_number = machine.Port;
+        try
+        {
+            var update = new RecordingHost().Get<CraftingFirmwareUpdatePopupViewModel>();
+            var item = new CraftingMachinesItem { LastKnownIPAddress = "127.0.0.1", ConnectionType = CraftingMachineConnectionType.wifi };
+            update.InitializeAsync(new() { [nameof(update.MachineGetter)] = (Func<Task<CraftingMachinesItem>>)(() => Task.FromResult(item)) });
+            await TestHost.Until(() => update.ShowFirmwareUpdateConfirmButton);
+            File.Delete(part); // the download now answers 404
+            await ((IAsyncRelayCommand)update.FirmwareUpdateConfirmCommand).ExecuteAsync(null);
+            Assert.Equal("An error has occurred. Please try again later.", update.InformationText);
+        }
+        finally { CutterConnectionFactory.port_number = 8080; }
+    }
+
+    [Fact]
     public async Task Sewing_assistant_caches_the_image_zip_downloads_a_manual_and_sends_a_machine_request()
     {
         Zip(Served("SewingAssistantImages.zip"), "images/a.png", [1, 2]);
