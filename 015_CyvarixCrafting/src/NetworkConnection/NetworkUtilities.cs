@@ -453,7 +453,7 @@ namespace NetworkConnection
                 }
                 case CyreRaCommandWithReply.ReportCuttingProgress:
                 {
-                    return commandReply.StartsWith(";RCMD=12,");
+                    return commandReply.StartsWith(";RCMD=13,");
                 }
                 case CyreRaCommandWithReply.CheckMaterialLoadingStatus:
                 {
@@ -642,7 +642,7 @@ namespace NetworkConnection
             if (queryCuttingProgressReply != "")
             {
                 // The command sent is "BD:13;" and the validity check for this command expects
-                // ";RCMD=12,", but only a reply starting "RCMD=13," is parsed here; any other
+                // ";RCMD=13,", but only a reply starting "RCMD=13," is parsed here; any other
                 // reply leaves both counts at -1.
                 if (queryCuttingProgressReply.StartsWith("RCMD=13,"))
                 {
