@@ -55,9 +55,10 @@ public class UsbMac : IUsbMac {
 
     public async Task<ICollection<(string Key, string Value)>> ReadCommand() {
         int maxReadBufferSize = 256;
-        var readBuffer = Marshal.AllocHGlobal(maxReadBufferSize);
+        var readBuffer = Marshal.AllocHGlobal(maxReadBufferSize + 1);
 
         try {
+            Marshal.WriteByte(readBuffer, maxReadBufferSize, 0);
             // A zero-length send with a 256-byte read buffer; a negative code marks failure.
             var resultCode = IOKitExtSendAndRead(_usbDevicePointer, IntPtr.Zero, 0, readBuffer, (uint)maxReadBufferSize);
             List<(string Key, string Value)> result = [
