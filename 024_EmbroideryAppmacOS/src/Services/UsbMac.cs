@@ -195,13 +195,14 @@ namespace EmbroideryApp.macOs.Services
 
         public async Task<ICollection<(string key, string value)>> ReadCommand()
         {
-            // Replies are read into a 256-byte native buffer, which is always freed in the finally
-            // block.
+            // Replies are read into a 256-byte native buffer followed by one zero byte, which is
+            // always freed in the finally block.
             const int maxBuffSize = 0x100;
-            IntPtr readBuffer = Marshal.AllocHGlobal(maxBuffSize);
+            IntPtr readBuffer = Marshal.AllocHGlobal(maxBuffSize + 1);
 
             try
             {
+                Marshal.WriteByte(readBuffer, maxBuffSize, 0);
                 // Sends nothing (null pointer, zero length) and only reads; a negative result
                 // means failure.
                 int result = IOKitExtSendAndRead(_usbDevicePointer, IntPtr.Zero, (uint)0, readBuffer, (uint)maxBuffSize);
