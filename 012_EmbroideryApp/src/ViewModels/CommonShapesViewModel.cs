@@ -1059,8 +1059,9 @@ namespace EmbroideryApp.ViewModels
             var bounds = selectedSvgElement.getElementBounds();
 
             var dimensionSize = isHeight ? bounds.Value.Height : bounds.Value.Width;
-            // A zero bounds dimension gives an infinite scale factor here; callers pass only
-            // dimensions they expect to be non-zero.
+            // A zero bounds dimension would give an infinite or NaN scale factor, so that axis is
+            // left as it is.
+            if (dimensionSize == 0) return;
             float scaleFactor = newDimensionInMm / dimensionSize;
             float scaleX = isHeight ? 1 : scaleFactor;
             float scaleY = isHeight ? scaleFactor : 1;
