@@ -412,6 +412,12 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             _ => CraftingDocumentNS.MultiplyActionEnum.None
         };
 
+        if (!ShowApplyButton || (item.ItemClassID == "MultiplyFillMat" && !isEligibleForFillMat()))
+        {
+            SelectMultiplyPanel(item);
+            return;
+        }
+
         // The document state is changed between taking the pre-undo function and calling it, so
         // the whole panel switch becomes one undo step.
         Action undo = CraftingDocument.MakeAddPreUndoFunction();
