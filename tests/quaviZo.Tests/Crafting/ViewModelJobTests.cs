@@ -67,6 +67,17 @@ public class ViewModelJobTests
     }
 
     [Fact]
+    public void Two_selected_paths_can_get_a_border()
+    {
+        var vm = _host.Get<CraftingMachineCanvasPageViewModel>();
+        vm.CraftingDocument = CraftingDocumentNS.CraftingDocument.Create();
+        vm.CraftingDocument.Insert([Square(0), Square(20)], null);
+        vm.CraftingDocument.SetSelectedAll();
+        vm.PopulateEditPanelTabs(CraftingSelectionEnum.Multiple, MultipleSelectionStateEnum.Multiple);
+        Assert.True(vm.CanAddBorder);
+    }
+
+    [Fact]
     public async Task Job2_png_through_the_wizard_reaches_the_canvas_and_a_pdf_page_imports()
     {
         using var bitmap = new SkiaSharp.SKBitmap(40, 40);

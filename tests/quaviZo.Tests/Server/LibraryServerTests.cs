@@ -19,6 +19,8 @@ public class LibraryServerTests : StandInTest
         var birds = await library.SearchDesigns(new LibrarySearchRequest { Categories = [2] });
         Assert.Equal("Songbird", Assert.Single(birds.designs).name);
         Assert.Equal("D1001", Assert.Single((await library.SearchDesigns(new LibrarySearchRequest { SearchQuery = "bear" })).designs).sku);
+        // Pages of two, newest first: the second page starts after the first two designs.
+        Assert.Equal("D1003", Assert.Single((await library.SearchDesigns(new LibrarySearchRequest { PageSize = 2, PageNumber = 2 })).designs).sku);
         Assert.Equal(["Block Serif", "Script Sans"], (await library.SearchFonts(new FontsSearchRequest())).fonts.Select(f => f.name));
 
         // On the library page, opening a design not paid for is refused and the user is told why.

@@ -66,6 +66,25 @@ public class ServerJobTests : StandInTest
     }
 
     [Fact]
+    public async Task A_recent_file_the_vault_refuses_is_kept_on_the_desktop()
+    {
+        var host = await SignedIn("rita@test.local");
+        var recent = host.Get<IRecentFilesService>();
+        var id = Guid.NewGuid().ToString("N");
+        File.WriteAllText(recent.SaveAutoSaveFile("Iris", DateTime.Now, id), "<ccm version='1.0' width='300mm' height='300mm'><path d='M0,0 L10,0 L10,10 Z'/></ccm>");
+        Assert.True(recent.MoveToRecentFilesFolder(id));
+        // Uploaded once, deleted from the vault since, then changed here: every update of it is refused.
+        recent.UpdateFileAsSynchronized(id, "gone");
+        recent.RenameFile(id, "Iris", DateTime.Now.AddMinutes(1));
+        try
+        {
+            Assert.True(await UiThread.Current.InvokeAsync(() => host.Get<IVaultSynchronizeService>().SynchronizeOnDemandAsync()));
+            Assert.Contains(recent.GetRecentCraftingFiles(), f => GetFileNameWithoutExtension(f.file) == id);
+        }
+        finally { recent.DeleteFile(id); }
+    }
+
+    [Fact]
     public async Task Newer_firmware_is_found_downloaded_and_sent_to_the_machine_and_a_font_pack_installs()
     {
         File.WriteAllText(Served("updatecheck/momento2/V2.500.bin"), "FIRMWARE-V2.500;");
