@@ -1668,8 +1668,9 @@ namespace Cyvarix.Crafting.ViewModels
         }
 
         /// <summary>
-        /// Inserts a fresh item for the chosen material at its index in the source list, then
-        /// selects it by key. The selected key must exist in the list.
+        /// Puts a fresh item for the chosen material in place of its listed entry, or inserts it at
+        /// its index in the source list when it is not listed yet, then selects it by key. The
+        /// selected key must exist in the source list.
         /// </summary>
         private void UpdateMaterials(string selectedKey)
         {
@@ -1708,7 +1709,11 @@ namespace Cyvarix.Crafting.ViewModels
                 FamilyKey = selectedMaterial.FamilyKey,
                 IsActive = selectedMaterial.CutForceMatless != 0
             };
-            FilteredMaterials.Insert(index, materialItem);
+            var listedItem = FilteredMaterials.FirstOrDefault(x => x.Key == selectedKey);
+            if (listedItem != null)
+                FilteredMaterials[FilteredMaterials.IndexOf(listedItem)] = materialItem;
+            else
+                FilteredMaterials.Insert(index, materialItem);
             CraftingMaterialItems = FilteredMaterials;
             SelectedCraftingMaterial = CraftingMaterialItems.FirstOrDefault(x => x.Key == selectedKey);
             UpdateAutomaticallyFlipForReverseCutting(true);
