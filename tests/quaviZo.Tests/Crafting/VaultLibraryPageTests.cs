@@ -99,4 +99,26 @@ public class VaultLibraryPageTests(StandIn server) : IClassFixture<StandIn>
         }
         finally { await Back(); }
     }
+
+    [Fact]
+    public async Task A_search_in_a_category_keeps_to_it_and_clearing_the_search_brings_the_category_back()
+    {
+        var page = await Open<CraftingMachineLibraryPage>(nameof(CraftingMachineLibraryPage));
+        try
+        {
+            var vm = (CraftingMachineLibraryPageViewModel)page.BindingContext;
+            var app = TestHost.App.Result;
+            string Skus() => string.Join(",", (vm.LibraryFiles ?? []).Select(f => f.Sku).OrderBy(s => s));
+            await TestHost.Until(() => vm.LibraryFiles?.Count == 3 && vm.CategoryNodeList?.Count > 1 && !vm.IsBusy);
+            await app.InvokeAsync(() => vm.LeftPanelNodeSelected(vm.CategoryNodeList.Single(n => n.name == "Animals")));
+            await TestHost.Until(() => Skus() == "D1001,D1002");
+
+            // What the search entry does on each change of its text: "o" in Animals is the Songbird, not the Rose Border of Flowers.
+            await app.InvokeAsync(() => { vm.SearchText = "o"; vm.TextChangedCommand.Execute(null); return 0; });
+            await TestHost.Until(() => !vm.IsBusy && Skus() == "D1002");
+            await app.InvokeAsync(() => { vm.SearchText = ""; vm.TextChangedCommand.Execute(null); return 0; });
+            await TestHost.Until(() => !vm.IsBusy && Skus() == "D1001,D1002");
+        }
+        finally { await Back(); }
+    }
 }
