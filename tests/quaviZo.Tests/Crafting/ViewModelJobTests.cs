@@ -183,6 +183,35 @@ public class ViewModelJobTests
     }
 
     [Fact]
+    public async Task Job4_a_test_cut_in_the_top_right_corner_of_a_24_by_12_mat_takes_the_right_calibration()
+    {
+        using var machine = new CutterMachine(0) { MatIn = true }.Start();
+        CutterConnectionFactory.port_number = machine.Port;
+        try
+        {
+            var doc = CraftingDocumentNS.CraftingDocument.Create();
+            doc.Insert([Square(0)], null);
+            _host.Parameters = new() { ["CraftingDocument"] = doc, [SendToCutterPopupPageViewModel.CutterConnectionKey] = await CutterConnectionFactory.MakeTCPIPConnection("127.0.0.1", 2000),
+                [nameof(SendToCutterSettings)] = new SendToCutterSettings { MaterialColor = Color.FromRgb(170, 129, 172), MatName = "24\" x 12\" Portrait", MatKey = CraftingMatItem.keyMat24InchBy12InchPortrait, MaterialSize = "12\" x 24\"",
+                    MatSizeWidthInMm = 304.8f, MatSizeHeightInMm = 609.6f, MaterialSizeWidthInMm = 304.8f, MaterialSizeHeightInMm = 609.6f, BladeKey = "cut40", CutForce = 10, CutSpeed = 10, MaxForce = 33, MaxSpeed = 10, MinSpeed = 1, MinForce = 1, AllowCut = "true" } };
+            var vm = _host.Get<SendToCutterPopupPageViewModel>();
+            vm.InitializeAsync();
+            await TestHost.Until(() => vm.VisiblePage == SendToCutterPage.InsertTools);
+            var popups = _host.Get<Mopups.Interfaces.IPopupNavigation>();
+            _ = TestHost.App.Result.InvokeAsync(() => vm.TestCutCommand.ExecuteAsync(null));
+            await TestHost.Until(() => popups.PopupStack.LastOrDefault() is Cyvarix.Crafting.Views.SendToCutter.TestCutPopUp);
+            var popup = (Cyvarix.Crafting.Views.SendToCutter.TestCutPopUp)popups.PopupStack.Last();
+            await TestHost.App.Result.InvokeAsync(() => { TestHost.Tap(popup.FindByName<View>("TopRightF")); popup.ViewModel.BtnOk.Execute(null); return 0; });
+            // The square's top edge starts 320 + 180 units in from the 12192-unit width, plus the 24" x 12" mat's right calibration, 180.
+            await TestHost.Until(() => machine.Plt.Contains("U0,11872 D0,11872"));
+        }
+        finally
+        {
+            CutterConnectionFactory.port_number = 8080;
+        }
+    }
+
+    [Fact]
     public async Task Job5_machine_added_by_ip_renamed_deleted_with_firmware_version_and_language()
     {
         using var machine = new CutterMachine(0).Start();
