@@ -110,7 +110,7 @@ public partial class CraftingHomeLeftPanel : Grid
     }
     private void CalculateManageMachineCoachmarksForTablets()
     {
-        manageMachinesBorgerX = manage_machines_border.Bounds.Right;
+        manageMachinesBorgerX = manage_machines_border_minimized.Bounds.Right;
         // Takes away invisible_grid's top margin, e.g. 300 + 20 - 16 = 304.
         managemachinesBorderY = manage_machine_grid_minimized.Bounds.Top + manage_machines_border_minimized.Bounds.Top - invisible_grid.Margin.Top;
         var temp = temp_grid.Bounds.Top;
