@@ -1,7 +1,10 @@
 using System.Reflection;
 using CraftingDocumentNS;
+using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels;
+using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.Views;
+using Cyvarix.Crafting.Views.Controls.Crafting;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls.Xaml;
 using SkiaSharp;
@@ -91,5 +94,22 @@ public class CraftingViewTests
             return Red(view.Snapshot());
         });
         Assert.True(after > before + 100, $"red pixels before {before}, after {after}");
+    }
+
+    [Fact]
+    public async Task Font_preview_shows_a_one_letter_sample_not_the_ellipsis()
+    {
+        var app = await TestHost.App;
+        await resources.Value;
+        // What the preview draws for a sample that fits its width (the ellipsis alone is what it draws for nothing that fits).
+        Task<byte[]> Drawn(string sample) => app.InvokeAsync(() =>
+        {
+            var preview = new CraftingFontPreviewView();
+            var view = preview.FindByName<SKCanvasView>("canvasView");
+            (view.WidthRequest, view.HeightRequest) = (200, 40);
+            preview.Source = new CraftingFontItem { Font = new CraftingFont { Name = "One", FontSample = sample, TypefaceMaker = SKTypeface.CreateDefault } };
+            return view.Snapshot().Bytes;
+        });
+        Assert.NotEqual(await Drawn("\u2026"), await Drawn("a"));
     }
 }
