@@ -16,6 +16,7 @@ public class DesignPlacementMachineListPageViewModel : ViewModelBase, INavigatio
 	private readonly System.Timers.Timer _refreshTimer = new System.Timers.Timer(TimeSpan.FromSeconds(30).TotalMilliseconds);
 	private ICollection<MachineDescription> _machines;
 	private bool _isBusy = true;
+	private bool _isShown;
 
 	public DesignPlacementMachineListPageViewModel(IAnalytics analytics, INavigationService navigation, IApi api) : base(analytics)
 	{
@@ -64,6 +65,7 @@ public class DesignPlacementMachineListPageViewModel : ViewModelBase, INavigatio
 
 	public void Destroy()
 	{
+		_isShown = false;
 		if (_refreshTimer != null)
 		{
 			_refreshTimer.Stop();
@@ -93,7 +95,7 @@ public class DesignPlacementMachineListPageViewModel : ViewModelBase, INavigatio
 
 	/// <summary>
 	/// The timer is stopped during the request so refreshes never overlap, and restarted in finally
-	/// so polling continues even after a failed call.
+	/// while the page is shown, so polling continues even after a failed call.
 	/// </summary>
 	private async Task RefreshAsync()
 	{
@@ -111,7 +113,7 @@ public class DesignPlacementMachineListPageViewModel : ViewModelBase, INavigatio
 		}
 		finally
 		{
-			_refreshTimer.Start();
+			if (_isShown) _refreshTimer.Start();
 			
 			IsBusy = false;
 		}
@@ -119,6 +121,7 @@ public class DesignPlacementMachineListPageViewModel : ViewModelBase, INavigatio
 
 	public async Task OnNavigatedTo(Dictionary<string, object> parameters)
 	{
+		_isShown = true;
 		await RefreshAsync();
 	}
 
@@ -127,6 +130,7 @@ public class DesignPlacementMachineListPageViewModel : ViewModelBase, INavigatio
 	/// </summary>
 	public Task OnNavigatedFrom(NavigationType navigationType)
 	{
+		_isShown = false;
 		_refreshTimer.Stop();
 		return Task.CompletedTask;
 	}
