@@ -180,8 +180,8 @@ public partial class DesignPlacementCameraPage : ContentPage
 		SKBitmap? skBitmap = null;
 		try
 		{
-			// Blocks a second tap while the capture runs; on every early return or exception the
-			// flag stays false until Retake sets it back.
+			// Blocks a second tap while the capture runs; on every early return the flag stays
+			// false until Retake sets it back, and an exception runs Retake at once.
 			SetTakePhotoAvailable(false);
 
 			var stream = await camera.TakePhotoAsync(Camera.MAUI.ImageFormat.JPEG);
@@ -204,9 +204,10 @@ public partial class DesignPlacementCameraPage : ContentPage
 				photo.Source = imageSource;
 			}
 		}
-		catch (Exception)
+		catch (Exception ex)
 		{
-			// Ignore
+			OnRetakeClicked(this, EventArgs.Empty);
+			await DisplayAlert("Error", ex.Message, "OK");
 		}
 	}
 
