@@ -113,9 +113,11 @@ public partial class HelpButtonPopup : PopupPage,
         if (e.Url.Equals(bindingContext.WebViewSource))
             return;
 
-        // Any address containing the help site stays inside the popup; everything else is
+        // Any https address on the help site stays inside the popup; everything else is
         // cancelled and handed to the system browser.
-        if (e.Url.Contains("https://softwarehelp.example"))
+        if (Uri.TryCreate(e.Url, UriKind.Absolute, out var helpUri) &&
+            helpUri.Scheme == Uri.UriSchemeHttps &&
+            string.Equals(helpUri.Host, "softwarehelp.example", StringComparison.OrdinalIgnoreCase))
             return;
 
         e.Cancel = true;
