@@ -114,8 +114,9 @@ public partial class HelpButtonDialog : ContentPage
                 return;
             }
 
-            // Do not cancel when the url is software help one
-            if (e.Url.Contains(SoftwareHelpLink))
+            // Do not cancel when the url is on the software help site
+            if (Uri.TryCreate(e.Url, UriKind.Absolute, out var helpUri) &&
+                helpUri.GetLeftPart(UriPartial.Authority).Equals(SoftwareHelpLink, StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }
