@@ -92,7 +92,9 @@ public partial class HelpButtonDialog : ContentPage
                 return;
             }
 
-            if (e.Url.Contains("https://softwarehelp.example"))
+            if (Uri.TryCreate(e.Url, UriKind.Absolute, out var helpUri) &&
+                helpUri.Scheme == Uri.UriSchemeHttps &&
+                string.Equals(helpUri.Host, "softwarehelp.example", StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }
