@@ -1,5 +1,9 @@
 using System.Globalization;
+using MauiHost;
+using Mopups.Interfaces;
 using quasaBex.App.Shared.Enums;
+using quasaBex.App.Shared.HelpView.ViewModels;
+using quasaBex.App.Shared.HelpView.Views.Modals;
 using quasaBex.App.Shared.Services;
 
 namespace quaviZo.Tests.AppShared;
@@ -63,6 +67,27 @@ public class StorageAndHelpTests
         var html = await new QuickHelpContentService().GetHelpIdContent("helpid_unknown", "<p>offline</p>", ModuleTypes.Crafting);
 
         Assert.EndsWith("<body><h2></h2><p>offline</p></body></html>", html);
+    }
+
+    /// <summary>A link in the help popup to a page off the help site is opened in the browser, not inside the popup.</summary>
+    [Fact]
+    public async Task HelpPopup_opens_a_link_off_the_help_site_in_the_browser()
+    {
+        var app = await TestHost.App;
+        await app.InvokeAsync(async () =>
+        {
+            var shown = TestHost.Get<IHelpPopupService>().ShowHelpPopupAsync(Preferences.Default, new() { [HelpButtonPopupViewModel.IdUrlKey] = "helpid_qul_canvas_undo_button" });
+            var popups = TestHost.Get<IPopupNavigation>();
+            await TestHost.Until(() => popups.PopupStack.LastOrDefault() is HelpButtonPopup);
+            var popup = (HelpButtonPopup)popups.PopupStack.Last();
+            var link = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, null, "https://www.vendor.example/shop");
+            ((IWebViewController)popup.FindByName<WebView>("webLinkSource")).SendNavigating(link);
+
+            Assert.True(link.Cancel);
+            Assert.Equal("https://www.vendor.example/shop", HeadlessPlatform.Launcher.Opened[^1]);
+            popup.ViewModel.CloseHelpButtonDialog.Execute(null);
+            await shown;
+        });
     }
 
     [Theory]

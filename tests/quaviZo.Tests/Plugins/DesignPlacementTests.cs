@@ -10,6 +10,7 @@ using OpenCvSharp;
 using quasaBex.DesignPlacement.Services;
 using quaviZo.Tests.Server;
 using SkiaSharp;
+using SkiaSharp.Views.Maui;
 using SkiaSharp.Views.Maui.Controls;
 using Point = OpenCvSharp.Point;
 
@@ -93,6 +94,39 @@ public class DesignPlacementTests
         Assert.True(left.Red > 180 && left.Blue < 80, left.ToString());
         Assert.True(right.Blue > 180 && right.Red < 80, right.ToString());
         Preferences.Set("SelectedHoop", savedHoop);
+        File.Delete(path);
+    }
+
+    /// <summary>
+    /// A corner dragged into the photo's top-left edge stays put when a later press misses every corner, and can be
+    /// grabbed and moved again.
+    /// </summary>
+    [Fact]
+    public async Task A_corner_dragged_into_the_top_left_edge_stays_put_and_can_be_moved_again()
+    {
+        if (RuntimeInformation.ProcessArchitecture != Architecture.X64) return;
+        var path = Path.Combine(Path.GetTempPath(), $"hoop-{Guid.NewGuid():N}.jpg");
+        using (var plain = new Mat(480, 640, MatType.CV_8UC3, new Scalar(150, 160, 170))) Cv2.ImWrite(path, plain); // no hoop found
+        var host = new RecordingHost { Parameters = new() { ["ImagePath"] = path, [nameof(MachineDescription)] = new MachineDescription { productId = "m1" } } };
+        var app = await TestHost.App;
+        var corner = await app.InvokeAsync(async () =>
+        {
+            var vm = ActivatorUtilities.CreateInstance<DesignPlacementPageViewModel>(host.Services, new HoopFinder(), ActivatorUtilities.CreateInstance<HoopService>(host.Services));
+            var page = new DesignPlacementPage(vm);
+            await TestHost.Until(() => Started(page));
+            ((IView)page).Arrange(new Microsoft.Maui.Graphics.Rect(0, 0, 640, 480));
+            var canvas = page.FindByName<SKCanvasView>("canvasView");
+            (canvas.WidthRequest, canvas.HeightRequest) = (640, 480);
+            canvas.InvalidateSurface(); // the corners start a quarter in: top-left at (160, 120)
+            void Touch(SKTouchAction action, float x, float y) => ((ISKCanvasViewController)canvas).OnTouch(new SKTouchEventArgs(1, action, new SKPoint(x, y), true));
+            Touch(SKTouchAction.Pressed, 160, 120); Touch(SKTouchAction.Moved, -40, -40); Touch(SKTouchAction.Released, -40, -40);
+            Touch(SKTouchAction.Pressed, 320, 240); Touch(SKTouchAction.Moved, 330, 250); Touch(SKTouchAction.Released, 330, 250);
+            var points = (IList<SKPoint>)typeof(DesignPlacementPage).GetField("_points", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+            Assert.Equal(SKPoint.Empty, points[0]);
+            Touch(SKTouchAction.Pressed, 5, 5); Touch(SKTouchAction.Moved, 60, 45); Touch(SKTouchAction.Released, 60, 45);
+            return points[0];
+        }).Unwrap();
+        Assert.Equal(new SKPoint(55, 40), corner);
         File.Delete(path);
     }
 }

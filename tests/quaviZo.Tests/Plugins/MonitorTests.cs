@@ -75,5 +75,38 @@ public class MonitorTests
         finally { vm.Dispose(); }
     }
 
+    /// <summary>
+    /// A machine that comes on after the monitor opened is listed at the next machine poll, and a status whose block
+    /// in progress has no stitch number yet shows that block at 0 and still opens the thread-change dialog.
+    /// </summary>
+    [Fact]
+    public async Task ListsAMachineThatComesOnAndFollowsABlockWithoutAStitchNumber()
+    {
+        await TestHost.App;
+        var hub = DispatchProxy.Create<IApi, Hub>();
+        var fake = (Hub)(object)hub;
+        fake.Machines = new() { Machine("emb", "get-sewable") };
+        fake.Status = Status("embroidery-stitchout-update", "d:0", 50, 50);
+        var (nav, calls) = NavigationRecorder.Create();
+        var vm = new MonitorPageViewModel(TestHost.Get<IAnalytics>(), nav, hub, new XamarinFormsDevice(), TestHost.Get<II18n>());
+        try
+        {
+            await TestHost.App.Result.InvokeAsync(() => new MonitorPage(vm));
+            await TestHost.Until(() => !vm.BeforeGettingMachines);
+            fake.Machines = new() { Machine("emb", "get-sewable"), Machine("emb2", "get-sewable") };
+            await TestHost.Until(() => vm.Machines.Count == 2);
+
+            await UiThreadRun(() => vm.SelectMachine.Execute(vm.Machines[0]));
+            await TestHost.Until(() => vm.ColorBlockVMs.Count == 2 && vm.Status != null);
+            var status = Status("change-thread", "d:1", 0, 100);
+            status.ColorBlockStitchNumber = null;
+            fake.Status = status;
+            await TestHost.Until(() => calls.Calls.Count > 0);
+            Assert.Equal("MachineStatusPage", Assert.Single(calls.Calls.Where(c => c.Method == "NavigateAsync")).Args[0]);
+            Assert.Equal((0.0, true), (vm.ColorBlockVMs[1].Progress, vm.ColorBlockVMs[1].IsInProgress));
+        }
+        finally { vm.Dispose(); }
+    }
+
     static Task UiThreadRun(Action action) => MauiHost.UiThread.Current.InvokeAsync(() => { action(); return 0; });
 }

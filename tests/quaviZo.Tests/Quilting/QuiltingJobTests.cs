@@ -205,6 +205,16 @@ public class QuiltingJobTests
         });
     }
 
+    /// <summary>A size card whose limits are bound after its value (the fabric photo's scale) shows that value, 100 mm.</summary>
+    [Fact]
+    public async Task A_size_card_bound_before_its_limits_shows_its_value()
+    {
+        var app = await TestHost.App;
+        var text = await app.InvokeAsync(() => app.Services.GetRequiredService<Cyvarix.FabricStash.Views.FabricStashImageEditPage>()
+            .FindByName<DimensionsCard>("ScaleDimensionEntry").FindByName<Entry>("DimensionEntry").Text);
+        Assert.Equal(100d.ToString("F2"), text);
+    }
+
     [Fact]
     public async Task A_quilt_laid_out_in_centimetres_from_the_quilting_tile_is_saved_and_cut_in_centimetres()
     {
