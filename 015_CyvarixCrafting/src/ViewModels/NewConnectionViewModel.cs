@@ -830,6 +830,13 @@ namespace Cyvarix.Crafting.ViewModels
 
                         // Send the connect to LAN command to Momento
                         var (success, ip) = await SwitchCutterToLocalWiFi(WiFiSSID, WiFiPassword, apiReturn, cyrera_machine_ip, useEncryptedMethod, _i18n);
+                        if (!success) {
+                            await _pageDialogService?.DisplayAlertAsync(
+                                _i18n.GetString2(LanguageKeys.common_label_alert, "alert"),
+                                ip,
+                                _i18n.GetString2(LanguageKeys.emb_btn_ok, "OK"));
+                            return;
+                        }
 
                         // Give momento some time to switch machine to WiFi client network.
                         await Task.Delay(2000); // we always have to disassociate from current network before it can switch to the new WiFi network
@@ -1036,7 +1043,11 @@ namespace Cyvarix.Crafting.ViewModels
                 craftingMachineItem = _craftingMachinesService.AddOrMergeMachine(craftingMachineItem);
                 _craftingMachinesService.SetDefaultMachine(craftingMachineItem);
                 _navigation.GoBackAsync(new Dictionary<string, object> { { NewMachineResultKey, craftingMachineItem } });
-            } catch (Exception) {
+            } catch (Exception ex) {
+                _ = _pageDialogService?.DisplayAlertAsync(
+                    _i18n.GetString2(LanguageKeys.dialog_error_title, "Error"),
+                    ex.Message,
+                    _i18n.GetString2(LanguageKeys.emb_btn_ok, "OK"));
             }
         }
 
