@@ -298,13 +298,11 @@ namespace EmbroideryApp.ViewModels
                             //nothing to do
                             break;
                     }
-                    // _isBusy is cleared only on the non-throwing path. After an exception it
-                    // stays set, and ShowClosePopup then returns None.
                     _isBusy = false;
                 }
                 catch (Exception)
                 {
-
+                    _isBusy = false;
                     await SaveError(null);
                     action = SelectedActionForCloseProject.None;
 
