@@ -248,7 +248,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase,
                 .ToArray();
         else
             LetteringFontStyles = Enumerable.Empty<CraftingFontStyle>().ToArray();
-        LetteringFont = SelectedLetteringProperties.FontFamilyKey;
+        LetteringFont = FontFamilyKeyToFamily(SelectedLetteringProperties.FontFamilyKey);
         SelectedFontStyle = LetteringFontStyles
             .FirstOrDefault(x => (x.StyleInfo?.ActiveFontStyle?.Equals(SelectedLetteringProperties.FontStyleKey) ?? false));
         if (SelectedFontStyle is null)
