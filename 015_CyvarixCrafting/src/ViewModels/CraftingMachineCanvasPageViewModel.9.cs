@@ -226,7 +226,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             return discoveredOne;
             }
 
-        return machine;
+        return discoveredOne ?? machine;
         }
     private async Task ForceUpdateFirmwarePopup()
         {
