@@ -106,7 +106,9 @@ public partial class HelpButtonPopup : Mopups.Pages.PopupPage, Mopups.PreBaked.I
             else
             {
                 // Cancel this navigation and open Default Browser Window
-                if (e.Url.Contains("https://softwarehelp.example"))
+                if (Uri.TryCreate(e.Url, UriKind.Absolute, out var helpUri) &&
+                    helpUri.Scheme == Uri.UriSchemeHttps &&
+                    string.Equals(helpUri.Host, "softwarehelp.example", StringComparison.OrdinalIgnoreCase))
                 {
 
                 }

@@ -111,7 +111,9 @@ public partial class HelpButtonPopup : PopupPage, IGenericViewModel<HelpButtonPo
                 return;
             }
 
-            if (e.Url.Contains("https://softwarehelp.vendor.example"))
+            if (Uri.TryCreate(e.Url, UriKind.Absolute, out var helpUri) &&
+                helpUri.Scheme == Uri.UriSchemeHttps &&
+                string.Equals(helpUri.Host, "softwarehelp.vendor.example", StringComparison.OrdinalIgnoreCase))
             {
                 //Since the navigation and bindings are just for updating the web view on opening the popup, it's safe to ignore all other URLs in the web view.
                 return;
