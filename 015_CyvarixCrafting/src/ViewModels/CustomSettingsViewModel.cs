@@ -398,7 +398,7 @@ namespace Cyvarix.Crafting.ViewModels
                     // SetSelectedSettings then reloads the displayed values from the material, so
                     // the user sees the previous values.
                     SetSelectedSettings(PreviousSelectedTool);
-                    SelectedTool = ToolItems.FirstOrDefault(item => item.Key.ToUpperInvariant() == PreviousTool.ToUpperInvariant());
+                    SelectedTool = ToolItems?.FirstOrDefault(item => item.Key.ToUpperInvariant() == PreviousTool.ToUpperInvariant());
                 }
             }
             else
@@ -406,13 +406,13 @@ namespace Cyvarix.Crafting.ViewModels
                 IsCuttingCompleted = false;
                 // With no previous tool, the first allowed tool is selected and its defaults are
                 // loaded.
-                SelectedTool = ToolItems.FirstOrDefault();
+                SelectedTool = ToolItems?.FirstOrDefault();
                 SetToolSettings();
             }
 
             if(SelectedCraftingMaterial.SelectedTool != null)
             {
-                SelectedTool = ToolItems.FirstOrDefault(item => item.Key.ToUpperInvariant() == SelectedCraftingMaterial.SelectedTool.ToUpperInvariant());
+                SelectedTool = ToolItems?.FirstOrDefault(item => item.Key.ToUpperInvariant() == SelectedCraftingMaterial.SelectedTool.ToUpperInvariant());
                 SetToolSettings();
             }
         }
