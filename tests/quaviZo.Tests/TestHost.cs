@@ -45,7 +45,8 @@ static class TestHost
         ThreadPool.SetMinThreads(workers + 2, ports);
         var folder = Directory.CreateTempSubdirectory("quavizo-tests").FullName;
         // "ready-to-sync" and the crafting fonts live under local application data.
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(folder, "local"));
+        // The folder exists, or .NET does not take it (GetFolderPath answers "" and the files land in the working folder).
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(folder, "local")).FullName);
         var host = await HeadlessApp.StartAsync(CreateApp, folder);
         // The app's own start (loading page, then the onboarding) is over before a test begins.
         await host.WaitUntilSettledAsync(TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(60));

@@ -102,6 +102,10 @@ public class CanvasFlowTests
         await App.InvokeAsync(() => Opener().OpenCCMInCanvas(file, name, Path.GetDirectoryName(file), new CraftingEncryptionHelper(Get<ILibSodium>(), Get<IMsnCryptKeys>())));
         await UntilShown<CraftingMachineCanvasPageViewModel>(vm => vm != canvas && vm.ProjectName == name);
         Assert.Equal(2, Shown<CraftingMachineCanvasPageViewModel>().CraftingDocument.Elements.OfType<ICraftingDocumentPathElement>().Count());
+        // The saved project leaves the recent list it joined (a desktop keeps a project it could not upload for the next login).
+        foreach (var info in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ready-to-sync"), "*.json"))
+            if (File.ReadAllText(info).Contains(kept))
+                Get<IRecentFilesService>().DeleteFile(Path.GetFileNameWithoutExtension(info));
     }
 
     [Fact]
