@@ -34,7 +34,7 @@ namespace quasaBex.Monitor.ViewModels
             II18n i18n
         ) : base(analytics)
         {
-            _newStateMutex = new Mutex();
+            _newStateSemaphore = new SemaphoreSlim(1, 1);
             _navigation = navigation;
             _api = api;
             _xamarinFormsDevice = xamarinFormsDevice;
@@ -946,8 +946,7 @@ namespace quasaBex.Monitor.ViewModels
         private readonly IApi _api;
         private readonly INavigationService _navigation;
         private readonly IXamarinFormsDevice _xamarinFormsDevice;
-        private readonly Mutex _newStateMutex;
-        private readonly SemaphoreSlim _newStateSemaphore = new SemaphoreSlim(1, 1);
+        private readonly SemaphoreSlim _newStateSemaphore;
         private readonly II18n _i18n;
         private bool _gettingMachines;
         private MachineDescription _selectedMachine;
