@@ -22,6 +22,20 @@ public class ViewModelJobTests
 
     static ICraftingDocumentElement Square(float x) => ElementFactory.CreateCutPathWithSvgPathData($"M{x},0 L{x + 10},0 L{x + 10},10 L{x},10 Z", new CraftingDocumentRGB { r = 170, g = 129, b = 172 });
 
+    // The send-to-cutter popup over a connection to the stand-in, with a cut40 blade on the given mat, at its tools page.
+    async Task<SendToCutterPopupPageViewModel> SendToCutter(ICraftingDocumentElement[] elements, string matName, string matKey, string materialSize, float width, float height)
+    {
+        var doc = CraftingDocumentNS.CraftingDocument.Create();
+        doc.Insert(elements, null);
+        _host.Parameters = new() { ["CraftingDocument"] = doc, [SendToCutterPopupPageViewModel.CutterConnectionKey] = await CutterConnectionFactory.MakeTCPIPConnection("127.0.0.1", 2000),
+            [nameof(SendToCutterSettings)] = new SendToCutterSettings { MaterialColor = Color.FromRgb(170, 129, 172), MatName = matName, MatKey = matKey, MaterialSize = materialSize,
+                MatSizeWidthInMm = width, MatSizeHeightInMm = height, MaterialSizeWidthInMm = width, MaterialSizeHeightInMm = height, BladeKey = "cut40", CutForce = 10, CutSpeed = 10, MaxForce = 33, MaxSpeed = 10, MinSpeed = 1, MinForce = 1, AllowCut = "true" } };
+        var vm = _host.Get<SendToCutterPopupPageViewModel>();
+        vm.InitializeAsync();
+        await TestHost.Until(() => vm.VisiblePage == SendToCutterPage.InsertTools);
+        return vm;
+    }
+
     [Fact]
     public async Task Job1_canvas_shape_text_group_multiply_align_undo_path_type_and_ccm_round_trip()
     {
@@ -150,14 +164,7 @@ public class ViewModelJobTests
         try
         {
             (machine.MatIn, machine.BytesPerTick) = (true, 1); // about a minute of cutting
-            var doc = CraftingDocumentNS.CraftingDocument.Create();
-            doc.Insert(Enumerable.Range(0, 12).Select(i => Square(i * 15)), null);
-            _host.Parameters = new() { ["CraftingDocument"] = doc, [SendToCutterPopupPageViewModel.CutterConnectionKey] = await CutterConnectionFactory.MakeTCPIPConnection("127.0.0.1", 2000),
-                [nameof(SendToCutterSettings)] = new SendToCutterSettings { MaterialColor = Color.FromRgb(170, 129, 172), MatName = "12\" x 12\"", MatKey = CraftingMatItem.keyMat12InchBy12Inch, MaterialSize = "12\" x 12\"",
-                    MatSizeWidthInMm = 304.8f, MatSizeHeightInMm = 304.8f, MaterialSizeWidthInMm = 304.8f, MaterialSizeHeightInMm = 304.8f, BladeKey = "cut40", CutForce = 10, CutSpeed = 10, MaxForce = 33, MaxSpeed = 10, MinSpeed = 1, MinForce = 1, AllowCut = "true" } };
-            var vm = _host.Get<SendToCutterPopupPageViewModel>();
-            vm.InitializeAsync();
-            await TestHost.Until(() => vm.VisiblePage == SendToCutterPage.InsertTools);
+            var vm = await SendToCutter(Enumerable.Range(0, 12).Select(i => Square(i * 15)).ToArray(), "12\" x 12\"", CraftingMatItem.keyMat12InchBy12Inch, "12\" x 12\"", 304.8f, 304.8f);
             await TestHost.Press(vm.StartCommand);
             await TestHost.Until(() => machine.Announced > 0 && machine.Received == machine.Announced);
             // Start, pause, resume: the button's label follows the machine's reported state.
@@ -189,14 +196,7 @@ public class ViewModelJobTests
         CutterConnectionFactory.port_number = machine.Port;
         try
         {
-            var doc = CraftingDocumentNS.CraftingDocument.Create();
-            doc.Insert([Square(0)], null);
-            _host.Parameters = new() { ["CraftingDocument"] = doc, [SendToCutterPopupPageViewModel.CutterConnectionKey] = await CutterConnectionFactory.MakeTCPIPConnection("127.0.0.1", 2000),
-                [nameof(SendToCutterSettings)] = new SendToCutterSettings { MaterialColor = Color.FromRgb(170, 129, 172), MatName = "24\" x 12\" Portrait", MatKey = CraftingMatItem.keyMat24InchBy12InchPortrait, MaterialSize = "12\" x 24\"",
-                    MatSizeWidthInMm = 304.8f, MatSizeHeightInMm = 609.6f, MaterialSizeWidthInMm = 304.8f, MaterialSizeHeightInMm = 609.6f, BladeKey = "cut40", CutForce = 10, CutSpeed = 10, MaxForce = 33, MaxSpeed = 10, MinSpeed = 1, MinForce = 1, AllowCut = "true" } };
-            var vm = _host.Get<SendToCutterPopupPageViewModel>();
-            vm.InitializeAsync();
-            await TestHost.Until(() => vm.VisiblePage == SendToCutterPage.InsertTools);
+            var vm = await SendToCutter([Square(0)], "24\" x 12\" Portrait", CraftingMatItem.keyMat24InchBy12InchPortrait, "12\" x 24\"", 304.8f, 609.6f);
             var popups = _host.Get<Mopups.Interfaces.IPopupNavigation>();
             _ = TestHost.App.Result.InvokeAsync(() => vm.TestCutCommand.ExecuteAsync(null));
             await TestHost.Until(() => popups.PopupStack.LastOrDefault() is Cyvarix.Crafting.Views.SendToCutter.TestCutPopUp);

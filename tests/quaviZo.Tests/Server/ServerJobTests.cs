@@ -29,6 +29,15 @@ public class ServerJobTests : StandInTest
 
     string Served(string path) => Combine(Directory.CreateDirectory(GetDirectoryName(Combine(server.Files, path))).FullName, GetFileName(path));
 
+    // A recent file of the app's (a plain ccm), by its new id.
+    static string RecentFile(IRecentFilesService recent, string name)
+    {
+        var id = Guid.NewGuid().ToString("N");
+        File.WriteAllText(recent.SaveAutoSaveFile(name, DateTime.Now, id), "<ccm version='1.0' width='300mm' height='300mm'><path d='M0,0 L10,0 L10,10 Z'/></ccm>");
+        Assert.True(recent.MoveToRecentFilesFolder(id));
+        return id;
+    }
+
     static void Zip(string file, string entry, byte[] data)
     {
         using var zip = ZipFile.Open(file, ZipArchiveMode.Create);
@@ -41,9 +50,7 @@ public class ServerJobTests : StandInTest
     {
         var host = await SignedIn("val@test.local");
         var recent = host.Get<IRecentFilesService>();
-        var id = Guid.NewGuid().ToString("N");
-        File.WriteAllText(recent.SaveAutoSaveFile("Rose", DateTime.Now, id), "<ccm version='1.0' width='300mm' height='300mm'><path d='M0,0 L10,0 L10,10 Z'/></ccm>");
-        Assert.True(recent.MoveToRecentFilesFolder(id));
+        RecentFile(recent, "Rose");
         Assert.True(await UiThread.Current.InvokeAsync(() => host.Get<IVaultSynchronizeService>().SynchronizeOnDemandAsync()));
 
         var files = host.Get<IVaultFileService>();
@@ -70,9 +77,7 @@ public class ServerJobTests : StandInTest
     {
         var host = await SignedIn("rita@test.local");
         var recent = host.Get<IRecentFilesService>();
-        var id = Guid.NewGuid().ToString("N");
-        File.WriteAllText(recent.SaveAutoSaveFile("Iris", DateTime.Now, id), "<ccm version='1.0' width='300mm' height='300mm'><path d='M0,0 L10,0 L10,10 Z'/></ccm>");
-        Assert.True(recent.MoveToRecentFilesFolder(id));
+        var id = RecentFile(recent, "Iris");
         // Uploaded once, deleted from the vault since, then changed here: every update of it is refused.
         recent.UpdateFileAsSynchronized(id, "gone");
         recent.RenameFile(id, "Iris", DateTime.Now.AddMinutes(1));
