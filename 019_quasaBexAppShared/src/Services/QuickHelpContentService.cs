@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -222,7 +223,7 @@ public class QuickHelpContentService : IQuickHelpContentService
                 
                 // Scale is a percentage; values above 100 or at or below 0 become 100, e.g. "50"
                 // halves the image. Unparsable text throws and ends in an empty result.
-                float scaleValue = float.Parse(scale) / 100f;
+                float scaleValue = float.Parse(scale, CultureInfo.InvariantCulture) / 100f;
                 scaleValue = (scaleValue > 1 || scaleValue <= 0) ? 1f : scaleValue;
                 
                 string fileExtension = Path.GetExtension(resourceName).ToLowerInvariant();
@@ -247,11 +248,11 @@ public class QuickHelpContentService : IQuickHelpContentService
                                 
                                 // Only pixel or unitless sizes parse; other units leave the size
                                 // unchanged.
-                                if (float.TryParse(widthStr.TrimEnd("px".ToCharArray()), out float width) &&
-                                    float.TryParse(heightStr.TrimEnd("px".ToCharArray()), out float height))
+                                if (float.TryParse(widthStr.TrimEnd("px".ToCharArray()), NumberStyles.Float, CultureInfo.InvariantCulture, out float width) &&
+                                    float.TryParse(heightStr.TrimEnd("px".ToCharArray()), NumberStyles.Float, CultureInfo.InvariantCulture, out float height))
                                 {
-                                    svgRoot.SetAttribute("width", $"{width * scaleValue}px");
-                                    svgRoot.SetAttribute("height", $"{height * scaleValue}px");
+                                    svgRoot.SetAttribute("width", FormattableString.Invariant($"{width * scaleValue}px"));
+                                    svgRoot.SetAttribute("height", FormattableString.Invariant($"{height * scaleValue}px"));
                                 }
                             }
                             else if (svgRoot.HasAttribute("viewBox"))
@@ -260,11 +261,11 @@ public class QuickHelpContentService : IQuickHelpContentService
                                 // the scaled pixel size, e.g. "0 0 200 100" at 50 gives 100px by
                                 // 50px.
                                 var viewBox = svgRoot.GetAttribute("viewBox").Split(' ');
-                                if (viewBox.Length == 4 && float.TryParse(viewBox[2], out float width) &&
-                                    float.TryParse(viewBox[3], out float height))
+                                if (viewBox.Length == 4 && float.TryParse(viewBox[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float width) &&
+                                    float.TryParse(viewBox[3], NumberStyles.Float, CultureInfo.InvariantCulture, out float height))
                                 {
-                                    svgRoot.SetAttribute("width", $"{width * scaleValue}px");
-                                    svgRoot.SetAttribute("height", $"{height * scaleValue}px");
+                                    svgRoot.SetAttribute("width", FormattableString.Invariant($"{width * scaleValue}px"));
+                                    svgRoot.SetAttribute("height", FormattableString.Invariant($"{height * scaleValue}px"));
                                 }
                             }
                         }
