@@ -31,15 +31,15 @@ namespace quasaBex.App.Shared.Services
 
         public async Task<List<AlbumWithTags>> GetAlbumsTree()
         {
+            List<AlbumWithTags> albums = new List<AlbumWithTags>()
+            {
+                new AlbumWithTags {Id=RECENT,AlbumType = AlbumTypes.Recent,  Name = "Recent" },
+                new AlbumWithTags {Id=STARRED, AlbumType = AlbumTypes.Starred, Name = "Starred"},
+                new AlbumWithTags {Id= ALLDESIGNS, AlbumType=AlbumTypes.AllDesigns, Name="All Files"},
+                 new AlbumWithTags {Id= UNSORTED, ParentViewId=ALLDESIGNS, AlbumType = AlbumTypes.WithoutAlbums, Name = "Unsorted" },
+             };
             try
             {
-                List<AlbumWithTags> albums = new List<AlbumWithTags>()
-                {
-                    new AlbumWithTags {Id=RECENT,AlbumType = AlbumTypes.Recent,  Name = "Recent" },
-                    new AlbumWithTags {Id=STARRED, AlbumType = AlbumTypes.Starred, Name = "Starred"},
-                    new AlbumWithTags {Id= ALLDESIGNS, AlbumType=AlbumTypes.AllDesigns, Name="All Files"},
-                     new AlbumWithTags {Id= UNSORTED, ParentViewId=ALLDESIGNS, AlbumType = AlbumTypes.WithoutAlbums, Name = "Unsorted" },
-                 };
 
                 // Offline, only the built-in Recent, Starred, All Files and Unsorted entries are
                 // returned, with no vault call.
@@ -70,7 +70,7 @@ namespace quasaBex.App.Shared.Services
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
-                return new List<AlbumWithTags>();
+                return BuildTreeAndReturnRootNodes(albums.Where(a => a.AlbumType != AlbumTypes.Album).ToList());
             }
         }
 
