@@ -13,6 +13,7 @@ public partial class AiAssistantDialog : ContentPage
 {
     readonly INavigationService _navigation;
     readonly IKeyboardHelper _keyboardHelper;
+    int? _missedMessagesFrom;
     AiAssistantViewModel? ViewModel => BindingContext as AiAssistantViewModel;
     
     public AiAssistantDialog(INavigationService navigation, AiAssistantViewModel viewModel, IKeyboardHelper keyboardHelper)
@@ -29,25 +30,30 @@ public partial class AiAssistantDialog : ContentPage
     void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         // Each "AiMessage" change adds one view for the newest entry in Messages, so the page
-        // relies on exactly one new message per notification.
+        // relies on exactly one new message per notification while it is shown.
         if(e.PropertyName == "AiMessage"){
-            // Last() throws if Messages is empty when "AiMessage" is raised.
-            var lastMessageFromAi = ViewModel.Messages.Last();
-            if (lastMessageFromAi.IsUser)
+            // Normally only the last entry is added; after the page was hidden, every entry that
+            // arrived meanwhile is added.
+            var firstIndex = _missedMessagesFrom ?? ViewModel.Messages.Count() - 1;
+            _missedMessagesFrom = null;
+            foreach (var lastMessageFromAi in ViewModel.Messages.Skip(firstIndex).ToList())
             {
-                ChatMessagesLayout.Children.Add(new SentMessageView() { Message = lastMessageFromAi.Text });
-            }
-            else
-            {
-                var incomingMessage = new IncomingMessageView() { Message = lastMessageFromAi.Text, Identifier = lastMessageFromAi.Identifier, IsText = true, IsHtml = false, Date = lastMessageFromAi.Date};
-                ChatMessagesLayout.Children.Add(incomingMessage);
-                // The handler captures this view, so feedback is always sent with the identifier
-                // of the message it belongs to.
-                incomingMessage.FeedbackSubmitted += async (s, feedbackType) =>
+                if (lastMessageFromAi.IsUser)
                 {
-                    Console.WriteLine();
-                    await ViewModel.SendFeedbackAsync(feedbackType, incomingMessage.Identifier);
-                };
+                    ChatMessagesLayout.Children.Add(new SentMessageView() { Message = lastMessageFromAi.Text });
+                }
+                else
+                {
+                    var incomingMessage = new IncomingMessageView() { Message = lastMessageFromAi.Text, Identifier = lastMessageFromAi.Identifier, IsText = true, IsHtml = false, Date = lastMessageFromAi.Date};
+                    ChatMessagesLayout.Children.Add(incomingMessage);
+                    // The handler captures this view, so feedback is always sent with the identifier
+                    // of the message it belongs to.
+                    incomingMessage.FeedbackSubmitted += async (s, feedbackType) =>
+                    {
+                        Console.WriteLine();
+                        await ViewModel.SendFeedbackAsync(feedbackType, incomingMessage.Identifier);
+                    };
+                }
             }
 
             ScrollToLatestMessage();
@@ -139,6 +145,12 @@ public partial class AiAssistantDialog : ContentPage
         // Subscribed on each appearing and removed on disappearing, so the handler is attached at
         // most once while the page is visible.
         ViewModel.PropertyChanged += OnViewModelPropertyChanged;
+        if (_missedMessagesFrom < ViewModel.Messages.Count())
+        {
+            OnViewModelPropertyChanged(ViewModel, new PropertyChangedEventArgs("AiMessage"));
+        }
+        _missedMessagesFrom = null;
+        OnViewModelPropertyChanged(ViewModel, new PropertyChangedEventArgs(nameof(ViewModel.IsWaitingForResponse)));
         
         ViewModel.RegisterAppForOnResumeOnpauseEvents();
     }
@@ -149,6 +161,7 @@ public partial class AiAssistantDialog : ContentPage
         if (ViewModel != null)
         {
             ViewModel.PropertyChanged -= OnViewModelPropertyChanged;
+            _missedMessagesFrom = ViewModel.Messages.Count();
         }
 
         WeakReferenceMessenger.Default.Unregister<string>(this);
