@@ -315,13 +315,13 @@ public partial class CoachMark : Grid
                     coachMark.coachmark_pointer_left.VerticalOptions = LayoutOptions.Center;
                     coachMark.coachmark_pointer_right.VerticalOptions = LayoutOptions.Center;
                     break;
-                // For the left and right pointers, a "...Bottom" suffix still aligns them to
-                // Start, not End.
+                // For the left and right pointers, a "...Bottom" suffix aligns them to
+                // End.
                 case string pos when pos.EndsWith("Right") || pos.EndsWith("Bottom"):
                     coachMark.coachmark_pointer_top.HorizontalOptions = LayoutOptions.End;
                     coachMark.coachmark_pointer_bottom.HorizontalOptions = LayoutOptions.End;
-                    coachMark.coachmark_pointer_left.VerticalOptions = LayoutOptions.Start;
-                    coachMark.coachmark_pointer_right.VerticalOptions = LayoutOptions.Start;
+                    coachMark.coachmark_pointer_left.VerticalOptions = LayoutOptions.End;
+                    coachMark.coachmark_pointer_right.VerticalOptions = LayoutOptions.End;
                     break;
             }
 
