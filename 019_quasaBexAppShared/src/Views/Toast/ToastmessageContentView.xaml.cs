@@ -28,7 +28,7 @@ namespace quasaBex.App.Shared.Views.Toast
         /// <summary>
         /// A bindable property raises its changed callback only when the value actually differs. So
         /// assigning Info to a new view, where Info is already the default, does not run
-        /// SetToastType, and the success style set in XAML stays.
+        /// SetToastType, so the constructor applies the default type's style itself.
         /// </summary>
         public static readonly BindableProperty TypeProperty =
                             BindableProperty.Create(
@@ -60,6 +60,7 @@ namespace quasaBex.App.Shared.Views.Toast
         public ToastmessageContentView()
         {
             InitializeComponent();
+            SetToastType(Type);
             SizeChanged += ToastMessage_SizeChanged;
             SubscribeToMessages();
         }
