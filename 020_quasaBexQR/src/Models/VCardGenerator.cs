@@ -27,9 +27,8 @@ public class VCardGenerator
             .AppendLine("BEGIN:VCARD")
             .AppendLine("VERSION:3.0");
 
-        // N and FN are written only when a first name is present, so a last name given alone is
-        // left out of the card.
-        if (!string.IsNullOrWhiteSpace(firstName))
+        // N and FN are written when a first name or a last name is present.
+        if (!string.IsNullOrWhiteSpace(firstName) || !string.IsNullOrWhiteSpace(lastName))
         {
             vcard.AppendLine($"N:{lastName};{firstName};;;")
                  .AppendLine($"FN:{string.Join(" ", new[] { firstName, lastName }.Where(x => !string.IsNullOrEmpty(x)))}");

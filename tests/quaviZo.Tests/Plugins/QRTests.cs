@@ -45,6 +45,14 @@ public class QRTests
         Assert.Equal($"{modules.Width * 2} mm", vm.Dimension);
     }
 
+    /// <summary>A contact given with only a last name keeps it in the card's name lines.</summary>
+    [Fact]
+    public void VCardOfALastNameAloneNamesIt()
+    {
+        var page = new QRPageViewModel(NavigationRecorder.Create().Item1) { SelectedItem = QRPageViewModel.VCard, SecondName = "Lovelace" };
+        Assert.Contains("\r\nN:Lovelace;;;;\r\nFN:Lovelace\r\n", page.QRText);
+    }
+
     [Fact]
     public void StitchPreviewShowsDarkModulesAndBoundsAreCentred()
     {
