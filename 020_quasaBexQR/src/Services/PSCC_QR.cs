@@ -136,7 +136,7 @@ public static class QRStitchExtensions
 {
     /// <summary>
     /// Returns a result with both files and the preview filled only when generation succeeds;
-    /// otherwise all fields stay default and returnCode stays zero.
+    /// otherwise the other fields stay default and returnCode holds the native error code.
     /// </summary>
     public static PSCC_QRCodeResult MakeQRCodeStitchAndPreview(
         this quasaBex.EmbSupport.Interfaces.IQRStitch qr,
@@ -161,6 +161,8 @@ public static class QRStitchExtensions
                 wantsImage, stitchEffects,
                 coloursOptions, blockSizeInTenthOfMM,
                 autoTrim, stitchAngle);
+
+            output.returnCode = (uint)res.returnCode;
 
             if (res.returnCode == 0)
             {
