@@ -63,9 +63,17 @@ namespace CraftingDocumentNS
             if (fillColor.StartsWith("#"))
             {
                 var hex = fillColor.Substring(1);
+                if (hex.Length == 3)
+                {
+                    hex = new string(new[] { hex[0], hex[0], hex[1], hex[1], hex[2], hex[2] });
+                }
                 // The hex digits are read as one number, and the low 24 bits become RGB. For
                 // example, "#ff8000" gives r = 255, g = 128, b = 0.
-                var color = uint.Parse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+                if (!uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint color))
+                {
+                    rrggbb = null;
+                    return false;
+                }
                 rrggbb = new CraftingDocumentRGB
                 {
                     r = (byte)((color >> 16) & 0xFF),

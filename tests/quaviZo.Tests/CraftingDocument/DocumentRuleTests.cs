@@ -164,4 +164,15 @@ public class DocumentRuleTests
         var plt = PltGenerator.CreatePlt(doc, crafting, new PltParameters()).PltCommands;
         Assert.Equal(expectedPaths, System.Text.RegularExpressions.Regex.Matches(plt, @"U-?\d+,-?\d+").Count - 1); // less the final U0,0
     }
+
+    // SVG colours: a three-digit hex is widened, and text that is not hex leaves the colour as it was.
+    [Fact]
+    public void PathColoursFromShortAndBadHex()
+    {
+        var doc = Doc.Create();
+        doc.OpenCCM(Ccm($"<path d='{Square}' fill='#f80' stroke='#xyz'/>"));
+        var path = Assert.IsAssignableFrom<ICraftingDocumentPathElement>(Assert.Single(doc.RootElement.Children));
+        Assert.Equal(CraftingDocumentRGB.FromHex("#ff8800"), path.Fill);
+        Assert.Null(path.Stroke);
+    }
 }
