@@ -15,8 +15,8 @@ namespace CraftingDocumentNS
         /// </summary>
         public SKCanvas canvas; // Canvas should already have been scaled into draw units (e.g. inches, mm, dips)
         /// <summary>
-        /// Draw and bound code transforms by ctm at draw time. Bounds mutate this path in place,
-        /// while drawing works on copies.
+        /// Draw and bound code transforms by ctm at draw time. Bounds and drawing both work on
+        /// transformed copies of this path.
         /// </summary>
         public SKPath path; // this path should be untransformed
         public SKMatrix ctm; // matrix used to transform this path
@@ -224,10 +224,10 @@ namespace CraftingDocumentNS
         // into effectively a rectangular path
         SKRect? BoundsUntransformed(float strokeWidthInMm)
         {
-            // This transforms the shared path in place, so the bounds are in the same space as the
+            // This transforms a copy of the shared path, so the bounds are in the same space as the
             // drawn copies.
-            path.Transform(ctm);
-            SKRect rectBounds = path.TightBounds;
+            var transformedPath = MakePathCopyForUntransformedStrokeWidths();
+            SKRect rectBounds = transformedPath.TightBounds;
             if (rectBounds.IsEmpty)
             {
                 return null;
