@@ -625,6 +625,7 @@ namespace CraftingDocumentNS
                 var segs = path.PathType == CraftingPathType.perforated_cut ? GetPerforatedCutSegments(path, matrix) : path.GetSegments(matrix);
                 if (path.PathType == CraftingPathType.perforated_cut)
                 {
+                    ConsumeDownPointsBuffer(null);
                     altOffsetInMM = 0;
                     forcePenDownEnd = true;
                 }
@@ -671,8 +672,8 @@ namespace CraftingDocumentNS
                     }
                 }
                 // Perforated paths flush at the element end with a zero offset. Other paths may
-                // keep buffering into the next element and are flushed by the next moveTo or the
-                // final call.
+                // keep buffering into the next element and are flushed by the next moveTo, the
+                // start of a perforated element, or the final call.
                 if (forcePenDownEnd)
                 {
                     ConsumeDownPointsBuffer(altOffsetInMM);

@@ -165,6 +165,21 @@ public class DocumentRuleTests
         Assert.Equal(expectedPaths, System.Text.RegularExpressions.Regex.Matches(plt, @"U-?\d+,-?\d+").Count - 1); // less the final U0,0
     }
 
+    // A cut path before a perforated one is still cut with the blade tip compensation.
+    [Fact]
+    public void PltCompensatesACutPathFollowedByAPerforatedOne()
+    {
+        string Plt(string body)
+        {
+            var doc = Doc.Create();
+            doc.OpenCCM(Ccm(body));
+            return PltGenerator.CreatePlt(doc, new CraftingParameters(), new PltParameters { BladeTipOffsetInMM = 0.5f }).PltCommands;
+        }
+        var square = Plt($"<path d='{Square}'/>");
+        var withPerforated = Plt($"<path d='{Square}'/><path d='M20,0 L30,0' crafting-type='perforated cut'/>");
+        Assert.StartsWith(square[..square.LastIndexOf('U')], withPerforated);
+    }
+
     // SVG colours: a three-digit hex is widened, and text that is not hex leaves the colour as it was.
     [Fact]
     public void PathColoursFromShortAndBadHex()
