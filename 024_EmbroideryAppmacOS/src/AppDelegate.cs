@@ -291,10 +291,10 @@ namespace EmbroideryApp.macOs
                 // Maps each arrow key code to the AppMenuItem that is published for it.
                 Dictionary<int, AppMenuItem> menuItemDictionary = new Dictionary<int, AppMenuItem>();
 
-                menuItemDictionary.Add((int)NSKey.RightArrow, AppMenuItem.ArrowUp);
-                menuItemDictionary.Add((int)NSKey.LeftArrow, AppMenuItem.ArrowDown);
-                menuItemDictionary.Add((int)NSKey.UpArrow, AppMenuItem.ArrowRight);
-                menuItemDictionary.Add((int)NSKey.DownArrow, AppMenuItem.ArrowLeft);
+                menuItemDictionary.Add((int)NSKey.RightArrow, AppMenuItem.ArrowRight);
+                menuItemDictionary.Add((int)NSKey.LeftArrow, AppMenuItem.ArrowLeft);
+                menuItemDictionary.Add((int)NSKey.UpArrow, AppMenuItem.ArrowUp);
+                menuItemDictionary.Add((int)NSKey.DownArrow, AppMenuItem.ArrowDown);
 
                 if (menuItemDictionary.TryGetValue((int)theEvent.KeyCode, out var arrowMenuItm))
                 {
