@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using CoreGraphics;
 using EmbroideryApp.Effects;
 using EmbroideryApp.macOs.Renderers;
@@ -19,14 +20,22 @@ namespace EmbroideryApp.macOs.Renderers
             base.OnElementChanged(e);
             if (e.NewElement != null)
             {
-                SetNativeControl(new CustomRadioButtonView());
+                SetNativeControl(new CustomRadioButtonView { Element = e.NewElement, IsChecked = e.NewElement.IsChecked });
             }
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (e.PropertyName == RadioButton.IsCheckedProperty.PropertyName && Control is CustomRadioButtonView view)
+                view.IsChecked = Element.IsChecked;
         }
     }
 
     public class CustomRadioButtonView : NSView
     {
         bool isChecked;
+        internal RadioButton Element;
         public bool IsChecked
         {
             get => isChecked;
@@ -59,12 +68,14 @@ namespace EmbroideryApp.macOs.Renderers
         }
 
         /// <summary>
-        /// Every mouse up toggles the state, so clicking a checked button unchecks it.
+        /// A mouse up checks the button and its element; clicking a checked button keeps it checked.
         /// </summary>
         public override void MouseUp(NSEvent theEvent)
         {
             base.MouseUp(theEvent);
-            IsChecked = !IsChecked;
+            if (Element != null)
+                Element.IsChecked = true;
+            IsChecked = true;
         }
     }
 }
