@@ -73,9 +73,9 @@ namespace EmbroideryApp.macOs.Renderers
                 if (Control != null)
                 {
                     // LocationInWindow is in window coordinates while Bounds is in the control's
-                    // own coordinates, so the test only matches when the control sits at the
-                    // window origin.
-                    if (!Control.Bounds.Contains(mouseEvent.LocationInWindow))
+                    // own coordinates, so the point is converted to the control's coordinates
+                    // before the test.
+                    if (!Control.Bounds.Contains(Control.ConvertPointFromView(mouseEvent.LocationInWindow, null)))
                     {
                         Element?.Unfocus();
                         // Clicked outside the renderer
