@@ -124,8 +124,8 @@ namespace EmbroideryApp.macOs.Services
                 this.MaybeLog(() => $"RecvBytes - missing expected key");
                 return null;
             }
-            // The base64 round trip only yields the UTF-8 bytes of the reply string.
-            var buffer_base64 = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(result.Item2));
+            // The base64 round trip only yields the single-byte (Latin-1) bytes of the reply string.
+            var buffer_base64 = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding(28591).GetBytes(result.Item2));
             var buffer = System.Convert.FromBase64String(buffer_base64);
             return buffer;
         }
@@ -215,9 +215,12 @@ namespace EmbroideryApp.macOs.Services
                 {
                     try
                     {
-                        // The reply is read from the buffer as a native string, so it ends at the
-                        // first null character.
-                        string data = (string)Marshal.PtrToStringAuto(readBuffer);
+                        // The reply is read from the buffer up to the first null byte, or the
+                        // whole buffer when there is none, one character per byte.
+                        var bytes = new byte[maxBuffSize];
+                        Marshal.Copy(readBuffer, bytes, 0, maxBuffSize);
+                        int length = Array.IndexOf(bytes, (byte)0);
+                        string data = System.Text.Encoding.GetEncoding(28591).GetString(bytes, 0, length < 0 ? maxBuffSize : length);
                         list.Add(("result", data));
                     }
                     catch
