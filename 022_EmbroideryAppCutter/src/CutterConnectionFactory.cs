@@ -115,7 +115,7 @@ namespace EmbroideryApp.Cutter
             }
             /// <summary>
             /// Reading this property may open a connection as a side effect; it is not a pure
-            /// check.
+            /// check. A failed connect reads as false.
             /// </summary>
             bool ICutterConnection.IsValidAndOpen
             {
@@ -123,7 +123,7 @@ namespace EmbroideryApp.Cutter
                 {
                     if (SimpleTcpClient.IsConnected) return true;
 
-                    SimpleTcpClient.Connect();
+                    try { SimpleTcpClient.Connect(); } catch { return false; }
 
                     return SimpleTcpClient.IsConnected;
                 }
