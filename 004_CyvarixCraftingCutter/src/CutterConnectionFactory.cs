@@ -88,15 +88,15 @@ namespace Cyvarix.Crafting.Cutter
             }
 
             /// <summary>
-            /// Reading this property has a side effect: it tries to connect when not connected, and
-            /// Connect can throw.
+            /// Reading this property has a side effect: it tries to connect when not connected; a
+            /// failed connect reads as false.
             /// </summary>
             bool ICutterConnection.IsValidAndOpen
             {
                 get
                 {
                     if (SimpleTcpClient.IsConnected) return true;
-                    SimpleTcpClient.Connect();
+                    try { SimpleTcpClient.Connect(); } catch { return false; }
                     return SimpleTcpClient.IsConnected;
                 }
             }
