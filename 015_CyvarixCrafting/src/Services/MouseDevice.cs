@@ -98,8 +98,11 @@ public class UsbMac : IUsbMac
             {
                 try
                 {
-                    // The text ends at the first zero byte, not at readCount.
-                    var readString = Marshal.PtrToStringAuto(readBuffer);
+                    // The text ends at the first zero byte, not at readCount; each byte is one
+                    // character, so a binary reply keeps its bytes.
+                    var bytes = new byte[batchSize + 1];
+                    Marshal.Copy(readBuffer, bytes, 0, bytes.Length);
+                    var readString = System.Text.Encoding.Latin1.GetString(bytes, 0, Array.IndexOf(bytes, (byte)0));
                     result.Add(("result", readString));
                 }
                 catch
