@@ -153,8 +153,8 @@ internal class CutterConnectionUSB : ICutterConnection, IDisposable
 
         var v = result.Item2;
 
-        // Returns the UTF-8 bytes of the result string.
-        var encoded = System.Text.Encoding.UTF8.GetBytes(v);
+        // Returns the bytes of the result string, one byte per character as it was read.
+        var encoded = System.Text.Encoding.Latin1.GetBytes(v);
         var decoded = System.Convert.FromBase64String(System.Convert.ToBase64String(encoded));
 
         return decoded;
