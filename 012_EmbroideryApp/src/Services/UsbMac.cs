@@ -66,9 +66,11 @@ public class UsbMac : IUsbMac {
             ];
             if (resultCode >= 0) {
                 try {
-                    // On macOS, Auto decodes UTF-8 up to the first zero byte, copying the text out
-                    // before the buffer is freed.
-                    string data = Marshal.PtrToStringAuto(readBuffer);
+                    // The text ends at the first zero byte and is copied out before the buffer is
+                    // freed; each byte is one character, so a binary reply keeps its bytes.
+                    var bytes = new byte[maxReadBufferSize + 1];
+                    Marshal.Copy(readBuffer, bytes, 0, bytes.Length);
+                    string data = System.Text.Encoding.Latin1.GetString(bytes, 0, Array.IndexOf(bytes, (byte)0));
                     result.Add(("result", data));
                 }
                 catch {
