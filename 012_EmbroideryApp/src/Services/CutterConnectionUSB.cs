@@ -81,7 +81,7 @@ class CutterConnectionUSB : ICutterConnection, IDisposable {
             return null;
         }
 
-        return Convert.FromBase64String(Convert.ToBase64String(Encoding.UTF8.GetBytes(result.gotValue)));
+        return Convert.FromBase64String(Convert.ToBase64String(Encoding.Latin1.GetBytes(result.gotValue)));
     }
 
     async Task<bool> ICutterConnection.SendBytes(byte[] bytes, int? timeoutInMilliseconds) {
