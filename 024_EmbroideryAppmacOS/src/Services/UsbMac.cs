@@ -215,12 +215,11 @@ namespace EmbroideryApp.macOs.Services
                 {
                     try
                     {
-                        // The reply is read from the buffer up to the first null byte, or the
-                        // whole buffer when there is none, one character per byte.
-                        var bytes = new byte[maxBuffSize];
-                        Marshal.Copy(readBuffer, bytes, 0, maxBuffSize);
-                        int length = Array.IndexOf(bytes, (byte)0);
-                        string data = System.Text.Encoding.GetEncoding(28591).GetString(bytes, 0, length < 0 ? maxBuffSize : length);
+                        // The reply is read from the buffer up to the first null byte (the one
+                        // written after it at the latest), one character per byte.
+                        var bytes = new byte[maxBuffSize + 1];
+                        Marshal.Copy(readBuffer, bytes, 0, bytes.Length);
+                        string data = System.Text.Encoding.GetEncoding(28591).GetString(bytes, 0, Array.IndexOf(bytes, (byte)0));
                         list.Add(("result", data));
                     }
                     catch
