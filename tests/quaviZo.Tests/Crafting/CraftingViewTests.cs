@@ -19,7 +19,7 @@ public class CraftingViewTests
     static readonly string[] Pending = ["SubscriptionPage", "SubscriptionSuccessPage"];
     static readonly Lazy<Task> resources = new(() => TestHost.App.Result.InvokeAsync(() =>
     {
-        var xaml = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../016_quaviZo/src/App.xaml"));
+        var xaml = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../quaviZo/src/App.xaml"));
         int head = xaml.IndexOf("<Application "), inner = xaml.IndexOf("<ResourceDictionary>") + 20;
         var dictionary = new ResourceDictionary().LoadFromXaml(xaml[head..(xaml.IndexOf('>', head) + 1)].Replace("<Application ", "<ResourceDictionary ").Replace("x:Class=\"quaviZo.App\"", "")
             + xaml[inner..xaml.LastIndexOf("</ResourceDictionary>")] + "</ResourceDictionary>");
