@@ -182,7 +182,7 @@ namespace Cyvarix.Crafting.Cutter
                 }
 
                 var monitor = new object();
-                var c = 0;
+                var sentCount = 0;
 
                 // Only a single event covering the whole array counts; a send reported in parts
                 // never sets the flag.
@@ -194,7 +194,7 @@ namespace Cyvarix.Crafting.Cutter
                         {
                             // The counter catches a pulse that fires before the waiting loop takes
                             // the lock, which Monitor.Wait alone would miss.
-                            Interlocked.Increment(ref c);
+                            Interlocked.Increment(ref sentCount);
                             Monitor.Pulse(monitor);
                         }
                     }
@@ -208,7 +208,7 @@ namespace Cyvarix.Crafting.Cutter
 
                     await SimpleTcpClient.SendAsync(bytesToSend);
 
-                    var rslt = await Task.Run(() =>
+                    return await Task.Run(() =>
                     {
                         int incTime = 100;
                         // Number of 100 ms waits, rounded up: the 5000 ms default gives 50, and
@@ -218,7 +218,7 @@ namespace Cyvarix.Crafting.Cutter
                         {
                             lock (monitor)
                             {
-                                if (c > 0)
+                                if (sentCount > 0)
                                 {
                                     return true;
                                 }
@@ -231,8 +231,6 @@ namespace Cyvarix.Crafting.Cutter
                         }
                         return false;
                     });
-
-                    return rslt;
                 }
                 catch (Exception ex)
                 {
@@ -537,7 +535,7 @@ namespace Cyvarix.Crafting.Cutter
                     {
                         foreach (var b in val)
                         {
-                            bytesResult.Add((byte)b);
+                            bytesResult.Add(b);
                             result = true;
                         }
                     }

@@ -28,11 +28,11 @@ public class CyreRaCommandFactoryFactory : ICyreRaCommandFactoryFactory
 
         var getRPGHEADCmd = new CyreRaCommand_RPGHEAD();
 
-        var array = new CyreRaCommand[] { getVerCmd, getHVerCmd, getRPGHEADCmd };
-        var versions = new string[array.Length];
+        var versionQueries = new CyreRaCommand[] { getVerCmd, getHVerCmd, getRPGHEADCmd };
+        var versions = new string[versionQueries.Length];
 
         // The index pairs each query with its slot in versions.
-        foreach (var (cmd, i) in array.Select((cmd, i) => (cmd, i)))
+        foreach (var (cmd, i) in versionQueries.Select((cmd, i) => (cmd, i)))
         {
             if (!await connection.SendBytes(cmd.FormCommand(), timeoutInMilliseconds: 1500))
             {

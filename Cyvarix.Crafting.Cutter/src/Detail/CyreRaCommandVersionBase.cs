@@ -35,10 +35,10 @@ public class CyreRaCommandVersionBase : CyreRaCommand
         // Subclasses can tag the reply from the groups; null by default.
         var special = SpecialResponseHandler(match.Groups);
 
-        var mac = match.Groups[1].Value;
+        var value = match.Groups[1].Value;
         return new CyreRaCommandResponse
         {
-            StringArgs = new string[] { mac },
+            StringArgs = new string[] { value },
             specialResponse = special
         };
     }

@@ -37,14 +37,14 @@ public class CyreRaCommand_BD10_ReturnArgs3 : CyreRaCommand
             return null;
         }
 
-        var a = (args[0], args[1], args[2]);
+        var status = (args[0], args[1], args[2]);
 
         // Case order matters: (1,0,2) must come before the Item1 > 0 case, or it would be reported
         // as paused.
         switch ((args[0], args[1], args[2]))
         {
             // Reported with IntArgs {0,0,2}, the same as the (0,0,2) blade error.
-            case var _ when a is (1, 0, 2):
+            case var _ when status is (1, 0, 2):
                 return new CyreRaCommandResponse
                 {
                     specialResponse = CyreRaCommandResponseType.machineStatus_blade_error,
@@ -52,23 +52,23 @@ public class CyreRaCommand_BD10_ReturnArgs3 : CyreRaCommand
                 };
             // For a positive first value, a positive second value means busy, e.g. (3,5,0);
             // otherwise paused, e.g. (2,0,0).
-            case var _ when a.Item1 > 0:
+            case var _ when status.Item1 > 0:
                 return new CyreRaCommandResponse
                 {
-                    specialResponse = a.Item2 switch
+                    specialResponse = status.Item2 switch
                     {
                         > 0 => CyreRaCommandResponseType.machineStatus_busy,
                         _ => CyreRaCommandResponseType.machineStatus_paused,
                     },
                     IntArgs = new int[] { args[0], args[1], args[2] }
                 };
-            case var _ when a is (0, 0, 0):
+            case var _ when status is (0, 0, 0):
                 return new CyreRaCommandResponse
                 {
                     specialResponse = CyreRaCommandResponseType.machineStatus_standby,
                     IntArgs = new int[] { 0, 0, 0 }
                 };
-            case var _ when a is (0, 0, 2):
+            case var _ when status is (0, 0, 2):
                 return new CyreRaCommandResponse
                 {
                     specialResponse = CyreRaCommandResponseType.machineStatus_blade_error,
