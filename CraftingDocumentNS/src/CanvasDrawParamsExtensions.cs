@@ -9,7 +9,7 @@ namespace CraftingDocumentNS
 		/// <summary>
 		/// Default of 8 dips per draw unit when no UnitConversion is set.
 		/// </summary>
-		public static float m	=>	8f;
+		public static float DefaultDipsPerDrawUnit	=>	8f;
 
 		/// <summary>
 		/// Raises a stroke to MinimumStrokeWidthInDips on screen; it never thins one. With the
@@ -39,7 +39,7 @@ namespace CraftingDocumentNS
 					unitConversion.Value.dipsMultiplier(x),
 
 				_ =>
-					x * m,
+					x * DefaultDipsPerDrawUnit,
 			};
 		}
 
@@ -51,7 +51,7 @@ namespace CraftingDocumentNS
 					unitConversion.Value.unitsMultiplier(x),
 
 				_ =>
-					x / m,
+					x / DefaultDipsPerDrawUnit,
 			};
 		}
 

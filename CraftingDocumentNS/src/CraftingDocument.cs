@@ -372,7 +372,7 @@ namespace CraftingDocumentNS
                             bds.Offset(dx, dy);
                             // Only target rectangles are written here; the elements themselves are
                             // not moved by this method.
-                            outputRects[item!] = (SKRect) bds;
+                            outputRects[item!] = bds;
                         }
                     }
                     xPosition = xPosition + rc.Width + AdditionalAdvancedArrangeMargin;

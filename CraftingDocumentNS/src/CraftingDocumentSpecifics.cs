@@ -133,8 +133,7 @@ namespace CraftingDocumentNS
 			using ( bmpSource )
 			{
 				bmpSource.Pixels		=	GetPixels(bmpSource.Pixels, pixelsOut).ToArray();
-				var						img		=	SKImage.FromBitmap(bmpSource);
-				return img;
+				return SKImage.FromBitmap(bmpSource);
 			}
 		}
 

@@ -251,8 +251,7 @@ namespace CraftingDocumentNS
         }
         public static float getElementWidth(this ICraftingDocumentElement elem)
         {
-            var result = elem.GetLeafNodes().CalculateTotalTransformedBounds().Value.Width;
-            return result;
+            return elem.GetLeafNodes().CalculateTotalTransformedBounds().Value.Width;
         }
 
         public static SKRect? getElementBounds(this ICraftingDocumentElement elements)
@@ -400,8 +399,7 @@ namespace CraftingDocumentNS
                     xml.Write(xmlWriter, true);
                 }
 
-                var result = utf8EncodingNoPreamble.GetString(ms.ToArray());
-                return result;
+                return utf8EncodingNoPreamble.GetString(ms.ToArray());
             }
         }
 

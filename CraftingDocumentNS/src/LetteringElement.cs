@@ -545,7 +545,7 @@ namespace CraftingDocumentNS
                 points4 = new(float, float)[4]
             };
 
-            void hc(int nFrom, int nTo) // helper for using pt4 array
+            void CopyPoints(int nFrom, int nTo) // helper for using pt4 array
             {
                 for (int i = nFrom; i <= nTo; i++)
                 {
@@ -566,12 +566,12 @@ namespace CraftingDocumentNS
                         ret.type = PathElementSegmentType.moveTo;
                         // Move and Line copy two points. For a Line, the iterator puts the start
                         // point in pt4[0] and the end point in pt4[1].
-                        hc(0, 1);
+                        CopyPoints(0, 1);
                         yield return ret;
                         break;
                     case SKPathVerb.Line:
                         ret.type = PathElementSegmentType.lineTo;
-                        hc(0, 1);
+                        CopyPoints(0, 1);
                         yield return ret;
                         break;
                     case SKPathVerb.Quad:
@@ -606,7 +606,7 @@ namespace CraftingDocumentNS
                         break;
                     case SKPathVerb.Cubic:
                         ret.type = PathElementSegmentType.cubicBezierTo;
-                        hc(0, 3);
+                        CopyPoints(0, 3);
                         yield return ret;
                         break;
                     case SKPathVerb.Close:

@@ -189,16 +189,16 @@ public static class Maths
         }
         else
         {
-            var dummy = PointGetter(0);
+            var extrapolatedPrevious = PointGetter(0);
             if (m_nPts >= 3)
             {
                 // Extrapolates a point before point 0 from points 2, 1, 0 and uses it as point 0's
                 // missing previous neighbour. With two points the point itself is used.
-                dummy = hy(PointGetter(2), PointGetter(1), PointGetter(0));
+                extrapolatedPrevious = ExtrapolatePoint(PointGetter(2), PointGetter(1), PointGetter(0));
             }
 
-            ptsTemp[j].X = (float)(PointGetter(0).X + ctrlPtDist * (PointGetter(1).X - dummy.X));
-            ptsTemp[j].Y = (float)(PointGetter(0).Y + ctrlPtDist * (PointGetter(1).Y - dummy.Y));
+            ptsTemp[j].X = (float)(PointGetter(0).X + ctrlPtDist * (PointGetter(1).X - extrapolatedPrevious.X));
+            ptsTemp[j].Y = (float)(PointGetter(0).Y + ctrlPtDist * (PointGetter(1).Y - extrapolatedPrevious.Y));
 
             j++;
         }
@@ -231,15 +231,15 @@ public static class Maths
         }
         else
         {
-            var pDummy = PointGetter(m_nPts - 1);
+            var extrapolatedNext = PointGetter(m_nPts - 1);
             if (m_nPts >= 3)
             {
                 // The same extrapolation beyond the last point, from the last three points.
-                pDummy = hy(PointGetter(m_nPts - 3), PointGetter(m_nPts - 2), PointGetter(m_nPts - 1));
+                extrapolatedNext = ExtrapolatePoint(PointGetter(m_nPts - 3), PointGetter(m_nPts - 2), PointGetter(m_nPts - 1));
             }
 
-            ptsTemp[j].X = (float)(PointGetter(m_nPts - 1).X + ctrlPtDist * (PointGetter(m_nPts - 2).X - pDummy.X));
-            ptsTemp[j].Y = (float)(PointGetter(m_nPts - 1).Y + ctrlPtDist * (PointGetter(m_nPts - 2).Y - pDummy.Y));
+            ptsTemp[j].X = (float)(PointGetter(m_nPts - 1).X + ctrlPtDist * (PointGetter(m_nPts - 2).X - extrapolatedNext.X));
+            ptsTemp[j].Y = (float)(PointGetter(m_nPts - 1).Y + ctrlPtDist * (PointGetter(m_nPts - 2).Y - extrapolatedNext.Y));
 
             j++;
         }
@@ -443,7 +443,7 @@ public static class Maths
     };
 
     #region Polynomial calculators
-    internal static float hx(int nEquation, float[] t_5height)
+    internal static float LagrangeWeight(int nEquation, float[] t_5height)
     {
         const int nMaxEquationCount = 3;
         float result = 1.0f;
@@ -455,15 +455,15 @@ public static class Maths
         return result;
     }
 
-    internal static PointF hy(params PointF[] ptsThree)
+    internal static PointF ExtrapolatePoint(params PointF[] ptsThree)
     {
-        // hx gives Lagrange weights that evaluate, at t=1, the quadratic through the three points
+        // LagrangeWeight gives Lagrange weights that evaluate, at t=1, the quadratic through the three points
         // placed at t=0, 0.4, 0.8. The weights are 0.375, -1.25 and 1.875, which sum to 1.
         float[] t_5height = { 0.0f, 0.4f, 0.8f, 1.0f };
 
-        float eq0Val = hx(0, t_5height);
-        float eq1Val = hx(1, t_5height);
-        float eq2Val = hx(2, t_5height);
+        float eq0Val = LagrangeWeight(0, t_5height);
+        float eq1Val = LagrangeWeight(1, t_5height);
+        float eq2Val = LagrangeWeight(2, t_5height);
 
         float x = 0, y = 0;
         for (int i = 0; i < 3; i++)

@@ -196,8 +196,7 @@ namespace CraftingDocumentNS
 					return TryTs(subdivToTry, includeFirst: true)
 							.Select(t =>
 							{
-								var pxy = pl.Fxy(t);
-								return pxy;
+								return pl.Fxy(t);
 							})
 							.ToArray();
 				}

@@ -72,7 +72,7 @@ public class Octtree
 
                 uint mask = MaskForLevel(parentLevel);
 
-                return (this.value & (uint)mask, parentLevel);
+                return (this.value & mask, parentLevel);
             }
         }
 
@@ -84,7 +84,7 @@ public class Octtree
 
             uint mask = level == 0 ? 0 : MaskForLevel(level);
 
-            this.value = (_00rrggbb & (uint)mask) + ((uint)level << 24);
+            this.value = (_00rrggbb & mask) + ((uint)level << 24);
 
             MarkDone(isDone);
         }

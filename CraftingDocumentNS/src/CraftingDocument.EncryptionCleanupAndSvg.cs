@@ -410,8 +410,7 @@ namespace CraftingDocumentNS
 		{
 			// Works on a clone, so extracting as cut paths never changes the document.
 			var clonedElement = (RootElement)_rootElement.Clone();
-			var result = clonedElement.ExtractPathsFromSelectedEmbeddedSvgs(CraftingPathType.cut);
-            return result;
+			return clonedElement.ExtractPathsFromSelectedEmbeddedSvgs(CraftingPathType.cut);
 		}
 
 		/// <summary>
@@ -480,33 +479,33 @@ namespace CraftingDocumentNS
         /// <summary>
         /// The layout settings the boundary checks read.
         /// </summary>
-        private struct u { public bool isNewCommandsRequired, isMatlessMaterial; public float materialSizeWidthInMm, materialSizeHeightInMm; }
-        private bool IsWithinMaterialBoundary(SKRect? boundary, ref CraftingDocument.u a) {
+        private struct BoundaryCheckSettings { public bool isNewCommandsRequired, isMatlessMaterial; public float materialSizeWidthInMm, materialSizeHeightInMm; }
+        private bool IsWithinMaterialBoundary(SKRect? boundary, ref CraftingDocument.BoundaryCheckSettings settings) {
             if (boundary.HasValue) {
                 float estimatedTextWidth = 2f;
                 SKRect itemsboundary = boundary.Value;
                 // These setters also store the chosen margins on the document as a side effect.
-                MatlessMarginYValue = a.isNewCommandsRequired ? MarginY_Matless : MarginY_Prev;
-                MatlessMarginXValue = a.isNewCommandsRequired ? 12 : MarginX_Prev;
-                if(a.isMatlessMaterial) {
+                MatlessMarginYValue = settings.isNewCommandsRequired ? MarginY_Matless : MarginY_Prev;
+                MatlessMarginXValue = settings.isNewCommandsRequired ? 12 : MarginX_Prev;
+                if(settings.isMatlessMaterial) {
                     // Example for matless material with new commands: left >= 12 and bottom <=
                     // height - 3.
-                    return (((((itemsboundary.Left >= MatlessMarginXValue) && (itemsboundary.Top >= MatlessMarginYValue)) && (itemsboundary.Right <= ((a.materialSizeWidthInMm - MarginX_Prev)))) && (itemsboundary.Bottom <= (a.materialSizeHeightInMm - 3f))));
+                    return (((((itemsboundary.Left >= MatlessMarginXValue) && (itemsboundary.Top >= MatlessMarginYValue)) && (itemsboundary.Right <= ((settings.materialSizeWidthInMm - MarginX_Prev)))) && (itemsboundary.Bottom <= (settings.materialSizeHeightInMm - 3f))));
                 }
                 // Example for a 300 mm wide material: left >= 3, top >= 5, right <= 300 - 5 - 2 =
                 // 293, bottom <= height - 5.
-                return (((((itemsboundary.Left >= 3f) && (itemsboundary.Top >= (3f + estimatedTextWidth))) && (itemsboundary.Right <= (((a.materialSizeWidthInMm - (3f + estimatedTextWidth)) - 2f)))) && (itemsboundary.Bottom <= (a.materialSizeHeightInMm - 5f))));
+                return (((((itemsboundary.Left >= 3f) && (itemsboundary.Top >= (3f + estimatedTextWidth))) && (itemsboundary.Right <= (((settings.materialSizeWidthInMm - (3f + estimatedTextWidth)) - 2f)))) && (itemsboundary.Bottom <= (settings.materialSizeHeightInMm - 5f))));
             }
             return true;
         }
-        private bool IsWithinHalfInchMarginBoundary(SKRect? boundary, ref CraftingDocument.u a) {
+        private bool IsWithinHalfInchMarginBoundary(SKRect? boundary, ref CraftingDocument.BoundaryCheckSettings settings) {
             // Set before the null check, so it is updated even when there is no boundary. The top
             // limit becomes 8 mm with new commands and 15 mm otherwise.
-            HalfInchMarginValue = a.isNewCommandsRequired ? 5 : 12;
+            HalfInchMarginValue = settings.isNewCommandsRequired ? 5 : 12;
             if (boundary.HasValue) {
                 float estimatedTextWidth = 2f;
                 SKRect itemsboundary = boundary.Value;
-                return (((((itemsboundary.Left >= 3f) && (itemsboundary.Top >= (HalfInchMarginValue + 3f))) && (itemsboundary.Right <= (((a.materialSizeWidthInMm - (3f + estimatedTextWidth)) - 2f)))) && (itemsboundary.Bottom <= (a.materialSizeHeightInMm - 5f))));
+                return (((((itemsboundary.Left >= 3f) && (itemsboundary.Top >= (HalfInchMarginValue + 3f))) && (itemsboundary.Right <= (((settings.materialSizeWidthInMm - (3f + estimatedTextWidth)) - 2f)))) && (itemsboundary.Bottom <= (settings.materialSizeHeightInMm - 5f))));
             }
             return true;
         }

@@ -172,7 +172,7 @@ namespace CraftingDocumentNS
                                 // element, so the cut stays aligned with the print.
                                 if (leaf.Usage != CraftingUsage.printing)
                                 {
-                                    var parentSelem = ((elem as ICraftingDocumentElement) as ICraftingDocumentElement).Parent;
+                                    var parentSelem = (elem as ICraftingDocumentElement).Parent;
                                     if (parentSelem is ICraftingDocumentElementWithChildren parentSelemWithChildren)
                                     {
                                         bool isExist = parentSelem.Children.Where(x => x is GroupElement).Any() ? true : false;
@@ -297,13 +297,12 @@ namespace CraftingDocumentNS
                                     {
                                         Console.WriteLine("element is not inside attach");
                                         var attachedGroupChildren = (elem as ICraftingDocumentElement).Parent.TopMostAttachedGroupElement().Children;
-                                        var children = attachedGroupChildren;
-                                        var lastIndex = children.Count() - 1;
+                                        var lastIndex = attachedGroupChildren.Count() - 1;
                                         for (int i = lastIndex; i >= 0; i--)
                                         {
-                                            if (((children.ElementAt(i) as ICraftingDocumentElement).Parent as ICraftingDocumentElementWithChildren) is ICraftingDocumentElementWithChildren element)
+                                            if (attachedGroupChildren.ElementAt(i).Parent is ICraftingDocumentElementWithChildren element)
                                             {
-                                                element.GetChildList().Remove(children.ElementAt(i));
+                                                element.GetChildList().Remove(attachedGroupChildren.ElementAt(i));
                                             }
                                         }
                                     }
@@ -516,7 +515,7 @@ namespace CraftingDocumentNS
                         {
                             if (element != null && element is ICraftingElementLeaf)
                             {
-                                (element as ICraftingDocumentElement).TransformElement(mat);
+                                element.TransformElement(mat);
                             }
                         }
                     }
