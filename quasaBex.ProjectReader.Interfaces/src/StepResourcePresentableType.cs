@@ -8,7 +8,5 @@ namespace quasaBex.ProjectReader.Interfaces
 		video,
 		image,
 		Image = image,
-		UseMachine_0 = video,
-		HandleMachine_1 = image,
 	}
 }

@@ -17,14 +17,14 @@ namespace quasaBex.ProjectReader
         class Finder {}
         internal static void AddProjectReaderTranslations()
         {
-            var mm = new Finder().GetType().Assembly;
+            var assembly = new Finder().GetType().Assembly;
             var loc = Microsoft.Maui.Controls.Application.Current!.Handler.MauiContext!.Services.GetService<IStringLocalization>()!;
             // Each culture code maps to an embedded file, for example "de" to language_de.json;
             // adding a language means adding both a code here and its resource.
             foreach (var cult in new string[] { "da", "de", "en", "es", "fi", "fr", "it", "nb", "nl", "ru", "sv", "tr", "zh" })
             {
                 var res = $"language_{cult}.json";
-                loc.AddJsonStringsToTranslationDatabase(cult, mm, res, true);
+                loc.AddJsonStringsToTranslationDatabase(cult, assembly, res, true);
             }
         }
     }

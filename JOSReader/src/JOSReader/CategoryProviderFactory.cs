@@ -24,7 +24,7 @@ public class CategoryProviderFactory : ICategoryProviderFactory {
         ICollection<(string machineId, string resName)> categoryTreeResources,
         string projectXmlResourceName
         ) {
-        var fact = new CategoryProviderFactory();
+        var factory = new CategoryProviderFactory();
 
         // A machine id listed twice keeps the last resource read, because the indexer overwrites
         // the earlier value.
@@ -38,7 +38,7 @@ public class CategoryProviderFactory : ICategoryProviderFactory {
             var jsonStr = stream.ReadToEnd();
 
             var json = JsonConvert.DeserializeObject<CategoryNameBodyLookup>(jsonStr);
-            fact._machineNameBodyLookup[machineId] = json;
+            factory._machineNameBodyLookup[machineId] = json;
         }
 
         foreach (var (machineId, resName) in categoryTreeResources) {
@@ -49,23 +49,23 @@ public class CategoryProviderFactory : ICategoryProviderFactory {
             var jsonStr = stream.ReadToEnd();
 
             var json = JsonConvert.DeserializeObject<List<CategoryTreeNode>>(jsonStr);
-            fact._machineCategories[machineId] = json;
+            factory._machineCategories[machineId] = json;
         }
 
         // The XML template is optional; a null name or a resource that cannot be found leaves
         // _projectXml null and that null is passed on to every provider.
         if (projectXmlResourceName != null) {
-            var str = assembly.GetManifestResourceStream(projectXmlResourceName);
-            if (str != null) {
-                var reader = new StreamReader(str, Encoding.UTF8);
+            var xmlStream = assembly.GetManifestResourceStream(projectXmlResourceName);
+            if (xmlStream != null) {
+                var reader = new StreamReader(xmlStream, Encoding.UTF8);
                 var xml = new XmlDocument();
                 xml.PreserveWhitespace = false;
                 xml.Load(reader);
-                fact._projectXml = xml;
+                factory._projectXml = xml;
             }
         }
 
-        return fact;
+        return factory;
     }
 
     /// <summary>

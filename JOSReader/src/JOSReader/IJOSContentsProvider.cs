@@ -151,8 +151,6 @@ namespace JOSReader
         /// Images such as png
         /// </summary>
         image,
-        UseMachine_0 = video,
-        HandleMachine_1 = image
     }
     /// <summary>
     /// The kind of a step's resource file
@@ -179,11 +177,6 @@ namespace JOSReader
         /// A partial Vimeo player
         /// </summary>
         vimeo_player_partial,
-        Source_0 = presentable_file,
-        Embroidery_1 = icon_file,
-        Unknown_2 = vimeo_video,
-        Animation_3 = vimeo_player,
-        Generation_4 = vimeo_player_partial
     }
     /// <summary>
     /// Provides the contents of the files contained in a .zip file.

@@ -29,12 +29,12 @@ public class JOSContentsProviderFactory: IJOSContentsProviderFactory {
             // A gzip file is fully decompressed into memory, because the tar lookup seeks back to
             // the start on every pass and a decompression stream cannot seek.
             if (location.EndsWith(".gz", StringComparison.InvariantCultureIgnoreCase)) {
-                var b = new GZipStream(new MemoryStream(File.ReadAllBytes(location), false), CompressionMode.Decompress);
-                var m = new MemoryStream();
-                b.CopyTo(m);
-                m.Seek(0, SeekOrigin.Begin);
+                var gzipStream = new GZipStream(new MemoryStream(File.ReadAllBytes(location), false), CompressionMode.Decompress);
+                var decompressed = new MemoryStream();
+                gzipStream.CopyTo(decompressed);
+                decompressed.Seek(0, SeekOrigin.Begin);
                 // The provider owns the in-memory stream and disposes it.
-                return new JOSContentsProviderOnJOSFile(m, false);
+                return new JOSContentsProviderOnJOSFile(decompressed, false);
             } else {
                 return new JOSContentsProviderOnJOSFile(location);
             }

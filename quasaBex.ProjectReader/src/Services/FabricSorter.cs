@@ -40,10 +40,9 @@ internal class FabricSorter : IFabricSorter
 			// and keeps it on later calls. The lock keeps the increment and insert together.
 			_highCounter++;
 
-			int v = _highCounter;
-			string nk = $"0330.{v}";
-			_lookup[fabricID] = nk;
-			return nk;
+			string newKey = $"0330.{_highCounter}";
+			_lookup[fabricID] = newKey;
+			return newKey;
 		}
 	}
 }

@@ -25,15 +25,15 @@ namespace quasaBex.ProjectReader.Services
         /// </summary>
         static string FormVimeoVideoHtmlContent(string playerUrl, (int, int)? startStop)
         {
-            var tmp = playerUrl;
+            var url = playerUrl;
             if (startStop is { } range)
-                tmp = playerUrl + $"#t={range.Item1}&end={range.Item2}";
+                url = playerUrl + $"#t={range.Item1}&end={range.Item2}";
 
-            tmp += "&loop=1&title=0&byline=0&portrait=0";
+            url += "&loop=1&title=0&byline=0&portrait=0";
 
             // The 56.25% top padding gives the wrapper a 16:9 shape (9/16 = 0.5625), and the
             // absolutely placed iframe fills it at any width.
-            return VimeoResponsivePlayerIframeHtml.Replace("{vim_url}", tmp);
+            return VimeoResponsivePlayerIframeHtml.Replace("{vim_url}", url);
         }
 
         /// <summary>List of materials converted to simple HTML by using checkboxes.</summary>

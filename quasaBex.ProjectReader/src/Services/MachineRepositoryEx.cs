@@ -95,8 +95,8 @@ static class AdditionalMachines
 		// mapping MachineIDFromCode applies.
 		var spr = new ProjectReaderMachines(null);
 
-		var desSap85ID = ((IProjectReaderMachines)spr).MachineIDFromCode("AHV16202");
-		var desRuby90ID = ((IProjectReaderMachines)spr).MachineIDFromCode("FHV20902");
+		var desSap85ID = spr.MachineIDFromCode(ProjectReaderResources.AHV16202);
+		var desRuby90ID = spr.MachineIDFromCode(ProjectReaderResources.FHV20902);
 
 		Machine[] result =
 		{

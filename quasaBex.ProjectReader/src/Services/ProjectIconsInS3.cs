@@ -36,7 +36,7 @@ namespace quasaBex.ProjectReader.Services
         {
             get
             {
-                return Path.Combine(Microsoft.Maui.Storage.FileSystem.Current.AppDataDirectory, "project-reader-icon-file-0005");  // never change this folder name!
+                return Path.Combine(Microsoft.Maui.Storage.FileSystem.Current.AppDataDirectory, Constants.IconFileExtractFolder);  // never change this folder name!
             }
         }
 
@@ -55,7 +55,7 @@ namespace quasaBex.ProjectReader.Services
                     return true;
                 }
 
-                url = Constants.CloudfrontURL + "icon_file-machines-4p3-0005.tar";
+                url = Constants.CloudfrontURL + Constants.IconFileTar;
             }
 
             if (url is null)
@@ -203,7 +203,7 @@ namespace quasaBex.ProjectReader.Services
                 return null;
             }
 
-            var targetDir = Path.Combine(Microsoft.Maui.Storage.FileSystem.Current.AppDataDirectory, "project-reader-icon-file-0005");   // never change this folder name!
+            var targetDir = Path.Combine(Microsoft.Maui.Storage.FileSystem.Current.AppDataDirectory, Constants.IconFileExtractFolder);   // never change this folder name!
 
             if (!Directory.Exists(targetDir))
             {

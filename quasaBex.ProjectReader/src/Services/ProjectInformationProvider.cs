@@ -49,13 +49,13 @@ namespace quasaBex.ProjectReader.Services
             lock (this)
             {
                 var key = (cacheKey, language, fabric);
-                if (_cache.TryGetValue(key, out var obj))
-                    return (T?)obj;
-                var t = getData();
-                if (t is null)
-                    return t;
-                _cache[key] = t;
-                return t;
+                if (_cache.TryGetValue(key, out var cached))
+                    return (T?)cached;
+                var data = getData();
+                if (data is null)
+                    return data;
+                _cache[key] = data;
+                return data;
             }
         }
 
@@ -286,19 +286,19 @@ namespace quasaBex.ProjectReader.Services
                     SewableID = info.SewableID,
                     animation_start_second = info.animation_start_second,
                     animation_stop_second = info.animation_stop_second,
-                    Resources = MakeT1Enumerable().ToArray(),
+                    Resources = MakeResources().ToArray(),
                     Sewable = Convert(info.Sewable),
                 };
 
                 // The resource list is materialized per step with ToArray. Each entry's loader
                 // reads its bytes from the current reader only when it is invoked.
-                IEnumerable<(Func<Task<byte[]?>>, string, StepResourcePresentableType, StepResourceSubType)> MakeT1Enumerable()
+                IEnumerable<(Func<Task<byte[]?>>, string, StepResourcePresentableType, StepResourceSubType)> MakeResources()
                 {
                     foreach (var item in info.Resources)
                     {
-                        if (item.Item3 == JOSReader.StepResourceSubType.Unknown_2
-                            || item.Item3 == JOSReader.StepResourceSubType.Animation_3
-                            || item.Item3 == JOSReader.StepResourceSubType.Generation_4)
+                        if (item.Item3 == JOSReader.StepResourceSubType.vimeo_video
+                            || item.Item3 == JOSReader.StepResourceSubType.vimeo_player
+                            || item.Item3 == JOSReader.StepResourceSubType.vimeo_player_partial)
                         {
                             yield return ((() => Task.FromResult(_jos!.GetStreamNamedItem(item.Item1)), item.Item1, Convert(item.Item2), Convert(item.Item3)));
                         }
@@ -319,16 +319,16 @@ namespace quasaBex.ProjectReader.Services
         {
             switch (subType)
             {
-                case JOSReader.StepResourceSubType.Source_0:
-                    return StepResourceSubType.Source_0;
-                case JOSReader.StepResourceSubType.Embroidery_1:
-                    return StepResourceSubType.Embroidery_1;
-                case JOSReader.StepResourceSubType.Animation_3:
-                    return StepResourceSubType.Animation_3;
-                case JOSReader.StepResourceSubType.Generation_4:
-                    return StepResourceSubType.Generation_4;
-                case JOSReader.StepResourceSubType.Unknown_2:
-                    return StepResourceSubType.Unknown_2;
+                case JOSReader.StepResourceSubType.presentable_file:
+                    return StepResourceSubType.presentable_file;
+                case JOSReader.StepResourceSubType.icon_file:
+                    return StepResourceSubType.icon_file;
+                case JOSReader.StepResourceSubType.vimeo_player:
+                    return StepResourceSubType.vimeo_player;
+                case JOSReader.StepResourceSubType.vimeo_player_partial:
+                    return StepResourceSubType.vimeo_player_partial;
+                case JOSReader.StepResourceSubType.vimeo_video:
+                    return StepResourceSubType.vimeo_video;
                 default:
                     throw new NotImplementedException();
             }
@@ -341,10 +341,10 @@ namespace quasaBex.ProjectReader.Services
         {
             switch (presentableType)
             {
-                case JOSReader.StepResourcePresentableType.UseMachine_0:
-                    return StepResourcePresentableType.UseMachine_0;
-                case JOSReader.StepResourcePresentableType.HandleMachine_1:
-                    return StepResourcePresentableType.HandleMachine_1;
+                case JOSReader.StepResourcePresentableType.video:
+                    return StepResourcePresentableType.video;
+                case JOSReader.StepResourcePresentableType.image:
+                    return StepResourcePresentableType.image;
                 default:
                     throw new NotImplementedException();
             }
@@ -382,8 +382,8 @@ namespace quasaBex.ProjectReader.Services
                 this.LoadType = src.LoadType;
                 this.IconSource = src.IconSource;
                 this.SewableSource = src.SewableSource;
-                this.SewableKind = Adapt2(src.SewableKind);
-                this.Settings = src.Settings.Select(x => Adapt3(x)).ToArray();
+                this.SewableKind = AdaptSewableKind(src.SewableKind);
+                this.Settings = src.Settings.Select(x => AdaptSetting(x)).ToArray();
             }
             public string Id { get; set; } = null!;
             public string LoadType { get; set; } = null!;
@@ -400,7 +400,7 @@ namespace quasaBex.ProjectReader.Services
             public ISewable.PresentableKind? SewableKind { get; set; } = null;
             public ICollection<ISewableSetting> Settings { get; set; } = null!;
 
-            private ISewable.ELoadType? Adapt1(JOSReader.ISewable.ELoadType? loadTypeAsEnum)
+            private ISewable.ELoadType? AdaptLoadType(JOSReader.ISewable.ELoadType? loadTypeAsEnum)
                 => loadTypeAsEnum is var value && value.HasValue ? value.Value switch
                 {
                     JOSReader.ISewable.ELoadType.Overwrite => ISewable.ELoadType.Overwrite,
@@ -409,18 +409,18 @@ namespace quasaBex.ProjectReader.Services
                     _ => null
                 } : null;
             /// <summary>
-            /// Kinds outside Video, Image and PopupHelp become null instead of throwing.
+            /// Kinds outside spx, sh7 and vp3 become null instead of throwing.
             /// </summary>
-            private ISewable.PresentableKind? Adapt2(JOSReader.ISewable.PresentableKind? sewableKindOptional)
+            private ISewable.PresentableKind? AdaptSewableKind(JOSReader.ISewable.PresentableKind? sewableKindOptional)
                 => sewableKindOptional is var value && value.HasValue ? value.Value switch
                 {
-                    JOSReader.ISewable.PresentableKind.Video => ISewable.PresentableKind.Video,
-                    JOSReader.ISewable.PresentableKind.Image => ISewable.PresentableKind.Image,
-                    JOSReader.ISewable.PresentableKind.PopupHelp => ISewable.PresentableKind.PopupHelp,
+                    JOSReader.ISewable.PresentableKind.spx => ISewable.PresentableKind.spx,
+                    JOSReader.ISewable.PresentableKind.sh7 => ISewable.PresentableKind.sh7,
+                    JOSReader.ISewable.PresentableKind.vp3 => ISewable.PresentableKind.vp3,
                     _ => null,
                 } : null;
 
-            private ISewableSetting Adapt3(JOSReader.ISewableSetting x)
+            private ISewableSetting AdaptSetting(JOSReader.ISewableSetting x)
                 => new SewableSetting(x);
         }
 

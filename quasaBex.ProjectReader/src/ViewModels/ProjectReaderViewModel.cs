@@ -535,8 +535,7 @@ public partial class ProjectReaderViewModel : ViewModelBase, INavigationParamete
 		var data = _projectInformationProvider.GetStreamNamedItem(iconFileSourceOptional);
 		if (data == null)
 			return null;
-		var converted = Convert.ToBase64String(data);
-		return converted;
+		return Convert.ToBase64String(data);
 	}
 	/// <summary>
 	/// Only .png icons count as embroidery images.
@@ -561,8 +560,7 @@ public partial class ProjectReaderViewModel : ViewModelBase, INavigationParamete
 		_imgBytesContainer.Add(imgBytes);
 		return ImageSource.FromStream(() => {
 			if (weakBytes.TryGetTarget(out var bytes)) {
-				var s = new MemoryStream(bytes);
-				return s;
+				return new MemoryStream(bytes);
 			}
 			return null;
 		});

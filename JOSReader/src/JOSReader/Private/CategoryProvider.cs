@@ -476,8 +476,7 @@ namespace JOSReader.Private
                 return strings.Select(projectID =>
                 {
                     // return a lazy access project object
-                    var res = new CategoryProvider.Project() { ProjectID = projectID, ProjectXml = ProjectXml, AllowedFabrics = _fabricChoiceShouldBeEmpty ? Enumerable.Empty<string>().ToArray() : allowedFabrics[projectID] };
-                    return res;
+                    return new CategoryProvider.Project() { ProjectID = projectID, ProjectXml = ProjectXml, AllowedFabrics = _fabricChoiceShouldBeEmpty ? Enumerable.Empty<string>().ToArray() : allowedFabrics[projectID] };
                 });
             }
         }
