@@ -9,7 +9,7 @@ public class MemoryStats
     private Mutex _mutex = new Mutex();
     private List<(string, WeakReference, string)> _zombies = new List<(string, WeakReference, string)>(); // controlled memory leak for tracing purposes
     private Dictionary<WeakReference, int> _objIndexLookup = new Dictionary<WeakReference, int>(); // for tracking tracing output
-    private static int n = 0;
+    private static int _dumpCount = 0;
     private int _objIndex;
 
     private IEnumerable<(WeakReference, string)> MyContexts(string context) => _zombies.Where(x => x.Item1?.Equals(context) ?? false).Select(x => (x.Item2, x.Item3));
@@ -62,7 +62,7 @@ public class MemoryStats
         // Megabytes truncated to one decimal: 5,347,737 bytes is about 5.0999 MB, times 10 gives
         // 50.999, cast to int gives 50, so 5.0 is printed.
         var nMB = (int)(GC.GetTotalMemory(false) / 1048576.0 * 10) / 10.0;
-        var number = Interlocked.Increment(ref n);
+        var number = Interlocked.Increment(ref _dumpCount);
         Console.WriteLine($"Mem {number} = {nMB}MB");
     }
 }

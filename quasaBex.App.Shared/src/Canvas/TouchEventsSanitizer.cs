@@ -167,7 +167,7 @@ public class TouchEventsSanitizer
         _touchEventCounter++;
         var ptDocument = CanvasViewDrawCoordToDocument?.Invoke(args.Location) ?? new SKPoint(0, 0);
         var timeSinceClassStartInMs = (DateTime.Now - _timeZero).TotalMilliseconds;
-        Action<string> debug2 = extraString => {
+        Action<string> recordTouchEvent = extraString => {
             _recentTouchEvents.Add($"{extraString}" +
                                     $"t={ShowTime()}; " +
                                 $"type={args.ActionType}; " +
@@ -179,11 +179,11 @@ public class TouchEventsSanitizer
             string ShowDocumentPoint() => ptDocument.X.ToString("F1") + "," + ptDocument.Y.ToString("F1");
         };
         Action RenderOutDebugInfo = () => {
-            debug2("");
+            recordTouchEvent("");
         };
         // Forgets this id in both collections, so a re-press starts from a fresh point at the end
         // of the order.
-        Action delare = () => {
+        Action forgetTouchId = () => {
             if (_touchDictionary.ContainsKey(args.Id))
             {
                 _touchDictionary.Remove(args.Id);
@@ -237,11 +237,11 @@ public class TouchEventsSanitizer
                 switch (DeviceInfo.Platform)
                 {
                     case var _ when DeviceInfo.Platform.Equals(DevicePlatform.MacCatalyst):
-                        delare();
+                        forgetTouchId();
 
                         break;
                     default:
-                        delare();
+                        forgetTouchId();
                         break;
                 }
 
@@ -262,7 +262,7 @@ public class TouchEventsSanitizer
             case SKTouchAction.Moved:
                 if (_isReleasing == true)
                 {
-                    debug2.Invoke("eaten (release)... ");
+                    recordTouchEvent.Invoke("eaten (release)... ");
                     return;
                 }
 
@@ -284,7 +284,7 @@ public class TouchEventsSanitizer
                     _touchDictionary.ContainsKey(_touchOrder[0]) && args.Location == _touchDictionary[_touchOrder[0]].ptView)
                 { // temporary hack to eat first singe (possibly spurious) touch
                   // see https://github.com/flutter/flutter/issues/76267#issuecomment-884696853 
-                    debug2.Invoke("eaten... ");
+                    recordTouchEvent.Invoke("eaten... ");
                     return;
                 }
                 OnHandleTouchMoved(args);
@@ -339,7 +339,7 @@ public class TouchEventsSanitizer
                 catch (Exception)
                 {
                 }
-                delare();
+                forgetTouchId();
                 _isFirstMoved = true;
 
                 _isReleasing = (_touchDictionary.Count > 0);

@@ -194,8 +194,8 @@ public class RotationOperation : MatrixOperationBase
 
         // The difference is not wrapped, so crossing the ±pi boundary gives almost a full turn.
         // From 179° to -179° this returns about -358° rather than +2°.
-        var rotationInitial = (float) Math.Atan2(MouseDragLast.Y - Pivot.Y, (float)(MouseDragLast.X-Pivot.X));
-        var rotationFromInitial = ((float) Math.Atan2(MouseDrag.Y - Pivot.Y, (float)(MouseDrag.X-Pivot.X)) - rotationInitial);
+        var rotationInitial = (float) Math.Atan2(MouseDragLast.Y - Pivot.Y, MouseDragLast.X-Pivot.X);
+        var rotationFromInitial = ((float) Math.Atan2(MouseDrag.Y - Pivot.Y, MouseDrag.X-Pivot.X) - rotationInitial);
         return rotationFromInitial;
     }
 

@@ -45,7 +45,7 @@ namespace quasaBex.App.Shared.Extensions
                                     ?? ConvertToTargetType(serviceProvider, Default);
 
                 // Wrapping the value in a source object lets it be returned as a one-way binding.
-                var OnViewportSource = new OnViewportSource
+                var viewportSource = new OnViewportSource
                 {
                     Value = viewportValue
                 };
@@ -54,7 +54,7 @@ namespace quasaBex.App.Shared.Extensions
                 var binding = new Binding
                 {
                     Mode = BindingMode.OneWay,
-                    Source = OnViewportSource,
+                    Source = viewportSource,
                     Path = nameof(OnViewportSource.Value)
                 };
                 return binding;
@@ -82,10 +82,10 @@ namespace quasaBex.App.Shared.Extensions
             var targetProperty = provideValueTarget?.TargetProperty as BindableProperty;
             if (targetProperty != null)
             {
-                if (value is string cannendBeString)
+                if (value is string text)
                 {
                     var converter = TypeDescriptor.GetConverter(targetProperty.ReturnType);
-                    if (converter != null && converter.CanConvertFrom(typeof(string))) return converter.ConvertFromInvariantString(cannendBeString);
+                    if (converter != null && converter.CanConvertFrom(typeof(string))) return converter.ConvertFromInvariantString(text);
                 }
             }
             return value;

@@ -27,7 +27,7 @@ namespace quasaBex.App.Shared.Services
 
                 byte[] encryptedBytes;
                 using (var ms = new MemoryStream())
-                using (var cs = new CryptoStream((Stream)ms, encryptor, CryptoStreamMode.Write))
+                using (var cs = new CryptoStream(ms, encryptor, CryptoStreamMode.Write))
                 {
                     // The writer must be disposed before ToArray so the final padded block is
                     // flushed. ToArray still works on the MemoryStream closed with it.
@@ -59,7 +59,7 @@ namespace quasaBex.App.Shared.Services
                 string plainText;
 
                 using (var ms = new MemoryStream(cipherBytes))
-                using (var cs = new CryptoStream((Stream)ms, decryptor, CryptoStreamMode.Read))
+                using (var cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Read))
                 using (StreamReader reader = new StreamReader(cs))
                 {
                     plainText = reader.ReadToEnd();

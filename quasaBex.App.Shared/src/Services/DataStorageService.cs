@@ -4,11 +4,11 @@ namespace quasaBex.App.Shared.Services
 {
     public class DataStorageService : IDataStorageService
     {
-        private readonly IEncryptionService encryptionService;
+        private readonly IEncryptionService _encryptionService;
 
-        public DataStorageService(IEncryptionService _encryptionService)
+        public DataStorageService(IEncryptionService encryptionService)
         {
-            encryptionService = _encryptionService;
+            _encryptionService = encryptionService;
         }
 
         /// <summary>
@@ -16,7 +16,7 @@ namespace quasaBex.App.Shared.Services
         /// </summary>
         public void SetData(string key, string plainText)
         {
-            var encryptedText = encryptionService.Encrypt(plainText);
+            var encryptedText = _encryptionService.Encrypt(plainText);
 
             Preferences.Set(key, encryptedText);
         }
@@ -35,7 +35,7 @@ namespace quasaBex.App.Shared.Services
 
             try
             {
-                return encryptionService.Decrypt(encryptedText);
+                return _encryptionService.Decrypt(encryptedText);
             }
             catch (Exception ex)
             {

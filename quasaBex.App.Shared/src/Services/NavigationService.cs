@@ -94,9 +94,9 @@ public class NavigationService : INavigationService, INavigationInterceptor
         // Parameters go to whatever binding context is current once Shell has finished navigating;
         // if it does not implement the receiver interface they are only reachable through
         // GetParameters.
-        if (CurrentBindingContext is INavigationParameterReceiver obj)
+        if (CurrentBindingContext is INavigationParameterReceiver receiver)
         {
-            await obj.OnNavigatedTo(parameters);
+            await receiver.OnNavigatedTo(parameters);
         }
     }
 
@@ -139,21 +139,21 @@ public class NavigationService : INavigationService, INavigationInterceptor
     async Task INavigationInterceptor.OnNavigatedTo(object bindingContext, NavigationType navigationType)
     {
 		// The previous page hears OnNavigatedFrom before the new page hears OnNavigatedTo.
-		if (previousFrom != null && previousFrom.TryGetTarget(out var value))
+		if (previousFrom != null && previousFrom.TryGetTarget(out var previous))
 		{
-			await value.OnNavigatedFrom(navigationType);
+			await previous.OnNavigatedFrom(navigationType);
 		}
 
-        if (bindingContext is INavigatedTo obj)
+        if (bindingContext is INavigatedTo navigatedTo)
 		{
-			await obj.OnNavigatedTo(navigationType);
+			await navigatedTo.OnNavigatedTo(navigationType);
 		}
 
-		if (bindingContext is INavigatedFrom result)
+		if (bindingContext is INavigatedFrom navigatedFrom)
 		{
 			// Only a context implementing INavigatedFrom is remembered; any other context clears
 			// the reference so a stale page is not notified later.
-			previousFrom = new WeakReference<INavigatedFrom>(result);
+			previousFrom = new WeakReference<INavigatedFrom>(navigatedFrom);
 		}
 		else
 		{

@@ -55,8 +55,7 @@ public class QuickHelpContentService : IQuickHelpContentService
                 var infoBody = helpItem.Descendants("info_body").FirstOrDefault()?.ToString() ?? "No Content";
                 infoBody = infoBody.Replace("info_body", "body");
                 infoBody = ReplaceXmlTagsWithHtml(infoBody);
-                var html = BuildHtml(css, heading, infoBody);
-                return html;
+                return BuildHtml(css, heading, infoBody);
             }
             // Unknown ids still return a styled page built from the caller's fallback content.
             return BuildHtml(css, "", fallbackWebviewContent);

@@ -215,9 +215,7 @@ namespace quasaBex.App.Shared.Services
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
-                    var responseData = JsonConvert.DeserializeObject<AlbumResponse>(content);
-
-                    return responseData;
+                    return JsonConvert.DeserializeObject<AlbumResponse>(content);
                 }
                 Console.WriteLine(await response.Content.ReadAsStringAsync());
 
@@ -297,9 +295,7 @@ namespace quasaBex.App.Shared.Services
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
-                    var responseData = JsonConvert.DeserializeObject<VaultFileRenameResult>(content);
-
-                    return responseData;
+                    return JsonConvert.DeserializeObject<VaultFileRenameResult>(content);
                 }
                 Console.WriteLine(await response.Content.ReadAsStringAsync());
 

@@ -58,7 +58,7 @@ namespace quasaBex.App.Shared.Services
                                 Id = album.Id,
                                 IsSystemDefined = album.IsSystemDefined,
                                 Name = album.Name,
-                                ParentViewId = string.IsNullOrEmpty(album.ParentViewId) ? "ALLDESIGNS" : album.ParentViewId,
+                                ParentViewId = string.IsNullOrEmpty(album.ParentViewId) ? ALLDESIGNS : album.ParentViewId,
                                 Tags = album.Tags
                             });
                         }
@@ -303,9 +303,7 @@ namespace quasaBex.App.Shared.Services
 
         public async Task<bool> DeleteFileCard(string fileCardId)
         {
-            var deleteFile = await _vault2API.DeleteFile(fileCardId);
-
-            return deleteFile;
+            return await _vault2API.DeleteFile(fileCardId);
         }
 
         public async Task<(bool FetchSuccess, bool CachedSuccess, string FilePath, string FileName)> DownloadAndCacheFileCard(VaultFileDetail fileCard)

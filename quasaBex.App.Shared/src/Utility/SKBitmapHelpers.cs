@@ -13,30 +13,29 @@ namespace quasaBex.App.Shared.Utility
         {
             var useWidth = original.Width;
             var useHeight = original.Height;
-            var Orientation = (int)encodedOrigin;
 
             // The default no-op lets origins without a case still produce a plain copy.
             var rotateAction = new Action<SKCanvas>(canvas => { });
 
-            switch (Orientation)
+            switch (encodedOrigin)
             {
-                case 1:
+                case SKEncodedOrigin.TopLeft:
                     return null;
-                case 2:
+                case SKEncodedOrigin.TopRight:
                     rotateAction = new Action<SKCanvas>(canvas =>
                     {
                         // Flip Horizontal
                         canvas.Scale(-1, 1, useWidth / 2, useHeight / 2);
                     });
                     break;
-                case 3:
+                case SKEncodedOrigin.BottomRight:
                     rotateAction = new Action<SKCanvas>(canvas =>
                     {
                         // Rotate 180
                         canvas.RotateDegrees(180f, useWidth / 2, useHeight / 2);
                     });
                     break;
-                case 4:
+                case SKEncodedOrigin.BottomLeft:
                     rotateAction = new Action<SKCanvas>(canvas =>
                     {
                         // Flip Vertical
@@ -47,7 +46,7 @@ namespace quasaBex.App.Shared.Utility
                 // Origins 5 to 8 swap width and height before the target is allocated, so a
                 // 4000×3000 source gives a 3000×4000 bitmap. The lambdas capture these variables
                 // and read the swapped values when invoked.
-                case 5:
+                case SKEncodedOrigin.LeftTop:
                     useWidth = original.Height;
                     useHeight = original.Width;
                     rotateAction = new Action<SKCanvas>(canvas =>
@@ -64,7 +63,7 @@ namespace quasaBex.App.Shared.Utility
                     });
                     break;
 
-                case 6:
+                case SKEncodedOrigin.RightTop:
                     useWidth = original.Height;
                     useHeight = original.Width;
                     rotateAction = new Action<SKCanvas>(canvas =>
@@ -83,7 +82,7 @@ namespace quasaBex.App.Shared.Utility
                     });
                     break;
 
-                case 7:
+                case SKEncodedOrigin.RightBottom:
                     useWidth = original.Height;
                     useHeight = original.Width;
                     // Rotate 90
@@ -100,7 +99,7 @@ namespace quasaBex.App.Shared.Utility
                     });
                     break;
 
-                case 8:
+                case SKEncodedOrigin.LeftBottom:
                     useWidth = original.Height;
                     useHeight = original.Width;
                     // Rotate 270

@@ -123,12 +123,10 @@ namespace quasaBex.App.Shared.ViewModels
              tempToken = await _secureStorage.GetAsync("SessionToken");
             }
 
-            var Token = tempToken;
-
              // A missing or empty stored token leaves SessionToken at its empty default rather
              // than null.
-             if (!string.IsNullOrEmpty(Token)) {
-                SessionToken = Token;
+             if (!string.IsNullOrEmpty(tempToken)) {
+                SessionToken = tempToken;
              }
 
         }
@@ -176,11 +174,11 @@ namespace quasaBex.App.Shared.ViewModels
                         Console.WriteLine("Out is " + response.Response);
                         AiMessage += 1;
 
-                    }catch (Exception performanceEx)
+                    }catch (Exception ex)
                     {
                         IsWaitingForResponse = false;
                          ShowToast("Request failed. Please try again later.", ToastType.Error);
-                         Console.WriteLine("Unexpected error: " + performanceEx.Message);
+                         Console.WriteLine("Unexpected error: " + ex.Message);
 
                     }
                     finally
@@ -255,9 +253,9 @@ namespace quasaBex.App.Shared.ViewModels
                     }
                 });
             }
-            catch (Exception trushResultsJsonParseEx)
+            catch (Exception ex)
             {
-                Console.WriteLine(trushResultsJsonParseEx.Message);
+                Console.WriteLine(ex.Message);
             }
         }
 }

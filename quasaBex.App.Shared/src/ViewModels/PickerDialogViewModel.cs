@@ -74,8 +74,7 @@ public partial class PickerDialogViewModel : ViewModelPopupBase
 
         var instance = PreBakedMopupService.GetInstance();
 
-        var dictionaryResult = await instance.PushAsync<PickerDialogViewModel, TPopupPage, Dictionary<string, object>>(this);
-        return dictionaryResult;
+        return await instance.PushAsync<PickerDialogViewModel, TPopupPage, Dictionary<string, object>>(this);
     }
 
     #endregion

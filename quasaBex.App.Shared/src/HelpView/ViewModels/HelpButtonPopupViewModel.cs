@@ -151,8 +151,7 @@ namespace quasaBex.App.Shared.HelpView.ViewModels
         /// </summary>
         public static HelpButtonPopupViewModel GenerateVM(Microsoft.Maui.Storage.IPreferences preferences)
         {
-            HelpButtonPopupViewModel vm = new HelpButtonPopupViewModel(PreBakedMopupService.GetInstance(), preferences);
-            return vm;
+            return new HelpButtonPopupViewModel(PreBakedMopupService.GetInstance(), preferences);
         }
 
         /// <summary>

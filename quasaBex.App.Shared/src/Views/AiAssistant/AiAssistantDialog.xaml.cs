@@ -36,15 +36,15 @@ public partial class AiAssistantDialog : ContentPage
             // arrived meanwhile is added.
             var firstIndex = _missedMessagesFrom ?? ViewModel.Messages.Count() - 1;
             _missedMessagesFrom = null;
-            foreach (var lastMessageFromAi in ViewModel.Messages.Skip(firstIndex).ToList())
+            foreach (var message in ViewModel.Messages.Skip(firstIndex).ToList())
             {
-                if (lastMessageFromAi.IsUser)
+                if (message.IsUser)
                 {
-                    ChatMessagesLayout.Children.Add(new SentMessageView() { Message = lastMessageFromAi.Text });
+                    ChatMessagesLayout.Children.Add(new SentMessageView() { Message = message.Text });
                 }
                 else
                 {
-                    var incomingMessage = new IncomingMessageView() { Message = lastMessageFromAi.Text, Identifier = lastMessageFromAi.Identifier, IsText = true, IsHtml = false, Date = lastMessageFromAi.Date};
+                    var incomingMessage = new IncomingMessageView() { Message = message.Text, Identifier = message.Identifier, IsText = true, IsHtml = false, Date = message.Date};
                     ChatMessagesLayout.Children.Add(incomingMessage);
                     // The handler captures this view, so feedback is always sent with the identifier
                     // of the message it belongs to.
