@@ -109,7 +109,7 @@ public static class Constants
 	/// </summary>
 	public static Dictionary<string, string> MakeCategoryIconMapping()
 	{
-		var dic = new Dictionary<string, string>
+		return new Dictionary<string, string>
 		{
 			{ ProjectReaderSewingCategory, FontIcons.Stitch_24 },
 			{ Constants.PRCategory_Quilting, FontIcons.Quilt_24 },
@@ -121,6 +121,5 @@ public static class Constants
 			{ Constants.PRCategory_Stabilizers, FontIcons.Stabilizers_24 },
 			{ Constants.PRCategory_StabilizerGuide, FontIcons.Stabilizers_24 }, //Stabilizer Guide category uses the same icon as Stabilizers category
 		};
-		return dic;
 	}
 }

@@ -21,8 +21,7 @@ namespace quasaBex.SewingAssistant.Converters
         public static int PixelsToDp(double pixelValue)
         {
             var displayInfo = DeviceDisplay.MainDisplayInfo;
-            var dp = (int)(pixelValue / displayInfo.Density);
-            return dp;
+            return (int)(pixelValue / displayInfo.Density);
         }
 
         /// <summary>
@@ -38,14 +37,14 @@ namespace quasaBex.SewingAssistant.Converters
                 // the page. Both must reach the 640 dp threshold, so a device that is narrow in
                 // either dimension never receives the stylesheet.
                 var displayInfo = DeviceDisplay.MainDisplayInfo;
-                var dp = PixelsToDp(displayInfo.Width);
-                var dp2 = PixelsToDp(displayInfo.Height);
+                var widthDp = PixelsToDp(displayInfo.Width);
+                var heightDp = PixelsToDp(displayInfo.Height);
 
                 // The check needs both dimensions, so it does not depend on orientation. A
                 // 1080x2400 pixel screen at density 2.625 measures about 411x914 dp and fails it.
                 // When it fails, the content is still wrapped in closing div, body and html tags
                 // that were never opened; the web view is left to cope with that.
-                if (dp >= 640 && dp2 >= 640)
+                if (widthDp >= 640 && heightDp >= 640)
                 {
                     // Each platform branch writes its own copy of the stylesheet. A rule changed
                     // in one branch has to be changed in the others by hand, or the platforms

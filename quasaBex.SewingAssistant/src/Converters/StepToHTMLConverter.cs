@@ -13,8 +13,7 @@ namespace quasaBex.SewingAssistant.Converters
         public static int PixelsToDp(double pixelValue)
         {
             var displayInfo = DeviceDisplay.MainDisplayInfo;
-            var dp = (int)(pixelValue / displayInfo.Density);
-            return dp;
+            return (int)(pixelValue / displayInfo.Density);
         }
 
         /// <summary>
@@ -28,12 +27,12 @@ namespace quasaBex.SewingAssistant.Converters
             if (value is string s)
             {
                 var displayInfo = DeviceDisplay.MainDisplayInfo;
-                var dp = PixelsToDp(displayInfo.Width);
-                var dp2 = PixelsToDp(displayInfo.Height);
+                var widthDp = PixelsToDp(displayInfo.Width);
+                var heightDp = PixelsToDp(displayInfo.Height);
 
                 // The stylesheet is written only on screens at least 640 dp in both dimensions,
                 // and here the same CSS is used on every platform.
-                if (dp >= 640 && dp2 >= 640)
+                if (widthDp >= 640 && heightDp >= 640)
                 {
                     sb.Append("<html><body>\r\n" +
                                 "<style>\r\n" +

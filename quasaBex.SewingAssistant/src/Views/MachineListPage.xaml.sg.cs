@@ -9,7 +9,7 @@ namespace quasaBex.SewingAssistant.Views
 {
 	public partial class MachineListPage : BasePage, IDisposable
 	{
-		private sealed partial class fw
+		private sealed partial class MachineItemTemplate
 		{
 		    internal MachineListPage root;
 			/// <summary>

@@ -12,7 +12,7 @@ namespace quasaBex.SewingAssistant.Views.ContentViews
 {
     public partial class CMProjectCategoryView : ContentView
     {
-        private sealed partial class hs
+        private sealed partial class ProjectCategoryItemTemplate
         {
             internal CMProjectCategoryView root;
             internal object[] parentValues = System.Array.Empty<object>();

@@ -11,7 +11,7 @@ namespace quasaBex.SewingAssistant.Views.DataTemplates;
 
 public partial class LearnCarousalTemplates : ResourceDictionary
 {
-    private sealed partial class gv
+    private sealed partial class StepsItemTemplate
     {
         internal LearnCarousalTemplates root;
         internal object[] parentValues = System.Array.Empty<object>();

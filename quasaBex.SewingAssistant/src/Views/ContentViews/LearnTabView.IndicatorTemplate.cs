@@ -7,7 +7,7 @@ namespace quasaBex.SewingAssistant.Views.ContentViews
 {
     public partial class LearnTabView : Microsoft.Maui.Controls.ContentView
     {
-        private sealed partial class ij
+        private sealed partial class IndicatorItemTemplate
         {
             /// <summary>
             /// Builds one indicator item: a grid holding a single border, with three mutually
