@@ -7,9 +7,8 @@ public partial class ColorPickerDialog : global::Mopups.Pages.PopupPage, global:
 {
 	private static class SwatchBindingAccessors
 	{
-		private static (Color, bool) GetBackgroundColor(ColorSwatchItem x)
+		private static (Color, bool) GetBackgroundColor(ColorSwatchItem colorSwatchItem)
 		{
-			ColorSwatchItem colorSwatchItem = x;
 			if (colorSwatchItem != null)
 			{
 				return (colorSwatchItem.BackgroundColor, true);
@@ -19,27 +18,26 @@ public partial class ColorPickerDialog : global::Mopups.Pages.PopupPage, global:
 			return default((Color, bool));
 		}
 
-		private static void SetBackgroundColor(ColorSwatchItem x, Color v)
+		private static void SetBackgroundColor(ColorSwatchItem colorSwatchItem, Color color)
 		{
-			ColorSwatchItem colorSwatchItem = x;
 			// Setting on a null swatch is silently ignored.
 			if (colorSwatchItem != null)
 			{
-				colorSwatchItem.BackgroundColor = v;
+				colorSwatchItem.BackgroundColor = color;
 			}
 		}
 
-		private static object GetSource(ColorSwatchItem x)
+		private static object GetSource(ColorSwatchItem colorSwatchItem)
 		{
-			return x;
+			return colorSwatchItem;
 		}
 
 		/// <summary>
 		/// Always reports success, even for a null swatch.
 		/// </summary>
-		private static (ColorSwatchItem, bool) GetSelf(ColorSwatchItem c)
+		private static (ColorSwatchItem, bool) GetSelf(ColorSwatchItem colorSwatchItem)
 		{
-			return (c, true);
+			return (colorSwatchItem, true);
 		}
 	}
 }

@@ -258,15 +258,15 @@ public partial class CraftingProjectForQuilt : ContentPage, ITouchCanvasViewHand
         float zoomPaddingTotalInMm = zoomPaddingOnEachSideInMm * 2;
         float zoomPaddingTotalInDips = zoomPaddingTotalInMm / 25.4f * 160f;
         float zoomPaddingTotalInDipsInPixels = zoomPaddingTotalInDips * (float)currentDisplayScale;
-        float x = (zoomCanvasRectangle.Width * (float)currentDisplayScale - zoomPaddingTotalInDipsInPixels) / (float)zoomSelectedRectangle.Value.Width;
-        float y = (zoomCanvasRectangle.Height * (float)currentDisplayScale - zoomPaddingTotalInDipsInPixels) / (float)zoomSelectedRectangle.Value.Height;
-        float num = Math.Min(x, y);
-        this._viewModel.DrawMatrix = SKMatrix.CreateScale(num, num);
+        float x = (zoomCanvasRectangle.Width * (float)currentDisplayScale - zoomPaddingTotalInDipsInPixels) / zoomSelectedRectangle.Value.Width;
+        float y = (zoomCanvasRectangle.Height * (float)currentDisplayScale - zoomPaddingTotalInDipsInPixels) / zoomSelectedRectangle.Value.Height;
+        float zoomScale = Math.Min(x, y);
+        this._viewModel.DrawMatrix = SKMatrix.CreateScale(zoomScale, zoomScale);
         SKMatrix mappedMatrix = MapMatrix(this._viewModel.DrawMatrix);
         SKPoint skPoint = mappedMatrix.MapPoint(docCoordinateCentreX, docCoordinateCentreY);
-        float num2 = zoomCanvasRectangle.MidX * (float)currentDisplayScale;
-        float num3 = zoomCanvasRectangle.MidY * (float)currentDisplayScale;
-        this._viewModel.DrawMatrix = this._viewModel.DrawMatrix.PostConcat(SKMatrix.CreateTranslation(num2 - skPoint.X, num3 - skPoint.Y));
+        float centreXInPixels = zoomCanvasRectangle.MidX * (float)currentDisplayScale;
+        float centreYInPixels = zoomCanvasRectangle.MidY * (float)currentDisplayScale;
+        this._viewModel.DrawMatrix = this._viewModel.DrawMatrix.PostConcat(SKMatrix.CreateTranslation(centreXInPixels - skPoint.X, centreYInPixels - skPoint.Y));
         this.canvasView.InvalidateSurface();
     }
 

@@ -104,18 +104,18 @@ public partial class CraftingMachineCanvasPage: Microsoft.Maui.Controls.ContentP
     /// available height. For example, a top of 40 with a height of 200 ends at 240, which fits when
     /// heightAvailable is 300 and fails when it is 230.
     /// </summary>
-    private bool TryIfSubMenuFits(float oY_attempt,  ref AmalgamatedVertMenuMovementClass a)
+    private bool TryIfSubMenuFits(float oY_attempt,  ref SubMenuVerticalBounds bounds)
     {
         float YpositionAttempt = oY_attempt;
-        double YbottomAttempt = oY_attempt + a.heightOfSubMenu;
+        double YbottomAttempt = oY_attempt + bounds.heightOfSubMenu;
 
-        if(a.oyTopAfterNegMargin <= YpositionAttempt && YbottomAttempt <= a.heightAvailable) { return true; }
+        if(bounds.oyTopAfterNegMargin <= YpositionAttempt && YbottomAttempt <= bounds.heightAvailable) { return true; }
 
         return false; 
     }
 
 
-    private void moveVertSubMenu(double oXm, double oYm, ref AmalgamatedVertMenuMovementClass a)
+    private void moveVertSubMenu(double oXm, double oYm, ref SubMenuVerticalBounds bounds)
     {
         Thickness resultMargin = new Thickness(oXm, oYm, 0.0, 0.0);
         // The margin is assigned only when it differs, so an unchanged position causes no new
@@ -133,13 +133,13 @@ public partial class CraftingMachineCanvasPage: Microsoft.Maui.Controls.ContentP
     /// listed. The listed items keep their current state, since this never sets anything to true. A
     /// null source is skipped.
     /// </summary>
-    private static void SetToolbarButtonsActive(ref TestVariablesClass a)
+    private static void SetToolbarButtonsActive(ref ToolbarViewModelHolder holder)
     {
         string[] targetClassIDs = { "SelectionToggle", "MultipleSelect", "BoxSelect", "HelpButton" };
 
-        if (a.tvm.ToolbarItemSource != null)
+        if (holder.tvm.ToolbarItemSource != null)
         {
-            foreach (var model in a.tvm.ToolbarItemSource)
+            foreach (var model in holder.tvm.ToolbarItemSource)
             {
                 if (!targetClassIDs.Contains(model.ItemClassID))
                 {
@@ -148,9 +148,9 @@ public partial class CraftingMachineCanvasPage: Microsoft.Maui.Controls.ContentP
             }
         }
 
-        if (a.tvm.SelectionToolgroupItemSource != null)
+        if (holder.tvm.SelectionToolgroupItemSource != null)
         {
-            foreach (var model in a.tvm.SelectionToolgroupItemSource)
+            foreach (var model in holder.tvm.SelectionToolgroupItemSource)
             {
                 if (!targetClassIDs.Contains(model.ItemClassID))
                 {
@@ -159,9 +159,9 @@ public partial class CraftingMachineCanvasPage: Microsoft.Maui.Controls.ContentP
             }
         }
 
-        if (a.tvm.ClipboardToolgroupItemSource != null)
+        if (holder.tvm.ClipboardToolgroupItemSource != null)
         {
-            foreach (var model in a.tvm.ClipboardToolgroupItemSource)
+            foreach (var model in holder.tvm.ClipboardToolgroupItemSource)
             {
                 if (!targetClassIDs.Contains(model.ItemClassID))
                 {
@@ -170,9 +170,9 @@ public partial class CraftingMachineCanvasPage: Microsoft.Maui.Controls.ContentP
             }
         }
 
-        if (a.tvm.FinalToolgroupItemSource != null)
+        if (holder.tvm.FinalToolgroupItemSource != null)
         {
-            foreach (var model in a.tvm.FinalToolgroupItemSource)
+            foreach (var model in holder.tvm.FinalToolgroupItemSource)
             {
                 if (!targetClassIDs.Contains(model.ItemClassID))
                 {
@@ -182,9 +182,9 @@ public partial class CraftingMachineCanvasPage: Microsoft.Maui.Controls.ContentP
         }
 
 
-        if (a.tvm.TopLeftBarItemSource != null)
+        if (holder.tvm.TopLeftBarItemSource != null)
         {
-            foreach (var model in a.tvm.TopLeftBarItemSource)
+            foreach (var model in holder.tvm.TopLeftBarItemSource)
             {
                 if (!targetClassIDs.Contains(model.ItemClassID))
                 {
@@ -261,49 +261,43 @@ private bool ViewCheckForAreaLessThan0(CraftingMachineCanvasPage page)
     /// All three matrix builders pass the canvas pixel size and the view model's SVG canvas size to
     /// CalculateMatrix. They differ only in which holder supplies those sizes.
     /// </summary>
-    static SKMatrix GetViewMatrix(SKMatrix drawMatrix, ref ViewMatrixVariablesClass a)
+    static SKMatrix GetViewMatrix(SKMatrix drawMatrix, ref ViewMatrixSizes sizes)
     {
-        SKMatrix viewMatrix = CalculateMatrix(
-            a.cw,//canvasWidth,
-            a.ch,//canvasheight,
-            a.vm.SvgCanvasWidth,
-            a.vm.SvgCanvasHeight,
+        return CalculateMatrix(
+            sizes.cw,//canvasWidth,
+            sizes.ch,//canvasheight,
+            sizes.vm.SvgCanvasWidth,
+            sizes.vm.SvgCanvasHeight,
             drawMatrix);
-
-            return viewMatrix;
         
     }
 
-        static SKMatrix GetViewMatrixScale(SKMatrix drawMatrix, ref CalculateZCRclass a)
+        static SKMatrix GetViewMatrixScale(SKMatrix drawMatrix, ref ZoomCanvasRectangleSizes sizes)
     {
-            SKMatrix viewMatrixScale = CalculateMatrix(
-                a.cw,//canvasWidth,
-                a.ch,//canvasHeight,
-                a.vm.SvgCanvasWidth,
-                a.vm.SvgCanvasHeight,
+            return CalculateMatrix(
+                sizes.cw,//canvasWidth,
+                sizes.ch,//canvasHeight,
+                sizes.vm.SvgCanvasWidth,
+                sizes.vm.SvgCanvasHeight,
                 drawMatrix);
-
-        return viewMatrixScale;
 
     }
 
-    static SKMatrix CreateViewMatrix(SKMatrix drawMatrix, ref MakeScrollbarIfDesktopClass a)
+    static SKMatrix CreateViewMatrix(SKMatrix drawMatrix, ref ScrollbarCanvasSizes sizes)
     {
-            SKMatrix viewMatrix = CalculateMatrix(
-                a.canvasWidthInPixels,
-                a.canvasHeightInPixels,
-                a.vm.SvgCanvasWidth, 
-                a.vm.SvgCanvasHeight,
+            return CalculateMatrix(
+                sizes.canvasWidthInPixels,
+                sizes.canvasHeightInPixels,
+                sizes.vm.SvgCanvasWidth, 
+                sizes.vm.SvgCanvasHeight,
                 drawMatrix);
-
-        return viewMatrix;
 
     }
 
     // The values the helpers above take by reference.
-    private struct AmalgamatedVertMenuMovementClass { public double heightOfSubMenu, heightAvailable; public float oyTopAfterNegMargin; }
-    private struct TestVariablesClass { public CraftingMachineCanvasPageViewModel tvm; }
-    private struct ViewMatrixVariablesClass { public double cw, ch; public CraftingMachineCanvasPageViewModel vm; }
-    private struct CalculateZCRclass { public double cw, ch; public CraftingMachineCanvasPageViewModel vm; }
-    private struct MakeScrollbarIfDesktopClass { public double canvasWidthInPixels, canvasHeightInPixels; public CraftingMachineCanvasPageViewModel vm; }
+    private struct SubMenuVerticalBounds { public double heightOfSubMenu, heightAvailable; public float oyTopAfterNegMargin; }
+    private struct ToolbarViewModelHolder { public CraftingMachineCanvasPageViewModel tvm; }
+    private struct ViewMatrixSizes { public double cw, ch; public CraftingMachineCanvasPageViewModel vm; }
+    private struct ZoomCanvasRectangleSizes { public double cw, ch; public CraftingMachineCanvasPageViewModel vm; }
+    private struct ScrollbarCanvasSizes { public double canvasWidthInPixels, canvasHeightInPixels; public CraftingMachineCanvasPageViewModel vm; }
 }

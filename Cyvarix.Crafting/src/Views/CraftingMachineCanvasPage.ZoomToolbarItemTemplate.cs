@@ -3,7 +3,7 @@ namespace Cyvarix.Crafting.Views
 {
 	public partial class CraftingMachineCanvasPage : global::Microsoft.Maui.Controls.ContentPage
 	{
-		private sealed partial class avt
+		private sealed partial class ZoomToolbarItemTemplate
 		{
 			internal object LoadDataTemplate()
 			{
