@@ -88,7 +88,7 @@ namespace Cyvarix.Crafting.Cutter
             {
                 var currentLocalIP = ReachableDevices.FindCurrentDeviceIP();
 
-                var cancellationBool = new CollectCancellationBool() { b = false };
+                var cancellationBool = new CollectCancellationBool() { Cancelled = false };
                 foreach(var x in CollectReachableIps2(currentLocalIP, cancellationBool))
                 {
                     string ipToTest = x.ToString();
@@ -98,7 +98,7 @@ namespace Cyvarix.Crafting.Cutter
                     if (mac != "")
                     {
                         // Tells the scan workers not yet started to skip their connect attempt.
-                        cancellationBool.b = true;
+                        cancellationBool.Cancelled = true;
                         addresses.Add((ipToTest, mac));
                         break;
                     }
@@ -113,7 +113,7 @@ namespace Cyvarix.Crafting.Cutter
 
         public class CollectCancellationBool
         {
-            public bool b = false;
+            public bool Cancelled = false;
         }
 
         /// <summary>
@@ -125,9 +125,9 @@ namespace Cyvarix.Crafting.Cutter
 
             var tcpClient = new TcpClient() { ReceiveBufferSize = 16384 };
             var success = false;
-            var task1 = Task.Run(async () =>
+            var connectTask = Task.Run(async () =>
             {
-                if (cancellationBool?.b == true) return;
+                if (cancellationBool?.Cancelled == true) return;
 
                 await tcpClient.ConnectAsync(addr_tup.Item1, 8080); // this appears to time out after 2 seconds by itself
 
@@ -152,10 +152,10 @@ namespace Cyvarix.Crafting.Cutter
             // The connect keeps running after this timeout; only the result seen at this point
             // counts.
             var delay = Task.Delay(5000); // less than "MaximumSearchDuration", but more than 2xsocketConnectTimeout (to allow both to have a connection to complete)
-            await Task.WhenAny(task1, delay);
+            await Task.WhenAny(connectTask, delay);
 
 
-            if (task1.IsCompleted && success)
+            if (connectTask.IsCompleted && success)
             {
                 // connected!
                 return true;
@@ -212,7 +212,7 @@ namespace Cyvarix.Crafting.Cutter
                              {
                                  try
                                  {
-                                     if (cancellationBool?.b == true)
+                                     if (cancellationBool?.Cancelled == true)
                                      {
                                          // A skipped address must still produce an entry, or the
                                          // consumer would block on a missing item.
@@ -273,7 +273,7 @@ namespace Cyvarix.Crafting.Cutter
         {
             var tcpClient = new TcpClient() { ReceiveBufferSize = 16384 };
             var success = false;
-            var task1 = Task.Run(async () =>
+            var connectTask = Task.Run(async () =>
             {
                 IPAddress addr = IPAddress.Parse(host);
                 await tcpClient.ConnectAsync(addr, 8080); // this appears to time out after 2 seconds by itself
@@ -287,11 +287,11 @@ namespace Cyvarix.Crafting.Cutter
 
 
             var delay = Task.Delay(500);
-            await Task.WhenAny(task1, delay);
+            await Task.WhenAny(connectTask, delay);
 
             ConnectionTest result = new ConnectionTest();
             result.host = host;
-            if (task1.IsCompleted && success)
+            if (connectTask.IsCompleted && success)
             {
                 result.reachable = true;
                 return result;

@@ -579,9 +579,9 @@ namespace NetworkConnection
                 {
                    queryReceiveDataReply = await SendTextToNetworkStreamObtainReply(_nwStreamDataTransfer, queryReceiveDataCommand, _clientDataTransfer.ReceiveBufferSize) ?? "";
                 }
-                catch(System.IO.IOException s2)
+                catch(System.IO.IOException ex)
                 {
-                    s2.ToString();
+                    ex.ToString();
                     // If the stream fails, the timer is stopped and the count is asked for over a
                     // fresh short-lived connection. The timer is restarted only when that reply is
                     // valid, so a machine that does not answer ends the tracking.
@@ -890,9 +890,9 @@ namespace NetworkConnection
               return false;
             }
         }
-        catch (Exception s3)
+        catch (Exception ex)
            {
-              s3.ToString();
+              ex.ToString();
               _clientDataTransfer?.Close();
            }
               // true is returned once a connection was made, even if the machine refused the
@@ -927,15 +927,13 @@ namespace NetworkConnection
             var wifiConnector = Microsoft.Maui.Controls.Application.Current.Handler.MauiContext.Services.GetService<IWifiConnector>();
             // Unlike the helpers above, this one has no null check and throws if IWifiConnector is
             // not registered.
-            var networkSSIDs = await wifiConnector.GetAvailableNetworksAsync(true);
-            return networkSSIDs;
+            return await wifiConnector.GetAvailableNetworksAsync(true);
         }
 
         public async static Task<IEnumerable<string>> GetConnectedWiFiSSIDsAsync()
         {
             var wifiConnector = Microsoft.Maui.Controls.Application.Current.Handler.MauiContext.Services.GetService<IWifiConnector>();
-            var networkSSIDs = await wifiConnector.GetConnectedSSIDsAsync();
-            return networkSSIDs;
+            return await wifiConnector.GetConnectedSSIDsAsync();
         }
 
         public static string GetEscapedSSID(string ssid)

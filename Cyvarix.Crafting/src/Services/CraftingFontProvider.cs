@@ -136,13 +136,13 @@ namespace Cyvarix.Crafting.Services
                 canvas.DrawText(fontSample, new SKPoint(x, y), paint);
             }
 
-            var pixmap1 = bitmap.PeekPixels();
+            var pixmap = bitmap.PeekPixels();
 
-            var q1 = new SKPngEncoderOptions(SKPngEncoderFilterFlags.Sub, 1);
+            var pngOptions = new SKPngEncoderOptions(SKPngEncoderFilterFlags.Sub, 1);
             // The PNG is encoded once and the stream factory reopens those same bytes each time,
             // so the image can be read again after the bitmap is disposed.
-            var png2 = pixmap1.Encode(q1);
-            return ImageSource.FromStream(() => png2.AsStream());
+            var png = pixmap.Encode(pngOptions);
+            return ImageSource.FromStream(() => png.AsStream());
         }
 
         private static IEnumerable<CraftingFont> EnumerateSystemFonts(AlreadyEncounteredFonts alreadyEncountered, string fontSample)

@@ -64,8 +64,7 @@ namespace Cyvarix.Crafting.Services
             var currentLanguage = GetString2(i18n, keyName, hint, culture);
             try
             {
-                var str = ValidatingFormat(currentLanguage, formatArgs);
-                return str;
+                return ValidatingFormat(currentLanguage, formatArgs);
             }
             catch { }
 
@@ -74,8 +73,7 @@ namespace Cyvarix.Crafting.Services
             {
                 try
                 {
-                    var str2 = ValidatingFormat("!!! " + hint + " !!!", formatArgs);
-                    return str2;
+                    return ValidatingFormat("!!! " + hint + " !!!", formatArgs);
                 }
                 catch { }
             }

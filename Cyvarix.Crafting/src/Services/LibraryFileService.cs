@@ -38,8 +38,7 @@ namespace Cyvarix.Crafting.Services
             {
                 LibrarySearchRequest request = new LibrarySearchRequest();
                 request.PageNumber = pageIndexToLoad;
-                LibrarySearchResult result = await _libraryAPI.SearchDesigns(request);
-                return result;
+                return await _libraryAPI.SearchDesigns(request);
 
             }
             catch (Exception e)
@@ -54,8 +53,7 @@ namespace Cyvarix.Crafting.Services
                 LibrarySearchRequest request = new LibrarySearchRequest();
                 request.SearchQuery = searchQuery;
                 request.PageNumber = pageIndexToLoad;
-                LibrarySearchResult result = await _libraryAPI.SearchDesigns(request);
-                return result;
+                return await _libraryAPI.SearchDesigns(request);
             }
             catch (Exception e)
             {
@@ -72,8 +70,7 @@ namespace Cyvarix.Crafting.Services
             {
                 LibrarySearchRequest request = new LibrarySearchRequest();
                 request.ShowFavouritesOnly = true;
-                LibrarySearchResult result = await _libraryAPI.SearchDesigns(request);
-                return result;
+                return await _libraryAPI.SearchDesigns(request);
 
             }
             catch (Exception e)
@@ -87,8 +84,7 @@ namespace Cyvarix.Crafting.Services
             {
                 LibrarySearchRequest request = new LibrarySearchRequest();
                 request.ShowPurchasedOnly = true;
-                LibrarySearchResult result = await _libraryAPI.SearchDesigns(request);
-                return result;
+                return await _libraryAPI.SearchDesigns(request);
 
             }
             catch (Exception e)
@@ -139,8 +135,7 @@ namespace Cyvarix.Crafting.Services
                 request.SearchQuery = searchQuery;
                 request.Categories = categoryFilterIds;
                 request.PageNumber = pageIndex;
-                LibrarySearchResult result = await _libraryAPI.SearchDesigns(request);
-                return result;
+                return await _libraryAPI.SearchDesigns(request);
 
             }
             catch (Exception e)

@@ -20,8 +20,7 @@ namespace Cyvarix.Crafting.Services
             try
             {
                 await _libraryAPI.InitializeAsync();
-                FontsResult result = await _libraryAPI.GetAllFonts(true);
-                return result;
+                return await _libraryAPI.GetAllFonts(true);
             }
             catch (Exception e)
             {

@@ -147,8 +147,7 @@ namespace Cyvarix.Crafting.ViewModels
             if (helpViewID is HelpView.ID)
             {
                 HelpView.ID sid = (HelpView.ID)helpViewID;
-                string sid2 = sid.ToString();
-                await OnHelpWithString(sid2);
+                await OnHelpWithString(sid.ToString());
                 IsInHelpMode = false;
                 return;
             }

@@ -317,8 +317,7 @@ namespace Cyvarix.Crafting.ViewModels
 			DisplayInfo screenInfo = DeviceDisplay.MainDisplayInfo;
 			// Divides by the main display's density, e.g. 1080 px at density 2.75 gives 392 after
 			// truncation toward zero.
-			int dp = (int)((float)pixelValue / screenInfo.Density);
-			return dp;
+			return (int)(pixelValue / screenInfo.Density);
 		}
 
 		public void TriggerAppSettingsViewEvent()

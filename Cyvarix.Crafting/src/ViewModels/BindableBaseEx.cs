@@ -126,13 +126,13 @@ namespace Cyvarix.Crafting.ViewModels
 				string sid = helpViewId.ToString();
 				// Help mode is cleared only after the popup call completes; any other argument
 				// type leaves it on.
-				await nav(sid);
+				await ShowHelpPopup(sid);
 				IsInHelpMode = false;
 			}
 
 			if (helpViewID is string stringID)
 			{
-				await nav(stringID);
+				await ShowHelpPopup(stringID);
 				IsInHelpMode = false;
 			}
 		}
@@ -142,7 +142,7 @@ namespace Cyvarix.Crafting.ViewModels
 
 		}
 
-		private async Task nav(string sid)
+		private async Task ShowHelpPopup(string sid)
 		{
 			// This reserved id toggles help mode instead of opening a popup, and then OnHelp sets
 			// help mode to false straight after.

@@ -109,18 +109,18 @@ namespace Cyvarix.Crafting.ViewModels
 			if (helpViewID is HelpView.ID helpViewId)
 			{
 				string sid = helpViewId.ToString();
-				await nav(sid);
+				await ShowHelpPopup(sid);
 				IsInHelpMode = false;
 			}
 
 			if (helpViewID is string stringID)
 			{
-				await nav(stringID);
+				await ShowHelpPopup(stringID);
 				IsInHelpMode = false;
 			}
 		}
 
-		private async Task nav(string sid)
+		private async Task ShowHelpPopup(string sid)
 		{
 			if (sid?.Equals("not_a_helpid_toggle_help_mode") == true)
 			{

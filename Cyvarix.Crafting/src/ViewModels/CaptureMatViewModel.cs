@@ -557,8 +557,7 @@ namespace Cyvarix.Crafting.ViewModels
             // line reaches that image.
             document.Elements.First().IsSelected = true;
             document.SetSelectedImageElementsType(CraftingDocumentNS.CraftingUsage.guide);
-            var saveCCMString = document.SaveCCM(false);
-            return saveCCMString;
+            return document.SaveCCM(false);
 
         }
 

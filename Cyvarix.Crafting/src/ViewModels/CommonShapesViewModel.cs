@@ -470,13 +470,13 @@ namespace Cyvarix.Crafting.ViewModels
             // Apply the final matrix to the element
             selectedSvgElement.TransformElement(rotationMatrix);
 
-            var roi = selectedSvgElement?.getElementWidth();
-            var roi1 = selectedSvgElement?.getElementHeight();
+            var width = selectedSvgElement?.getElementWidth();
+            var height = selectedSvgElement?.getElementHeight();
 
             // Both sizes are read after the transform, because rotation changes the bounding box.
             // A 200 x 100 rectangle turned 90 degrees reports 100 x 200.
-            UpdateSizeClone(roi.Value, roi1.Value);
-            UpdateSize(roi.Value, roi1.Value);
+            UpdateSizeClone(width.Value, height.Value);
+            UpdateSize(width.Value, height.Value);
         }
 
 
@@ -557,10 +557,10 @@ namespace Cyvarix.Crafting.ViewModels
                         !svgElement.Parent.IsGroupType())
                     {
                         AdjustDimensionProportionally(svgElement, selectedWidth, false);
-                        var roi = svgElement?.getElementWidth();
-                        var roi1 = svgElement?.getElementHeight();
+                        var width = svgElement?.getElementWidth();
+                        var height = svgElement?.getElementHeight();
 
-                        UpdateSizeClone(roi.Value, roi1.Value);
+                        UpdateSizeClone(width.Value, height.Value);
                     }
 
                 SelectedSvgElementCounter++;
@@ -584,10 +584,10 @@ namespace Cyvarix.Crafting.ViewModels
                         AdjustElementSize(svgElement, ElementWidth, false);
                         AdjustElementSize(svgElement, ElementHeight, true);
 
-                        var roi = svgElement?.getElementWidth();
-                        var roi1 = svgElement?.getElementHeight();
+                        var width = svgElement?.getElementWidth();
+                        var height = svgElement?.getElementHeight();
 
-                        UpdateSizeClone(roi.Value, roi1.Value);
+                        UpdateSizeClone(width.Value, height.Value);
                     }
 
                 if (IsBorderAvailable || IsSeamAllowanceAvailable)
@@ -620,10 +620,10 @@ namespace Cyvarix.Crafting.ViewModels
                     if (svgElement.Parent == null || !svgElement.Parent.IsGroupType()) 
                     {
                         AdjustDimensionProportionally(svgElement, selectedHeight, true);
-                        var roi = svgElement?.getElementWidth();
-                        var roi1 = svgElement?.getElementHeight();
+                        var width = svgElement?.getElementWidth();
+                        var height = svgElement?.getElementHeight();
 
-                        UpdateSizeClone(roi.Value, roi1.Value);
+                        UpdateSizeClone(width.Value, height.Value);
                     }
 
                 SelectedSvgElementCounter++;
@@ -643,10 +643,10 @@ namespace Cyvarix.Crafting.ViewModels
                         AdjustElementSize(svgElement, ElementWidth, false);
                         AdjustElementSize(svgElement, ElementHeight, true);
 
-                        var roi = svgElement?.getElementWidth();
-                        var roi1 = svgElement?.getElementHeight();
+                        var width = svgElement?.getElementWidth();
+                        var height = svgElement?.getElementHeight();
 
-                        UpdateSizeClone(roi.Value, roi1.Value);
+                        UpdateSizeClone(width.Value, height.Value);
                     }
 
                 if (IsBorderAvailable || IsSeamAllowanceAvailable)

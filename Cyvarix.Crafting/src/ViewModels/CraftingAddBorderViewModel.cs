@@ -263,8 +263,7 @@ public class CraftingAddBorderViewModel: ViewModelBase
         if (helpViewID is HelpView.ID id)
         {
             // The enum name is used as the help topic id string.
-            var sid3 = id.ToString();
-            await ShowHelpButtonModal(sid3);
+            await ShowHelpButtonModal(id.ToString());
             // Exit current mode (we are here only when help mode was on) automatically after each OnHelp call
             IsInHelpMode = false;
         }

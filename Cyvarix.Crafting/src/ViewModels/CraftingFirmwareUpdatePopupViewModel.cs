@@ -313,11 +313,11 @@ namespace Cyvarix.Crafting.ViewModels
                 if (kvp.Value != null)
                 {
                     FirmwareLanguages = new List<String>();
-                    foreach (var item1 in kvp.Value.Split(','))
+                    foreach (var language in kvp.Value.Split(','))
                     {
-                        if (item1 != "")
+                        if (language != "")
                         {
-                            FirmwareLanguages.Add(item1.Trim());
+                            FirmwareLanguages.Add(language.Trim());
                         }
                     }
                 }

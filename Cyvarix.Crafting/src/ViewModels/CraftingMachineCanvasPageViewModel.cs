@@ -153,7 +153,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     float _selectedElementWidth;
 
     internal Views.CraftingMachineCanvasPage? _canvasPage;
-    private Dictionary<string, object> params1;
+    private Dictionary<string, object> _navigationParameters;
 
     bool _isBusy;
     private readonly IVault2API _vault2API;
@@ -278,11 +278,11 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         // "Card" becomes "Card (Windows)"; the file service adds the crafting extension.
         var appSuffix = Microsoft.Maui.Devices.DeviceInfo.Platform.Equals(Microsoft.Maui.Devices.DevicePlatform.WinUI) ? " (Windows)" : string.Empty;
         var newFileName = $"{fileName}{appSuffix}";
-        var appFileService = ((Microsoft.Maui.Controls.Element)Microsoft.Maui.Controls.Application.Current).Handler.MauiContext.Services.GetService<IAppFileService>();
+        var appFileService = Microsoft.Maui.Controls.Application.Current.Handler.MauiContext.Services.GetService<IAppFileService>();
         // SaveCCM(true) returns the serialized document that is handed to the picker save; the
         // picker returns null parts when the user cancels.
-        var saveCraftingfilepath = CraftingDocument.SaveCCM(true);
-        var result = await appFileService.SaveFile(System.Text.Encoding.UTF8.GetBytes(saveCraftingfilepath), newFileName, "CCM File", new List<string> { ".ccm" });
+        var ccm = CraftingDocument.SaveCCM(true);
+        var result = await appFileService.SaveFile(System.Text.Encoding.UTF8.GetBytes(ccm), newFileName, "CCM File", new List<string> { ".ccm" });
         return result?.FilePath is { } path ? (Path.GetFileName(path), Path.GetDirectoryName(path)) : (null, null);
     }
     /// <summary>
@@ -361,7 +361,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         // PreviousName so the old file can be replaced under the new name.
         if (!IsSavedFile)
         {
-            var appFileService = ((Microsoft.Maui.Controls.Element)Microsoft.Maui.Controls.Application.Current).Handler.MauiContext.Services.GetService<IAppFileService>();
+            var appFileService = Microsoft.Maui.Controls.Application.Current.Handler.MauiContext.Services.GetService<IAppFileService>();
             var result = await appFileService.SaveFile(FolderPath, ProjectName, "");
 
             // Any status other than Saved stops the rename before UpdateFile, so the project ID
@@ -373,7 +373,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         }
         else
         {
-            var appFileService = ((Microsoft.Maui.Controls.Element)Microsoft.Maui.Controls.Application.Current).Handler.MauiContext.Services.GetService<IAppFileService>();
+            var appFileService = Microsoft.Maui.Controls.Application.Current.Handler.MauiContext.Services.GetService<IAppFileService>();
             var result = await appFileService.SaveFile(FolderPath, ProjectName, PreviousName);
             if (result != Services.FileSaveStatus.Success)
             {
@@ -480,8 +480,8 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     {
         // The written file is checked first; on failure the error dialog is shown and the recent
         // files store is left unchanged.
-        var suffix = CraftingDocument.SaveCCM(false);
-        if (await ((Microsoft.Maui.Controls.Element)Microsoft.Maui.Controls.Application.Current).Handler.MauiContext.Services.GetService<IAppFileService>().SaveFile(suffix, FolderPath, ProjectName, ".ccm") == Services.FileSaveStatus.Failed)
+        var ccm = CraftingDocument.SaveCCM(false);
+        if (await Microsoft.Maui.Controls.Application.Current.Handler.MauiContext.Services.GetService<IAppFileService>().SaveFile(ccm, FolderPath, ProjectName, ".ccm") == Services.FileSaveStatus.Failed)
         {
             await SaveError();
             IsSaving = false;
@@ -895,8 +895,6 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     #region Show hide actions for top menu.  
     public void OnHideSelected()
     {
-        // The selection is read before the change takes place.
-        var SelectedObject = CraftingDocument.SelectedObjectsAndGroups;
         var undo = CraftingDocument.MakeAddPreUndoFunction();
         var pre = CraftingDocument.CloneElementsBeforeMutation();
         if (!CraftingDocument.Hide())
@@ -914,7 +912,6 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     public void OnShowAll()
     {
-        var SelectedObject = CraftingDocument.SelectedObjectsAndGroups;
         var undo = CraftingDocument.MakeAddPreUndoFunction();
         var pre = CraftingDocument.CloneElementsBeforeMutation();
 
@@ -933,7 +930,6 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     public void OnLockSelected()
     {
-        var SelectedObject = CraftingDocument.SelectedObjectsAndGroups;
         var undo = CraftingDocument.MakeAddPreUndoFunction();
         var pre = CraftingDocument.CloneElementsBeforeMutation();
 
@@ -952,7 +948,6 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     public void OnUnlockAll()
     {
-        var SelectedObject = CraftingDocument.SelectedObjectsAndGroups;
         var undo = CraftingDocument.MakeAddPreUndoFunction();
         var pre = CraftingDocument.CloneElementsBeforeMutation();
 

@@ -321,7 +321,6 @@ public class CraftingMachineInformationPopupViewModel : ViewModelPopupBase
         // Loading starts before the popup is pushed and is not awaited, so the popup first shows
         // the waiting message.
         InitializeAsync(optionalProperties);
-        var labels = await PreBakedMopupService.GetInstance().PushAsync<CraftingMachineInformationPopupViewModel, TPopupPage, Dictionary<string, object>>(this);
-        return labels;
+        return await PreBakedMopupService.GetInstance().PushAsync<CraftingMachineInformationPopupViewModel, TPopupPage, Dictionary<string, object>>(this);
     }
 }

@@ -1469,8 +1469,8 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
         var originalParameters = _navigationService.GetParameters();
         if (originalParameters.ContainsKey("OriginalCraftingDocument"))
         {
-            var obj = originalParameters.GetValue<List<ICraftingDocument>>("OriginalCraftingDocument");
-            CraftingDocumentsFromQuilting = new ObservableCollection<ICraftingDocument>(obj);
+            var originalDocuments = originalParameters.GetValue<List<ICraftingDocument>>("OriginalCraftingDocument");
+            CraftingDocumentsFromQuilting = new ObservableCollection<ICraftingDocument>(originalDocuments);
         }
 
         if (CraftingDocumentsFromQuilting != null)
@@ -2153,11 +2153,11 @@ public class CraftingProjectForQuiltViewModel : ViewModelBase, IZoomToolBarViewM
         if (versionString.StartsWith("V"))
             versionString = versionString.Substring(1);
         if (decimal.TryParse(versionString, System.Globalization.NumberStyles.Any,
-                System.Globalization.CultureInfo.InvariantCulture, out var result) &&
+                System.Globalization.CultureInfo.InvariantCulture, out var versionNumber) &&
             decimal.TryParse(compareVersionString, System.Globalization.NumberStyles.Any,
-                System.Globalization.CultureInfo.InvariantCulture, out var result2))
+                System.Globalization.CultureInfo.InvariantCulture, out var compareNumber))
         {
-            return result > result2;
+            return versionNumber > compareNumber;
         }
         return false;
     }

@@ -449,11 +449,11 @@ namespace Cyvarix.Crafting.ViewModels
         /// </summary>
         private List<CraftingDocumentNS.ICraftingDocument> CreateDocumentForTypeRearrange(EDocumentType dt,List<CraftingDocumentNS.ICraftingDocumentElement> elementsToRemove)
         {
-            var flag = true;
+            var morePasses = true;
             var newDocuments = new List<CraftingDocumentNS.ICraftingDocument>();
 
             var count = 0;
-            while (flag)
+            while (morePasses)
             {
 
                 // Settings are reread on every pass; the loop runs synchronously.
@@ -510,7 +510,7 @@ namespace Cyvarix.Crafting.ViewModels
                 {
                     newDocuments = new List<CraftingDocumentNS.ICraftingDocument>();
                     newDocuments.Add(CreateDocumentForType(dt));
-                    flag = false;
+                    morePasses = false;
                     return newDocuments;
                 }
                 newDocument.WeldAttachedPathsOfType(CraftingDocumentNS.CraftingPathType.cut);
@@ -547,7 +547,7 @@ namespace Cyvarix.Crafting.ViewModels
                 // The document from the finishing pass is not added to the result.
                 if (newDocument.IsSplitFinished())
                 {
-                    flag = false;
+                    morePasses = false;
                     return newDocuments;
                 }
                 IsInProgress = false;
@@ -2839,8 +2839,7 @@ namespace Cyvarix.Crafting.ViewModels
         /// </summary>
         public bool IsBoundryRectangleRequired()
         {
-            var isRectReq = SelectedCraftingMat.Text == _i18n.GetString2(LanguageKeys.crafting_project_mat_12_inch_by_24_inch_landscape, "12\" x 24\" Landscape") || SelectedCraftingMat.Text == _i18n.GetString2(LanguageKeys.crafting_project_mat_24_inch_by_12_inch_portrait, "24\" x 12\" Portrait");
-            return isRectReq;
+            return SelectedCraftingMat.Text == _i18n.GetString2(LanguageKeys.crafting_project_mat_12_inch_by_24_inch_landscape, "12\" x 24\" Landscape") || SelectedCraftingMat.Text == _i18n.GetString2(LanguageKeys.crafting_project_mat_24_inch_by_12_inch_portrait, "24\" x 12\" Portrait");
         }
 
         /// <summary>
@@ -2849,8 +2848,7 @@ namespace Cyvarix.Crafting.ViewModels
         /// </summary>
         public bool IsMatlessMaterial()
         {
-            var isRectReq = SelectedCraftingMat.Text == _i18n.GetString2(LanguageKeys.crafting_project_mat_no_cutting_mat, "No Cutting Mat");
-            return isRectReq;
+            return SelectedCraftingMat.Text == _i18n.GetString2(LanguageKeys.crafting_project_mat_no_cutting_mat, "No Cutting Mat");
         }
 
         /// <summary>

@@ -796,21 +796,21 @@ namespace Cyvarix.Crafting.ViewModels
             {
                 ID id = (ID)helpViewID;
                 string sid = id.ToString();
-                await gma(sid); 
+                await GenerateAndShowModal(sid); 
                 IsInHelpMode = false;
             }
             else if (helpViewID is string sid2)
             {
-                await gma(sid2);
+                await GenerateAndShowModal(sid2);
                 IsInHelpMode = false;
             }
         }
 
-        private async Task gma(string sid3) //generate and show modal
+        private async Task GenerateAndShowModal(string helpId)
         {
             // This id is a control value, not a help page. It toggles help mode instead of opening
             // a popup.
-            if (sid3 == "not_a_helpid_toggle_help_mode")
+            if (helpId == "not_a_helpid_toggle_help_mode")
             {
                 OnToggleHelpMode();
                 return;
@@ -821,7 +821,7 @@ namespace Cyvarix.Crafting.ViewModels
                 // help page never breaks the dialog.
                 await HelpButtonPopupViewModel.GenerateVM(Application.Current.Handler.MauiContext.Services.GetService<IPreferences>()).GeneratePopup(new Dictionary<string, object>
                 {
-                    { HelpButtonDialogViewModel.IdUrlKey, sid3 }
+                    { HelpButtonDialogViewModel.IdUrlKey, helpId }
                 });
             }
             catch

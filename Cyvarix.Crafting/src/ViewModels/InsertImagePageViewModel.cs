@@ -238,7 +238,7 @@ namespace Cyvarix.Crafting.ViewModels
         /// <summary>
         /// The default choice maps to 72 DPI, and the other choice maps to 96 DPI.
         /// </summary>
-        private static int DPIforSVGFromBool(bool isSelectedDefaultDpi) => isSelectedDefaultDpi ? 72 : 96;
+        private static int DPIforSVGFromBool(bool isSelectedDefaultDpi) => isSelectedDefaultDpi ? PreferencesDpiExtensions.DefaultDPIforSVG : 96;
 
         private void SetupRadioButtonDPISelected()
         {
@@ -252,7 +252,7 @@ namespace Cyvarix.Crafting.ViewModels
             else
             {
                 var dpiAsInt = _preferences.GetDPIforSVGOrDefault();
-                IsSelectedDefaultDpi = dpiAsInt == 72;
+                IsSelectedDefaultDpi = dpiAsInt == PreferencesDpiExtensions.DefaultDPIforSVG;
             }
         }
 

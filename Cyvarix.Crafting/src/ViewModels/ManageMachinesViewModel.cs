@@ -640,8 +640,7 @@ namespace Cyvarix.Crafting.ViewModels
             {
                 case HelpView.ID id:
                     {
-                        var t = id.ToString();
-                        await ShowHelp(t);
+                        await ShowHelp(id.ToString());
                         IsInHelpMode = false;
                         break;
                     }

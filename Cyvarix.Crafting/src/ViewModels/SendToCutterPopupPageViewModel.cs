@@ -2671,14 +2671,12 @@ private void CloseBladeErrorAlert()
 		else
 		{
 			// TestCut popup is not re-filled over visits, so create new instance, then call GeneratePopup to show
-			var param1 = new Dictionary<string, object>();
-			var popup1Result = await TestCutPopUpViewModel.GenerateVM().GeneratePopup(param1);
-			if (popup1Result != null)
+			var popupParams = new Dictionary<string, object>();
+			var popupResult = await TestCutPopUpViewModel.GenerateVM().GeneratePopup(popupParams);
+			if (popupResult != null)
 			{
-				var popup1ResultBang = popup1Result;
-
-				if (popup1ResultBang != null &&
-				    popup1ResultBang.TryGetValue("SelectedCell", out string? selectedCell))
+				if (popupResult != null &&
+				    popupResult.TryGetValue("SelectedCell", out string? selectedCell))
 				{
 					await ApplyTestCut(selectedCell);
 				}

@@ -140,7 +140,7 @@ public partial class SewnetHomePageViewModel : ViewModelBase, INavigationParamet
             {
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
-                    var navParams = new Dictionary<string, object> { { "KEY_CAPTURE", (object)_requesterId } };
+                    var navParams = new Dictionary<string, object> { { "KEY_CAPTURE", _requesterId } };
                     await _navigationService.NavigateAsync(nameof(CaptureAlertPopup), navParams);
                 });
             });
@@ -363,8 +363,7 @@ public partial class SewnetHomePageViewModel : ViewModelBase, INavigationParamet
     public static int PixelsToDp (float pixelValue)
     {
         var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
-        int dp = (int)(pixelValue / mainDisplayInfo.Density);
-        return dp;
+        return (int)(pixelValue / mainDisplayInfo.Density);
     }
 
     /// <summary>

@@ -79,9 +79,9 @@ public partial class UpgradePopupPageViewModel : ViewModelBase
         }
         // The bytes are buffered once so every Stream request gets a fresh MemoryStream. A single
         // stream could not be re-read once consumed.
-        var stream2 = new MemoryStream();
-        stream.CopyTo(stream2);
-        byte[] json = stream2.ToArray();
+        var buffer = new MemoryStream();
+        stream.CopyTo(buffer);
+        byte[] json = buffer.ToArray();
         return new SKStreamLottieImageSource() { Stream = (cancellationToken) => { return Task.FromResult((Stream)new MemoryStream(json)); } };
     }
 

@@ -38,7 +38,7 @@ public class HelpButtonDialogViewModel : ObservableObject, INavigationParameterR
     /// Root of every help address. DownloadQAService.DownloadQA picks between the two roots each
     /// time this is called, not once at start-up.
     /// </summary>
-    internal static string jsh() => DownloadQAService.DownloadQA ?
+    internal static string HelpRootUrl() => DownloadQAService.DownloadQA ?
        "https://softwarehelp.example/qa/App" : "https://softwarehelp.example/App";
 
     public HelpButtonDialogViewModel(INavigationService navigation, IPreferences preferences)
@@ -68,11 +68,11 @@ public class HelpButtonDialogViewModel : ObservableObject, INavigationParameterR
         if (parameters.TryGetValue<string>(IdUrlKey, out var idUrl) && idUrl != null)
         {
             // With id "abc" and culture "fr" this gives ".../App/?id=abc&lang=fr".
-            WebViewSource = $"{jsh()}/?id={idUrl}&lang={LangCode}";
+            WebViewSource = $"{HelpRootUrl()}/?id={idUrl}&lang={LangCode}";
         }
         if (parameters.TryGetValue<string>(HtmlUrlKey, out var htmlUrl) && htmlUrl != null)
         {
-            WebViewSource = $"{jsh()}/{htmlUrl}.html";
+            WebViewSource = $"{HelpRootUrl()}/{htmlUrl}.html";
         }
 
     }

@@ -681,7 +681,7 @@ namespace Cyvarix.Crafting.ViewModels.VaultLibrary
 
 		private void StartSynchronizationTimer()
 		{
-			double time = 30000;
+			double time = ConstraintKeys.VaultSynchronizationTime;
 			Device.StartTimer(TimeSpan.FromMilliseconds(time), () =>
 			{
 				MainThread.BeginInvokeOnMainThread(async () =>

@@ -169,7 +169,7 @@ namespace Cyvarix.Crafting.ViewModels
                 {"MachineGetter", machineGetter},
             };
 
-            var rtnValues = await CraftingMachineInformationPopupViewModel.GenerateVM().GeneratePopup(popupParams);
+            await CraftingMachineInformationPopupViewModel.GenerateVM().GeneratePopup(popupParams);
         }
 
         public async void CloseFirmwarePopupActions((AppEnums.FirmwarePopupOtions Option, Dictionary<string, object> Parameters) actionParams)
@@ -349,10 +349,10 @@ namespace Cyvarix.Crafting.ViewModels
 
         private void CleanupMultiply()
         {
-            HorizontalRepeats = 1;
-            HorizontalSize = 25.4f;
-            VerticalRepeats = 1;
-            VerticalSize = 25.4f;
+            HorizontalRepeats = DefaultHorizontalRepeats;
+            HorizontalSize = DefaultHorizontalSize;
+            VerticalRepeats = DefaultVerticalRepeats;
+            VerticalSize = DefaultVerticalSize;
             FillMatSelected = true;
             BalanceItems = 0;
             HorizontalMirrorOn = false;

@@ -67,9 +67,9 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         string fileName
     )
     {
-        var cCMFile = CraftingDocument.SaveCCM();
+        var ccm = CraftingDocument.SaveCCM();
 
-        var bytes = Encoding.UTF8.GetBytes(cCMFile);
+        var bytes = Encoding.UTF8.GetBytes(ccm);
 
         var result = await ((IAppFileService)
                 Application.Current.Handler.MauiContext.Services.GetService(
@@ -96,7 +96,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         {
             var canvasWidth = SvgCanvasWidth;
             var canvasHeight = SvgCanvasHeight;
-            var parameters = params1;
+            var parameters = _navigationParameters;
 
             if (parameters.ContainsKey("SetNewProjectName"))
             {
@@ -141,7 +141,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             SvgElementCounter++;
             SelectedSvgElementCounter++;
             InitializeFinish();
-            params1.Remove("NewProjectSize");
+            _navigationParameters.Remove("NewProjectSize");
         }
         catch (Exception)
         {

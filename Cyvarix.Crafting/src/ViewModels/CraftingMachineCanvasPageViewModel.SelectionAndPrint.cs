@@ -177,8 +177,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     private void SetSelectedElement(ICraftingDocumentElement? elementOrNull, bool isMultipleSelection)
     {
-        var eon = elementOrNull;
-        if (CraftingDocument.SetSelectedElement(eon, isMultipleSelection)) SelectedSvgElementCounter += 1;
+        if (CraftingDocument.SetSelectedElement(elementOrNull, isMultipleSelection)) SelectedSvgElementCounter += 1;
     }
 
     private void OnSelectItemCommand(object svgElement)
@@ -516,12 +515,12 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             path.LineTo(p1);
             path.LineTo(p2);
             path.Close();
-            var paint2 = new SKPaint()
+            var fillPaint = new SKPaint()
             {
                 Style = SKPaintStyle.Fill,
                 Color = SKColors.Black,
             };
-            canvas.DrawPath(path, paint2);
+            canvas.DrawPath(path, fillPaint);
         }
 
         // TopRightCorner

@@ -324,10 +324,10 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             if (selectionToggleItem != null)
                 selectionToggleItem.IsActive = IsMultipleSelection;
 
-            var selectionToggleItem2 = SelectionToolgroupItemSource?
+            var multipleSelectItem = SelectionToolgroupItemSource?
                 .FirstOrDefault(x => x.ItemClassID == MenuBtn_MultipleSelect);
-            if (selectionToggleItem2 != null)
-                selectionToggleItem2.IsActive = IsMultipleSelection;
+            if (multipleSelectItem != null)
+                multipleSelectItem.IsActive = IsMultipleSelection;
 
             Update_PopulateFilmstrip_SaveCCM();
 
@@ -680,7 +680,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     private void UpdateCuttableElements()
     {
-        var hasSelection = false;
+        var hasCuttableElements = false;
 
         var cuttableElements = CraftingDocument?
             .Elements.Where(x => x is ICraftingElementLeaf)
@@ -689,12 +689,12 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
         if (cuttableElements.Any())
         {
-            hasSelection = true;
+            hasCuttableElements = true;
         }
 
         // Sending is allowed only when at least one leaf element is marked for cutting and no grid
         // element lies outside.
-        StartButtonEnabled = hasSelection && !IsGridElementOutside;
+        StartButtonEnabled = hasCuttableElements && !IsGridElementOutside;
         OnPropertyChanged(nameof(CanSendtoMachine));
     }
 

@@ -98,7 +98,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     // This value is persisted
     public int HorizontalRepeats
     {
-        get => _preferences.Get(nameof(HorizontalRepeats), 1);
+        get => _preferences.Get(nameof(HorizontalRepeats), DefaultHorizontalRepeats);
         set
         {
             // Set the property in the csv document
@@ -124,7 +124,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     // This value is persisted
     public int VerticalRepeats
     {
-        get => _preferences.Get(nameof(VerticalRepeats), 1);
+        get => _preferences.Get(nameof(VerticalRepeats), DefaultVerticalRepeats);
         set
         {
             // Set the property in the csv document
@@ -149,7 +149,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     // This value is persisted
     public float HorizontalSize
     {
-        get => _preferences.Get(nameof(HorizontalSize), 25.4f);
+        get => _preferences.Get(nameof(HorizontalSize), DefaultHorizontalSize);
         set
         {
             // Set the property in the csv document
@@ -174,7 +174,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     // This value is persisted
     public float VerticalSize
     {
-        get => _preferences.Get(nameof(VerticalSize), 25.4f);
+        get => _preferences.Get(nameof(VerticalSize), DefaultVerticalSize);
         set
         {
             // Set the property in the csv document

@@ -673,7 +673,6 @@ namespace Cyvarix.Crafting.ViewModels
 
         void StartPathThicknessChangedTimer()
         {
-            var timer = _delayPathThicknessChangedTimer;
         }
 
         /// <summary>

@@ -78,7 +78,6 @@ INavigationParameterReceiver, INavigatedFrom, IMultiplyPanelPageViewModel
             var zoomItems = ZoomToolbarItemSource.Where(x => touchModeByItemClassID.ContainsKey(x.ItemClassID));
             foreach (var item in zoomItems)
             {
-                var expectedTouchMode = touchModeByItemClassID[item.ItemClassID];
                 // Only items mapped to pan are cleared. Zoom-to-rectangle and box-select keep
                 // their state.
                 item.IsActive = false;
@@ -90,7 +89,6 @@ INavigationParameterReceiver, INavigatedFrom, IMultiplyPanelPageViewModel
                 var selectionItems = SelectionToolgroupItemSource.Where(x => touchModeByItemClassID.ContainsKey(x.ItemClassID));
                 foreach (var item in selectionItems)
                 {
-                    var expectedTouchMode = touchModeByItemClassID[item.ItemClassID];
                     item.IsActive = false;
                 }
             }

@@ -286,8 +286,7 @@ public partial class CraftingMachineCanvasPageViewModel :
     {
         // Undo and redo come straight from the manager. Paste depends on _recentFiles and not on
         // the selection, so it can be enabled while nothing is selected.
-        Dictionary<AppMenuItem, bool> dict =
-        new Dictionary<AppMenuItem, bool>()
+        return new Dictionary<AppMenuItem, bool>()
         {
             {AppMenuItem.Undo, UndoIsAvailable},
             {AppMenuItem.Redo, RedoIsAvailable},
@@ -297,8 +296,6 @@ public partial class CraftingMachineCanvasPageViewModel :
             {AppMenuItem.Duplicate, HasSelection},
             {AppMenuItem.Delete, HasSelection},
         };
-
-        return dict;
     }
 
     // Get Object available items state
@@ -308,8 +305,7 @@ public partial class CraftingMachineCanvasPageViewModel :
         // These results are computed once and then shared by several entries.
         var isWeldable = CraftingDocument.CanWeldSelectedPaths();
         var isAlignable = CraftingDocument.CanAlign();
-        Dictionary<AppMenuItem, bool> dict =
-        new Dictionary<AppMenuItem, bool>()
+        return new Dictionary<AppMenuItem, bool>()
         {
             {AppMenuItem.Group, CanGroup},
             {AppMenuItem.Ungroup, CanUngroup},
@@ -334,23 +330,18 @@ public partial class CraftingMachineCanvasPageViewModel :
             {AppMenuItem.BreakOutHoles, IsBreakOutHolesAvailable},
             {AppMenuItem.AddBorder, hasSelection},
         };
-
-        return dict;
     }
 
     // Get Output available items state
     internal Dictionary<AppMenuItem, bool> OutputMenuEnabledActions()
     {
-        Dictionary<AppMenuItem, bool> dict =
-        new Dictionary<AppMenuItem, bool>()
+        return new Dictionary<AppMenuItem, bool>()
         {
             {AppMenuItem.SetupConnection, CraftingMachinesListIsEmpty},
             {AppMenuItem.MachineInformation, !CraftingMachinesListIsEmpty},
             {AppMenuItem.UpdateFirmware, !CraftingMachinesListIsEmpty},
             {AppMenuItem.Start, StartButtonEnabled && !CraftingMachinesListIsEmpty},
         };
-
-        return dict;
     }
 
     // Get File available items state
@@ -359,14 +350,11 @@ public partial class CraftingMachineCanvasPageViewModel :
         // With an empty document, Save and Save As are disabled.
         bool isAnyElements = CraftingDocument.Elements.Any(); //at least one object exists in the Document
 
-        Dictionary<AppMenuItem, bool> dict =
-        new Dictionary<AppMenuItem, bool>()
+        return new Dictionary<AppMenuItem, bool>()
         {
             {AppMenuItem.Save, isAnyElements},
             {AppMenuItem.SaveAs, isAnyElements},
         };
-
-        return dict;
     }
 
     /// <summary>
@@ -572,7 +560,7 @@ public partial class CraftingMachineCanvasPageViewModel :
             _pageDialogService = dialog;
             _preferences = preferences;
             _navigation = navigation;
-            params1 = _navigation.GetParameters();
+            _navigationParameters = _navigation.GetParameters();
             _lastUsedColors = lastUsedColors;
             _zeroconf = zeroconf;
             _craftingMachinesService = craftingMachinesService;
@@ -633,11 +621,11 @@ public partial class CraftingMachineCanvasPageViewModel :
             {
                 // On Windows the quit-confirmation state starts as having no unsaved changes, so
                 // closing a new canvas does not prompt.
-                Services.IQuitConfirmationService? quittycNotifier = Microsoft.Maui.Controls.Application.Current?.Handler?.MauiContext?.Services?.GetService<Services.IQuitConfirmationService>();
-                if (quittycNotifier is not null)
+                Services.IQuitConfirmationService? quitConfirmationService = Microsoft.Maui.Controls.Application.Current?.Handler?.MauiContext?.Services?.GetService<Services.IQuitConfirmationService>();
+                if (quitConfirmationService is not null)
                 {
-                    quittycNotifier.HasUnsavedChanges = false;
-                    quittycNotifier.CheckIfUserPressedCloseButton = false;
+                    quitConfirmationService.HasUnsavedChanges = false;
+                    quitConfirmationService.CheckIfUserPressedCloseButton = false;
                 }
             }
 
@@ -717,8 +705,8 @@ public partial class CraftingMachineCanvasPageViewModel :
 
         // A selected LAN machine is used directly. In any other case the machine is resolved
         // through VerifyCraftingProjectSendMachine, which is called with silent set to false.
-        Func<Task<CraftingMachinesItem>> getItem = SelectedCraftingMachine is { } someSCM && someSCM.ConnectionType == CraftingMachineConnectionType.wifi
-            ? () => Task.FromResult(someSCM)
+        Func<Task<CraftingMachinesItem>> getItem = SelectedCraftingMachine is { } selectedMachine && selectedMachine.ConnectionType == CraftingMachineConnectionType.wifi
+            ? () => Task.FromResult(selectedMachine)
             : () => VerifyCraftingProjectSendMachine(false);
 
         CraftingMachinesItem lastUsedOrFirstMachine = await getItem();

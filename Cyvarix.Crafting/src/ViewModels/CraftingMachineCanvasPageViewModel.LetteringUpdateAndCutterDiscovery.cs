@@ -431,9 +431,9 @@ namespace Cyvarix.Crafting.ViewModels
 
                         break;
                     case QuasaBexDataType.eccm:
-                        var doc2 = CraftingDocumentNS.CraftingDocument.Create();
+                        var eccmDocument = CraftingDocumentNS.CraftingDocument.Create();
 
-                        if (await eccmUtilities.HandleOpenECCM(stream, filename, doc2) != ECCMUtilities.HandleOpenECCMResult.ok)
+                        if (await eccmUtilities.HandleOpenECCM(stream, filename, eccmDocument) != ECCMUtilities.HandleOpenECCMResult.ok)
                         {
                             return false;
                         }
@@ -441,9 +441,9 @@ namespace Cyvarix.Crafting.ViewModels
                         // As we don't know the .EMSN encryption key for the supplied .eccm,
                         // everything in here is protected, i.e., can be moved around but can't
                         // be edited.
-                        doc2.SetAllElementsProtected();
+                        eccmDocument.SetAllElementsProtected();
 
-                        HandleInsertCCMorECCM(CraftingDocument!, doc2);
+                        HandleInsertCCMorECCM(CraftingDocument!, eccmDocument);
 
                         break;
                 }

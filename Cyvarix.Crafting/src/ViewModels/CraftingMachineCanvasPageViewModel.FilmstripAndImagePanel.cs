@@ -125,24 +125,23 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     private void StartSlowFilmstripUpdate(FilmstripBatchUpdater updater, bool startQuickly)
     {
-        // The count is boxed as object so the timer lambda can keep updating it across ticks. It
-        // is cast back to int on every increment.
-        object t = 0;
+        // The timer lambda keeps counting the ticks in this captured local.
+        int tick = 0;
 
         if (startQuickly)
-            t = 0;
+            tick = 0;
         else
-            t = -20;   // Wait a bit.
+            tick = -20;   // Wait a bit.
 
         Device.StartTimer(TimeSpan.FromMilliseconds(50), () =>
         {
             var restart = true;
             var stop = false;
     
-            // Each tick adds one to t, so a start value of -20 skips 20 ticks of 50 ms, about one
+            // Each tick adds one, so a start value of -20 skips 20 ticks of 50 ms, about one
             // second, before the first step. A start value of 0 runs the first step on the first
             // tick.
-            if ((int)(t = (int)t + 1) < 0)
+            if (++tick < 0)
                 return restart;
 
             try
@@ -517,15 +516,15 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
         foreach (var item in CraftingDocument.SelectedObjects)
         {
-            var t = item.ElementType();
+            var elementType = item.ElementType();
 
-            if (t.Equals(CraftingElementType.embeddedSvg))
+            if (elementType.Equals(CraftingElementType.embeddedSvg))
                 IsBreakApartVisible = true;
 
-            if (t.Equals(CraftingElementType.image))
+            if (elementType.Equals(CraftingElementType.image))
                 IsRemoveBackgroundVisible = true;
             
-            if (t.Equals(CraftingElementType.image))
+            if (elementType.Equals(CraftingElementType.image))
                 IsRemoveBackgroundVisible = true;
         }
     }

@@ -270,9 +270,9 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             {
                 if (result.Image != null)
                 {
-                    using MemoryStream ms2 =
+                    using MemoryStream pngStream =
                         new MemoryStream(result.Image.Encode(SKEncodedImageFormat.Png, 100).ToArray());
-                    CraftingDocument.InsertPngOrJpg(ms2, result.FileName);
+                    CraftingDocument.InsertPngOrJpg(pngStream, result.FileName);
                 }
                 else
                 {
@@ -564,11 +564,11 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     private void SetLetteringPresets()
     {
-        var test = _fontProvider.GetFonts().Where(x => x.font_family_key?.Equals(SelectedLetteringProperties.FontFamilyKey) ==
+        var matchingFonts = _fontProvider.GetFonts().Where(x => x.font_family_key?.Equals(SelectedLetteringProperties.FontFamilyKey) ==
                                                       true);
-        if (test.Count() > 0)
+        if (matchingFonts.Count() > 0)
         {
-            LetteringFontStyles = test.First().FontStyles2.Select(x => new CraftingFontStyle() { StyleInfo = x })
+            LetteringFontStyles = matchingFonts.First().FontStyles2.Select(x => new CraftingFontStyle() { StyleInfo = x })
                 .ToArray();
         }
         else
@@ -593,15 +593,15 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     public int ConvertMMtoPoints(decimal mm)
     {
-        decimal c = 0.3527777777777777777777777778m;
-        return (int)Math.Round((mm / c));
+        decimal mmPerPoint = 0.3527777777777777777777777778m;
+        return (int)Math.Round((mm / mmPerPoint));
     }
 
     public decimal ConvertPointsToMM(int points)
     {
-        decimal c = 0.3527777777777777777777777778m;
+        decimal mmPerPoint = 0.3527777777777777777777777778m;
 
-        return Math.Round(points * c, 1);
+        return Math.Round(points * mmPerPoint, 1);
     }
 
     #endregion

@@ -603,10 +603,10 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         if(item is FilmStripCraftingHeader fsch)
         {
             pos = InsertPosition.before;
-            var t = fsch.CraftingElement;
+            var headerElement = fsch.CraftingElement;
             // Dropping on an expanded group's header inserts after it, placing the items inside
             // the open group rather than above it.
-            if (t is not null && t.IsGroupExpanded())
+            if (headerElement is not null && headerElement.IsGroupExpanded())
             {
                 pos = InsertPosition.after;
             }

@@ -139,7 +139,7 @@ namespace Cyvarix.Crafting.ViewModels
         {
             Analytics.TrackEvent("crafting_canvas_from_device_open");
 
-            var ECCM_U = new ECCMUtilities(_pageDialogService, _i18n, _libSodium, _msnCryptKeys, _lastUsedColors);
+            var eccmUtilities = new ECCMUtilities(_pageDialogService, _i18n, _libSodium, _msnCryptKeys, _lastUsedColors);
 
             try
             {
@@ -248,7 +248,7 @@ namespace Cyvarix.Crafting.ViewModels
                                 case EVectorFormat.eccm:
                                     {
                                         var doc = CraftingDocumentNS.CraftingDocument.Create();
-                                        if (await ECCM_U.HandleOpenECCM(stm, fileName, doc) != ECCMUtilities.HandleOpenECCMResult.ok)
+                                        if (await eccmUtilities.HandleOpenECCM(stm, fileName, doc) != ECCMUtilities.HandleOpenECCMResult.ok)
                                         {
                                             return;
                                         }
@@ -259,15 +259,15 @@ namespace Cyvarix.Crafting.ViewModels
                                     }
                                     break;
                                 case EVectorFormat.ccm:
-                                    var doc2 = CraftingDocumentNS.CraftingDocument.Create();
+                                    var ccmDocument = CraftingDocumentNS.CraftingDocument.Create();
                                     // If protected elements cannot be decrypted, the user is
                                     // warned, but the rest of the CCM content is still inserted.
-                                    doc2.OpenCCM(stm);
-                                    if (!doc2.DecryptProtectedElements(EncryptionHelper))
+                                    ccmDocument.OpenCCM(stm);
+                                    if (!ccmDocument.DecryptProtectedElements(EncryptionHelper))
                                     {
                                         ShowEncryptionWarning();
                                     }
-                                    HandleInsertCCMorECCM(CraftingDocument, doc2);
+                                    HandleInsertCCMorECCM(CraftingDocument, ccmDocument);
                                     break;
                             }
 
@@ -393,9 +393,9 @@ namespace Cyvarix.Crafting.ViewModels
             {
                 return;
             }
-            var h = SvgCanvasWidth;
+            var width = SvgCanvasWidth;
             SvgCanvasWidth = SvgCanvasHeight;
-            SvgCanvasHeight = h;
+            SvgCanvasHeight = width;
         }
 
         /// <summary>
@@ -725,15 +725,15 @@ namespace Cyvarix.Crafting.ViewModels
             string dictKey = null;
 
             // If helpObj is neither a string nor an ID, the dictionary is built with a null key.
-            if (helpObj is string topLeftBarCID_HelpButton)
+            if (helpObj is string helpIdText)
             {
-                id = topLeftBarCID_HelpButton;
+                id = helpIdText;
                 dictKey = HelpButtonDialogViewModel.IdUrlKey;
             }
-            if (helpObj is ID helpModeID_CanvasEditTab)
+            if (helpObj is ID helpId)
             {
                 // Format "g" gives the enum member name, which is used as the help ID.
-                id = helpModeID_CanvasEditTab.ToString("g");
+                id = helpId.ToString("g");
                 dictKey = HelpButtonDialogViewModel.IdUrlKey;
             }
 
@@ -749,13 +749,12 @@ namespace Cyvarix.Crafting.ViewModels
 
         private SubMenuItem DefaultItem(LanguageKeys key, string iconGlyph, ID HelpId, ESubMenuItemID ItemID)
         {
-            var K = key.ToString();
             return new SubMenuItem()
             {
                 ItemIcon = iconGlyph,
                 ItemClassID = ItemID,
                 ItemColor = _appColorsWrapperService.GetPrimaryTextColor(),
-                ItemText = _i18n.GetString(K),
+                ItemText = _i18n.GetString(key.ToString()),
                 HelpID = HelpId
             };
         }
@@ -785,8 +784,8 @@ namespace Cyvarix.Crafting.ViewModels
                 ICraftingDocument doc = CraftingDocumentNS.CraftingDocument.Create();
                 doc.OpenCCM(stream);
 
-                var r = doc.Elements.CalculateTotalTransformedBounds() ?? new();
-                CraftingDocument.Insert(doc.RootElement.Children, new(r.MidX, r.MidY));
+                var bounds = doc.Elements.CalculateTotalTransformedBounds() ?? new();
+                CraftingDocument.Insert(doc.RootElement.Children, new(bounds.MidX, bounds.MidY));
                 foreach (var c in CraftingDocument.SelectedObjects.Where(x => x is ICraftingDocumentPathElement).Select(x => x as ICraftingDocumentPathElement).Select(x => x.MaterialColor))
                 {
                     _lastUsedColors.AddColor((c.r, c.g, c.b));

@@ -234,8 +234,8 @@ INavigatedFrom, IMultiplyPanelPageViewModel  {
 
                 // The undo entry is captured and the elements are cloned before the insert. On
                 // failure, undo.Item1 restores the elements and no undo step is added. On success,
-                // addUindo records the step.
-                var addUindo = CraftingDocument.MakeAddPreUndoFunction();
+                // addUndo records the step.
+                var addUndo = CraftingDocument.MakeAddPreUndoFunction();
                 var undo = CraftingDocument.CloneElementsBeforeMutation();
 
                 // ItemFilePath is used as a manifest resource name of this assembly, not as a path
@@ -247,7 +247,7 @@ INavigatedFrom, IMultiplyPanelPageViewModel  {
                     return;
                 }
 
-                addUindo();
+                addUndo();
                 SvgElementCounter += 1;
                 SelectedSvgElementCounter += 1;
                 Update_PopulateFilmstrip_SaveCCM(false);
@@ -364,7 +364,7 @@ INavigatedFrom, IMultiplyPanelPageViewModel  {
 
             parameters.TryGetValue("InsertingImageFromHomePage", out var insertingImageFromHomePage);
 
-            if (parameters.TryGetValue<string>("capturematguide", out var hi)) {
+            if (parameters.TryGetValue<string>("capturematguide", out _)) {
 
                 if (parameters.TryGetValue("CraftingDocument", out var doc)) {
                     CraftingDocument = (ICraftingDocument)doc;
@@ -422,9 +422,9 @@ INavigatedFrom, IMultiplyPanelPageViewModel  {
                                 pagenumber++;
                             }
                             if (svgList.Count() > 0) {
-                                var stream1 = new MemoryStream(Encoding.UTF8.GetBytes(svgelem.ToString()));
+                                var svgStream = new MemoryStream(Encoding.UTF8.GetBytes(svgelem.ToString()));
                                 var currentPreferencesDPIValue = _preferences!.GetDPIforSVGOrDefault();
-                                CraftingDocument.InsertSVG(stream1, insertImage.FileName, currentPreferencesDPIValue);
+                                CraftingDocument.InsertSVG(svgStream, insertImage.FileName, currentPreferencesDPIValue);
                                 SvgElementCounter += 1;
                                 SelectedSvgElementCounter += 1;
                             }
@@ -521,10 +521,10 @@ INavigatedFrom, IMultiplyPanelPageViewModel  {
                             };
 
 
-                            var success3 = algo.CreateBorder(_ => {});
+                            var borderCreated = algo.CreateBorder(_ => {});
                             // If the cut border cannot be made, the inserted image is reverted as
                             // well.
-                            if (!success3) {
+                            if (!borderCreated) {
                                 //Revert previous operations
                                 _newUndo.undoAdd();
                                 _addAddCraftingOperationUndo();

@@ -75,7 +75,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             byte[] bytes = Encoding.UTF8.GetBytes(ccm);
             fileStream.Write(bytes, 0, bytes.Length);
             }
-        string fileName = JsonConvert.SerializeObject(new ProjectInformation()
+        string projectInformationJson = JsonConvert.SerializeObject(new ProjectInformation()
             {
             FileUploadId = FileUploadId,
             Name = string.IsNullOrEmpty(ProjectName) ? _i18n.GetString(LanguageKeys.common_filename_untitled) : ProjectName,
@@ -83,7 +83,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             modifiedDate = DateTime.Now,
             Type = "ccm",
             }, Newtonsoft.Json.Formatting.Indented);
-        File.WriteAllText(Path.Combine(ccmFolder, localCCMFilename + ".json"), fileName);
+        File.WriteAllText(Path.Combine(ccmFolder, localCCMFilename + ".json"), projectInformationJson);
         }
     public void StoreLocalCCMFileDebounced()
         {
@@ -92,11 +92,11 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             return;
             }
         _storeLocalCCMFile++;
-        int num = _storeLocalCCMFile;
+        int counter = _storeLocalCCMFile;
         _ = Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(async () =>
         {
             await Task.Delay(PathThicknessChangedDelayInMilliseconds);
-            if (num.Equals(_storeLocalCCMFile))
+            if (counter.Equals(_storeLocalCCMFile))
                 {
                 StoreLocalCCMFile();
                 if (DeviceInfo.Platform.Equals(DevicePlatform.MacCatalyst))
@@ -214,8 +214,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             }
 
         (string machineMacAddress, CraftingMachineSize size)? result = await ReachableDevices.CheckHostIsCyreRaMachine(machine.LastKnownIPAddress, true);
-        (string machineMacAddress, CraftingMachineSize size)? value = result;
-        bool machineIDFound = value.HasValue && value.GetValueOrDefault().machineMacAddress == machine.MacAddress;
+        bool machineIDFound = result.HasValue && result.GetValueOrDefault().machineMacAddress == machine.MacAddress;
         if (machineIDFound)
             {
             return machine;
@@ -279,9 +278,9 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
         StartButtonEnabled = false;
         _craftingProjectMachine = null;
         VerifyUSBStatus verified;
-        if (SelectedCraftingMachine is { } machine1 && machine1.ConnectionType == CraftingMachineConnectionType.usb)
+        if (SelectedCraftingMachine is { } usbMachine && usbMachine.ConnectionType == CraftingMachineConnectionType.usb)
             {
-            _craftingProjectMachine = machine1.Clone();
+            _craftingProjectMachine = usbMachine.Clone();
             verified = await VerifyUSBIsConnected();
             switch (verified)
                 {
