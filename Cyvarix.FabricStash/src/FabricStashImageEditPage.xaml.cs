@@ -683,10 +683,9 @@ public partial class FabricStashImageEditPage : BasePage
 
                 // Adjust for proper vertical alignment:
                 // --- 3. Measure text bounds & center inside bubble ---
-                var fm = textBounds;
                 // Moves the baseline so the text's visual centre sits on y = 0. Example: top -10,
                 // bottom 2, height 12 gives offset 4, so the text spans -6 to 6.
-                var yOffset = fm.Height / 2f - fm.Bottom;
+                var yOffset = textBounds.Height / 2f - textBounds.Bottom;
 
                 // Draw the text on the canvas at the computed origin.
                 canvas.DrawText(dimensionText, origin.X, origin.Y + yOffset, paint);

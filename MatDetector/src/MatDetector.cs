@@ -118,11 +118,8 @@ public class MatDetector : IDisposable
                     saveImage(displayBinaryImage, fileName);
 
                     // Step 9: Crop the mat from the original image using the detected contour
-                    Mat croppedMat = null;
-                   
                     var roiTuple = ExtractRotatedRoiFromApprox(image, bestApprox);
-                    croppedMat = roiTuple.Item1;
-                    return croppedMat;
+                    return roiTuple.Item1;
                 }
 
                 Console.WriteLine("Inner grid not detected.");
@@ -635,12 +632,12 @@ public class MatDetector : IDisposable
             // These are counts of squares per side, not centimetres. Example: 1190 / 50 = 23.8,
             // which rounds to 24 below. A count of 18 is exactly halfway, and OrderBy is stable,
             // so 12 wins the tie.
-            double cmWidthPerSquare = actualWidth / pixelWidthPerSquare;
-            double cmHeightPerSquare = actualHeight / pixelHeightPerSquare;
+            double squaresAcrossWidth = actualWidth / pixelWidthPerSquare;
+            double squaresAcrossHeight = actualHeight / pixelHeightPerSquare;
 
             // classify each side as the nearest of 12 or 24 squares
-            double classifyWidth = ClassifyMatDimension(cmWidthPerSquare);
-            double classifyHeight = ClassifyMatDimension(cmHeightPerSquare);
+            double classifyWidth = ClassifyMatDimension(squaresAcrossWidth);
+            double classifyHeight = ClassifyMatDimension(squaresAcrossHeight);
 
             return (classifyWidth, classifyHeight); // Classified width and height of the mat
         }

@@ -6,6 +6,7 @@ using quasaBex.App.Shared.ViewModels;
 using quasaBex.App.Shared.Extensions;
 using quasaBex.Quilting.Localization;
 using System.Runtime.CompilerServices;
+using Mopups.Services;
 
 namespace quasaBex.Quilting.Views.Popup;
 
@@ -60,11 +61,4 @@ public partial class QuiltBlockDesignLayout : Mopups.Pages.PopupPage, IDisposabl
         if ((sender as BindableObject)?.BindingContext is QuiltBlockItem item)
             item.IsHovered = false;
     }
-}
-
-static class PopupNavigationExtensions
-{
-    /// <summary>Removes a popup page from the popup stack (as Mopups' INavigation extension does).</summary>
-    public static Task RemovePopupPageAsync(this INavigation navigation, Mopups.Pages.PopupPage page, bool animate = true) =>
-        Mopups.Services.MopupService.Instance.RemovePageAsync(page, animate);
 }

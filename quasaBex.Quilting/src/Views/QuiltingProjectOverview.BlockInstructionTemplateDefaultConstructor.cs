@@ -4,9 +4,9 @@ namespace quasaBex.Quilting.Views
 {
     public partial class QuiltingProjectOverview : ContentPage
     {
-        private sealed partial class dp
+        private sealed partial class BlockInstructionTemplate
         {
-            public dp()
+            public BlockInstructionTemplate()
             {
             }
         }

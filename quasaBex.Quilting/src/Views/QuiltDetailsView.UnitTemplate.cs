@@ -11,7 +11,7 @@ namespace quasaBex.Quilting.Views;
 
 public partial class QuiltDetailsView : Grid
 {
-    private sealed partial class cb
+    private sealed partial class UnitTemplate
     {
         internal object LoadDataTemplate()
         {

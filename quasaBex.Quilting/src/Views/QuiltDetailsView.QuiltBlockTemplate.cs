@@ -21,7 +21,7 @@ namespace quasaBex.Quilting.Views
             BindableLayout.SetItemTemplate(SashingFabricLayout, new DataTemplate(LoadSashingFabricTemplate));
             BindableLayout.SetItemTemplate(QuiltBlocksCollection, CreateQuiltBlockItemTemplate());
             BindableLayout.SetItemTemplate(ViewModesView, new DataTemplate(LoadDataTemplate));
-            BindableLayout.SetItemTemplate(UnitsView, new DataTemplate(new cb(this).LoadDataTemplate));
+            BindableLayout.SetItemTemplate(UnitsView, new DataTemplate(new UnitTemplate(this).LoadDataTemplate));
         }
         #endregion
 

@@ -12,7 +12,7 @@ public partial class QuiltingProjectOverview : ContentPage
 	{
 		// This factory runs for each button the template creates, so every resource lookup inside
 		// it runs per item.
-		DataTemplate loadDataTemplate = new DataTemplate(() => {
+		return new DataTemplate(() => {
 			var button = new Button();
 			NameScope.SetNameScope(button, new NameScope());
 			button.SetBinding(Button.TextProperty, new Binding("Icon"));
@@ -26,27 +26,26 @@ public partial class QuiltingProjectOverview : ContentPage
 			button.SetBinding(Button.CommandParameterProperty, new Binding {Path = "."});
 			button.SetBinding(ToolTipProperties.TextProperty, new Binding {Path = "ToolTipText"});
 
-			var trigger = new DataTrigger(typeof(Button)) {Binding = new Binding {Path = "IsSelected"}, Value = "false"};
-			var setter = new Setter {Property = VisualElement.BackgroundColorProperty};
-			setter.Value = CreateThemeBinding(setter, FindStaticResource("BackgroundGrayColor"), FindStaticResource("QuiltDarkPageSecondaryBackground"));
-			trigger.Setters.Add(setter);
-			var setter1 = new Setter {Property = Button.TextColorProperty};
-			setter1.Value = CreateThemeBinding(setter1, FindStaticResource("LightPrimaryTextColor"), FindStaticResource("White"));
-			trigger.Setters.Add(setter1);
-			button.Triggers.Add(trigger);
+			var unselectedTrigger = new DataTrigger(typeof(Button)) {Binding = new Binding {Path = "IsSelected"}, Value = "false"};
+			var unselectedBackgroundSetter = new Setter {Property = VisualElement.BackgroundColorProperty};
+			unselectedBackgroundSetter.Value = CreateThemeBinding(unselectedBackgroundSetter, FindStaticResource("BackgroundGrayColor"), FindStaticResource("QuiltDarkPageSecondaryBackground"));
+			unselectedTrigger.Setters.Add(unselectedBackgroundSetter);
+			var unselectedTextColorSetter = new Setter {Property = Button.TextColorProperty};
+			unselectedTextColorSetter.Value = CreateThemeBinding(unselectedTextColorSetter, FindStaticResource("LightPrimaryTextColor"), FindStaticResource("White"));
+			unselectedTrigger.Setters.Add(unselectedTextColorSetter);
+			button.Triggers.Add(unselectedTrigger);
 
-			var trigger1 = new DataTrigger(typeof(Button)) {Binding = new Binding {Path = "IsSelected"}, Value = "True"};
-			var setter2 = new Setter {Property = VisualElement.BackgroundColorProperty};
-			setter2.Value = CreateThemeBinding(setter2, new DynamicResource("QuiltLightPrimary"), new DynamicResource("QuiltDarkPrimary"));
-			trigger1.Setters.Add(setter2);
-			var setter3 = new Setter {Property = Button.TextColorProperty};
-			setter3.Value = CreateThemeBinding(setter3, FindStaticResource("White"), FindStaticResource("Black"));
-			trigger1.Setters.Add(setter3);
-			button.Triggers.Add(trigger1);
+			var selectedTrigger = new DataTrigger(typeof(Button)) {Binding = new Binding {Path = "IsSelected"}, Value = "True"};
+			var selectedBackgroundSetter = new Setter {Property = VisualElement.BackgroundColorProperty};
+			selectedBackgroundSetter.Value = CreateThemeBinding(selectedBackgroundSetter, new DynamicResource("QuiltLightPrimary"), new DynamicResource("QuiltDarkPrimary"));
+			selectedTrigger.Setters.Add(selectedBackgroundSetter);
+			var selectedTextColorSetter = new Setter {Property = Button.TextColorProperty};
+			selectedTextColorSetter.Value = CreateThemeBinding(selectedTextColorSetter, FindStaticResource("White"), FindStaticResource("Black"));
+			selectedTrigger.Setters.Add(selectedTextColorSetter);
+			button.Triggers.Add(selectedTrigger);
 
 			return button;
 		});
-		return loadDataTemplate;
 	}
 
 	private object FindStaticResource(string key)

@@ -20,6 +20,6 @@ public partial class QuiltingProjectOverview : ContentPage
         BindingContext = Utils.service.GetService<QuiltingProjectOverviewViewModel>();
         BindableLayout.SetItemTemplate(LayoutTabs, new DataTemplate(CreateLayoutTabButton));
         BindableLayout.SetItemTemplate(SubLayoutTabs, LoadDataTemplate());
-        BindableLayout.SetItemTemplate(BlockInstructionsLayout, new DataTemplate(new dp(this).LoadDataTemplate));
+        BindableLayout.SetItemTemplate(BlockInstructionsLayout, new DataTemplate(new BlockInstructionTemplate(this).LoadDataTemplate));
     }
 }

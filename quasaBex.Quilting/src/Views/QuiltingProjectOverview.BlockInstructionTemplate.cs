@@ -16,7 +16,7 @@ namespace quasaBex.Quilting.Views;
 
 public partial class QuiltingProjectOverview : global::Microsoft.Maui.Controls.ContentPage
 {
-	private sealed partial class dp
+	private sealed partial class BlockInstructionTemplate
 	{
 		internal object LoadDataTemplate()
 		{
