@@ -25,12 +25,12 @@ public class MachineStatusPageViewModel : ViewModelBase
     private readonly INavigationService _navigation;
 
     private Brush _color;
-    private bool _cttv;
-    private string _image;
+    private bool _changeThreadVisible;
+    private string _iconName;
     private string _message;
-    private string _mn;
-    private bool _simv;
-    private string _t;
+    private string _machineName;
+    private bool _svgIconMessageVisible;
+    private string _title;
     private MonitorPageViewModel _monitorPageViewModel;
     private Dictionary<string, object> _parameters;
 
@@ -48,8 +48,8 @@ public class MachineStatusPageViewModel : ViewModelBase
 
     public bool ChangeThreadVisible
     {
-        get => _cttv;
-        private set => SetProperty(ref _cttv, value);
+        get => _changeThreadVisible;
+        private set => SetProperty(ref _changeThreadVisible, value);
     }
 
     public ICommand CloseCommand { get; }
@@ -62,26 +62,26 @@ public class MachineStatusPageViewModel : ViewModelBase
 
     public string IconName
     {
-        get => _image;
+        get => _iconName;
         private set
         {
             if (string.IsNullOrEmpty(value))
             {
-                SetProperty(ref _image, "empty.png");
+                SetProperty(ref _iconName, "empty.png");
             }
             else
             {
                 // In dark theme "popup_hoop_turn" becomes "popup_hoop_turn_dark.png"; an empty
                 // name maps to "empty.png" without a theme suffix.
-                SetProperty(ref _image, value + (Application.Current.RequestedTheme == Microsoft.Maui.ApplicationModel.AppTheme.Dark ? "_dark" : "") + ".png");
+                SetProperty(ref _iconName, value + (Application.Current.RequestedTheme == Microsoft.Maui.ApplicationModel.AppTheme.Dark ? "_dark" : "") + ".png");
             }
         }
     }
 
     public string MachineName
     {
-        get => _mn;
-        private set => SetProperty(ref _mn, value);
+        get => _machineName;
+        private set => SetProperty(ref _machineName, value);
     }
 
     public string Message
@@ -92,29 +92,29 @@ public class MachineStatusPageViewModel : ViewModelBase
 
     public bool SvgIconMessageVisible
     {
-        get => _simv;
-        private set => SetProperty(ref _simv, value);
+        get => _svgIconMessageVisible;
+        private set => SetProperty(ref _svgIconMessageVisible, value);
     }
 
     public string Title
     {
-        get => _t;
-        private set => SetProperty(ref _t, value);
+        get => _title;
+        private set => SetProperty(ref _title, value);
     }
 
     protected override string ScreenName => "machine_status";
 
     public Task InitializeAsync()
     {
-        var currentPage = this._navigation.GetParameters();
+        var parameters = this._navigation.GetParameters();
         // This runs before the null check below, so the lookup relies on GetValue tolerating a
         // missing dictionary or key.
-        _monitorPageViewModel = currentPage.GetValue<MonitorPageViewModel>("MonitorPageViewModel");
+        _monitorPageViewModel = parameters.GetValue<MonitorPageViewModel>("MonitorPageViewModel");
 
         // if this page is shown due to a change of todos or error statuses, update the dialog
-        if (currentPage != null)
+        if (parameters != null)
         {
-            this.InitializeMessage(currentPage);
+            this.InitializeMessage(parameters);
         }
         else
         {

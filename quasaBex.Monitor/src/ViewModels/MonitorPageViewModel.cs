@@ -810,7 +810,7 @@ namespace quasaBex.Monitor.ViewModels
             {
                 if (Status?.CurrentState != null)
                 {
-                    if (lt(Status?.CurrentState))
+                    if (IsIdleOrStitchOutState(Status?.CurrentState))
                     {
                         await EnsureOneOrZeroStatusDialogs(allowOneDialog: false);
                     }
@@ -846,7 +846,7 @@ namespace quasaBex.Monitor.ViewModels
 
                 if (state != null)
                 {
-                    if (lt(state))
+                    if (IsIdleOrStitchOutState(state))
                     {
                         await EnsureOneOrZeroStatusDialogs(allowOneDialog: false);
                     }
@@ -881,7 +881,7 @@ namespace quasaBex.Monitor.ViewModels
         /// This returns true for the normal running or idle states, for which no status dialog
         /// should remain open.
         /// </summary>
-        internal static bool lt(string state)
+        internal static bool IsIdleOrStitchOutState(string state)
         {
             return state != null && (state.Equals("idle") ||
                 state.Equals("embroidery-stitchout-enter") ||

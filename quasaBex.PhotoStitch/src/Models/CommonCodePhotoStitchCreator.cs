@@ -117,8 +117,8 @@ public class CommonCodePhotoStitchCreator
         try
         {
             var image_data = MakeBlackWhiteImageFromBitMatrix(bitMatrix);
-            var width_in_pixels = (int)bitMatrix.Width;
-            var height_in_pixels = (int)bitMatrix.Height;
+            var width_in_pixels = bitMatrix.Width;
+            var height_in_pixels = bitMatrix.Height;
             uint wSizeInMm;
             uint hSizeInMm;
 

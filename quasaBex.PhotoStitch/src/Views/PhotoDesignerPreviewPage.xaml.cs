@@ -121,8 +121,7 @@ public partial class PhotoDesignerPreviewPage : ContentPage, ICameraPreviewProce
         {
             SetTakePhotoAvailable(false);
 
-            var f = Camera.MAUI.ImageFormat.PNG;
-            var photo = cameraView.GetSnapShot(f) as IStreamImageSource;
+            var photo = cameraView.GetSnapShot(Camera.MAUI.ImageFormat.PNG) as IStreamImageSource;
             if (photo == null) return;
 
             using var stream = await photo.GetStreamAsync();

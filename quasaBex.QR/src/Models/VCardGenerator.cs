@@ -23,7 +23,7 @@ public class VCardGenerator
             return null;
         }
 
-        var vcard = new StringBuilder2() // Custom builder to omit redundant crlf at the end
+        var vcard = new CrlfStringBuilder() // Custom builder to omit redundant crlf at the end
             .AppendLine("BEGIN:VCARD")
             .AppendLine("VERSION:3.0");
 
@@ -59,17 +59,17 @@ public class VCardGenerator
 
 
     // Minimal builder that ends lines with CRLF and allows a final line without one
-    private class StringBuilder2
+    private class CrlfStringBuilder
     {
         private readonly StringBuilder _sb = new StringBuilder();
 
-        public StringBuilder2 AppendLine(string s)
+        public CrlfStringBuilder AppendLine(string s)
         {
             _sb.Append(s + "\r\n");
             return this;
         }
 
-        public StringBuilder2 Append(string s)
+        public CrlfStringBuilder Append(string s)
         {
             _sb.Append(s);
             return this;

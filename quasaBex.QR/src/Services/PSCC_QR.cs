@@ -162,7 +162,7 @@ public static class QRStitchExtensions
                 coloursOptions, blockSizeInTenthOfMM,
                 autoTrim, stitchAngle);
 
-            output.returnCode = (uint)res.returnCode;
+            output.returnCode = res.returnCode;
 
             if (res.returnCode == 0)
             {

@@ -16,23 +16,23 @@ static class TranslationSetup
         builder.Services.AddSingleton<IStringLocalization>(_ =>
         {
             // crafting is the most "native" dll to us - so we'll load translation-files from there
-            Assembly assoateViewLogicAssy = MeasurementUnitsEnum.Metric.GetType().GetAssembly(); 
+            Assembly craftingAssembly = MeasurementUnitsEnum.Metric.GetType().GetAssembly(); 
                 
             IStringLocalization localization = new StringLocalization();
 
             // Both English files are prepended, so the dev file, added second, ends up first and
             // overrides the default file.
-            localization.AddJsonStringsToTranslationDatabase("en", assoateViewLogicAssy, "language_default.json" ,prepend: true);
-            localization.AddJsonStringsToTranslationDatabase("en", assoateViewLogicAssy, "language_dev_default.json" ,prepend: true);
+            localization.AddJsonStringsToTranslationDatabase("en", craftingAssembly, "language_default.json" ,prepend: true);
+            localization.AddJsonStringsToTranslationDatabase("en", craftingAssembly, "language_dev_default.json" ,prepend: true);
             // Norwegian is appended; the list position only matters if other "nb" files are added
             // later.
-            localization.AddJsonStringsToTranslationDatabase("nb", assoateViewLogicAssy, "language_nb.json" ,prepend: false);
+            localization.AddJsonStringsToTranslationDatabase("nb", craftingAssembly, "language_nb.json" ,prepend: false);
 
             // A language whose file is absent still gets an empty entry; lookups then fall back to
             // English.
             foreach (var twoCharLanguage in new[]{"da","de","es","fi","fr","it","nl","ru","sv","tr", "zh"})
             {
-                localization.AddJsonStringsToTranslationDatabase(twoCharLanguage, assoateViewLogicAssy,$"language_{twoCharLanguage}.json" ,prepend: false);
+                localization.AddJsonStringsToTranslationDatabase(twoCharLanguage, craftingAssembly,$"language_{twoCharLanguage}.json" ,prepend: false);
             }
 
             return localization;

@@ -49,12 +49,12 @@ internal class MomentoUsb: MomentoUsbDll
         var result = UsbCommandHandler(openCommand).DumpIfDebug(openCommand);
         // Success needs both result "ok" and a token, and int.Parse throws if the token is not an
         // integer.
-        if (Find(result, "result", out var r1) && r1 == "ok" && Find(result, "usb_connection_token",out var ool))
+        if (Find(result, "result", out var r1) && r1 == "ok" && Find(result, "usb_connection_token",out var token))
         {
-            _usbToken = int.Parse(ool);
+            _usbToken = int.Parse(token);
             // The token is also stored in App.LastToken, so a later instance can close a
             // connection the library still holds open.
-            App.LastToken = int.Parse(ool);
+            App.LastToken = int.Parse(token);
             return true;
         }
 
@@ -66,10 +66,10 @@ internal class MomentoUsb: MomentoUsbDll
 
             var result2 = UsbCommandHandler(openCommand).DumpIfDebug(openCommand);
 
-            if (Find(result2, "result", out var r12) && r12 == "ok" && Find(result2, "usb_connection_token",out var ool2))
+            if (Find(result2, "result", out var r12) && r12 == "ok" && Find(result2, "usb_connection_token",out var retryToken))
             {
-                _usbToken = int.Parse(ool2);
-                App.LastToken = int.Parse(ool2);
+                _usbToken = int.Parse(retryToken);
+                App.LastToken = int.Parse(retryToken);
                 return true;
             }
 
@@ -119,10 +119,10 @@ internal class MomentoUsb: MomentoUsbDll
             ("optional_timeout_in_integer_milliseconds", $"{timeoutInMilliseconds}")
         ];
         var result = UsbCommandHandler(recvCommand).DumpIfDebug(recvCommand);
-        if (Find(result, "result", out var r1) && r1 == "ok" && Find(result, "byte_sequence_recv_base64",out var ool))
+        if (Find(result, "result", out var r1) && r1 == "ok" && Find(result, "byte_sequence_recv_base64",out var base64))
         {
             // Throws if the library returns text that is not valid Base64.
-            return Convert.FromBase64String(ool);
+            return Convert.FromBase64String(base64);
         }
         return null;
     }

@@ -1,8 +1,0 @@
-using quasaBex.Monitor.ViewModels;
-
-namespace quasaBex.Monitor.Views;
-
-public partial class MonitorPage : ContentPage
-{
-    
-}
