@@ -2,7 +2,7 @@
 // QUAVIZO_CAMERA_IMAGE names a picture file, the camera list stays empty, starting reports that no camera is selected
 // and a photo or snapshot is null. With it, one back camera shows that picture: a photo or snapshot is the picture, and
 // while the camera runs with mat detection on (the page set MatDetectionRectOverlay and the camera is leveled) each
-// frame goes to the MatDetector (005), and the mat it returns is raised as MatDetected.
+// frame goes to the project's MatDetector, and the mat it returns is raised as MatDetected.
 using System.Collections.ObjectModel;
 using SkiaSharp;
 

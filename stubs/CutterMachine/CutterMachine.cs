@@ -1,5 +1,5 @@
 // Device stand-in for the cutting machine (CyreRa ASCII protocol over TCP). Not the device: it
-// answers the commands of shared/gaps/document-cutter.md §10 from a small state model (idle, busy,
+// answers the app's cutter commands from a small state model (idle, busy,
 // paused, blade error; mat in or out; bytes announced, received and processed; firmware languages),
 // takes the PLT body announced with BD:20, moves its progress while cutting and returns to idle.
 using System;

@@ -1,4 +1,4 @@
-// Stands in for the embroidery tile's launcher that only the app's Windows head registers (019's
+// Stands in for the embroidery tile's launcher that only the app's Windows head registers (quasaBex.App.Shared's
 // EmbroideryDesktopLauncherWin, which finds the desktop embroidery program in the registry and starts it): here the
 // program is looked for as "Embroidery" on the PATH. None comes with this host, so a launch answers that it is not found.
 using System.Diagnostics;

@@ -17,25 +17,25 @@ public static class PSCC
     /// Colour option 0 stitches the dark modules in black, 1 the light ones in white. Bounds are in
     /// tenths of a millimetre, centred on 0; returnCode 1 for a matrix shorter than nCol*nRow.</summary>
     public static PSCC_Result MakeQRCodeStitchC((uint nCol, uint nRow, char[] pImageQRCode, bool wantsImage, int stitchEffects,
-        int coloursOptions, int blockSizeInTenthOfMM, bool autoTrim, int stitchAngle) a)
+        int coloursOptions, int blockSizeInTenthOfMM, bool autoTrim, int stitchAngle) args)
     {
-        int nc = (int)a.nCol, nr = (int)a.nRow;
-        if (nc == 0 || nr == 0 || a.pImageQRCode == null || a.pImageQRCode.Length < nc * nr || a.blockSizeInTenthOfMM <= 0)
+        int nc = (int)args.nCol, nr = (int)args.nRow;
+        if (nc == 0 || nr == 0 || args.pImageQRCode == null || args.pImageQRCode.Length < nc * nr || args.blockSizeInTenthOfMM <= 0)
             return new PSCC_Result { returnCode = 1 };
-        bool Stitched(int x, int y) => (a.pImageQRCode[y * nc + x] is '0' or '\0') == (a.coloursOptions != 1);
+        bool Stitched(int x, int y) => (args.pImageQRCode[y * nc + x] is '0' or '\0') == (args.coloursOptions != 1);
         var res = new PSCC_Result
         {
-            embroideryLeft = -nc * a.blockSizeInTenthOfMM / 2,
-            embroideryTop = -nr * a.blockSizeInTenthOfMM / 2,
+            embroideryLeft = -nc * args.blockSizeInTenthOfMM / 2,
+            embroideryTop = -nr * args.blockSizeInTenthOfMM / 2,
         };
-        res.embroideryRight = res.embroideryLeft + nc * a.blockSizeInTenthOfMM;
-        res.embroideryBottom = res.embroideryTop + nr * a.blockSizeInTenthOfMM;
-        if (a.wantsImage)
+        res.embroideryRight = res.embroideryLeft + nc * args.blockSizeInTenthOfMM;
+        res.embroideryBottom = res.embroideryTop + nr * args.blockSizeInTenthOfMM;
+        if (args.wantsImage)
         {
             // Each module is a block of fill rows (1 px thread, 1 px gap) across the stitch angle.
             int p = Math.Max(2, 256 / Math.Max(nc, nr));
-            bool vertical = Math.Abs(a.stitchAngle) % 180 == 90;
-            uint thread = a.coloursOptions == 1 ? 0xFFFFFFFFu : 0xFF000000u;
+            bool vertical = Math.Abs(args.stitchAngle) % 180 == 90;
+            uint thread = args.coloursOptions == 1 ? 0xFFFFFFFFu : 0xFF000000u;
             var px = new int[nc * p * nr * p];
             for (int y = 0; y < nr * p; y++)
                 for (int x = 0; x < nc * p; x++)
@@ -52,11 +52,11 @@ public static class PSCC
         return res;
     }
 
-    public static PSCC_Result ConvertVp4BytesToVp3BytesC((nint vp4, uint n) a)
+    public static PSCC_Result ConvertVp4BytesToVp3BytesC((nint vp4, uint n) args)
     {
-        if (a.vp4 == 0 || a.n == 0) return new PSCC_Result { returnCode = 1 };
-        var input = new byte[a.n];
-        Marshal.Copy(a.vp4, input, 0, input.Length);
+        if (args.vp4 == 0 || args.n == 0) return new PSCC_Result { returnCode = 1 };
+        var input = new byte[args.n];
+        Marshal.Copy(args.vp4, input, 0, input.Length);
         var res = new PSCC_Result();
         SetFile(ref res, Files.ConvertVp4BytesToVp3BytesC(input));
         return res;

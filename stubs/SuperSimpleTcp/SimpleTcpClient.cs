@@ -1,4 +1,4 @@
-// Stand-in for the SuperSimpleTcp package: only the members SuperSimpleTcpConnection (004) calls,
+// Stand-in for the SuperSimpleTcp package: only the members SuperSimpleTcpConnection (Cyvarix.Crafting.Cutter) calls,
 // handed on to System.Net.Sockets.TcpClient.
 using System;
 using System.Net.Sockets;

@@ -108,7 +108,7 @@ public sealed class RecordingHost
         foreach (var registration in TestHost.Registrations)
             ((ICollection<ServiceDescriptor>)services).Add(registration);
         var recorder = DispatchProxy.Create<INavigationService, Recorder>();
-        ((Recorder)(object)recorder)._host = this;
+        ((Recorder)recorder)._host = this;
         Services = services.AddSingleton(recorder).BuildServiceProvider();
     }
 

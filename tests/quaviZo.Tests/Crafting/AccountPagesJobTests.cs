@@ -16,7 +16,7 @@ public class AccountPagesJobTests
     });
 
     [Fact]
-    public async Task Job2_deleting_the_account_of_a_paid_user_warns_of_the_subscription_then_asks_once_more()
+    public async Task Deleting_the_account_of_a_paid_user_warns_of_the_subscription_then_asks_once_more()
     {
         var app = await TestHost.App;
         // The user the app keeps, put back after: a later home page reads it (a subscription without a name stops its taps).

@@ -22,7 +22,7 @@ public class CraftingServiceJobTests
     });
 
     [Fact]
-    public async Task Job2_ccm_saved_through_AppFileService_reads_back_and_joins_the_recent_files()
+    public async Task Ccm_saved_through_AppFileService_reads_back_and_joins_the_recent_files()
     {
         await TestHost.App;
         var doc = CraftingDocumentNS.CraftingDocument.Create();
@@ -53,7 +53,7 @@ public class CraftingServiceJobTests
     }
 
     [Fact]
-    public async Task Job3_I18n_gives_the_string_of_the_chosen_language_and_the_key_when_missing()
+    public async Task I18n_gives_the_string_of_the_chosen_language_and_the_key_when_missing()
     {
         await TestHost.App;
         var i18n = TestHost.Get<II18n>();
@@ -64,7 +64,7 @@ public class CraftingServiceJobTests
     }
 
     [Fact]
-    public async Task Job4_fonts_listed_without_subscription_and_the_materials()
+    public async Task Fonts_listed_without_subscription_and_the_materials()
     {
         await TestHost.App;
         // An installed font pack (as the font downloader leaves it), made from a system font.
@@ -101,7 +101,7 @@ public class CraftingServiceJobTests
     }
 
     [Fact]
-    public async Task Job5_unpaid_by_default_and_a_paid_only_function_stays_closed()
+    public async Task Unpaid_by_default_and_a_paid_only_function_stays_closed()
     {
         await TestHost.App;
         var subscription = (SubscriptionService)TestHost.Get<ISubscriptionService>();
@@ -126,7 +126,7 @@ public class CraftingServiceJobTests
 public class CraftingMachineJobTests
 {
     [Fact]
-    public async Task Job1_machines_kept_in_preferences_and_info_read_from_the_machine()
+    public async Task Machines_kept_in_preferences_and_info_read_from_the_machine()
     {
         await TestHost.App;
         var machines = TestHost.Get<ICraftingMachinesService>();

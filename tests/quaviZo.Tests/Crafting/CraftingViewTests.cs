@@ -12,7 +12,7 @@ using SkiaSharp.Views.Maui.Controls;
 
 namespace quaviZo.Tests.Crafting;
 
-/// <summary>The views of Cyvarix.Crafting on the app's resources (016's App.xaml, Light theme as App.SetTheme copies it).</summary>
+/// <summary>The views of Cyvarix.Crafting on the app's resources (quaviZo's App.xaml, Light theme as App.SetTheme copies it).</summary>
 public class CraftingViewTests
 {
     // Their view models fetch the plans from the server as they are made: the server tests build them.

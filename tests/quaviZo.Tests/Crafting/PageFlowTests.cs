@@ -153,7 +153,7 @@ public class PageFlowTests
             await TestHost.Until(() => app.CurrentPage is CraftingMachineCanvasPage);
             var document = (ICraftingDocument)TestHost.Get<INavigationService>().GetParameters()["CraftingDocument"];
             var guide = Assert.Single(document.Elements.OfType<RasterImageElement>());
-            var bounds = ((ICraftingDocumentElement)guide).getElementBounds().Value;
+            var bounds = guide.getElementBounds().Value;
             Assert.Equal((CraftingUsage.guide, 609.6f, 304.8f), (guide.Usage, document.WidthInMm, document.HeightInMm));
             Assert.Equal((0, 0, 609.6, 304.8), (Math.Round(bounds.Left, 1), Math.Round(bounds.Top, 1), Math.Round(bounds.Right, 1), Math.Round(bounds.Bottom, 1)));
         }

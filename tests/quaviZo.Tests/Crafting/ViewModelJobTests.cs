@@ -37,7 +37,7 @@ public class ViewModelJobTests
     }
 
     [Fact]
-    public async Task Job1_canvas_shape_text_group_multiply_align_undo_path_type_and_ccm_round_trip()
+    public async Task Canvas_shape_text_group_multiply_align_undo_path_type_and_ccm_round_trip()
     {
         var vm = _host.Get<CraftingMachineCanvasPageViewModel>();
         vm.CraftingDocument = CraftingDocumentNS.CraftingDocument.Create();
@@ -72,10 +72,10 @@ public class ViewModelJobTests
         vm.CraftingPathTypeChanged.Execute(null);
         Assert.Contains(doc.Elements.OfType<ICraftingDocumentPathElement>(), p => p.PathType == CraftingPathType.pen);
 
-        var file = Path.Combine(FileSystem.AppDataDirectory, "job1.ccm");
+        var file = Path.Combine(FileSystem.AppDataDirectory, "round-trip.ccm");
         await File.WriteAllTextAsync(file, doc.SaveCCM());
         await new OpenFileService(_host.Get<quasaBex.App.Shared.Services.INavigationService>(), _host.Get<quasaBex.App.Shared.Services.IPageDialogService>(), _host.Get<ICraftingLastUsedColors>(), _host.Get<II18n>())
-            .OpenCCMInCanvas(file, "job1", FileSystem.AppDataDirectory, null);
+            .OpenCCMInCanvas(file, "round-trip", FileSystem.AppDataDirectory, null);
         var opened = (ICraftingDocument)_host.Navigations.Last().Parameters["CraftingDocument"];
         Assert.Equal(doc.Elements.Count(), opened.Elements.Count());
     }
@@ -92,7 +92,7 @@ public class ViewModelJobTests
     }
 
     [Fact]
-    public async Task Job2_png_through_the_wizard_reaches_the_canvas_and_a_pdf_page_imports()
+    public async Task Png_through_the_wizard_reaches_the_canvas_and_a_pdf_page_imports()
     {
         using var bitmap = new SkiaSharp.SKBitmap(40, 40);
         bitmap.Erase(SkiaSharp.SKColors.White);
@@ -132,7 +132,7 @@ public class ViewModelJobTests
     }
 
     [Fact]
-    public async Task Job3_prepare_project_chooses_mat_and_material_and_lays_the_document_out_on_the_mat()
+    public async Task Prepare_project_chooses_mat_and_material_and_lays_the_document_out_on_the_mat()
     {
         _host.Parameters = new() { ["ForPrintingKey"] = false, ["CraftingMaterialColorSettings"] = new CraftingMaterialColorSettings("12-inch-by-12-inch") { MaterialSizeWidthInMm = 304.8f, MaterialSizeHeightInMm = 304.8f },
             [PrepareProjectViewModel.HasCaptureMat] = false };
@@ -157,7 +157,7 @@ public class ViewModelJobTests
     }
 
     [Fact]
-    public async Task Job4_send_to_cutter_connects_sends_starts_pauses_resumes_cancels_and_shows_a_blade_error()
+    public async Task Send_to_cutter_connects_sends_starts_pauses_resumes_cancels_and_shows_a_blade_error()
     {
         using var machine = new CutterMachine(0).Start();
         CutterConnectionFactory.port_number = machine.Port;
@@ -190,7 +190,7 @@ public class ViewModelJobTests
     }
 
     [Fact]
-    public async Task Job4_a_test_cut_in_the_top_right_corner_of_a_24_by_12_mat_takes_the_right_calibration()
+    public async Task A_test_cut_in_the_top_right_corner_of_a_24_by_12_mat_takes_the_right_calibration()
     {
         using var machine = new CutterMachine(0) { MatIn = true }.Start();
         CutterConnectionFactory.port_number = machine.Port;
@@ -212,7 +212,7 @@ public class ViewModelJobTests
     }
 
     [Fact]
-    public async Task Job5_machine_added_by_ip_renamed_deleted_with_firmware_version_and_language()
+    public async Task Machine_added_by_ip_renamed_deleted_with_firmware_version_and_language()
     {
         using var machine = new CutterMachine(0).Start();
         CutterConnectionFactory.port_number = machine.Port;
@@ -263,7 +263,7 @@ public class ViewModelJobTests
     }
 
     [Fact]
-    public async Task Job6_start_without_session_token_goes_to_the_login_intro()
+    public async Task Start_without_session_token_goes_to_the_login_intro()
     {
         _host.Get<ISettingsService>().IsOnboardingVisited = true;
         _host.Get<ISecureStorage>().Remove("SessionToken");

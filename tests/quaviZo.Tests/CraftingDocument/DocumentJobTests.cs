@@ -21,7 +21,7 @@ public class DocumentJobTests
     internal static SKRect Bounds(ICraftingDocumentElement e) => e.getElementBounds().Value;
 
     [Fact]
-    public void Job1_EditGroupWeldAlignDistributeUndoRedo()
+    public void EditGroupWeldAlignDistributeUndoRedo()
     {
         var doc = NewDoc("M0,0 L10,0 L10,10 L0,10 Z", "M50,12 L60,12 L60,22 L50,22 Z", "M100,40 L120,40 L120,50 L100,50 Z");
         Assert.Equal(3, doc.RootElement.Children.Count());
@@ -67,7 +67,7 @@ public class DocumentJobTests
     }
 
     [Fact]
-    public void Job1_UncombineKeepsASubpathAfterARelativeMoveInPlace()
+    public void UncombineKeepsASubpathAfterARelativeMoveInPlace()
     {
         // after the close the pen is back at 10,10: the second square starts at 30,10
         var doc = NewDoc("M10,10 L20,10 L20,20 Z m20,0 10,0 0,10 z");
@@ -78,7 +78,7 @@ public class DocumentJobTests
     }
 
     [Fact]
-    public void Job2_SaveCcmAndOpenAgain_NewerVersionFails()
+    public void SaveCcmAndOpenAgain_NewerVersionFails()
     {
         var doc = NewDoc("M0,0 L10,0 L10,10 L0,10 Z", "M20,0 L40,0 L40,5 L20,5 Z");
         doc.SetSelectedAll();
@@ -107,7 +107,7 @@ public class DocumentJobTests
     }
 
     [Fact]
-    public void Job3_DetectFormat()
+    public void DetectFormat()
     {
         Stream Text(string t) => new MemoryStream(System.Text.Encoding.UTF8.GetBytes(t));
         var tar = new byte[1024];
@@ -123,7 +123,7 @@ public class DocumentJobTests
         "<ellipse cx='45' cy='5' rx='5' ry='3' fill='#00ff00'/><polygon points='60,0 70,0 65,8' fill='#00ff00'/></svg>";
 
     [Fact]
-    public void Job4_ImportSvgAndConvertToCuttingPaths()
+    public void ImportSvgAndConvertToCuttingPaths()
     {
         var doc = Doc.Create();
         doc.SetupEmptyDocument(300, 300);
@@ -154,7 +154,7 @@ public class DocumentJobTests
     }
 
     [Fact]
-    public void Job5_InsertImage_TraceBorder_RemoveBackground()
+    public void InsertImage_TraceBorder_RemoveBackground()
     {
         var doc = Doc.Create();
         doc.SetupEmptyDocument(300, 300);
@@ -186,7 +186,7 @@ public class DocumentJobTests
     }
 
     [Fact]
-    public void Job6_MultiplyAndLayoutForCutting()
+    public void MultiplyAndLayoutForCutting()
     {
         var doc = NewDoc("M50,50 L60,50 L60,60 L50,60 Z");
         doc.SetSelectedAll();
@@ -216,7 +216,7 @@ public class DocumentJobTests
     }
 
     [Fact]
-    public void Job7_PltForCutter()
+    public void PltForCutter()
     {
         var doc = NewDoc("M10,20 L20,20 L20,25 Z");
         var pltParams = new PltParameters { Force = 80, Velocity = 5, Head = 1, HeadToolType = 2 };
@@ -236,7 +236,7 @@ public class DocumentJobTests
     }
 
     [Fact]
-    public void Job8_LetteringTurnsIntoPaths()
+    public void LetteringTurnsIntoPaths()
     {
         var doc = Doc.Create();
         doc.SetupEmptyDocument(300, 300);

@@ -43,7 +43,7 @@ public class MonitorTests
     {
         await TestHost.App;
         var hub = DispatchProxy.Create<IApi, Hub>();
-        var fake = (Hub)(object)hub;
+        var fake = (Hub)hub;
         fake.Machines = new() { Machine("emb", "get-sewable"), Machine("cutter", "cut") };
         fake.Status = Status("embroidery-stitchout-update", "d:0", 50, 50);
         var (nav, calls) = NavigationRecorder.Create();
@@ -84,7 +84,7 @@ public class MonitorTests
     {
         await TestHost.App;
         var hub = DispatchProxy.Create<IApi, Hub>();
-        var fake = (Hub)(object)hub;
+        var fake = (Hub)hub;
         fake.Machines = new() { Machine("emb", "get-sewable") };
         fake.Status = Status("embroidery-stitchout-update", "d:0", 50, 50);
         var (nav, calls) = NavigationRecorder.Create();

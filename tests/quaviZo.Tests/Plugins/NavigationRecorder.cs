@@ -11,7 +11,7 @@ public class NavigationRecorder : DispatchProxy
     public static (INavigationService Service, NavigationRecorder Recorder) Create()
     {
         var service = Create<INavigationService, NavigationRecorder>();
-        return (service, (NavigationRecorder)(object)service);
+        return (service, (NavigationRecorder)service);
     }
 
     protected override object Invoke(MethodInfo method, object[] args)

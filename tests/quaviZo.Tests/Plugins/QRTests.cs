@@ -49,7 +49,7 @@ public class QRTests
     [Fact]
     public void VCardOfALastNameAloneNamesIt()
     {
-        var page = new QRPageViewModel(NavigationRecorder.Create().Item1) { SelectedItem = QRPageViewModel.VCard, SecondName = "Lovelace" };
+        var page = new QRPageViewModel(NavigationRecorder.Create().Service) { SelectedItem = QRPageViewModel.VCard, SecondName = "Lovelace" };
         Assert.Contains("\r\nN:Lovelace;;;;\r\nFN:Lovelace\r\n", page.QRText);
     }
 

@@ -37,7 +37,7 @@ public class ProjectReaderSendTests(StandIn server) : IClassFixture<StandIn>
         {
             var items = collection == null ? view.GetVisualTreeDescendants().OfType<CollectionView>().First() : ((ContentView)view).FindByName<CollectionView>(collection);
             var made = (View)items.ItemTemplate.CreateContent();
-            (made.BindingContext, made.Parent) = (item, (Element)view);
+            (made.BindingContext, made.Parent) = (item, view);
             return made.GetVisualTreeDescendants().OfType<View>().First(v => v.GestureRecognizers.Count > 0);
         }
 

@@ -17,7 +17,8 @@ using static System.IO.Path;
 
 namespace quaviZo.Tests.Server;
 
-/// <summary>Issue 15's jobs 2, 4, 6, 7 and 9 against the server stand-in, with the files it serves made here.</summary>
+/// <summary>The vault, firmware and font updates, sewing assistant, project reader and subscription plans against the server
+/// stand-in, with the files it serves made here.</summary>
 public class ServerJobTests : StandInTest
 {
     static async Task<RecordingHost> SignedIn(string email)
@@ -208,7 +209,7 @@ public class ServerJobTests : StandInTest
         var host = await SignedIn("sam@test.local");
         Assert.True(await host.Get<IApi>().VerifyLogin());
         Preferences.Remove("Plan");
-        // As 016 registers it, with the billing stand-in that answers unpaid.
+        // As quaviZo registers it, with the billing stand-in that answers unpaid.
         var page = host.Get<SubscriptionPageViewModel>();
         try
         {
