@@ -69,9 +69,9 @@ namespace CommunityToolkit.Maui.Core.Extensions
 }
 
 // Namespaces of the package that callers import but take no type from.
-namespace CommunityToolkit.Maui.Core.Platform { internal static class NamespaceMarker { } }
-namespace CommunityToolkit.Maui.Core.Services { internal static class NamespaceMarker { } }
-namespace CommunityToolkit.Maui.Core.Views { internal static class NamespaceMarker { } }
-namespace CommunityToolkit.Maui.Extensions { internal static class NamespaceMarker { } }
-namespace CommunityToolkit.Maui.ImageSources { internal static class NamespaceMarker { } }
-namespace CommunityToolkit.Maui.MediaElement { internal static class NamespaceMarker { } }
+namespace CommunityToolkit.Maui.Core.Platform { internal static class NamespaceAnchor { } }
+namespace CommunityToolkit.Maui.Core.Services { internal static class NamespaceAnchor { } }
+namespace CommunityToolkit.Maui.Core.Views { internal static class NamespaceAnchor { } }
+namespace CommunityToolkit.Maui.Extensions { internal static class NamespaceAnchor { } }
+namespace CommunityToolkit.Maui.ImageSources { internal static class NamespaceAnchor { } }
+namespace CommunityToolkit.Maui.MediaElement { internal static class NamespaceAnchor { } }

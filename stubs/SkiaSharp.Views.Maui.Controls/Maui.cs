@@ -34,4 +34,4 @@ namespace SkiaSharp.Views.Maui
 	}
 }
 
-namespace SkiaSharp.Views.Maui.Core { internal static class NamespaceMarker { } }
+namespace SkiaSharp.Views.Maui.Core { internal static class NamespaceAnchor { } }
