@@ -474,26 +474,25 @@ namespace CraftingDocumentNS
             }
 
             // This records each selected item's position so the final list keeps the selection
-            // order. k throws if an element is not in SelectedObjectsAndGroups.
+            // order. SelectionIndex throws if an element is not in SelectedObjectsAndGroups.
             var dict = new Dictionary<ICraftingDocumentElement, int>();
             foreach (var (item, index) in doc.SelectedObjectsAndGroups.Select((item, index) => (item, index)))
             {
                 dict[item] = index;
             }
-            int k(ICraftingDocumentElement e) { return dict[e]; }
-            int l(ICraftingDocumentElement x) { return k(x); }
-            bool p(ICraftingDocumentElement e) { return !isParentSelected(e); }
+            int SelectionIndex(ICraftingDocumentElement e) { return dict[e]; }
+            bool HasNoSelectedParent(ICraftingDocumentElement e) { return !isParentSelected(e); }
 
             // Selected items whose parent is not selected, plus selected groups that pass isChild
             // and are not already listed, sorted back into selection order. A null totalGroup
             // means the box spans these items rather than a single group.
-            var elements_a = doc.SelectedObjectsAndGroups.Where(p);
+            var elements_a = doc.SelectedObjectsAndGroups.Where(HasNoSelectedParent);
             var elements_b = doc.SelectedObjectsAndGroups
                 .Where(e => e.IsGroupType())
                 .Where(e => !elements_a.Contains(e))
                 .Where(isChild);
             var elements_c = elements_a.Concat(elements_b);
-            var elements_d = elements_c.OrderBy(l).ToArray();
+            var elements_d = elements_c.OrderBy(SelectionIndex).ToArray();
             return (null, elements_d);
         }
         /// <summary>
