@@ -11,9 +11,9 @@ public class CyreRaCommand_GETVERSION : CyreRaCommandVersionBase
 {
     public CyreRaCommand_GETVERSION() : base()
     {
-        // Sends the same query and pattern as CyreRaCommand_GETMAC.
-        _cmd = "GETMAC;";
-        _regex = new Regex(@"[; ]*MAC=([0-9a-fA-F:]+);");
+        // The firmware version query, as CyreRaCommand_RSVER sends and reads it.
+        _cmd = "RSVER;";
+        _regex = new Regex("SVER=([^ ;]*)");
     }
 
     public override CyreRaCommandResponse? ParseResponse(byte[] response)
@@ -25,11 +25,11 @@ public class CyreRaCommand_GETVERSION : CyreRaCommandVersionBase
         }
 
         // Lowercased so the value compares the same whatever case the machine sends.
-        var mac = data.Value.StringArgs.ElementAt(0).ToLower();  // NOTE special handling
+        var version = data.Value.StringArgs.ElementAt(0).ToLower();  // NOTE special handling
 
         return new CyreRaCommandResponse
         {
-            StringArgs = new string[] { mac },
+            StringArgs = new string[] { version },
             specialResponse = data.Value.specialResponse,
         };
     }

@@ -60,6 +60,7 @@ public class CutterJobTests : IDisposable
         }
 
         Assert.Equal("V2.400", (await Ask(new CyreRaCommand_RSVER())).StringArgs.Single());
+        Assert.Equal("V2.400", (await Ask(new CyreRaCommand_GETVERSION())).StringArgs.Single(), ignoreCase: true);
         Assert.Equal("V1.0", (await Ask(new CyreRaCommand_RHVER())).StringArgs.Single());
         Assert.Equal(CyreRaCommandResponseType.pghead_12inch_PGDIYA, (await Ask(new CyreRaCommand_RPGHEAD())).specialResponse);
         Assert.Equal("CM12", (await Ask(new CyreRaCommand_RPID())).StringArgs.Single());
