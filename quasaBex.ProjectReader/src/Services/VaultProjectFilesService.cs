@@ -120,7 +120,7 @@ namespace quasaBex.ProjectReader.Services
 
             await _vault2API.InitializeAsync();
 
-            var vaultResult = await _vault2API.PerformSearch(page, Cyvarix.Crafting.Models.Vault.SortBy.LastModified, Cyvarix.Crafting.Models.Vault.SortDirection.Ascending,
+            var vaultResult = await _vault2API.PerformSearch(page, Cyvarix.Crafting.Models.Vault.SortBy.LastModified, Cyvarix.Crafting.Models.Vault.SortDirection.Descending,
                                 false, "", null, fileTypes);
 
             if (vaultResult?.results?.Count > 0)

@@ -203,6 +203,20 @@ public class ServerJobTests : StandInTest
     }
 
     [Fact]
+    public async Task Project_reader_lists_the_newest_vault_projects_first()
+    {
+        var host = await SignedIn("rex@test.local");
+        var vault = host.Get<IVault2API>();
+        await vault.InitializeAsync();
+        // One more project than a page of the vault's search holds.
+        for (var i = 0; i <= 20; i++)
+            Assert.NotNull(await vault.UploadFile($"Project{i}.proj", [1]));
+        var (result, files) = await host.Get<IVaultProjectFilesService>().FetchRecentFiles(["proj"]);
+        Assert.Equal(IVaultProjectFilesService.FetchResult.Success, result);
+        Assert.Equal("Project20", files.First().Name);
+    }
+
+    [Fact]
     public async Task Subscription_plans_are_listed_and_a_purchase_stays_unpaid()
     {
         File.WriteAllText(Served("plandetails_2025-08-18.json"), """{ "plans": { "Essential": [ { "Title": "Vault space", "Icon": "Plan_essential_24" } ], "Extra": [ { "Title": "Fonts", "Icon": "Plan_enhanced_24" } ] } }""");
