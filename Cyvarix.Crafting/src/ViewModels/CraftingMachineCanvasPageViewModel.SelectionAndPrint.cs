@@ -595,7 +595,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
 
     private void SetSelectedCraftingPathType(CraftingPathType pathType)
     {
-        var pathItem = CraftingPathItemSource.FirstOrDefault(x => x.Key == PathType);
+        var pathItem = CraftingPathItemSource.FirstOrDefault(x => x.Key == pathType);
         // Falls back to the first entry when no item matches the key.
         pathItem ??= CraftingPathItemSource.First();
 

@@ -105,9 +105,9 @@ namespace Cyvarix.Crafting.ViewModels
         private async Task HandleOpenError(CraftingDocumentOpenSaveException openSaveException, string filename)
         {
             var title = I18n.GetStringFormat(LanguageKeys.crafting_quasabex_recv_failed_with_file, "Failed to open file {0}", filename);
-            // A null exception, from the generic catch, takes the branch that shows the
-            // newer-version message. A CCMVersionIsNewer cause shows only the title.
-            if (openSaveException?.Cause == CraftingDocumentOpenSaveException.ECause.newerVersion)
+            // Only a newerVersion cause shows the newer-version message. A null exception, from
+            // the generic catch, or any other cause shows only the title.
+            if (openSaveException?.Cause != CraftingDocumentOpenSaveException.ECause.newerVersion)
             {
                 await PageDialogService.DisplayAlertAsync(title, null, I18n.GetString2(LanguageKeys.ok_button, "OK", null));
                 return;

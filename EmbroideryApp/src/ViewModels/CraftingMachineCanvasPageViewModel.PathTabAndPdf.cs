@@ -65,12 +65,11 @@ public partial class CraftingMachineCanvasPageViewModel
 
 
     /// <summary>
-    /// The parameter is not used; the lookup matches the PathType property. The first item is the
-    /// fallback when no key matches.
+    /// The lookup matches the given path type. The first item is the fallback when no key matches.
     /// </summary>
     void SetSelectedCraftingPathType(CraftingPathType pathType)
     {
-        var selectedPathType = CraftingPathItemSource.FindFirst(x => x.Key == PathType);
+        var selectedPathType = CraftingPathItemSource.FindFirst(x => x.Key == pathType);
         if (selectedPathType == null)
             selectedPathType = CraftingPathItemSource.First();
         if (selectedPathType == null) return;

@@ -262,6 +262,31 @@ public class ViewModelJobTests
         }
     }
 
+    /// <summary>A ccm received from the hub that cannot be opened: its failure alert tells of a newer version only when
+    /// the file is one.</summary>
+    [Theory]
+    [InlineData("2.0", true)]
+    [InlineData("one", false)] // a version that is no number: a bad file
+    public async Task A_received_ccm_that_fails_to_open_is_called_newer_only_when_it_is(string version, bool newer)
+    {
+        var ccm = CraftingDocumentNS.CraftingDocument.Create().SaveCCM().Replace("version=\"1.0\"", $"version=\"{version}\"");
+        HeadlessPlatform.AnswerAlert = request => true; // yes, accept the file
+        try
+        {
+            await Task.Delay(1100); // past the app's double-click filter, which the accept question passes
+            var seen = HeadlessPlatform.Alerts.Count;
+            _host.Get<CraftingMachineHomePageViewModel>().HandleQuasaBexDesign(Encoding.UTF8.GetBytes(ccm), QuasaBexDataType.ccm, "received.ccm");
+            await TestHost.Until(() => HeadlessPlatform.Alerts.Count >= seen + 2);
+            var failed = HeadlessPlatform.Alerts[seen + 1];
+            Assert.Contains("received.ccm", failed.Title);
+            Assert.Equal(newer ? _host.Get<II18n>().GetString2(Cyvarix.Crafting.LanguageKeys.crafting_file_is_newer_ccm, "File is a newer version of ccm which cannot be loaded") : null, failed.Message);
+        }
+        finally
+        {
+            HeadlessPlatform.AnswerAlert = HeadlessPlatform.Dismissed;
+        }
+    }
+
     [Fact]
     public async Task Start_without_session_token_goes_to_the_login_intro()
     {
