@@ -402,20 +402,9 @@ public partial class AppShell : Shell
 
         objectMenu.Add(addItemMenu);
         ((MenuFlyoutItem)addItemMenu).IsEnabled = false;
-        ((MenuFlyoutItem)menuItemGroup).IsEnabled = false;
-        ((MenuFlyoutItem)menuItemUnGroup).IsEnabled = false;
-        ((MenuFlyoutItem)menuItemAttach).IsEnabled = false;
-        ((MenuFlyoutItem)menuItemDetach).IsEnabled = false;
-        ((MenuFlyoutItem)menuItemHide).IsEnabled = false;
         ((MenuFlyoutItem)menuItemShowAll).IsEnabled = false;
-        ((MenuFlyoutItem)menuItemLock).IsEnabled = false;
         ((MenuFlyoutItem)menuItemUnlockAll).IsEnabled = false;
-        ((MenuFlyoutItem)menuItemLock).IsEnabled = false;
         ((MenuFlyoutItem)menuItemAlign).IsEnabled = false;
-        ((MenuFlyoutItem)menuItemWeld).IsEnabled = false;
-        ((MenuFlyoutItem)menuItemMakeHoles).IsEnabled = false;
-        ((MenuFlyoutItem)menuItemUndoHoles).IsEnabled = false;
-        ((MenuFlyoutItem)menuItemAddBorder).IsEnabled = false;
         ((MenuFlyoutItem)addItemMenu).IsEnabled = false;
 
 
@@ -622,17 +611,16 @@ public partial class AppShell : Shell
             ClassId = "menuItemUpdateFirmware"
         };
         // Enabled state here comes from the binding context properties IsMachineListAvailable and
-        // CanSendToMachine.
-        menuItemUpdateFirmware.SetBinding(MenuFlyoutItem.IsEnabledProperty, new Binding("IsMachineListAvailable"));
-        menuItemUpdateFirmware.IsEnabled = false;
+        // CanSendToMachine; the bindings' fallback keeps them disabled until then (an IsEnabled
+        // value set directly would hold them disabled for good).
+        menuItemUpdateFirmware.SetBinding(MenuFlyoutItem.IsEnabledProperty, new Binding("IsMachineListAvailable") { FallbackValue = false });
 
         var sendToMachineFileMenu = new MenuFlyoutItem
         {
             Text = _i18n.GetString2(LanguageKeys.SendToMachine, "Send to Machine"),
             ClassId = "menuItemSendToMachine"
         };
-        sendToMachineFileMenu.SetBinding(MenuFlyoutItem.IsEnabledProperty, new Binding("CanSendToMachine"));
-        sendToMachineFileMenu.IsEnabled = false;
+        sendToMachineFileMenu.SetBinding(MenuFlyoutItem.IsEnabledProperty, new Binding("CanSendToMachine") { FallbackValue = false });
 
         menuItemMachineSettings.Add(menuItemManageMachines);
         menuItemMachineSettings.Add(menuItemSetupConnection);
@@ -776,12 +764,16 @@ public partial class AppShell : Shell
             Text = _i18n.GetString2(key, hint)
         };
 
+        // A bound item starts disabled through the binding's fallback: an IsEnabled value set
+        // directly would hold the item at it, and the binding could never enable it.
         if (!string.IsNullOrEmpty(bindingPath))
         {
-            menuItem.SetBinding(MenuFlyoutItem.IsEnabledProperty, new Binding(bindingPath));
+            menuItem.SetBinding(MenuFlyoutItem.IsEnabledProperty, new Binding(bindingPath) { FallbackValue = false });
         }
-
-        menuItem.IsEnabled = false;
+        else
+        {
+            menuItem.IsEnabled = false;
+        }
         return menuItem;
     }
 

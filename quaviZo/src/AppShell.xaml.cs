@@ -409,8 +409,8 @@ namespace quaviZo
 
 
             // When a binding path is passed, IsEnabled is bound to that property on the shell's
-            // binding context. The later explicit IsEnabled = false sets only the value the item
-            // starts with.
+            // binding context, and the item is disabled until that property reads true; such an
+            // item is not given an IsEnabled value below, which would hold it disabled.
             var group = CreateMenuItem("menuItemGroup", LanguageKeys.common_label_group, "Group", "CanGroup");
 
             var ungroup = CreateMenuItem("menuItemUnGroup", LanguageKeys.common_label_ungroup, "UnGroup", "CanUngroup");
@@ -466,21 +466,10 @@ namespace quaviZo
             // Submenus such as Add, Align and Arrange have no binding, so they stay disabled even
             // when their child items are enabled by binding.
             add.IsEnabled = false;
-            group.IsEnabled = false;
-            ungroup.IsEnabled = false;
-            attach.IsEnabled = false;
-            detach.IsEnabled = false;
-            hide.IsEnabled = false;
             showAll.IsEnabled = false;
-            lockItem.IsEnabled = false;
             unlockAll.IsEnabled = false;
-            lockItem.IsEnabled = false;
             align.IsEnabled = false;
             arrange.IsEnabled = false;
-            weld.IsEnabled = false;
-            makeHoles.IsEnabled = false;
-            undoHoles.IsEnabled = false;
-            addborder.IsEnabled = false;
             add.IsEnabled = false;
           
 
@@ -630,14 +619,12 @@ namespace quaviZo
             MachineSettingsLanguagemenu.IsEnabled=false;
 
             var MachineSettingsUpdateFirmwaremenu = new MenuFlyoutItem {ClassId= "menuItemUpdateFirmware", Text = _i18n.GetString2(LanguageKeys.crafting_project_output_panel_update_firmware, "Update Firmware", null) };
-            // The binding is set first, and the false that follows only gives the starting value
-            // until the binding supplies one.
-            MachineSettingsUpdateFirmwaremenu.SetBinding(MenuItem.IsEnabledProperty, new Microsoft.Maui.Controls.Binding("IsMachineListAvailable"));
-            MachineSettingsUpdateFirmwaremenu.IsEnabled=false;
+            // The binding's fallback gives the starting value false until the binding supplies one;
+            // an IsEnabled value set directly would hold the item disabled for good.
+            MachineSettingsUpdateFirmwaremenu.SetBinding(MenuItem.IsEnabledProperty, new Microsoft.Maui.Controls.Binding("IsMachineListAvailable") { FallbackValue = false });
 
             var SendToMachineItemmenu = new MenuFlyoutItem { ClassId = "menuItemSendToMachine", Text = _i18n.GetString2(LanguageKeys.crafting_project_output_panel_button_send_to_machine, "Send to Machine", null) };
-            SendToMachineItemmenu.SetBinding(MenuItem.IsEnabledProperty, new Microsoft.Maui.Controls.Binding("CanSendToMachine"));
-            SendToMachineItemmenu.IsEnabled = false;
+            SendToMachineItemmenu.SetBinding(MenuItem.IsEnabledProperty, new Microsoft.Maui.Controls.Binding("CanSendToMachine") { FallbackValue = false });
 
             machinemenu.Add(settingsMenu);
             machinemenu.Add(connectionsetupmenu);
@@ -777,12 +764,16 @@ namespace quaviZo
                 Text = _i18n.GetString2(key, hint, null)
             };
 
+            // A bound item starts disabled through the binding's fallback: an IsEnabled value set
+            // directly would hold the item at it, and the binding could never enable it.
             if (!string.IsNullOrEmpty(bindingPath))
             {
-                menuItem.SetBinding(MenuItem.IsEnabledProperty, new Microsoft.Maui.Controls.Binding(bindingPath));
+                menuItem.SetBinding(MenuItem.IsEnabledProperty, new Microsoft.Maui.Controls.Binding(bindingPath) { FallbackValue = false });
             }
-
-            menuItem.IsEnabled = false;
+            else
+            {
+                menuItem.IsEnabled = false;
+            }
             return menuItem;
         }
 

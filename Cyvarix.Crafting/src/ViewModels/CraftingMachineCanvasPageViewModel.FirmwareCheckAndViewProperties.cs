@@ -377,7 +377,7 @@ namespace Cyvarix.Crafting.ViewModels
 
         public bool CanDetachDesign => CanDetach;
         public bool IsMachineListAvailabe => !CraftingMachinesListIsEmpty;
-        private bool CanSendtoMachine => !CraftingMachinesListIsEmpty && StartButtonEnabled && CanvasHasElements;
+        public bool CanSendtoMachine => !CraftingMachinesListIsEmpty && StartButtonEnabled && CanvasHasElements;
         public string HideGridText => _i18n.GetString(_i18n.GetString2(IsGridVisible ? LanguageKeys.emb_view_panel_view_label_hide_grid : LanguageKeys.emb_view_panel_view_label_display_grid, IsGridVisible ? "Hide Grid" : "Display Grid"));
         public bool IsGridVisible
         {

@@ -540,11 +540,10 @@ namespace Cyvarix.Crafting.Views
 			// been saved.
 			var hasElement = Preferences.Get("HasElements", false);
 			menuItemSendToMachine = new MenuFlyoutItem { ClassId = @"menuItemSendToMachine", Text = _i18n.GetString2(LanguageKeys.crafting_project_output_panel_button_send_to_machine, @"Send to Machine") };
-			// The binding is set first and a direct IsEnabled value is assigned right after it.
-			// The entry starts enabled only when the design has elements and IsGridElementOutside
-			// is false.
+			// Only the binding sets IsEnabled: a value assigned directly would hold the entry at it
+			// and the binding could no longer change it. The entry is enabled while there is a
+			// machine, the start button is enabled and the design has elements.
 			menuItemSendToMachine.SetBinding(MenuItem.IsEnabledProperty, new Binding(@"CanSendtoMachine"));
-			menuItemSendToMachine.IsEnabled = ViewModel.IsAnyElements && !ViewModel.IsGridElementOutside;
 			menuItemSendToMachine.Clicked += TopmenuFlyoutItemClicked;
 			menuSubItemOutput.Add(menuItemManageMachines);
 			menuSubItemOutput.Add(menuItemSetupConnection);

@@ -513,7 +513,7 @@ namespace EmbroideryApp.ViewModels;
         /// Sending needs at least one machine, the start button enabled and something on the
         /// canvas.
         /// </summary>
-        private bool CanSendtoMachine
+        public bool CanSendtoMachine
         {
             get
             {

@@ -969,8 +969,8 @@ public partial class CraftingMachineCanvasPage : ContentPage
 			Text = _i18n.GetString2(LanguageKeys.crafting_project_output_panel_button_send_to_machine, "Send to Machine"),
 
 		};
+		// Only the binding sets IsEnabled: a value assigned directly would hold the item at it.
 		menuItemSendToMachine.SetBinding(MenuItem.IsEnabledProperty, new Binding(nameof(CanSendtoMachine)));
-		menuItemSendToMachine.IsEnabled = ViewModel.IsAnyElements && !ViewModel.IsGridElementOutside;
 		menuItemSendToMachine.Clicked += TopmenuFlyoutItemClicked;
 
 		menuOutput.Add(menuItemSendToMachine);

@@ -174,4 +174,41 @@ public class CanvasFlowTests
         await TestHost.Until(() => OnUi(() => canvas.CraftingDocument.Elements.OfType<EmbeddedSvgElement>().Any()));
         Assert.Equal(40, canvas.CraftingDocument.Elements.OfType<EmbeddedSvgElement>().Single().getElementBounds().Value.Width, 1);
     }
+
+    [Fact]
+    public async Task Send_to_machine_in_the_top_menu_follows_the_machines_and_the_design()
+    {
+        var machines = Get<ICraftingMachinesService>();
+        var kept = machines.Machines.ToList();
+        // The canvas page's own menu bar (the Windows head shows it), as it stands: the page builds it anew after changes.
+        static MenuFlyoutItem Item(string id) => Shell.Current.CurrentPage.MenuBarItems.SelectMany(b => b).OfType<MenuFlyoutItem>().Single(i => i.ClassId == id);
+        try
+        {
+            foreach (var machine in kept) machines.DeleteMachine(machine);
+            machines.AddOrMergeMachine(new CraftingMachinesItem { MachineName = "Menu", MacAddress = "aa:bb:cc:dd:ee:46", ConnectionType = CraftingMachineConnectionType.wifi });
+            var canvas = await NewProject();
+            await App.InvokeAsync(() =>
+            {
+                canvas.CraftingDocument.Insert([ElementFactory.CreateCutPathWithSvgPathData("M0,0 h40 v40 h-40 Z", new CraftingDocumentRGB())], null);
+                canvas.Update_PopulateFilmstrip_SaveCCM(); // what the canvas runs after an insert
+                return 0;
+            });
+            await TestHost.Until(() => OnUi(() => canvas.StartButtonEnabled && Item("menuItemSendToMachine").IsEnabled));
+
+            // The machine is removed, then the shape is selected through Edit > Select All: nothing to send to.
+            foreach (var machine in machines.Machines.ToList()) machines.DeleteMachine(machine);
+            await App.InvokeAsync(() => { ((IMenuItemController)Item("menuItemSelectAll")).Activate(); return 0; });
+            await TestHost.Until(() => OnUi(() => canvas.HasSelection && !Item("menuItemSendToMachine").IsEnabled));
+        }
+        finally
+        {
+            await App.InvokeAsync(() =>
+            {
+                foreach (var machine in machines.Machines.ToList()) machines.DeleteMachine(machine);
+                foreach (var machine in kept) machines.AddOrMergeMachine(machine);
+                if (kept.FirstOrDefault(m => m.IsDefault) is { } chosen) machines.SetDefaultMachine(chosen);
+                return 0;
+            });
+        }
+    }
 }

@@ -66,7 +66,7 @@ public partial class VaultFilesView : ContentView
         searchResultsLabel.SetBinding(IsVisibleProperty, nameof(CraftingMachineVaultPageViewModel.IsSearchVisible));
         searchResultsLabel.SetBinding(Label.TextProperty, nameof(CraftingMachineVaultPageViewModel.SearchTextResults));
 
-        var filesView = new CollectionView();
+        var filesView = new CollectionView { ItemTemplate = CreateFileCardTemplate() };
         filesView.SetBinding(ItemsView.ItemsSourceProperty, nameof(CraftingMachineVaultPageViewModel.VaultFiles));
 
         var downloadSpinner = new ActivityIndicator();
