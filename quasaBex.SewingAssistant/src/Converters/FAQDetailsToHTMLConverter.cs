@@ -7,8 +7,8 @@ namespace quasaBex.SewingAssistant.Converters
 {
     /// <summary>
     /// Wraps an FAQ answer string in a full HTML page with embedded styles. The styled header is
-    /// added only on screens at least 640 dp in both width and height and only on iOS, WinUI or Mac
-    /// Catalyst. Other screens and platforms get the bare content, followed by the closing tags.
+    /// added only on iOS, WinUI or Mac Catalyst. Other platforms get the bare content, followed by
+    /// the closing tags.
     /// </summary>
     public class FAQDetailsToHTMLConverter : BaseOneWayValueConverter
     {
@@ -33,18 +33,8 @@ namespace quasaBex.SewingAssistant.Converters
             StringBuilder sb = new StringBuilder();
             if (value is string s)
             {
-                // Width and height are taken from the main display, not from the view that hosts
-                // the page. Both must reach the 640 dp threshold, so a device that is narrow in
-                // either dimension never receives the stylesheet.
-                var displayInfo = DeviceDisplay.MainDisplayInfo;
-                var widthDp = PixelsToDp(displayInfo.Width);
-                var heightDp = PixelsToDp(displayInfo.Height);
-
-                // The check needs both dimensions, so it does not depend on orientation. A
-                // 1080x2400 pixel screen at density 2.625 measures about 411x914 dp and fails it.
-                // When it fails, the content is still wrapped in closing div, body and html tags
-                // that were never opened; the web view is left to cope with that.
-                if (widthDp >= 640 && heightDp >= 640)
+                // The page opening and stylesheet are written on every screen size, so the closing
+                // tags below have their openings wherever a platform branch writes one.
                 {
                     // Each platform branch writes its own copy of the stylesheet. A rule changed
                     // in one branch has to be changed in the others by hand, or the platforms
@@ -619,8 +609,8 @@ namespace quasaBex.SewingAssistant.Converters
                 // must therefore already be valid HTML, and any tags it opens end up inside the
                 // mydiv container.
                 sb.Append(value);
-                // These closing tags are appended whether or not a header was written. On small
-                // screens and other platforms they have no opening counterparts.
+                // These closing tags are appended whether or not a header was written. On other
+                // platforms they have no opening counterparts.
                 sb.Append("</div></body></html>");
             }
 

@@ -26,15 +26,9 @@ namespace quasaBex.SewingAssistant.Converters
             StringBuilder sb = new StringBuilder();
             if (value is string s)
             {
-                var displayInfo = DeviceDisplay.MainDisplayInfo;
-                var widthDp = PixelsToDp(displayInfo.Width);
-                var heightDp = PixelsToDp(displayInfo.Height);
-
-                // The stylesheet is written only on screens at least 640 dp in both dimensions,
-                // and here the same CSS is used on every platform.
-                if (widthDp >= 640 && heightDp >= 640)
-                {
-                    sb.Append("<html><body>\r\n" +
+                // The page opening and stylesheet are written on every screen size, so the closing tags
+                // below always have their openings; the same CSS is used on every platform.
+                sb.Append("<html><body>\r\n" +
                                 "<style>\r\n" +
                                 "::-webkit-scrollbar { display: none; } /* Chrome, Safari, Edge */\r\n" +
                                 "body { scrollbar-width: none; } /* Firefox */\r\n" +
@@ -235,10 +229,7 @@ namespace quasaBex.SewingAssistant.Converters
                                 "}\r\n" +
                             "}\r\n" +
                         "</style><div id='mydiv'>");
-                }
 
-                // From here on, everything runs on every screen size; only the stylesheet above
-                // depends on the 640 dp check.
                 string sJson = (string)value;
 
                 // The JSON path is taken only when the text contains this exact, unspaced prefix.

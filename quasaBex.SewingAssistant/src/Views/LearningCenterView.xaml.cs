@@ -153,6 +153,8 @@ namespace quasaBex.SewingAssistant.Views
             this.myMachineView.ProuductPageTapped += async (sender, args) =>
             {
                 _isProductPageLoaded = true;
+                await _productPageViewModel.LoadProductUrl(settingsService.SelectedMachineId);
+                _productPageView = new ProductPageView(_productPageViewModel.WebViewSource, navigationService);
                 contentRow.Children.Clear();
                 contentRow.Children.Add(_productPageView);
             };

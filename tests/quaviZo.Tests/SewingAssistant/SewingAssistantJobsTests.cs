@@ -1,7 +1,9 @@
 using System.Formats.Tar;
+using System.Globalization;
 using System.Text;
 using MauiHost;
 using quasaBex.ProjectReader.Interfaces;
+using quasaBex.SewingAssistant.Converters;
 using quasaBex.SewingAssistant.Interfaces;
 using quasaBex.SewingAssistant.Models;
 using quasaBex.SewingAssistant.Services;
@@ -265,6 +267,27 @@ public class SewingAssistantJobsTests
         var carousel = (GettingStartedCarousalViewModel)(await UiThread.Current.InvokeAsync(() => host.Get<GettingStartedCarousal>())).BindingContext;
         await TestHost.Until(() => carousel.CarouselPageNo == "02 / 02" && carousel.CarouselHeading != null);
         Assert.Equal(lessons.LearningDetails[1].Name, carousel.CarouselHeading);
+    }
+
+    // On a phone's screen a lesson's and a technique's step pages and an FAQ answer still open with their
+    // stylesheet (fonts, dark mode), so the closing tags after the step have their openings.
+    [Fact]
+    public void StepPages_OnAPhone_HaveTheirStylesheet()
+    {
+        _ = new RecordingHost();
+        var screen = HeadlessPlatform.Display.MainDisplayInfo;
+        HeadlessPlatform.Display.MainDisplayInfo = new(390, 844, 1, DisplayOrientation.Portrait, DisplayRotation.Rotation0, 60);
+        try
+        {
+            foreach (var converter in new IValueConverter[] { new StepToHTMLConverter(), new TechniqueStepToHTMLConverter(), new FAQDetailsToHTMLConverter() })
+            {
+                var page = (string)converter.Convert("<p>Thread the needle.</p>", typeof(string), null, CultureInfo.InvariantCulture);
+                Assert.StartsWith("<html><body>", page);
+                Assert.Contains("@media (prefers-color-scheme: dark)", page);
+                Assert.EndsWith("<p>Thread the needle.</p></div></body></html>", page);
+            }
+        }
+        finally { HeadlessPlatform.Display.MainDisplayInfo = screen; }
     }
 
     [Fact]
