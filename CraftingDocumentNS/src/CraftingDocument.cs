@@ -391,6 +391,9 @@ namespace CraftingDocumentNS
             float minObservedWidth = element.getElementWidth();
             float maxObservedHeight = element.getElementHeight();
             float optimalRotationAngle = 0;
+            // Rotating there and back in floats leaves rounding noise in the sizes; within this
+            // much they count as equal.
+            const float tieTolerance = 0.01f;
 
             // helper for CheckRotationImp
             void CheckRotation(float radians)
@@ -400,10 +403,10 @@ namespace CraftingDocumentNS
                 float elementWidth = element.getElementWidth();
                 float elementHeight = element.getElementHeight();
 
-                // A candidate wins when it is at least as wide and no taller than the best so far.
-                // Because ties are accepted, the last equal angle tested wins, so an element whose
-                // size never changes ends up at the last angle tried, not at 0.
-                if (elementWidth >= minObservedWidth && elementHeight <= maxObservedHeight)
+                // A candidate wins when it is at least as wide and no taller than the best so far,
+                // and wider or shorter; on a tie the earlier angle (0 first) is kept.
+                if (elementWidth >= minObservedWidth - tieTolerance && elementHeight <= maxObservedHeight + tieTolerance
+                    && (elementWidth > minObservedWidth + tieTolerance || elementHeight < maxObservedHeight - tieTolerance))
                 {
                     minObservedWidth = elementWidth;
                     maxObservedHeight = elementHeight;

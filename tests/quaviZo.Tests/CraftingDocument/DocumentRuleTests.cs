@@ -190,4 +190,20 @@ public class DocumentRuleTests
         Assert.Equal(CraftingDocumentRGB.FromHex("#ff8800"), path.Fill);
         Assert.Null(path.Stroke);
     }
+
+    // Arrange rotation: a shape as wide and as short upside down as it is now keeps its turn,
+    // rather than ending rotated by 180 degrees.
+    [Theory]
+    [InlineData(Square)]
+    [InlineData("M100,100 L120,100 L120,110 L100,110 Z")]
+    [InlineData("M5.5,77.7 L23.4,77.7 L23.4,95.6 L5.5,95.6 Z")]
+    public void RotateUntilOptimizeKeepsAShapeThatIsAlreadyBest(string path)
+    {
+        var doc = (Doc)NewDoc(path);
+        var leaf = doc.Elements.Single(e => e.IsLeafNode());
+        var corner = new SKPoint(Bounds(leaf).Left, Bounds(leaf).Top);
+        doc.RotateUntilOptimize(leaf);
+        var moved = leaf.GetTotalMatrix().MapPoint(corner);
+        Assert.Equal((corner.X, corner.Y), (MathF.Round(moved.X, 3), MathF.Round(moved.Y, 3)));
+    }
 }
