@@ -200,8 +200,8 @@ public partial class QuiltingCanvasPage : ContentPage
 
         TouchEventsSanitizer.OnReleasedOrCancel = releaseInfo =>
         {
-            // A box or zoom rectangle is finished only when the sanitizer reports the last touch
-            // as canceled.
+            // A box or zoom rectangle is finished only when the sanitizer reports a release
+            // (Item3 is true for Released, false for Cancelled).
             if (ViewModel.IsBoxSelectEnabled || ViewModel.IsZoomToRectEnabled)
             {
                 if (releaseInfo.Item3)

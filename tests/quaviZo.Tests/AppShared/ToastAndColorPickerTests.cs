@@ -1,7 +1,10 @@
 using quasaBex.App.Shared.Models;
 using quasaBex.App.Shared.Services;
 using quasaBex.App.Shared.ViewModels.ColorPicker;
+using quasaBex.App.Shared.Views.Controls;
 using quasaBex.App.Shared.Views.Toast;
+using MauiHost;
+using Mopups.Services;
 
 namespace quaviZo.Tests.AppShared;
 
@@ -37,5 +40,35 @@ public class ToastAndColorPickerTests
         Assert.Equal(patch.Color, picked);
         Assert.Equal(patch.Color.ToArgbHex(true), service.GetRecentlyUsedColors()[0].Color.ToArgbHex(true));
         Assert.Equal("Choose color", viewModel.TitleText);
+    }
+
+    // Closed without applying (back button on a phone's sheet, the popup popped elsewhere), the
+    // picker's wait ends with the colour it was opened with.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task ColorPicker_closed_without_applying_hands_back_the_colour_it_opened_with(bool phone)
+    {
+        var app = await TestHost.App;
+        HeadlessPlatform.Device.Idiom = phone ? DeviceIdiom.Phone : DeviceIdiom.Desktop;
+        await app.InvokeAsync(async () =>
+        {
+            // "XS" is a Thickness in the app's merged Values, and the picker's layout casts it to a font size.
+            Application.Current.Resources["XS"] = 12d;
+            try
+            {
+                var picked = ColorPicker.ShowColorPickerDialogAsync("Colour", null, null, Colors.Red);
+                if (phone)
+                    Application.Current.MainPage.Navigation.ModalStack.Last().SendBackButtonPressed();
+                else
+                    await MopupService.Instance.PopAsync();
+                Assert.Equal(Colors.Red, await picked.WaitAsync(TimeSpan.FromSeconds(5)));
+            }
+            finally
+            {
+                Application.Current.Resources.Remove("XS");
+                HeadlessPlatform.Device.Idiom = DeviceIdiom.Desktop;
+            }
+        });
     }
 }

@@ -128,18 +128,21 @@ public partial class ColorPicker : Border
 		if (DeviceInfo.Idiom == DeviceIdiom.Phone)
 		{
 			var bottomSheet = new ColorPickerBottomSheet(color => tcs.TrySetResult(color), titleText, recentColorsText, applyButtonText, selectedColor);
+			// A sheet closed without applying hands back the colour it was opened with.
+			bottomSheet.Unloaded += (s, e) => tcs.TrySetResult(selectedColor);
 			// Awaiting this only waits for the sheet to be shown, not for a colour to be picked.
 			await bottomSheet.ShowWithOverlayAsync();
 		}
 		else
 		{
 			var popupPage = new ColorPickerDialog(color => tcs.TrySetResult(color), titleText, recentColorsText, applyButtonText, selectedColor);
+			popupPage.Disappearing += (s, e) => tcs.TrySetResult(selectedColor);
 			await MopupService.Instance.PushAsync(popupPage);
 		}
 
-		// The task completes only when the sheet or popup invokes the callback. If it is closed
-		// without applying, this await does not return. TrySetResult ignores any later callbacks
-		// after the first.
+		// The task completes when the sheet or popup invokes the callback, or with the colour it was
+		// opened with when it is closed without applying. Apply sets the result before the close,
+		// and TrySetResult ignores any later callbacks after the first.
 		return await tcs.Task;
 	}
 
