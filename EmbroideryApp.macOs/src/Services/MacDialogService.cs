@@ -129,10 +129,11 @@ namespace EmbroideryApp.macOs.Services
                 {
                     tcs.TrySetResult(null);
                 }
+                // The alert is released once its sheet has answered, not while it is still shown.
+                alert.Dispose();
             });
 
             var task = tcs.Task;
-            alert.Dispose();
             return task;
         }
     }

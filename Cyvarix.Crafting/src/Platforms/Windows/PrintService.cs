@@ -284,12 +284,9 @@ namespace Cyvarix.Crafting.Services
 
         private void PrintTaskRequested(PrintManager sender, PrintTaskRequestedEventArgs e)
         {
-            // The print task is named after the file, and its source is the document source
-            // captured when printing was registered.
-            printTask = e.Request.CreatePrintTask(fileName, new PrintTaskSourceRequestedHandler(sourceRequested =>
-            {
-                sourceRequested.SetSource(printDocumentSource);
-            }));
+            // The print task is named after the file; OnPrintTaskSourceRequested sets its source,
+            // the document source captured when printing was registered, and the material size.
+            printTask = e.Request.CreatePrintTask(fileName, new PrintTaskSourceRequestedHandler(OnPrintTaskSourceRequested));
             printTask.Completed += printTask_Completed;
         }
 

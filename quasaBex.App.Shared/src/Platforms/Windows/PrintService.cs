@@ -47,15 +47,14 @@ namespace quasaBex.App.Shared.Services
         {
             try
             {
-                // Must run before PreparePages, which adds pages to the printDocument created
-                // here.
+                // Must run first: OnAddPages adds the pages to the printDocument created here
+                // when the print UI asks for them.
                 RegisterPrint();
                 hWnd = WindowNative.GetWindowHandle(Window);
 
                 await LoadPdfFromStreamAsync(inputStream);
 
 
-                PreparePages();
                 var printmanager = PrintManagerInterop.GetForWindow(hWnd);
                 // Removing the handler first keeps exactly one subscription when this is called
                 // again for the same window.
@@ -159,7 +158,7 @@ namespace quasaBex.App.Shared.Services
 
 
         /// <summary>
-        /// Adds every page and calls AddPagesComplete before the print UI is shown.
+        /// Adds every page and calls AddPagesComplete; OnAddPages does this when the print UI asks.
         /// </summary>
         private void PreparePages()
         {
