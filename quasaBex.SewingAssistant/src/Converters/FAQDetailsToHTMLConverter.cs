@@ -13,18 +13,6 @@ namespace quasaBex.SewingAssistant.Converters
     public class FAQDetailsToHTMLConverter : BaseOneWayValueConverter
     {
         /// <summary>
-        /// Converts a pixel length to device-independent units by dividing by the display density,
-        /// truncating toward zero. For example, 1920 pixels at density 3.0 gives 640 dp. A density
-        /// of zero would make the float division infinite, so the int cast would give no meaningful
-        /// value.
-        /// </summary>
-        public static int PixelsToDp(double pixelValue)
-        {
-            var displayInfo = DeviceDisplay.MainDisplayInfo;
-            return (int)(pixelValue / displayInfo.Density);
-        }
-
-        /// <summary>
         /// A non-string value yields an empty string, because nothing is appended to the builder in
         /// that case.
         /// </summary>

@@ -10,12 +10,6 @@ namespace quasaBex.SewingAssistant.Converters
 {
     public class StepToHTMLConverter : BaseOneWayValueConverter
     {
-        public static int PixelsToDp(double pixelValue)
-        {
-            var displayInfo = DeviceDisplay.MainDisplayInfo;
-            return (int)(pixelValue / displayInfo.Density);
-        }
-
         /// <summary>
         /// Builds an HTML page for a step. The value is either raw HTML or a JSON array whose first
         /// element holds the HTML under "steps". Image placeholders are rewritten to online URLs or

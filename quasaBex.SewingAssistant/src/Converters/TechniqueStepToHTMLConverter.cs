@@ -13,15 +13,6 @@ namespace quasaBex.SewingAssistant.Converters;
 /// </summary>
 public class TechniqueStepToHTMLConverter : BaseOneWayValueConverter
 {
-    /// <summary>
-    /// Divides raw pixels by display density and truncates. For example, 1080 px at density 2.75
-    /// gives 392.
-    /// </summary>
-    public static int PixelsToDp(double pixelValue)
-    {
-        DisplayInfo mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
-        return (int)(pixelValue / mainDisplayInfo.Density);
-    }
     public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
         StringBuilder stringBuilder = new StringBuilder();

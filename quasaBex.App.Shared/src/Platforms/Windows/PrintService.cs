@@ -157,31 +157,6 @@ namespace quasaBex.App.Shared.Services
         }
 
 
-        /// <summary>
-        /// Adds every page and calls AddPagesComplete; OnAddPages does this when the print UI asks.
-        /// </summary>
-        private void PreparePages()
-        {
-            if (pdfDocument != null)
-            {
-                for (uint i = 0; i < pdfDocument.PageCount; i++)
-                {
-                    var page = pdfDocument.GetPage(i);
-                    var canvas = new Canvas();
-                    var image = new Microsoft.UI.Xaml.Controls.Image();
-                    using (var stream = new InMemoryRandomAccessStream())
-                    {
-                        page.RenderToStreamAsync(stream).AsTask().Wait();
-                        var bitmapImage = new BitmapImage();
-                        bitmapImage.SetSource(stream);
-                        image.Source = bitmapImage;
-                        canvas.Children.Add(image);
-                    }
-                    printDocument.AddPage(canvas);
-                }
-                printDocument.AddPagesComplete();
-            }
-        }
         private void PrintTaskRequested(PrintManager sender, PrintTaskRequestedEventArgs args)
         {
             // The job is named "quasaBex" and the media size is fixed to ISO A4. The source is the
