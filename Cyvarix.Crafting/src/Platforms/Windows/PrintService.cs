@@ -149,9 +149,19 @@ namespace Cyvarix.Crafting.Services
         private async Task<int> PrepareForPrint(int startIndex, int count)
         {
             var tempfolder = ApplicationData.Current.TemporaryFolder;
-            var result = await PrepareForPrint(startIndex, count, tempfolder);
-            tempfolder = null;
-            return result;
+            // The language override persists app-wide, so the one in force before rendering is
+            // put back once the pages are rendered, even when rendering fails.
+            var languageOverride = ApplicationLanguages.PrimaryLanguageOverride;
+            try
+            {
+                var result = await PrepareForPrint(startIndex, count, tempfolder);
+                tempfolder = null;
+                return result;
+            }
+            finally
+            {
+                ApplicationLanguages.PrimaryLanguageOverride = languageOverride;
+            }
         }
 
         private async Task<int> PrepareForPrint(
@@ -204,9 +214,9 @@ namespace Cyvarix.Crafting.Services
 
         private void AddOnePrintPreviewPage()
         {
-            // Walking backwards keeps indices stable; each canvas is stored under its child index,
-            // replacing any earlier entry for that index, so repeated pagination does not throw on
-            // a duplicate key.
+            // Each canvas is stored under the page index IncludeCanvas kept in its Tag, not its
+            // child index, which shifts once shown canvases leave the panel; an earlier entry for
+            // that page is replaced, so repeated pagination does not throw on a duplicate key.
             for (int i = pdfDocumentPanel.Children.Count - 1; i >= 0; i--)
             {
                 if (!(pdfDocumentPanel.Children[i] is Canvas canvas))
@@ -219,12 +229,12 @@ namespace Cyvarix.Crafting.Services
                 canvas.Width = _marginWidth;
                 canvas.Height = _marginHeight;
 
-                if(PrintPreviewPages.ContainsKey(i))
+                if(PrintPreviewPages.ContainsKey((int)canvas.Tag))
                 {
-                    PrintPreviewPages.Remove(i);
+                    PrintPreviewPages.Remove((int)canvas.Tag);
                 }
 
-                PrintPreviewPages.Add(i, canvas);
+                PrintPreviewPages.Add((int)canvas.Tag, canvas);
             }
         }
 
@@ -242,6 +252,10 @@ namespace Cyvarix.Crafting.Services
 
         private async Task<int> IncludeCanvas()
         {
+            // The previous document's canvases are dropped, so its pages cannot stand in for
+            // this document's in the preview.
+            pdfDocumentPanel.Children.Clear();
+            PrintPreviewPages.Clear();
             for (int pageNumber = 0; pageNumber < pageCount; ++pageNumber)
             {
                 var page = pdfDocument.GetPage(uint.Parse(pageNumber.ToString()));
@@ -250,6 +264,7 @@ namespace Cyvarix.Crafting.Services
                 double width = _marginWidth;
                 double height = _marginHeight;
                 Canvas canvas = new Canvas();
+                canvas.Tag = pageNumber;
                 canvas.Width = width;
                 canvas.Height = height;
                 canvas.VerticalAlignment = VerticalAlignment.Top;

@@ -169,11 +169,13 @@ namespace quasaBex.App.Shared.Services
         #endregion
 
         /// <summary>
-        /// Requires RegisterPrint to have run, since printDocument is null before that. Only the
-        /// most recent printDocument is detached.
+        /// Does nothing when RegisterPrint never ran, since printDocument is null before that. Only
+        /// the most recent printDocument is detached.
         /// </summary>
         public void Dispose()
         {
+            if (printDocument == null)
+                return;
             printDocument.Paginate -= OnPaginate;
             printDocument.GetPreviewPage -= OnGetPreviewPage;
             printDocument.AddPages -= OnAddPages;
