@@ -161,7 +161,8 @@ namespace Cyvarix.Crafting.Services
                     // Only a success status wipes stored credentials. Failures and exceptions
                     // return false and leave the session intact.
                     await _secureStorage.RemoveAllSafe();
-                    // Clear the authentication header after user deletion
+                    // Clear the token and the authentication headers after user deletion
+                    _sessionToken = null;
                     _client.DefaultRequestHeaders.Remove("Authorization");
                     _newClient.DefaultRequestHeaders.Remove("Session-Token");
                     LoggedIn = false;
@@ -598,7 +599,8 @@ namespace Cyvarix.Crafting.Services
                 // This clears secure storage only. On iOS and Mac Catalyst the token lives in
                 // DataStorageService, which is not touched here.
                 await _secureStorage.RemoveAllSafe();
-                // Clear the authentication header after logout
+                // Clear the token and the authentication headers after logout
+                _sessionToken = null;
                 _client.DefaultRequestHeaders.Remove("Authorization");
                 _newClient.DefaultRequestHeaders.Remove("Session-Token");
                 LoggedIn = false;

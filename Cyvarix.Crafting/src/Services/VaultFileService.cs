@@ -167,9 +167,9 @@ namespace Cyvarix.Crafting.Services
 
             try
             {
-                // Type matching is exact and case-sensitive. A null type throws here, and that
-                // file comes back as the default card.
-                var fileType = GetVaultRecognizedFileType(file.type);
+                // Type matching is exact and case-sensitive. A file without a type is matched as
+                // an empty type, so it falls into Stitches like any unknown type.
+                var fileType = GetVaultRecognizedFileType(file.type ?? "");
                 var isFileSupported = GetVaultSupportedFileType(fileType);
                 var heightMm = file.heightInMm;
                 var widthMm = file.widthInMm;

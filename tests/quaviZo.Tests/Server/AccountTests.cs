@@ -19,6 +19,7 @@ public class AccountTests : StandInTest
         Assert.NotNull(api.SessionToken);
         await api.Logout();
         Assert.Null(await host.Get<ISecureStorage>().GetAsync("SessionToken"));
+        Assert.Null(api.SessionToken);
         Assert.Null(await api.GetUserAsync());
 
         var login = host.Get<LoginPageViewModel>();
@@ -41,6 +42,8 @@ public class AccountTests : StandInTest
         Assert.Equal("Ada", (await restarted.Get<IApi>().GetUserAsync()).FirstName);
 
         Assert.True(await api.DeleteUserAsync());
+        // The deleted account's token is no longer handed to the services that send it.
+        Assert.Null(api.SessionToken);
         Assert.Null(await api.GetUserAsync());
         Assert.False(await api.Login("ada@test.local", "Secret#123"));
     }

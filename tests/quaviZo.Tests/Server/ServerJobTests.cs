@@ -74,6 +74,16 @@ public class ServerJobTests : StandInTest
     }
 
     [Fact]
+    public void A_vault_file_without_a_type_gets_its_card()
+    {
+        var files = new RecordingHost().Get<IVaultFileService>();
+        var card = (Cyvarix.Crafting.ViewModels.VaultLibrary.FileCardViewModel)typeof(VaultFileService)
+            .GetMethod("CreateFileCardFromSearchResult", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(files, [new Cyvarix.Crafting.Models.Vault.FileDetails { id = "f1", name = "Notes", techniques = [] }, true]);
+        Assert.Equal(("f1", "Notes", "Notes"), (card.FileId, card.Title, card.FileName));
+    }
+
+    [Fact]
     public async Task A_recent_file_the_vault_refuses_is_kept_on_the_desktop()
     {
         var host = await SignedIn("rita@test.local");
