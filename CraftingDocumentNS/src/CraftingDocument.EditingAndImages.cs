@@ -350,11 +350,11 @@ namespace CraftingDocumentNS
             });
 
             SetSelectedElement(null, false);
-            var insertedElement = insertedElements.First();
+            var insertedElement = insertedElements.ToList();
 
             if (indexToPutAt.HasValue)
             {
-                newRootElement.GetChildList().Insert(indexToPutAt.Value, insertedElement);
+                newRootElement.GetChildList().InsertRange(indexToPutAt.Value, insertedElement);
             }
         }
 

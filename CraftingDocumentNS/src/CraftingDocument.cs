@@ -621,6 +621,8 @@ namespace CraftingDocumentNS
 
             if (insertPosition == InsertPosition.after)
             {
+                // Already at the end: nothing comes after it to move past.
+                if (!CanMoveElements(insertPosition)) return;
                 var lastSelectedItem = elementsToMove.LastOrDefault();
                 var lastSelectedElement = allElements.FirstOrDefault(x => x.element == lastSelectedItem);
 
@@ -628,7 +630,7 @@ namespace CraftingDocumentNS
 
                 // For a group, the drop target is skipped past its direct children. This assumes
                 // the children sit right after the group in Elements and have no nested
-                // descendants; an index past the end throws.
+                // descendants.
                 if (lastSelectedElement.element.Children.Count() > 0)
                 {
                     elementAfterLastSelectedElement = allElements
@@ -653,11 +655,11 @@ namespace CraftingDocumentNS
 
             if (insertPosition == InsertPosition.before)
             {
+                // Already at the start (index 0): nothing comes before it to move past.
+                if (!CanMoveElements(insertPosition)) return;
                 var firstSelectedItem = elementsToMove.FirstOrDefault();
                 var firstSelectedElement = allElements.FirstOrDefault(x => x.element == firstSelectedItem);
 
-                // If the first selected item is at index 0, the index becomes -1 and ElementAt
-                // throws.
                 var elementBeforefirstSelectedElement = allElements
                         .ElementAt(firstSelectedElement.index - 1).element;
 

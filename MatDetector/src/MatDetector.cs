@@ -755,9 +755,9 @@ public class MatDetector : IDisposable
 
     public static bool CheckSizeMatchRectangle(int refWidth, int refHeight, int detectedW, int detectedH)
     {
-        // With zero tolerance the warped mat must match the guide to the exact pixel on both
-        // sides, so any one-pixel rounding in the warp rejects the frame.
-        int tolerance = 0; // in pixels/can be changed
+        // A mat whose edges lie within the guide's 8-pixel border line differs from the guide by
+        // up to 8 pixels in width and in height, so the sides are matched to within that.
+        int tolerance = 8; // in pixels/can be changed
         bool widthMatch = Math.Abs(refWidth - detectedW) <= tolerance;
         bool heightMatch = Math.Abs(refHeight - detectedH) <= tolerance;
         return widthMatch && heightMatch;

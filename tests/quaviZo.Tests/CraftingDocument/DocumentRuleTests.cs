@@ -113,6 +113,32 @@ public class DocumentRuleTests
         Assert.Equal(PasteResult.error_opening, doc.Paste("nonsense", null));
     }
 
+    // A border of several traced pieces goes in whole at the given index.
+    [Fact]
+    public void InsertBorderInsertsEveryElementAtTheIndex()
+    {
+        var doc = NewDoc(Square);
+        var pieces = NewDoc("M100,100 L110,100 L110,110 Z", "M120,100 L130,100 L130,110 Z").RootElement.Children.ToArray();
+        doc.InsertBorder(pieces, (150, 150), 0);
+        Assert.Equal(3, doc.RootElement.Children.Count());
+        Assert.Equal(new SKRect(100, 100, 130, 110), doc.RootElement.Children.Take(2).SelectMany(e => e.Enumerate()).CalculateTotalTransformedBounds());
+    }
+
+    // Moving the last element after, or the first before, leaves the order as it is.
+    [Fact]
+    public void MoveElementsPastEitherEndKeepsTheOrder()
+    {
+        var doc = NewDoc(Square, "M20,0 L30,0 L30,10 Z");
+        var children = doc.RootElement.Children.ToArray();
+        doc.SetSelectedElement(children[1], false);
+        doc.MoveElements(InsertPosition.after);
+        doc.SetSelectedElement(children[0], false);
+        doc.MoveElements(InsertPosition.before);
+        Assert.Equal(children, doc.RootElement.Children);
+        doc.MoveElements(InsertPosition.after);
+        Assert.Equal(children.Reverse(), doc.RootElement.Children);
+    }
+
     // Distribute leaves equal gaps between neighbouring elements, whatever their widths and order.
     [Theory]
     [InlineData(12, 10)]

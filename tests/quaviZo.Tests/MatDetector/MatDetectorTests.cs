@@ -48,6 +48,20 @@ public class MatDetectorTests
         Assert.Equal(((double)n, (double)n), detector.DimensionDetect(detector.Detect(frame).WarpedMat));
     }
 
+    // A mat lined up within the guide's border, a few pixels off its size, is still taken; one far off is not.
+    [Theory]
+    [InlineData(1, -3, true)]
+    [InlineData(40, 0, false)]
+    public void MatAFewPixelsOffTheGuideIsDetected(int dw, int dh, bool found)
+    {
+        // The OpenCV native library is shipped for linux-x64 only.
+        if (RuntimeInformation.ProcessArchitecture != Architecture.X64) return;
+        using var frame = MakeFrame(12, 0);
+        var guide = Guide(frame);
+        using var grid = new Detector().DetectMatAndDimensions(new MemoryStream(frame.ImEncode(".png")), new Microsoft.Maui.Graphics.Rect(0, 0, guide.Width + dw, guide.Height + dh));
+        Assert.Equal(found, grid != null);
+    }
+
     [Fact]
     public void LandscapeMatKeepsItsOrientation_AndAFrameWithoutAMatFindsNone()
     {
