@@ -80,13 +80,13 @@ namespace Cyvarix.Crafting.Services
                 if (CustomSettingToRemove != null)
                 {
                     CustomSettings.Remove(CustomSettingToRemove);
+
+                    // The file is rewritten only when an item was removed, so a file that could
+                    // not be read is not overwritten with an empty list.
+                    string newJSONSettings = JsonConvert.SerializeObject(CustomSettings);
+
+                    await SaveCustomSettings(newJSONSettings);
                 }
-
-                // The file is rewritten even when nothing matched, but only when an item was
-                // passed.
-                string newJSONSettings = JsonConvert.SerializeObject(CustomSettings);
-
-                await SaveCustomSettings(newJSONSettings);
             }
 
             // Reports true whether or not anything was removed.

@@ -92,12 +92,13 @@ public class CraftingMaterialsService : ICraftingMaterialsService
 			if (crafting != null)
 			{
 				existingData.Remove(crafting);
+
+				string jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(existingData);
+
+				// add the updates list; only when an item was removed, so a file that could not
+				// be read is not overwritten with an empty list
+				await SaveCustomSettings(jsonData);
 			}
-
-			string jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(existingData);
-
-			// add the updates list 
-			await SaveCustomSettings(jsonData);
 		}
 
 		// Returns true even when nothing matched or the item was null.

@@ -67,6 +67,24 @@ public class CraftingRuleTests
         Assert.Single(machines.Machines, m => m.IsDefault);
     }
 
+    [Fact]
+    public async Task Deleting_a_custom_setting_keeps_a_settings_file_that_cannot_be_read()
+    {
+        await TestHost.App;
+        var file = Path.Combine(FileSystem.AppDataDirectory, "CustomSettings.json");
+        var before = File.Exists(file) ? File.ReadAllText(file) : null;
+        try
+        {
+            File.WriteAllText(file, "[{\"Key\":\"my vinyl\"");
+            await TestHost.Get<ICraftingMaterialsService>().DeleteCustomSetting(new() { Key = "My Vinyl", FamilyKey = "custom-settings" });
+            Assert.Equal("[{\"Key\":\"my vinyl\"", File.ReadAllText(file));
+        }
+        finally
+        {
+            if (before is null) File.Delete(file); else File.WriteAllText(file, before);
+        }
+    }
+
     /// <summary>Preferences of one test.</summary>
     class Prefs : IPreferences
     {

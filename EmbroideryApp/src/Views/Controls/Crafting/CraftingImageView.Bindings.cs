@@ -8,6 +8,7 @@ public partial class CraftingImageView : ContentView, IDisposable
     public CraftingImageView()
     {
         InitializeComponent();
+        _isInitialized = true;
 
         // The bindings below are set whenever the binding context changes, so they resolve against
         // whatever view model is assigned, normally the canvas page's.

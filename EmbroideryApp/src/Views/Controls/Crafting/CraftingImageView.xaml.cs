@@ -16,18 +16,12 @@ public partial class CraftingImageView : ContentView, IDisposable
     /// </summary>
     private CraftingMachineCanvasPageViewModel ViewModel => BindingContext as CraftingMachineCanvasPageViewModel;
 
-    public CraftingImageView()
-    {
-        Dispose(false);
-    }
-
     protected override void OnBindingContextChanged()
     {
         base.OnBindingContextChanged();
 
-        // InitializeComponent runs only on the first binding context change, so named elements
-        // like ImageNameInput are null before that, and later context changes don't rebuild the
-        // controls.
+        // The constructor builds the controls and sets the flag, so a binding context change
+        // does not rebuild them (a rebuild would drop the bindings set on the first ones).
         if (!_isInitialized)
         {
             InitializeComponent();

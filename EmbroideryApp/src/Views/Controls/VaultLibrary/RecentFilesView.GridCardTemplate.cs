@@ -17,7 +17,7 @@ public partial class RecentFilesView : ContentView
     readonly BottomSheetService? _bottomSheet =
         ActivatorUtilities.GetServiceOrCreateInstance<BottomSheetService>(Ioc.Default);
 
-    static DataTemplate CreateFileCardTemplate() => new(() =>
+    DataTemplate CreateFileCardTemplate() => new(() =>
     {
         var card = new Grid
         {
@@ -35,6 +35,7 @@ public partial class RecentFilesView : ContentView
         card.SetBinding(Element.ClassIdProperty, nameof(FileCardViewModel.ComparsionId));
 
         var tap = new TapGestureRecognizer();
+        tap.Tapped += FileCardTapped;
         // The "." path passes the whole bound FileCardViewModel as the tap command parameter.
         tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
         card.GestureRecognizers.Add(tap);

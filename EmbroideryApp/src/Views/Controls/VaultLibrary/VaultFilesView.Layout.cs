@@ -78,7 +78,7 @@ public partial class VaultFilesView : ContentView
         var downloadSpinnerContainer = new Grid { downloadSpinner };
         downloadSpinnerContainer.SetBinding(IsVisibleProperty, nameof(CraftingMachineVaultPageViewModel.IsShowingDownloadMoreFilesSpinner));
 
-        var previewContainer = new ContentView();
+        var previewContainer = new ContentView { Content = new VaultFilePreviewView() };
         previewContainer.SetBinding(IsVisibleProperty, nameof(CraftingMachineVaultPageViewModel.IsPreviewVisible));
 
         // Rows are header, search results line, file list filling the remaining height, and the
