@@ -146,16 +146,17 @@ namespace Cyvarix.Crafting.Services
             }
 
             (bool downloadSucceeded, bool cacheSucceeded, string path, string fileName) = await _vaultFileService.DownloadAndCacheFileCard(selectedFile);
-            // Neither failure returns early, so the save or share below still runs with the path
-            // and name that were returned.
+            // Either failure ends here after its alert, so no save or share runs without a cached file.
             if (!downloadSucceeded)
             {
                 await DisplayDownloadError(LanguageKeys.crafting_machine_vault_page_cannot_download_file, "Downloading file failed. Please try again later.");
+                return;
             }
 
             if (!cacheSucceeded)
             {
                 await DisplayDownloadError(LanguageKeys.crafting_machine_vault_page_cannot_cache_file, "Caching file failed. Please try again later.");
+                return;
             }
 
             // File picker isn't geared for this, so we have our own folder picker for now

@@ -548,7 +548,8 @@ public partial class CraftingMachineCanvasPageViewModel :
         ICraftingFontProvider craftingFontProvider,
         IAnalytics analytics,
         IAppColorsWrapperService appColorsWrapperService,
-        IPopupNavigation popupNavigation)
+        IPopupNavigation popupNavigation,
+        ICraftingWalkThroughService craftingWalkThroughService)
         : base(analytics)
     {
         // Every exception thrown during construction is passed on to the caller, so a view model
@@ -574,6 +575,7 @@ public partial class CraftingMachineCanvasPageViewModel :
             _craftingFontProvider = craftingFontProvider;
             _appColorsWrapperService = appColorsWrapperService;
             _popupNavigation = popupNavigation;
+            _craftingWalkThroughService = craftingWalkThroughService;
 
             InitializeToolbar();
             SetupQuasaBexMessageHandler();

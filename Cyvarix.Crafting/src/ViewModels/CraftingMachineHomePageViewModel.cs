@@ -105,7 +105,8 @@ namespace Cyvarix.Crafting.ViewModels
           IAppConnectivityService appConnectivityService,
           IVaultSynchronizeService vaultSynchronizeService,
           ICraftingMachinesService craftingMachinesService,
-          IProductUpsellJSONService productUpsellJSONService
+          IProductUpsellJSONService productUpsellJSONService,
+          ICraftingWalkThroughService craftingWalkThroughService
           ) : base(analytics)
         {
             _navigation = navigation;
@@ -127,6 +128,7 @@ namespace Cyvarix.Crafting.ViewModels
             EncryptionHlper = new CraftingEncryptionHelper(_libSodium, _msnCryptKeys);
             _craftingMachinesService = craftingMachinesService;
             _productUpsellService = productUpsellJSONService;
+            _craftingWalkThroughService = craftingWalkThroughService;
             IsMenuExpandedNeeded();
             // Started without awaiting; CheckAccessoryUsage awaits it again and returns early
             // while _productList is still null.

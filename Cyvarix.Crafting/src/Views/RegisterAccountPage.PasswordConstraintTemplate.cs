@@ -26,7 +26,7 @@ public partial class RegisterAccountPage : ContentPage
 	/// <summary>
 	/// Builds the view model on the shared app messenger so messages it sends and receives go
 	/// through the same channel as the rest of the app; the dialog service is kept for the page
-	/// itself.
+	/// itself. The page binds to the registration view model, as its XAML and handlers expect.
 	/// </summary>
 	public RegisterAccountPage(IDialogService dialogService)
 	{
@@ -37,7 +37,7 @@ public partial class RegisterAccountPage : ContentPage
 		messenger = MessageService.Shared.Messenger;
 		ViewModel = new AccountPageViewModel(messenger);
 
-		this.BindingContext = ViewModel;
+		this.BindingContext = _registerViewModel = this.GetSingleton<RegisterAccountPageViewModel>();
 	}
 
 	/// <summary>

@@ -457,7 +457,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
     /// Any exception during construction is passed on to the caller, so a partly initialised view
     /// model is never handed out.
     /// </summary>
-    public CraftingMachineCanvasPageViewModel(II18n i18n, IPageDialogService dialog, INavigationService navigation, ICraftingLastUsedColors lastUsedColors, IPreferences preferences, ICraftingFontProvider fontProvider, IZeroconf zeroconf, ICraftingMachinesService craftingMachinesService, ICraftingMaterialsService craftingmaterialsService, ICraftingSamplesOrShapesService craftingSamplesService, ILibSodium libSodium, IMsnCryptKeys msnCryptKeys, IQuasaBexMessageReceiver msnMsgRecvr, IRecentFilesService recentFiles, IVaultSynchronizeService vaultSynchronizeService, IApi api, IVault2API vaultAPI, ICraftingFontProvider craftingFontProvider, IAnalytics analytics, IAppColorsWrapperService appColorsWrapperService, IPopupNavigation popupNavigation) : base(analytics)
+    public CraftingMachineCanvasPageViewModel(II18n i18n, IPageDialogService dialog, INavigationService navigation, ICraftingLastUsedColors lastUsedColors, IPreferences preferences, ICraftingFontProvider fontProvider, IZeroconf zeroconf, ICraftingMachinesService craftingMachinesService, ICraftingMaterialsService craftingmaterialsService, ICraftingSamplesOrShapesService craftingSamplesService, ILibSodium libSodium, IMsnCryptKeys msnCryptKeys, IQuasaBexMessageReceiver msnMsgRecvr, IRecentFilesService recentFiles, IVaultSynchronizeService vaultSynchronizeService, IApi api, IVault2API vaultAPI, ICraftingFontProvider craftingFontProvider, IAnalytics analytics, IAppColorsWrapperService appColorsWrapperService, IPopupNavigation popupNavigation, ICraftingWalkThroughService craftingWalkThroughService) : base(analytics)
     {
         try
         {
@@ -482,6 +482,7 @@ public partial class CraftingMachineCanvasPageViewModel : ViewModelBase, ISubMen
             _craftingFontProvider = craftingFontProvider;
             _appColorsWrapperService = appColorsWrapperService;
             _popupNavigation = popupNavigation;
+            _craftingWalkThroughService = craftingWalkThroughService;
 
             InitializeToolbar();
             SetupQuasaBexMessageHandler();

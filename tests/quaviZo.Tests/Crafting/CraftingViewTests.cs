@@ -4,6 +4,7 @@ using Cyvarix.Crafting.Services;
 using Cyvarix.Crafting.ViewModels;
 using Cyvarix.Crafting.ViewModels.Modals;
 using Cyvarix.Crafting.Views;
+using Cyvarix.Crafting.Views.Controls;
 using Cyvarix.Crafting.Views.Controls.Crafting;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls.Xaml;
@@ -111,5 +112,31 @@ public class CraftingViewTests
             return view.Snapshot().Bytes;
         });
         Assert.NotEqual(await Drawn("\u2026"), await Drawn("a"));
+    }
+
+    [Fact]
+    public async Task An_icon_button_follows_palette_changes_only_while_on_screen()
+    {
+        var app = await TestHost.App;
+        await resources.Value;
+        await app.InvokeAsync(() =>
+        {
+            var button = new EmbIconButton { IsActive = true };
+            var frame = button.FindByName<Frame>("btnFrame");
+            var page = new ContentPage { Content = button };
+            var window = new Window(page);
+            bool RepaintedOnPaletteChange()
+            {
+                var unpainted = frame.BorderColor = Color.FromRgb(1, 2, 3);
+                quasaBex.App.Shared.Models.AppColors.BumpUpdateCounter();
+                return frame.BorderColor != unpainted;
+            }
+            Assert.True(RepaintedOnPaletteChange());
+            window.Page = null; // its page closed
+            Assert.False(RepaintedOnPaletteChange());
+            window.Page = page; // and shown again
+            Assert.True(RepaintedOnPaletteChange());
+            return 0;
+        });
     }
 }

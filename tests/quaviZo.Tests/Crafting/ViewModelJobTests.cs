@@ -288,6 +288,32 @@ public class ViewModelJobTests
     }
 
     [Fact]
+    public void Home_and_canvas_page_coach_marks_come_from_the_walk_through_service()
+    {
+        Assert.Equal(4, _host.Get<CraftingMachineHomePageViewModel>().GetCoachmarksDataSource().Count);
+        Assert.NotEmpty(_host.Get<CraftingMachineCanvasPageViewModel>().GetCoachmarksDataSource());
+    }
+
+    /// <summary>A vault whose download fails (answers only that call).</summary>
+    public class FailingDownload : System.Reflection.DispatchProxy
+    {
+        protected override object Invoke(System.Reflection.MethodInfo method, object[] args) => Task.FromResult((false, false, "missing.ccm", "missing.ccm"));
+    }
+
+    [Fact]
+    public async Task A_vault_file_that_fails_to_download_stops_at_its_alert()
+    {
+        var i18n = _host.Get<II18n>();
+        bool Shown(int seen, Cyvarix.Crafting.LanguageKeys key) => HeadlessPlatform.Alerts.Skip(seen).Any(a => a.Message == i18n.GetString2(key, ""));
+        var service = ActivatorUtilities.CreateInstance<FilesCommonActionsService>(_host.Services, System.Reflection.DispatchProxy.Create<IVaultFileService, FailingDownload>());
+        var seen = HeadlessPlatform.Alerts.Count;
+        await TestHost.App.Result.InvokeAsync(() => { service.DownloadRemote(new Cyvarix.Crafting.ViewModels.VaultLibrary.FileCardViewModel { FileId = "missing" }); return 0; });
+        await TestHost.Until(() => Shown(seen, Cyvarix.Crafting.LanguageKeys.crafting_machine_vault_page_cannot_download_file));
+        await TestHost.App.Result.WaitUntilSettledAsync(TimeSpan.Zero, TimeSpan.FromSeconds(5)); // the rest of its work, on the UI thread
+        Assert.False(Shown(seen, Cyvarix.Crafting.LanguageKeys.crafting_machine_vault_page_cannot_cache_file));
+    }
+
+    [Fact]
     public async Task Start_without_session_token_goes_to_the_login_intro()
     {
         _host.Get<ISettingsService>().IsOnboardingVisited = true;

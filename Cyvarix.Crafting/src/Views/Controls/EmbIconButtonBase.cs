@@ -8,10 +8,19 @@ public abstract class EmbIconButtonBase : ContentView
 {
 	public EmbIconButtonBase()
 	{
-		// Repaints on every palette change so an active button follows the new theme; the event
-		// argument is not used.
-		AppColors.AppColorsIsUpdated += _ => UpdateColors();
+		// Repaints on every palette change while on screen, so an active button follows the new
+		// theme; on coming back it repaints for the changes it missed. The event argument is not used.
+		Loaded += (_, _) =>
+		{
+			// Loaded is raised again whenever a handler is added later, so this one never subscribes twice.
+			AppColors.AppColorsIsUpdated -= OnAppColorsUpdated;
+			AppColors.AppColorsIsUpdated += OnAppColorsUpdated;
+			UpdateColors();
+		};
+		Unloaded += (_, _) => AppColors.AppColorsIsUpdated -= OnAppColorsUpdated;
 	}
+
+	void OnAppColorsUpdated(int _) => UpdateColors();
 
 	#region UI Update
 
