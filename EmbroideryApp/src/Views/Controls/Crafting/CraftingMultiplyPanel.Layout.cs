@@ -12,11 +12,6 @@ namespace EmbroideryApp.Views.Controls.Crafting;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class CraftingMultiplyPanel : ContentView
 {
-public CraftingMultiplyPanel()
-{
-        InitializeComponent();
-}
-
     /// <summary>
     /// On MacCatalyst, tappable bordered labels replace the Buttons, sharing commands and
     /// automation ids.

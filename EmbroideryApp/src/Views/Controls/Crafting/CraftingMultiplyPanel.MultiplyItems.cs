@@ -7,7 +7,6 @@ using quasaBex.App.Shared.Enums;
 
 namespace EmbroideryApp.Views.Controls.Crafting;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class CraftingMultiplyPanel : ContentView
 {
     public static readonly BindableProperty OwnerPageProperty = BindableProperty.Create(

@@ -3,11 +3,6 @@ namespace EmbroideryApp.Views.Controls.Crafting;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class CraftingViewPanel : ContentView
 {
-	public CraftingViewPanel()
-	{
-		InitializeComponent();
-	}
-
 	void HiddenEntry_Loaded(object sender, EventArgs e)
 	{
 		hiddenEntry.HeightRequest = 0;

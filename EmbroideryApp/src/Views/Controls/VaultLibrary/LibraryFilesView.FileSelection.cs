@@ -15,11 +15,6 @@ public partial class LibraryFilesView : ContentView
 
     public Action<LibraryFileModel> OnFileClicked { get; set; }
 
-    public LibraryFilesView()
-    {
-        InitializeComponent();
-    }
-
     private async void OnLibraryFileTapped(object sender, TappedEventArgs e) 
     {
         if (e.Parameter is LibraryFileModel libraryFileModel)

@@ -30,6 +30,9 @@ namespace EmbroideryApp.Views.Controls.VaultLibrary {
         private double scrollViewWidth;
         
         public RecentFilesView() {
+            #if WINDOWS
+            try { this.SetDynamicResource(global::Microsoft.Maui.Controls.VisualElement.BackgroundColorProperty, "ContainerBackground"); } catch {}
+            #endif
             this.InitializeComponent();
             this.outerStack.SizeChanged += this.OuterStack_SizeChanged;
             // The view model comes from the app's service container through the main page's
